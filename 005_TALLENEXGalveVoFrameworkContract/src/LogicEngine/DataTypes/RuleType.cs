@@ -1,0 +1,55 @@
+using System;
+using TALLENEX.GalveVo.Framework.ContractModel.ProcessMonitor;
+
+namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
+{
+	/// <summary>
+	/// Determines Authorizable Rule Types
+	/// </summary>
+  [CLSCompliant(true)]
+  public enum RuleType
+  {
+    /// <summary>
+    /// Gaps at 4, 22, 28 and 33 are unassigned; keep explicit numbers because rule types are
+    /// persisted and exchanged by value. MatchingRule and MatchRule, and ImportMatchingRule and
+    /// ImportMatchRule, are separate values and must not be merged.
+    /// </summary>
+    Conditional = 0,
+    StandAlone = 1,
+    ForwardChain = 2,
+    GetVariable = 3,
+    SqlStoredProcedure = 5,
+    SqlStatement = 6,
+    ExternalAssembly = 7,
+    /// <summary>
+    /// This Rule will evaluate an sql expression e.g. @RuleParameter1 = @RuleParameter1
+    /// </summary>
+    Expression = 8,
+    Internal = 9,
+    Mapping = 10,
+    Literal = 11,
+    SetVariable = 12,
+    InList = 13,
+    ConditionalChain = 14,
+    MatchingRule = 15,
+    MatchRule = 16,
+    CompositionRule = 17,
+    IsMissing = 18,
+    IsZero = 19,
+    IsNegative = 20,
+    IsStale = 21,
+		Multiply = 23,
+		Exception = 24,
+		PreviousValue = 25,
+		Divide = 26,
+		Average = 27,
+		VarianceCheck = 29,
+		DeltaPreviousCheck = 30,
+		IsLengthValid = 31,
+    RuleEntry = 32,
+    ImportMatchingRule = 34,
+    ImportMatchRule = 35,
+    BuiltIn = 36,
+    NthPreviousValue = 37
+  }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace TALLENEX.GalveVo.Framework.ContractModel.Mapping
+{
+    [DataContract]
+    public class AddMappingRuleGroupResponse : BaseResponse
+    {
+        [DataMember]
+        public long GroupId { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace TALLENEX.GalveVo.Framework.ContractModel.Metadata
+{
+  public enum ObjectViewType
+  {
+    /// <summary>
+    /// Zero is None, so an unset value reads as no view.
+    /// </summary>
+    None = 0,
+    Attribute = 1,
+    AttributeGroup = 2,
+    Entity = 3,
+    Schema = 4
+  }
+}

@@ -1,0 +1,12 @@
+namespace TALLENEX.GalveVo.Framework.ContractModel.RulesManager
+{
+  public enum Group
+  {
+    /// <summary>
+    /// Context is 1 and Keyword 2 by implicit numbering.
+    /// </summary>
+    None = 0,
+    Context,
+    Keyword,
+  }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.ServiceModel;
+using TALLENEX.GalveVo.Framework.ContractModel.SchemaExtensions;
+using TALLENEX.GalveVo.Framework.ContractModel.SchemaExtensions.DataTypes;
+
+namespace TALLENEX.GalveVo.Framework.ContractModel.Tagger
+{
+	[ServiceContract]
+	public interface ITaggerService : IDisposable
+	{
+		[OperationContract]
+		ExecuteRulesByEntityResponse ExecuteRulesByEntity(ExecuteRulesByEntityRequest request);
+
+		[OperationContract]
+		ExecuteRulesByRuleTypeResponse ExecuteRulesByRuleType(ExecuteRulesByRuleTypeRequest request);
+
+		/// <summary>
+		/// Runs the clause to preview up to ReturnTopRecords rows of EntityName.
+		/// </summary>
+		[OperationContract]
+		ValidateWhereClauseResponse ValidateWhereClause(ValidateWhereClauseRequest request);
+
+		[OperationContract]
+		ExecuteRuleResponse ExecuteRule(ExecuteRuleRequest request);
+	}
+}

@@ -1,0 +1,22 @@
+using System.Web.UI;
+using TALLENEX.GalveVo.Framework.ClientFactory;
+using TALLENEX.GalveVo.Service.Composition;
+using DevExpress.Web.ASPxClasses;
+using DevExpress.Web.ASPxEditors;
+using DevExpress.Web.ASPxGridView;
+using TALLENEX.GalveVo.Utilities.Logging.Manager;
+
+namespace TALLENEX.GalveVo.UI
+{
+    public partial class CompositionColumnHeaderTemplate : ITemplate
+    {
+        private long _compositionViewId;
+        /// <summary>
+        /// Keeps the composition view id for use when the header is built.
+        /// </summary>
+        public CompositionColumnHeaderTemplate(long compositionViewId)
+        {
+            this._compositionViewId = compositionViewId;
+        }
+   }
+}

@@ -1,0 +1,19 @@
+namespace TALLENEX.GalveVo.UI
+{
+    public partial class ctlLookupAdmin
+    {
+        protected global::System.Web.UI.WebControls.ObjectDataSource SchObjDs;
+
+        protected global::System.Web.UI.WebControls.ObjectDataSource LupObjDs;
+
+        protected global::System.Web.UI.WebControls.ObjectDataSource LupValObjDs;
+
+        protected global::DevExpress.Web.ASPxRoundPanel.ASPxRoundPanel Rpnl;
+
+        protected global::DevExpress.Web.ASPxCallbackPanel.ASPxCallbackPanel CbPnl;
+
+        protected global::DevExpress.Web.ASPxEditors.ASPxComboBox SchCbo;
+
+        protected global::DevExpress.Web.ASPxGridView.ASPxGridView Gv;
+    }
+}

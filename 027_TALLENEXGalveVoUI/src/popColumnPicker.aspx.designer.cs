@@ -1,0 +1,16 @@
+namespace TALLENEX.GalveVo.UI
+{
+    public partial class popColumnPicker
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::System.Web.UI.WebControls.ObjectDataSource dsColumns;
+        protected global::DevExpress.Web.ASPxHiddenField.ASPxHiddenField hdnControl;
+        protected global::DevExpress.Web.ASPxCallback.ASPxCallback cbkUseColumns;
+        protected global::DevExpress.Web.ASPxEditors.ASPxLabel lblMessage;
+        protected global::DevExpress.Web.ASPxCallbackPanel.ASPxCallbackPanel cbpMain;
+        protected global::DevExpress.Web.ASPxPanel.PanelContent PanelContent2;
+        protected global::DevExpress.Web.ASPxLoadingPanel.ASPxLoadingPanel fakeLoadingPanel;
+        protected global::DevExpress.Web.ASPxGridView.ASPxGridView grdColumnPicker;
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using TALLENEX.GalveVo.Utilities.WindowsServices;
+
+namespace TALLENEX.GalveVo.WindowsServices
+{
+    /// <summary>
+    /// Creates and removes the service's performance counter category; both methods use the same
+    /// category name.
+    /// </summary>
+    public class GalveVoPerformanceCounters
+    {
+        private const string PERFORMANCE_COUNTERS_CATEGORY = "GalveVo";
+
+        public static void Install()
+        {
+            PerformanceMonitor performanceMonitor = new PerformanceMonitor(PERFORMANCE_COUNTERS_CATEGORY);
+            performanceMonitor.AddCounter("GalveVo.Tagging - Available Memory", "GalveVo.Tagging - Available Memory", System.Diagnostics.PerformanceCounterType.NumberOfItems64);
+            performanceMonitor.AddCounter("GalveVo.Tagging - CPU Usage", "GalveVo.Tagging - CPU Usage", System.Diagnostics.PerformanceCounterType.NumberOfItems64);
+            performanceMonitor.CreateCounters();
+        }
+
+        public static void Uninstall()
+        {
+            // Checking first lets uninstall finish when the counters were never created, instead
+            // of failing on Delete.
+            if (System.Diagnostics.PerformanceCounterCategory.Exists(PERFORMANCE_COUNTERS_CATEGORY))
+            {
+                System.Diagnostics.PerformanceCounterCategory.Delete(PERFORMANCE_COUNTERS_CATEGORY);
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace TALLENEX.TM.Framework.DDL
+{
+    /// <summary>
+    /// Values start at 1, so a default 0 is not a defined member.
+    /// </summary>
+    public enum SchemaTypeEnum
+    {
+        Physical = 1,
+        Logical = 2,
+        Source = 3,
+        Historical = 4,
+        Staging = 5,
+        Composition = 6
+    }
+}
