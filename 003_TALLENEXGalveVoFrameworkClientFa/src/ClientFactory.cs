@@ -38,13 +38,13 @@ namespace TALLENEX.GalveVo.Framework.ClientFactory
         /// <returns>
         /// The requested client.
         /// </returns>
-        public T GetClient(string clientType)
+        public T GetClient(string clientType = "")
         {
             try
             {
                 // Components are looked up by key: the contract type's simple name followed by
                 // clientType, e.g. "IOrderProcessor" plus "Sql" gives "IOrderProcessorSql".
-                return this._container[typeof(T).Name + clientType] as T;
+                return this._container.Resolve<T>(typeof(T).Name + clientType);
             }
             catch
             {

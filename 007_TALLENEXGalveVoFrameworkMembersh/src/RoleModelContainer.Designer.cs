@@ -1,5 +1,15 @@
 using System.Data.EntityClient;
 using System.Data.Objects;
+using System.Data.Metadata.Edm;
+using System.Data.Objects.DataClasses;
+
+[assembly: EdmSchemaAttribute()]
+#region EDM Relationship Metadata
+
+[assembly: EdmRelationshipAttribute("RoleModel", "FK_ui_role_ui_tab", "ui_tab", RelationshipMultiplicity.ZeroOrOne, typeof(TALLENEX.GalveVo.Framework.Membership.Tab), "ui_role", RelationshipMultiplicity.Many, typeof(TALLENEX.GalveVo.Framework.Membership.Role), true)]
+[assembly: EdmRelationshipAttribute("RoleModel", "FK_ui_user_role_ui_role", "ui_role", RelationshipMultiplicity.One, typeof(TALLENEX.GalveVo.Framework.Membership.Role), "ui_user_role", RelationshipMultiplicity.Many, typeof(TALLENEX.GalveVo.Framework.Membership.UserRole), true)]
+
+#endregion
 
 namespace TALLENEX.GalveVo.Framework.Membership
 {

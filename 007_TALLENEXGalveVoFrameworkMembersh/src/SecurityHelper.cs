@@ -27,7 +27,12 @@ namespace TALLENEX.GalveVo.Framework.Membership
         public enum UserTypeEnum
         {
             GalveVo,
-            ActiveDirectory
+            ActiveDirectory,
+            // The names the web site uses for the same two kinds of user.
+            AciUser = GalveVo,
+            SbcUser = ActiveDirectory,
+            Default = GalveVo,
+            Ldap = ActiveDirectory
         }
 
         #endregion

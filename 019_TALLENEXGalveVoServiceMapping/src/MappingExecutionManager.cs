@@ -102,7 +102,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
         public long CommitInsert(List<EntityMetadata> destEntities, Dictionary<long, DataTable> collectingTablesByEntity)
         {
             long recordCount = 0;
-            using (LoggingManager.LogACInvestPerformance())
+            using (LoggingManager.LogGalveVoPerformance())
             {
                 foreach (EntityMetadata destEntity in destEntities)
                 {
@@ -139,7 +139,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
                     // new.
                     sql = sql + "SELECT * FROM cte_map WHERE isnull(mapping_link_id,0) = 0";
                     DataTable linkData = new DataTable();
-                    using (LoggingManager logger = LoggingManager.LogACInvestPerformance("Determine maaplink for insert"))
+                    using (LoggingManager logger = LoggingManager.LogGalveVoPerformance("Determine maaplink for insert"))
                     {
                         using (var conn = new SqlConnection(DDLService.GetDefaultConnectionString()))
                         {
@@ -154,7 +154,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
                             }
                         }
                     }
-                    using (LoggingManager logger = LoggingManager.LogACInvestPerformance(string.Format("Prepare and commit entity {0}", destEntity.Name)))
+                    using (LoggingManager logger = LoggingManager.LogGalveVoPerformance(string.Format("Prepare and commit entity {0}", destEntity.Name)))
                     {
 
                         #region Insert Record
@@ -195,7 +195,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
         public long CommitUpdate(List<EntityMetadata> destEntities, Dictionary<long, DataTable> collectingTablesByEntity)
         {
             long recordCount = 0;
-            using (LoggingManager logger = LoggingManager.LogACInvestPerformance())
+            using (LoggingManager logger = LoggingManager.LogGalveVoPerformance())
             {
                 foreach (EntityMetadata destEntity in destEntities)
                 {
@@ -268,7 +268,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
         /// </summary>
         public void CommitMappingLink(List<EntityMetadata> destEntities, Dictionary<long, DataTable> collectingTablesByEntity)
         {
-            using (var logger = LoggingManager.LogACInvestPerformance())
+            using (var logger = LoggingManager.LogGalveVoPerformance())
             {
                 LoggingManager.Debug("Bulk Insert MappingLinkRecords - Start");
                 foreach (EntityMetadata destEntity in destEntities)
@@ -331,7 +331,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
         {
             long recordCount = 0;
             LoggingManager.Debug("Writing Exceptions - Started ");
-            using (LoggingManager logger = LoggingManager.LogACInvestPerformance())
+            using (LoggingManager logger = LoggingManager.LogGalveVoPerformance())
             {
                 StateMachineManagerService smService = new StateMachineManagerService();
 
@@ -641,7 +641,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
             {
                 try
                 {
-                    using (LoggingManager.LogACInvestPerformance())
+                    using (LoggingManager.LogGalveVoPerformance())
                     {
                         if (historyLogId > 0)
                         {
@@ -663,7 +663,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
             /// </summary>
             private void SaveHistory(long historyLogId)
             {
-                using (LoggingManager.LogACInvestPerformance())
+                using (LoggingManager.LogGalveVoPerformance())
                 {
 
                     if (DestinationEntity.HistoryEntity != null)

@@ -122,7 +122,7 @@ namespace TALLENEX.GalveVo.Service.Tagging
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 throw;
             }
 
@@ -264,7 +264,7 @@ namespace TALLENEX.GalveVo.Service.Tagging
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 return -1;
             }
 

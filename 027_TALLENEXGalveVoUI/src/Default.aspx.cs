@@ -298,7 +298,7 @@ namespace TALLENEX.GalveVo.UI
             {
                 // Errors are logged and not shown; the page simply renders again without a
                 // redirect.
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
             }
         }
 

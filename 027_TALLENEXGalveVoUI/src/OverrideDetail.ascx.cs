@@ -408,7 +408,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch(Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
             }
         }
 
@@ -650,7 +650,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
             }
         }
 
@@ -758,7 +758,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
             }
         }
 
@@ -837,7 +837,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 //handle error
                 throw ex;
             }
@@ -880,7 +880,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 throw ex;
             }
         }
@@ -931,12 +931,12 @@ namespace TALLENEX.GalveVo.UI
                             catch (Framework.ContractModel.Override.DuplicateOverrideException dOvdE)
                             {
                                 e.Result = string.Format("Save operation failed. This cell has allready an overwrite on id:{0}.", dOvdE.ExistingOverrideId);
-                                LoggingManager.LogACInvestSystemError("Save Override:", dOvdE);
+                                LoggingManager.LogGalveVoSystemError("Save Override:", dOvdE);
                             }
                             catch (Exception ovdEx)
                             {
                                 e.Result = "Save operation failed. Try to refresh the page and try again.";
-                                LoggingManager.LogACInvestSystemError("Save Override:", ovdEx);
+                                LoggingManager.LogGalveVoSystemError("Save Override:", ovdEx);
                             }
                             break;
                         case "Action":
@@ -957,7 +957,7 @@ namespace TALLENEX.GalveVo.UI
                             catch (Exception ex)
                             {
                                 e.Result = "1|Action Exception Override|Submit operation failed. Please contact your administrator.";
-                                LoggingManager.LogACInvestSystemError("[Action]:", ex);
+                                LoggingManager.LogGalveVoSystemError("[Action]:", ex);
                             }
                             break;
                         case "Expire":
@@ -985,7 +985,7 @@ namespace TALLENEX.GalveVo.UI
                             catch (Exception ex)
                             {
                                 e.Result = "1|Expire Override|Expire operation failed. Please contact your administrator.";
-                                LoggingManager.LogACInvestSystemError("[Expire]:", ex);
+                                LoggingManager.LogGalveVoSystemError("[Expire]:", ex);
                             }
                             break;
                     }
@@ -993,7 +993,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
             }
         }
 
@@ -1103,7 +1103,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
             }
         }
 
@@ -1160,7 +1160,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
             }
         }
 
@@ -1184,7 +1184,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
             }
             return false;
         }

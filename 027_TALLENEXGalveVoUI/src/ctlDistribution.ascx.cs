@@ -368,7 +368,7 @@ namespace TALLENEX.GalveVo.UI
             catch (Exception ex)
             {
                 errmessage.Text = "Failed to save the file distribution definition.";
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
             }
             errpopup.ShowOnPageLoad = true;
         }

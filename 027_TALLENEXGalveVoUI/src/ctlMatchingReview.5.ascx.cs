@@ -106,7 +106,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 throw ex;
             }
         }
@@ -192,7 +192,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 throw ex;
             }
         }
@@ -279,7 +279,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 throw ex;
             }
         }
@@ -460,7 +460,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 // Errors are logged and reported through the message and a false result, not
                 // rethrown.
                 resultMessage = "Matching rule save failed.";

@@ -108,7 +108,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                Utilities.Logging.Manager.LoggingManager.LogACInvestSystemError(ex);
+                Utilities.Logging.Manager.LoggingManager.LogGalveVoSystemError(ex);
                 throw ex;
             }
         }
@@ -189,7 +189,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                Utilities.Logging.Manager.LoggingManager.LogACInvestSystemError(ex);
+                Utilities.Logging.Manager.LoggingManager.LogGalveVoSystemError(ex);
                 throw ex;
             }
         }
@@ -272,7 +272,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                Utilities.Logging.Manager.LoggingManager.LogACInvestSystemError(ex);
+                Utilities.Logging.Manager.LoggingManager.LogGalveVoSystemError(ex);
                 throw ex;
             }
         }
@@ -369,7 +369,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                Utilities.Logging.Manager.LoggingManager.LogACInvestSystemError(ex);
+                Utilities.Logging.Manager.LoggingManager.LogGalveVoSystemError(ex);
                 throw ex;
             }
         }
@@ -402,7 +402,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                Utilities.Logging.Manager.LoggingManager.LogACInvestSystemError(ex);
+                Utilities.Logging.Manager.LoggingManager.LogGalveVoSystemError(ex);
                 throw ex;
             }
         }
@@ -699,7 +699,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                Utilities.Logging.Manager.LoggingManager.LogACInvestSystemError(ex);
+                Utilities.Logging.Manager.LoggingManager.LogGalveVoSystemError(ex);
                 throw;
             }
 
@@ -736,7 +736,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                Utilities.Logging.Manager.LoggingManager.LogACInvestSystemError(ex);
+                Utilities.Logging.Manager.LoggingManager.LogGalveVoSystemError(ex);
                 throw;
             }
         }

@@ -132,7 +132,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch(Exception ex)
             {
-                LoggingManager.LogACInvestSystemError("Page_Load: ", ex);
+                LoggingManager.LogGalveVoSystemError("Page_Load: ", ex);
             }
         }
 

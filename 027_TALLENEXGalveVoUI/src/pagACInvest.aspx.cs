@@ -192,7 +192,7 @@ namespace TALLENEX.GalveVo.UI
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 throw;
             }
         }

@@ -127,7 +127,7 @@ namespace TALLENEX.GalveVo.Utilities.Logging.Manager
         /// The Failed status must come after UpdateProcessDetails, which would otherwise leave it
         /// as Completed.
         /// </summary>
-        public void ProcessFailed(long? exceptionCount, long? insertCount, long? updateCount = 0)
+        public void ProcessFailed(long? exceptionCount = null, long? insertCount = null, long? updateCount = 0)
         {
             UpdateProcessDetails(exceptionCount, insertCount, updateCount);
             ProcessLogDetails.Status = PROCESS_FAILED_STATUS;

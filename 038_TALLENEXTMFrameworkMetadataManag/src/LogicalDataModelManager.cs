@@ -267,7 +267,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 			bool isUnique, DataTypeEnum dataTypeID, long? length, long? precision, long? scale)
 		{
             // time the performance of this method
-            LoggingManager lm = LoggingManager.LogACInvestPerformance();
+            LoggingManager lm = LoggingManager.LogGalveVoPerformance();
             try
             {
 

@@ -85,8 +85,8 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
                 string log = string.Format("ERROR: DistributeLatestCompositionAsFlatFile with compositionViewId ={0}, File Name {1} failed.",
                     compositionViewId.ToString(), outputFileName);
 
-                LoggingManager.LogACInvestSystemError(log, ex);
-                LoggingManager.LogACInvestBusinessError(log);
+                LoggingManager.LogGalveVoSystemError(log, ex);
+                LoggingManager.LogGalveVoBusinessError(log);
 
                 rescheduleStartTime = DateTime.MinValue;
 
@@ -113,8 +113,8 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
                 string log = string.Format("ERROR: DistributeLatestCompositionAsRemoteTable with compositionViewId ={0}, Table Name {1} failed.",
                     compositionViewId.ToString(), compositionName);
 
-                LoggingManager.LogACInvestSystemError(log, ex);
-                LoggingManager.LogACInvestBusinessError(log);
+                LoggingManager.LogGalveVoSystemError(log, ex);
+                LoggingManager.LogGalveVoBusinessError(log);
 
                 rescheduleStartTime = DateTime.MinValue;
 

@@ -50,7 +50,7 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
         {
             // Logs the process as succeeded with the row count only after every row has been
             // written.
-            using (LoggingManager log = LoggingManager.LogACInvestProcess(ProcessName, ProcessId))
+            using (LoggingManager log = LoggingManager.LogGalveVoProcess(ProcessName, ProcessId))
             {
                 foreach (DataRow row in sourceTable.Rows)
                 {

@@ -11,13 +11,9 @@ using TALLENEX.TM.Framework.DDL.QueryBuilder;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Framework.ContractModel;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
-using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.Contracts;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
-using TALLENEX.GalveVo.Framework.Log;
 using TALLENEX.TM.Framework.DDL;
-using TALLENEX.TM.Framework.Metadata.Contract;
 using TALLENEX.GalveVo.Framework.Metadata.Service;
-using TALLENEX.GalveVo.Framework.Logic.Helpers;
 using Attribute = TALLENEX.TM.Framework.DDL.Attribute;
 
 namespace TALLENEX.GalveVo.Framework.LogicEngine

@@ -11,7 +11,6 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
     using System.Text.RegularExpressions;
     using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.RuleTypes;
     using TALLENEX.GalveVo.Framework.Metadata.Service;
-    using TALLENEX.GalveVo.Framework.Metadata.Service.Service;
     using TALLENEX.GalveVo.Framework.Composition;
     using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
     using TALLENEX.GalveVo.Framework.ContractModel.RulesExtension.DataTypes;
@@ -2326,7 +2325,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
         /// Raised when a rule reports a business exception.
         /// </summary>
         [CLSCompliant(false)]
-        public event EventHandler<ContractModel.LogicEngine.RuleTypes.RaiseBusinessExceptionEventArgs> RaiseBusinessException;
+        public event EventHandler<RaiseBusinessExceptionEventArgs> RaiseBusinessException;
        
         private string GetExceptionAttributesString(List<string> attributeNamesAndLabels)
         {

@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data.Linq;
 using TALLENEX.GalveVo.Framework.Composition;
-using TALLENEX.GalveVo.Framework.ContractModel.CommonTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.ServiceProvider;
-using TALLENEX.GalveVo.Framework.SharedObject;
-using TALLENEX.GalveVo.Framework.ParameterCache;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.TM.Framework.Metadata.Repository;
-using TALLENEX.TM.Utilities.DataAccess;
 
 namespace TALLENEX.GalveVo.Framework.LogicEngine
 {

@@ -5,19 +5,13 @@ using System.Data.Linq;
 using System.Linq;
 using TALLENEX.GalveVo.Framework.Composition;
 using TALLENEX.GalveVo.Framework.ContractModel;
-using TALLENEX.GalveVo.Framework.ContractModel.CommonTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.ServiceProvider;
 using TALLENEX.GalveVo.Framework.LogicEngine.Properties;
 using TALLENEX.GalveVo.Framework.Metadata.Service;
-using TALLENEX.GalveVo.Framework.SharedObject;
-using TALLENEX.GalveVo.Framework.ParameterCache;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.TM.Framework.Metadata.Repository;
-using TALLENEX.TM.Utilities.DataAccess;
 using System.Data.SqlClient;
 
 namespace TALLENEX.GalveVo.Framework.LogicEngine

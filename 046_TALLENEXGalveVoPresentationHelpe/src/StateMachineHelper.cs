@@ -114,7 +114,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 return ItemObjectEnum.Unknown;
             }
         }
@@ -147,7 +147,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("Unable to clean after abandon override. CleanAfterAbandonOverride for ExceptionId = {0}", exceptionId), ex);
+                LoggingManager.LogGalveVoSystemError(string.Format("Unable to clean after abandon override. CleanAfterAbandonOverride for ExceptionId = {0}", exceptionId), ex);
                 throw;
             }
         }

@@ -15,6 +15,13 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Common
     Distribution,
 		Tagging = 8,
 		LdmTagging,
-
+    /// <summary>
+    /// Added for callers after the highest stored number, so stored values keep their meaning.
+    /// </summary>
+    Allocation = 10,
+    Exception = 11,
+    Explorer = 12,
+    TransactionAnalyser = 13,
+    ValidationManager = 14
   }
 }

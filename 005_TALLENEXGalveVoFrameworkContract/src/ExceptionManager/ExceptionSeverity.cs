@@ -9,6 +9,11 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager
 		None,
     Info_Only,
     Warning,
-    Action_Required
+    Action_Required,
+    /// <summary>
+    /// Added at the end with explicit numbers, so the ordinals above do not shift.
+    /// </summary>
+    Critical = 4,
+    Error = 5
   }
 }

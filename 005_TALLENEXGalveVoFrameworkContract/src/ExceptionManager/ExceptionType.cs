@@ -9,6 +9,10 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager
 		/// </summary>
 		None,
     Exception,
-    Error
+    Error,
+    /// <summary>
+    /// Added at the end with an explicit number, so the ordinals above do not shift.
+    /// </summary>
+    UserDefinedException = 3
   }
 }

@@ -1,5 +1,3 @@
-using TALLENEX.GalveVo.Framework.ContractModel.ProcessMonitor;
-
 namespace TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager
 {
   /// <summary>

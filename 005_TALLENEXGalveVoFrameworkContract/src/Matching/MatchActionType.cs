@@ -9,5 +9,9 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Matching
     Break = 2,
     Confirm = 3,
 		Disregard = 4,
+    /// <summary>
+    /// Added for callers after the highest stored number, so stored values keep their meaning.
+    /// </summary>
+    Manual = 5
   }
 }

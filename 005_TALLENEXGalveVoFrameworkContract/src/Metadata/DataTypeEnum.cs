@@ -13,6 +13,11 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Metadata
     Boolean = 4,
     Stream = 5,
     Entity = 6,
-    Decimal = 7
+    Decimal = 7,
+    /// <summary>
+    /// Added for callers after the highest stored number, so stored values keep their meaning.
+    /// </summary>
+    GRADE = 8,
+    RATING = 9
   }
 }

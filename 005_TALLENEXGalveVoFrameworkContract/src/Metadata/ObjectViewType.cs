@@ -11,6 +11,10 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Metadata
     Attribute = 1,
     AttributeGroup = 2,
     Entity = 3,
-    Schema = 4
+    Schema = 4,
+    /// <summary>
+    /// Added for callers after the highest stored number, so stored values keep their meaning.
+    /// </summary>
+    Column = 5
   }
 }

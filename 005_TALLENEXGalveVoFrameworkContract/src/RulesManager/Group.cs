@@ -8,5 +8,9 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.RulesManager
     None = 0,
     Context,
     Keyword,
+    /// <summary>
+    /// Added at the end with an explicit number; None stays 0.
+    /// </summary>
+    All = 3
   }
 }

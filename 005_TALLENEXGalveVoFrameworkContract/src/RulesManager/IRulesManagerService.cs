@@ -1,5 +1,4 @@
 using System.ServiceModel;
-using TALLENEX.GalveVo.Framework.ContractModel.ProcessMonitor;
 
 namespace TALLENEX.GalveVo.Framework.ContractModel.RulesManager
 {

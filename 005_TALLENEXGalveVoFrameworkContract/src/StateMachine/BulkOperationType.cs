@@ -14,6 +14,11 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.StateMachine
     [EnumMember]
     Dismiss = 2,
     [EnumMember]
-    Reject = 3
+    Reject = 3,
+    /// <summary>
+    /// Added for callers after the highest stored number, so stored values keep their meaning.
+    /// </summary>
+    [EnumMember]
+    Cancel = 4
   }
 }

@@ -11,6 +11,12 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.StateMachine
     CompositionExceptionRaised = 1,
     CompositionOverrideCreated = 2,
     Matching = 3,
-    MappingExceptionRaised = 4
+    MappingExceptionRaised = 4,
+    /// <summary>
+    /// Added for callers after the highest stored number, so stored values keep their meaning.
+    /// </summary>
+    States = 5,
+    FinalForProceess = 6,
+    Releasing = 7
   }
 }

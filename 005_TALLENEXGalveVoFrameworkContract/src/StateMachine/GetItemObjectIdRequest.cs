@@ -9,7 +9,7 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.StateMachine
     /// </summary>
     [DataContract]
     [ServiceKnownType(typeof(ActivityType))]
-    public class GetItemObjectIdRequest : BaseRequest
+    public class GetItemObjectIdRequest : ContractModel.BaseRequest
     {
         /// <summary>
         /// The item ID; what it refers to depends on ActivityId.

@@ -1,7 +1,5 @@
 using System;
 using System.ServiceModel;
-using TALLENEX.GalveVo.Framework.ContractModel.SchemaExtensions;
-using TALLENEX.GalveVo.Framework.ContractModel.SchemaExtensions.DataTypes;
 
 namespace TALLENEX.GalveVo.Framework.ContractModel.Tagger
 {

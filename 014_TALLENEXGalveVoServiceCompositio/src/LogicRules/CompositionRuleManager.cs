@@ -175,7 +175,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
         /// </summary>
         public int SaveComposition(CompositionRule compositionRule, string userId, bool saveOnlyRule)
         {
-            using (LoggingManager.LogACInvestPerformance())
+            using (LoggingManager.LogGalveVoPerformance())
             {
                 if (!saveOnlyRule)
                 {
@@ -191,7 +191,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
 
         private void SaveCompositionLatestView(CompositionRule compositionRule, CompositionDataModelManager cdmm)
         {
-            using (LoggingManager.LogACInvestPerformance())
+            using (LoggingManager.LogGalveVoPerformance())
             {
                 List<string> selectedFields = GetCompositionStructureForTheLatestView(compositionRule);
                 cdmm.CreateLatestView(compositionRule.CompositionName, selectedFields);
@@ -261,7 +261,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
 
         private void SaveCompositionStructure(CompositionRule compositionRule, CompositionDataModelManager cdmm)
         {
-            using (LoggingManager.LogACInvestPerformance())
+            using (LoggingManager.LogGalveVoPerformance())
             {
                 var compositionStructure = GetCompositionStructure(compositionRule, cdmm.Schema);
                 if (compositionStructure != null)
@@ -281,10 +281,10 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
         /// </summary>
         private void AddCompositionStructure(CompositionRule compositionRule, CompositionDataModelManager cdmm)
         {
-            using (LoggingManager.LogACInvestPerformance())
+            using (LoggingManager.LogGalveVoPerformance())
             {
                 Entity entity = cdmm.AddEntity(compositionRule.CompositionName);
-                using (LoggingManager.LogACInvestPerformance("add all default attributes"))
+                using (LoggingManager.LogGalveVoPerformance("add all default attributes"))
                 {
                     foreach (CompositionRuleColumn column in compositionRule.Columns)
                     {
@@ -382,7 +382,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
 
         private void CreateHistoryStructure(Entity compositionEntity)
         {
-            using (LoggingManager.LogACInvestPerformance())
+            using (LoggingManager.LogGalveVoPerformance())
             {
                 var hdmm = new HistoricDataModelManager(CompositionHistorySchemaName);
                 Entity hEntity = hdmm.AddMasterEntity(compositionEntity);

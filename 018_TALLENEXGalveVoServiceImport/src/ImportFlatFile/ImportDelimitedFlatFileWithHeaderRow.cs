@@ -184,9 +184,9 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
             {
                 // then check the main input file
                 if (File.Exists(ImportFileName)) return true;
-                else LoggingManager.LogACInvestBusinessError(String.Format("Import {0} file doesn't exists", ImportFileName));
+                else LoggingManager.LogGalveVoBusinessError(String.Format("Import {0} file doesn't exists", ImportFileName));
             }
-            else LoggingManager.LogACInvestBusinessError("The import file property was null");
+            else LoggingManager.LogGalveVoBusinessError("The import file property was null");
 
             return false;
 
@@ -257,7 +257,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 return false;
             }
         }
@@ -352,7 +352,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex.Message, ex);
+                LoggingManager.LogGalveVoSystemError(ex.Message, ex);
                 throw ex;
             }
 

@@ -194,7 +194,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 return false;
             }
         }
@@ -255,7 +255,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
                             }
                             catch (Exception ex)
                             {
-                                LoggingManager.LogACInvestSystemError(ex.Message, ex);
+                                LoggingManager.LogGalveVoSystemError(ex.Message, ex);
                                 throw ex;
                             }
                         }
@@ -269,7 +269,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 // Errors are logged and returned as false, unlike the header-row reader, which
                 // rethrows.
                 return false;

@@ -164,7 +164,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 return false;
             }
         }
@@ -214,7 +214,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
                             }
                             catch (Exception ex)
                             {
-                                LoggingManager.LogACInvestSystemError(ex.Message, ex);
+                                LoggingManager.LogGalveVoSystemError(ex.Message, ex);
                                 throw ex; 
                             }
                         }
@@ -229,7 +229,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 return false;
             }
 

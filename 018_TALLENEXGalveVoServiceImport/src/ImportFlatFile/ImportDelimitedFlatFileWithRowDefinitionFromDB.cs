@@ -197,7 +197,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 return false;
             }
             finally
@@ -265,7 +265,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
                             }
                             catch (Exception ex)
                             {
-                                LoggingManager.LogACInvestSystemError(ex.Message, ex);
+                                LoggingManager.LogGalveVoSystemError(ex.Message, ex);
                                 throw ex; 
                             }
                         }
@@ -280,7 +280,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 return false;
             }
 

@@ -63,7 +63,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportService
                 if (_txnCreated)
                     txn.Rollback();
 
-                LoggingManager.LogACInvestSystemError(ex);
+                LoggingManager.LogGalveVoSystemError(ex);
                 // Logged before rethrowing so the failure is recorded even if the caller handles
                 // it.
                 throw ex;

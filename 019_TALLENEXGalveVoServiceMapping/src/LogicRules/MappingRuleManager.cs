@@ -60,7 +60,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
 
             catch (Exception exception)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("Failed to add rule {0}", mappingRule.Name), exception);
+                LoggingManager.LogGalveVoSystemError(string.Format("Failed to add rule {0}", mappingRule.Name), exception);
 
                 // The exception is logged and then rethrown unchanged. CanAdd has already logged
                 // it once, so a failed check appears in the log twice.
@@ -90,7 +90,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
 
             catch (Exception exception)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("Failed check to add rule {0}", mappingRule.Name), exception);
+                LoggingManager.LogGalveVoSystemError(string.Format("Failed check to add rule {0}", mappingRule.Name), exception);
 
                 throw;
             }
@@ -114,7 +114,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
 
             catch (Exception exception)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("Failed to update rule {0}", mappingRule.Name), exception);
+                LoggingManager.LogGalveVoSystemError(string.Format("Failed to update rule {0}", mappingRule.Name), exception);
 
                 throw;
             }
@@ -143,7 +143,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
 
             catch (Exception exception)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("Failed check to update rule {0}", mappingRule.Name), exception);
+                LoggingManager.LogGalveVoSystemError(string.Format("Failed check to update rule {0}", mappingRule.Name), exception);
                 throw;
             }
 
@@ -230,12 +230,12 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
             // then passes that null to Add, which fails on mappingRule.Name.
             if (ruleSet == null)
             {
-                LoggingManager.LogACInvestSystemError("ruleSet is null.", new NullReferenceException());
+                LoggingManager.LogGalveVoSystemError("ruleSet is null.", new NullReferenceException());
                 return null;
             }
             if (destinationAttribute == null)
             {
-                LoggingManager.LogACInvestSystemError("destinationAttribute is null.", new NullReferenceException());
+                LoggingManager.LogGalveVoSystemError("destinationAttribute is null.", new NullReferenceException());
                 return null;
             }
 
@@ -376,12 +376,12 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
         {
             if (mappingRule == null)
             {
-                LoggingManager.LogACInvestSystemError("mappingRule is null.", new NullReferenceException());
+                LoggingManager.LogGalveVoSystemError("mappingRule is null.", new NullReferenceException());
                 return null;
             }
             if (ruleSet == null)
             {
-                LoggingManager.LogACInvestSystemError("ruleSet is null.", new NullReferenceException());
+                LoggingManager.LogGalveVoSystemError("ruleSet is null.", new NullReferenceException());
                 return null;
             }
 
@@ -475,7 +475,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
             {
                 // ToCsv throws on a null list, so a null filter that causes a failure here would
                 // raise a second exception while the message is being built.
-                LoggingManager.LogACInvestSystemError(string.Format("Failed to get list of mapping rules for destinations {0} and sources {1}"
+                LoggingManager.LogGalveVoSystemError(string.Format("Failed to get list of mapping rules for destinations {0} and sources {1}"
                                                                                                                         , ToCsv(destinationList), ToCsv(sourceList)), exception);
                 throw;
             }
@@ -524,7 +524,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
 
             catch (Exception exception)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("Failed to check if rule {0} as destination {1} and source {2}"
+                LoggingManager.LogGalveVoSystemError(string.Format("Failed to check if rule {0} as destination {1} and source {2}"
                                                                                 , rule.Name, ToCsv(destinationList), ToCsv(sourceList)), exception);
                 throw;
             }

@@ -59,7 +59,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("DistributionActivity Constructor failed!"), ex);
+                LoggingManager.LogGalveVoSystemError(string.Format("DistributionActivity Constructor failed!"), ex);
             }
         }
 
@@ -139,7 +139,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             {
                 compId = GetCompositionId(worker);
 
-                using (LoggingManager.LogACInvestPerformance("OnBegin Event for worker" + worker.Id.ToString()))
+                using (LoggingManager.LogGalveVoPerformance("OnBegin Event for worker" + worker.Id.ToString()))
                 {
                     ProcessEvent.RaiseEvent(ACTIVITY_NAME,
                         "OnBegin",
@@ -154,7 +154,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
                 // The UseThreading setting is parsed with Convert.ToBoolean; a missing key gives
                 // false.
                 CompositionProcess p = new CompositionProcess(compId, Convert.ToBoolean(ConfigurationManager.AppSettings["UseThreading"]));
-                using (LoggingManager.LogACInvestPerformance())
+                using (LoggingManager.LogGalveVoPerformance())
                 {
                     string compositionRunNote = GetCompositionRunNote(worker);
                     success = p.ProcessComposition(UserId, compositionRunNote);
@@ -182,7 +182,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
 
                 // OnComplete is raised even when the composition returned false, with a view id of
                 // 0.
-                using (LoggingManager.LogACInvestPerformance("OnComplete Event for worker" + worker.Id.ToString()))
+                using (LoggingManager.LogGalveVoPerformance("OnComplete Event for worker" + worker.Id.ToString()))
                 {
                     ProcessEvent.RaiseEvent(ACTIVITY_NAME,
                         "OnComplete",
@@ -198,7 +198,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             }
             catch (ActivityEventCancelledException ex)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("Composition failed to process worker {0}", worker.Name), ex);
+                LoggingManager.LogGalveVoSystemError(string.Format("Composition failed to process worker {0}", worker.Name), ex);
                 worker.Status = WorkState.AdHocDataProcessingCancelled;
                 success = false;
             }
@@ -206,8 +206,8 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             {
                 // The view id in this message is 0 if the failure came before the view lookup.
                 string errorMessage = String.Format(@"ERROR: Composition witch compositionViewId={0} ", compositionViewId.ToString());
-                LoggingManager.LogACInvestSystemError(errorMessage, ex);
-                LoggingManager.LogACInvestBusinessError(errorMessage);
+                LoggingManager.LogGalveVoSystemError(errorMessage, ex);
+                LoggingManager.LogGalveVoBusinessError(errorMessage);
 
                 ProcessEvent.RaiseEvent(ACTIVITY_NAME,
                         "OnError",

@@ -67,7 +67,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("DistributionActivity Constructor failed!"), ex);
+                LoggingManager.LogGalveVoSystemError(string.Format("DistributionActivity Constructor failed!"), ex);
             }
         }
 
@@ -125,9 +125,9 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             bool isSuccessful = true;
             try
             {
-                using (LoggingManager.LogACInvestPerformance())
+                using (LoggingManager.LogGalveVoPerformance())
                 {
-                    using (LoggingManager.LogACInvestPerformance("OnBegin Event for worker" + worker.Id.ToString()))
+                    using (LoggingManager.LogGalveVoPerformance("OnBegin Event for worker" + worker.Id.ToString()))
                     {
                         ProcessEvent.RaiseEvent(ACTIVITY_NAME, "OnBegin", new Dictionary<string, object>
                         {
@@ -157,12 +157,12 @@ namespace TALLENEX.GalveVo.WorkflowActivities
                         // entry is written for the worker instead.
                         if (entityFullNames.Count == 0)
                         {
-                            using (LoggingManager processLogging = LoggingManager.LogACInvestProcess(ACTIVITY_NAME, worker.Name))
+                            using (LoggingManager processLogging = LoggingManager.LogGalveVoProcess(ACTIVITY_NAME, worker.Name))
                             {
                                 processLogging.ProcessSucceeded(0, 0, 0);
                             }
                         }
-                        using (LoggingManager.LogACInvestPerformance("OnComplete Event for worker" + worker.Id.ToString()))
+                        using (LoggingManager.LogGalveVoPerformance("OnComplete Event for worker" + worker.Id.ToString()))
                         {
                             ProcessEvent.RaiseEvent(ACTIVITY_NAME, "OnComplete", new Dictionary<string, object>
                             {
@@ -175,13 +175,13 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             }
             catch (ActivityEventCancelledException ex)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("Mapper exe failed to process worker {0}", worker.Name), ex);
+                LoggingManager.LogGalveVoSystemError(string.Format("Mapper exe failed to process worker {0}", worker.Name), ex);
                 worker.Status = WorkState.AdHocDataProcessingCancelled;
                 isSuccessful = false;
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("Mapper exe failed to process for worker {0}", worker.Name), ex);
+                LoggingManager.LogGalveVoSystemError(string.Format("Mapper exe failed to process for worker {0}", worker.Name), ex);
                 isSuccessful = false;
                 ProcessEvent.RaiseEvent(ACTIVITY_NAME, "OnError", new Dictionary<string, object>
                 {

@@ -62,7 +62,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             }
             catch (Exception ex)
             {
-                LoggingManager.LogACInvestSystemError(string.Format("DistributionActivity Constructor failed!"), ex);
+                LoggingManager.LogGalveVoSystemError(string.Format("DistributionActivity Constructor failed!"), ex);
             }
         }
 
@@ -81,7 +81,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
 
             Console.WriteLine("Started at {0}", DateTime.Now);
 
-            using (LoggingManager.LogACInvestPerformance("OnBegin Event for worker" + worker.Id.ToString()))
+            using (LoggingManager.LogGalveVoPerformance("OnBegin Event for worker" + worker.Id.ToString()))
             {
                 ProcessEvent.RaiseEvent(ACTIVITY_NAME,
                     "OnBegin",
@@ -92,7 +92,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
                       });
             }
 
-            using (LoggingManager.LogACInvestPerformance())
+            using (LoggingManager.LogGalveVoPerformance())
             {
                     // Any failure inside sets success to false, yet OnComplete below still fires.
                     try
@@ -102,7 +102,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
                         ClientFactory<ITaggerService> clientFactory = new ClientFactory<ITaggerService>();
                         using (ITaggerService client = clientFactory.GetClient())
                         {
-                            using (LoggingManager logging = LoggingManager.LogACInvestProcess("Acquisition.LdmTagging", "ldm"))
+                            using (LoggingManager logging = LoggingManager.LogGalveVoProcess("Acquisition.LdmTagging", "ldm"))
                             {
                                 // The inner catch records a failed process entry before rethrowing
                                 // to the outer handlers.
@@ -112,7 +112,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
                                     request.RuleTypeId = LDM_TAGGING_RULE_TYPE_ID;
 
                                     ExecuteRulesByRuleTypeResponse response;
-                                    using (LoggingManager.LogACInvestPerformance())
+                                    using (LoggingManager.LogGalveVoPerformance())
                                     {
                                         response = client.ExecuteRulesByRuleType(request);
                                     }
@@ -139,13 +139,13 @@ namespace TALLENEX.GalveVo.WorkflowActivities
                     }
                     catch (ActivityEventCancelledException ex)
                     {
-                        LoggingManager.LogACInvestSystemError(string.Format("LDM Tagging failed to process worker {0}", worker.Name), ex);
+                        LoggingManager.LogGalveVoSystemError(string.Format("LDM Tagging failed to process worker {0}", worker.Name), ex);
                         worker.Status = WorkState.AdHocDataProcessingCancelled;
                         success = false;
                     }
                     catch (Exception ex)
                     {
-                        LoggingManager.LogACInvestSystemError("LDM Tagging process failed", ex);
+                        LoggingManager.LogGalveVoSystemError("LDM Tagging process failed", ex);
 
                         ProcessEvent.RaiseEvent(ACTIVITY_NAME,
                             "OnError",
@@ -161,7 +161,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             }
 
             // Raised after errors as well, so listeners see OnComplete following OnError.
-            using (LoggingManager.LogACInvestPerformance("OnComplete Event for worker" + worker.Id.ToString()))
+            using (LoggingManager.LogGalveVoPerformance("OnComplete Event for worker" + worker.Id.ToString()))
             {
                 ProcessEvent.RaiseEvent(ACTIVITY_NAME,
                     "OnComplete",

@@ -9,9 +9,8 @@ using TALLENEX.TM.Utilities.QueryBuilder.IO;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.TM.Framework.DDL.BulkOperation;
 using TALLENEX.TM.Framework.DDL.History;
-using TALLENEX.TM.Framework.DDL.Metadata;
 
-using DataTypeEnum = TALLENEX.TM.Framework.DDL.Metadata.DataTypeEnum;
+using DataTypeEnum = TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum;
 
 namespace TALLENEX.TM.Framework.DDL.QueryBuilder
 {

@@ -4,7 +4,6 @@ using TALLENEX.TM.Utilities.QueryBuilder;
 using TALLENEX.TM.Utilities.QueryBuilder.IO;
 using TALLENEX.TM.Framework.DDL.History;
 using TALLENEX.TM.Utilities;
-using TALLENEX.TM.Framework.DDL.Metadata;
 
 namespace TALLENEX.TM.Framework.DDL.QueryBuilder
 {

@@ -15,7 +15,7 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.CompositionExtract.DataTypes
     /// </summary>
     [DataContract]
     [XmlRoot("request", Namespace = Namespace)]
-    public abstract class BaseExtractRequest<T>: BaseRequest where T: BaseExtractResponse, new()
+    public abstract class BaseExtractRequest<T>: Common.BaseRequest where T: BaseExtractResponse, new()
     { 
         public new const string Namespace = "http://contracts.example/api/composition/extract";
 

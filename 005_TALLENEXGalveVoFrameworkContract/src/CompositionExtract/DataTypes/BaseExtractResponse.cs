@@ -7,7 +7,7 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.CompositionExtract.DataTypes
 {
     [DataContract]
     [XmlRoot("response", Namespace = "http://contracts.example/api/composition/extract")]
-    public class BaseExtractResponse : BaseResponse
+    public class BaseExtractResponse : Common.BaseResponse
     {
         /// <summary>
         /// Total count across all pages, so a client can work out the page count from PageLength.

@@ -16,6 +16,41 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     /// <summary>
     /// Need a way to input a literal expression
     /// </summary>
-    Expression = 6
+    Expression = 6,
+    /// <summary>
+    /// Added for callers after the highest stored number, so stored values keep their meaning.
+    /// </summary>
+    Action = 7,
+    AttributeDataXPath = 8,
+    Boolean = 9,
+    Calculated = 10,
+    ContextParameter = 11,
+    CoreFunction = 12,
+    DataBase = 13,
+    Entity = 14,
+    FixedValue = 15,
+    FreeText = 16,
+    Html = 17,
+    Input = 18,
+    InputValue = 19,
+    InputValueList = 20,
+    Keyword = 21,
+    LDM = 22,
+    Literal = 23,
+    Logic = 24,
+    LogicAttributeSource = 25,
+    LookupValue = 26,
+    Number = 27,
+    Parameter = 28,
+    Property = 29,
+    ReferenceAttribute = 30,
+    Result = 31,
+    RuleException = 32,
+    RuleName = 33,
+    RuleReference = 34,
+    RuleValue = 35,
+    SqlExpression = 36,
+    StaticValue = 37,
+    SubRule = 38
   }
 }

@@ -20,6 +20,37 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
 		List = 6,
 		ExceptionData = 7,
     AttributeName = 8,
-		MemoryBlock = 9
+		MemoryBlock = 9,
+    /// <summary>
+    /// Added for callers after the highest stored number, so stored values keep their meaning.
+    /// </summary>
+    Any = 10,
+    Blob = 11,
+    ComplianceTest = 12,
+    Currency = 13,
+    DataSource = 14,
+    Double = 15,
+    Enumerated = 16,
+    ErrorResults = 17,
+    Evaluation = 18,
+    FixedValue = 19,
+    Float = 20,
+    Function = 21,
+    Group = 22,
+    Int = 23,
+    ListOfAny = 24,
+    ListOfNumber = 25,
+    ListOfText = 26,
+    Literal = 27,
+    Message = 28,
+    None = 29,
+    Object = 30,
+    Parameter = 31,
+    ScriptletDecimal = 32,
+    ScriptletString = 33,
+    ScriptletText = 34,
+    True = 35,
+    Undefined = 36,
+    Text = 37
   }
 }

@@ -1,5 +1,4 @@
 using System;
-using TALLENEX.GalveVo.Framework.ContractModel.ProcessMonitor;
 
 namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
 {
@@ -50,6 +49,40 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     ImportMatchingRule = 34,
     ImportMatchRule = 35,
     BuiltIn = 36,
-    NthPreviousValue = 37
+    NthPreviousValue = 37,
+    /// <summary>
+    /// Added for callers from 38 on; the gaps 4, 22, 28 and 33 stay unassigned.
+    /// </summary>
+    Attribute = 38,
+    AttributeConditions = 39,
+    BusinessRule = 40,
+    CompositionColumnRule = 41,
+    CompositionTransformation = 42,
+    Constant = 43,
+    ConstantRule = 44,
+    External = 45,
+    FeedMappingTransformation = 46,
+    Filter = 47,
+    FrameworkCombine = 48,
+    Function = 49,
+    FunctionSection = 50,
+    ImportTransformationRule = 51,
+    InternalDynamicRule = 52,
+    MatchingTransformation = 53,
+    NamedRule = 54,
+    Normal = 55,
+    NumericRule = 56,
+    ParameterRule = 57,
+    Reference = 58,
+    ScheduledLog = 59,
+    Scheduling = 60,
+    SignalRule = 61,
+    Simple = 62,
+    SingleValue = 63,
+    StoredProcedureWithoutResultSet = 64,
+    TransformationRule = 65,
+    UserDefinedRule = 66,
+    Validate = 67,
+    Value = 68
   }
 }

@@ -1,0 +1,501 @@
+// Stands in for DevExpress ASPxClasses (DevExpress.Web.ASPxClasses): the base web control, callbacks,
+// styles, images and the small settings objects the ASPx controls share. Plain HTML, no DevExpress client script.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Web;
+using System.Web.Script.Serialization;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace DevExpress.Web.ASPxClasses
+{
+    /// <summary>
+    /// Base of every ASPx control: client instance name, client visibility, custom JS properties,
+    /// and callbacks through ASP.NET's ICallbackEventHandler (the callback result is the control's
+    /// rendered HTML unless a subclass gives another result).
+    /// </summary>
+    public abstract class ASPxWebControl : WebControl, ICallbackEventHandler
+    {
+        readonly Dictionary<string, object> jsProperties = new Dictionary<string, object>();
+        Paddings paddings;
+        Border border;
+
+        protected ASPxWebControl() : base(HtmlTextWriterTag.Div) { }
+        protected ASPxWebControl(HtmlTextWriterTag tag) : base(tag) { }
+
+        public event EventHandler BeforeGetCallbackResult;
+        public event CustomJSPropertiesEventHandler CustomJSProperties;
+
+        public string ClientInstanceName
+        {
+            get { return (string)ViewState["ClientInstanceName"] ?? string.Empty; }
+            set { ViewState["ClientInstanceName"] = value; }
+        }
+
+        public bool ClientVisible
+        {
+            get { object o = ViewState["ClientVisible"]; return o == null || (bool)o; }
+            set { ViewState["ClientVisible"] = value; }
+        }
+
+        public bool ClientEnabled
+        {
+            get { object o = ViewState["ClientEnabled"]; return o == null || (bool)o; }
+            set { ViewState["ClientEnabled"] = value; }
+        }
+
+        public bool EnableCallBacks
+        {
+            get { object o = ViewState["EnableCallBacks"]; return o == null || (bool)o; }
+            set { ViewState["EnableCallBacks"] = value; }
+        }
+
+        public bool EnableClientSideAPI { get; set; }
+        public bool EnableAnimation { get; set; }
+        public string Theme { get; set; }
+
+        public Dictionary<string, object> JSProperties { get { return jsProperties; } }
+
+        public Paddings Paddings { get { return paddings ?? (paddings = new Paddings()); } }
+
+        public Border Border { get { return border ?? (border = new Border()); } }
+
+        /// <summary>True while this control is answering its own callback.</summary>
+        public bool IsCallback
+        {
+            get
+            {
+                if (Page == null || !Page.IsCallback)
+                    return false;
+                string target = Page.Request.Params["__CALLBACKID"];
+                return target == null || target == UniqueID;
+            }
+        }
+
+        /// <summary>The name client script uses for this control.</summary>
+        public string ClientObjectName
+        {
+            get { return string.IsNullOrEmpty(ClientInstanceName) ? ClientID : ClientInstanceName; }
+        }
+
+        /// <summary>Sends the browser to url; during a callback the redirect header ends the callback.</summary>
+        public static void RedirectOnCallback(string url)
+        {
+            HttpContext context = HttpContext.Current;
+            if (context == null)
+                return;
+            context.Response.Redirect(url, false);
+            context.ApplicationInstance.CompleteRequest();
+        }
+
+        /// <summary>Makes sure the page carries ASP.NET's postback and callback script.</summary>
+        public static void RegisterBaseScript(Page page)
+        {
+            if (page == null)
+                return;
+            page.ClientScript.GetPostBackEventReference(page, string.Empty);
+            page.ClientScript.GetCallbackEventReference(page, "arg", "function(){}", "null");
+        }
+
+        void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
+        {
+            RaiseCallbackEvent(eventArgument);
+        }
+
+        string ICallbackEventHandler.GetCallbackResult()
+        {
+            OnBeforeGetCallbackResult(EventArgs.Empty);
+            return GetCallbackResult();
+        }
+
+        protected virtual void RaiseCallbackEvent(string eventArgument) { }
+
+        protected virtual string GetCallbackResult()
+        {
+            return RenderToString(this);
+        }
+
+        protected virtual void OnBeforeGetCallbackResult(EventArgs e)
+        {
+            if (BeforeGetCallbackResult != null)
+                BeforeGetCallbackResult(this, e);
+        }
+
+        /// <summary>Client script that starts a callback to this control with the argument held in the script variable argExpression.</summary>
+        protected string GetCallbackScript(string argExpression)
+        {
+            if (Page == null)
+                return string.Empty;
+            return Page.ClientScript.GetCallbackEventReference(this, argExpression, "function(r){}", "null");
+        }
+
+        protected string GetPostBackScript(string argument)
+        {
+            if (Page == null)
+                return string.Empty;
+            return Page.ClientScript.GetPostBackEventReference(this, argument);
+        }
+
+        internal static string RenderToString(Control control)
+        {
+            using (var sw = new StringWriter(CultureInfo.InvariantCulture))
+            using (var writer = new HtmlTextWriter(sw))
+            {
+                control.RenderControl(writer);
+                return sw.ToString();
+            }
+        }
+
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            base.AddAttributesToRender(writer);
+            if (!ClientVisible)
+                writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
+            if (paddings != null)
+                paddings.AddStyleAttributes(writer);
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            RenderClientObject(writer);
+        }
+
+        /// <summary>Writes the client object: its name and the cp* JS properties.</summary>
+        protected void RenderClientObject(HtmlTextWriter writer)
+        {
+            if (CustomJSProperties != null)
+            {
+                var args = new CustomJSPropertiesEventArgs(jsProperties);
+                CustomJSProperties(this, args);
+            }
+            var state = new Dictionary<string, object>(jsProperties);
+            state["name"] = ClientObjectName;
+            state["id"] = ClientID;
+            var json = new JavaScriptSerializer().Serialize(state);
+            writer.Write("<script type=\"text/javascript\">window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]=" + json + ";</script>");
+        }
+    }
+
+    /// <summary>ASPx control bound to a data source (DataSource object or DataSourceID).</summary>
+    public abstract class ASPxDataWebControl : ASPxWebControl
+    {
+        object dataSource;
+
+        protected ASPxDataWebControl() { }
+        protected ASPxDataWebControl(HtmlTextWriterTag tag) : base(tag) { }
+
+        public event EventHandler DataBound;
+        public event EventHandler BeforePerformDataSelect;
+
+        public virtual object DataSource
+        {
+            get { return dataSource; }
+            set { dataSource = value; }
+        }
+
+        public string DataSourceID
+        {
+            get { return (string)ViewState["DataSourceID"] ?? string.Empty; }
+            set { ViewState["DataSourceID"] = value; }
+        }
+
+        public string DataMember
+        {
+            get { return (string)ViewState["DataMember"] ?? string.Empty; }
+            set { ViewState["DataMember"] = value; }
+        }
+
+        public override void DataBind()
+        {
+            OnDataBinding(EventArgs.Empty);
+            if (BeforePerformDataSelect != null)
+                BeforePerformDataSelect(this, EventArgs.Empty);
+            PerformDataBinding(DataHelper.Select(this, DataSource, DataSourceID, DataMember));
+            EnsureChildControls();
+            DataBindChildren();
+            if (DataBound != null)
+                DataBound(this, EventArgs.Empty);
+        }
+
+        protected abstract void PerformDataBinding(IEnumerable data);
+    }
+
+    /// <summary>Reads rows from a DataSource object or the IDataSource control named by DataSourceID.</summary>
+    public static class DataHelper
+    {
+        public static IEnumerable Select(Control owner, object dataSource, string dataSourceID, string dataMember)
+        {
+            if (!string.IsNullOrEmpty(dataSourceID))
+            {
+                var source = FindDataSource(owner, dataSourceID);
+                if (source == null)
+                    throw new HttpException("The data source control '" + dataSourceID + "' of '" + owner.ID + "' was not found.");
+                IEnumerable result = null;
+                source.GetView(dataMember ?? string.Empty).Select(DataSourceSelectArguments.Empty, data => result = data);
+                return result ?? new object[0];
+            }
+            return ToEnumerable(dataSource, dataMember);
+        }
+
+        public static IEnumerable ToEnumerable(object dataSource, string dataMember)
+        {
+            if (dataSource == null)
+                return new object[0];
+            var listSource = dataSource as IListSource;
+            if (listSource != null)
+            {
+                var list = listSource.GetList();
+                if (listSource.ContainsListCollection)
+                {
+                    var props = ((ITypedList)list).GetItemProperties(new PropertyDescriptor[0]);
+                    var member = string.IsNullOrEmpty(dataMember) ? props[0] : props.Find(dataMember, true);
+                    return (IEnumerable)member.GetValue(list[0]);
+                }
+                return list;
+            }
+            var enumerable = dataSource as IEnumerable;
+            if (enumerable != null && !(dataSource is string))
+                return enumerable;
+            return new[] { dataSource };
+        }
+
+        static IDataSource FindDataSource(Control owner, string id)
+        {
+            for (Control container = owner.NamingContainer; container != null; container = container.NamingContainer)
+            {
+                var found = container.FindControl(id) as IDataSource;
+                if (found != null)
+                    return found;
+                if (container == owner.Page)
+                    break;
+            }
+            return owner.Page != null ? owner.Page.FindControl(id) as IDataSource : null;
+        }
+
+        /// <summary>Value of a field (or a dotted path) of a data row; a null or empty name gives the row itself.</summary>
+        public static object GetValue(object row, string fieldName)
+        {
+            if (row == null || string.IsNullOrEmpty(fieldName))
+                return row;
+            var record = row as System.Data.DataRowView;
+            if (record != null)
+                return record.Row.Table.Columns.Contains(fieldName) ? Normalize(record[fieldName]) : null;
+            var dataRow = row as System.Data.DataRow;
+            if (dataRow != null)
+                return dataRow.Table.Columns.Contains(fieldName) ? Normalize(dataRow[fieldName]) : null;
+            var dictionary = row as IDictionary;
+            if (dictionary != null)
+                return dictionary[fieldName];
+            var prop = TypeDescriptor.GetProperties(row).Find(fieldName, true);
+            if (prop != null)
+                return prop.GetValue(row);
+            return fieldName.IndexOf('.') > 0 ? DataBinder.Eval(row, fieldName) : null;
+        }
+
+        static object Normalize(object value)
+        {
+            return value == DBNull.Value ? null : value;
+        }
+
+        public static string Format(object value)
+        {
+            return value == null ? string.Empty : Convert.ToString(value, CultureInfo.CurrentCulture);
+        }
+    }
+
+    public class CallbackEventArgsBase : EventArgs
+    {
+        public CallbackEventArgsBase(string parameter) { Parameter = parameter; }
+        public string Parameter { get; private set; }
+    }
+
+    public delegate void CallbackEventHandlerBase(object sender, CallbackEventArgsBase e);
+
+    public class CustomJSPropertiesEventArgs : EventArgs
+    {
+        public CustomJSPropertiesEventArgs(Dictionary<string, object> properties) { Properties = properties; }
+        public Dictionary<string, object> Properties { get; private set; }
+    }
+
+    public delegate void CustomJSPropertiesEventHandler(object sender, CustomJSPropertiesEventArgs e);
+
+    /// <summary>Holds the child controls of a panel, popup window, splitter pane or tab page.</summary>
+    public class ContentControl : Control
+    {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            RenderChildren(writer);
+        }
+    }
+
+    /// <summary>Edge paddings; rendered as CSS padding.</summary>
+    public class Paddings
+    {
+        public Unit Padding { get; set; }
+        public Unit PaddingLeft { get; set; }
+        public Unit PaddingTop { get; set; }
+        public Unit PaddingRight { get; set; }
+        public Unit PaddingBottom { get; set; }
+
+        internal void AddStyleAttributes(HtmlTextWriter writer)
+        {
+            if (!Padding.IsEmpty) writer.AddStyleAttribute(HtmlTextWriterStyle.Padding, Padding.ToString());
+            if (!PaddingLeft.IsEmpty) writer.AddStyleAttribute(HtmlTextWriterStyle.PaddingLeft, PaddingLeft.ToString());
+            if (!PaddingTop.IsEmpty) writer.AddStyleAttribute(HtmlTextWriterStyle.PaddingTop, PaddingTop.ToString());
+            if (!PaddingRight.IsEmpty) writer.AddStyleAttribute(HtmlTextWriterStyle.PaddingRight, PaddingRight.ToString());
+            if (!PaddingBottom.IsEmpty) writer.AddStyleAttribute(HtmlTextWriterStyle.PaddingBottom, PaddingBottom.ToString());
+        }
+
+        internal void FillStyleAttributes(CssStyleCollection style)
+        {
+            if (!Padding.IsEmpty) style[HtmlTextWriterStyle.Padding] = Padding.ToString();
+            if (!PaddingLeft.IsEmpty) style[HtmlTextWriterStyle.PaddingLeft] = PaddingLeft.ToString();
+            if (!PaddingTop.IsEmpty) style[HtmlTextWriterStyle.PaddingTop] = PaddingTop.ToString();
+            if (!PaddingRight.IsEmpty) style[HtmlTextWriterStyle.PaddingRight] = PaddingRight.ToString();
+            if (!PaddingBottom.IsEmpty) style[HtmlTextWriterStyle.PaddingBottom] = PaddingBottom.ToString();
+        }
+    }
+
+    /// <summary>Edge margins.</summary>
+    public class Margins
+    {
+        public Unit Margin { get; set; }
+        public Unit MarginLeft { get; set; }
+        public Unit MarginTop { get; set; }
+        public Unit MarginRight { get; set; }
+        public Unit MarginBottom { get; set; }
+    }
+
+    public class Border
+    {
+        public System.Drawing.Color BorderColor { get; set; }
+        public BorderStyle BorderStyle { get; set; }
+        public Unit BorderWidth { get; set; }
+    }
+
+    /// <summary>Style of a part of a control: the WebForms table-item style plus paddings and a border.</summary>
+    public class AppearanceStyle : TableItemStyle
+    {
+        Paddings paddings;
+        Border border;
+
+        public Paddings Paddings { get { return paddings ?? (paddings = new Paddings()); } }
+
+        public Border Border { get { return border ?? (border = new Border()); } }
+
+        protected override void FillStyleAttributes(CssStyleCollection attributes, IUrlResolutionService urlResolver)
+        {
+            base.FillStyleAttributes(attributes, urlResolver);
+            if (paddings != null)
+                paddings.FillStyleAttributes(attributes);
+            if (border != null)
+            {
+                if (!border.BorderColor.IsEmpty) attributes[HtmlTextWriterStyle.BorderColor] = System.Drawing.ColorTranslator.ToHtml(border.BorderColor);
+                if (border.BorderStyle != BorderStyle.NotSet) attributes[HtmlTextWriterStyle.BorderStyle] = border.BorderStyle.ToString().ToLowerInvariant();
+                if (!border.BorderWidth.IsEmpty) attributes[HtmlTextWriterStyle.BorderWidth] = border.BorderWidth.ToString();
+            }
+        }
+    }
+
+    public class SpriteProperties
+    {
+        public string CssClass { get; set; }
+        public string HottrackedCssClass { get; set; }
+        public string PressedCssClass { get; set; }
+        public string DisabledCssClass { get; set; }
+    }
+
+    /// <summary>An image shown by a control part: its URL, size and texts.</summary>
+    public class ImageProperties
+    {
+        SpriteProperties sprite;
+
+        public string Url { get; set; }
+        public Unit Width { get; set; }
+        public Unit Height { get; set; }
+        public string AlternateText { get; set; }
+        public string ToolTip { get; set; }
+        public SpriteProperties SpriteProperties { get { return sprite ?? (sprite = new SpriteProperties()); } }
+
+        public bool IsEmpty { get { return string.IsNullOrEmpty(Url) && (sprite == null || string.IsNullOrEmpty(sprite.CssClass)); } }
+
+        internal void Render(HtmlTextWriter writer)
+        {
+            if (IsEmpty)
+                return;
+            if (!string.IsNullOrEmpty(Url)) writer.AddAttribute(HtmlTextWriterAttribute.Src, Url);
+            if (sprite != null && !string.IsNullOrEmpty(sprite.CssClass)) writer.AddAttribute(HtmlTextWriterAttribute.Class, sprite.CssClass);
+            if (!Width.IsEmpty) writer.AddStyleAttribute(HtmlTextWriterStyle.Width, Width.ToString());
+            if (!Height.IsEmpty) writer.AddStyleAttribute(HtmlTextWriterStyle.Height, Height.ToString());
+            writer.AddAttribute(HtmlTextWriterAttribute.Alt, AlternateText ?? string.Empty);
+            if (!string.IsNullOrEmpty(ToolTip)) writer.AddAttribute(HtmlTextWriterAttribute.Title, ToolTip);
+            writer.RenderBeginTag(HtmlTextWriterTag.Img);
+            writer.RenderEndTag();
+        }
+    }
+
+    /// <summary>Client-side handlers (JavaScript function texts) by event name.</summary>
+    public class ClientSideEvents
+    {
+        readonly Dictionary<string, string> handlers = new Dictionary<string, string>();
+
+        protected string Get(string name) { string s; return handlers.TryGetValue(name, out s) ? s : string.Empty; }
+        protected void Set(string name, string value) { handlers[name] = value; }
+
+        public string Init { get { return Get("Init"); } set { Set("Init", value); } }
+        public string Click { get { return Get("Click"); } set { Set("Click", value); } }
+        public string KeyPress { get { return Get("KeyPress"); } set { Set("KeyPress", value); } }
+        public string KeyUp { get { return Get("KeyUp"); } set { Set("KeyUp", value); } }
+        public string ItemClick { get { return Get("ItemClick"); } set { Set("ItemClick", value); } }
+        public string TextChanged { get { return Get("TextChanged"); } set { Set("TextChanged", value); } }
+        public string ValueChanged { get { return Get("ValueChanged"); } set { Set("ValueChanged", value); } }
+        public string SelectedIndexChanged { get { return Get("SelectedIndexChanged"); } set { Set("SelectedIndexChanged", value); } }
+        public string CheckedChanged { get { return Get("CheckedChanged"); } set { Set("CheckedChanged", value); } }
+        public string CallbackComplete { get { return Get("CallbackComplete"); } set { Set("CallbackComplete", value); } }
+        public string EndCallback { get { return Get("EndCallback"); } set { Set("EndCallback", value); } }
+        public string Validation { get { return Get("Validation"); } set { Set("Validation", value); } }
+        public string PopUp { get { return Get("PopUp"); } set { Set("PopUp", value); } }
+        public string CloseUp { get { return Get("CloseUp"); } set { Set("CloseUp", value); } }
+        public string FocusedNodeChanged { get { return Get("FocusedNodeChanged"); } set { Set("FocusedNodeChanged", value); } }
+
+        /// <summary>The handlers that are set, for the client object.</summary>
+        public IDictionary<string, string> Handlers { get { return handlers; } }
+    }
+
+    public enum PopupAction { None, LeftMouseClick, RightMouseClick, MouseOver }
+    public enum PopupHorizontalAlign { NotSet, OutsideLeft, LeftSides, Center, RightSides, OutsideRight, WindowCenter }
+    public enum PopupVerticalAlign { NotSet, Above, TopSides, Middle, BottomSides, Below, WindowCenter }
+    public enum CloseAction { None, CloseButton, OuterMouseClick, MouseOut }
+    public enum ShowSizeGrip { Auto, True, False }
+    public enum ItemLinkMode { ContentBounds, TextOnly, TextAndImage }
+}
+
+namespace DevExpress.Web.ASPxClasses.Internal
+{
+    // The namespace is named by using directives in the callers; nothing in it is called.
+    internal static class NamespaceMarker { }
+}
+
+namespace DevExpress.Web.ASPxClasses.Paging
+{
+    // The namespace is named by using directives in the callers; nothing in it is called.
+    internal static class NamespaceMarker { }
+}
+
+namespace DevExpress.Web.Internal
+{
+    // The namespace is named by using directives in the callers; nothing in it is called.
+    internal static class NamespaceMarker { }
+}
+
+namespace DevExpress.Web
+{
+    // The namespace is named by using directives in the callers; nothing in it is called.
+    internal static class NamespaceMarker { }
+}

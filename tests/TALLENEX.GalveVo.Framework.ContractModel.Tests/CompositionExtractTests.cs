@@ -1,0 +1,50 @@
+using System;
+using System.Data;
+using System.Linq;
+using TALLENEX.GalveVo.Framework.ContractModel.Common;
+using TALLENEX.GalveVo.Framework.ContractModel.CompositionExtract.DataTypes;
+using Xunit;
+
+namespace TALLENEX.GalveVo.Framework.ContractModel.Tests
+{
+    public class CompositionExtractTests
+    {
+        [Fact]
+        public void TableDataCarriesADataTableOverTheWireAndBack()
+        {
+            var table = new DataTable();
+            table.Columns.Add("name", typeof(string));
+            table.Columns.Add("qty", typeof(int));
+            table.Columns.Add("price", typeof(decimal));
+            table.Columns.Add("asOf", typeof(DateTime));
+            table.Rows.Add("ABC", 3, 12.5m, new DateTime(2024, 3, 4, 10, 30, 0));
+            table.Rows.Add("XYZ", DBNull.Value, 1m, new DateTime(2024, 3, 5));
+
+            TableData wire = table;
+            DataTable back = wire;
+
+            Assert.Equal(new[] { "string", "int", "decimal", "datetime" }, wire.Columns.Select(c => c.Type));
+            Assert.Null(wire.Rows[1].Cell[1]);
+            Assert.Equal(new[] { typeof(string), typeof(int), typeof(decimal), typeof(DateTime) },
+                back.Columns.Cast<DataColumn>().Select(c => c.DataType));
+            Assert.Equal(table.Rows[0].ItemArray, back.Rows[0].ItemArray);
+            Assert.Equal(DBNull.Value, back.Rows[1]["qty"]);
+        }
+
+        [Fact]
+        public void RequestAnswersWithAResponseThatCarriesItsVersionAndItself()
+        {
+            var view = new CompositionView { ID = 7, Name = "Prices", TimeStamp = "20240304" };
+            var request = BaseMessage.CreateInstance<GetDataRequest>()
+                .Add(view)
+                .Add(new MatchSet());
+
+            GetDataResponse response = request.CreateResponse();
+
+            Assert.Equal(typeof(GetDataRequest).Assembly.GetName().Version.ToString(), response.Version);
+            Assert.Same(request, response.Request);
+            Assert.Same(view, Assert.Single(request.GetViews<CompositionView>()));
+            Assert.Equal("GetDataRequest  view:Prices id:7 timestamp:20240304", request.ToString());
+        }
+    }
+}

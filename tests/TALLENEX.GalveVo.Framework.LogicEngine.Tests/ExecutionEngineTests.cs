@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
+using Xunit;
+
+namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
+{
+    public class ExecutionEngineTests
+    {
+        [Theory]
+        [InlineData("abc", "ABC")]
+        [InlineData("xyz", "Abc")]
+        public void ConditionalRuleRunsTheBranchItsConditionChooses(string other, string expected)
+        {
+            var conditional = new LogicRule(0, "UpperWhenSame", ResultType.String, RuleType.ConditionalRule,
+                new List<IRuleChild> { new RuleChild("CompareText"), new RuleChild("Uppercase"), new RuleChild("Capitalize") },
+                null, "Test", "", false, null, null, null, true, 0);
+            var engine = EngineFactory.Create(
+                conditional,
+                EngineFactory.BuiltIn("CompareText", ResultType.Boolean),
+                EngineFactory.BuiltIn("Uppercase", ResultType.String),
+                EngineFactory.BuiltIn("Capitalize", ResultType.String));
+
+            Assert.Equal(expected, engine.Execute("UpperWhenSame", new List<object> { "abc", "=", other }));
+        }
+
+        [Theory]
+        [InlineData("12", "HIGH")]
+        [InlineData("8", "LOW")]
+        public void ConditionalChainReadBackFromItsChildrenRunsTrueOrDefaultLimb(string price, string expected)
+        {
+            var chain = new ConditionalRule("PriceBand");
+            chain.BaseRule.RuleType = RuleType.ConditionalChainProcessingRule;
+            var condition = new ConditionRuleCondition { Scope = 7 };
+            condition.ConditionRule = Call("CompareNumber", new RuleEntry(ParameterType.Attribute, "ldm.src.sec.px"), Static(">"), Static("10"));
+            condition.TrueReturnRule = Call("Uppercase", Static("high"));
+            chain.Conditions.Add(condition);
+            chain.DefaultReturnRule = Call("Uppercase", Static("low"));
+
+            var stored = chain.AsLogicRule();
+            var readBack = new ConditionalRule(stored);
+            Assert.Equal(new List<long> { 7 }, readBack.Conditions[0].Scopes);
+            Assert.Equal("ldm.src.sec.px", readBack.Conditions[0].ConditionRule.Parameters[0].Text);
+            Assert.Equal(ParameterType.Attribute, readBack.Conditions[0].ConditionRule.Parameters[0].Type);
+
+            var engine = EngineFactory.Create(
+                stored,
+                EngineFactory.BuiltIn("CompareNumber", ResultType.Boolean),
+                EngineFactory.BuiltIn("Uppercase", ResultType.String));
+            engine.SetCurrentScope("7, 9");
+            engine.LocalMemory.SetElement("ldm.src.sec", ResultType.Data, new Dictionary<string, string> { { "px", price } });
+
+            Assert.Equal(expected, engine.Execute("PriceBand"));
+        }
+
+        [Fact]
+        public void DateDiffGivesTheAbsoluteDifferenceInTheRequestedUnit()
+        {
+            var engine = EngineFactory.Create(EngineFactory.BuiltIn("ActualDateDiff", ResultType.Number));
+
+            var days = engine.Execute("ActualDateDiff", new List<object> { new DateTime(2020, 1, 1, 12, 0, 0), new DateTime(2020, 1, 3), 0 });
+
+            Assert.Equal(1.5d, days);
+        }
+
+        [Fact]
+        public void CusipAndSedolCheckDigitsAreVerified()
+        {
+            var engine = EngineFactory.Create(
+                EngineFactory.BuiltIn("CheckCusip", ResultType.Boolean),
+                EngineFactory.BuiltIn("CheckSEDOL", ResultType.Boolean));
+
+            Assert.Equal(true, engine.Execute("CheckCusip", new List<object> { " 037833100 " }));
+            Assert.Equal(false, engine.Execute("CheckCusip", new List<object> { "037833101" }));
+            Assert.Equal(true, engine.Execute("CheckSEDOL", new List<object> { "B0YBKJ7" }));
+            Assert.Equal(false, engine.Execute("CheckSEDOL", new List<object> { "B0YBKJ8" }));
+            Assert.Equal(false, engine.Execute("CheckSEDOL", new List<object> { "B0YBKA7" }));
+        }
+
+        [Fact]
+        public void RegexAndSplitRulesFromTheCache()
+        {
+            var rules = new RulesCache();
+
+            Assert.Equal("34-12", rules.Get("regex").Execute(new List<object> { @"(\d+)-(\d+)", "12-34", "$2-$1" }));
+            Assert.Equal("BCD", rules.Get("Split").Execute(new List<object> { "ABCDEF", 1, 3 }));
+            var error = Assert.Throws<ArgumentException>(() => rules.Get("Regex").Execute(new List<object> { "a", "b" }));
+            Assert.Contains("three parameters", error.Message);
+            Assert.Throws<ArgumentOutOfRangeException>(() => rules.Get("NoSuchRule"));
+        }
+
+        private static RuleEntry Call(string ruleName, params RuleEntry[] parameters)
+        {
+            var entry = new RuleEntry(ParameterType.Rule, ruleName, true);
+            entry.Parameters.AddRange(parameters);
+            return entry;
+        }
+
+        private static RuleEntry Static(string text)
+        {
+            return new RuleEntry(ParameterType.Static, text);
+        }
+    }
+}
