@@ -26,7 +26,7 @@ namespace TALLENEX.TM.Framework.DDL
 
         /// <summary>
         /// The DDL object for a repository row, taken from the cache when it holds the same kind in
-        /// the same mode; new extended objects are cached.
+        /// the same mode; extended objects are cached.
         /// </summary>
         internal TObject Wrap<TObject>(IMetadataObject data, bool isDisconnected) where TObject : IDDLObject, new()
         {
@@ -37,12 +37,14 @@ namespace TALLENEX.TM.Framework.DDL
                 return (TObject)cached;
             }
 
+            // Cached before Create, so objects that load each other while being created (a lookup
+            // domain and its values) find this one instead of building it again without end.
             TObject obj = new TObject();
-            obj.Create(data, this, isDisconnected);
             if (!this.ObjectCache.ContainsKey(id) && obj is IDDLExtendedObject)
             {
                 this._objectCache.Add(id, obj);
             }
+            obj.Create(data, this, isDisconnected);
             return obj;
         }
     }

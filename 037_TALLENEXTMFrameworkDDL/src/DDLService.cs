@@ -28,7 +28,9 @@ namespace TALLENEX.TM.Framework.DDL
         public enum Connections
         {
             DefaultConnectionString = 1,
-            Master = 12
+            Master = 12,
+            LogicEngine = 13,
+            ACEnergy = 14
         }
         public static string GetConnectionString(Connections connection)
         {

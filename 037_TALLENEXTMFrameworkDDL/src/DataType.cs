@@ -74,7 +74,7 @@ namespace TALLENEX.TM.Framework.DDL
             {
                 switch (dt.DataTypeID)
                 {
-                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.@bool:
+                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Boolean:
                         bool booleanVal;
                         // Text that does not parse becomes false rather than an error.
                         if (!bool.TryParse(val.ToString(), out booleanVal))
@@ -82,9 +82,9 @@ namespace TALLENEX.TM.Framework.DDL
                             booleanVal = false;
                         }
                         return booleanVal;
-                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.dateTime:
+                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Date:
                         return ConvertToDateTime(val);
-                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.entityReference:
+                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Entity:
                         long entityRef;
                         if (!long.TryParse(val.ToString(), out entityRef))
                         {
@@ -92,14 +92,14 @@ namespace TALLENEX.TM.Framework.DDL
                             entityRef = 0;
                         }
                         return entityRef;
-                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.integer:
+                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Number:
                         long integerval;
                         if (!long.TryParse(val.ToString(), out integerval))
                         {
                             integerval = 0;
                         }
                         return integerval;
-                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.money:
+                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Decimal:
                         decimal moneyval;
                         // The current culture is tried first, then the invariant culture with
                         // float style. For example, "12.50" can still parse under a culture that
@@ -115,9 +115,9 @@ namespace TALLENEX.TM.Framework.DDL
                             }
                         }
                         return moneyval;
-                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.text:
+                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Text:
                         return Convert.ToString(val);
-                    case ACInvest.Framework.ContractModel.Metadata.DataTypeEnum.image:
+                    case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Stream:
                         // Any other type throws here and the catch turns it into null.
                         return (byte[])val;
                     default:
@@ -140,21 +140,21 @@ namespace TALLENEX.TM.Framework.DDL
         {
             switch (dt.DataTypeID)
             {
-                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.@bool:
+                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Boolean:
                     return typeof(bool);
-                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.dateTime:
+                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Date:
                     return typeof(DateTime);
-                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.entityReference:
+                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Entity:
                     // An entity reference maps to the Entity type, even though ConvertToDataType
                     // produces a long for it.
                     return typeof(TALLENEX.TM.Framework.DDL.Entity);
-                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.integer:
+                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Number:
                     return typeof(long);
-                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.money:
+                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Decimal:
                     return typeof(decimal);
-                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.text:
+                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Text:
                     return typeof(string);
-                case ACInvest.Framework.ContractModel.Metadata.DataTypeEnum.image:
+                case TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Stream:
                     return typeof(byte[]);
                 default:
                     return null;
@@ -198,7 +198,7 @@ namespace TALLENEX.TM.Framework.DDL
             get
             {
                 // These three checks read _data directly, so they need an attached object.
-                return (_data.data_type_id == (long)DataTypeEnum.integer || _data.data_type_id == (long)DataTypeEnum.money || _data.data_type_id == (long)DataTypeEnum.@bool);
+                return (_data.data_type_id == (long)DataTypeEnum.Number || _data.data_type_id == (long)DataTypeEnum.Decimal || _data.data_type_id == (long)DataTypeEnum.Boolean);
             }
         }
 
@@ -206,7 +206,7 @@ namespace TALLENEX.TM.Framework.DDL
         {
             get
             {
-                return (_data.data_type_id == (long)DataTypeEnum.entityReference);
+                return (_data.data_type_id == (long)DataTypeEnum.Entity);
             }
         }
 
@@ -215,7 +215,7 @@ namespace TALLENEX.TM.Framework.DDL
             get
             {
                 // Booleans are the only type that cannot be aggregated.
-                return _data.data_type_id != (long)DataTypeEnum.@bool;
+                return _data.data_type_id != (long)DataTypeEnum.Boolean;
             }
         }
 

@@ -10,6 +10,13 @@ namespace TALLENEX.TM.Framework.DDL
         Source = 3,
         Historical = 4,
         Staging = 5,
-        Composition = 6
+        Composition = 6,
+        // Other names the metadata managers (038) use for the same types.
+        PDM = Physical,
+        History = Historical,
+        HistoricLogical = Historical,
+        SourceFlat = Source,
+        SOURCE_VIEW = Source,
+        STAGING_VIEW = Staging
     }
 }

@@ -422,7 +422,7 @@ namespace TALLENEX.TM.Framework.Metadata.Repository {
         /// Reads an SMO type back into length, precision and scale for the names "Decimal" and
         /// "Text"; a zero counts as unset and any other name leaves all three null.
         /// </summary>
-        public static void GetDataTypeProperties(DataType dt, out int? length, out int? precision, out int? scale)
+        public static void GetDataTypeProperties(DataType dt, ref int? length, ref int? precision, ref int? scale)
         {
             length = null;
             scale = null;

@@ -263,22 +263,32 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                     ruleResult = this.ExecuteConditionalRule(rule, parameters);
                     break;
 
-                case RuleType.ConditionalChainProcessingRule:
+                case RuleType.ConditionalChain:
                     ruleResult = this.ExecuteConditionalChainProcessingRule(rule, parameters);
                     break;
 
-                case RuleType.BuiltInFunction:
+                case RuleType.BuiltIn:
                     ruleResult = this.ExecuteBuiltInRule(rule, parameters);
                     break;
                 case RuleType.Normal:
                 case RuleType.Validate:
                 case RuleType.ScheduledLog:
+                // The rule classes RulesCache and LogicEngineAdmin load (True, False, Increment,
+                // MacroExpansion, Lowercase, Regex, Concat, Split, ReturnValue, literal rules) run
+                // their own Execute as well.
+                case RuleType.Internal:
+                case RuleType.InternalRule:
+                case RuleType.InternalDynamicRule:
+                case RuleType.Constant:
+                case RuleType.External:
+                case RuleType.FrameworkCombine:
+                case RuleType.Literal:
                     ruleResult = ExecuteInternal(rule, parameters);
                     break;
-                case RuleType.Chain:
+                case RuleType.ForwardChain:
                     ruleResult = this.ExecuteForwardChainRule(rule, parameters);
                     break;
-                case RuleType.StoredProcedure:
+                case RuleType.SqlStoredProcedure:
                     ruleResult = SqlExecute.ExecuteStoredProcedure(rule, parameters);
                     break;
                 case RuleType.SqlStatement:
@@ -326,10 +336,10 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 case RuleType.PreviousValue:
                     ruleResult = ExecutePreviousValue(parameters);
                     break;
-                case RuleType.VarianceCheckPercentage:
+                case RuleType.VarianceCheck:
                     ruleResult = ExecuteVarianceCheckPercentage(parameters);
                     break;
-                case RuleType.IsDeltaPrevious:
+                case RuleType.DeltaPreviousCheck:
                     ruleResult = ExecuteIsDeltaPrevious(parameters);
                     break;
                 case RuleType.IsLengthValid:
@@ -2573,7 +2583,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             return parameterList;
         }
 
-        private object GetParameterValue(LogicParameter parameter)
+        private object GetParameterValue(ILogicParameter parameter)
         {
             // The parameter's data holds the name of a local memory variable.
             var parameterValue = Convert.ToString(parameter.Data);

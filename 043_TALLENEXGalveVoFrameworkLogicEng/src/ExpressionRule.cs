@@ -28,7 +28,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 		/// <param name="name"></param>
 		public ExpressionRule(string name)
 		{
-			this.baseRule = new LogicRule(name, ResultType.rtNumber, RuleType.Expression, @"");
+			this.baseRule = new LogicRule(name, ResultType.Number, RuleType.Expression, @"");
 		}
 		
 		/// <summary>

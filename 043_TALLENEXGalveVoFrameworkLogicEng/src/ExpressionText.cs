@@ -41,7 +41,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 			{
 				expr = expr.ToString().ToLower();
 			}
-			if (resultType == ContractModel.LogicEngine.DataTypes.ResultType.rtString)
+			if (resultType == ContractModel.LogicEngine.DataTypes.ResultType.String)
 			{
 				// String results are wrapped in quotes and appended with no separating space, even
 				// when text is not empty.

@@ -9,7 +9,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 	public class FalseRule: LogicRule
 	{
 		public FalseRule()
-			: base("False", ResultType.rtBoolean, RuleType.Constant, @"Internal")
+			: base("False", ResultType.Boolean, RuleType.Constant, @"Internal")
 		{}
 		public override object Execute(IList<object> parameters)
 		{

@@ -7,7 +7,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 	public class IncrementRule: LogicRule
 	{
 		public IncrementRule()
-			: base("Increment", ResultType.rtNumber, RuleType.Constant, @"Internal")
+			: base("Increment", ResultType.Number, RuleType.Constant, @"Internal")
 		{}
 		public override object Execute(IList<object> parameters)
 		{

@@ -1263,7 +1263,7 @@ select parent_rule_id, child_rule, parameter_type_id from adm.child_rules c
             List<string> internalKeywords;
             // Literal rules are built without child rules, parameters or the not_result flag.
             // Every other type gets the full set.
-            if (type == RuleType.LiteralRule)        //LiteralRule
+            if (type == RuleType.Literal)        //LiteralRule
                 rule = new LiteralRule
                     (
                     ruleId, Convert.ToInt32(row["master_rule_id"]), name, Convert.ToString(row["data"]), resultType,

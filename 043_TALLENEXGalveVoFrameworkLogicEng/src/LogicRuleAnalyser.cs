@@ -113,7 +113,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 }
 
                 //Expression rules have specific items to return.
-                if (logicRule.RuleType == RuleType.ExpressionRule)
+                if (logicRule.RuleType == RuleType.Expression)
                 {
                     var expressionRule = new ExpressionRule(logicRule);
                     var directRuleContents = expressionRule.GetRuleContents();

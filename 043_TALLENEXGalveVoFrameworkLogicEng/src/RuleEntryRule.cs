@@ -63,7 +63,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
         public RuleEntryRule(string name)
         {
             // A new entry rule has a string result, no process and an empty root entry.
-            BaseRule = new LogicRule(name, ResultType.String, RuleType.EntryRule, "");
+            BaseRule = new LogicRule(name, ResultType.String, RuleType.RuleEntry, "");
             RuleEntry = new RuleEntry();
         }
 

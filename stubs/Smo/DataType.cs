@@ -60,26 +60,6 @@ namespace Microsoft.SqlServer.Management.Smo
             SqlDataType = sqlDataType;
         }
 
-        public DataType(SqlDataType sqlDataType, int precisionOrMaxLength)
-        {
-            SqlDataType = sqlDataType;
-            if (sqlDataType == SqlDataType.Decimal || sqlDataType == SqlDataType.Numeric)
-            {
-                NumericPrecision = precisionOrMaxLength;
-            }
-            else
-            {
-                MaximumLength = precisionOrMaxLength;
-            }
-        }
-
-        public DataType(SqlDataType sqlDataType, int precision, int scale)
-        {
-            SqlDataType = sqlDataType;
-            NumericPrecision = precision;
-            NumericScale = scale;
-        }
-
         public SqlDataType SqlDataType { get; set; }
 
         public int MaximumLength { get; set; }
@@ -123,31 +103,40 @@ namespace Microsoft.SqlServer.Management.Smo
             }
         }
 
+        /// <summary>
+        /// The type of a catalog column (sys.types name, sys.columns max_length in bytes, precision,
+        /// scale); n-types count characters, and -1 means max.
+        /// </summary>
+        internal static DataType FromCatalog(string typeName, int maxLength, int precision, int scale)
+        {
+            SqlDataType sqlDataType;
+            if (!Enum.TryParse(typeName, true, out sqlDataType))
+            {
+                sqlDataType = SqlDataType.None;
+            }
+            DataType dataType = new DataType(sqlDataType);
+            switch (sqlDataType)
+            {
+                case SqlDataType.NChar:
+                case SqlDataType.NVarChar:
+                    dataType.MaximumLength = maxLength < 0 ? -1 : maxLength / 2;
+                    break;
+                case SqlDataType.Char:
+                case SqlDataType.VarChar:
+                case SqlDataType.Binary:
+                case SqlDataType.VarBinary:
+                    dataType.MaximumLength = maxLength;
+                    break;
+                case SqlDataType.Decimal:
+                case SqlDataType.Numeric:
+                    dataType.NumericPrecision = precision;
+                    dataType.NumericScale = scale;
+                    break;
+            }
+            return dataType;
+        }
+
         public static DataType BigInt { get { return new DataType(SqlDataType.BigInt); } }
-        public static DataType Int { get { return new DataType(SqlDataType.Int); } }
-        public static DataType Bit { get { return new DataType(SqlDataType.Bit); } }
         public static DataType DateTime { get { return new DataType(SqlDataType.DateTime); } }
-        public static DataType Text { get { return new DataType(SqlDataType.Text); } }
-        public static DataType NVarCharMax { get { return new DataType(SqlDataType.NVarCharMax); } }
-
-        public static DataType NVarChar(int maxLength)
-        {
-            return new DataType(SqlDataType.NVarChar, maxLength);
-        }
-
-        public static DataType VarChar(int maxLength)
-        {
-            return new DataType(SqlDataType.VarChar, maxLength);
-        }
-
-        public static DataType Numeric(int precision, int scale)
-        {
-            return new DataType(SqlDataType.Numeric, precision, scale);
-        }
-
-        public static DataType Decimal(int scale, int precision)
-        {
-            return new DataType(SqlDataType.Decimal, precision, scale);
-        }
     }
 }

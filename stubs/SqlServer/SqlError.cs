@@ -10,6 +10,8 @@ namespace SqlServerStandIn
         public byte State;
         public string Procedure = string.Empty;
         public int LineNumber = 1;
+        /// <summary>Set once the statement (line, procedure) that raised it has been recorded.</summary>
+        public bool Located;
 
         public SqlError(int number, string message)
             : this(number, message, 16, 1)

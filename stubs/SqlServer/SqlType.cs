@@ -67,16 +67,16 @@ namespace SqlServerStandIn
         /// <summary>Reads a type at tokens[i] (a name, optionally followed by (n), (max) or (p, s)) and moves i past it.</summary>
         public static SqlType Parse(List<Token> tokens, ref int i, int defaultLength)
         {
-            Token t = tokens[i];
+            Token t = At(tokens, i);
             if (!t.IsName)
                 throw new SqlError(102, "Incorrect syntax near '" + t.Text + "'.", 15, 1);
             string name = t.Value.ToLowerInvariant();
             if (name.StartsWith("sys.", StringComparison.Ordinal))
                 name = name.Substring(4);
             i++;
-            if (tokens[i].IsOp(".") && tokens[i + 1].IsName)
+            if (At(tokens, i).IsOp(".") && At(tokens, i + 1).IsName)
             {
-                name = tokens[i + 1].Value.ToLowerInvariant();
+                name = At(tokens, i + 1).Value.ToLowerInvariant();
                 i += 2;
             }
             if (name == "integer")
@@ -85,7 +85,7 @@ namespace SqlServerStandIn
                 name = "decimal";
             if (name == "rowversion")
                 name = "timestamp";
-            if (name == "double" && tokens[i].Is("precision"))
+            if (name == "double" && At(tokens, i).Is("precision"))
             {
                 name = "float";
                 i++;
@@ -93,17 +93,17 @@ namespace SqlServerStandIn
             if (!Known.Contains(name))
                 throw new SqlError(2715, "Column, parameter, or variable: Cannot find data type " + t.Value + ".");
             SqlType type = new SqlType(name, 0, 0, 0);
-            if (tokens[i].IsOp("("))
+            if (At(tokens, i).IsOp("("))
             {
                 i++;
-                if (tokens[i].Is("max"))
+                if (At(tokens, i).Is("max"))
                 {
                     type.Length = -1;
                     i++;
                 }
                 else
                 {
-                    int first = int.Parse(tokens[i].Text, CultureInfo.InvariantCulture);
+                    int first = int.Parse(At(tokens, i).Text, CultureInfo.InvariantCulture);
                     i++;
                     if (name == "decimal" || name == "numeric")
                         type.Precision = first;
@@ -111,14 +111,14 @@ namespace SqlServerStandIn
                         type.Precision = first;
                     else
                         type.Length = first;
-                    if (tokens[i].IsOp(","))
+                    if (At(tokens, i).IsOp(","))
                     {
-                        type.Scale = int.Parse(tokens[i + 1].Text, CultureInfo.InvariantCulture);
+                        type.Scale = int.Parse(At(tokens, i + 1).Text, CultureInfo.InvariantCulture);
                         i += 2;
                     }
                 }
-                if (!tokens[i].IsOp(")"))
-                    throw new SqlError(102, "Incorrect syntax near '" + tokens[i].Text + "'.", 15, 1);
+                if (!At(tokens, i).IsOp(")"))
+                    throw new SqlError(102, "Incorrect syntax near '" + At(tokens, i).Text + "'.", 15, 1);
                 i++;
             }
             else if (type.IsFixedLengthDefault)
@@ -128,6 +128,13 @@ namespace SqlServerStandIn
             if ((name == "decimal" || name == "numeric") && type.Precision == 0)
                 type.Precision = 18;
             return type;
+        }
+
+        private static readonly Token EndToken = new Token(TokenKind.End, string.Empty, string.Empty);
+
+        private static Token At(List<Token> tokens, int i)
+        {
+            return i < tokens.Count ? tokens[i] : EndToken;
         }
 
         private bool IsFixedLengthDefault

@@ -198,6 +198,7 @@ namespace SqlServerStandIn
                     }
                 }
             }
+            this.RewriteAliasEquals(tokens, listStart);
             // SELECT ... INTO #t makes a temporary table.
             int top = 0;
             for (int i = 1; i < tokens.Count; i++)
@@ -210,6 +211,40 @@ namespace SqlServerStandIn
                     tokens.Insert(i + 1, Synthetic(TokenKind.Word, "TEMP"));
             }
             this.Emit(tokens, 0, tokens.Count, sb);
+        }
+
+        /// <summary>SELECT name = expression (T-SQL's alias form) becomes SELECT expression AS name.</summary>
+        private void RewriteAliasEquals(List<Token> tokens, int listStart)
+        {
+            List<int> starts = new List<int> { listStart };
+            int depth = 0, end = tokens.Count;
+            for (int i = listStart; i < tokens.Count; i++)
+            {
+                Token t = tokens[i];
+                if (t.IsOp("("))
+                    depth++;
+                else if (t.IsOp(")"))
+                    depth--;
+                else if (depth == 0 && t.IsOp(","))
+                    starts.Add(i + 1);
+                else if (depth == 0 && (t.Is("FROM") || t.Is("INTO") || t.Is("WHERE") || t.Is("GROUP") || t.Is("ORDER") || t.Is("UNION") || t.Is("HAVING") || t.Is("EXCEPT") || t.Is("INTERSECT") || t.Is("LIMIT")))
+                {
+                    end = i;
+                    break;
+                }
+            }
+            for (int k = starts.Count - 1; k >= 0; k--)
+            {
+                int a = starts[k];
+                int itemEnd = k + 1 < starts.Count ? starts[k + 1] - 1 : end;
+                if (a + 2 < itemEnd && tokens[a + 1].IsOp("=") && (tokens[a].Kind == TokenKind.Quoted || tokens[a].Kind == TokenKind.String || (tokens[a].Kind == TokenKind.Word && !IsKeyword(tokens[a].Upper))))
+                {
+                    Token alias = tokens[a].Kind == TokenKind.String ? new Token(TokenKind.Quoted, tokens[a].Text, tokens[a].Value) : tokens[a];
+                    tokens.Insert(itemEnd, alias);
+                    tokens.Insert(itemEnd, Synthetic(TokenKind.Word, "AS"));
+                    tokens.RemoveRange(a, 2);
+                }
+            }
         }
 
         private void TranslateInsert(List<Token> tokens, StringBuilder sb)
@@ -781,8 +816,17 @@ namespace SqlServerStandIn
                             sb.Append(t.Text);
                         continue;
                     case TokenKind.Variable:
+                    {
+                        // "@s IS NULL" gives an untyped (string) parameter no type to take: it is given text.
+                        Variable v = i + 1 < end && tokens[i + 1].Is("IS") ? this.frame.Find(t.Text) : null;
+                        bool cast = v != null && v.TableName == null && v.Type.NpgsqlType == NpgsqlDbType.Unknown;
+                        if (cast)
+                            sb.Append("CAST(");
                         this.EmitVariable(t, sb);
+                        if (cast)
+                            sb.Append(" AS text)");
                         continue;
+                    }
                     case TokenKind.Quoted:
                         this.EmitName(t, sb);
                         continue;
@@ -874,6 +918,10 @@ namespace SqlServerStandIn
         public void EmitParameter(string key, SqlType type, object value, StringBuilder sb)
         {
             string p;
+            // An untyped (string) parameter takes its type from where it stands, so each use gets its own: one
+            // shared by two places (a varchar column and LOWER(), say) would get two types.
+            if (type.NpgsqlType == NpgsqlDbType.Unknown)
+                key = key + "#" + this.result.Parameters.Count;
             if (!this.paramNames.TryGetValue(key, out p))
             {
                 p = "p" + this.paramNames.Count;
@@ -882,11 +930,7 @@ namespace SqlServerStandIn
                 parameter.Value = value ?? DBNull.Value;
                 this.result.Parameters.Add(parameter);
             }
-            // An untyped (string) parameter takes its type from where it stands, like a literal.
-            if (type.NpgsqlType == NpgsqlDbType.Unknown && (value == null || value is DBNull))
-                sb.Append("CAST(@" + p + " AS text)");
-            else
-                sb.Append('@').Append(p);
+            sb.Append('@').Append(p);
         }
 
         /// <summary>Writes a T-SQL function call in its PostgreSQL form; returns the index of the last token used, or -1 to leave the call as written.</summary>
@@ -896,10 +940,28 @@ namespace SqlServerStandIn
             switch (name)
             {
                 case "ISNULL":
+                case "COALESCE":
+                {
+                    // A string parameter beside only literals gets a type, or PostgreSQL cannot settle the parameter's type.
+                    bool plain = args.All(a => a.Count == 1 && (a[0].Kind == TokenKind.Variable || a[0].Kind == TokenKind.String || a[0].Kind == TokenKind.Number || a[0].Is("NULL")));
                     sb.Append("coalesce(");
-                    this.EmitArguments(args, sb);
+                    for (int k = 0; k < args.Count; k++)
+                    {
+                        if (k > 0)
+                            sb.Append(", ");
+                        Variable v = plain && args[k][0].Kind == TokenKind.Variable ? this.frame.Find(args[k][0].Text) : null;
+                        if (v != null && v.TableName == null && v.Type.NpgsqlType == NpgsqlDbType.Unknown)
+                        {
+                            sb.Append("CAST(");
+                            this.Emit(args[k], 0, 1, sb);
+                            sb.Append(" AS text)");
+                        }
+                        else
+                            this.Emit(args[k], 0, args[k].Count, sb);
+                    }
                     sb.Append(')');
                     return close;
+                }
                 case "SCOPE_IDENTITY":
                     sb.Append("CAST(scope_identity() AS numeric(38,0))");
                     return close;
@@ -1018,16 +1080,6 @@ namespace SqlServerStandIn
                 }
             }
             return -1;
-        }
-
-        private void EmitArguments(List<List<Token>> args, StringBuilder sb)
-        {
-            for (int k = 0; k < args.Count; k++)
-            {
-                if (k > 0)
-                    sb.Append(", ");
-                this.Emit(args[k], 0, args[k].Count, sb);
-            }
         }
     }
 }

@@ -19,7 +19,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
 
         public static LogicRule BuiltIn(string name, ResultType resultType)
         {
-            return new LogicRule(name, resultType, RuleType.BuiltInFunction, "Internal");
+            return new LogicRule(name, resultType, RuleType.BuiltIn, "Internal");
         }
     }
 }

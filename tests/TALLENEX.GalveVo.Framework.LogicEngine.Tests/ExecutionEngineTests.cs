@@ -30,7 +30,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
         public void ConditionalChainReadBackFromItsChildrenRunsTrueOrDefaultLimb(string price, string expected)
         {
             var chain = new ConditionalRule("PriceBand");
-            chain.BaseRule.RuleType = RuleType.ConditionalChainProcessingRule;
+            chain.BaseRule.RuleType = RuleType.ConditionalChain;
             var condition = new ConditionRuleCondition { Scope = 7 };
             condition.ConditionRule = Call("CompareNumber", new RuleEntry(ParameterType.Attribute, "ldm.src.sec.px"), Static(">"), Static("10"));
             condition.TrueReturnRule = Call("Uppercase", Static("high"));
@@ -64,6 +64,18 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
         }
 
         [Fact]
+        public void ListFunctionsSplitOnCommasWithoutTrimming()
+        {
+            var engine = EngineFactory.Create(
+                EngineFactory.BuiltIn("ListSize", ResultType.Number),
+                EngineFactory.BuiltIn("InList", ResultType.Boolean));
+
+            Assert.Equal(3, engine.Execute("ListSize", new List<object> { "a,,b" }));
+            Assert.Equal(true, engine.Execute("InList", new List<object> { "a,b", "b" }));
+            Assert.Equal(false, engine.Execute("InList", new List<object> { "a, b", "b" }));
+        }
+
+        [Fact]
         public void CusipAndSedolCheckDigitsAreVerified()
         {
             var engine = EngineFactory.Create(
@@ -78,15 +90,15 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
         }
 
         [Fact]
-        public void RegexAndSplitRulesFromTheCache()
+        public void BuiltInRegexAndSplitRulesRunThroughTheEngine()
         {
-            var rules = new RulesCache();
+            var engine = EngineFactory.Create();
 
-            Assert.Equal("34-12", rules.Get("regex").Execute(new List<object> { @"(\d+)-(\d+)", "12-34", "$2-$1" }));
-            Assert.Equal("BCD", rules.Get("Split").Execute(new List<object> { "ABCDEF", 1, 3 }));
-            var error = Assert.Throws<ArgumentException>(() => rules.Get("Regex").Execute(new List<object> { "a", "b" }));
+            Assert.Equal("34-12", engine.Execute("regex", new List<object> { @"(\d+)-(\d+)", "12-34", "$2-$1" }));
+            Assert.Equal("BCD", engine.Execute("Split", new List<object> { "ABCDEF", 1, 3 }));
+            var error = Assert.Throws<ArgumentException>(() => engine.Execute("Regex", new List<object> { "a", "b" }));
             Assert.Contains("three parameters", error.Message);
-            Assert.Throws<ArgumentOutOfRangeException>(() => rules.Get("NoSuchRule"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => engine.Execute("NoSuchRule"));
         }
 
         private static RuleEntry Call(string ruleName, params RuleEntry[] parameters)

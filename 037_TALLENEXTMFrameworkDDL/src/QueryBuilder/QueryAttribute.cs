@@ -126,7 +126,7 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
             string sql = string.Empty;
             switch (Attribute.DataType.DataTypeID)
             {
-                case DataTypeEnum.NUMERIC:
+                case DataTypeEnum.Number:
                     sql = string.Format(
                             "[{0}].[{1}] [{2}]",
                             entityAlias,
@@ -135,7 +135,7 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
                         );
                     break;
 
-                case DataTypeEnum.DECIMAL:
+                case DataTypeEnum.Decimal:
                     string outputFormat = "CAST([{0}].[{1}] as DECIMAL({3},{4})) [{2}]";
                     object[] outputParameters = new object[5];
                     outputParameters[0] = entityAlias;

@@ -19,7 +19,7 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
         }
         public void AddReferencedTablesTo(List<ITable> tables)
         {
-            ;
+            tables.Add(_tagDataTable);
         }
         public void Write(Output output, bool withAlias)
         {

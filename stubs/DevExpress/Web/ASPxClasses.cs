@@ -99,7 +99,7 @@ namespace DevExpress.Web.ASPxClasses
             if (page == null)
                 return;
             page.ClientScript.GetPostBackEventReference(page, string.Empty);
-            page.ClientScript.GetCallbackEventReference(page, "arg", "function(){}", "null");
+            page.ClientScript.RegisterClientScriptResource(typeof(Page), "WebForms.js");
         }
 
         void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
@@ -126,12 +126,17 @@ namespace DevExpress.Web.ASPxClasses
                 BeforeGetCallbackResult(this, e);
         }
 
-        /// <summary>Client script that starts a callback to this control with the argument held in the script variable argExpression.</summary>
-        protected string GetCallbackScript(string argExpression)
+        /// <summary>
+        /// Client script that starts a callback to this control with the argument held in the script
+        /// expression argExpression; onResult is a function(r) given the callback result. The form's
+        /// current values are collected again first, so the server sees what the user typed.
+        /// </summary>
+        protected internal string GetCallbackScript(string argExpression, string onResult)
         {
             if (Page == null)
                 return string.Empty;
-            return Page.ClientScript.GetCallbackEventReference(this, argExpression, "function(r){}", "null");
+            return "__theFormPostData='';__theFormPostCollection=[];WebForm_InitCallback();"
+                + Page.ClientScript.GetCallbackEventReference(this, argExpression, onResult, "null", "function(m){alert(m);}", true);
         }
 
         protected string GetPostBackScript(string argument)
@@ -214,13 +219,29 @@ namespace DevExpress.Web.ASPxClasses
         public override void DataBind()
         {
             OnDataBinding(EventArgs.Empty);
-            if (BeforePerformDataSelect != null)
-                BeforePerformDataSelect(this, EventArgs.Empty);
-            PerformDataBinding(DataHelper.Select(this, DataSource, DataSourceID, DataMember));
-            EnsureChildControls();
-            DataBindChildren();
+            PerformDataBinding(SelectData());
             if (DataBound != null)
                 DataBound(this, EventArgs.Empty);
+        }
+
+        /// <summary>True when a data source is set (object or DataSourceID).</summary>
+        protected bool HasDataSource
+        {
+            get { return DataSource != null || !string.IsNullOrEmpty(DataSourceID); }
+        }
+
+        /// <summary>Reads the rows of the data source (raising BeforePerformDataSelect first).</summary>
+        protected IEnumerable SelectData()
+        {
+            if (BeforePerformDataSelect != null)
+                BeforePerformDataSelect(this, EventArgs.Empty);
+            return DataHelper.Select(this, DataSource, DataSourceID, DataMember);
+        }
+
+        /// <summary>The data source control named by DataSourceID, or null.</summary>
+        protected IDataSource GetDataSourceControl()
+        {
+            return string.IsNullOrEmpty(DataSourceID) ? null : DataHelper.FindDataSource(this, DataSourceID);
         }
 
         protected abstract void PerformDataBinding(IEnumerable data);
@@ -265,7 +286,7 @@ namespace DevExpress.Web.ASPxClasses
             return new[] { dataSource };
         }
 
-        static IDataSource FindDataSource(Control owner, string id)
+        internal static IDataSource FindDataSource(Control owner, string id)
         {
             for (Control container = owner.NamingContainer; container != null; container = container.NamingContainer)
             {
@@ -389,6 +410,13 @@ namespace DevExpress.Web.ASPxClasses
 
         public Border Border { get { return border ?? (border = new Border()); } }
 
+        /// <summary>Whether text wraps; Default leaves the browser's behaviour.</summary>
+        public new DevExpress.Utils.DefaultBoolean Wrap
+        {
+            get { return base.Wrap ? DevExpress.Utils.DefaultBoolean.Default : DevExpress.Utils.DefaultBoolean.False; }
+            set { base.Wrap = value != DevExpress.Utils.DefaultBoolean.False; }
+        }
+
         protected override void FillStyleAttributes(CssStyleCollection attributes, IUrlResolutionService urlResolver)
         {
             base.FillStyleAttributes(attributes, urlResolver);
@@ -463,6 +491,21 @@ namespace DevExpress.Web.ASPxClasses
         public string PopUp { get { return Get("PopUp"); } set { Set("PopUp", value); } }
         public string CloseUp { get { return Get("CloseUp"); } set { Set("CloseUp", value); } }
         public string FocusedNodeChanged { get { return Get("FocusedNodeChanged"); } set { Set("FocusedNodeChanged", value); } }
+        public string BeginCallback { get { return Get("BeginCallback"); } set { Set("BeginCallback", value); } }
+        public string RowClick { get { return Get("RowClick"); } set { Set("RowClick", value); } }
+        public string RowDblClick { get { return Get("RowDblClick"); } set { Set("RowDblClick", value); } }
+        public string SelectionChanged { get { return Get("SelectionChanged"); } set { Set("SelectionChanged", value); } }
+        public string FocusedRowChanged { get { return Get("FocusedRowChanged"); } set { Set("FocusedRowChanged", value); } }
+        public string CustomButtonClick { get { return Get("CustomButtonClick"); } set { Set("CustomButtonClick", value); } }
+        public string NodeClick { get { return Get("NodeClick"); } set { Set("NodeClick", value); } }
+        public string GotFocus { get { return Get("GotFocus"); } set { Set("GotFocus", value); } }
+        public string LostFocus { get { return Get("LostFocus"); } set { Set("LostFocus", value); } }
+        public string KeyDown { get { return Get("KeyDown"); } set { Set("KeyDown", value); } }
+        public string ButtonClick { get { return Get("ButtonClick"); } set { Set("ButtonClick", value); } }
+        public string Shown { get { return Get("Shown"); } set { Set("Shown", value); } }
+        public string Closing { get { return Get("Closing"); } set { Set("Closing", value); } }
+        public string ActiveTabChanged { get { return Get("ActiveTabChanged"); } set { Set("ActiveTabChanged", value); } }
+        public string FileUploadComplete { get { return Get("FileUploadComplete"); } set { Set("FileUploadComplete", value); } }
 
         /// <summary>The handlers that are set, for the client object.</summary>
         public IDictionary<string, string> Handlers { get { return handlers; } }
@@ -472,7 +515,6 @@ namespace DevExpress.Web.ASPxClasses
     public enum PopupHorizontalAlign { NotSet, OutsideLeft, LeftSides, Center, RightSides, OutsideRight, WindowCenter }
     public enum PopupVerticalAlign { NotSet, Above, TopSides, Middle, BottomSides, Below, WindowCenter }
     public enum CloseAction { None, CloseButton, OuterMouseClick, MouseOut }
-    public enum ShowSizeGrip { Auto, True, False }
     public enum ItemLinkMode { ContentBounds, TextOnly, TextAndImage }
 }
 
@@ -495,6 +537,18 @@ namespace DevExpress.Web.Internal
 }
 
 namespace DevExpress.Web
+{
+    // The namespace is named by using directives in the callers; nothing in it is called.
+    internal static class NamespaceMarker { }
+}
+
+namespace DevExpress.Web.ASPxPageControl
+{
+    // The namespace is named by using directives in the callers; nothing in it is called.
+    internal static class NamespaceMarker { }
+}
+
+namespace DevExpress.Web.ASPxGridView.Rendering
 {
     // The namespace is named by using directives in the callers; nothing in it is called.
     internal static class NamespaceMarker { }

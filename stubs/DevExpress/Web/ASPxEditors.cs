@@ -446,8 +446,9 @@ namespace DevExpress.Web.ASPxEditors
 
     public class DropDownButton
     {
-        public DropDownButton() { Visible = true; }
+        public DropDownButton() { Visible = true; Enabled = true; }
         public bool Visible { get; set; }
+        public bool Enabled { get; set; }
         public string Text { get; set; }
         public ImageProperties Image { get; } = new ImageProperties();
     }
@@ -505,6 +506,16 @@ namespace DevExpress.Web.ASPxEditors
         public object Value { get; set; }
         public string ImageUrl { get; set; }
         public bool Selected { get; set; }
+
+        string valueString;
+
+        /// <summary>The value as text (the value's own text unless set).</summary>
+        public string ValueString
+        {
+            get { return valueString ?? (Value == null ? null : Convert.ToString(Value, CultureInfo.InvariantCulture)); }
+            set { valueString = value; }
+        }
+
         internal ListEditItemCollection Owner { get; set; }
         /// <summary>Values of the extra columns, by field name, for multi-column lists.</summary>
         internal Dictionary<string, object> ColumnValues { get; set; }
@@ -547,6 +558,16 @@ namespace DevExpress.Web.ASPxEditors
         {
             foreach (var item in items)
                 Add(item);
+        }
+
+        /// <summary>Moves the item at oldIndex to newIndex.</summary>
+        public void Move(int oldIndex, int newIndex)
+        {
+            if (oldIndex < 0 || oldIndex >= Count || newIndex < 0 || newIndex >= Count || oldIndex == newIndex)
+                return;
+            var item = this[oldIndex];
+            RemoveAt(oldIndex);
+            Insert(newIndex, item);
         }
 
         public ListEditItem FindByValue(object value)
@@ -966,8 +987,14 @@ namespace DevExpress.Web.ASPxEditors
 
         public override void DataBind()
         {
-            object value = Value;
             OnDataBinding(EventArgs.Empty);
+            DataBindItems();
+        }
+
+        /// <summary>Fills the items from the data source, keeping the selected value.</summary>
+        public void DataBindItems()
+        {
+            object value = Value;
             data.DataBind(this);
             if (value != null)
                 SelectedIndex = Items.IndexOfValue(value);
@@ -1316,6 +1343,7 @@ namespace DevExpress.Web.ASPxEditors
 
         public string Target { get; set; }
         public string ImageUrl { get; set; }
+        public string Cursor { get; set; }
         public Unit ImageWidth { get; set; }
         public Unit ImageHeight { get; set; }
 
@@ -1332,6 +1360,8 @@ namespace DevExpress.Web.ASPxEditors
                 writer.AddAttribute(HtmlTextWriterAttribute.Href, ResolveClientUrl(NavigateUrl));
             if (!string.IsNullOrEmpty(Target))
                 writer.AddAttribute(HtmlTextWriterAttribute.Target, Target);
+            if (!string.IsNullOrEmpty(Cursor))
+                writer.AddStyleAttribute(HtmlTextWriterStyle.Cursor, Cursor);
             if (clientSideEvents.Click.Length > 0)
                 writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "(" + clientSideEvents.Click + ")(window['" + ClientObjectName + "'], {});");
         }
@@ -1396,10 +1426,14 @@ namespace DevExpress.Web.ASPxEditors
         public bool Checked { get; set; }
         public string GroupName { get; set; }
         public bool Wrap { get; set; }
+        public string Cursor { get; set; }
+        public bool EnableDefaultAppearance { get; set; }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             writer.AddAttribute(HtmlTextWriterAttribute.Type, AutoPostBack && UseSubmitBehavior ? "submit" : "button");
+            if (!string.IsNullOrEmpty(Cursor))
+                writer.AddStyleAttribute(HtmlTextWriterStyle.Cursor, Cursor);
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
             writer.AddAttribute(HtmlTextWriterAttribute.Value, Text);
             if (!ClientEnabled)

@@ -22,7 +22,7 @@ namespace DevExpress.Web.ASPxMenu
         readonly ImageProperties image = new ImageProperties();
         readonly AppearanceStyle itemStyle = new AppearanceStyle();
 
-        public MenuItem() { Visible = true; Enabled = true; ClientVisible = true; }
+        public MenuItem() { Visible = true; Enabled = true; ClientVisible = true; ClientEnabled = true; }
         public MenuItem(string text) : this() { Text = text; }
         public MenuItem(string text, string name) : this(text) { Name = name; }
         public MenuItem(string text, string name, string imageUrl) : this(text, name) { image.Url = imageUrl; }
@@ -36,6 +36,7 @@ namespace DevExpress.Web.ASPxMenu
         public string ToolTip { get; set; }
         public bool Visible { get; set; }
         public bool ClientVisible { get; set; }
+        public bool ClientEnabled { get; set; }
         public bool Enabled { get; set; }
         public bool BeginGroup { get; set; }
         public bool Checked { get; set; }
@@ -43,6 +44,22 @@ namespace DevExpress.Web.ASPxMenu
         public ImageProperties Image { get { return image; } }
         public AppearanceStyle ItemStyle { get { return itemStyle; } }
         public MenuItem Parent { get; internal set; }
+        public SubMenuStyle SubMenuStyle { get; } = new SubMenuStyle();
+
+        /// <summary>Content shown in place of the item's link.</summary>
+        [PersistenceMode(PersistenceMode.InnerProperty), TemplateInstance(TemplateInstance.Single)]
+        public ITemplate Template { get; set; }
+
+        internal ASPxMenuBase Menu { get; set; }
+        internal ContentControl TemplateContainer { get; set; }
+
+        /// <summary>Finds a control of the item's template.</summary>
+        public Control FindControl(string id)
+        {
+            if (Menu != null)
+                Menu.EnsureItemTemplates();
+            return TemplateContainer == null ? null : TemplateContainer.FindControl(id);
+        }
 
         public MenuItemCollection Items { get { return items ?? (items = new MenuItemCollection(this)); } }
 
@@ -95,9 +112,25 @@ namespace DevExpress.Web.ASPxMenu
             return this.FirstOrDefault(i => i.Text == text);
         }
 
+        /// <summary>Every item in this collection and below it that matches.</summary>
+        public IEnumerable<MenuItem> FindAllRecursive(Predicate<MenuItem> match)
+        {
+            foreach (var item in this)
+            {
+                if (match(item))
+                    yield return item;
+                if (item.HasChildren)
+                    foreach (var child in item.Items.FindAllRecursive(match))
+                        yield return child;
+            }
+        }
+
+        internal ASPxMenuBase Menu { get; set; }
+
         protected override void InsertItem(int index, MenuItem item)
         {
             item.Parent = owner;
+            item.Menu = owner != null ? owner.Menu : Menu;
             base.InsertItem(index, item);
             for (int i = 0; i < Count; i++)
                 this[i].Index = i;
@@ -120,9 +153,33 @@ namespace DevExpress.Web.ASPxMenu
     }
 
     /// <summary>Menus: items rendered as nested lists; an item without a NavigateUrl posts back and raises ItemClick.</summary>
-    public abstract class ASPxMenuBase : ASPxWebControl, IPostBackEventHandler
+    [ParseChildren(true), PersistChildren(false)]
+    public abstract class ASPxMenuBase : ASPxWebControl, INamingContainer, IPostBackEventHandler
     {
-        readonly MenuItemCollection items = new MenuItemCollection();
+        readonly MenuItemCollection items;
+
+        protected ASPxMenuBase()
+        {
+            items = new MenuItemCollection { Menu = this };
+        }
+
+        internal void EnsureItemTemplates()
+        {
+            EnsureChildControls();
+        }
+
+        protected override void CreateChildControls()
+        {
+            Controls.Clear();
+            int index = 0;
+            foreach (var item in items.FindAllRecursive(i => i.Template != null))
+            {
+                item.Menu = this;
+                item.TemplateContainer = new ContentControl { ID = "ITC" + (index++).ToString(CultureInfo.InvariantCulture) };
+                item.Template.InstantiateIn(item.TemplateContainer);
+                Controls.Add(item.TemplateContainer);
+            }
+        }
         readonly ClientSideEvents clientSideEvents = new ClientSideEvents();
         readonly MenuItemStyle itemStyle = new MenuItemStyle();
         readonly SubMenuStyle subMenuStyle = new SubMenuStyle();
@@ -163,13 +220,21 @@ namespace DevExpress.Web.ASPxMenu
                 if (!item.ClientVisible)
                     writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
                 writer.RenderBeginTag(HtmlTextWriterTag.Li);
+                if (item.Template != null)
+                {
+                    EnsureChildControls();
+                    if (item.TemplateContainer != null)
+                        item.TemplateContainer.RenderControl(writer);
+                    writer.RenderEndTag();
+                    continue;
+                }
                 if (!string.IsNullOrEmpty(item.NavigateUrl))
                 {
                     writer.AddAttribute(HtmlTextWriterAttribute.Href, ResolveClientUrl(item.NavigateUrl));
                     if (!string.IsNullOrEmpty(item.Target))
                         writer.AddAttribute(HtmlTextWriterAttribute.Target, item.Target);
                 }
-                else if (item.Enabled && Page != null)
+                else if (item.Enabled && item.ClientEnabled && Page != null)
                 {
                     string script = string.Empty;
                     if (clientSideEvents.ItemClick.Length > 0)

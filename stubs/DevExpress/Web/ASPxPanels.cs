@@ -132,9 +132,9 @@ namespace DevExpress.Web.ASPxCallbackPanel
             string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
             string endCallback = ClientSideEvents.EndCallback;
             writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].PerformCallback=function(arg){"
-                + Page.ClientScript.GetCallbackEventReference(this, "arg",
+                + GetCallbackScript("arg",
                     "function(r){var d=document.getElementById('" + ClientID + "');if(d){d.outerHTML=r;}"
-                    + (endCallback.Length > 0 ? "(" + endCallback + ")(window['" + name + "'],{});" : string.Empty) + "}", "null", true)
+                    + (endCallback.Length > 0 ? "(" + endCallback + ")(window['" + name + "'],{});" : string.Empty) + "}")
                 + ";};</script>");
         }
     }
@@ -183,6 +183,8 @@ namespace DevExpress.Web.ASPxRoundPanel
 
 namespace DevExpress.Web.ASPxPopupControl
 {
+    public enum ShowSizeGrip { Auto, True, False }
+
     public class PopupControlContentControl : ContentControl { }
 
     /// <summary>
@@ -339,8 +341,8 @@ namespace DevExpress.Web.ASPxCallback
             string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
             string complete = clientSideEvents.CallbackComplete;
             writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].PerformCallback=function(arg){"
-                + Page.ClientScript.GetCallbackEventReference(this, "arg",
-                    "function(r){" + (complete.Length > 0 ? "(" + complete + ")(window['" + name + "'],{parameter:arg,result:r});" : string.Empty) + "}", "null", true)
+                + GetCallbackScript("arg",
+                    "function(r){" + (complete.Length > 0 ? "(" + complete + ")(window['" + name + "'],{parameter:arg,result:r});" : string.Empty) + "}")
                 + ";};window[\"" + name + "\"].SendCallback=window[\"" + name + "\"].PerformCallback;</script>");
         }
     }

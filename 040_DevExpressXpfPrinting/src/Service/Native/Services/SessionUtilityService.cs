@@ -7,9 +7,12 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using DevExpress.Xpf.Printing.Exports;
 using DevExpress.Xpf.Printing.Service.Common;
+using DevExpress.Xpf.Printing.Service.Common.Mediators;
+using DevExpress.Xpf.Printing.Service.Common.WebResponse;
 using DevExpress.Xpf.Printing.Service.ConfigSections.Native;
 using DevExpress.Xpf.Printing.Service.DataContracts;
 using DevExpress.Xpf.Printing.Service.Native.DAL;
+using DevExpress.Xpf.Printing.Service.Native.DAL.DataStoreCreators;
 using DevExpress.Xpf.Printing.Service.Native.Services;
 using DevExpress.XtraPrinting;
 using DevExpress.Xpo;
@@ -149,7 +152,12 @@ namespace DevExpress.Xpf.Printing.Service.Native.Services {
             // Configuration runs after creation, so an overridden CreatePrintingSystemCore still
             // gets the XPS service swapped in.
             var printingSystem = CreatePrintingSystemCore();
-            ConfigurePrintingSystem(printingSystem);
+            try {
+                ConfigurePrintingSystem(printingSystem);
+            } catch(System.IO.FileNotFoundException fail) {
+                // Without WPF (Mono has no PresentationCore) XPS output keeps the printing system's own exporter.
+                ServiceContainer.Logger.Write("XPS export service not configured: {0}", fail.Message);
+            }
             return printingSystem;
         }
     }

@@ -1,0 +1,131 @@
+// Stands in for SQL Server: what each PostgreSQL database gets so that translated T-SQL runs on it — the dbo schema,
+// stored procedure storage, sys.objects/sys.schemas/sys.columns views, OBJECT_ID, GETDATE, SCOPE_IDENTITY, DATEDIFF,
+// string '+', and bit columns that accept 0/1.
+namespace SqlServerStandIn
+{
+    public static class PgSetup
+    {
+        public const string Script = @"
+CREATE SCHEMA IF NOT EXISTS dbo;
+CREATE SCHEMA IF NOT EXISTS standin;
+CREATE SCHEMA IF NOT EXISTS sys;
+CREATE TABLE IF NOT EXISTS standin.procedures (
+    object_id serial NOT NULL,
+    schema_name text NOT NULL,
+    name text NOT NULL,
+    definition text NOT NULL,
+    create_date timestamp NOT NULL DEFAULT localtimestamp,
+    PRIMARY KEY (schema_name, name));
+CREATE TABLE IF NOT EXISTS standin.names (lower_name text PRIMARY KEY, name text NOT NULL);
+
+-- bit columns are boolean: let 0/1 stand for false/true as T-SQL does.
+UPDATE pg_cast SET castcontext = 'i' WHERE castsource = 'integer'::regtype AND casttarget = 'boolean'::regtype AND castcontext <> 'i';
+
+-- string concatenation with +
+DO $$ BEGIN
+    CREATE OPERATOR public.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+
+CREATE OR REPLACE FUNCTION public.getdate() RETURNS timestamp(3) LANGUAGE sql STABLE
+    AS 'SELECT statement_timestamp()::timestamp(3)';
+CREATE OR REPLACE FUNCTION public.getutcdate() RETURNS timestamp(3) LANGUAGE sql STABLE
+    AS $f$SELECT (statement_timestamp() AT TIME ZONE 'UTC')::timestamp(3)$f$;
+CREATE OR REPLACE FUNCTION public.scope_identity() RETURNS numeric LANGUAGE plpgsql VOLATILE AS $f$
+BEGIN
+    RETURN lastval();
+EXCEPTION WHEN object_not_in_prerequisite_state THEN
+    RETURN NULL;
+END $f$;
+CREATE OR REPLACE FUNCTION public.len(text) RETURNS integer LANGUAGE sql IMMUTABLE
+    AS $f$SELECT length(rtrim($1, ' '))$f$;
+CREATE OR REPLACE FUNCTION public.charindex(text, text, integer DEFAULT 1) RETURNS integer LANGUAGE sql IMMUTABLE
+    AS $f$SELECT CASE WHEN strpos(substr($2, greatest($3, 1)), $1) = 0 THEN 0 ELSE strpos(substr($2, greatest($3, 1)), $1) + greatest($3, 1) - 1 END$f$;
+CREATE OR REPLACE FUNCTION public.isnumeric(text) RETURNS integer LANGUAGE sql IMMUTABLE
+    AS $f$SELECT CASE WHEN $1 ~ '^\s*[-+]?([0-9]+\.?[0-9]*|\.[0-9]+)([eE][-+]?[0-9]+)?\s*$' THEN 1 ELSE 0 END$f$;
+CREATE OR REPLACE FUNCTION public.db_name() RETURNS text LANGUAGE sql STABLE AS 'SELECT current_database()::text';
+CREATE OR REPLACE FUNCTION public.db_id(text DEFAULT NULL) RETURNS integer LANGUAGE sql STABLE
+    AS 'SELECT oid::integer FROM pg_database WHERE datname = lower(coalesce($1, current_database()))';
+CREATE OR REPLACE FUNCTION public.datediff(text, timestamp, timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $f$
+SELECT (CASE $1
+    WHEN 'year' THEN date_part('year', $3) - date_part('year', $2)
+    WHEN 'quarter' THEN (date_part('year', $3) * 4 + date_part('quarter', $3)) - (date_part('year', $2) * 4 + date_part('quarter', $2))
+    WHEN 'month' THEN (date_part('year', $3) * 12 + date_part('month', $3)) - (date_part('year', $2) * 12 + date_part('month', $2))
+    WHEN 'week' THEN (date_trunc('week', $3 + interval '1 day')::date - date_trunc('week', $2 + interval '1 day')::date) / 7
+    WHEN 'hour' THEN floor(date_part('epoch', date_trunc('hour', $3) - date_trunc('hour', $2)) / 3600)
+    WHEN 'minute' THEN floor(date_part('epoch', date_trunc('minute', $3) - date_trunc('minute', $2)) / 60)
+    WHEN 'second' THEN date_part('epoch', date_trunc('second', $3) - date_trunc('second', $2))
+    WHEN 'millisecond' THEN floor(date_part('epoch', $3 - $2) * 1000)
+    ELSE $3::date - $2::date END)::integer
+$f$;
+CREATE OR REPLACE FUNCTION public.dateadd(text, numeric, timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $f$
+SELECT CASE $1
+    WHEN 'year' THEN $3 + make_interval(years => $2::integer)
+    WHEN 'quarter' THEN $3 + make_interval(months => 3 * $2::integer)
+    WHEN 'month' THEN $3 + make_interval(months => $2::integer)
+    WHEN 'week' THEN $3 + make_interval(weeks => $2::integer)
+    WHEN 'hour' THEN $3 + make_interval(hours => $2::integer)
+    WHEN 'minute' THEN $3 + make_interval(mins => $2::integer)
+    WHEN 'second' THEN $3 + make_interval(secs => $2::integer)
+    WHEN 'millisecond' THEN $3 + make_interval(secs => $2 / 1000.0)
+    ELSE $3 + make_interval(days => $2::integer) END
+$f$;
+CREATE OR REPLACE FUNCTION public.datepart(text, timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $f$
+SELECT (CASE $1 WHEN 'dow' THEN date_part('dow', $2) + 1
+    WHEN 'millisecond' THEN floor(date_part('milliseconds', $2))::integer % 1000
+    ELSE date_part($1, $2) END)::integer
+$f$;
+
+CREATE OR REPLACE VIEW sys.schemas AS
+    SELECT n.oid::integer AS schema_id, n.nspname::varchar(128) AS name
+    FROM pg_namespace n
+    WHERE n.nspname NOT LIKE 'pg\_%' AND n.nspname NOT IN ('information_schema', 'standin', 'sys', 'public');
+CREATE OR REPLACE VIEW sys.databases AS
+    SELECT d.oid::integer AS database_id, d.datname::varchar(128) AS name
+    FROM pg_database d WHERE NOT d.datistemplate AND d.datname <> 'postgres';
+CREATE OR REPLACE FUNCTION public.schema_id(text DEFAULT NULL) RETURNS integer LANGUAGE sql STABLE
+    AS 'SELECT schema_id FROM sys.schemas WHERE name = lower(coalesce($1, ''dbo''))';
+CREATE OR REPLACE VIEW sys.objects AS
+    SELECT c.oid::integer AS object_id, c.relname::varchar(128) AS name, c.relnamespace::integer AS schema_id,
+        CAST(CASE c.relkind WHEN 'v' THEN 'V' ELSE 'U' END AS char(2)) AS type,
+        CAST(CASE c.relkind WHEN 'v' THEN 'VIEW' ELSE 'USER_TABLE' END AS varchar(60)) AS type_desc
+    FROM pg_class c JOIN sys.schemas s ON s.schema_id = c.relnamespace::integer
+    WHERE c.relkind IN ('r', 'v', 'p')
+    UNION ALL
+    SELECT 1000000000 + p.object_id, p.name::varchar(128), s.schema_id, CAST('P' AS char(2)), CAST('SQL_STORED_PROCEDURE' AS varchar(60))
+    FROM standin.procedures p JOIN sys.schemas s ON s.name = p.schema_name;
+CREATE OR REPLACE VIEW sys.tables AS SELECT * FROM sys.objects WHERE type = 'U';
+CREATE OR REPLACE VIEW sys.views AS SELECT * FROM sys.objects WHERE type = 'V';
+CREATE OR REPLACE VIEW sys.procedures AS SELECT * FROM sys.objects WHERE type = 'P';
+CREATE OR REPLACE VIEW sys.columns AS
+    SELECT a.attrelid::integer AS object_id, a.attname::varchar(128) AS name, a.attnum::integer AS column_id,
+        NOT a.attnotnull AS is_nullable, a.attidentity <> '' AS is_identity
+    FROM pg_attribute a JOIN sys.objects o ON o.object_id = a.attrelid::integer
+    WHERE a.attnum > 0 AND NOT a.attisdropped;
+
+CREATE OR REPLACE FUNCTION public.object_id(objname text, objtype text DEFAULT NULL) RETURNS integer LANGUAGE plpgsql STABLE AS $f$
+DECLARE
+    parts text[];
+    schema_part text;
+    object_part text;
+    result integer;
+BEGIN
+    parts := string_to_array(lower(replace(replace(replace(objname, '[', ''), ']', ''), '""', '')), '.');
+    object_part := parts[array_length(parts, 1)];
+    IF left(object_part, 1) = '#' THEN
+        SELECT c.oid::integer INTO result FROM pg_class c WHERE c.relname = object_part AND c.relnamespace = pg_my_temp_schema();
+        RETURN result;
+    END IF;
+    IF array_length(parts, 1) > 1 THEN
+        schema_part := parts[array_length(parts, 1) - 1];
+    END IF;
+    IF schema_part IS NULL OR schema_part = '' THEN
+        schema_part := 'dbo';
+    END IF;
+    SELECT o.object_id INTO result FROM sys.objects o JOIN sys.schemas s ON s.schema_id = o.schema_id
+    WHERE s.name = schema_part AND o.name = object_part AND (objtype IS NULL OR o.type = upper(objtype));
+    RETURN result;
+END $f$;
+";
+    }
+}
