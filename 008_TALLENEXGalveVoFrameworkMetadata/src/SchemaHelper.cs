@@ -403,7 +403,7 @@ namespace TALLENEX.GalveVo.Framework.Metadata.Service
             if (attribute != null)
             {
                 // Only DateTime counts as a date type.
-                returnValue = attribute.DataType.DataTypeID == DataTypeEnum.DateTime;
+                returnValue = attribute.DataType.DataTypeID == DataTypeEnum.Date;
             }
             else
             {

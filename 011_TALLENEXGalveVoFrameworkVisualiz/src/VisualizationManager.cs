@@ -938,7 +938,7 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
             var visualizationValues = new List<VisualizationValue>();
 
             // for ajax row id
-            visualizationColumns.Add(new VisualizationColumn(entityName, "RowId", "RowId", "ForUI", 0, ColumnSortOrder.None, ContractModel.Metadata.DataTypeEnum.LongInteger, true));
+            visualizationColumns.Add(new VisualizationColumn(entityName, "RowId", "RowId", "ForUI", 0, ColumnSortOrder.None, ContractModel.Metadata.DataTypeEnum.Number, true));
             visualizationColumns.AddRange(from vc in visualization.VisualizationColumns where vc.Search && vc.EntityName == entityName orderby vc.Order select vc);
 
             if (visualization.VisualizationValues.Any(a => a.EntityName == entityName))
@@ -967,7 +967,7 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
             var visualizationValues = new List<VisualizationValue>();
 
             // for ajax row id
-            visualizationColumns.Add(new VisualizationColumn(entityName, "RowId", "RowId", "ForUI", 0, ColumnSortOrder.None, ContractModel.Metadata.DataTypeEnum.LongInteger, false));
+            visualizationColumns.Add(new VisualizationColumn(entityName, "RowId", "RowId", "ForUI", 0, ColumnSortOrder.None, ContractModel.Metadata.DataTypeEnum.Number, false));
             visualizationColumns.AddRange(from vc in visualization.VisualizationColumns where vc.EntityName == entityName && vc.AttributeName != entity.ExternalReferenceAttribute.AttributeName orderby vc.Order select vc);
 
             if (visualization.VisualizationValues.Any(a => a.EntityName == entityName))
@@ -1042,13 +1042,13 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
             {
                 case ContractModel.Metadata.DataTypeEnum.Boolean:
                     return typeof(Boolean);
-                case ContractModel.Metadata.DataTypeEnum.DateTime:
+                case ContractModel.Metadata.DataTypeEnum.Date:
                     return typeof(DateTime);
-                case ContractModel.Metadata.DataTypeEnum.LongInteger:
+                case ContractModel.Metadata.DataTypeEnum.Number:
                     return typeof(Int64);
-                case ContractModel.Metadata.DataTypeEnum.Money:
+                case ContractModel.Metadata.DataTypeEnum.Decimal:
                     return typeof(Decimal);
-                case ContractModel.Metadata.DataTypeEnum.String:
+                case ContractModel.Metadata.DataTypeEnum.Text:
                     return typeof(String);
                 default:
                     return null;

@@ -4,10 +4,10 @@ namespace TALLENEX.GalveVo.Service.Common
 {
     public static class ACInvestExceptionExtensions
     {
-        public static ACInvestExceptionCore Clone(this ACInvestExceptionCore acInvestExceptionCore)
+        public static GalveVoExceptionCore Clone(this GalveVoExceptionCore acInvestExceptionCore)
         {
             
-            ACInvestExceptionCore acInvestExCore= new ACInvestExceptionCore();
+            GalveVoExceptionCore acInvestExCore= new GalveVoExceptionCore();
 
             acInvestExCore.ActivityId = acInvestExceptionCore.ActivityId;
             acInvestExCore.AdditionalAttributes = acInvestExceptionCore.AdditionalAttributes;

@@ -9,11 +9,11 @@ namespace TALLENEX.GalveVo.Service.StateMachine
     internal static class ExceptionHelper
     {
         /// <summary>
-        /// Returns Default when the entry is missing or its severity is NULL.
+        /// Returns None when the entry is missing or its severity is NULL.
         /// </summary>
         public static ExceptionSeverity GetExceptionSeverity(Int64 exceptionEntryId)
         {
-            ExceptionSeverity result = ExceptionSeverity.Default;
+            ExceptionSeverity result = ExceptionSeverity.None;
             const String query = @"SELECT exception_severity_id FROM [adm].[exception_entry] WHERE exception_entry_id = @exceptionEntryId";
 
             using (SqlConnection conn = new SqlConnection(DDLService.GetDefaultConnectionString()))

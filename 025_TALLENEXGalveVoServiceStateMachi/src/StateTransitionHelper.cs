@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
+using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Framework.ContractModel.Security;
 
@@ -265,7 +266,7 @@ namespace TALLENEX.GalveVo.Service.StateMachine
                 using (SqlCommand _cmd = new SqlCommand(_cmdText, _cn))
                 {
                     _cmd.Parameters.Add("@stateTransitionId", System.Data.SqlDbType.BigInt).Value = stateTransitionId;
-                    _cmd.Parameters.Add("@conditionTypeRole", System.Data.SqlDbType.Int).Value = GuardConditionType.ROLE;
+                    _cmd.Parameters.Add("@conditionTypeRole", System.Data.SqlDbType.Int).Value = GuardConditionType.Role;
 
                     using (SqlDataReader _reader = _cmd.ExecuteReader())
                     {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
+using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.TM.Framework.DDL;
 
 namespace TALLENEX.GalveVo.Service.StateMachine
@@ -74,7 +75,7 @@ namespace TALLENEX.GalveVo.Service.StateMachine
                                            new List<SqlParameter>() 
                                            { 
                                                new SqlParameter("@exceptionId", System.Data.SqlDbType.BigInt) { Value = exceptionId},
-                                               new SqlParameter("@contextId", System.Data.SqlDbType.BigInt) { Value = (long) ContextType.Validation },
+                                               new SqlParameter("@contextId", System.Data.SqlDbType.BigInt) { Value = (long) ContextType.MappingExceptionRaised },
                                                new SqlParameter("@activityId", System.Data.SqlDbType.BigInt) { Value = (int)ActivityType.ValidationManager }  
                                            });
         }

@@ -39,9 +39,9 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
             entity.EntityLabel = entityName;
             // The three standard columns go straight into the first group, without the 300-column
             // check that the Entity overload applies.
-            AddAttribute(entity.AttributeGroups[0], CompositionSourceRowIdField, true, true, DataTypeEnum.integer, null, null, null);
-            AddAttribute(entity.AttributeGroups[0], CompositionViewIdRowField, true, false, DataTypeEnum.integer, null, null, null);
-			AddAttribute(entity.AttributeGroups[0], CompositionRowHashField, true, false, DataTypeEnum.varchar, null, null, null);
+            AddAttribute(entity.AttributeGroups[0], CompositionSourceRowIdField, true, true, DataTypeEnum.Number, null, null, null);
+            AddAttribute(entity.AttributeGroups[0], CompositionViewIdRowField, true, false, DataTypeEnum.Number, null, null, null);
+			AddAttribute(entity.AttributeGroups[0], CompositionRowHashField, true, false, DataTypeEnum.Text, null, null, null);
             return entity;
         }
         public override TALLENEX.TM.Framework.DDL.Attribute AddAttribute(

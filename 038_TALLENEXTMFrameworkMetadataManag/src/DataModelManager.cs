@@ -8,6 +8,7 @@ using smoc = Microsoft.SqlServer.Management.Common;
 using System.Data.SqlClient;
 using System.Data;
 using Attribute = TALLENEX.TM.Framework.DDL.Attribute;
+using SchemaType = TALLENEX.TM.Framework.DDL.SchemaType;
 
 
 namespace TALLENEX.TM.Framework.Metadata.Manager

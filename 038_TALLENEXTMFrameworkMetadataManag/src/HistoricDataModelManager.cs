@@ -13,6 +13,7 @@ using Type = System.Type;
 using Table = Microsoft.SqlServer.Management.Smo.Table;
 using Schema = TALLENEX.TM.Framework.DDL.Schema;
 using View = Microsoft.SqlServer.Management.Smo.View;
+using DataType = Microsoft.SqlServer.Management.Smo.DataType;
 using Attribute = TALLENEX.TM.Framework.DDL.Attribute;
 
 namespace TALLENEX.TM.Framework.Metadata.Manager
@@ -173,21 +174,21 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
             //Create table AttributeGroup
             ag = _mdmManager.PDMManager.AddAttributeGroup(entity, String.Format("pk_{0}", entity.EntityName), false, true, false);
-            Attribute idAttribute = ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "ac_id", true, false, DataTypeEnum.Int64, null, null, null);
+            Attribute idAttribute = ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "ac_id", true, false, DataTypeEnum.Number, null, null, null);
             idAttribute.IsIdentity = true;
             idAttribute.IsPrimary = true;
             //Create fact AttributeGroup
             ag = _mdmManager.PDMManager.AddAttributeGroup(entity, String.Format("{0}_fact", entity.EntityName), true, false, false);
-            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "master_ac_id", true, false, DataTypeEnum.Int64, null, null, null);
-            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "hash_key", true, false, DataTypeEnum.Int64, null, null, null);
+            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "master_ac_id", true, false, DataTypeEnum.Number, null, null, null);
+            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "hash_key", true, false, DataTypeEnum.Number, null, null, null);
 
             Entity historyLogEntity = Schema.HistoryLogEntity;
             string relationshipDatabaseObjectName;
             relationshipDatabaseObjectName = String.Format("fk_{0}_{1}", entity.DatabaseObjectName, historyLogEntity.DatabaseObjectName);
-            _mdmManager.PDMManager.AddRelationship(historyLogEntity, entity, relationshipDatabaseObjectName, "history_log_id", true, DataTypeEnum.Int64, null, null, null);
+            _mdmManager.PDMManager.AddRelationship(historyLogEntity, entity, relationshipDatabaseObjectName, "history_log_id", true, DataTypeEnum.Number, null, null, null);
 
             relationshipDatabaseObjectName = String.Format("fk_{0}_{1}", logicalEntity.DatabaseObjectName, historyLogEntity.DatabaseObjectName);
-            _mdmManager.PDMManager.AddRelationship(logicalEntity, entity, relationshipDatabaseObjectName, "version_ac_id", true, DataTypeEnum.Int64, null, null, null);
+            _mdmManager.PDMManager.AddRelationship(logicalEntity, entity, relationshipDatabaseObjectName, "version_ac_id", true, DataTypeEnum.Number, null, null, null);
 
             return entity;
         }
@@ -233,12 +234,12 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
             //Create table AttributeGroup
             ag = _mdmManager.PDMManager.AddAttributeGroup(entity, String.Format("pk_{0}", entity.EntityName), false, true, false);
-            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "log_id", true, false, DataTypeEnum.Int64, null, null, null).IsPrimary = true;
+            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "log_id", true, false, DataTypeEnum.Number, null, null, null).IsPrimary = true;
             //Create fact AttributeGroup
             ag = _mdmManager.PDMManager.AddAttributeGroup(entity, String.Format("{0}_fact", entity.EntityName), true, false, false);
-            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "log_date", true, false, DataTypeEnum.DateTime, null, null, null);
-            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "user_id", true, false, DataTypeEnum.String, null, null, null);
-            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "mapping_process_id", false, false, DataTypeEnum.Int64, null, null, null);
+            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "log_date", true, false, DataTypeEnum.Date, null, null, null);
+            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "user_id", true, false, DataTypeEnum.Text, null, null, null);
+            ((DataModelManager)_mdmManager.PDMManager).AddAttribute(ag, "mapping_process_id", false, false, DataTypeEnum.Number, null, null, null);
 
             schema.HistoryLogEntity = entity;
             return entity;

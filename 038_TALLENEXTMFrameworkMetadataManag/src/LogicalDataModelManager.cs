@@ -8,6 +8,7 @@ using TALLENEX.GalveVo.Framework.ContractModel.Metadata;
 using TALLENEX.GalveVo.Framework.ContractModel;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
 using TALLENEX.TM.Framework.Metadata.Repository;
+using mr = TALLENEX.TM.Framework.Metadata.Repository;
 using Schema = TALLENEX.TM.Framework.DDL.Schema;
 using Attribute = TALLENEX.TM.Framework.DDL.Attribute;
 
@@ -112,7 +113,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                 AttributeGroup ag = this.AddAttributeGroup(entity, entityName);
                 // The row id attribute is mandatory and unique, typed Long, and marked primary
                 // after creation.
-                Attribute primaryKey = this.AddAttribute(ag, ROW_ID_FIELD_NAME, true, true, DataTypeEnum.Long, null, null, null);
+                Attribute primaryKey = this.AddAttribute(ag, ROW_ID_FIELD_NAME, true, true, DataTypeEnum.Number, null, null, null);
                 primaryKey.IsPrimary = true;
                 primaryKey.IsIdentity = isPrimaryKeyIdentity;
             }
@@ -129,7 +130,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                 {
                     ag = entity.AttributeGroups[entityName];
                 }
-                Attribute externalRowRef = this.AddAttribute(ag, ROW_REF_ID_FIELD_NAME, false, false, DataTypeEnum.String, null, null, null);
+                Attribute externalRowRef = this.AddAttribute(ag, ROW_REF_ID_FIELD_NAME, false, false, DataTypeEnum.Text, null, null, null);
                 externalRowRef.IsExternalReference = true;
             }
             return entity;
@@ -248,7 +249,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
         public override Attribute AddAttribute(AttributeGroup attributeGroup, string attributeName)
 		{
-			return AddAttribute(attributeGroup, attributeName, false, false, DataTypeEnum.String, null, null, null);
+			return AddAttribute(attributeGroup, attributeName, false, false, DataTypeEnum.Text, null, null, null);
 		}
 
         public virtual Attribute AddAttribute(Entity entity, string attributeName, bool mandatory, bool isUnique,
@@ -657,7 +658,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                 foreach (Attribute att in ag.Attributes)
                 {
                     StoredProcedureParameter param = new StoredProcedureParameter(sp_ins, string.Format("@{0}", att.DatabaseObjectName));
-                    param.DataType = Repository._attribute.GetSQLDataType(att.Data);
+                    param.DataType = mr._attribute.GetSQLDataType(att.Data);
                     if (att.IsPrimary)
                     {
                         // Only primary key attributes can become output parameters, and only when
@@ -766,7 +767,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                 foreach (Attribute att in ag.Attributes)
                 {
                     StoredProcedureParameter param = new StoredProcedureParameter(sp_up, string.Format("@{0}", att.DatabaseObjectName));
-                    param.DataType = Repository._attribute.GetSQLDataType(att.Data);
+                    param.DataType = mr._attribute.GetSQLDataType(att.Data);
                     sp_up.Parameters.Add(param);
                 }
             }
@@ -840,7 +841,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                 foreach (Attribute att in ag.Attributes)
                 {
                     StoredProcedureParameter param = new StoredProcedureParameter(sp_del, string.Format("@{0}", att.DatabaseObjectName));
-                    param.DataType = Repository._attribute.GetSQLDataType(att.Data);
+                    param.DataType = mr._attribute.GetSQLDataType(att.Data);
                     if (att.IsPrimary)
                     {
                         paramName = param.Name;
@@ -1120,7 +1121,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 					var name = c.Name;
 					if (c.InPrimaryKey)
 					{
-						Attribute rowIdAttribute = AddAttribute(liquidPDS, c.Name, false, false, DataTypeEnum.Long, null, null, null);
+						Attribute rowIdAttribute = AddAttribute(liquidPDS, c.Name, false, false, DataTypeEnum.Number, null, null, null);
 						rowIdAttribute.IsIdentity = c.Identity;
 						rowIdAttribute.IsPrimary = true;
 
@@ -1128,8 +1129,8 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 						// its own name and as an external reference attribute prefixed "source_".
 						name = "source_" + name;
 					}
-					Repository._attribute.GetDataTypeProperties(c.DataType, ref precision, ref columnLength, ref scale);
-                    var attribute = AddAttribute(liquidPDS, name, !c.Nullable, IsColumnInUniqueKey(c), (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), Repository._data_type.GetDataTypeName(c.DataType.SqlDataType), true), precision, columnLength, scale);
+					mr._attribute.GetDataTypeProperties(c.DataType, ref precision, ref columnLength, ref scale);
+                    var attribute = AddAttribute(liquidPDS, name, !c.Nullable, IsColumnInUniqueKey(c), (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), precision, columnLength, scale);
 					attribute.IsExternalReference = c.InPrimaryKey;
 				}
 			}
@@ -1152,8 +1153,8 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 					// the entity through it.
 					if (fk != c)
 					{
-						Repository._attribute.GetDataTypeProperties(c.DataType, ref childPrecision, ref childColumnLength, ref childScale);
-						AddAttribute(attributeGroupLiquidSys, c.Name, !c.Nullable, false, (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), Repository._data_type.GetDataTypeName(c.DataType.SqlDataType), true), childPrecision, childColumnLength, childScale);
+						mr._attribute.GetDataTypeProperties(c.DataType, ref childPrecision, ref childColumnLength, ref childScale);
+						AddAttribute(attributeGroupLiquidSys, c.Name, !c.Nullable, false, (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), childPrecision, childColumnLength, childScale);
 					}
 				}
 			}

@@ -14,6 +14,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
     using Attribute = TALLENEX.TM.Framework.DDL.Attribute;
     using DataType = TALLENEX.TM.Framework.DDL.DataType;
     using Schema = TALLENEX.TM.Framework.DDL.Schema;
+    using SchemaType = TALLENEX.TM.Framework.DDL.SchemaType;
 
     public class PhysicalDataModelManager : DataModelManager {
         #region Fields
@@ -519,7 +520,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
         /// <param name="attributeName">Name of the attribute.</param>
         /// <returns></returns>
         public override Attribute AddAttribute(AttributeGroup attributeGroup, string attributeName) {
-            return AddAttribute(attributeGroup, attributeName, false, false, DataTypeEnum.String, null, null, null, false);
+            return AddAttribute(attributeGroup, attributeName, false, false, DataTypeEnum.Text, null, null, null, false);
         }
 
         /// <summary>
@@ -731,7 +732,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
             // ac_id key or a copy of the given identity attribute.
             AttributeGroup factPK = AddAttributeGroup(newEntity, string.Format("pk_{0}", newEntity.DatabaseObjectName), false, true, false);
             if (identityAttribute == null) {
-                Attribute newPK = AddAttribute(factPK, ROW_ID_FIELD_NAME, true, false, DataTypeEnum.Long, null, null, null);
+                Attribute newPK = AddAttribute(factPK, ROW_ID_FIELD_NAME, true, false, DataTypeEnum.Number, null, null, null);
                 newPK.IsPrimary = true;
                 newPK.IsIdentity = isPrimaryKeyIdentity;
                 if (logicalPrimaryKey != null) {
@@ -858,11 +859,11 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
             // A dimension type table maps each attribute_id key to a unique attribute_name of up
             // to 128 characters.
             AttributeGroup pk = AddAttributeGroup(entity, string.Format("pk_{0}", entity.DatabaseObjectName), false, true, false);
-            Attribute attribute = AddAttribute(pk, ATTRIBUTE_ID_FIELD_NAME, true, true, DataTypeEnum.Long, null, null, null);
+            Attribute attribute = AddAttribute(pk, ATTRIBUTE_ID_FIELD_NAME, true, true, DataTypeEnum.Number, null, null, null);
             attribute.IsPrimary = true;
 
             AttributeGroup fact = AddAttributeGroup(entity, string.Format("{0}_fact", entity.EntityName), true, false, false);
-            attribute = AddAttribute(fact, ATTRIBUTE_NAME_FIELD_NAME, true, true, DataTypeEnum.String, 128, null, null);
+            attribute = AddAttribute(fact, ATTRIBUTE_NAME_FIELD_NAME, true, true, DataTypeEnum.Text, 128, null, null);
             attribute.IsUnique = true;
             entity.IsDimensionType = true;
 
@@ -880,12 +881,12 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
             AttributeGroup pk = AddAttributeGroup(entity, string.Format("pk_{0}", entity.EntityName), false, true, false);
             // In a dimension table, ac_id and attribute_id together form the key group, and each
             // is also indexed on its own as nonclustered.
-            Attribute attribute = AddAttribute(pk, ROW_ID_FIELD_NAME, true, false, DataTypeEnum.Long, null, null, null);
+            Attribute attribute = AddAttribute(pk, ROW_ID_FIELD_NAME, true, false, DataTypeEnum.Number, null, null, null);
             attribute.IsUnique = false;
             attribute.IsIndex = true;
             attribute.IsClustered = false;
 
-            attribute = AddAttribute(pk, ATTRIBUTE_ID_FIELD_NAME, true, false, DataTypeEnum.Long, null, null, null);
+            attribute = AddAttribute(pk, ATTRIBUTE_ID_FIELD_NAME, true, false, DataTypeEnum.Number, null, null, null);
             attribute.IsUnique = false;
             attribute.IsIndex = true;
             attribute.IsClustered = false;
@@ -1270,6 +1271,11 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
             // A null or empty list does nothing.
             if (attributes == null || attributes.Count == 0)  return;
             attributes.ForEach(a => CreateAttribute(a));
+        }
+
+        public override void CreateAttributeList(List<Attribute> attributes) {
+            // Physically a list is created column by column, as CreateAttributes does.
+            CreateAttributes(attributes);
         }
 
         /// <summary>

@@ -4,6 +4,8 @@ using Microsoft.SqlServer.Management.Smo;
 using System.Data.SqlClient;
 
 namespace TALLENEX.TM.Framework.Metadata.Manager {
+    using Repository = TALLENEX.TM.Framework.DDL.Repository;
+
     public abstract class RepositoryManager {
 
         protected Database _database;

@@ -37,7 +37,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
         public virtual Attribute AddAttribute(Entity entity, string attributeName)
         {
-            return base.AddAttribute(entity, attributeName, false, false, DataTypeEnum.INT, null, null, null);
+            return base.AddAttribute(entity, attributeName, false, false, DataTypeEnum.Number, null, null, null);
         }
 
         public virtual Attribute AddAttribute(Entity entity, string attributeName, long? length)
@@ -58,7 +58,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                 attributeGroup = AddAttributeGroup(entity, string.Format("{0}_{1}", entity.EntityName, entity.AttributeGroups.Count));
             }
 
-            return base.AddAttribute(attributeGroup, attributeName, false, false, DataTypeEnum.INT, length, null, null);
+            return base.AddAttribute(attributeGroup, attributeName, false, false, DataTypeEnum.Number, length, null, null);
         }
 
         /// <summary>

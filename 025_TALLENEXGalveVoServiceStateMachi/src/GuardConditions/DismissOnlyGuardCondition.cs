@@ -17,14 +17,14 @@ namespace TALLENEX.GalveVo.Service.StateMachine.GuardConditions
             }
 
             ExceptionSeverity severity = (ExceptionSeverity)workItem.ExceptionSeverityId;
-            // Default on the work item means no severity was stored there, so the exception entry
+            // None on the work item means no severity was stored there, so the exception entry
             // keyed by ObjectId is checked instead.
-            if (severity == ExceptionSeverity.Default)
+            if (severity == ExceptionSeverity.None)
             {
                 severity = StateMachine.ExceptionHelper.GetExceptionSeverity(workItem.ObjectId);
             }
 
-            // Critical and Error block dismissal; every other severity, including a Default that
+            // Critical and Error block dismissal; every other severity, including a None that
             // stays unresolved, passes.
             if (severity == ExceptionSeverity.Critical || severity == ExceptionSeverity.Error)
             {
