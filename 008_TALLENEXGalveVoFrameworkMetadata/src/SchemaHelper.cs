@@ -402,7 +402,7 @@ namespace TALLENEX.GalveVo.Framework.Metadata.Service
             Attribute attribute = attributes.Where(att => att.Name == attributeName).FirstOrDefault();
             if (attribute != null)
             {
-                // Only DateTime counts as a date type.
+                // Only Date counts as a date type.
                 returnValue = attribute.DataType.DataTypeID == DataTypeEnum.Date;
             }
             else

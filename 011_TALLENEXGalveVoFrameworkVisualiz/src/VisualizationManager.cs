@@ -56,6 +56,33 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
             return GetVisualization(visualizationView.VisualizationId);
         }
 
+        private Visualization GetVisualization(VisualizationModelDataContext dc, visualization vis)
+        {
+            var visualization = new Visualization(vis.visualization_id, vis.visualization_name, vis.entity_name,
+                                                  vis.entity_schema_name, vis.is_source, vis.is_data_input);
+
+            foreach (var viscol in vis.visualization_columns)
+            {
+                visualization.VisualizationColumns.Add(GetVisualizationColumn(viscol, GetEntity(viscol.entity_name, vis.entity_schema_name, vis.is_source)));
+            }
+
+            foreach (var vv in dc.visualization_values.Where(v => v.visualization_column.visualization_id == vis.visualization_id))
+            {
+                visualization.VisualizationValues.Add(GetVisualizationValue(vv));
+            }
+
+            foreach (var vfid in dc.visualization_fids.Where(f => f.visualization_id == vis.visualization_id))
+            {
+                visualization.VisualizationFileImportDefinitions.Add(new VisualizationFileImportDefinition(vfid.entity_name, vfid.file_import_definition_id)
+                {
+                    VisualizationFileImportDefinitionId = vfid.visualization_fid_id,
+                    VisualizationId = vfid.visualization_id
+                });
+            }
+
+            return visualization;
+        }
+
         public int SaveVisualization(Visualization visualization)
         {
             var visualizationId = -1;

@@ -80,7 +80,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                DataAccessGenericHelper.GenericModify(schedulePlan, typeof(SchedulePlan), "adm.sp_helper_schedule_update_SchedulePlan", DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, sda.Connection);
+                DataAccessGenericHelper.GenericModify(schedulePlan, typeof(SchedulePlan), "adm.sp_helper_schedule_update_SchedulePlan", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, sda.Connection);
             }
 
         }
@@ -92,7 +92,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                long result = DataAccessGenericHelper.GenericModify(schedulePlan, typeof(SchedulePlan), "adm.sp_helper_schedule_insert_SchedulePlan", DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, sda.Connection);
+                long result = DataAccessGenericHelper.GenericModify(schedulePlan, typeof(SchedulePlan), "adm.sp_helper_schedule_insert_SchedulePlan", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
                 return result;
             }
         }

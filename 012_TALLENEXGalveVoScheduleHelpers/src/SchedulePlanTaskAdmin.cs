@@ -123,7 +123,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                DataAccessGenericHelper.GenericModify(schedulePlanTask, typeof(SchedulePlanTask), "adm.sp_helper_schedule_update_PlanTask", DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, sda.Connection);
+                DataAccessGenericHelper.GenericModify(schedulePlanTask, typeof(SchedulePlanTask), "adm.sp_helper_schedule_update_PlanTask", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, sda.Connection);
                 ScheduleTaskDayAdmin dayAdmin = new ScheduleTaskDayAdmin(_ddlService);
                 // Stored days are deleted whatever Days holds, so a task saved with Days null ends
                 // up with no days.
@@ -145,7 +145,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
                     // Start-time rows are deleted only when a list is supplied. The id is a long,
                     // so formatting it into the SQL text yields only digits.
                     string q = string.Format("DELETE FROM adm.Task_Schedule WHERE plan_task_id = {0}", schedulePlanTask.PlanTaskId);
-                    DataAccessGenericHelper.GenericModify(q, DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, sda.Connection);
+                    DataAccessGenericHelper.GenericModify(q, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, sda.Connection);
                     ScheduleTaskScheduleAdmin dayAdmin2 = new ScheduleTaskScheduleAdmin(_ddlService);
                     foreach (ScheduleTaskSchedule day in schedulePlanTask.TaskSchedules)
                     {
@@ -166,7 +166,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                long result = DataAccessGenericHelper.GenericModify(schedulePlanTask, typeof(SchedulePlanTask), "adm.sp_helper_schedule_insert_PlanTask", DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, sda.Connection);
+                long result = DataAccessGenericHelper.GenericModify(schedulePlanTask, typeof(SchedulePlanTask), "adm.sp_helper_schedule_insert_PlanTask", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
                 if (schedulePlanTask.Days != null)
                 {
                     ScheduleTaskDayAdmin dayAdmin = new ScheduleTaskDayAdmin(_ddlService);

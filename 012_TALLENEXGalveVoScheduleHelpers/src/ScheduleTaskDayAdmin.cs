@@ -96,7 +96,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                DataAccessGenericHelper.GenericModify(scheduleTaskDays, typeof(ScheduleTaskDay), "adm.sp_helper_schedule_update_TaskDay", DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, sda.Connection);
+                DataAccessGenericHelper.GenericModify(scheduleTaskDays, typeof(ScheduleTaskDay), "adm.sp_helper_schedule_update_TaskDay", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, sda.Connection);
             }
 
         }
@@ -108,7 +108,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                long result = DataAccessGenericHelper.GenericModify(scheduleTaskDays, typeof(ScheduleTaskDay), "adm.sp_helper_schedule_insert_TaskDay", DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, sda.Connection);
+                long result = DataAccessGenericHelper.GenericModify(scheduleTaskDays, typeof(ScheduleTaskDay), "adm.sp_helper_schedule_insert_TaskDay", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
                 return result;
             }
         }

@@ -82,7 +82,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                DataAccessGenericHelper.GenericModify(scheduleTaskSchedule, typeof(ScheduleTaskSchedule), "adm.sp_helper_schedule_update_TaskSchedule", DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, sda.Connection);
+                DataAccessGenericHelper.GenericModify(scheduleTaskSchedule, typeof(ScheduleTaskSchedule), "adm.sp_helper_schedule_update_TaskSchedule", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, sda.Connection);
             }
         }
 
@@ -94,7 +94,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                long result = DataAccessGenericHelper.GenericModify(scheduleTaskSchedule, typeof(ScheduleTaskSchedule), "adm.sp_helper_schedule_insert_TaskSchedule", DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, sda.Connection);
+                long result = DataAccessGenericHelper.GenericModify(scheduleTaskSchedule, typeof(ScheduleTaskSchedule), "adm.sp_helper_schedule_insert_TaskSchedule", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
                 return result;
             }
         }

@@ -9,7 +9,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
     using System.Reflection;
     using System.Text;
     using System.Text.RegularExpressions;
-    using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.RuleTypes;
+    using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
     using TALLENEX.GalveVo.Framework.Metadata.Service;
     using TALLENEX.GalveVo.Framework.Composition;
     using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
@@ -2214,7 +2214,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
                 dataForCurrentRule.ExceptionMessage = valuesaggregatedAttrLabelsMessage;
                 dataForCurrentRule.ExceptionInfo = Convert.ToString(parameters[0]);
-                dataForCurrentRule.ExceptionTypeId = (long)ExceptionTypes.BusinessException;
+                dataForCurrentRule.ExceptionTypeId = (long)ExceptionType.BusinessException;
                 dataForCurrentRule.SeverityId = Convert.ToInt64(parameters[1]);
                 // The id is set only while a conditional chain is processing, so an exception
                 // raised outside any chain carries 0.

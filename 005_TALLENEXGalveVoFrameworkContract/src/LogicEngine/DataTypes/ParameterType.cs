@@ -51,6 +51,8 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     RuleValue = 35,
     SqlExpression = 36,
     StaticValue = 37,
-    SubRule = 38
+    SubRule = 38,
+    Constant = 39,
+    Function = 40
   }
 }

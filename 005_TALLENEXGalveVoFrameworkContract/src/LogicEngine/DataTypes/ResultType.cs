@@ -51,6 +51,10 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     ScriptletText = 34,
     True = 35,
     Undefined = 36,
-    Text = 37
+    Text = 37,
+    Bool = 38,
+    Boolean = 39,
+    DataSet = 40,
+    Integer = 41
   }
 }

@@ -83,6 +83,8 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     TransformationRule = 65,
     UserDefinedRule = 66,
     Validate = 67,
-    Value = 68
+    Value = 68,
+    ConditionalRule = 69,
+    InternalRule = 70
   }
 }
