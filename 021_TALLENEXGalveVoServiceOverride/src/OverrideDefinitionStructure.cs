@@ -1,8 +1,4 @@
 using TALLENEX.TM.Framework.DDL;
-using TALLENEX.TM.Framework.Metadata.Repository.ContractDataModel;
-using TALLENEX.TM.Framework.Metadata.Repository.ContractDataModel.Services;
-using TALLENEX.TM.Framework.Metadata.Repository.ContractServiceModel;
-using TALLENEX.TM.Framework.Metadata.Repository.ContractServiceModel.Clients;
 
 namespace TALLENEX.GalveVo.Service.Override
 {

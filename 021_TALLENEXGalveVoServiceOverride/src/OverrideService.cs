@@ -81,14 +81,14 @@ namespace TALLENEX.GalveVo.Service.Override
             try
             {
                 var ddlService = new DDLService();
-                using (var dal = new SimpleDataAccess(ddlService.DataContext.Connection))
+                using (var dal = new SimpleDataAccess((SqlConnection)ddlService.DataContext.Connection))
                 {
                     var response = new SaveOverrideResponse();
                     long? matchActionId = null;
 
                     switch ((ActivityType)request.OverrideDefinition.ActivityId)
                     {
-                        case ActivityType.MatchManager:
+                        case ActivityType.Matching:
                             // A match manager override needs an action type, because a match
                             // action row is created for it first.
                             if (!request.OverrideDefinition.ActionTypeId.HasValue)
@@ -843,7 +843,7 @@ namespace TALLENEX.GalveVo.Service.Override
 
             var ddlService = new DDLService();
 
-            using (var dal = new SimpleDataAccess(ddlService.DataContext.Connection))
+            using (var dal = new SimpleDataAccess((SqlConnection)ddlService.DataContext.Connection))
             {
                 using (var command = new SqlCommand(sql, dal.Connection))
                 {
@@ -884,7 +884,7 @@ namespace TALLENEX.GalveVo.Service.Override
 
             var ddlService = new DDLService();
 
-            using (var dal = new SimpleDataAccess(ddlService.DataContext.Connection))
+            using (var dal = new SimpleDataAccess((SqlConnection)ddlService.DataContext.Connection))
             {
                 using (var command = new SqlCommand(sql, dal.Connection))
                 {
@@ -916,7 +916,7 @@ namespace TALLENEX.GalveVo.Service.Override
             var response = new ListColumnOverridesResponse();
 
             var ddlService = new DDLService();
-            using (var dal = new SimpleDataAccess(ddlService.DataContext.Connection))
+            using (var dal = new SimpleDataAccess((SqlConnection)ddlService.DataContext.Connection))
             {
                 // Instantiate the schema and entity for current runs
                 Entity overrideEntity = ddlService.Schemas["adm"].Entities[OverrideEntityName];
@@ -1029,7 +1029,7 @@ namespace TALLENEX.GalveVo.Service.Override
             var response = new GetOverrideDetailResponse();
 
             var ddlService = new DDLService();
-            using (var dal = new SimpleDataAccess(ddlService.DataContext.Connection))
+            using (var dal = new SimpleDataAccess((SqlConnection)ddlService.DataContext.Connection))
             {
                 // Instantiate the schema and entity for the override
                 Entity overrideEntity = ddlService.Schemas["adm"].Entities[OverrideEntityName];
@@ -1136,7 +1136,7 @@ namespace TALLENEX.GalveVo.Service.Override
             if (logicRule.RuleType == LogicEngineContractModel.DataTypes.RuleType.SingleValue
                 && logicRule.RulesInSet != null
                 && logicRule.RulesInSet.Count == 1
-                && logicRule.RulesInSet[0].Type == LogicEngineContractModel.DataTypes.ParameterType.Constant
+                && logicRule.RulesInSet[0].Type == LogicEngineContractModel.DataTypes.ParameterType.Static
                 && !string.IsNullOrEmpty(logicRule.RulesInSet[0].Text))
             {
                 // A single constant parameter is returned verbatim as the override value. An empty
@@ -1261,7 +1261,7 @@ namespace TALLENEX.GalveVo.Service.Override
 
             var ddlService = new DDLService();
 
-            using (var dal = new SimpleDataAccess(ddlService.DataContext.Connection))
+            using (var dal = new SimpleDataAccess((SqlConnection)ddlService.DataContext.Connection))
             {
                 using (var command = new SqlCommand(sql, dal.Connection))
                 {

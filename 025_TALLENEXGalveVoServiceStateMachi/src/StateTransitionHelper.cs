@@ -132,7 +132,7 @@ namespace TALLENEX.GalveVo.Service.StateMachine
             return GetStateTransitionByParameters(_sql,
                                                   new List<SqlParameter>() 
                                                   {
-                                                      new SqlParameter("@activityId", System.Data.SqlDbType.BigInt) {Value = (int)ActivityType.ValidationManager},
+                                                      new SqlParameter("@activityId", System.Data.SqlDbType.BigInt) {Value = (int)ActivityType.Composition},
                                                       new SqlParameter("@workItemId", System.Data.SqlDbType.BigInt) {Value = workItemId}
                                                   });
         }

@@ -75,8 +75,8 @@ namespace TALLENEX.GalveVo.Service.StateMachine
                                            new List<SqlParameter>() 
                                            { 
                                                new SqlParameter("@exceptionId", System.Data.SqlDbType.BigInt) { Value = exceptionId},
-                                               new SqlParameter("@contextId", System.Data.SqlDbType.BigInt) { Value = (long) ContextType.MappingExceptionRaised },
-                                               new SqlParameter("@activityId", System.Data.SqlDbType.BigInt) { Value = (int)ActivityType.ValidationManager }  
+                                               new SqlParameter("@contextId", System.Data.SqlDbType.BigInt) { Value = (long) ContextType.CompositionExceptionRaised },
+                                               new SqlParameter("@activityId", System.Data.SqlDbType.BigInt) { Value = (int)ActivityType.Composition }  
                                            });
         }
 

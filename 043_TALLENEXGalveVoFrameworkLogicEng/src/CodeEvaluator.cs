@@ -82,7 +82,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             decimal number;
             switch (resultType)
             {
-                case ResultType.Bool:
+                case ResultType.Logical:
                     return Convert.ToBoolean(retItem);
                 case ResultType.Number:
                     number = -1;

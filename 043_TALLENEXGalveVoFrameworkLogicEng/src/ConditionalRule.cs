@@ -79,7 +79,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             SimpleReturnRule = new RuleEntry(ParameterType.Number, "");
             Usings = new List<string>();
 
-            BaseRule = new LogicRule(name, ResultType.Boolean, RuleType.Conditional, "");
+            BaseRule = new LogicRule(name, ResultType.Logical, RuleType.Conditional, "");
         }
 
         private RuleDeserializingPackage deserializingPackage;

@@ -309,7 +309,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
         private static void SetParameter(ExecutionEngine engine, string key, long value)
         {
-            engine.LocalMemory.SetElement(key, ResultType.Integer, value);
+            engine.LocalMemory.SetElement(key, ResultType.Number, value);
         }
 
         private static bool CheckParameter(ExecutionEngine engine, string key)

@@ -259,7 +259,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             object ruleResult;
             switch (rule.RuleType)
             {
-                case RuleType.ConditionalRule:
+                case RuleType.Conditional:
                     ruleResult = this.ExecuteConditionalRule(rule, parameters);
                     break;
 
@@ -277,7 +277,6 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 // MacroExpansion, Lowercase, Regex, Concat, Split, ReturnValue, literal rules) run
                 // their own Execute as well.
                 case RuleType.Internal:
-                case RuleType.InternalRule:
                 case RuleType.InternalDynamicRule:
                 case RuleType.Constant:
                 case RuleType.External:
@@ -351,7 +350,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
             // InvertResult is applied only to Boolean rules. Convert.ToBoolean turns a null result
             // into false, so an inverted null result becomes true.
-            if (rule.ResultType == ResultType.Boolean)
+            if (rule.ResultType == ResultType.Logical)
             {
                 if (rule.InvertResult)
                 {
@@ -2214,7 +2213,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
                 dataForCurrentRule.ExceptionMessage = valuesaggregatedAttrLabelsMessage;
                 dataForCurrentRule.ExceptionInfo = Convert.ToString(parameters[0]);
-                dataForCurrentRule.ExceptionTypeId = (long)ExceptionType.BusinessException;
+                dataForCurrentRule.ExceptionTypeId = (long)ExceptionType.Exception;
                 dataForCurrentRule.SeverityId = Convert.ToInt64(parameters[1]);
                 // The id is set only while a conditional chain is processing, so an exception
                 // raised outside any chain carries 0.
@@ -2415,7 +2414,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
         public void SetIsExceptionsOffVariable(bool state)
         {
-            this.LocalMemory.SetElement(LogicEngineVariables.IS_EXCEPTIONS_OFF, ResultType.Boolean, state);
+            this.LocalMemory.SetElement(LogicEngineVariables.IS_EXCEPTIONS_OFF, ResultType.Logical, state);
         }
 
         public void SetCurrentScope(List<long> scopeTags)

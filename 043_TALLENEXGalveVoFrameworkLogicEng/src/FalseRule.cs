@@ -9,7 +9,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 	public class FalseRule: LogicRule
 	{
 		public FalseRule()
-			: base("False", ResultType.Boolean, RuleType.Constant, @"Internal")
+			: base("False", ResultType.Logical, RuleType.Constant, @"Internal")
 		{}
 		public override object Execute(IList<object> parameters)
 		{

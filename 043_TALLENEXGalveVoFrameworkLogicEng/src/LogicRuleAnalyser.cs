@@ -57,7 +57,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                         // An inline condition is analysed directly, and if it is a function its
                         // own text is recorded as a function name.
                         subRuleContents = condition.ConditionRule.Analyse(logicEngineAdmin, ddlService);
-                        if (condition.ConditionRule.Type == ParameterType.Function)
+                        if (condition.ConditionRule.Type == ParameterType.Rule)
                         {
                             subRuleContents.FunctionNames.Add(condition.ConditionRule.Text);
                         }
@@ -85,7 +85,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 // lists.
                 foreach (RuleChild ruleChild in logicRule.RulesInSet)
                 {
-                    if (ruleChild.Type == ParameterType.Function)
+                    if (ruleChild.Type == ParameterType.Rule)
                     {
                         // Nested functions are resolved by name; unknown names are skipped
                         // silently and not added as function names.
@@ -140,7 +140,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
         {
             if (type == ParameterType.Property) return true;
 
-            if (type == ParameterType.Constant)
+            if (type == ParameterType.Static)
             {
                 // string as constants are split with dots as delimters
                 var pottentialAttributeNameParts = text.Split('.');
@@ -206,7 +206,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             RuleEntry ruleEntry,
             LogicEngineAdmin logicEngineAdmin, DDLService ddlService)
         {
-            if (ruleEntry.Type == ParameterType.Function)
+            if (ruleEntry.Type == ParameterType.Rule)
             {
                 RuleContents entryAnalysis;
                 // A positive RuleId marks an embedded rule; its stored body is analysed when

@@ -38,7 +38,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
         {
             // A child made with only a text is treated as a function reference.
             Text = text;
-            Type = ParameterType.Function;
+            Type = ParameterType.Rule;
         }
     }
 }

@@ -33,8 +33,8 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
         {
             get { 
                 return (
-                            (Type == ParameterType.Function && !ExecuteByRuleName && RuleId == 0) ||
-                            (Type == ParameterType.Function && ExecuteByRuleName && string.IsNullOrEmpty(Text)) ||
+                            (Type == ParameterType.Rule && !ExecuteByRuleName && RuleId == 0) ||
+                            (Type == ParameterType.Rule && ExecuteByRuleName && string.IsNullOrEmpty(Text)) ||
                             (Type == ParameterType.Attribute && string.IsNullOrEmpty(Text)) ||
                             (Type == ParameterType.DataBase && string.IsNullOrEmpty(Text))
                        );
@@ -62,7 +62,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
         public RuleEntry()
         {
             Text = string.Empty;
-            type = ParameterType.Function;
+            type = ParameterType.Rule;
             Parameters = new List<RuleEntry>();
         }
 
@@ -104,7 +104,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
             ret = string.Format("{0}{1}", ret, Text);
 
-            if (Type == ParameterType.Function)
+            if (Type == ParameterType.Rule)
                 ret = string.Format("{0}{1}", ret, "(");
 
             for (int i = 0; i < Parameters.Count; i++)
@@ -116,7 +116,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 ret = string.Format("{0}{1}", ret, Parameters[i]);
             }
 
-            if (Type == ParameterType.Function)
+            if (Type == ParameterType.Rule)
                 ret = string.Format("{0}{1}", ret, ")");
 
             if (Type == ParameterType.Number)
@@ -148,7 +148,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
             foreach (var parameter in Parameters)
             {
-                if (parameter.Type == ParameterType.Function)
+                if (parameter.Type == ParameterType.Rule)
                 {
                     if (parameter.RuleId > 0)
                     {

@@ -27,10 +27,10 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             }
             // The first child holds the count, so [5, 7] becomes "2", "5", "7", all constants; an
             // empty list gives just "0".
-            res.Add(new RuleChild(list.Count.ToString(), ParameterType.Constant));
+            res.Add(new RuleChild(list.Count.ToString(), ParameterType.Static));
             foreach (var item in list)
             {
-                res.Add(new RuleChild(item.ToString(), ParameterType.Constant));
+                res.Add(new RuleChild(item.ToString(), ParameterType.Static));
             }
             return res;
         }

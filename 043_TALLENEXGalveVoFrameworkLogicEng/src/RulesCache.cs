@@ -63,7 +63,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             AddRule("ReturnValue", new ReturnValueRule(), 8);
             AddRule("Regex", new RegexRule(), 9);
             // SpExecute is also added by name only.
-            AddRule("SpExecute", new LogicRule("SpExecute", ResultType.DataSet,
+            AddRule("SpExecute", new LogicRule("SpExecute", ResultType.Data,
                                                RuleType.StoredProcedureWithoutResultSet, "Global"));
         }
 

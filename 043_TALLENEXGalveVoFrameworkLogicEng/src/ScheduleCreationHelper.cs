@@ -28,7 +28,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             // both methods must change together.
             List<TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ILogicParameter> parameters = new List<TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ILogicParameter>()
             {
-                new LogicParameter(rule.Active.ToString(),ResultType.Bool,ParameterType.Result),
+                new LogicParameter(rule.Active.ToString(),ResultType.Logical,ParameterType.Result),
                 new LogicParameter(rule.Schedule,ResultType.String,ParameterType.Result),
                 new LogicParameter(rule.DataSourceDetails,ResultType.String,ParameterType.Result),
                 new LogicParameter(rule.RetrySchedule,ResultType.String,ParameterType.Result),

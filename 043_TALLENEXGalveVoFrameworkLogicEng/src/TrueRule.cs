@@ -12,7 +12,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
     {
  
         public TrueRule()
-            : base("True", ResultType.Bool, RuleType.InternalRule,"Internal")
+            : base("True", ResultType.Logical, RuleType.Internal,"Internal")
         {
         
         }

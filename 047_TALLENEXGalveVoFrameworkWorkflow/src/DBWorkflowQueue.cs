@@ -15,17 +15,20 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine
     {
         /// <summary>
         /// Maps each WorkState to the text stored in the state column; reads filter on these exact
-        /// strings, so changing one strands rows already saved under the old text.
+        /// strings, so changing one strands rows already saved under the old text. The texts are
+        /// the member names, as UpdateWorker saves them and GetTodaysWorkers and other parts'
+        /// queries (state='ProcessingSucceeded') read them.
         /// </summary>
         private static readonly Dictionary<WorkState, string> stateExpressions = new Dictionary<WorkState, string>
         {
             { WorkState.Waiting, "Waiting" },
-            { WorkState.InProcess, "In Process" },
-            { WorkState.ProcessingSucceeded, "Processing Succeeded" },
-            { WorkState.ProcessingFailed, "Processing Failed" },
-            { WorkState.Expired, "Process Expired" },
-            { WorkState.Reschedule, "Reschedule Pending" },
-            { WorkState.Halt, "Worker Halted" }
+            { WorkState.InProcess, "InProcess" },
+            { WorkState.ProcessingSucceeded, "ProcessingSucceeded" },
+            { WorkState.ProcessingFailed, "ProcessingFailed" },
+            { WorkState.Expired, "Expired" },
+            { WorkState.Reschedule, "Reschedule" },
+            { WorkState.Halt, "Halt" },
+            { WorkState.AdHocDataProcessingCancelled, "AdHocDataProcessingCancelled" }
         };
         private string connectionString;
 
@@ -251,9 +254,8 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine
                                 startTime = DateTime.MinValue;
                             else
                                 startTime = Convert.ToDateTime(reader["start_time"]);
-                            // The state column holds the texts from stateExpressions, but
-                            // ConvertToStatus parses enum names; "In Process" and other entries
-                            // whose text differs from the name throw here.
+                            // The state column holds the texts from stateExpressions, which
+                            // are the enum names ConvertToStatus parses.
                             Worker worker = new Worker(Convert.ToInt32(reader["worker_id"], CultureInfo.InvariantCulture), Convert.ToString(reader["worker_name"]), Convert.ToString(reader["current_activity"]), ConvertToStatus(reader["state"]), new WorkerMetadataAdmin(this.connectionString), startTime);
                             workers.Add(worker);
                         }

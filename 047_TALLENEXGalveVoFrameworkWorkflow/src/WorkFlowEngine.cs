@@ -1,11 +1,9 @@
-using TALLENEX.GalveVo.Framework.WorkflowEngine.Schema;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
 using System.Data.Common;
-using TALLENEX.GalveVo.LoadBalancer;
 
 namespace TALLENEX.GalveVo.Framework.WorkflowEngine
 {
@@ -32,7 +30,12 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine
         /// </summary>
         Reschedule = 5,
         Expired = 6,
-        Halt = 7
+        Halt = 7,
+        /// <summary>
+        /// Set by an activity when a task of one of its events returned the cancel code (-1), so the
+        /// worker's processing was cancelled rather than failed.
+        /// </summary>
+        AdHocDataProcessingCancelled = 8
     }
 
     /// <summary>

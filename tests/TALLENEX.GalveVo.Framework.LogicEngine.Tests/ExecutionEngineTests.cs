@@ -12,12 +12,12 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
         [InlineData("xyz", "Abc")]
         public void ConditionalRuleRunsTheBranchItsConditionChooses(string other, string expected)
         {
-            var conditional = new LogicRule(0, "UpperWhenSame", ResultType.String, RuleType.ConditionalRule,
+            var conditional = new LogicRule(0, "UpperWhenSame", ResultType.String, RuleType.Conditional,
                 new List<IRuleChild> { new RuleChild("CompareText"), new RuleChild("Uppercase"), new RuleChild("Capitalize") },
                 null, "Test", "", false, null, null, null, true, 0);
             var engine = EngineFactory.Create(
                 conditional,
-                EngineFactory.BuiltIn("CompareText", ResultType.Boolean),
+                EngineFactory.BuiltIn("CompareText", ResultType.Logical),
                 EngineFactory.BuiltIn("Uppercase", ResultType.String),
                 EngineFactory.BuiltIn("Capitalize", ResultType.String));
 
@@ -45,7 +45,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
 
             var engine = EngineFactory.Create(
                 stored,
-                EngineFactory.BuiltIn("CompareNumber", ResultType.Boolean),
+                EngineFactory.BuiltIn("CompareNumber", ResultType.Logical),
                 EngineFactory.BuiltIn("Uppercase", ResultType.String));
             engine.SetCurrentScope("7, 9");
             engine.LocalMemory.SetElement("ldm.src.sec", ResultType.Data, new Dictionary<string, string> { { "px", price } });
@@ -68,7 +68,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
         {
             var engine = EngineFactory.Create(
                 EngineFactory.BuiltIn("ListSize", ResultType.Number),
-                EngineFactory.BuiltIn("InList", ResultType.Boolean));
+                EngineFactory.BuiltIn("InList", ResultType.Logical));
 
             Assert.Equal(3, engine.Execute("ListSize", new List<object> { "a,,b" }));
             Assert.Equal(true, engine.Execute("InList", new List<object> { "a,b", "b" }));
@@ -79,8 +79,8 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
         public void CusipAndSedolCheckDigitsAreVerified()
         {
             var engine = EngineFactory.Create(
-                EngineFactory.BuiltIn("CheckCusip", ResultType.Boolean),
-                EngineFactory.BuiltIn("CheckSEDOL", ResultType.Boolean));
+                EngineFactory.BuiltIn("CheckCusip", ResultType.Logical),
+                EngineFactory.BuiltIn("CheckSEDOL", ResultType.Logical));
 
             Assert.Equal(true, engine.Execute("CheckCusip", new List<object> { " 037833100 " }));
             Assert.Equal(false, engine.Execute("CheckCusip", new List<object> { "037833101" }));

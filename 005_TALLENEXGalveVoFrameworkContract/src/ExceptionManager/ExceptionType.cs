@@ -13,7 +13,6 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager
     /// <summary>
     /// Added at the end with an explicit number, so the ordinals above do not shift.
     /// </summary>
-    UserDefinedException = 3,
-    BusinessException = 4
+    UserDefinedException = 3
   }
 }

@@ -44,7 +44,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
             // determine if file format in table
             string strSql = string.Format("SELECT count(*) FROM adm.File_Format_Record_Type WHERE file_format_id = {0}", _file_format_id);
             // This holds a row count, not an id; any count above zero leads to an update.
-            long formatId = DataAccessGenericHelper.GenericModify(strSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, connection);
+            long formatId = DataAccessGenericHelper.GenericModify(strSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);
 
             // update record
             if (formatId > 0)

@@ -120,7 +120,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
             using (SqlConnection conn = new SqlConnection(DDLService.GetDefaultConnectionString()))
             {
                 conn.Open();
-                long recordTypeId = DataAccessGenericHelper.GenericModify(strSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, conn);
+                long recordTypeId = DataAccessGenericHelper.GenericModify(strSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, conn);
                 if (recordTypeId > 0)
                 {
                     /// delete laouts
@@ -134,7 +134,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
                     // A null code is stored as an empty string here, but as null by the insert
                     // path, so an update moves a Single layout into Multi.
                     var updateValues = new object[] { _record_type_code ?? string.Empty, _total_length, recordTypeId };
-                    DataAccessGenericHelper.GenericModify(strSql, updateNames, updateValues, DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, conn);
+                    DataAccessGenericHelper.GenericModify(strSql, updateNames, updateValues, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, conn);
 
                     /// reinsert
                     InsertLayoutItems(recordTypeId);
@@ -165,7 +165,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
                 , TotalLength
             };
 
-            long id = DataAccessGenericHelper.GenericModify(sql, names, values, DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, connection);
+            long id = DataAccessGenericHelper.GenericModify(sql, names, values, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);
 
             return id;
         }
@@ -178,7 +178,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
         public static FileRecordType GetRecordTypeByFileFormat(long fileFormatId, SqlConnection connection)
         {
             string strSql = string.Format("SELECT file_record_type_id FROM adm.File_Format_Record_Type WHERE file_format_id = {0} ", fileFormatId);
-            long recordTypeId = DataAccessGenericHelper.GenericModify(strSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, connection);
+            long recordTypeId = DataAccessGenericHelper.GenericModify(strSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);
 
             return GetByRecordTypeStatic(recordTypeId, connection);
         }
@@ -332,7 +332,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
                     var names = new[] { "@file_record_type_id", "@field_number", "@field_data_type_id", "@record_type_ind", "@field_name", "@field_start", "@field_length", "@precision", "@scale" };
                     var values = new object[] { item.FileRecordTypeId, item.FieldNumber, item.FieldDataTypeId, item.RecordTypeInd, item.FieldName ?? string.Empty,
                         item.FieldStart, item.FieldLength, item.Precision, item.Scale };
-                    DataAccessGenericHelper.GenericModify(strSql, names, values, DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, _connection);
+                    DataAccessGenericHelper.GenericModify(strSql, names, values, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, _connection);
                 }
             }
         }

@@ -113,7 +113,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
             // Every field is sent to the update procedure through the helper.
             DataAccessGenericHelper.GenericModify(importDataFileFormat, typeof(ImportDataFileFormat),
                 "adm.sp_helper_update_FileFormat",
-                DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQueryStatement, 
+                DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, 
                 (SqlConnection)_ddlService.DataContext.Connection);
         }
 
@@ -128,7 +128,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
             // the new id.
             long id = DataAccessGenericHelper.GenericModify(importDataFileFormat, typeof(ImportDataFileFormat),
                 "adm.sp_helper_insert_FileFormat",
-                DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, 
+                DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, 
                 (SqlConnection)_ddlService.DataContext.Connection);
             return id;
         }

@@ -93,7 +93,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
         {
             DataAccessGenericHelper.GenericModify(importDataFileFtpLocation, typeof(ImportDataFileFtpLocation),
                 "adm.sp_helper_update_FileFtpLocation", 
-                DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQueryStatement,
+                DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery,
                 (SqlConnection)_ddlService.DataContext.Connection);
         }
 
@@ -107,7 +107,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
             // The new id is the scalar returned by the insert procedure.
             long id = DataAccessGenericHelper.GenericModify(importDataFileFtpLocation, typeof(ImportDataFileFtpLocation),
                 "adm.sp_helper_insert_FileFtpLocation", 
-                DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar,
+                DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar,
                 (SqlConnection)_ddlService.DataContext.Connection);
             return id;
         }

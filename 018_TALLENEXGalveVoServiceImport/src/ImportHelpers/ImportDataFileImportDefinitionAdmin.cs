@@ -55,7 +55,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
          public void Update(ImportDataFileImportDefinition importDataFileImportDefinition)
          {
              DataAccessGenericHelper.GenericModify(importDataFileImportDefinition, typeof(ImportDataFileImportDefinition),
-                             "adm.sp_helper_update_FileImportDefinition", DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, (SqlConnection)_ddlService.DataContext.Connection);
+                             "adm.sp_helper_update_FileImportDefinition", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, (SqlConnection)_ddlService.DataContext.Connection);
          }
 
          /// <summary>
@@ -65,7 +65,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
          public long Add(ImportDataFileImportDefinition importDataFileImportDefinition)
          {
              long _importDataFileImportDefinitionId = DataAccessGenericHelper.GenericModify(importDataFileImportDefinition, typeof(ImportDataFileImportDefinition),
-                    "adm.sp_helper_insert_FileImportDefinition", DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, (SqlConnection)_ddlService.DataContext.Connection);
+                    "adm.sp_helper_insert_FileImportDefinition", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, (SqlConnection)_ddlService.DataContext.Connection);
 
              return _importDataFileImportDefinitionId;
          }
@@ -80,7 +80,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
              try
              {
                  string strSql = "SELECT COALESCE((select 1 from adm.Plan_Tasks where file_definition_id = " + id.ToString() + " AND deleted = 0), (select 1 from dbo.Definition_Tag where definition_tag_id = " + id.ToString() + "), 0)";
-                 long count = DataAccessGenericHelper.GenericModify(strSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, (SqlConnection)_ddlService.DataContext.Connection);
+                 long count = DataAccessGenericHelper.GenericModify(strSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, (SqlConnection)_ddlService.DataContext.Connection);
                  isInUse = Convert.ToBoolean(count);
              }
              catch (Exception ex)

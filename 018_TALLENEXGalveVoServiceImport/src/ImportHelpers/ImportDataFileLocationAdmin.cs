@@ -50,7 +50,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
          public void Update(ImportDataFileLocation importDataFileLocation)
          {
              DataAccessGenericHelper.GenericModify(importDataFileLocation, typeof(ImportDataFileLocation),
-                             "adm.sp_helper_update_FileLocation", DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, (SqlConnection)_ddlService.DataContext.Connection);
+                             "adm.sp_helper_update_FileLocation", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, (SqlConnection)_ddlService.DataContext.Connection);
          }
 
          /// <summary>
@@ -60,7 +60,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
          public long Add(ImportDataFileLocation importDataFileLocation)
          {
              long _importDataFileLocationId = DataAccessGenericHelper.GenericModify(importDataFileLocation, typeof(ImportDataFileLocation),
-                    "adm.sp_helper_insert_FileLocation", DataAccessGenericHelper.ProcedureExecutionTypeEnum.Scalar, (SqlConnection)_ddlService.DataContext.Connection);
+                    "adm.sp_helper_insert_FileLocation", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, (SqlConnection)_ddlService.DataContext.Connection);
 
              return _importDataFileLocationId;
          }

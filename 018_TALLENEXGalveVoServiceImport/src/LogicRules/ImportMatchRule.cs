@@ -49,7 +49,7 @@ namespace TALLENEX.GalveVo.Service.Import.LogicRules
 
         public ImportMatchRule(string name)
         {
-            BaseRule = new LogicRule(name, ResultType.Undefined, RuleType.MatchingChildRule, ImportMatchingRuleHelper.MatchingProcessName);
+            BaseRule = new LogicRule(name, ResultType.Undefined, RuleType.ImportMatchRule, ImportMatchingRuleHelper.MatchingProcessName);
             Attributes = new List<string>();
         }
 

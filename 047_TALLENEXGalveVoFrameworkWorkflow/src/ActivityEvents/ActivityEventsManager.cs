@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TALLENEX.GalveVo.Framework.WorkflowEngine.Schema;
 
 namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
 {

@@ -15,13 +15,11 @@ namespace DevExpress.Data.Linq
         public string DefaultSorting { get; set; }
     }
 
-    public delegate void LinqServerModeDataSourceSelectEventHandler(object sender, LinqServerModeDataSourceSelectEventArgs e);
-
     public class LinqServerModeDataSource : DataSourceControl
     {
         LinqServerModeDataSourceView view;
 
-        public event LinqServerModeDataSourceSelectEventHandler Selecting;
+        public event EventHandler<LinqServerModeDataSourceSelectEventArgs> Selecting;
 
         public string ContextTypeName { get; set; }
         public string TableName { get; set; }

@@ -89,9 +89,11 @@ namespace DevExpress.XtraPrinting
         public int Resolution { get; set; }
     }
 
-    /// <summary>The options of every format together.</summary>
+    /// <summary>The options of every format together, and which option kinds are shown to the user.</summary>
     public class ExportOptions
     {
+        readonly HashSet<ExportOptionKind> hiddenOptions = new HashSet<ExportOptionKind>();
+
         public ExportOptions()
         {
             Pdf = new PdfExportOptions();
@@ -116,6 +118,52 @@ namespace DevExpress.XtraPrinting
         public XlsxExportOptions Xlsx { get; private set; }
         public ImageExportOptions Image { get; private set; }
         public XpsExportOptions Xps { get; private set; }
+
+        public bool GetOptionVisibility(ExportOptionKind optionKind)
+        {
+            return !hiddenOptions.Contains(optionKind);
+        }
+
+        public void SetOptionVisibility(ExportOptionKind optionKind, bool visible)
+        {
+            if (visible)
+                hiddenOptions.Remove(optionKind);
+            else
+                hiddenOptions.Add(optionKind);
+        }
+    }
+
+    /// <summary>Page size, orientation and margins of a printed document (margins in hundredths of an inch).</summary>
+    public class XtraPageSettingsBase
+    {
+        public XtraPageSettingsBase()
+        {
+            PaperKind = System.Drawing.Printing.PaperKind.A4;
+            LeftMargin = RightMargin = TopMargin = BottomMargin = 100;
+        }
+
+        public bool Landscape { get; set; }
+        public System.Drawing.Printing.PaperKind PaperKind { get; set; }
+        public int LeftMargin { get; set; }
+        public int RightMargin { get; set; }
+        public int TopMargin { get; set; }
+        public int BottomMargin { get; set; }
+    }
+
+    /// <summary>A bookmark of a document: its text, the page it points to and its child bookmarks.</summary>
+    public class BookmarkNode
+    {
+        readonly List<BookmarkNode> nodes = new List<BookmarkNode>();
+
+        public BookmarkNode(string text, int pageIndex)
+        {
+            Text = text;
+            PageIndex = pageIndex;
+        }
+
+        public string Text { get; private set; }
+        public int PageIndex { get; private set; }
+        public IList<BookmarkNode> Nodes { get { return nodes; } }
     }
 
     /// <summary>Progress of a long operation as a value within a range.</summary>
@@ -173,8 +221,26 @@ namespace DevExpress.XtraPrinting
     public class Document
     {
         readonly List<Page> pages = new List<Page>();
+        readonly List<BookmarkNode> bookmarkNodes = new List<BookmarkNode>();
 
+        internal Document(PrintingSystemBase printingSystem)
+        {
+            PrintingSystem = printingSystem;
+        }
+
+        public PrintingSystemBase PrintingSystem { get; private set; }
         public string Name { get; set; }
+
+        /// <summary>The text of the document map's root (the document name unless set).</summary>
+        public string Bookmark
+        {
+            get { return bookmark ?? Name; }
+            set { bookmark = value; }
+        }
+
+        string bookmark;
+
+        public IList<BookmarkNode> BookmarkNodes { get { return bookmarkNodes; } }
         public List<Page> Pages { get { return pages; } }
         public int PageCount { get { return pages.Count; } }
 
@@ -193,9 +259,15 @@ namespace DevExpress.XtraPrinting
     {
         readonly ServiceContainer services = new ServiceContainer();
         readonly ProgressReflector progressReflector = new ProgressReflector();
-        readonly Document document = new Document();
+        readonly Document document;
+
+        public PrintingSystemBase()
+        {
+            document = new Document(this);
+        }
 
         public Document Document { get { return document; } }
+        public XtraPageSettingsBase PageSettings { get; } = new XtraPageSettingsBase();
         public IList<Page> Pages { get { return document.Pages; } }
         public ProgressReflector ProgressReflector { get { return progressReflector; } }
         public ExportOptions ExportOptions { get; } = new ExportOptions();
@@ -241,7 +313,7 @@ namespace DevExpress.XtraPrinting
         public void ExportToHtml(Stream stream, HtmlExportOptions options) { TableWriter.WriteHtml(stream, Table, options.Title); }
         public void ExportToMht(Stream stream, MhtExportOptions options) { TableWriter.WriteMht(stream, Table, options.Title); }
         public void ExportToRtf(Stream stream, RtfExportOptions options) { TableWriter.WriteRtf(stream, Table); }
-        public void ExportToPdf(Stream stream, PdfExportOptions options) { TableWriter.WritePdf(stream, Table, false, 10, 36); }
+        public void ExportToPdf(Stream stream, PdfExportOptions options) { TableWriter.WritePdf(stream, Table, PageSettings.Landscape, 10, PageSettings.LeftMargin * 72 / 100f); }
         public void ExportToImage(Stream stream, ImageExportOptions options) { TableWriter.WriteImage(stream, Table, options.Format, options.Resolution); }
 
         /// <summary>Exports through the registered XpsExportServiceBase.</summary>
@@ -520,14 +592,16 @@ namespace DevExpress.XtraPrinting.Export
 
 namespace DevExpress.XtraPrinting.Native
 {
-    /// <summary>The export formats a document allows.</summary>
+    /// <summary>The export formats a printing system can write (XPS only with an XPS service registered).</summary>
     public class AvailableExportModes
     {
         readonly List<ExportFormat> formats;
 
-        public AvailableExportModes(IEnumerable<ExportFormat> formats)
+        public AvailableExportModes(PrintingSystemBase printingSystem)
         {
-            this.formats = new List<ExportFormat>(formats);
+            formats = Enum.GetValues(typeof(ExportFormat)).Cast<ExportFormat>()
+                .Where(f => f != ExportFormat.Prnx && (f != ExportFormat.Xps || printingSystem.GetService(typeof(DevExpress.XtraPrinting.Export.XpsExportServiceBase)) != null))
+                .ToList();
         }
 
         public IList<ExportFormat> Formats { get { return formats; } }
@@ -536,6 +610,36 @@ namespace DevExpress.XtraPrinting.Native
         {
             return formats.Contains(format);
         }
+    }
+}
+
+namespace DevExpress.XtraPrinting.Native
+{
+    /// <summary>A node of a document map: a bookmark's text and page, with its child nodes.</summary>
+    public class DocumentMapTreeViewNode
+    {
+        public DocumentMapTreeViewNode()
+        {
+            Nodes = new List<DocumentMapTreeViewNode>();
+            PageIndex = -1;
+        }
+
+        /// <summary>The root node: the document's bookmark text over its bookmark tree.</summary>
+        public DocumentMapTreeViewNode(string text, IEnumerable<BookmarkNode> nodes) : this()
+        {
+            Text = text;
+            foreach (var node in nodes)
+                Nodes.Add(new DocumentMapTreeViewNode(node));
+        }
+
+        DocumentMapTreeViewNode(BookmarkNode bookmark) : this(bookmark.Text, bookmark.Nodes)
+        {
+            PageIndex = bookmark.PageIndex;
+        }
+
+        public string Text { get; set; }
+        public int PageIndex { get; set; }
+        public List<DocumentMapTreeViewNode> Nodes { get; set; }
     }
 }
 

@@ -417,7 +417,7 @@ namespace DevExpress.Web.ASPxGridView
     public class GridViewDataDateColumn : GridViewDataColumn
     {
         public DateEditProperties PropertiesDateEdit { get { return (DateEditProperties)PropertiesEdit; } }
-        protected override EditPropertiesBase CreateEditProperties() { return new DateEditProperties(); }
+        protected override EditPropertiesBase CreateEditProperties() { return new DateEditProperties { DisplayFormatString = "d" }; }
     }
 
     public class HyperLinkProperties : EditPropertiesBase

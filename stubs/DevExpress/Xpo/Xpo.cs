@@ -54,6 +54,19 @@ namespace DevExpress.Xpo.DB
         }
     }
 
+    /// <summary>A data store shared by many sessions for one connection string.</summary>
+    public class DataStorePool : IDataStore
+    {
+        public DataStorePool(AutoCreateOption autoCreateOption, string connectionString)
+        {
+            AutoCreateOption = autoCreateOption;
+            Provider = DevExpress.Xpo.XpoDefault.GetConnectionProvider(connectionString, autoCreateOption);
+        }
+
+        public AutoCreateOption AutoCreateOption { get; private set; }
+        internal IDataStore Provider { get; private set; }
+    }
+
     public static class AccessConnectionProvider
     {
         /// <summary>The XPO connection string of an Access database file.</summary>
@@ -122,7 +135,7 @@ namespace DevExpress.Xpo.Metadata
         public XPClassInfo[] GetDataStoreSchema(params Assembly[] assemblies)
         {
             return assemblies.SelectMany(a => a.GetTypes())
-                .Where(t => typeof(XPBaseObject).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
+                .Where(t => typeof(XPBaseObject).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && !t.IsDefined(typeof(NonPersistentAttribute), false))
                 .Select(GetClassInfo).ToArray();
         }
     }
@@ -146,8 +159,21 @@ namespace DevExpress.Xpo
         public bool AutoGenerate { get; private set; }
     }
 
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    /// <summary>On a property: not stored. On a class: no table of its own (a base class).</summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class NonPersistentAttribute : Attribute { }
+
+    /// <summary>Pairs a reference property with the collection property of the same association name.</summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    public sealed class AssociationAttribute : Attribute
+    {
+        public AssociationAttribute(string name) { Name = name; }
+        public string Name { get; private set; }
+    }
+
+    /// <summary>The collection's objects are saved and deleted with their owner.</summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    public sealed class AggregatedAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class SizeAttribute : Attribute
@@ -186,13 +212,26 @@ namespace DevExpress.Xpo
 
     public static class XpoDefault
     {
-        /// <summary>A data store for the connection string; the stand-in serves "XpoProvider=InMemoryDataStore" only.</summary>
+        static readonly Dictionary<string, InMemoryDataStore> memoryStores = new Dictionary<string, InMemoryDataStore>();
+
+        /// <summary>
+        /// The data store of a connection string. The stand-in serves "XpoProvider=InMemoryDataStore" only;
+        /// connections with the same string share one store for the life of the process.
+        /// </summary>
         public static IDataStore GetConnectionProvider(string connectionString, AutoCreateOption autoCreateOption)
         {
             var builder = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connectionString };
             object provider;
             if (builder.TryGetValue("XpoProvider", out provider) && string.Equals((string)provider, "InMemoryDataStore", StringComparison.OrdinalIgnoreCase))
-                return new InMemoryDataStore(autoCreateOption);
+            {
+                lock (memoryStores)
+                {
+                    InMemoryDataStore store;
+                    if (!memoryStores.TryGetValue(connectionString, out store))
+                        memoryStores[connectionString] = store = new InMemoryDataStore(autoCreateOption);
+                    return store;
+                }
+            }
             throw new NotSupportedException("The XPO stand-in has no provider for '" + connectionString + "'; use XpoProvider=InMemoryDataStore.");
         }
     }
@@ -219,6 +258,43 @@ namespace DevExpress.Xpo
 
         public void Save() { Session.Save(this); }
         public void Delete() { Session.Delete(this); }
+
+        readonly Dictionary<string, object> collections = new Dictionary<string, object>();
+
+        /// <summary>
+        /// The objects of an association collection property: the T objects whose reference property
+        /// of the same [Association] name points at this object. Adding an object sets that reference.
+        /// </summary>
+        protected XPCollection<T> GetCollection<T>(string propertyName) where T : XPBaseObject
+        {
+            object collection;
+            if (!collections.TryGetValue(propertyName, out collection))
+            {
+                var property = GetType().GetProperty(propertyName);
+                var association = property == null ? null : (AssociationAttribute)property.GetCustomAttributes(typeof(AssociationAttribute), true).FirstOrDefault();
+                if (association == null)
+                    throw new InvalidOperationException("The property '" + propertyName + "' of '" + GetType().Name + "' has no Association attribute.");
+                var reference = typeof(T).GetProperties().FirstOrDefault(p => p.PropertyType.IsAssignableFrom(GetType())
+                    && p.GetCustomAttributes(typeof(AssociationAttribute), true).Cast<AssociationAttribute>().Any(a => a.Name == association.Name));
+                if (reference == null)
+                    throw new InvalidOperationException("The class '" + typeof(T).Name + "' has no reference property of the association '" + association.Name + "'.");
+                collection = new XPCollection<T>(Session, this, reference);
+                collections[propertyName] = collection;
+            }
+            return (XPCollection<T>)collection;
+        }
+
+        /// <summary>The association collections marked [Aggregated], as loaded objects.</summary>
+        internal IEnumerable<XPBaseObject> AggregatedObjects()
+        {
+            foreach (var property in GetType().GetProperties().Where(p => p.IsDefined(typeof(AggregatedAttribute), true)))
+            {
+                var items = property.GetValue(this, null) as IEnumerable;
+                if (items != null)
+                    foreach (var item in items.Cast<XPBaseObject>().ToList())
+                        yield return item;
+            }
+        }
 
         /// <summary>Sets a property's backing field; true when the value changed.</summary>
         protected bool SetPropertyValue<T>(string propertyName, ref T field, T value)
@@ -258,6 +334,24 @@ namespace DevExpress.Xpo
             items = session.GetObjects(typeof(T), criteria).Cast<T>().ToList();
         }
 
+        readonly XPBaseObject owner;
+        readonly PropertyInfo ownerReference;
+
+        /// <summary>An association collection: the objects whose reference property points at owner.</summary>
+        internal XPCollection(Session session, XPBaseObject owner, PropertyInfo ownerReference)
+        {
+            Session = session;
+            this.owner = owner;
+            this.ownerReference = ownerReference;
+            items = session.GetObjects(typeof(T), null).Cast<T>().Where(o => ReferenceEquals(ownerReference.GetValue(o, null), owner)).ToList();
+        }
+
+        void Attach(T item, bool attach)
+        {
+            if (owner != null)
+                ownerReference.SetValue(item, attach ? owner : null, null);
+        }
+
         public Session Session { get; private set; }
         public CriteriaOperator Criteria { get; private set; }
 
@@ -267,17 +361,17 @@ namespace DevExpress.Xpo
         bool ICollection.IsSynchronized { get { return false; } }
         object ICollection.SyncRoot { get { return items; } }
 
-        public void Add(T item) { items.Add(item); }
-        public void Clear() { items.Clear(); }
+        public void Add(T item) { Attach(item, true); items.Add(item); }
+        public void Clear() { foreach (var item in items) Attach(item, false); items.Clear(); }
         public bool Contains(T item) { return items.Contains(item); }
         public void CopyTo(T[] array, int arrayIndex) { items.CopyTo(array, arrayIndex); }
         void ICollection.CopyTo(Array array, int index) { ((ICollection)items).CopyTo(array, index); }
         public IEnumerator<T> GetEnumerator() { return items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
         public int IndexOf(T item) { return items.IndexOf(item); }
-        public void Insert(int index, T item) { items.Insert(index, item); }
-        public bool Remove(T item) { return items.Remove(item); }
-        public void RemoveAt(int index) { items.RemoveAt(index); }
+        public void Insert(int index, T item) { Attach(item, true); items.Insert(index, item); }
+        public bool Remove(T item) { Attach(item, false); return items.Remove(item); }
+        public void RemoveAt(int index) { Attach(items[index], false); items.RemoveAt(index); }
     }
 
     /// <summary>
@@ -303,7 +397,8 @@ namespace DevExpress.Xpo
         {
             get
             {
-                var store = DataLayer.DataStore as InMemoryDataStore;
+                var pool = DataLayer.DataStore as DataStorePool;
+                var store = (pool != null ? pool.Provider : DataLayer.DataStore) as InMemoryDataStore;
                 if (store == null)
                     throw new NotSupportedException("The XPO stand-in stores objects in an InMemoryDataStore only.");
                 return store;
@@ -350,6 +445,12 @@ namespace DevExpress.Xpo
         {
             var info = GetClassInfo(obj.GetType());
             obj.OnSaving();
+            foreach (var reference in info.PersistentProperties.Where(p => typeof(XPBaseObject).IsAssignableFrom(p.PropertyType)))
+            {
+                var target = reference.GetValue(obj, null) as XPBaseObject;
+                if (target != null && KeyOf(target) == null || target != null && Equals(KeyOf(target), 0))
+                    WriteObject(target);
+            }
             var store = Store;
             lock (store.SyncRoot)
             {
@@ -372,12 +473,16 @@ namespace DevExpress.Xpo
                 table[key] = row;
                 identityMap[Tuple.Create(info.ClassType, key)] = obj;
             }
+            foreach (var child in obj.AggregatedObjects())
+                WriteObject(child);
         }
 
         protected void RemoveObject(XPBaseObject obj)
         {
             var info = GetClassInfo(obj.GetType());
             obj.OnDeleting();
+            foreach (var child in obj.AggregatedObjects())
+                RemoveObject(child);
             var store = Store;
             lock (store.SyncRoot)
             {
@@ -489,7 +594,14 @@ namespace DevExpress.Xpo
 
         public virtual void Dispose()
         {
-            identityMap.Clear();
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+                identityMap.Clear();
         }
     }
 
@@ -532,10 +644,11 @@ namespace DevExpress.Xpo
             pending.Clear();
         }
 
-        public override void Dispose()
+        protected override void Dispose(bool disposing)
         {
-            pending.Clear();
-            base.Dispose();
+            if (disposing)
+                pending.Clear();
+            base.Dispose(disposing);
         }
     }
 }

@@ -51,8 +51,6 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     RuleValue = 35,
     SqlExpression = 36,
     StaticValue = 37,
-    SubRule = 38,
-    Constant = 39,
-    Function = 40
+    SubRule = 38
   }
 }

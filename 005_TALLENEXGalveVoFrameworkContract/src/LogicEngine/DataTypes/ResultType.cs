@@ -51,10 +51,6 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     ScriptletText = 34,
     True = 35,
     Undefined = 36,
-    Text = 37,
-    Bool = 38,
-    Boolean = 39,
-    DataSet = 40,
-    Integer = 41
+    Text = 37
   }
 }

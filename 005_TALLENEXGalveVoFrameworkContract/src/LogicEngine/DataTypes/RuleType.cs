@@ -83,8 +83,6 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     TransformationRule = 65,
     UserDefinedRule = 66,
     Validate = 67,
-    Value = 68,
-    ConditionalRule = 69,
-    InternalRule = 70
+    Value = 68
   }
 }

@@ -84,7 +84,7 @@ namespace TALLENEX.GalveVo.Service.Matching
         {
             BaseRule = new LogicRule(name,
                                      ResultType.Literal,
-                                     RuleType.Matching, 
+                                     RuleType.MatchRule, 
                                      MatchingRuleHelper.MatchingProcessName);
 
             Attributes = new List<string>();           

@@ -32,7 +32,7 @@ namespace TALLENEX.GalveVo.Service.Matching
 			List<MatchingRule> matchingRules = new List<MatchingRule>();
 			foreach (LogicRule rule in rules)
 			{
-				if (rule.RuleType == RuleType.MatchingRules)
+				if (rule.RuleType == RuleType.MatchingRule)
 				{
 					matchingRules.Add(new MatchingRule(rule));
 				}
@@ -93,7 +93,7 @@ namespace TALLENEX.GalveVo.Service.Matching
                             LogicEngineAdmin logicManager =
                                 new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
                             List<LogicRule> matchingRules = logicManager.GetRules(MatchingRuleHelper.MatchingProcessName, null);
-                            var filtered = from matchingRule in matchingRules where matchingRule.RuleType == RuleType.MatchingRules select matchingRule;
+                            var filtered = from matchingRule in matchingRules where matchingRule.RuleType == RuleType.MatchingRule select matchingRule;
                             DataCounts matchesStats = DataCounts.Empty();
                             // Statistics come only from the last parent rule processed, since each
                             // Match call overwrites stats.
@@ -978,7 +978,7 @@ group by
 				string sql = string.Format("SELECT count(*) FROM adm.match_no_hash m INNER JOIN adm.bucket_no_hash b ON b.bucket_id = m.bucket_id WHERE b.entity_id IN ({0})",
 							                idList);
 				bucketsCount = Convert.ToInt64(DataAccessGenericHelper.GenericModify(sql,
-									 DataAccessGenericHelper.ProcedureExecutionTypeEnum.Select, connection));
+									 DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection));
 			}
 			catch
 			{
@@ -1211,7 +1211,7 @@ order by
 		{
 			long overrideId = -1;
 
-            Context context = ContextHelper.GetContextById((int)ContextType.Desktop);
+            Context context = ContextHelper.GetContextById((int)ContextType.Matching);
             // In the UseForEyes context no override is saved and -1 is returned.
             if (!context.UseForEyes)
             {

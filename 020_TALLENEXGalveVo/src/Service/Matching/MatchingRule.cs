@@ -60,7 +60,7 @@ namespace TALLENEX.GalveVo.Service.Matching
 
         public MatchingRule(string ruleName)
         {
-            BaseRule = new LogicRule(ruleName, ResultType.True, RuleType.AbstractMatch, MatchingRuleHelper.MatchingProcessName);
+            BaseRule = new LogicRule(ruleName, ResultType.True, RuleType.MatchingRule, MatchingRuleHelper.MatchingProcessName);
             MatchRules = new List<MatchRule>();
         }
 

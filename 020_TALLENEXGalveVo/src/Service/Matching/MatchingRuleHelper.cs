@@ -49,7 +49,7 @@ namespace TALLENEX.GalveVo.Service.Matching
             foreach (LogicRule rule in rules)
             {
                 //Only add MatchingRules, not MatchRules
-                if (rule.RuleType == RuleType.AbstractMatch)
+                if (rule.RuleType == RuleType.MatchingRule)
                     matchingRules.Add(new MatchingRule(rule));
             }
 
@@ -88,7 +88,7 @@ namespace TALLENEX.GalveVo.Service.Matching
             // Every AbstractMatch rule is fully deserialized, including a lookup for each child
             // MatchRule, before the entity filter is applied.
             List<MatchingRule> rulesAsMatching =
-                abstractMatches.Where(r => r.RuleType == RuleType.AbstractMatch).Select(r => new MatchingRule(r)).ToList();
+                abstractMatches.Where(r => r.RuleType == RuleType.MatchingRule).Select(r => new MatchingRule(r)).ToList();
             List<MatchingRule> matchingRules = rulesAsMatching.Where(m => m.Entity == entityName).ToList();
             return matchingRules;
         }
@@ -163,7 +163,7 @@ namespace TALLENEX.GalveVo.Service.Matching
             var overrideService = new OverrideService();
             var expireRequest = new ExpireOverridesByProcessIdRequest
                                     {
-                                        Activity = ActivityType.Match,
+                                        Activity = ActivityType.Matching,
                                         ProcessId = matchingRule.AlternateId,
                                         UserId = userName
                                     };

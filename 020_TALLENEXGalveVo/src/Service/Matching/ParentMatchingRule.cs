@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TALLENEX.GalveVo.Framework.LogicEngine;
-using TALLENEX.GalveVo.Framework.ContractModel.Common.TableDefinition;
 using TALLENEX.GalveVo.Utilities;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Framework.ContractModel.Matching;

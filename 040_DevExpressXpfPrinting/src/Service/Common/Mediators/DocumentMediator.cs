@@ -65,8 +65,8 @@ namespace DevExpress.Xpf.Printing.Service.Common.Mediators {
             DisposePrintingSystem();
         }
         /// <summary>
-        /// Keeps a built document: its content as its printing system saves it, its name, page
-        /// count and page settings.
+        /// Keeps a built document: its page settings, name, page count and its content as its
+        /// printing system saves it.
         /// </summary>
         public void SetDocument(Document document) {
             using(var buffer = new MemoryStream()) {

@@ -3,7 +3,7 @@ using DevExpress.Xpo.DB;
 namespace DevExpress.Xpf.Printing.Service.Native.DAL.DataStoreCreators {
     /// <summary>
     /// For server databases: sessions asking for the pool's option share one connection pool,
-    /// built on first use; any other option (schema creation) gets a provider of its own.
+    /// built on first use; any other option (the schema update) gets a provider of its own.
     /// </summary>
     public class DataStorePoolCreator : IDataStoreCreator {
         readonly string connectionString;
