@@ -335,7 +335,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
             {
                 StateMachineManagerService smService = new StateMachineManagerService();
 
-                List<ACInvestExceptionCore> exceptions = new List<ACInvestExceptionCore>();
+                List<GalveVoExceptionCore> exceptions = new List<GalveVoExceptionCore>();
 
                 foreach (ExecutionEntity ee in execEnt.Values)
                 {
@@ -439,7 +439,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
         /// </summary>
         public class ExecutionEntity
         {
-            public List<ACInvestExceptionCore> ValidationExceptions
+            public List<GalveVoExceptionCore> ValidationExceptions
             {
                 get { return _validationExceptions; }
             }
@@ -459,14 +459,14 @@ namespace TALLENEX.GalveVo.Service.Mapping
                 DestinationEntity = destinationEntity;
                 // A template row taken from the destination schema.
                 _insertDataRow = DestinationEntity.ToDataTable().NewRow();
-                _validationExceptions = new List<ACInvestExceptionCore>();
+                _validationExceptions = new List<GalveVoExceptionCore>();
             }
             #endregion "Ctors"
 
             #region "Private"
 
             private List<long> _generatedIds;
-            private List<ACInvestExceptionCore> _validationExceptions;
+            private List<GalveVoExceptionCore> _validationExceptions;
 
             private DataRow _insertDataRow;
 
@@ -573,19 +573,19 @@ namespace TALLENEX.GalveVo.Service.Mapping
                 // throws.
                 AddExceptionRequest request = new AddExceptionRequest()
                 {
-                    ACInvestException = new ACInvestExceptionCore()      
+                    GalveVoException = new GalveVoExceptionCore()      
                 };
 
-                request.ACInvestException.SourceEntityId = AddExceptionRqst.ACInvestException.SourceEntityId;
-                request.ACInvestException.User = AddExceptionRqst.ACInvestException.User;
-                request.ACInvestException.SourceRowId = AddExceptionRqst.ACInvestException.SourceRowId;
-                request.ACInvestException.ActivityId = 2;
-                request.ACInvestException.ExceptionTypeId = 2L;
+                request.GalveVoException.SourceEntityId = AddExceptionRqst.GalveVoException.SourceEntityId;
+                request.GalveVoException.User = AddExceptionRqst.GalveVoException.User;
+                request.GalveVoException.SourceRowId = AddExceptionRqst.GalveVoException.SourceRowId;
+                request.GalveVoException.ActivityId = 2;
+                request.GalveVoException.ExceptionTypeId = 2L;
 
-                request.ACInvestException.TargetEntityId = DestinationEntity.ID;
-                request.ACInvestException.TargetAttributeId = DestinationEntity.Attributes[kvp.Key].AttributeID;
+                request.GalveVoException.TargetEntityId = DestinationEntity.ID;
+                request.GalveVoException.TargetAttributeId = DestinationEntity.Attributes[kvp.Key].AttributeID;
 
-                request.ACInvestException.OutputValue = cell == null ? string.Empty : cell.ToString();
+                request.GalveVoException.OutputValue = cell == null ? string.Empty : cell.ToString();
                 var ruleIdAttIdMap = AttributeToRule[kvp.Key];
                 int ruleId = 0;
                 long sourceAttributeId = 0;
@@ -596,35 +596,35 @@ namespace TALLENEX.GalveVo.Service.Mapping
                     sourceAttributeId = kvp_rule.Value;
                 }
 
-                request.ACInvestException.RuleId = ruleId;
+                request.GalveVoException.RuleId = ruleId;
                 // Source attribute ids below zero are not copied onto the exception.
                 if (sourceAttributeId > -1)
                 {
 
-                    request.ACInvestException.SourceAttributeId = sourceAttributeId;
+                    request.GalveVoException.SourceAttributeId = sourceAttributeId;
                 }
-                request.ACInvestException.SourceRowPrimaryKey = null;
+                request.GalveVoException.SourceRowPrimaryKey = null;
                 if (cell != null)
                 {
-                    request.ACInvestException.ExceptionMessage = string.Format("Validation:{0} for value: {1}", attribute, cell.ToString());
+                    request.GalveVoException.ExceptionMessage = string.Format("Validation:{0} for value: {1}", attribute, cell.ToString());
                 }
                 else
                 {
-                    request.ACInvestException.ExceptionMessage = string.Format("Rule error for attribute: {0}", attribute);
+                    request.GalveVoException.ExceptionMessage = string.Format("Rule error for attribute: {0}", attribute);
                 }
                 if (!string.IsNullOrEmpty(msgOverride))
                 {
-                    request.ACInvestException.ExceptionInfo = msgOverride;
+                    request.GalveVoException.ExceptionInfo = msgOverride;
                 }
                 else
                 {
-                    request.ACInvestException.ExceptionInfo = "Data doesn't match expected type";
+                    request.GalveVoException.ExceptionInfo = "Data doesn't match expected type";
                 }
-                request.ACInvestException.SeverityId = 3L;
-                request.ACInvestException.Id = null;
-                request.ACInvestException.AdditionalAttributes = null;
+                request.GalveVoException.SeverityId = 3L;
+                request.GalveVoException.Id = null;
+                request.GalveVoException.AdditionalAttributes = null;
 
-                _validationExceptions.Add(request.ACInvestException);
+                _validationExceptions.Add(request.GalveVoException);
             }
 
 

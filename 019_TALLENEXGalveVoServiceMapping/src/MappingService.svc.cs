@@ -4,16 +4,11 @@ using System.Linq;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.Mapping;
 using TALLENEX.GalveVo.Framework.RuleSet;
-using TALLENEX.GalveVo.Framework.RuleSet.Service;
-using TALLENEX.GalveVo.Framework.Utility;
-using TALLENEX.GalveVo.Service.Common.Service.CommonService.V1;
 using TALLENEX.GalveVo.Service.Mapping.LogicRules;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.TM.Framework.Metadata.Repository;
 using TALLENEX.TM.Utilities;
 using TALLENEX.GalveVo.Service.Tagging;
-using LogicEngine.RulesGenerator;
-using TALLENEX.GalveVo.Framework.RuleSet.Service.Mapping;
 using TALLENEX.GalveVo.Framework.Metadata.Service;
 using System.Data.SqlClient;
 

@@ -5,16 +5,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
-using TALLENEX.GalveVo.Framework.ContractModel.AttributeValue.DataTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.DecodeString.DataTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.Events.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
-using TALLENEX.GalveVo.Framework.ContractModel.HistoryManager.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.Rule.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.RulesExtension.DataTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.SchemaManager.DataTypes;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Framework.Metadata.Service;
 using TALLENEX.GalveVo.Service.Common;
@@ -201,7 +194,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
                         sourceRowValues.Add(column.ColumnName, sourceRow[column.ToString()].ToString());
                     }
 
-                    _logicEngine.LocalMemory.SetElement(_sourceEntityFourPartsName, ResultType.Dictionary, sourceRowValues);
+                    _logicEngine.LocalMemory.SetElement(_sourceEntityFourPartsName, ResultType.Data, sourceRowValues);
 
                     // The shared memory blocks are reset for every row, so each row starts from
                     // the same values.
@@ -560,7 +553,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
                     SourceEntity = sourceEntity
                 };
 
-                executionEngine.LocalMemory.SetElement(LogicEngineVariables.CURRENT_RULE_DATA, ResultType.GalveVoException, exceptionBag);
+                executionEngine.LocalMemory.SetElement(LogicEngineVariables.CURRENT_RULE_DATA, ResultType.ExceptionData, exceptionBag);
             }
             catch (Exception ex)
             {

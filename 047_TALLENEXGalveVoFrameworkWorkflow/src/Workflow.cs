@@ -40,9 +40,19 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine
             return workflow;
         }
 
+        /// <summary>
+        /// The worker is saved as InProcess before it is returned, as IWorkflow promises, so the
+        /// next poll of the activity does not hand it out again.
+        /// </summary>
         public Worker GetNextWorker(string activityName)
         {
-            return queue.GetNextWorker(activityName);
+            Worker worker = queue.GetNextWorker(activityName);
+            if (worker != null)
+            {
+                worker.Status = WorkState.InProcess;
+                queue.UpdateWorker(worker);
+            }
+            return worker;
         }
 
         public ICollection<Worker> GetAvailableWorkers(string activityName)

@@ -84,7 +84,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportXML
                     Entity newEntity = null;
                     Entity stagingEntity = imp.CreateStagingEntity(
                         importDataDefinition.SourceSchema.SchemaName
-                        , dt.TableName, dt.TableName, mcColumns, out newEntity);
+                        , dt.TableName, dt.TableName, mcColumns, ref newEntity);
 
                     // newEntity comes from the out parameter and is assumed non-null here.
                     entityIds.Add(newEntity.ID);

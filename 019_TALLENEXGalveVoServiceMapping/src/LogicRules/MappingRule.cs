@@ -104,7 +104,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
         {
             try
             {
-                BaseRule = new LogicRule(name, ResultType.Boolean, RuleType.BooleanOperationResult, ProcessName)
+                BaseRule = new LogicRule(name, ResultType.Logical, RuleType.Mapping, ProcessName)
                 {
                     SubProcess = SubprocessName,
                     RulesInSet = subRule.GetRulesInSet(),

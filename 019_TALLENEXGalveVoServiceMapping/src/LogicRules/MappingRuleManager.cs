@@ -5,7 +5,6 @@ using TALLENEX.GalveVo.Framework.Metadata.Service;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
-using TALLENEX.GalveVo.Framework.ContractModel.Logging;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
 using TALLENEX.GalveVo.Framework.ContractModel.Mapping;
 using TALLENEX.TM.Framework.DDL;
@@ -588,7 +587,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
                     results.FunctionNames.AddRange(params_.FunctionNames);
                 }
                 // For a constant entry the text itself is recorded as an attribute name.
-                if (mappingRule.ComplexRule.Type == ParameterType.Constant)
+                if (mappingRule.ComplexRule.Type == ParameterType.Static)
                 {
                     results.AttributeNames.Add(mappingRule.ComplexRule.Text);
                 }

@@ -6,9 +6,7 @@ using System.Linq;
 using TALLENEX.GalveVo.Service.Common;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using TALLENEX.TM.Framework.Metadata.Service;
 using TALLENEX.GalveVo.Framework.ContractModel;
-using TALLENEX.GalveVo.Service.Mapping.Contract.DataContract;
 
 namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
 {

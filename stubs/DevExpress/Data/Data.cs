@@ -33,11 +33,6 @@ namespace DevExpress.Utils
                 throw new ArgumentNullException(name);
         }
 
-        public static void ArgumentIsNotNullOrEmpty(string value, string name)
-        {
-            if (string.IsNullOrEmpty(value))
-                throw new ArgumentException("The string is null or empty.", name);
-        }
     }
 }
 

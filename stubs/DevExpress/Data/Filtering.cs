@@ -32,11 +32,6 @@ namespace DevExpress.Data.Filtering
             return Group("And", operands);
         }
 
-        public static CriteriaOperator Or(params CriteriaOperator[] operands)
-        {
-            return Group("Or", operands);
-        }
-
         static CriteriaOperator Group(string op, CriteriaOperator[] operands)
         {
             var list = operands.Where(o => !ReferenceEquals(o, null)).ToList();

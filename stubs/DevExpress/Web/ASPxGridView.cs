@@ -532,11 +532,6 @@ namespace DevExpress.Web.ASPxGridView
             return row == null ? null : row.Data;
         }
 
-        public object GetRowByKeyValue(object keyValue)
-        {
-            return FindRowByKey(keyValue);
-        }
-
         public System.Data.DataRow GetDataRow(int visibleIndex)
         {
             var row = GetRow(visibleIndex);
@@ -674,16 +669,6 @@ namespace DevExpress.Web.ASPxGridView
             InvalidateRows();
         }
 
-        public void ClearSort()
-        {
-            foreach (var column in DataColumns)
-            {
-                column.SortOrder = ColumnSortOrder.None;
-                column.SortIndex = -1;
-            }
-            InvalidateRows();
-        }
-
         public void GroupBy(GridViewColumn column, int value)
         {
             var dataColumn = column as GridViewDataColumn;
@@ -710,18 +695,6 @@ namespace DevExpress.Web.ASPxGridView
 
         public void ExpandRow(int visibleIndex) { SetGroupExpanded(visibleIndex, true); }
         public void CollapseRow(int visibleIndex) { SetGroupExpanded(visibleIndex, false); }
-
-        public bool IsGroupRow(int visibleIndex)
-        {
-            var row = GetVisibleRow(visibleIndex);
-            return row != null && row.IsGroup;
-        }
-
-        public bool IsRowExpanded(int visibleIndex)
-        {
-            var row = GetVisibleRow(visibleIndex);
-            return row != null && row.IsGroup && AllGroupsExpanded != toggledGroups.Contains(row.GroupPath);
-        }
 
         void SetGroupExpanded(int visibleIndex, bool expanded)
         {
@@ -757,11 +730,6 @@ namespace DevExpress.Web.ASPxGridView
                 DetailRowExpandedChanged(this, new ASPxGridViewDetailRowEventArgs(visibleIndex, expanded));
         }
 
-        internal void CollapseAllDetailRows()
-        {
-            expandedDetailKeys.Clear();
-            ChildControlsCreated = false;
-        }
 
         #endregion
 
@@ -943,6 +911,9 @@ namespace DevExpress.Web.ASPxGridView
         OrderedDictionary CollectEditValues(object oldRow)
         {
             var values = new OrderedDictionary();
+            LoadPostedValues(editFormContainer);
+            foreach (var container in editItemContainers.Values)
+                LoadPostedValues(container);
             var bindable = templates.EditForm as IBindableTemplate;
             if (bindable != null && editFormContainer != null)
             {
@@ -970,6 +941,20 @@ namespace DevExpress.Web.ASPxGridView
                 values[pair.Key.FieldName] = value;
             }
             return values;
+        }
+
+        /// <summary>Gives the controls of a template the values posted for them (the template may have been built after post data was processed).</summary>
+        void LoadPostedValues(Control container)
+        {
+            if (container == null || Page == null || !Page.IsPostBack)
+                return;
+            foreach (Control child in container.Controls)
+            {
+                var handler = child as IPostBackDataHandler;
+                if (handler != null && Page.Request.Form[child.UniqueID] != null)
+                    handler.LoadPostData(child.UniqueID, Page.Request.Form);
+                LoadPostedValues(child);
+            }
         }
 
         /// <summary>Gives an editor the value posted for it, when it was created after post data was processed.</summary>
@@ -1426,11 +1411,6 @@ namespace DevExpress.Web.ASPxGridView
                     return found;
             }
             return null;
-        }
-
-        public Control FindRowTemplateControl(int visibleIndex, string id)
-        {
-            return FindRowCellTemplateControl(visibleIndex, null, id);
         }
 
         public Control FindHeaderTemplateControl(GridViewColumn column, string id)

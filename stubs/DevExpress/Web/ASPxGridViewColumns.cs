@@ -586,8 +586,6 @@ namespace DevExpress.Web.ASPxGridView
         }
 
         public void SelectRowByKey(object keyValue) { SetSelectionByKey(keyValue, true); }
-        public void UnselectRowByKey(object keyValue) { SetSelectionByKey(keyValue, false); }
-
         public void SetSelectionByKey(object keyValue, bool selected)
         {
             if (keyValue != null)
@@ -621,7 +619,6 @@ namespace DevExpress.Web.ASPxGridView
         public bool IsVisible(int visibleIndex) { return grid.IsDetailRowExpanded(visibleIndex); }
         public void ExpandRow(int visibleIndex) { grid.SetDetailRowExpanded(visibleIndex, true); }
         public void CollapseRow(int visibleIndex) { grid.SetDetailRowExpanded(visibleIndex, false); }
-        public void CollapseAllRows() { grid.CollapseAllDetailRows(); }
     }
 
     /// <summary>One entry of a header filter list: its text, value or criteria query.</summary>

@@ -99,13 +99,11 @@ namespace DevExpress.Web.ASPxGridView.Export
         public void WriteCsv(Stream stream) { TableWriter.WriteCsv(stream, CreateTable(), ","); }
         public void WriteXls(Stream stream) { TableWriter.WriteText(stream, CreateTable(), "\t"); }
         public void WriteXlsx(Stream stream) { TableWriter.WriteXlsx(stream, CreateTable(), FileName); }
-        public void WriteRtf(Stream stream) { TableWriter.WriteRtf(stream, CreateTable()); }
         public void WritePdf(Stream stream) { TableWriter.WritePdf(stream, CreateTable(), Landscape, FontSize, Math.Max(LeftMargin, TopMargin)); }
 
         public void WriteCsvToResponse() { WriteToResponse("csv", "text/csv", WriteCsv); }
         public void WriteXlsToResponse() { WriteToResponse("xls", "application/vnd.ms-excel", WriteXls); }
         public void WriteXlsxToResponse() { WriteToResponse("xlsx", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", WriteXlsx); }
-        public void WriteRtfToResponse() { WriteToResponse("rtf", "application/rtf", WriteRtf); }
         public void WritePdfToResponse() { WriteToResponse("pdf", "application/pdf", WritePdf); }
 
         /// <summary>Sends the export as a file download and ends the response.</summary>

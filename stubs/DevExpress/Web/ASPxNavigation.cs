@@ -699,11 +699,6 @@ namespace DevExpress.Web.ASPxSplitter
         public Orientation Orientation { get; set; }
         public bool AllowResize { get; set; }
 
-        public SplitterPane GetPaneByName(string name)
-        {
-            return panes.GetByName(name);
-        }
-
         protected override void RenderContents(HtmlTextWriter writer)
         {
             RenderPanes(writer, panes, Orientation);

@@ -539,7 +539,6 @@ namespace DevExpress.Web.ASPxTreeList
         bool dataCallback;
 
         Table table;
-        readonly Dictionary<string, TreeListDataCellTemplateContainer> cellContainers = new Dictionary<string, TreeListDataCellTemplateContainer>();
         readonly Dictionary<TreeListDataColumn, Control> editCells = new Dictionary<TreeListDataColumn, Control>();
 
         public ASPxTreeList()
@@ -1036,24 +1035,12 @@ namespace DevExpress.Web.ASPxTreeList
 
         #region templates
 
-        public Control FindDataCellTemplateControl(string nodeKey, TreeListDataColumn column, string id)
-        {
-            EnsureChildControls();
-            TreeListDataCellTemplateContainer container;
-            return column != null && cellContainers.TryGetValue(nodeKey + "|" + column.Index.ToString(CultureInfo.InvariantCulture), out container) ? container.FindControl(id) : null;
-        }
-
         /// <summary>A control of the edit cell template of a column in the node being edited.</summary>
         public Control FindInlineEditCellTemplateControl(TreeListDataColumn column, string id)
         {
             EnsureChildControls();
             Control cell;
             return column != null && editCells.TryGetValue(column, out cell) ? (cell.ID == id ? cell : cell.FindControl(id)) : null;
-        }
-
-        public Control FindEditCellTemplateControl(TreeListDataColumn column, string id)
-        {
-            return FindInlineEditCellTemplateControl(column, id);
         }
 
         #endregion
@@ -1242,7 +1229,6 @@ namespace DevExpress.Web.ASPxTreeList
         protected override void CreateChildControls()
         {
             Controls.Clear();
-            cellContainers.Clear();
             editCells.Clear();
             table = new Table { ID = "DXMainTable", CellSpacing = 0 };
             Controls.Add(table);
@@ -1333,7 +1319,6 @@ namespace DevExpress.Web.ASPxTreeList
                     var container = new TreeListDataCellTemplateContainer(this, node, dataColumn) { ID = "DXCell" + table.Rows.Count.ToString(CultureInfo.InvariantCulture) + "_" + column.Index.ToString(CultureInfo.InvariantCulture) };
                     dataColumn.DataCellTemplate.InstantiateIn(container);
                     cell.Controls.Add(container);
-                    cellContainers[node.Key + "|" + column.Index.ToString(CultureInfo.InvariantCulture)] = container;
                     container.DataBind();
                 }
                 else

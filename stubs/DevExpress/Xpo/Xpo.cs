@@ -637,13 +637,6 @@ namespace DevExpress.Xpo
             pending.Clear();
         }
 
-        public void RollbackTransaction()
-        {
-            foreach (var change in pending.Where(c => !c.Value))
-                change.Key.IsDeleted = false;
-            pending.Clear();
-        }
-
         protected override void Dispose(bool disposing)
         {
             if (disposing)
