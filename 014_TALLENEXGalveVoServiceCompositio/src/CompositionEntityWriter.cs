@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
 using TALLENEX.GalveVo.Framework.LogicEngine;
@@ -287,8 +288,8 @@ namespace TALLENEX.GalveVo.Service.Composition
                     (
                         new ApplyTransitionsRequest
                         {
-                            ActivityId = (int)ActivityIds.Composition,
-                            ContextId = (long)AppliedTransitionContexts.CreateExceptions, // 'Create Exceptions'
+                            ActivityId = (int)ActivityType.Composition,
+                            ContextId = (long)ContextType.CompositionExceptionRaised, // 'Create Exceptions'
                             Message = "Created by Composition",
                             Note = string.Empty,
                             StateTransitionId = generateMapsTransition.StateTransitionId,

@@ -6,7 +6,6 @@ using TALLENEX.GalveVo.Service.Common;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Framework.ClientFactory;
 using TALLENEX.GalveVo.Framework.ContractModel.RulesExtension;
-using TALLENEX.GalveVo.Service.Matching.LogicRules;
 using System.Data;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Framework.ContractModel.Override.DataTypes;

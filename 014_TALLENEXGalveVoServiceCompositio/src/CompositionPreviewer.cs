@@ -4,7 +4,6 @@ using System.Configuration;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using TALLENEX.GalveVo.Service.Matching.LogicRules;
 using TALLENEX.GalveVo.Framework.ClientFactory;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Framework.LogicEngine;

@@ -6,7 +6,6 @@ using TALLENEX.GalveVo.Framework.ClientFactory;
 using TALLENEX.GalveVo.Framework.ContractModel.RulesExtension;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
-using TALLENEX.GalveVo.Service.Matching.LogicRules;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;

@@ -9,6 +9,7 @@ namespace TALLENEX.GalveVo.Service.Composition
     using TALLENEX.GalveVo.Framework.Composition;
     using TALLENEX.GalveVo.Framework.ContractModel.Common;
     using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
+    using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
     using TALLENEX.GalveVo.Service.Common;
     using TALLENEX.GalveVo.Service.Composition.LogicRules;
     using TALLENEX.GalveVo.Service.StateMachine;
@@ -18,6 +19,7 @@ namespace TALLENEX.GalveVo.Service.Composition
     using TALLENEX.TM.Framework.Metadata.Manager;
     using TALLENEX.TM.Utilities;
     using TALLENEX.TM.Utilities.QueryBuilder;
+    using TALLENEX.TM.Utilities.QueryBuilder.Expression;
     using Attribute = TALLENEX.TM.Framework.DDL.Attribute;
 
     /// <summary>
@@ -175,7 +177,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                 sb.Append(ids);
                 // Only workitems of the composition data context and the exception activity count
                 // here. The state ids are inlined as a list, not passed as parameters.
-                sb.Append(string.Format(" AND w.[context_id]={0}\tAND w.[activity_id]={1} AND w.[current_state_id] IN ({2})", (int)ContextType.CompositionData, (int)ActivityType.Exception, CommonHelper.GetListOfIds(stateIds)));
+                sb.Append(string.Format(" AND w.[context_id]={0}\tAND w.[activity_id]={1} AND w.[current_state_id] IN ({2})", (int)ContextType.CompositionExceptionRaised, (int)ActivityType.Exception, CommonHelper.GetListOfIds(stateIds)));
             }
 
             return sb.ToString();
@@ -1374,7 +1376,7 @@ namespace TALLENEX.GalveVo.Service.Composition
         /// <returns>True if the view is in the history or false if not</returns>
         private bool IsViewInHistory(long compositionViewId, SimpleDataAccess dal)
         {
-            string sql = "SELECT active FROM " + CommonHelper.COMPOSITION_VIEW_TABLE_NAME_SCHEMA + "." + CommonHelper.COMPOSITION_VIEW_TABLE_NAME + " WHERE composition_view_id = " + compositionViewId;
+            string sql = "SELECT active FROM adm.composition_view WHERE composition_view_id = " + compositionViewId;
 
             // ExecuteScalar through the generic helper. The comparison with 1 decides between the
             // current and history sources.

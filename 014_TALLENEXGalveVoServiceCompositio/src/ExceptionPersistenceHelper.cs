@@ -5,6 +5,7 @@ using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
 using TALLENEX.GalveVo.Service.StateMachine;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
+using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
 
 using ContractModel = TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
@@ -71,7 +72,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                 CompositionName = string.IsNullOrEmpty(compositionRule.CompositionName) ? (string.IsNullOrEmpty(compositionRule.Notes) ? compositionRule.RuleName : compositionRule.Notes) : compositionRule.CompositionName,
                 SourceRowPrimaryKey = _sourcePrimaryKeyName,  // this is determined in the row processing, not the rule-global context
                 SourceEntityId = compositionRule.Focus,
-                ActivityId = (int)ActivityIds.Composition,
+                ActivityId = (int)ActivityType.Composition,
                 TargetEntityId = _compositionEntity == null ? 0 : _compositionEntity.ID,
                 CompositionViewId = compositionViewId,
                 User = userName

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
+using TALLENEX.GalveVo.Framework.ContractModel.RulesExtension.DataTypes;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Service.Common;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
@@ -155,7 +156,7 @@ namespace TALLENEX.GalveVo.Service.Composition
 
             _compositionWriter.SetLogicEngineEnvironmentForCompsitionExecution(executionEngine);
 
-            executionEngine.LocalMemory.SetElement(LogicEngineVariables.CURRENT_RULE_DATA, ResultType.Other, _galveVoException);
+            executionEngine.LocalMemory.SetElement(LogicEngineVariables.CURRENT_RULE_DATA, ResultType.ExceptionData, _galveVoException);
             executionEngine.RaiseBusinessException += new EventHandler<RaiseBusinessExceptionEventArgs>(ExecutionEngine_RaisingException);
             ProcessRelatedRecordsUntilNoMore(executionEngine);
         }
@@ -164,7 +165,7 @@ namespace TALLENEX.GalveVo.Service.Composition
         {
             foreach (MemoryBlock c in CompositionProcess.MemoryBlocks)
             {
-                executionEngine.LocalMemory.SetElement(c.Name, ResultType.MemoryCacheBlock, c);
+                executionEngine.LocalMemory.SetElement(c.Name, ResultType.MemoryBlock, c);
             }
         }
  
@@ -282,7 +283,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                 {
                     // Columns flagged as part of the record name are also added under record_name
                     // with order 0.
-                    composedRecord.Add("record_name", columnValue, 0);
+                    composedRecord.Add("record_name", columnValue, 0, null);
                 }
                 SaveRaisedException(columnValue);
             }
@@ -302,7 +303,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                 return;
             }
 
-            if (columnMetadataType.DataType == TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Numeric)
+            if (columnMetadataType.DataType == TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Decimal)
             {
                 // The dot index stands for the integer-digit count; a value without a dot gives -1
                 // and is always kept.
@@ -318,7 +319,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                 }
             }
 
-            if (columnMetadataType.DataType == TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Char)
+            if (columnMetadataType.DataType == TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Text)
             {
                 // A length of -1 or null means unbounded.
                 if (columnMetadataType.Length > -1 && columnMetadataType.Length != null)
@@ -347,12 +348,12 @@ namespace TALLENEX.GalveVo.Service.Composition
             executionEngine.LocalMemory.Clear();
             _compositionWriter.SetLogicEngineEnvironmentForCompsitionExecution(executionEngine);
 
-            executionEngine.LocalMemory.SetElement(LogicEngineVariables.CURRENT_RULE_DATA, ResultType.Other, _galveVoException);
+            executionEngine.LocalMemory.SetElement(LogicEngineVariables.CURRENT_RULE_DATA, ResultType.ExceptionData, _galveVoException);
 
             foreach (string sourceName in recordSet.RelatedDataRows.Keys)
             {
                 // Each source row is exposed to rules under its source name.
-                executionEngine.LocalMemory.SetElement(sourceName, ResultType.Record, recordSet.RelatedDataRows[sourceName]);
+                executionEngine.LocalMemory.SetElement(sourceName, ResultType.Data, recordSet.RelatedDataRows[sourceName]);
             }
             // Preloaded blocks must be re-added after the clear above.
             AssignPreLoadedCache(executionEngine);

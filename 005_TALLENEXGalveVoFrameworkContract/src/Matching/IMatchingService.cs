@@ -6,16 +6,16 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Matching
 	public interface IMatchingService
 	{
 
-		/// <summary>
-		/// Only the first two members carry OperationContract. GetMatchIdsForBucket and
-		/// GetBucketIdsForMatch are not exposed through WCF.
-		/// </summary>
 		[OperationContract]
 		GetMatchingReportMasterResponse GetMatchingReportMaster(GetMatchingReportMasterRequest request);
 
 		[OperationContract]
 		GetMatchingReportDetailResponse GetMatchingReportDetail(GetMatchingReportDetailRequest request);
+
+    [OperationContract]
     GetMatchIdsForBucketResponse GetMatchIdsForBucket(GetMatchIdsForBucketRequest request);
+
+    [OperationContract]
     GetBucketIdsForMatchResponse GetBucketIdsForMatch(GetBucketIdsForMatchRequest request);
 	}
 }

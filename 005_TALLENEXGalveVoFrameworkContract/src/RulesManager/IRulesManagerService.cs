@@ -2,16 +2,17 @@ using System.ServiceModel;
 
 namespace TALLENEX.GalveVo.Framework.ContractModel.RulesManager
 {
-  /// <summary>
-  /// Has no ServiceContract, so these members are not WCF operations.
-  /// </summary>
+  [ServiceContract]
   public interface IRulesManagerService
   {
     #region operations
+		[OperationContract]
 		ListRuleGroupsResponse ListRuleGroups(ListRuleGroupsRequest request);
 
+		[OperationContract]
 		FindRulesResponse FindRules(FindRulesRequest request);
 
+		[OperationContract]
 		GetRuleDetailsResponse GetRuleDetails(GetRuleDetailsRequest request);
 
     #endregion

@@ -6,10 +6,6 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Tagger
   [ServiceContract]
   public interface ITaggerRulesManager
   {
-    /// <summary>
-    /// Only members with OperationContract are exposed; GetAllTagsByEntity and ListNotUsedTags are
-    /// not.
-    /// </summary>
     [OperationContract]
     GetAllRulesResponse GetAllRules();
 
@@ -27,7 +23,11 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Tagger
 
     [OperationContract]
     GetRulesByEntityNameResponse GetRulesByEntityName(GetRulesByEntityNameRequest request);
+
+    [OperationContract]
     GetAllTagsByEntityResponse GetAllTagsByEntity(GetAllTagsByEntityRequest request);
+
+    [OperationContract]
     ListNotUsedTagsResponse ListNotUsedTags(ListNotUsedTagsRequest request);
   }
 }

@@ -6,10 +6,6 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Tagger
   [ServiceContract]
   public interface ITaggerTagTypesManager
   {
-    /// <summary>
-    /// The last four members, SaveTag to GetTagById, lack OperationContract and are not exposed
-    /// through WCF.
-    /// </summary>
     [OperationContract]
     GetAllTagTypesResponse GetAllTagTypes(GetAllTagTypesRequest request);
 
@@ -27,9 +23,17 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Tagger
 
     [OperationContract]
     DeleteTagLookUpResponse DeleteTagLookUp(DeleteTagLookUpRequest request);
+
+    [OperationContract]
     SaveTagResponse SaveTag(SaveTagRequest request);
+
+    [OperationContract]
     DeleteTagResponse DeleteTag(DeleteTagRequest request);
+
+    [OperationContract]
     GetAllTagsResponse GetAllTags();
+
+    [OperationContract]
     GetTagByIdResponse GetTagById(GetTagByIdRequest request);
   }
 }

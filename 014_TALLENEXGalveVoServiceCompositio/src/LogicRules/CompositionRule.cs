@@ -137,7 +137,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
         public CompositionRule(string name)
             : this()
         {
-			BaseRule = new LogicRule(name, ResultType.Number, RuleType.Composition, PROCESS);
+			BaseRule = new LogicRule(name, ResultType.Number, RuleType.CompositionRule, PROCESS);
 			BaseRule.SubProcess = SUB_PROCESS;
 			Columns = new List<CompositionRuleColumn>();
             DataSources = new List<string>();

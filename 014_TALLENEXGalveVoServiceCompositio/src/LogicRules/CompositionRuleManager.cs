@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine;
+using DataTypes = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.Metadata;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
@@ -323,7 +324,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
                     // If we have problems parsing the outgoing datatype then we use NVarChar as default
                     returnDataType = new MetadataDataType()
                     {
-                        DataType = DataTypeEnum.NVarchar,
+                        DataType = DataTypeEnum.Text,
                         Length = null,
                         Precission = null,
                         Scale = null
@@ -333,7 +334,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
             else
             {
                 // If outgoing column type is not SQL an attribute-based column then we use NVarChar as default
-                returnDataType.DataType = DataTypeEnum.NVarchar;
+                returnDataType.DataType = DataTypeEnum.Text;
                 returnDataType.Length = null;
                 returnDataType.Precission = null;
                 returnDataType.Scale = null;

@@ -101,7 +101,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportExportDBTable
             {
                 if (bulkCopy != null)
                 {
-                    bulkCopy.Dispose();
+                    ((IDisposable)bulkCopy).Dispose();
                     bulkCopy = null;
                 }
             }

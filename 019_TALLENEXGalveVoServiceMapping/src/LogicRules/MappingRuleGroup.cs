@@ -88,7 +88,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
 
             //Save new group
             string insertGroupStatement = string.Format(@"INSERT INTO adm.rule_group (rule_group_name) VALUES ('{0}'); SELECT SCOPE_IDENTITY();", EscapeSqlLiteral(_ruleGroupName));
-            long insertedGroupId = DataAccessGenericHelper.GenericModify(insertGroupStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ScalarCommand, _connection);
+            long insertedGroupId = DataAccessGenericHelper.GenericModify(insertGroupStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, _connection);
             
             string insertRuleIdsAssigmentStatement;
             // Assignments are inserted under the new group id, one statement per rule, with no
@@ -97,7 +97,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
             foreach (long ruleId in _mappingRulesIds)
             {
                 insertRuleIdsAssigmentStatement = string.Format(@"INSERT INTO adm.rule_group_assigment (rule_group_id, rule_id) VALUES ({0},{1})", insertedGroupId, ruleId);
-                DataAccessGenericHelper.GenericModify(insertRuleIdsAssigmentStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.NonQuery, _connection);
+                DataAccessGenericHelper.GenericModify(insertRuleIdsAssigmentStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, _connection);
             }
         }
 
@@ -105,7 +105,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
         {            
             //Save new group
             string insertGroupStatement = string.Format(@"INSERT INTO adm.rule_group (rule_group_name) VALUES ('{0}'); SELECT SCOPE_IDENTITY();", EscapeSqlLiteral(ruleGroupName));
-            long insertedGroupId = DataAccessGenericHelper.GenericModify(insertGroupStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ScalarCommand, _connection);
+            long insertedGroupId = DataAccessGenericHelper.GenericModify(insertGroupStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, _connection);
 
             return insertedGroupId;
         }
@@ -135,7 +135,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
         public static MappingRuleGroup FindRuleGroupByRuleId(long ruleId, SqlConnection connection)
         {
             string selCmd = string.Format("select rule_group_id from adm.rule_group_assigment where rule_id={0}", ruleId);
-            long groupId = DataAccessGenericHelper.GenericModify(selCmd, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ScalarCommand, connection);
+            long groupId = DataAccessGenericHelper.GenericModify(selCmd, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);
             // A scalar result of -1 is read as "rule has no group".
             if (groupId == -1)
                 return null;
@@ -154,7 +154,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
                 using (SqlConnection connection = new SqlConnection(DDLService.GetDefaultConnectionString()))
                 {     
                     insertStatement = string.Format("SELECT rule_id FROM adm.rule_group_assigment WHERE rule_id = {0};", ruleId);
-                    long exists = DataAccessGenericHelper.GenericModify(insertStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ScalarCommand, connection);                        
+                    long exists = DataAccessGenericHelper.GenericModify(insertStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);                        
                     // When no row exists and either id is 0, the statement is left as the SELECT,
                     // so the final execution only re-runs that lookup.
                     if (exists < 1)
@@ -174,7 +174,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
 
                              insertStatement = string.Format(@"DELETE FROM adm.rule_group_assigment WHERE rule_id = {0};", ruleId);
                          }
-                    DataAccessGenericHelper.GenericModify(insertStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ScalarCommand, connection);                        
+                    DataAccessGenericHelper.GenericModify(insertStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);                        
                 }
             }
             catch (System.Exception e)

@@ -119,7 +119,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
                 DataAccessGenericHelper.GenericModify(theSqlCommand,
                     new string[] { "@ruleSetId", "@ruleSetName", "@scopeId", "@sourceEntityId", "@sequence", "@setType", "@enabled", "@impersonate_entity_id" },
                     new object[] { this.RulesetId, this.RuleSetName, this.ScopeId, this.SourceEntityId, this.Sequence, 1, this.Enabled, impId},
-                        DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecNonQuery, this._connection);
+                        DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, this._connection);
                 return true;
             }
             catch (Exception ex)
@@ -148,7 +148,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
             try
             {
                 string theSqlString = string.Format("INSERT INTO adm.rule_set_assigment (ruleset_id, rule_id) VALUES ({0},{1});", ruleSetId, ruleId);
-                DataAccessGenericHelper.GenericModify(theSqlString, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecScalarInt, connection);
+                DataAccessGenericHelper.GenericModify(theSqlString, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);
             }
             catch (Exception ex)
             {
@@ -180,7 +180,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
         /// rejects duplicate keys. Call it once per rule and per instance.
         /// </summary>
         public void AddRuleGroup(Int64 ruleId, SqlConnection connection) {
-            Int64 theGroupId = DataAccessGenericHelper.GenericModify(string.Format("SELECT rule_group_id FROM adm.rule_group_assigment WHERE rule_id = {0}", ruleId), DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecScalarInt, connection);
+            Int64 theGroupId = DataAccessGenericHelper.GenericModify(string.Format("SELECT rule_group_id FROM adm.rule_group_assigment WHERE rule_id = {0}", ruleId), DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);
             _ruleGroup.Add(ruleId,theGroupId);
         }
 
@@ -233,7 +233,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
         /// -1 from the helper is treated as "not assigned".
         /// </summary>
         public static MappingRulesSet FindRuleSetByRuleId(Int64 ruleId, SqlConnection connection) {
-            Int64 ruleSetId = DataAccessGenericHelper.GenericModify(string.Format("SELECT ruleset_id FROM adm.rule_set_assigment WHERE rule_id={0}", ruleId), DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecScalarInt, connection);
+            Int64 ruleSetId = DataAccessGenericHelper.GenericModify(string.Format("SELECT ruleset_id FROM adm.rule_set_assigment WHERE rule_id={0}", ruleId), DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);
             if (ruleSetId == -1)
             {
                 return null;

@@ -126,12 +126,12 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
                     theSql
                         = string.Format("INSERT INTO adm.rule_set (ruleset_name,scope_id,source_entity_id,sequence, set_type) VALUES ('{0}',{1},{2},{3},{4}); SELECT SCOPE_IDENTITY();",
                         EscapeSqlString(ruleSet.RuleSetName), ruleSet.ScopeId.ToString(), ruleSet.SourceEntityId.ToString(), ruleSet.Sequence.ToString(), 1);
-                    Int64 RuleSetId = DataAccessGenericHelper.GenericModify(theSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecScalarInt, connection);
+                    Int64 RuleSetId = DataAccessGenericHelper.GenericModify(theSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, connection);
 
                     foreach (Int64 theRuleId in ruleSet.RulesIds)
                     {
                         theSql = string.Format("INSERT INTO adm.rule_set_assigment (ruleset_id, rule_id) VALUES ({0},{1})", RuleSetId, theRuleId);
-                        DataAccessGenericHelper.GenericModify(theSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecNonQuery, connection);
+                        DataAccessGenericHelper.GenericModify(theSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, connection);
                     }
                 }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -64,7 +65,7 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
                         value = parameters[(string)parameter.Value];
 
                     var sqlParameter = command.Parameters.Add(parameter.Name, parameter.DataType.GetSqlType());
-                    sqlParameter.Value = value ?? System.DBNull.Value;
+                    sqlParameter.Value = value ?? DBNull.Value;
                 }
             }
 

@@ -1162,7 +1162,18 @@ namespace DevExpress.Web.ASPxGridView
             // Edit forms and templates are rebuilt before the second pass of postback data, so
             // their controls receive the posted values.
             if (Page != null && Page.IsPostBack && (IsEditing || HasDataSource))
-                EnsureChildControls();
+                EnsureDataHierarchy();
+        }
+
+        /// <summary>Builds the rows again when they were built before the data source was available.</summary>
+        void EnsureDataHierarchy()
+        {
+            if (dataRows == null && HasDataSource)
+            {
+                visibleRows = null;
+                ChildControlsCreated = false;
+            }
+            EnsureChildControls();
         }
 
         bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
@@ -1945,7 +1956,7 @@ namespace DevExpress.Web.ASPxGridView
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            EnsureChildControls();
+            EnsureDataHierarchy();
         }
 
         protected override void RenderContents(HtmlTextWriter writer)

@@ -1072,7 +1072,18 @@ namespace DevExpress.Web.ASPxTreeList
         {
             base.OnLoad(e);
             if (Page != null && Page.IsPostBack && IsEditing)
-                EnsureChildControls();
+                EnsureDataHierarchy();
+        }
+
+        /// <summary>Builds the nodes again when they were built before the data source was available.</summary>
+        void EnsureDataHierarchy()
+        {
+            if (boundRows == null && HasDataSource && !IsVirtualMode)
+            {
+                root = null;
+                ChildControlsCreated = false;
+            }
+            EnsureChildControls();
         }
 
         bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
@@ -1373,7 +1384,7 @@ namespace DevExpress.Web.ASPxTreeList
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            EnsureChildControls();
+            EnsureDataHierarchy();
             if (CustomJSProperties != null)
                 CustomJSProperties(this, new TreeListCustomJSPropertiesEventArgs(JSProperties));
         }
