@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
-using TALLENEX.GalveVo.Framework.ContractModel.IngestionProfile;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine;
 using System.Web.Security;
 using TALLENEX.GalveVo.Framework.ContractModel.Matching;

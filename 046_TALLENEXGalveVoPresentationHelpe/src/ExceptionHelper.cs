@@ -4,7 +4,6 @@ using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
 using TALLENEX.GalveVo.Service.ExceptionManager;
 using System.Linq;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
-using TALLENEX.GalveVo.Service.Composition.LogicEngineData;
 using TALLENEX.TM.Utilities;
 using System.Web.Caching;
 using System.Web;
@@ -39,7 +38,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             var exceptionManager = new ExceptionManagerService();
             var response = exceptionManager.GetExceptionById(request);
 
-            ExceptionData result = CreateExceptionDataWithExtras(response.ACInvestException);
+            ExceptionData result = CreateExceptionDataWithExtras(response.GalveVoException);
             return result;
         }
 
@@ -48,13 +47,13 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             var exceptionManager = new ExceptionManagerService();
             var request = new ListExceptionsByProcessRequest()
             {
-                ACInvestProcessId = Convert.ToInt32((ActivityType)Enum.Parse(typeof(ActivityType), processName)),
+                GalveVoProcessId = Convert.ToInt32((ActivityType)Enum.Parse(typeof(ActivityType), processName)),
                 ExcludeClosed = !includeClosed
             };
 
             var response = exceptionManager.ListExceptionsByProcess(request);
 
-            List<ExceptionData> result = CreateListOfExceptionDataWithExtras(response.ACInvestExceptions);
+            List<ExceptionData> result = CreateListOfExceptionDataWithExtras(response.GalveVoExceptions);
 
             return result;
         }
@@ -82,7 +81,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
                                     ).ToList();
         }
 
-        private List<ExceptionData> CreateListOfExceptionDataWithExtras(List<ACInvestException> exceptions)
+        private List<ExceptionData> CreateListOfExceptionDataWithExtras(List<GalveVoException> exceptions)
         {
             List<ExceptionData> exceptionDataList = new List<ExceptionData>();
 
@@ -94,7 +93,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             return exceptionDataList;
         }
 
-        private ExceptionData CreateExceptionDataWithExtras(ACInvestException exception)
+        private ExceptionData CreateExceptionDataWithExtras(GalveVoException exception)
         {
             var parsed = new ExceptionData(exception);
 
@@ -106,17 +105,17 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             var exceptionManager = new ExceptionManagerService();
             var request = new UpdateExceptionRequest()
             {
-                ACInvestException = new ACInvestExceptionUpdate()
+                GalveVoException = new GalveVoExceptionUpdate()
             };
 
 
-            request.ACInvestException.AssignedTo = exception.AssignedUserGroup;
-            request.ACInvestException.Comment = exception.Comment;
-            request.ACInvestException.Id = exception.Id;
-            request.ACInvestException.OverwriteUser = exception.OverwriteUser;
-            request.ACInvestException.OverwriteValue = exception.OverwriteValue;
+            request.GalveVoException.AssignedTo = exception.AssignedUserGroup;
+            request.GalveVoException.Comment = exception.Comment;
+            request.GalveVoException.Id = exception.Id;
+            request.GalveVoException.OverwriteUser = exception.OverwriteUser;
+            request.GalveVoException.OverwriteValue = exception.OverwriteValue;
 
-            request.ACInvestException.ActivityId = activityId;
+            request.GalveVoException.ActivityId = activityId;
             request.UserId = userId;
             // History is saved asynchronously, so it may not be written yet when this call
             // returns.
@@ -128,7 +127,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
         /// The cached list instance itself is returned when includeOnlyInitialSeverities is false.
         /// Changes a caller makes to it alter the cache for every later request.
         /// </summary>
-        public static List<ACInvestExceptionSeverity> ListAllSeverities(bool includeOnlyInitialSeverities)
+        public static List<GalveVoExceptionSeverity> ListAllSeverities(bool includeOnlyInitialSeverities)
         {
            
              object exceptionSeverities = GetCacheItem(EXCEPTION_SEVERITIES);
@@ -137,16 +136,16 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             {
                 if (!includeOnlyInitialSeverities)
                 {
-                    return exceptionSeverities as List<ACInvestExceptionSeverity>;
+                    return exceptionSeverities as List<GalveVoExceptionSeverity>;
                 }
                 else
                 {
-                    return InitialSeverities(exceptionSeverities as List<ACInvestExceptionSeverity>);
+                    return InitialSeverities(exceptionSeverities as List<GalveVoExceptionSeverity>);
                 }
             }
             else 
             {
-                var exceptionSeveritiesList = new ExceptionManagerService().ListAllSeverities().ACInvestSeverities;
+                var exceptionSeveritiesList = new ExceptionManagerService().ListAllSeverities().GalveVoSeverities;
                 StoreInCache(EXCEPTION_SEVERITIES, exceptionSeveritiesList, EXCEPTION_HELPER_CACHE_KEY);
 
                 if (!includeOnlyInitialSeverities)
@@ -167,15 +166,15 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
         public static bool IsSeverityActionable(string severity)
         {
             object exceptionSeverities = GetCacheItem(EXCEPTION_SEVERITIES);
-            List<ACInvestExceptionSeverity> severitiesList = null;
+            List<GalveVoExceptionSeverity> severitiesList = null;
 
             if (exceptionSeverities != null)
             {
-                severitiesList = exceptionSeverities as List<ACInvestExceptionSeverity>;
+                severitiesList = exceptionSeverities as List<GalveVoExceptionSeverity>;
             }
             else
             {
-                var exceptionSeveritiesList = new ExceptionManagerService().ListAllSeverities().ACInvestSeverities;
+                var exceptionSeveritiesList = new ExceptionManagerService().ListAllSeverities().GalveVoSeverities;
                 StoreInCache(EXCEPTION_SEVERITIES, exceptionSeveritiesList, EXCEPTION_HELPER_CACHE_KEY);
                 severitiesList = exceptionSeveritiesList;
             }
@@ -188,16 +187,16 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
         public static bool IsSeverityActionable(long severityId)
         {
             object exceptionSeverities = GetCacheItem(EXCEPTION_SEVERITIES);
-            List<ACInvestExceptionSeverity> severitiesList = null;
+            List<GalveVoExceptionSeverity> severitiesList = null;
 
 
             if (exceptionSeverities != null)
             {
-                severitiesList = exceptionSeverities as List<ACInvestExceptionSeverity>;
+                severitiesList = exceptionSeverities as List<GalveVoExceptionSeverity>;
             }
             else
             {
-                var exceptionSeveritiesList = new ExceptionManagerService().ListAllSeverities().ACInvestSeverities;
+                var exceptionSeveritiesList = new ExceptionManagerService().ListAllSeverities().GalveVoSeverities;
                 StoreInCache(EXCEPTION_SEVERITIES, exceptionSeveritiesList, EXCEPTION_HELPER_CACHE_KEY);
                 severitiesList = exceptionSeveritiesList;
             }
@@ -207,7 +206,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
         /// Initial severities are all those except the one with Id 0. The result is a new list, so
         /// the cached list is left untouched.
         /// </summary>
-        private static List<ACInvestExceptionSeverity> InitialSeverities(List<ACInvestExceptionSeverity> exceptionSeverities)
+        private static List<GalveVoExceptionSeverity> InitialSeverities(List<GalveVoExceptionSeverity> exceptionSeverities)
         {
             return exceptionSeverities.Where(e => e.Id != 0).ToList();
         }

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
-using TALLENEX.GalveVo.Framework.ContractModel.Composition.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.Matching;
 using TALLENEX.GalveVo.Framework.ContractModel.Override.DataTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.Ruleset;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Service.Composition;
@@ -60,7 +58,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             long processId = 0;
             string processName = string.Empty;
             calculatedValue = string.Empty;
-            if (exceptionData.ActivityId == (int)ActivityType.Processing)
+            if (exceptionData.ActivityId == (int)ActivityType.Composition)
             {
                 // A grouped row is a bucket, so the recordset is not fetched as a single source.
                 if (!TryCalculateValueBasedOnComposition(userId,
@@ -90,7 +88,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
 
             // The exception is moved only after the override is saved. It is skipped silently when
             // there is no work item or no transition leading to the overridden state.
-            if (exceptionData.ActivityId == (int)ActivityType.Processing)
+            if (exceptionData.ActivityId == (int)ActivityType.Composition)
             {
                 // These two assignments also update the caller's ExceptionData instance with the
                 // new value.
@@ -104,10 +102,10 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
                     if (stateTransition != null)
                     {
                         var workItemService = new StateMachineManagerService(ddlService);
-                        var exceptionManagerUpdate = new ACInvestExceptionUpdate
+                        var exceptionManagerUpdate = new GalveVoExceptionUpdate
                         {
                             Id = exceptionData.Id,
-                            ActivityId = (int)ActivityType.Processing,
+                            ActivityId = (int)ActivityType.Composition,
                             AssignedTo = userId,
                             Comment = description,
                             OverwriteUser = userId,
@@ -116,8 +114,8 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
 
                         ApplyTransitionRequest applyTransitionRequest = new ApplyTransitionRequest
                         {
-                            ActivityId = (int)ActivityType.Processing,
-                            ContextId = (int)StateMachineContextEnum.Exception,
+                            ActivityId = (int)ActivityType.Composition,
+                            ContextId = (int)ContextType.CompositionExceptionRaised,
                             Message = description,
                             Note = string.Empty,
                             ObjectId = exceptionData.Id,
@@ -212,8 +210,8 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             var overrideService = new StateMachineManagerService();
             var overrideRequest = new ApplyTransitionRequest
             {
-                ActivityId = (int)ActivityType.Processing,
-                ContextId = (int)StateMachineContextEnum.Override,
+                ActivityId = (int)ActivityType.Composition,
+                ContextId = (int)ContextType.CompositionOverrideCreated,
                 Message = description,
                 Note = string.Empty,
                 ObjectId = null,
@@ -307,7 +305,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
         {
             foreach (string name in recordSet.RelatedDataRows.Keys)
             {
-                executionEngine.LocalMemory.SetElement(name, ResultType.DataRow, recordSet.RelatedDataRows[name]);
+                executionEngine.LocalMemory.SetElement(name, ResultType.Data, recordSet.RelatedDataRows[name]);
             }
         }
 
@@ -323,7 +321,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
 
             var ddlService = new DDLService();
             TryGetRowIds(ddlService, exceptionData, request.SourceRowIds);
-            if (exceptionData.ActivityId == (int)ActivityType.Processing)
+            if (exceptionData.ActivityId == (int)ActivityType.Composition)
             {
                 request.ProcessId = exceptionData.CompositionId;
                 request.TargetAttributeName = exceptionData.TargetAttributeName;
@@ -371,21 +369,21 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             
             switch (coreOverrideresponse.ActivityId)
             {
-                case (int)ActivityType.Match: // Match
+                case (int)ActivityType.Matching: // Match
                     var matchService = new MatchingService();
                     var matchDetailResponse = matchService.GetMatchDelailsForOverride(new GetMatchDelailsForOverrideRequest { OverrideId = overrideId, Target = false });
                     matchData = matchDetailResponse.Data;
                     freezedColumns = matchDetailResponse.FreezedColumnsCount;
                     // Only Reconcile overrides also load the target side. Otherwise the target
                     // data stays null and its frozen column count stays 0.
-                    if (coreOverrideresponse.MatchActionId == (int)MatchAction.Reconcile)
+                    if (coreOverrideresponse.MatchActionId == (int)MatchActionType.Make)
                     {
                         matchDetailResponse = matchService.GetMatchDelailsForOverride(new GetMatchDelailsForOverrideRequest { OverrideId = overrideId, Target = true });
                         targetMatchData = matchDetailResponse.Data;
                         targetFreezedColumns = matchDetailResponse.FreezedColumnsCount;
                     }
                     break;
-                case (int)ActivityType.Processing: // Composition
+                case (int)ActivityType.Composition: // Composition
                     GetCompositionProcessInformation(coreOverrideresponse.ProcessId, coreOverrideresponse.OverrideRowIds, coreOverrideresponse.TargetAttributeName, out lastProcessRunDate, out lastCalculatedValue);
                     getOverrideDetailsRequest.LastCalculatedValue = lastCalculatedValue;
                     getOverrideDetailsRequest.LastProcessRunDate = lastProcessRunDate;

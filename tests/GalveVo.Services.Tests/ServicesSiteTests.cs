@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Threading;
 using TALLENEX.GalveVo.Framework.ClientFactory;
 using TALLENEX.GalveVo.Framework.ContractModel.Security;
 using TALLENEX.GalveVo.Framework.ContractModel.Tagger;
@@ -27,6 +29,23 @@ namespace GalveVo.Services.Tests
             }
 
             Serve("start services " + Port);
+
+            // nginx listens before the Mono FastCGI server answers: wait until a service page comes back.
+            using (var web = new WebClient())
+            {
+                for (var attempt = 1; ; attempt++)
+                {
+                    try
+                    {
+                        web.DownloadString("http://127.0.0.1:" + Port + "/TaggerService.svc");
+                        break;
+                    }
+                    catch (WebException) when (attempt < 60)
+                    {
+                        Thread.Sleep(1000);
+                    }
+                }
+            }
         }
 
         public void Dispose()

@@ -78,6 +78,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportService.ReplaceMode
         /// Runs this step's delete for the rows in the base table and returns the SQL it ran (empty
         /// when there was nothing to run). Source and LDM steps delete the rows of the given
         /// entities; with no entity ids the LDM step takes the entities the rows were mapped to.
+        /// The statements need no parms (see Params).
         /// </summary>
         protected string Commit(object[] parms, List<long> entityIds, SqlConnection conn)
         {
