@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using TALLENEX.GalveVo.Framework.ClientFactory;
 using TALLENEX.GalveVo.Framework.ContractModel;
-using TALLENEX.GalveVo.Framework.ContractModel.AttributeDefinition;
 using TALLENEX.GalveVo.Framework.ContractModel.Matching;
 using TALLENEX.GalveVo.Framework.ContractModel.Metadata;
-using TALLENEX.GalveVo.Framework.ContractModel.Schedule;
 using TALLENEX.GalveVo.Framework.LogicEngine;
-using TALLENEX.GalveVo.Service.AttributeDefinition;
 using TALLENEX.GalveVo.Service.Composition;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine;
@@ -163,7 +160,7 @@ namespace TALLENEX.GalveVo.UI
 				long scheduleId = stateMachineManagerService.GetWorkItemByObjectId(
 					new GetWorkItemByObjectIdRequest()
 					{
-						Context = ContextType.Exception,
+						Context = ContextType.CompositionExceptionRaised,
 						Objectid = individualResponse.ObjectIds[0]
 					}).WorkItemId;
 

@@ -5,7 +5,6 @@ using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Service.DataRequest;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Service.Import.ImportHelpers;
-using TALLENEX.GalveVo.Core.Helpers;
 
 namespace TALLENEX.GalveVo.UI
 {

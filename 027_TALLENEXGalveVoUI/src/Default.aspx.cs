@@ -17,7 +17,7 @@ using System.Data.Linq;
 using TALLENEX.GalveVo.Framework.Metadata.Service;
 using TALLENEX.GalveVo.Service.DataRequest;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using PresentationHelpers;
+using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Framework.ContractModel;
 using TALLENEX.TM.Utilities;
 using TALLENEX.GalveVo.Distribution.Helpers;

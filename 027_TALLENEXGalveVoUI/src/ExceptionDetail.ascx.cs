@@ -5,18 +5,13 @@ using System.Text;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
-using TALLENEX.GalveVo.Framework.ContractModel.WorkflowEngine;
 using TALLENEX.GalveVo.Framework.UserProfile;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Service.Composition;
-using TALLENEX.GalveVo.Service.Composition.Interfaces;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
-using TALLENEX.GalveVo.Service.Composition.Services;
 using TALLENEX.GalveVo.Service.ExceptionManager;
 using TALLENEX.GalveVo.Service.StateMachine;
-using TALLENEX.GalveVo.Service.WorkItems.Services;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using TALLENEX.TM.Framework.Metadata.Repository.ModelProccessor;
 using DevExpress.Web.ASPxCallback;
 using DevExpress.Web.ASPxClasses;
 using DevExpress.Web.ASPxEditors;
@@ -32,13 +27,9 @@ using DevExpress.Web.ASPxLoadingPanel;
 using DevExpress.Web.ASPxEditors;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Schedule.Helpers;
-using TALLENEX.GalveVo.Framework.Coordination;
 using Microsoft.SqlServer.Server;
 using System.Web.UI.HtmlControls;
 using TALLENEX.GalveVo.Service.Tagging;
-using TALLENEX.GalveVo.Service.Common.Validation;
-using TALLENEX.GalveVo.Service.Common.Application;
-using TALLENEX.GalveVo.Service.Common.Helpers;
 
 namespace TALLENEX.GalveVo.UI
 {

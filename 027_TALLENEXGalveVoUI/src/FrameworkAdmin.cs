@@ -12,7 +12,6 @@ using DevExpress.Web.ASPxPivotGrid;
 using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.ASPxEditors;
 using TALLENEX.TM.Framework.DDL;
-using TALLENEX.TM.Framework.Metadata.Repository.Utilities;
 using TALLENEX.GalveVo.Service.Distribution;
 using System.Web.Configuration;
 

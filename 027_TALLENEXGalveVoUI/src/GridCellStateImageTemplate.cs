@@ -6,7 +6,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using TALLENEX.GalveVo.UI;
-using PresentationHelpers;
+using TALLENEX.GalveVo.Presentation.Helpers;
 using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.ASPxClasses;
 using PresentationHelpers.UIComponents;

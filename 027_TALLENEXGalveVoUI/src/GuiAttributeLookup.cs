@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 
 using TALLENEX.GalveVo.Utilities.Lookups;
 using TALLENEX.TM.Framework.DDL;
-using TALLENEX.TM.Framework.Metadata.Repository.Utilities;
 
 namespace TALLENEX.GalveVo.UI
 {

@@ -4,15 +4,11 @@ using System.Linq;
 using System.Web;
 using TALLENEX.GalveVo.Framework.ContractModel;
 using TALLENEX.GalveVo.Framework.ContractModel.Matching;
-using TALLENEX.GalveVo.Framework.ContractModel.Scoring;
 using TALLENEX.GalveVo.Service.Matching;
 using TALLENEX.GalveVo.Service.Tagging;
 using TALLENEX.GalveVo.Framework.LogicEngine;
-using TALLENEX.GalveVo.Framework.ContractModel.RuleManager;
 using TALLENEX.GalveVo.Service.RulesManagement;
 using TALLENEX.GalveVo.Service.Composition;
-using TALLENEX.GalveVo.Framework.Tagging;
-using TALLENEX.GalveVo.Framework.ContractModel.Composition;
 using TALLENEX.GalveVo.Framework.ContractModel.Tagger;
 using TALLENEX.GalveVo.Service.Common;
 

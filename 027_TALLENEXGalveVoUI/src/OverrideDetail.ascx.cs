@@ -15,17 +15,12 @@ using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.Override.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
-using TALLENEX.GalveVo.Framework.ContractModel.Tagging.DataTypes;
 using TALLENEX.GalveVo.Framework.LogicEngine;
-using TALLENEX.GalveVo.Framework.Metadata.Service.Modules;
-using TALLENEX.GalveVo.Framework.Metadata.Service.ViewModel.Composition;
 using TALLENEX.GalveVo.Framework.Visualization3D;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Service.ExceptionManager;
 using TALLENEX.GalveVo.Service.Override;
-using TALLENEX.GalveVo.Service.Schedule;
 using TALLENEX.GalveVo.Service.StateMachine;
-using TALLENEX.GalveVo.UI.StdControls;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
 using TALLENEX.TM.Framework.DDL;
 using TALLENEX.GalveVo.Utilities;
@@ -416,7 +411,7 @@ namespace TALLENEX.GalveVo.UI
         {
             switch (activityType)
             {
-                case ActivityType.MakeBreak:
+                case ActivityType.Matching:
                     matchingRuleGroupBox.Visible = isVisible;
                     sourceRowGroupBox.Visible = isVisible;
                     ovdRuleInfoGroupBox.Visible = false;
@@ -571,7 +566,7 @@ namespace TALLENEX.GalveVo.UI
                                 SetVisibilityByContext(_overrideDetail, (ActivityType)_overrideDetail.ActionTypeId.Value, true);
                                 switch ((ActivityType)_overrideDetail.ActionTypeId.Value)
                                 {
-                                    case ActivityType.MakeBreak:
+                                    case ActivityType.Matching:
                                         txtMatchingRuleName.Text = _overrideDetail.ProcessName;
                                         txtMatchingRuleName.ReadOnly = true;
                                         txtMatchingRuleId.Text = _overrideDetail.ProcessId.ToString();
@@ -1029,7 +1024,7 @@ namespace TALLENEX.GalveVo.UI
                             {
                                 case "attribute":
                                     var admEngine = new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
-                                    var logicRule = new LogicRule(parameters["subrulevalue"], ResultType.Boolean, TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.RuleType.BusinessRule, "Delivery")
+                                    var logicRule = new LogicRule(parameters["subrulevalue"], ResultType.Logical, TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.RuleType.BusinessRule, "Delivery")
                                     {
                                         RulesInSet =
                                                 new List<IRuleChild>
@@ -1072,7 +1067,7 @@ namespace TALLENEX.GalveVo.UI
                                     break;
                                 case "fixedvalue":
                                     var admService = new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
-                                    var l2Fix = new LogicRule(parameters["subrulevalue"], ResultType.Boolean, TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.RuleType.BusinessRule, "Delivery")
+                                    var l2Fix = new LogicRule(parameters["subrulevalue"], ResultType.Logical, TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.RuleType.BusinessRule, "Delivery")
                                                         {
                                                             RulesInSet =
                                                                 new List<IRuleChild>

@@ -28,9 +28,6 @@ using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
 using TALLENEX.GalveVo.Framework.ContractModel.Override.DataTypes;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using TALLENEX.GalveVo.Presentation.Helpers.Override;
-using TALLENEX.GalveVo.Presentation.Helpers.Workflow.Override;
-using TALLENEX.GalveVo.Service.Membership;
 
 namespace TALLENEX.GalveVo.UI
 {
@@ -159,7 +156,7 @@ namespace TALLENEX.GalveVo.UI
 
             //If we're coming back to the transactions tab, we want to preserve the current state to allow the user
             // to navigate new data without having to log back in. As a result, we can skip the initialisation of the grid.
-            if (((pagGalveVo)this.Page).LastLoadedTabControl == BasePage.ControlTabType.Overrides)
+            if (((pagACInvest)this.Page).LastLoadedTabControl == BasePage.ControlTabType.Overrides)
                 return;
 
             InitialiseGrid();
@@ -258,7 +255,7 @@ namespace TALLENEX.GalveVo.UI
                     this.overrideDetail.OverrideId = this._overrideId.Value;
                     WorkItem wrkItem = WorkItemHelper.GetWorkItemByOverrideId(this._overrideId.Value,
                                                                               ctlOverrides.ActivityIdKey,
-                                                                              ContextType.Override);
+                                                                              ContextType.CompositionOverrideCreated);
                     // A missing work item is logged only, so the detail can still show an override
                     // that has no workflow item.
                     if (wrkItem != null)
@@ -453,7 +450,7 @@ namespace TALLENEX.GalveVo.UI
                         Session[string.Format(ctlOverrides.OverrideIdKey, gvwCompositionOverrides.ID)] = this._overrideId.Value;
                         this.overrideDetail.OverrideId = this._overrideId.Value;
 
-                        WorkItem wrkItem = WorkItemHelper.GetWorkItemByOverrideId(index, (long)ActivityType.TransactionAnalyser, ContextType.Override);
+                        WorkItem wrkItem = WorkItemHelper.GetWorkItemByOverrideId(index, (long)ActivityType.TransactionAnalyser, ContextType.CompositionOverrideCreated);
                         // A null WorkItemId clears any work item left over from a previously shown
                         // override.
                         this.overrideDetail.WorkItemId = wrkItem != null ? (long?)wrkItem.WorkItemId : null;

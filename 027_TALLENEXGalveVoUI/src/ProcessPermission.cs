@@ -4,7 +4,7 @@ namespace TALLENEX.GalveVo.UI
 
     using System.Security;
 
-    using PresentationHelpers;
+    using TALLENEX.GalveVo.Presentation.Helpers;
 
     #endregion
 

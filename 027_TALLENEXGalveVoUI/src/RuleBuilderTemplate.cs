@@ -453,7 +453,7 @@ namespace TALLENEX.GalveVo.UI
 
             switch (Entry.Type)
             {
-                case DataTypes.ParameterType.Function:
+                case DataTypes.ParameterType.Rule:
                     rule.ForeColor = System.Drawing.Color.Orange;
                     rule.Attributes.Add("onmouseout", "this.style.color='Orange'");
                     break;
@@ -465,7 +465,7 @@ namespace TALLENEX.GalveVo.UI
                     rule.ForeColor = System.Drawing.Color.Blue;
                     rule.Attributes.Add("onmouseout", "this.style.color='Blue'");
                     break;
-                case DataTypes.ParameterType.Constant:
+                case DataTypes.ParameterType.Static:
                     rule.ForeColor = System.Drawing.Color.Black;
                     rule.Attributes.Add("onmouseout", "this.style.color='Black'");
                     break;
@@ -483,7 +483,7 @@ namespace TALLENEX.GalveVo.UI
             rule.Font.Underline = true;
 
             //Show a selection prompt if the rule has not been defined
-            if (((Entry.Text == "") || (Entry.RuleId == 0)) && Entry.Type == DataTypes.ParameterType.Function)
+            if (((Entry.Text == "") || (Entry.RuleId == 0)) && Entry.Type == DataTypes.ParameterType.Rule)
             {
                 if (entryElement == "TRUETHEN")
                 {
@@ -560,7 +560,7 @@ namespace TALLENEX.GalveVo.UI
             // loop continues from wherever the deepest nested call left the counter.
             IncrementalEntryposition = entryposition;
             string parameterName = string.Empty;
-            if (entry.Type == DataTypes.ParameterType.Function)
+            if (entry.Type == DataTypes.ParameterType.Rule)
             {
                 Literal formulaOpen = new Literal();
                 formulaOpen.Text = "(";
@@ -631,7 +631,7 @@ namespace TALLENEX.GalveVo.UI
                 // The && binds tighter than ||, so a placeholder is shown either when the id is 0
                 // and the type is not Constant, StaticValue, Attribute or Property, or when the
                 // text already equals the placeholder.
-                if (childEntry.RuleId == 0 && (childEntry.Type != DataTypes.ParameterType.Constant && childEntry.Type != DataTypes.ParameterType.StaticValue && childEntry.Type != DataTypes.ParameterType.Attribute && childEntry.Type != DataTypes.ParameterType.Property) || childEntry.Text == "<..Parameter..>")
+                if (childEntry.RuleId == 0 && (childEntry.Type != DataTypes.ParameterType.Static && childEntry.Type != DataTypes.ParameterType.StaticValue && childEntry.Type != DataTypes.ParameterType.Attribute && childEntry.Type != DataTypes.ParameterType.Property) || childEntry.Text == "<..Parameter..>")
                 {
                     childRule.Text = "<..Parameter..>";
                 }
@@ -673,7 +673,7 @@ namespace TALLENEX.GalveVo.UI
                 childRule.Attributes.Add("onmouseover", "this.style.color='Red'");
                 switch (childEntry.Type)
                 {
-                    case DataTypes.ParameterType.Function:
+                    case DataTypes.ParameterType.Rule:
                         childRule.ForeColor = System.Drawing.Color.Orange;
                         childRule.Attributes.Add("onmouseout", "this.style.color='Orange'");
                         break;
@@ -685,7 +685,7 @@ namespace TALLENEX.GalveVo.UI
                         childRule.ForeColor = System.Drawing.Color.Blue;
                         childRule.Attributes.Add("onmouseout", "this.style.color='Blue'");
                         break;
-                    case DataTypes.ParameterType.Constant:
+                    case DataTypes.ParameterType.Static:
                         childRule.ForeColor = System.Drawing.Color.Black;
                         childRule.Attributes.Add("onmouseout", "this.style.color='Black'");
                         break;
@@ -719,7 +719,7 @@ namespace TALLENEX.GalveVo.UI
                 }
             }
 
-            if (entry.Type == DataTypes.ParameterType.Function)
+            if (entry.Type == DataTypes.ParameterType.Rule)
             {
                 Literal formulaClose = new Literal();
                 formulaClose.Text = ") ";
@@ -789,7 +789,7 @@ namespace TALLENEX.GalveVo.UI
 
                     switch (condRuleCond.FirstTrueAction.Type)
                     {
-                        case DataTypes.ParameterType.Function:
+                        case DataTypes.ParameterType.Rule:
                             hypAction.ForeColor = System.Drawing.Color.Orange;
                             hypAction.Attributes.Add("onmouseout", "this.style.color='Orange'");
                             break;
@@ -917,7 +917,7 @@ namespace TALLENEX.GalveVo.UI
 
                     switch (condRuleCond.FirstFalseAction.Type)
                     {
-                        case DataTypes.ParameterType.Function:
+                        case DataTypes.ParameterType.Rule:
                             hypAction.ForeColor = System.Drawing.Color.Orange;
                             break;
                         case DataTypes.ParameterType.Variable:

@@ -346,7 +346,7 @@ namespace TALLENEX.GalveVo.UI
                     ParameterLink.ForeColor = Color.Blue;
                     ParameterLink.Attributes.Add("onmouseout", "this.style.color='Blue'");
                     break;
-                case ParameterType.Constant:
+                case ParameterType.Static:
                     ParameterLink.ForeColor = Color.Black;
                     ParameterLink.Attributes.Add("onmouseout", "this.style.color='Black'");
                     break;
@@ -491,7 +491,7 @@ namespace TALLENEX.GalveVo.UI
                 // The first is when it has a zero RuleId and is not a Constant, Keyword, Attribute
                 // or LookupValue. The second is when its text already equals the placeholder,
                 // whatever its RuleId or type.
-                if (parameter.RuleId == 0 && ((parameter.Type != ParameterType.Constant) && (parameter.Type != ParameterType.Keyword) && (parameter.Type != ParameterType.Attribute) && (parameter.Type != ParameterType.LookupValue)) || parameter.Text == "<..Parameter..>")
+                if (parameter.RuleId == 0 && ((parameter.Type != ParameterType.Static) && (parameter.Type != ParameterType.Keyword) && (parameter.Type != ParameterType.Attribute) && (parameter.Type != ParameterType.LookupValue)) || parameter.Text == "<..Parameter..>")
                 {
 
                     ParameterLink.Text = "<..Parameter..>";
@@ -572,7 +572,7 @@ namespace TALLENEX.GalveVo.UI
                         ParameterLink.ForeColor = Color.Blue;
                         ParameterLink.Attributes.Add("onmouseout", "this.style.color='Blue'");
                         break;
-                    case ParameterType.Constant:
+                    case ParameterType.Static:
                         ParameterLink.ForeColor = Color.Black;
                         ParameterLink.Attributes.Add("onmouseout", "this.style.color='Black'");
                         break;

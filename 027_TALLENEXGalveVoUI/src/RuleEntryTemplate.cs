@@ -8,8 +8,6 @@ using DevExpress.Web.ASPxEditors;
 using System.Drawing;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
-using TALLENEX.GalveVo.Service.Composition.RuleService;
-using TALLENEX.GalveVo.Service.Composition.RuleEntryServices;
 using System.Text;
 
 namespace TALLENEX.GalveVo.UI
@@ -102,7 +100,7 @@ namespace TALLENEX.GalveVo.UI
                 case ParameterType.Action:
                     hypLogic.ForeColor = Color.Black;
                     break;
-                case ParameterType.Function:
+                case ParameterType.Rule:
                     hypLogic.ForeColor = Color.Green;
                     break;
                 default:
@@ -261,7 +259,7 @@ namespace TALLENEX.GalveVo.UI
                 string[] Lstr = paramEntry.Text.Split('.');
                 
                 // BEGIN for the new entries
-                if ((paramEntry.RuleId == 0 && paramEntry.Type != ParameterType.Action && paramEntry.Type != ParameterType.Function && paramEntry.Type != ParameterType.Attribute && paramEntry.Type != ParameterType.LogicAttributeSource) || paramEntry.Text =="<..Parameter..>" )
+                if ((paramEntry.RuleId == 0 && paramEntry.Type != ParameterType.Action && paramEntry.Type != ParameterType.Rule && paramEntry.Type != ParameterType.Attribute && paramEntry.Type != ParameterType.LogicAttributeSource) || paramEntry.Text =="<..Parameter..>" )
                 {
                     hypParamEntry.Text = "<..Parameter..>";
                 }
@@ -325,7 +323,7 @@ namespace TALLENEX.GalveVo.UI
                         hypParamEntry.ForeColor = Color.Black;
                         hypParamEntry.Attributes.Add("onmouseout", "this.style.color='Black'");
                         break;
-                    case ParameterType.Function:
+                    case ParameterType.Rule:
                         hypParamEntry.ForeColor = Color.Green;
                         hypParamEntry.Attributes.Add("onmouseout", "this.style.color='Green'");
                         break;

@@ -603,8 +603,8 @@ namespace TALLENEX.GalveVo.UI
                         rule.RuleType == RuleType.MatchingTransformation ||
                         rule.RuleType == RuleType.CompositionColumnRule ||
                         rule.RuleType == RuleType.TransformationRule ||
-                        rule.RuleType == RuleType.ExpressionRule ||
-                        rule.RuleType == RuleType.ConditionalRule ||
+                        rule.RuleType == RuleType.Expression ||
+                        rule.RuleType == RuleType.Conditional ||
                         rule.RuleType == RuleType.FunctionSection ||
                         rule.RuleType == RuleType.ParameterRule ||
                         rule.RuleType == RuleType.NumericRule)

@@ -7,7 +7,6 @@ using System.Data;
 using TALLENEX.GalveVo.Framework.ClientFactory;
 using TALLENEX.GalveVo.Framework.ContractModel;
 using TALLENEX.GalveVo.Service.Mapping;
-using TALLENEX.GalveVo.Utilities.LookUps;
 
 namespace TALLENEX.GalveVo.UI
 {

@@ -9,7 +9,6 @@ using TALLENEX.GalveVo.Framework.ContractModel.Import;
 using TALLENEX.GalveVo.Service.Import.ImportHelpers;
 using DevExpress.Web.ASPxEditors;
 using TALLENEX.GalveVo.Framework.ContractModel;
-using TALLENEX.GalveVo.Service.Import.Handlers;
 using TALLENEX.GalveVo.Service.Import;
 
 #endregion directives

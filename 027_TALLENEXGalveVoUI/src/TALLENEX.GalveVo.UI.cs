@@ -288,7 +288,7 @@ namespace TALLENEX.GalveVo.UI {
 								TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry ruleEntryparam = new TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry();
 								ruleEntryparam.Text = rule.Description;
 								ruleEntryparam.RuleId = 0;
-								if ((rule.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Attribute)) {
+								if ((rule.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.AttributeName)) {
 									ruleEntryparam.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.Attribute;
 								}
 								else {
@@ -302,7 +302,7 @@ namespace TALLENEX.GalveVo.UI {
 										TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry ruleEntryparam = new TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry();
 										ruleEntryparam.Text = rule.Description;
 										ruleEntryparam.RuleId = 0;
-										if ((rule.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Attribute)) {
+										if ((rule.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.AttributeName)) {
 											ruleEntryparam.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.Attribute;
 										}
 										else {
@@ -391,7 +391,7 @@ namespace TALLENEX.GalveVo.UI {
 										TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry tmpRule = new TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry();
 										tmpRule.Text = param.Description;
 										tmpRule.RuleId = 0;
-										if ((param.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Attribute)) {
+										if ((param.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.AttributeName)) {
 											tmpRule.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.Attribute;
 										}
 										else {
@@ -405,7 +405,7 @@ namespace TALLENEX.GalveVo.UI {
 												TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry ruleEntryparam = new TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry();
 												ruleEntryparam.Text = param.Description;
 												ruleEntryparam.RuleId = 0;
-												if ((param.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Attribute)) {
+												if ((param.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.AttributeName)) {
 													ruleEntryparam.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.Attribute;
 												}
 												else {
@@ -472,7 +472,7 @@ namespace TALLENEX.GalveVo.UI {
 									TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry ruleEntryparam = new TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry();
 									ruleEntryparam.Text = rule.Description;
 									ruleEntryparam.RuleId = 0;
-									if ((rule.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Attribute)) {
+									if ((rule.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.AttributeName)) {
 										ruleEntryparam.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.Attribute;
 									}
 									else {
@@ -723,13 +723,13 @@ namespace TALLENEX.GalveVo.UI {
 			DevExpress.Web.ASPxEditors.ASPxHyperLink hypRule = ((DevExpress.Web.ASPxEditors.ASPxHyperLink)(((DevExpress.Web.ASPxGridView.ASPxGridView)(sender)).FindRowCellTemplateControl(e.VisibleIndex, null, "hypFuncParam")));
 			TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType rowType = ((TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType)(((DevExpress.Web.ASPxGridView.ASPxGridView)(sender)).GetRowValues(e.VisibleIndex, "Type")));
 			switch (rowType) {
-				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Boolean:
+				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Logical:
 					hypRule.ForeColor = System.Drawing.Color.Black;
 					break;
 				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Currency:
 					hypRule.ForeColor = System.Drawing.Color.Orange;
 					break;
-				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.DateTime:
+				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Date:
 					hypRule.ForeColor = System.Drawing.Color.Purple;
 					break;
 				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Enumerated:
@@ -744,7 +744,7 @@ namespace TALLENEX.GalveVo.UI {
 				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String:
 					hypRule.ForeColor = System.Drawing.Color.Teal;
 					break;
-				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Attribute:
+				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.AttributeName:
 					hypRule.ForeColor = System.Drawing.Color.Blue;
 					break;
 				default:

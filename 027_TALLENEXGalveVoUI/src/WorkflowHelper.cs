@@ -19,7 +19,7 @@ namespace TALLENEX.GalveVo.UI
         /// </summary>
         public static bool IsWorkerWaiting(string activity, string name)
         {
-            ICollection<Worker> workers = GetWorkers(activity, WorkState.Queued);
+            ICollection<Worker> workers = GetWorkers(activity, WorkState.Waiting);
             Worker worker = workers.FirstOrDefault(w => w.Name.Contains(name));
 
             return !(worker == null);
@@ -27,7 +27,7 @@ namespace TALLENEX.GalveVo.UI
 
         public static bool IsWorkerInProcess(string activity, string name)
         {
-            ICollection<Worker> workers = GetWorkers(activity, WorkState.Started);
+            ICollection<Worker> workers = GetWorkers(activity, WorkState.InProcess);
             Worker worker = workers.FirstOrDefault(w => w.Name.Contains(name));
 
             return !(worker == null);

@@ -13,8 +13,6 @@ using TALLENEX.GalveVo.Framework.ContractModel.DataRequest;
 using System.Collections;
 using DevExpress.Data;
 using TALLENEX.GalveVo.Utilities;
-using TALLENEX.GalveVo.Utilities.MachineInfo;
-using TALLENEX.GalveVo.Service.Schedulers;
 using System.Data;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
@@ -101,7 +99,7 @@ namespace TALLENEX.GalveVo.UI
             base.InitControl();
             // A postback that stays on this tab keeps its session state; only first entry or a
             // switch back from another tab resets the active schema, form and view.
-            if (((pagGalveVo)Page).LastLoadedTabControl == BasePage.ControlTabType.SecurityRequestForm && IsPostBack) return;
+            if (((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.SecurityRequestForm && IsPostBack) return;
 
             
             // Clears the active schema, form and view index so a fresh entry starts in the Request

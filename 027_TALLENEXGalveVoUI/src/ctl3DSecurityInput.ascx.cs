@@ -26,12 +26,10 @@ using DevExpress.Web.ASPxSplitter;
 using DevExpress.Web.ASPxTabControl;
 using DevExpress.Web.ASPxTreeList;
 using TALLENEX.GalveVo.Framework.ClientFactory;
-using TALLENEX.GalveVo.Framework.Metrics;
 using TALLENEX.GalveVo.Framework.Visualization3D;
 using TALLENEX.GalveVo.Framework.ContractModel.Metadata;
 using TALLENEX.GalveVo.Framework.DataInput;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
-using TALLENEX.GalveVo.Utilities.Logging.Storage;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.TM.Framework.DDL;
@@ -171,7 +169,7 @@ namespace TALLENEX.GalveVo.UI
             // A postback that arrives while this tab was the last one loaded keeps the form state
             // in session. Any other load clears every session key this control owns, so switching
             // back to the tab starts with no active form and a fresh list and tree.
-            if (((pagGalveVo)Page).LastLoadedTabControl == BasePage.ControlTabType.ThreeDSecurityInput && IsPostBack)
+            if (((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.ThreeDSecurityInput && IsPostBack)
                 return;
 
             Session[ActiveViewIndexKey] = null;
@@ -958,7 +956,7 @@ namespace TALLENEX.GalveVo.UI
                         var col = grid.Columns[v.AttributeName] as GridViewDataTextColumn;
                         switch (v.DataType)
                         {
-                            case DataTypeEnum.String:
+                            case DataTypeEnum.Text:
                                 var stb = (ASPxTextBox)grid.FindRowCellTemplateControl(i, col, v.AttributeName);
                                 if (stb != null)
                                 {
@@ -970,7 +968,7 @@ namespace TALLENEX.GalveVo.UI
                                         returnVal.Add(new VisualizationValue(rowId, entityName1, v.AttributeName, stb.Text));
                                 }
                                 break;
-                            case DataTypeEnum.Integer64:
+                            case DataTypeEnum.Number:
                                 var itb = (ASPxTextBox)grid.FindRowCellTemplateControl(i, col, v.AttributeName);
                                 if (itb != null)
                                 {

@@ -26,7 +26,6 @@ using TALLENEX.GalveVo.Framework.Visualization3D;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.Metadata;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using TALLENEX.GalveVo.Utilities.Helpers;
 using System.Drawing;
 
 namespace TALLENEX.GalveVo.UI
@@ -95,7 +94,7 @@ namespace TALLENEX.GalveVo.UI
             // Skip the reset only when this tab was already the last one loaded and this is a
             // postback. A first visit or a switch from another tab always starts from an empty
             // session state.
-            if (((pagGalveVo)Page).LastLoadedTabControl == BasePage.ControlTabType.ThreeDVisualization && IsPostBack)
+            if (((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.ThreeDVisualization && IsPostBack)
             {
                 return;
             }
@@ -880,7 +879,7 @@ namespace TALLENEX.GalveVo.UI
                     var gridCol = searchGrid.Columns[vCol.AttributeName] as GridViewDataTextColumn;
                     switch (vCol.DataType)
                     {
-                        case DataTypeEnum.String:
+                        case DataTypeEnum.Text:
                             var fld = (ASPxTextBox)searchGrid.FindRowCellTemplateControl(rowNr, gridCol, vCol.AttributeName);
                             if (fld == null)
                             {
@@ -892,7 +891,7 @@ namespace TALLENEX.GalveVo.UI
                                 result.Add(new VisualizationValue(rowIdVal, vis.EntityName, vCol.AttributeName, fld.Text));
                             }
                             break;
-                        case DataTypeEnum.Int:
+                        case DataTypeEnum.Number:
                             var fld1 = (ASPxTextBox)searchGrid.FindRowCellTemplateControl(rowNr, gridCol, vCol.AttributeName);
                             if (fld1 == null)
                             {
@@ -905,7 +904,7 @@ namespace TALLENEX.GalveVo.UI
                                 result.Add(new VisualizationValue(rowIdVal1, vis.EntityName, vCol.AttributeName, fld1.Text));
                             }
                             break;
-                        case DataTypeEnum.DateTime:
+                        case DataTypeEnum.Date:
                             var fld2 = (ASPxDateEdit)searchGrid.FindRowCellTemplateControl(rowNr, gridCol, vCol.AttributeName);
                             if (fld2 == null)
                             {
@@ -933,7 +932,7 @@ namespace TALLENEX.GalveVo.UI
                                 result.Add(new VisualizationValue(rowIdVal3, vis.EntityName, vCol.AttributeName, fld3.Text));
                             }
                             break;
-                        case DataTypeEnum.Bit:
+                        case DataTypeEnum.Boolean:
                             var fld4 = (ASPxComboBox)searchGrid.FindRowCellTemplateControl(rowNr, gridCol, vCol.AttributeName);
                             if (fld4 == null)
                             {

@@ -36,8 +36,6 @@ using TALLENEX.TM.Framework.Metadata.Repository;
 using TALLENEX.GalveVo.Framework.ContractModel.Import;
 using TALLENEX.GalveVo.Service.Import;
 using TALLENEX.GalveVo.Web.Core;
-using GalveVoDataModel;
-using GalveVoDataModel.Enums;
 
 #endregion
 
@@ -72,7 +70,7 @@ namespace TALLENEX.GalveVo.UI
 
             // On postbacks after this tab was the last one loaded, setup is skipped so the session
             // state of the definition being edited survives.
-            if( ((pagGalveVo)Page).LastLoadedTabControl == BasePage.ControlTabType.Acquisition && IsPostBack )
+            if( ((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.Acquisition && IsPostBack )
                 return;
 
             cboFileType.SelectedIndex = 0;

@@ -26,7 +26,7 @@ using TALLENEX.GalveVo.Service.Mapping;
 using TALLENEX.GalveVo.Service.Mapping.DataRequest;
 using TALLENEX.GalveVo.Utilities.Lookups;
 using TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents;
-using TALLENEX.GalveVo.PresentationHelpers;
+using TALLENEX.GalveVo.Presentation.Helpers;
 
 
 namespace TALLENEX.GalveVo.UI
@@ -97,7 +97,7 @@ namespace TALLENEX.GalveVo.UI
             base.InitControl();
             // Returning to this tab keeps the selected event and task. Coming from any other tab
             // starts with nothing selected.
-            if (((pagGalveVo)this.Page).LastLoadedTabControl == BasePage.ControlTabType.ActivityEventTasks)
+            if (((pagACInvest)this.Page).LastLoadedTabControl == BasePage.ControlTabType.ActivityEventTasks)
             {
                 return;
             }

@@ -84,7 +84,7 @@ namespace TALLENEX.GalveVo.UI
         {
             base.InitControl();
 
-            pagGalveVo currentAppPage = (pagGalveVo)Page;
+            pagACInvest currentAppPage = (pagACInvest)Page;
             // When the composition tab was the last one loaded, the session state is kept and not
             // reset.
             if (currentAppPage.LastLoadedTabControl == BasePage.ControlTabType.Composition)

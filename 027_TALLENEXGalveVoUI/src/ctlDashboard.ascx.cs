@@ -16,11 +16,9 @@ using DevExpress.XtraCharts.Web;
 using System.Drawing;
 using System.Collections.Generic;
 using TALLENEX.GalveVo.Presentation.Helpers;
-using TALLENEX.GalveVo.Utilities.GridOutexportExcel;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Utilities.Lookups;
 using TALLENEX.GalveVo.Framework.ContractModel;
-using TALLENEX.GalveVo.Framework.Security.ACLight.Entity;
 namespace TALLENEX.GalveVo.UI
 {
     /// <summary>
@@ -74,7 +72,7 @@ namespace TALLENEX.GalveVo.UI
             base.InitControl();
             // Sets the "FirstLoad" flag to false when the dashboard was already the last loaded
             // tab, and to true on a switch from another tab.
-            if (((pagGalveVo)Page).LastLoadedTabControl == BasePage.ControlTabType.Dashboard)
+            if (((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.Dashboard)
             {
                 Session["FirstLoad"] = false;
             }

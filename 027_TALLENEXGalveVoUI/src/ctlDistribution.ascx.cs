@@ -9,8 +9,6 @@ using TALLENEX.GalveVo.Distribution.Helpers;
 using TALLENEX.GalveVo.Framework;
 using TALLENEX.GalveVo.Framework.ContractModel.Import;
 using TALLENEX.GalveVo.Framework.UserProfile;
-using TALLENEX.GalveVo.Framework.UserProfileResource;
-using TALLENEX.GalveVo.Service.Exceptions;
 using TALLENEX.GalveVo.Service.Import.ImportHelpers;
 using TALLENEX.GalveVo.Service.Tagging;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;

@@ -19,7 +19,7 @@ namespace TALLENEX.GalveVo.UI
     using DevExpress.Web.ASPxPanel;
     using DevExpress.Web.Data;
 
-    using PresentationHelpers;
+    using TALLENEX.GalveVo.Presentation.Helpers;
 
     #endregion
 
@@ -55,7 +55,7 @@ namespace TALLENEX.GalveVo.UI
 
             // Nothing more to do when the distribution schedule tab was the last one loaded,
             // otherwise the task grid is disabled.
-            if (((pagGalveVo)Page).LastLoadedTabControl == BasePage.ControlTabType.DistributionSchedule)
+            if (((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.DistributionSchedule)
             {
                 return;
             }

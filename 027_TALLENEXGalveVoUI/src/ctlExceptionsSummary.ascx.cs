@@ -9,12 +9,10 @@ using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.ASPxRoundPanel;
 using DevExpress.Data.Linq;
 using DevExpress.Web.ASPxPivotGrid;
-using TALLENEX.GalveVo.Utilities.GridOutexportExcel;
 
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Utilities.Lookups;
 using TALLENEX.GalveVo.Framework.ContractModel;
-using TALLENEX.GalveVo.Framework.Security.ACLight.Entity;
 
 namespace TALLENEX.GalveVo.UI
 {
@@ -54,7 +52,7 @@ namespace TALLENEX.GalveVo.UI
         public override void InitControl()
         {
             base.InitControl();
-            if (((pagGalveVo)Page).LastLoadedTabControl == BasePage.ControlTabType.Dashboard)
+            if (((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.Dashboard)
             {
                 
             }

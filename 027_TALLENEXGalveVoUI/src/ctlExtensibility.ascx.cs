@@ -118,7 +118,7 @@ namespace TALLENEX.GalveVo.UI
         /// </summary>
         public override void InitControl()
         {
-            if (((pagGalveVo)this.Page).LastLoadedTabControl == BasePage.ControlTabType.Extensibility)
+            if (((pagACInvest)this.Page).LastLoadedTabControl == BasePage.ControlTabType.Extensibility)
                 { return;}
             cboSchema.SelectedIndex = 0;
             cboSchema.Text = "ldm";

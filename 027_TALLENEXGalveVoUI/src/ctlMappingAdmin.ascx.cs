@@ -195,7 +195,7 @@ namespace TALLENEX.GalveVo.UI
             // If this tab was already the last loaded one and this is a postback, the session
             // state is kept. Otherwise all session keys, the static metadata service and the three
             // dependency caches are reset so the control starts clean.
-            if (((pagGalveVo)this.Page).LastLoadedTabControl == BasePage.ControlTabType.MappingAdmin)
+            if (((pagACInvest)this.Page).LastLoadedTabControl == BasePage.ControlTabType.MappingAdmin)
             {
                 if (this.IsPostBack)
                 return;

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using TALLENEX.GalveVo.Framework.ContractModel.DataInput;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
-using TALLENEX.GalveVo.Framework.ContractModel.MetadataModel;
 using TALLENEX.GalveVo.Presentation.Helpers;
-using TALLENEX.GalveVo.UI.Helpers;
 using DevExpress.Web.ASPxClasses;
 using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.ASPxTreeList;
@@ -49,7 +46,7 @@ namespace TALLENEX.GalveVo.UI
             // this checks if the control is already loaded, useful for 
             //       server side control proces like IEEditFix() not to fire up when the control is not the
             //       active one
-            if (((pagGalveVo)this.Page).LastLoadedTabControl == BasePage.ControlTabType.MappingReview) return;
+            if (((pagACInvest)this.Page).LastLoadedTabControl == BasePage.ControlTabType.MappingReview) return;
             // Cached metadata is invalidated only when this tab is newly activated, so switching
             // back in later reloads it.
             Common.InvalidateCache("MetaDataDependencyCacheKey");

@@ -21,7 +21,6 @@ using DevExpress.Web.ASPxGridView;
 
 using DevExpress.Web.ASPxEditors;
 
-using TALLENEX.GalveVo.UI.Requests.DataRequest;
 
 using DevExpress.Web.ASPxClasses;
 
@@ -33,7 +32,6 @@ using System.Collections.Generic;
 
 using TALLENEX.TM.Framework.DDL;
 
-using TALLENEX.GalveVo.UI.Common;
 
 using System.Text;
 
@@ -360,7 +358,7 @@ namespace TALLENEX.GalveVo.UI
 
             // When returning to the already loaded Matching tab, the session state is kept;
             // arriving from any other tab resets every matching key.
-            BasePage.ControlTabType currentPage = (Page as TALLENEX.GalveVo.UI.pagGalveVo).LastLoadedTabControl;
+            BasePage.ControlTabType currentPage = (Page as TALLENEX.GalveVo.UI.pagACInvest).LastLoadedTabControl;
 
             if (currentPage == BasePage.ControlTabType.Matching) 
 

@@ -16,7 +16,6 @@ using TALLENEX.GalveVo.Service.Matching;
 using TALLENEX.GalveVo.Service.Override;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
 using TALLENEX.GalveVo.Web.Core;
-using TALLENEX.GalveVo.Web.Core.DataInput;
 using DevExpress.Utils;
 using DevExpress.Web.ASPxCallback;
 using DevExpress.Web.ASPxClasses;
@@ -24,7 +23,6 @@ using DevExpress.Web.ASPxEditors;
 using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.ASPxTreeList;
 using System.Linq.Expressions;
-using TALLENEX.GalveVo.UI.Base;
 using DevExpress.Web.ASPxPivotGrid;
 using DevExpress.Data.PivotGrid;
 

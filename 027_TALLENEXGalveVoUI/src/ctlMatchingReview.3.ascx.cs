@@ -6,25 +6,17 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using LogicEngine;
-using LogicEngine.Imports;
-using LogicEngine.Extensions;
-using LogicEngine.ViewTypes;
 
-using GalveVo.Service;
 using TALLENEX.GalveVo.Service.Common;
 using TALLENEX.GalveVo.Service.Matching;
 using TALLENEX.GalveVo.Service.Tagging;
-using TALLENEX.GalveVo.Service.Metadata.Client;
 
 using TALLENEX.GalveVo.Framework.ContractModel;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.Matching;
 using TALLENEX.GalveVo.Utilities.Lookups;
 using TALLENEX.GalveVo.Framework.ContractModel.Metadata;
-using TALLENEX.GalveVo.Framework.ContractModel.Tagging;
 using TALLENEX.GalveVo.Framework.Metadata.Service;
-using TALLENEX.GalveVo.Framework.Metadata.Repository;
 
 using DevExpress.Web.ASPxDataView;
 using DevExpress.Web.ASPxEditors;

@@ -10,7 +10,6 @@ using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.Data;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Service.Matching;
-using TALLENEX.GalveVo.Service.Scope;
 using TALLENEX.GalveVo.Framework.ContractModel.Tagger;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
 using TALLENEX.GalveVo.Framework.ClientFactory;

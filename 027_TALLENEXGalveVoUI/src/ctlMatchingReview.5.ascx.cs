@@ -5,10 +5,7 @@ using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.Tagger;
 using TALLENEX.GalveVo.Service.Matching;
 using TALLENEX.GalveVo.Service.Override;
-using TALLENEX.GalveVo.TestMeridian.UI;
 using TALLENEX.GalveVo.Utilities.Lookups;
-using TALLENEX.GalveVo.Utilities.Matching;
-using TALLENEX.GalveVo.Utilities.UserProfile;
 using DevExpress.Data;
 using DevExpress.Web.ASPxClasses;
 using DevExpress.Web.ASPxDataView;
@@ -21,7 +18,6 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
-using WELDAZO.ACInvest.Metadata;
 
 namespace TALLENEX.GalveVo.UI
 {

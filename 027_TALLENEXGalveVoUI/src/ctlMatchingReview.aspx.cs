@@ -24,7 +24,6 @@ using DevExpress.Web.ASPxClasses;
 using TALLENEX.GalveVo.Service.Distribution;
 using DevExpress.Web.ASPxHiddenField;
 using TALLENEX.GalveVo.Presentation.Helpers;
-using TALLENEX.GalveVo.Framework.ContractModel.Composition;
 using DevExpress.Web.ASPxRoundPanel;
 using DevExpress.Web.ASPxCallback;
 using DevExpress.Web.ASPxCallbackPanel;
@@ -329,7 +328,7 @@ namespace TALLENEX.GalveVo.UI
             // kept so the user's current view and selections survive. Otherwise every session
             // entry below is cleared, so the next load rebuilds entities, rules and the tree from
             // the services.
-            if (((pagGalveVo)Page).LastLoadedTabControl == pagGalveVo.ControlTabType.MatchingManager && IsPostBack)
+            if (((pagACInvest)Page).LastLoadedTabControl == pagACInvest.ControlTabType.MatchingManager && IsPostBack)
             {
                 return;
             }

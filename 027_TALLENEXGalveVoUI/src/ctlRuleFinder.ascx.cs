@@ -138,8 +138,8 @@ namespace TALLENEX.GalveVo.UI
         {
             BasePage.ControlTabType currentTab;
 
-            // The hosting page must be a pagGalveVo, or this cast throws.
-            currentTab = ((pagGalveVo)this.Page).CurrentLoadedTabControl;
+            // The hosting page must be a pagACInvest, or this cast throws.
+            currentTab = ((pagACInvest)this.Page).CurrentLoadedTabControl;
             // Tabs other than these three leave the Process and SubProcess values as they were set
             // before.
             switch (currentTab)

@@ -11,14 +11,9 @@ using DevExpress.Web.ASPxEditors;
 using TALLENEX.GalveVo.UI;
 using TALLENEX.TM.Framework.DDL;
 using DevExpress.Web.ASPxGridView;
-using TALLENEX.GalveVo.Service.Rule.WorkflowEngine;
 using TALLENEX.GalveVo.Framework.ContractModel;
-using TALLENEX.GalveVo.Framework.Service.Utils;
-using TALLENEX.GalveVo.Framework.ContractModel.Business;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
-using TALLENEX.GalveVo.Framework.ContractModel.Search;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using TALLENEX.GalveVo.Framework.Metadata.Repository;
 using DevExpress.Web.ASPxTreeList;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
 using TALLENEX.GalveVo.Service.StateMachine;
@@ -39,7 +34,6 @@ using DevExpress.Web.ASPxCallbackPanel;
 using DevExpress.Web.ASPxTabControl;
 using TALLENEX.GalveVo.Distribution.Helpers;
 using TALLENEX.GalveVo.Framework.ContractModel.RulesManager;
-using TALLENEX.GalveVo.Framework.ContractModel.Utilities;
 using TALLENEX.GalveVo.Service.RulesManagement;
 
 
@@ -473,14 +467,14 @@ namespace TALLENEX.GalveVo.UI
             create.ExecuteByRuleName = true;
             create.Type = ParameterType.CoreFunction;
             create.Text = "Exception";
-            create.Parameters.Add(new RuleEntry(ParameterType.Constant, parametes[1]));
-            create.Parameters.Add(new RuleEntry(ParameterType.Constant, parametes[0]));
-            create.Parameters.Add(new RuleEntry(ParameterType.Constant, GetRuleExceptionString(condition.ConditionRule)));
+            create.Parameters.Add(new RuleEntry(ParameterType.Static, parametes[1]));
+            create.Parameters.Add(new RuleEntry(ParameterType.Static, parametes[0]));
+            create.Parameters.Add(new RuleEntry(ParameterType.Static, GetRuleExceptionString(condition.ConditionRule)));
             for (int i = 0; i < parametes.Length; i++)
             {
                 if (i > 1)
                 {
-                    create.Parameters.Add(new RuleEntry(ParameterType.Constant, parametes[i]));
+                    create.Parameters.Add(new RuleEntry(ParameterType.Static, parametes[i]));
                 }
             }
 

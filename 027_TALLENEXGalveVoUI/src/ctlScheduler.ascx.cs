@@ -69,7 +69,7 @@ namespace TALLENEX.GalveVo.UI
         {
             base.InitControl();
 
-            if (((pagGalveVo)this.Page).LastLoadedTabControl != BasePage.ControlTabType.Schedule)
+            if (((pagACInvest)this.Page).LastLoadedTabControl != BasePage.ControlTabType.Schedule)
             {
                 // Disable the default tasks grid if this Schedule control hasn't been seen
                 grdTasks.Enabled = false;

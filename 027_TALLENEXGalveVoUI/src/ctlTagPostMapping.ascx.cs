@@ -15,7 +15,7 @@ using TALLENEX.GalveVo.Utilities.Logging.Manager;
 using TALLENEX.GalveVo.Utilities.Logging.Constants;
 using TALLENEX.GalveVo.Framework.Security;
 using TALLENEX.GalveVo.Utilities.Lookups;
-using PresentationHelpers;
+using TALLENEX.GalveVo.Presentation.Helpers;
 
 namespace TALLENEX.GalveVo.UI
 {

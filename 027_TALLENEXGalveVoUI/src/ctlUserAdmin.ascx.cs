@@ -63,7 +63,7 @@ namespace TALLENEX.GalveVo.UI
             // request is a postback. Later postbacks therefore keep the user and tab choices held
             // in session. Resetting them here would move the selection back to the first user on
             // every round trip.
-            if (((pagGalveVo)Page).LastLoadedTabControl == BasePage.ControlTabType.UserAdmin && IsPostBack)
+            if (((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.UserAdmin && IsPostBack)
             {
                 return;
             }

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Globalization;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.TM.Framework.DDL;
-using TALLENEX.TM.Framework.Utilities;
 using DevExpress.Web.ASPxGridView;
 
 namespace TALLENEX.GalveVo.UI
@@ -23,7 +22,7 @@ namespace TALLENEX.GalveVo.UI
             // this checks if the control is already loaded, useful for 
             //       server side control proces like IEEditFix() not to fire up when the control is not the
             //       active one
-            if (((pagGalveVo)this.Page).LastLoadedTabControl == BasePage.ControlTabType.ViewLog) return;
+            if (((pagACInvest)this.Page).LastLoadedTabControl == BasePage.ControlTabType.ViewLog) return;
 
             Session["FirstLoad"] = true;
         }

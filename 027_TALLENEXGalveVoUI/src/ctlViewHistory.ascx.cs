@@ -79,7 +79,7 @@ namespace TALLENEX.GalveVo.UI
             base.InitControl();
 
             // See if we are shifting to another tab. If so, don't execute on load
-            if (((pagGalveVo)Page).LastLoadedTabControl == BasePage.ControlTabType.ViewHistory)
+            if (((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.ViewHistory)
                 return;
 
             // Both keys are reset so a newly shown tab starts with no cached rows and exports stay
@@ -447,7 +447,7 @@ namespace TALLENEX.GalveVo.UI
                 lg = a.GetRuleByVersionId(ruleId);
             }
 
-            if (lg.RuleType == Framework.ContractModel.LogicEngine.DataTypes.RuleType.LE_ConditionalRule)
+            if (lg.RuleType == Framework.ContractModel.LogicEngine.DataTypes.RuleType.Conditional)
             {
                 // make the editing area visible
                 var crule = new ConditionalRule(lg);
@@ -515,7 +515,7 @@ namespace TALLENEX.GalveVo.UI
             LogicEngineAdmin a = new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
             // try if this was a conditional rule
             LogicRule lg = a.GetRuleByVersionId(condId);
-            if (lg != null && lg.RuleType == Framework.ContractModel.LogicEngine.DataTypes.RuleType.LE_ConditionalRule)
+            if (lg != null && lg.RuleType == Framework.ContractModel.LogicEngine.DataTypes.RuleType.Conditional)
             {
                 ShowConditionalRuleDetails(condId, lg);
                 return;

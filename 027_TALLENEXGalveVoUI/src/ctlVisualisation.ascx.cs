@@ -1,4 +1,3 @@
-using TALLENEX.GalveVo.Framework.ContractModel.Csod;
 using System;
 using System.Configuration;
 using System.Collections.Generic;
@@ -16,7 +15,6 @@ using DevExpress.Web;
 using DevExpress.Web.ASPxGridView.Export;
 using TALLENEX.GalveVo.Service.RulesManagement;
 using TALLENEX.GalveVo.Service.Composition;
-using TALLENEX.TM.Framework.Utilities;
 using TALLENEX.TM.Framework.DDL;
 using DevExpress.Web.ASPxClasses;
 using DevExpress.Web.ASPxEditors;
@@ -160,7 +158,7 @@ namespace TALLENEX.GalveVo.UI
             base.InitControl();
             // A postback on the same tab keeps the session state. Only a fresh load or a switch
             // from another tab resets it.
-            if (((pagGalveVo)this.Page).LastLoadedTabControl == BasePage.ControlTabType.Visualisation && IsPostBack)
+            if (((pagACInvest)this.Page).LastLoadedTabControl == BasePage.ControlTabType.Visualisation && IsPostBack)
             {
                 return;
             }
@@ -933,7 +931,7 @@ namespace TALLENEX.GalveVo.UI
         {
             var columnList = Session[CHOSEN_COLUMNS] as List<string>;
             string columns = String.Join("|", columnList.ToArray());
-            gvwVisualisation.SaveSelectedColumns(((pagGalveVo)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), columns, SessionCommon.UserName);
+            gvwVisualisation.SaveSelectedColumns(((pagACInvest)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), columns, SessionCommon.UserName);
         }
 
         protected bool GetStoredSelectedColumns()
@@ -943,7 +941,7 @@ namespace TALLENEX.GalveVo.UI
             // an existing session list wins and false is returned.
             if (Session[this.CHOSEN_COLUMNS] != null) return false; //ignore stored columns, something was set the session key
 
-            var selectedColumns = gvwVisualisation.GetSelectedColumns(((pagGalveVo)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), SessionCommon.UserName);
+            var selectedColumns = gvwVisualisation.GetSelectedColumns(((pagACInvest)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), SessionCommon.UserName);
             if (selectedColumns == null) { return false; }
             // A stored value made only of separators, such as "||", counts as no selection. This
             // sends the caller to the Design view.
@@ -960,7 +958,7 @@ namespace TALLENEX.GalveVo.UI
 
         private void SaveLayout()
         {
-            gvwVisualisation.SaveLayout(((pagGalveVo)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), SessionCommon.UserName);
+            gvwVisualisation.SaveLayout(((pagACInvest)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), SessionCommon.UserName);
         }
 
         #endregion
@@ -971,12 +969,12 @@ namespace TALLENEX.GalveVo.UI
         {
             // Filter keys get an "identifier|" prefix so they are kept apart from the layout and
             // column entries stored under the plain identifier.
-            gvwVisualisation.SaveFilter(((pagGalveVo)this.Page).LastLoadedTabControl.ToString(), "identifier|" + GetIdentifier(), filterExpression, SessionCommon.UserName);
+            gvwVisualisation.SaveFilter(((pagACInvest)this.Page).LastLoadedTabControl.ToString(), "identifier|" + GetIdentifier(), filterExpression, SessionCommon.UserName);
         }
 
         private void LoadLayout()
         {
-            gvwVisualisation.LoadLayout(((pagGalveVo)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), SessionCommon.UserName);
+            gvwVisualisation.LoadLayout(((pagACInvest)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), SessionCommon.UserName);
             //show or hide distribute now button
             ASPxButton btnDistribute = gvwVisualisation.FindTitleTemplateControl("btnDistributeNow") as ASPxButton;
             bool isDistributeVisible = false;
@@ -990,7 +988,7 @@ namespace TALLENEX.GalveVo.UI
 
         private void RestoreFilter()
         {
-            gvwVisualisation.LoadFilter(((pagGalveVo)this.Page).LastLoadedTabControl.ToString(), "identifier|" + GetIdentifier(), SessionCommon.UserName);
+            gvwVisualisation.LoadFilter(((pagACInvest)this.Page).LastLoadedTabControl.ToString(), "identifier|" + GetIdentifier(), SessionCommon.UserName);
             //show or hide distribute now button
             ASPxButton btnDistribute = gvwVisualisation.FindTitleTemplateControl("btnDistributeNow") as ASPxButton;
             bool isDistributeVisible = false;
@@ -1017,7 +1015,7 @@ namespace TALLENEX.GalveVo.UI
                             {
                                 try
                                 {
-                                    gvwVisualisation.ClearGridSettings(((pagGalveVo)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), SessionCommon.UserName);
+                                    gvwVisualisation.ClearGridSettings(((pagACInvest)this.Page).LastLoadedTabControl.ToString(), GetIdentifier(), SessionCommon.UserName);
                                 }
                                 catch (Exception err)
                                 {

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using DevExpress.Web.ASPxEditors;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using TALLENEX.GalveVo.Utilities.Logging.Constants;
 using DevExpress.Web.ASPxGridView;
 using TALLENEX.TM.Utilities;
 

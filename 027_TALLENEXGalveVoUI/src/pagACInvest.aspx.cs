@@ -11,7 +11,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using TALLENEX.GalveVo.Framework.Metadata.Loader;
 using TALLENEX.GalveVo.Framework.Membership;
 using TALLENEX.TM.Framework.DDL;
 using DevExpress.Web.ASPxEditors;
@@ -20,9 +19,7 @@ using System.Reflection;
 using System.Linq.Expressions;
 using TALLENEX.GalveVo.Distribution.Helpers;
 using DevExpress.Web.ASPxTreeList;
-using TALLENEX.GalveVo.Framework.Metadata.ObjectRepository;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using TALLENEX.GalveVo.Web.Core.Common.HelperClasses;
 using MenuItem = DevExpress.Web.ASPxMenu.MenuItem;
 
 namespace TALLENEX.GalveVo.UI

@@ -11,7 +11,6 @@ using System.Web.UI.WebControls.WebParts;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.Metadata;
 using TALLENEX.GalveVo.Framework.LogicEngine;
-using TALLENEX.GalveVo.Service.Composition.Configuration;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
 using TALLENEX.TM.Framework.DDL;
 using DevExpress.Web.ASPxEditors;

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 
 using DevExpress.Web.ASPxGridView;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
-using TALLENEX.GalveVo.Service.Common.Helpers;
 using TALLENEX.GalveVo.Framework;
 
 #endregion

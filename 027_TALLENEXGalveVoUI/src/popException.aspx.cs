@@ -6,9 +6,7 @@ using System.Web.UI.HtmlControls;
 
 using TALLENEX.GalveVo.Utilities.Lookups;
 
-using TALLENEX.GalveVo.Service.DataAccess;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using LogicEngine;
 using System.Xml.Serialization;
 using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.ASPxCallback;

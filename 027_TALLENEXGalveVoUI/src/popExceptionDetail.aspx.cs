@@ -6,8 +6,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using LogicEngine;
-using TALLENEX.GalveVo.Service.DataAccess;
 using TALLENEX.GalveVo.Distribution;
 using System.Xml.Serialization;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;

@@ -28,8 +28,6 @@ using TALLENEX.TM.Framework.DDL;
 using TALLENEX.TM.Framework.Metadata.Manager;
 using TALLENEX.TM.Framework.Metadata.Repository;
 using TALLENEX.GalveVo.Framework.DataInput;
-using TALLENEX.GalveVo.Framework.Metadata.Model;
-using TALLENEX.GalveVo.Service.Exceptions;
 using TALLENEX.GalveVo.Service.StateMachine;
 using TALLENEX.GalveVo.Distribution.Helpers;
 using DevExpress.Data.Filtering;

@@ -7,23 +7,13 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using AppMetrix = TALLENEX.GalveVo.Framework.MetricLogging.ClientAppMetrics;
-using TALLENEX.GalveVo.Framework.MetricLogging;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
 using TALLENEX.GalveVo.Service.Override;
-using TALLENEX.GalveVo.Service.Override.DataRequest;
-using TALLENEX.GalveVo.Service.Override.DataRequest.Matching;
-using TALLENEX.GalveVo.Service.Override.DataRequest.Mapping;
-using TALLENEX.GalveVo.Service.Override.DataRequest.Get;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
-using TALLENEX.GalveVo.Service.Override.DataRequest.Metadata;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Framework.ContractModel.Override.DataTypes;
-using TALLENEX.GalveVo.Framework.ContractModel.Matching.DataTypes;
 using System.Collections.Generic;
-using TALLENEX.GalveVo.Service.Matching.DataRequest.Execute;
-using TALLENEX.GalveVo.Service.Composition.DataRequest;
 using DevExpress.Web.ASPxGridView;
 using TALLENEX.GalveVo.Service.Composition;
 using DevExpress.Web.ASPxEditors;
@@ -130,13 +120,13 @@ namespace TALLENEX.GalveVo.UI
                                 }
                                 switch (lg.RuleType)
                                 {
-                                    case RuleType.CONDITIONAL:
+                                    case RuleType.Conditional:
                                         lblDetailType.Text = "Rule: ";
                                         lblDetail.Text = lg.Label;
                                         DisplayConditionalRuleDetails(iRuleId, grdRuleDetails, lg);
                                         grdRuleDetails.Visible = true;
                                         break;
-                                    case RuleType.LITERAL_VALUE:
+                                    case RuleType.Literal:
                                         grdRuleDetails.Visible = false;
                                         lblDetailType.Text = "Fixed Value: ";
                                         lblDetail.Text = "";

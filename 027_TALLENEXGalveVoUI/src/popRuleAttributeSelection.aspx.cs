@@ -7,24 +7,16 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using AppMetrix = TALLENEX.GalveVo.Framework.MetricLogging.ClientAppMetrics;
-using TALLENEX.GalveVo.Framework.MetricLogging;
 
 using TALLENEX.GalveVo.Service.Distribution;
-using TALLENEX.GalveVo.Service.Distribution.DataRequest;
-using TALLENEX.GalveVo.Service.Distribution.DataTypes;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 
-using TALLENEX.GalveVo.Framework.ContractModel.DistributionControl.DataTypes;
 using TALLENEX.GalveVo.Service.RulesManagement;
-using TALLENEX.GalveVo.Service.RulesManagement.DataRequest.Get;
 using TALLENEX.GalveVo.Framework.ContractModel;
 
-using TALLENEX.GalveVo.MetadataManagement.Common;
 using TALLENEX.GalveVo.Framework.Membership;
 using DevExpress.Web.ASPxTreeList;
 using DevExpress.Web.ASPxEditors;
-using TALLENEX.GalveVo.Scheduler.Mediator.Client;
 using TALLENEX.GalveVo.Service.Composition;
 
 namespace TALLENEX.GalveVo.UI

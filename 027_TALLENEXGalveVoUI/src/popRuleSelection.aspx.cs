@@ -19,7 +19,6 @@ using DevExpress.XtraCharts;
 using DevExpress.XtraCharts.Web;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using TALLENEX.GalveVo.Framework.LogicEngine;
-using TALLENEX.GalveVo.Framework.Utility;
 using TALLENEX.GalveVo.Service.Common;
 using TALLENEX.TM.Framework.Metadata.Repository;
 using TALLENEX.TM.Framework.DDL;
@@ -978,7 +977,7 @@ namespace TALLENEX.GalveVo.UI
                     {
                         if (subruletype == "AttributeName")
                         {
-                            ruleValType = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                            ruleValType = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                         }
                         else
                         {
@@ -1044,7 +1043,7 @@ namespace TALLENEX.GalveVo.UI
                                         paramentityEntry.RuleId = 0;
                                         if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                         {
-                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                         }
                                         else
                                         {
@@ -1061,7 +1060,7 @@ namespace TALLENEX.GalveVo.UI
                                             paramentityEntry.RuleId = 0;
                                             if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                             {
-                                                paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                             }
                                             else
                                             {
@@ -1106,7 +1105,7 @@ namespace TALLENEX.GalveVo.UI
                                                 paramentityEntry.RuleId = 0;
                                                 if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                                 {
-                                                    paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                    paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                                 }
                                                 else
                                                 {
@@ -1123,7 +1122,7 @@ namespace TALLENEX.GalveVo.UI
                                                     paramentityEntry.RuleId = 0;
                                                     if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                                     {
-                                                        paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                        paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                                     }
                                                     else
                                                     {
@@ -1137,9 +1136,9 @@ namespace TALLENEX.GalveVo.UI
                                 }
                                 break;
                             //clears all params by default
-                            case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara:
+                            case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName:
                                 newRuleEntry1.Text = subrulevalue;
-                                newRuleEntry1.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                newRuleEntry1.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                 newRuleEntry1.RuleId = 0;
                                 break;
                             case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.Attribute:
@@ -1238,7 +1237,7 @@ namespace TALLENEX.GalveVo.UI
                                         paramentityEntry.RuleId = 0;
                                         if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                         {
-                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                         }
                                         else
                                         {
@@ -1255,7 +1254,7 @@ namespace TALLENEX.GalveVo.UI
                                             paramentityEntry.RuleId = 0;
                                             if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                             {
-                                                paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                             }
                                             else
                                             {
@@ -1308,7 +1307,7 @@ namespace TALLENEX.GalveVo.UI
                                                     paramentityEntry.RuleId = 0;
                                                     if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                                     {
-                                                        paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                        paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                                     }
                                                     else
                                                     {
@@ -1325,7 +1324,7 @@ namespace TALLENEX.GalveVo.UI
                                                         paramentityEntry.RuleId = 0;
                                                         if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                                         {
-                                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                                         }
                                                         else
                                                         {
@@ -1340,9 +1339,9 @@ namespace TALLENEX.GalveVo.UI
                                     break;
                                 // Non-rule values carry the raw subrulevalue as text with rule id
                                 // 0 and have no parameters of their own.
-                                case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara:
+                                case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName:
                                     newRuleEntry1.Text = subrulevalue;
-                                    newRuleEntry1.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                    newRuleEntry1.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                     newRuleEntry1.RuleId = 0;
                                     break;
                                 case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.Attribute:
@@ -1406,7 +1405,7 @@ namespace TALLENEX.GalveVo.UI
                                         paramentityEntry.RuleId = 0;
                                         if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                         {
-                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                         }
                                         else
                                         {
@@ -1423,7 +1422,7 @@ namespace TALLENEX.GalveVo.UI
                                             paramentityEntry.RuleId = 0;
                                             if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                             {
-                                                paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                             }
                                             else
                                             {
@@ -1464,7 +1463,7 @@ namespace TALLENEX.GalveVo.UI
                                         paramentityEntry.RuleId = 0;
                                         if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                         {
-                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                            paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                         }
                                         else
                                         {
@@ -1481,7 +1480,7 @@ namespace TALLENEX.GalveVo.UI
                                             paramentityEntry.RuleId = 0;
                                             if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                             {
-                                                paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                             }
                                             else
                                             {
@@ -1528,7 +1527,7 @@ namespace TALLENEX.GalveVo.UI
                                                 paramentityEntry.RuleId = 0;
                                                 if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                                 {
-                                                    paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                    paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                                 }
                                                 else
                                                 {
@@ -1545,7 +1544,7 @@ namespace TALLENEX.GalveVo.UI
                                                     paramentityEntry.RuleId = 0;
                                                     if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                                     {
-                                                        paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                                        paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                                     }
                                                     else
                                                     {
@@ -1559,9 +1558,9 @@ namespace TALLENEX.GalveVo.UI
                                 }
                                 break;
                             //clears all params by default
-                            case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara:
+                            case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName:
                                 newRuleEntry2.Text = subrulevalue;
-                                newRuleEntry2.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                newRuleEntry2.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                 newRuleEntry2.RuleId = 0;
                                 break;
                             case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.Attribute:
@@ -1701,7 +1700,7 @@ namespace TALLENEX.GalveVo.UI
                                     paramentityEntry.RuleId = 0;
                                     if (exp.Type == TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.String)
                                     {
-                                        paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeNamePara;
+                                        paramentityEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.AttributeName;
                                     }
                                     else
                                     {
@@ -2037,7 +2036,7 @@ namespace TALLENEX.GalveVo.UI
 				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Blob:
 					txt.ForeColor = System.Drawing.Color.Orange;
 					break;
-				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Bool:
+				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Logical:
 					txt.ForeColor = System.Drawing.Color.Purple;
 					break;
 				case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ResultType.Date:

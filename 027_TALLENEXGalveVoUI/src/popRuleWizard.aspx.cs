@@ -8,7 +8,6 @@ using System.Web.Configuration;
 using System.Data.SqlClient;
 using System.Net.Mail;
 using TALLENEX.GalveVo.Framework.Metadata.Service;
-using TALLENEX.GalveVo.UI.UserControls;
 using TALLENEX.GalveVo.Service.Override;
 using DevExpress.Web;
 using TALLENEX.GalveVo.Service.StateMachine;

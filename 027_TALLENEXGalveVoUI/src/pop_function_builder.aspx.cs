@@ -1136,7 +1136,7 @@ namespace TALLENEX.GalveVo.UI
                     lbl.ForeColor = Color.Orange;
                     break;
                 }
-                case ResultType.DateTime:
+                case ResultType.Date:
                 {
                     lbl.ForeColor = Color.Purple;
                     break;
@@ -1146,7 +1146,7 @@ namespace TALLENEX.GalveVo.UI
                     lbl.ForeColor = Color.Maroon;
                     break;
                 }
-                case ResultType.Boolean:
+                case ResultType.Logical:
                 {
                     lbl.ForeColor = Color.Gray;                    
                     break;

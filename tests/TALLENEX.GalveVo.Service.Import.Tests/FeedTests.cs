@@ -44,8 +44,13 @@ namespace TALLENEX.GalveVo.Service.Import.Tests
             string name = "feed" + Guid.NewGuid().ToString("N");
             string first = Write(name + "a.txt", "FIELDSEPARATOR=|\nDATE=20240102\nFIELDS=Code|Price\nA|1\nB|2\n");
             string second = Write(name + "b.txt", "FIELDSEPARATOR=|\nFIELDS=X\n1\n");
-            // The splitter writes to this fixed folder, a relative path away from Windows.
+            // The splitter writes to this fixed folder; the folder is made the way Mono maps the path.
             string output = @"c:\temp\easyfeeddefault\" + name;
+            string folder = Path.GetDirectoryName(output);
+            if (folder.Length > 0)
+            {
+                Directory.CreateDirectory(folder);
+            }
             try
             {
                 new EasyFeedTools().ImportEasyFeedFiles(new List<string> { first, second });
