@@ -214,30 +214,30 @@ namespace TALLENEX.GalveVo.Service.SchedulerOnDemand
                     //nothing to do so just return
                     if (state.Count <= 0 || state[0] == null)
                     {
-                        return WorkerStatus.NONE;
+                        return WorkerStatus.None;
                     }
                     else if (String.IsNullOrEmpty(state[0]))
                     {
-                        return WorkerStatus.NONE;
+                        return WorkerStatus.None;
                     }
                     else
                     {
                         string stringState = state[0];
-                        if (stringState == WorkState.ProcessingStarted.ToString() || stringState == WorkState.Waiting.ToString())
+                        if (stringState == WorkState.InProcess.ToString() || stringState == WorkState.Waiting.ToString())
                         {
-                            return WorkerStatus.STARTED;
+                            return WorkerStatus.Inconclusive;
                         }
-                        else if (stringState == WorkState.Done.ToString())
+                        else if (stringState == WorkState.ProcessingSucceeded.ToString())
                         {
-                            return WorkerStatus.DONE;
+                            return WorkerStatus.Success;
                         }
-                        else if (stringState == WorkState.Failed.ToString())
+                        else if (stringState == WorkState.ProcessingFailed.ToString())
                         {
-                            return WorkerStatus.FAILED;
+                            return WorkerStatus.Failed;
                         }
                         else
                         {
-                            return WorkerStatus.NONE;
+                            return WorkerStatus.None;
                         }
                     }
                 }
@@ -245,7 +245,7 @@ namespace TALLENEX.GalveVo.Service.SchedulerOnDemand
             catch (Exception ex)
             {
                 LoggingManager.LogGalveVoSystemError("Exception when trying to determine the status of worker: " + workerId, ex);
-                return WorkerStatus.NONE;
+                return WorkerStatus.None;
             }
         }
     }

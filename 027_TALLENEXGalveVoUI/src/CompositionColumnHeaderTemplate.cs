@@ -18,5 +18,19 @@ namespace TALLENEX.GalveVo.UI
         {
             this._compositionViewId = compositionViewId;
         }
+
+        /// <summary>
+        /// Shows the column's caption (its field name when it has none) in the header cell.
+        /// </summary>
+        public void InstantiateIn(Control container)
+        {
+            var header = (GridViewHeaderTemplateContainer)container;
+            var dataColumn = header.Column as GridViewDataColumn;
+            var caption = new ASPxLabel();
+            caption.Text = string.IsNullOrEmpty(header.Column.Caption) && dataColumn != null
+                               ? dataColumn.FieldName
+                               : header.Column.Caption;
+            container.Controls.Add(caption);
+        }
    }
 }

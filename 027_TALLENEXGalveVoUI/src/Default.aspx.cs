@@ -12,7 +12,6 @@ using TALLENEX.GalveVo.Framework.Membership;
 using System.Text;
 using DevExpress.Web.ASPxGridView;
 using System.Drawing;
-using WorkflowEngine;
 using System.Data.Linq;
 using TALLENEX.GalveVo.Framework.Metadata.Service;
 using TALLENEX.GalveVo.Service.DataRequest;

@@ -34,7 +34,7 @@ using TALLENEX.GalveVo.Service.Tagging;
 namespace TALLENEX.GalveVo.UI
 {
     public partial class ExceptionDetail :
-      BaseControl, IStateMachine
+      BaseControl, TALLENEX.GalveVo.Presentation.Helpers.IStateMachine
     {
         #region Fields
 

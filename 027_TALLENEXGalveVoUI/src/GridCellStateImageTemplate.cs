@@ -9,8 +9,6 @@ using TALLENEX.GalveVo.UI;
 using TALLENEX.GalveVo.Presentation.Helpers;
 using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.ASPxClasses;
-using PresentationHelpers.UIComponents;
-using PresentationHelpers.UIComponents.CustomDataObjects;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
 
 namespace TALLENEX.GalveVo.UI

@@ -195,7 +195,7 @@ namespace TALLENEX.GalveVo.UI
                     minId = a.Id;
                 }
             }
-            string name = DDLObject<TALLENEX.TM.Framework.Metadata.Repository._attribute>.GetUserObjectName(label);
+            string name = TALLENEX.TM.Utilities.DBUtils.ToDatabaseObjectName(label);
 			// Ordinal is the current row count, which places the new row after existing ones
 			// within its group when sorting.
 			guiAttributes.Add(new GuiAttribute(minId - 1, guiAttributes.Count, attributeGroupId, name, label,
@@ -290,7 +290,7 @@ namespace TALLENEX.GalveVo.UI
 			}
 
 			// Load attributes for the node
-			List<TALLENEX.TM.Framework.DDL.Attribute> listAttributes = new List<TALLENEX.TM.Framework.DDL.Attribute>();
+			List<GuiAttribute> listAttributes = new List<GuiAttribute>();
 			List<string> listRestOfEntityAttributeLabels = new List<string>();
 			DDLService ddlService = new DDLService();
 

@@ -55,7 +55,7 @@ namespace TALLENEX.GalveVo.UI
             entity.ThrowIfDuplicateAttributeGroupLabel(0, label);
 
             //set attribute group object name
-            string objectName = DDLObject<_attribute_group>.GetUserObjectName(label);
+            string objectName = TALLENEX.TM.Utilities.DBUtils.ToDatabaseObjectName(label);
 
             //logical model manager
             LogicalDataModelManager ldmManager = new LogicalDataModelManager(entity.Schema);

@@ -57,7 +57,7 @@ namespace TALLENEX.GalveVo.UI
             SessionCommon.DdlManagerInstance.LDM.ThrowIfDuplicateEntityLabel(0, label);
             
             //set entity object name
-            string objectName = DDLObject<_entity>.GetUserObjectName(label);
+            string objectName = TALLENEX.TM.Utilities.DBUtils.ToDatabaseObjectName(label);
 
             // Built from the passed schema name, while the duplicate check above runs against the
             // LDM schema only.

@@ -33,7 +33,7 @@ namespace TALLENEX.GalveVo.UI
             List<TALLENEX.TM.Framework.DDL.Schema> schemas = SessionCommon.DdlManagerInstance.Schemas.Where<Schema>(s =>
                       (s.SchemaTypes.Contains(SchemaTypeEnum.Logical)
                           || s.SchemaTypes.Contains(SchemaTypeEnum.Source))
-                      && !(s.SchemaTypes.Contains(SchemaTypeEnum.LogicalHistory) || s.SchemaTypes.Contains(SchemaTypeEnum.SourceHistory) || s.SchemaTypes.Contains(SchemaTypeEnum.ImportHistory))
+                      && !s.SchemaTypes.Contains(SchemaTypeEnum.Historical)
                ).ToList();
             return schemas;
         }

@@ -87,7 +87,7 @@ namespace TALLENEX.GalveVo.UI
 
 
         /// <summary>
-        /// Keeps three kinds of schema: Master only (named "src"), exactly Master plus Logical
+        /// Keeps three kinds of schema: Source only (named "src"), exactly Source plus Logical
         /// ("ldm"), and the Physical-only schema named "adm" ("adm"). The Count checks exclude
         /// schemas that carry any further type.
         /// </summary>
@@ -99,10 +99,10 @@ namespace TALLENEX.GalveVo.UI
             var schemasIdnameLabelIEnumerable
                 = from s in ddlService.Schemas
                   let source = s.SchemaTypes.Count == 1
-                      && s.SchemaTypes.Contains(SchemaTypeEnum.Master)
+                      && s.SchemaTypes.Contains(SchemaTypeEnum.Source)
                   let logical = s.SchemaTypes.Count == 2
                       && s.SchemaTypes.Contains(
-                          SchemaTypeEnum.Master)
+                          SchemaTypeEnum.Source)
                       && s.SchemaTypes.Contains(
                           SchemaTypeEnum.Logical)
                   let physical = s.SchemaTypes.Count == 1

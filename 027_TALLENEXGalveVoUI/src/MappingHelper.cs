@@ -84,7 +84,7 @@ namespace TALLENEX.GalveVo.UI
             // The source entity label is the source attribute label with its last dot-separated
             // part removed, so "a.source.b.c" gives "a.source.b". A label without any dot makes
             // LastIndexOf return -1 and Substring throw.
-            return mm.CreateMappingRule(MappingRule.MapDescription.DirectMap, 
+            return mm.CreateMappingRule(MappingRule.MapDescription.Direct, 
                                         sourceAttributeLabel,
                                         destinationAttributeLabel,
                                         sourceAttributeLabel.Substring(0, sourceAttributeLabel.LastIndexOf(".")), groupName, ruleSetName,
@@ -103,7 +103,7 @@ namespace TALLENEX.GalveVo.UI
 
             var mm = new MappingRuleManager(new LogicEngineAdmin(DDLService.GetDefaultConnectionString()));
 
-            return mm.CreateMappingRule(ruleSet, MappingRule.MapDescription.DirectMap,
+            return mm.CreateMappingRule(ruleSet, MappingRule.MapDescription.Direct,
                                         sourceAttribute,
                                         destinationAttribute,
                                         null, groupName,
@@ -118,7 +118,7 @@ namespace TALLENEX.GalveVo.UI
         {
             // Create           
             var mm = new MappingRuleManager(new LogicEngineAdmin(DDLService.GetDefaultConnectionString()));
-            return mm.CreateMappingRule(MappingRule.MapDescription.ComplexMap, string.Empty, destinationAttributeLabel, sourceEntityLabel, groupName, ruleSetName,
+            return mm.CreateMappingRule(MappingRule.MapDescription.Complex, string.Empty, destinationAttributeLabel, sourceEntityLabel, groupName, ruleSetName,
                                         SessionCommon.UserName, subRule);
         }
 
@@ -126,7 +126,7 @@ namespace TALLENEX.GalveVo.UI
         {
             // Create           
             var mm = new MappingRuleManager(new LogicEngineAdmin(DDLService.GetDefaultConnectionString()));
-            return mm.CreateMappingRule(ruleSet, MappingRule.MapDescription.ComplexMap,
+            return mm.CreateMappingRule(ruleSet, MappingRule.MapDescription.Complex,
                 null, destinationAttribute,
                 sourceEntity, groupName,
                 SessionCommon.UserName, subRule);
@@ -157,7 +157,7 @@ namespace TALLENEX.GalveVo.UI
             var mrm = new MappingRuleManager(la);
             // Uses the same dot-trimming as the create path, so a source label with no dot throws
             // here as well.
-            return mrm.UpdateMappingRule(MappingRule.MapDescription.DirectMap, ruleId, sourceAttributeLabel,
+            return mrm.UpdateMappingRule(MappingRule.MapDescription.Direct, ruleId, sourceAttributeLabel,
                 destinationAttributeLabel, sourceAttributeLabel.Substring(0, sourceAttributeLabel.LastIndexOf(".")), groupName, ruleSetName, SessionCommon.UserName, subRule);
         }
 
@@ -179,7 +179,7 @@ namespace TALLENEX.GalveVo.UI
             var mm = new MappingRuleManager(new LogicEngineAdmin(DDLService.GetDefaultConnectionString()));
             // The passed rule object is changed in place before the update, so the caller sees the
             // new description and source label even if the update fails.
-            mappingRule.Description = EnumExtensions.GetName(MappingRule.MapDescription.DirectMap);
+            mappingRule.Description = EnumExtensions.GetName(MappingRule.MapDescription.Direct);
             mappingRule.SourceAttributeThreePartsName = sourceAttributeLabel;
             return mm.UpdateMappingRule(ruleSet, mappingRule, destinationAttributeLabel, sourceEntityLabel, description, groupName,
                                         SessionCommon.UserName, subRule); 
@@ -189,7 +189,7 @@ namespace TALLENEX.GalveVo.UI
         {
             var la = new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
             var mrm = new MappingRuleManager(la);
-            return mrm.UpdateMappingRule(MappingRule.MapDescription.ComplexMap, ruleId, string.Empty,
+            return mrm.UpdateMappingRule(MappingRule.MapDescription.Complex, ruleId, string.Empty,
                 destinationAttributeLabel, sourceEntityLabel, groupName, ruleSetName, SessionCommon.UserName, subRule);
         }
 
@@ -202,7 +202,7 @@ namespace TALLENEX.GalveVo.UI
             // entity's schema.
             var destinationAttributeLabel = String.Format("{0}.{1}.{2}.{3}", destinationAttribute.EntityObject.Schema.Name, sourceEntity.Schema.Name, destinationAttribute.EntityObject.Name, destinationAttribute.Name);
             // This mutates the caller's rule object before the manager call.
-            mappingRule.Description = EnumExtensions.GetName(MappingRule.MapDescription.ComplexMap);
+            mappingRule.Description = EnumExtensions.GetName(MappingRule.MapDescription.Complex);
             // Update
             var destinationAttributeBestEffortLabel = String.Format("{0}.{1}.{2}", destinationAttribute.EntityObject.Schema.Name, destinationAttribute.EntityObject.Name, destinationAttribute.Name);
             var mappingRuleDescription = String.Format("Apply {0} into {1}. For {2} in {3}", subRule.Text,
@@ -276,7 +276,7 @@ namespace TALLENEX.GalveVo.UI
 
         #region "Mapping Rule Groups"
 
-        public List<MappingRuleGroup> GetMappingRuleGroups()
+        public List<TALLENEX.GalveVo.Framework.ContractModel.Mapping.MappingRuleGroup> GetMappingRuleGroups()
         {
             var mappingService = new MappingService();
             return mappingService.GetMappingRuleGroups().MappingRuleGroups;
@@ -401,7 +401,7 @@ namespace TALLENEX.GalveVo.UI
 
         public void AddRuleToRuleGroup(int ruleGroupId, int ruleId)
         {
-            MappingRuleGroup.AddMappingRuleToGroup(ruleGroupId, ruleId);
+            TALLENEX.GalveVo.Service.Mapping.LogicRules.MappingRuleGroup.AddMappingRuleToGroup(ruleGroupId, ruleId);
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace TALLENEX.GalveVo.UI
                 MatchingRuleId = matchingRuleId,
                 OnlyIssues = showOnlyIssues,
                 ExpandQualityDetails = isExpandedQuality,
-                UserId = Common.SessionCommon.UserName,
+                UserId = SessionCommon.UserName,
             };
 
             MatchingService mService = new MatchingService();
@@ -45,7 +45,7 @@ namespace TALLENEX.GalveVo.UI
                 EntityId = entityId,
                 BucketId = bucketId,
                 MatchRuleId = matchingRuleId,
-                UserId = Common.SessionCommon.UserName,
+                UserId = SessionCommon.UserName,
             };
             MatchingService mService = new MatchingService();
 
@@ -69,12 +69,12 @@ namespace TALLENEX.GalveVo.UI
         {
             // Statuses are fetched once per session and reused; a null cache triggers the fetch,
             // while an empty list is kept and returned as is.
-            if (Common.SessionCommon.Qualities == null)
+            if (SessionCommon.Qualities == null)
             {
                 MatchingRuleHelper helper = new MatchingRuleHelper();
-                Common.SessionCommon.Qualities = helper.GetMatchingStatuses();
+                SessionCommon.Qualities = helper.GetMatchingStatuses();
             }
-            return Common.SessionCommon.Qualities;
+            return SessionCommon.Qualities;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ using DevExpress.Web.ASPxRoundPanel;
 
 namespace TALLENEX.GalveVo.UI
 {
-    public class OverrideDetail : BaseControl, IStateMachine
+    public class OverrideDetail : BaseControl, TALLENEX.GalveVo.Presentation.Helpers.IStateMachine
     {
         #region Constants
 
@@ -896,7 +896,7 @@ namespace TALLENEX.GalveVo.UI
 
 
                     var parameterKey = parameters.Keys.FirstOrDefault();
-                    TALLENEX.GalveVo.Framework.Membership.User user = null;
+                    string calculatedValue;
                     var overByGroup = false;
                     DataTable groupMembers = null;
                     string source_entity_id = "";
@@ -916,7 +916,7 @@ namespace TALLENEX.GalveVo.UI
                                         LoggingManager.Debug("Save Override:Cannot parse ruleid" + (string.IsNullOrEmpty((hBteOvdData.Get("ruleId") as string)) ? "" :
                                            hBteOvdData.Get("ruleId") as string));
                                     }
-                                    e.Result = (!ovdHelper.CreateOverrideAndProcess(_excData, DateTime.Today, txtOvdInfoDescr.Text, dteExpireDate.Date.AddHours(23.99), rid, chkOvdValability.Checked, SessionCommon.UserName, out user, out source_entity_id, out overByGroup, out groupMembers)) ? "Save operation failed. The override can not be calculated for the given composition column." : "Override created successfully.";
+                                    e.Result = (!ovdHelper.CreateOverrideAndProcess(_excData, DateTime.Today, txtOvdInfoDescr.Text, dteExpireDate.Date.AddHours(23.99), rid, chkOvdValability.Checked, SessionCommon.UserName, out calculatedValue)) ? "Save operation failed. The override can not be calculated for the given composition column." : "Override created successfully.";
                                 }
                                 else
                                 {
@@ -1134,7 +1134,7 @@ namespace TALLENEX.GalveVo.UI
                                     {
                                         UserId = userId,
                                         ActivityId = (int)TALLENEX.GalveVo.Framework.ContractModel.Common.ActivityType.Composition,
-                                        ContextId = (long)TALLENEX.GalveVo.Framework.ContractModel.StateMachine.Process.Override,
+                                        ContextId = (long)TALLENEX.GalveVo.Framework.ContractModel.StateMachine.ContextType.CompositionOverrideCreated,
                                         Message = ExceptionManagerService.DefaultManualExceptionMessage,
                                         Note = transitionNote ?? "",
                                         ObjectId = _overrideId,

@@ -373,7 +373,7 @@ namespace TALLENEX.GalveVo.UI
                                                 TargetAttributeName = parts["attrName"],
                                                 IncludeExpired = this.ShowExpired
                                             };
-                                            ListAllOverridesResponse resp = this._ovdService.ListColumnOverrides(req);
+                                            ListColumnOverridesResponse resp = this._ovdService.ListColumnOverrides(req);
 
                                             // DataSourceID must be cleared before DataSource is
                                             // set, because a grid cannot have both. After this the

@@ -61,15 +61,15 @@ namespace TALLENEX.GalveVo.UI
 
             // Once the session holds a composition rule, compID is no longer used to load one. The
             // session copy is returned even if it belongs to another composition.
-            if (TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule == null)
+            if (SessionCommon.CompositionRule == null)
             {
                 CompositionRuleManager mgr = new CompositionRuleManager();
                 crule = mgr.GetCompositionRule(compID);
-                TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule = crule;
+                SessionCommon.CompositionRule = crule;
             }
             else
             {
-                crule = TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule;
+                crule = SessionCommon.CompositionRule;
             }
 
             foreach (CompositionRuleColumn col in crule.Columns)
@@ -96,14 +96,14 @@ namespace TALLENEX.GalveVo.UI
             CompositionRuleManager mgr = new CompositionRuleManager();
 
             // If no composition rule is in the session, nothing is added and no error is raised.
-            if (TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule != null)
+            if (SessionCommon.CompositionRule != null)
             {
-                CompositionRule crule = TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule;
+                CompositionRule crule = SessionCommon.CompositionRule;
 
-                TALLENEX.GalveVo.Service.Composition.LogicRules.EntityBaseRule compEnt;
+                Entity compEnt;
                 compEnt = mgr.GetCompositionEntity(crule);
 
-                List<IAttribute> imAtt;
+                AttributeCollection imAtt;
                 imAtt = compEnt.Attributes;
 
                 CompositionRuleColumn comCol = new CompositionRuleColumn();
@@ -125,9 +125,9 @@ namespace TALLENEX.GalveVo.UI
         {
             CompositionRuleManager mgr = new CompositionRuleManager();
 
-            if (TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule != null)
+            if (SessionCommon.CompositionRule != null)
             {
-                CompositionRule crule = TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule;
+                CompositionRule crule = SessionCommon.CompositionRule;
 
                 // Each id is converted with Convert.ToInt32, so it must be numeric.
                 foreach (object id in RuleOrders)
@@ -169,14 +169,14 @@ namespace TALLENEX.GalveVo.UI
             CompositionRuleManager mgr = new CompositionRuleManager();
             CompositionRule crule;
 
-            if (TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule != null)
+            if (SessionCommon.CompositionRule != null)
             {
-                crule = TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule;
+                crule = SessionCommon.CompositionRule;
             }
             else
             {
                 crule = mgr.GetCompositionRule(compRuleID);
-                TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.CompositionRule = crule;
+                SessionCommon.CompositionRule = crule;
             }
 
             // RuleOrder is used as a position, so it must lie between 1 and the column count. The

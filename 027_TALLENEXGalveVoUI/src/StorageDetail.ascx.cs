@@ -72,8 +72,8 @@ namespace TALLENEX.GalveVo.UI
                 case StorageLocationTypeEnum.Database:
                     storageTypeViews.ActiveViewIndex = (int)StorageLocationTypeEnum.Database;
                     cbxDatabaseServerType.Items.AddRange(new List<ListEditItem> {
-                        new ListEditItem("Sql Server 2005", ImportDatabaseConnection.DatabaseTypeEnum.MSSQLServer2005 ),
-                        new ListEditItem("Sql Server 2008", ImportDatabaseConnection.DatabaseTypeEnum.MSSQLServer2008 ) });
+                        new ListEditItem("Sql Server 2005", ImportDatabaseConnection.DatabaseTypeEnum.SqlServer2005 ),
+                        new ListEditItem("Sql Server 2008", ImportDatabaseConnection.DatabaseTypeEnum.SqlServer2008 ) });
                     break;
             }
         }
@@ -217,14 +217,14 @@ namespace TALLENEX.GalveVo.UI
         }
 
         //--------------------------------------
-        public void SetFileSystemDetails(ImportHelpers.ImportDatabaseConnection databaseConn)
+        public void SetFileSystemDetails(ImportDatabaseConnection databaseConn)
         {
         }
 
         //----------------------------------------
-        public ImportHelpers.ImportDatabaseConnection GetDatabaseConnectionDetails()
+        public ImportDatabaseConnection GetDatabaseConnectionDetails()
         {
-            return new ImportHelpers.ImportDatabaseConnection
+            return new ImportDatabaseConnection
             {
                 ServerType = (ImportDatabaseConnection.DatabaseTypeEnum)Enum.Parse(typeof(ImportDatabaseConnection.DatabaseTypeEnum), cbxDatabaseServerType.SelectedItem.Value.ToString()),
                 ServerName = txtDatabaseServer.Text,

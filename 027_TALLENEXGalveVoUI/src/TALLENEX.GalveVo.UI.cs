@@ -282,7 +282,7 @@ namespace TALLENEX.GalveVo.UI {
 						ruleEntry.RuleId = Convert.ToInt32(selectedRow[Index]);
 						ruleEntry.Text = lgRule.Label;
 						ruleEntry.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.RuleReference;
-						System.Collections.Generic.List<TALLENEX.GalveVo.Framework.LogicEngine.ExpectedParameter> lstParams = lgRule.GetExpectedParameters();
+						System.Collections.Generic.List<TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.IExpectedParameter> lstParams = lgRule.GetExpectedParameters();
 						foreach (TALLENEX.GalveVo.Framework.LogicEngine.ExpectedParameter rule in lstParams) {
 							if ((rule.IsRepeating == false)) {
 								TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry ruleEntryparam = new TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry();
@@ -465,7 +465,7 @@ namespace TALLENEX.GalveVo.UI {
 						TALLENEX.GalveVo.Framework.LogicEngine.LogicEngineAdmin logicAdmin = new TALLENEX.GalveVo.Framework.LogicEngine.LogicEngineAdmin(this.ConnectionString);
 						TALLENEX.GalveVo.Framework.LogicEngine.LogicRule selRule = logicAdmin.GetRuleByAlternateId(ruleEntry.RuleId);
 						if ((selRule != null)) {
-							System.Collections.Generic.List<TALLENEX.GalveVo.Framework.LogicEngine.ExpectedParameter> lstParams = selRule.GetExpectedParameters();
+							System.Collections.Generic.List<TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.IExpectedParameter> lstParams = selRule.GetExpectedParameters();
 							foreach (TALLENEX.GalveVo.Framework.LogicEngine.ExpectedParameter rule in lstParams) {
 								if (((rule.Order == paramPos) 
 											|| (rule.IsRepeating == true))) {

@@ -33,6 +33,7 @@ using DevExpress.Web.ASPxPopupControl;
 using DevExpress.Web.ASPxCallbackPanel;
 using DevExpress.Web.ASPxUploadControl;
 using System.IO;
+using TALLENEX.TM.Framework.DDL;
 
 namespace TALLENEX.GalveVo.UI
 {

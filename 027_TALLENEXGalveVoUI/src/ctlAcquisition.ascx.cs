@@ -1075,7 +1075,7 @@ namespace TALLENEX.GalveVo.UI
             ddlManager.Commit();
 
             // create history schema
-            HistoricDataModelManager dmmHist = new HistoricDataModelManager(ddlManager.Repositories[DDLService.ApplicationRepositoryName()], SchemaTypeEnum.Historic);
+            HistoricDataModelManager dmmHist = new HistoricDataModelManager(ddlManager.Repositories[DDLService.ApplicationRepositoryName()], SchemaTypeEnum.Historical);
             String histSchemaName = schemaName + "_hdm";
             // An existing history schema with the derived name is reused rather than recreated. It
             // is then not linked to the new source schema, because the link is set only in the

@@ -1559,7 +1559,7 @@ namespace TALLENEX.GalveVo.UI
                         var entityDef = SessionCommon.DdlManagerInstance.Get<Entity>(compRule.Focus);
                         if (entityDef != null)
                         {
-                            if (entityDef.SchemaTypes.FirstOrDefault(st => st.SchemaTypeID == SchemaTypeEnum.LDM) != null)
+                            if (entityDef.SchemaTypes.FirstOrDefault(st => st.SchemaTypeID == SchemaTypeEnum.Logical) != null)
                                 foundEntity = true;
                         }
 

@@ -1294,7 +1294,7 @@ namespace TALLENEX.GalveVo.UI
         {
             if (ruleScope == "simple")
             {
-                return TALLENEX.GalveVo.Presentation.Helpers.SessionCommon.SimpleRuleEntry;
+                return SessionCommon.SimpleRuleEntry;
             }
             else // complex rule logic
             {

@@ -53,7 +53,7 @@ namespace TALLENEX.GalveVo.UI
         {
             using (var context = new RoleModelContainer(SecurityHelper.GetRoleConnectionString()))
             {
-                context.Roles.All(r =>
+                context.Roles.AsEnumerable().All(r =>
                 {
                     Tl.Columns.Add(
                         new TreeListDataColumn(r.roleid.ToString(), r.rolesdesc)

@@ -7,13 +7,10 @@ using System.Web.UI.WebControls;
 using TALLENEX.GalveVo.Service.DataRequest;
 using TALLENEX.GalveVo.Service.ExceptionManager;
 using TALLENEX.GalveVo.Service.Tagging;
-using TALLENEX.GalveVo.UserProfile.Helpers;
 using DevExpress.Web.ASPxEditors;
 using DevExpress.Web.ASPxGridView;
 using DevExpress.Web.Data;
 using TALLENEX.GalveVo.Utilities.Logging.Manager;
-using TALLENEX.GalveVo.Utilities.Logging.Constants;
-using TALLENEX.GalveVo.Framework.Security;
 using TALLENEX.GalveVo.Utilities.Lookups;
 using TALLENEX.GalveVo.Presentation.Helpers;
 

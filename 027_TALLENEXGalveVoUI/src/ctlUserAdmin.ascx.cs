@@ -503,7 +503,7 @@ namespace TALLENEX.GalveVo.UI
                                             // checked role gets a row added if it is missing. An
                                             // unchecked role has its row deleted if one exists.
                                             // Existing rows are never duplicated.
-                                            context.Roles.All(a =>
+                                            context.Roles.AsEnumerable().All(a =>
                                                                   {
                                                                       if (gvwRoles.Selection.IsRowSelectedByKey(a.roleid))
                                                                       {
@@ -687,7 +687,7 @@ namespace TALLENEX.GalveVo.UI
                                        };
                         // All is used as a loop over every membership record. The lambda always
                         // returns true so that every user gets added.
-                        context.MembershipEntities.All(a=>
+                        context.MembershipEntities.AsEnumerable().All(a=>
                                                         {
                                                             userList.Add(new UserTreeView()
                                                                            {
@@ -713,7 +713,7 @@ namespace TALLENEX.GalveVo.UI
                                                    UserName = "GalveVo Users",
                                                },
                                        };
-                        context.MembershipEntities.All(a =>
+                        context.MembershipEntities.AsEnumerable().All(a =>
                                                        {
                                                            userList.Add(new UserTreeView()
                                                                             {
@@ -779,7 +779,7 @@ namespace TALLENEX.GalveVo.UI
                                        };
                         // The audit tree lists the distinct user names found in the audit records.
                         // For these nodes the user name doubles as the node key.
-                        context.LoginAudits.Select(u => u.UserName).Distinct().All(a=>
+                        context.LoginAudits.Select(u => u.UserName).Distinct().AsEnumerable().All(a=>
                                                        {
                                                            userList.Add(new UserTreeView()
                                                                             {
@@ -932,7 +932,7 @@ namespace TALLENEX.GalveVo.UI
                     gvwRoles.Selection.UnselectAll();
                     if (context.UserRoles.Any(a => a.username == userNameByContext))
                     {
-                        context.UserRoles.Where(a => a.username == userNameByContext).All(a =>
+                        context.UserRoles.Where(a => a.username == userNameByContext).AsEnumerable().All(a =>
                                                   {
                                                       gvwRoles.Selection.SelectRowByKey(a.roleid);
                                                       return true;

@@ -117,7 +117,7 @@ namespace TALLENEX.GalveVo.UI
 
             var ddlEntity = SessionCommon.DdlManagerInstance.Get<Entity>(Convert.ToInt64(hdnControl.Get("focusid")));
 
-            if (ddlEntity.SchemaTypes.FirstOrDefault(st => st.SchemaTypeID == SchemaTypeEnum.RelationalView) != null)
+            if (ddlEntity.SchemaTypes.FirstOrDefault(st => st.SchemaTypeID == SchemaTypeEnum.Source) != null)
             {
                 cr.Store = ddlEntity.Schema.SchemaName;
                 if (!cr.DataSources.Contains(ddlEntity.Schema.SchemaName))

@@ -6,7 +6,7 @@ using System.Web.UI.HtmlControls;
 
 namespace TALLENEX.GalveVo.UI
 {
-    public partial class popExceptionMatchingDetail : TALLENEX.GalveVo.Framework.BasePage
+    public partial class popExceptionMatchingDetail : BasePage
     {
         /// <summary>
         /// The page has no server-side load logic.

@@ -17,6 +17,7 @@ using TALLENEX.GalveVo.Framework.ContractModel;
 using TALLENEX.GalveVo.Framework.Membership;
 using DevExpress.Web.ASPxTreeList;
 using DevExpress.Web.ASPxEditors;
+using DevExpress.Web.ASPxClasses;
 using TALLENEX.GalveVo.Service.Composition;
 
 namespace TALLENEX.GalveVo.UI

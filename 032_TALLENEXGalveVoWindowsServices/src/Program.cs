@@ -11,6 +11,7 @@ namespace TALLENEX.GalveVo.WindowsServices
         /// </summary>
         static void Main()
         {
+            log4net.Config.XmlConfigurator.Configure();
             // Define event handler for unhandled exceptions.
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 

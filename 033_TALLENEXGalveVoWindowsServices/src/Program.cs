@@ -9,6 +9,7 @@ namespace TALLENEX.GalveVo.WindowsServices
 
         static void Main()
         {
+            log4net.Config.XmlConfigurator.Configure();
             // This code will log exceptions that are not handled elsewhere.
             AppDomain currentDomain = AppDomain.CurrentDomain;
             // This is subscribed before ServiceBase.Run, so unhandled exceptions on any thread get

@@ -16,6 +16,7 @@ namespace TALLENEX.GalveVo.WindowsServices
         /// </summary>
         static void Main()
         {
+            log4net.Config.XmlConfigurator.Configure();
             // Subscribed before the service starts, so failures during startup or on worker
             // threads are still logged. The handler only logs and does not keep the process alive.
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);

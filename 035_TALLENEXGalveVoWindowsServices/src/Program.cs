@@ -11,6 +11,7 @@ namespace TALLENEX.GalveVo.WindowsServices
         /// </summary>
         private static void Main()
         {
+            log4net.Config.XmlConfigurator.Configure();
             // Registered before ServiceBase.Run so that exceptions on the watcher, timer and mail
             // threads are logged before the process is torn down.
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);

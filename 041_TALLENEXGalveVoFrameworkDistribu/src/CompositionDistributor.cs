@@ -346,7 +346,7 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
                                 distributionFilter,
                                 distributionId,
                                 workerId,
-                                dataAccess);
+                                dataAccess, null);
 
                     if (data != null)
                     {   rows = UpdateDistributedRows(data, distributionId, workerId, outputFileName); }
@@ -360,7 +360,7 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
                 else
                 {
                     data = _compositionService.GetCompositionView(compositionTable, viewDescriptionTable, compositionViewId, null, null, 
-                                    false, null, null, null, dataAccess);
+                                    false, null, null, null, dataAccess, null);
                     if (data != null)
                     {   rows = data.Rows.Count; }
                 }

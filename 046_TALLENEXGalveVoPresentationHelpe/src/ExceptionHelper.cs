@@ -74,10 +74,10 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             // Null originals are filtered out, so stand-alone exceptions are never treated as
             // referenced.
             var originalExc= new HashSet<long?>(excCol.Where(v => v.OrigExceptionId != null).Select(v => v.OrigExceptionId).ToList());
-            return exceptions.Where(v => 
+            return exceptions.Where((v, index) => 
                                     !originalExc.Contains(v.Id) 
                                     && (v.OriginalExceptionId==null 
-                                            || excCol.Where(a=> a.OrigExceptionId==v.OriginalExceptionId).Max(a=>a.Id)==v.Id)
+                                            || excCol.Where(a=> a.OrigExceptionId==v.OriginalExceptionId).Max(a=>a.Id)==index)
                                     ).ToList();
         }
 

@@ -48,19 +48,19 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         private Dictionary<string, DataTypeEnum> requestFormEntityColumns = new Dictionary<string, DataTypeEnum>
         {
-            {"security_request_form_template_id", DataTypeEnum.Integer64},
-            {"run_datetime", DataTypeEnum.DateTime}
+            {"security_request_form_template_id", DataTypeEnum.Number},
+            {"run_datetime", DataTypeEnum.Date}
         };
 
         private Dictionary<string, DataTypeEnum> requestAttributesEntityColumns = new Dictionary<string, DataTypeEnum>
         {
-            {"security_data_request_form_ac_id", DataTypeEnum.Integer64},
-            {"security_id", DataTypeEnum.String},
-            {"security", DataTypeEnum.String},
-            {"market_sector", DataTypeEnum.String},
-            {"description", DataTypeEnum.String},
-            {"user_def_id", DataTypeEnum.String},
-            {"request_id", DataTypeEnum.Integer64}
+            {"security_data_request_form_ac_id", DataTypeEnum.Number},
+            {"security_id", DataTypeEnum.Text},
+            {"security", DataTypeEnum.Text},
+            {"market_sector", DataTypeEnum.Text},
+            {"description", DataTypeEnum.Text},
+            {"user_def_id", DataTypeEnum.Text},
+            {"request_id", DataTypeEnum.Number}
         };
 
         #endregion

@@ -1,6 +1,5 @@
 using System;
 using TALLENEX.TM.Framework;
-using TALLENEX.TM.Framework.Metadata.Repository.MetadataDataServiceReference;
 using TALLENEX.TM.Framework.DDL;
 using System.Data.SqlClient;
 using System.Data;
@@ -92,10 +91,10 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                         switch (Convert.ToInt32(value))
                         {
                             case 1:
-                                data.InputListAction = InputListActions.FillIn;
+                                data.InputListAction = InputListActions.Append;
                                 break;
                             case 2:
-                                data.InputListAction = InputListActions.CheckExisting;
+                                data.InputListAction = InputListActions.Replace;
                                 break;
                         }
                         break;

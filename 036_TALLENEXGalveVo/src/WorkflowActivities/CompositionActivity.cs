@@ -23,8 +23,8 @@ namespace TALLENEX.GalveVo.WorkflowActivities
         private const string ACTIVITY_NAME = "Composition";
         private const string ACTIVITY_DOMAIN = "Composition";
         private const string ACTIVITY_SUBDOMAIN = "";
-        public const string MEMORY_PERFORMANCE_COUNTER_NAME = "ACInvest.Composition - Available Memory";
-        public const string CPU_PERFORMANCE_COUNTER_NAME = "ACInvest.Composition - CPU Usage";
+        public const string MEMORY_PERFORMANCE_COUNTER_NAME = "GalveVo.Composition - Available Memory";
+        public const string CPU_PERFORMANCE_COUNTER_NAME = "GalveVo.Composition - CPU Usage";
         private const string UserId = "Sys";
 
         /// <summary>
@@ -52,9 +52,9 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             // rest of the block.
             try
             {
-                memoryPerformanceCounter = new PerformanceCounterCategory("ACInvest").GetCounters().FirstOrDefault(c => c.CounterName == MEMORY_PERFORMANCE_COUNTER_NAME);
+                memoryPerformanceCounter = new PerformanceCounterCategory("GalveVo").GetCounters().FirstOrDefault(c => c.CounterName == MEMORY_PERFORMANCE_COUNTER_NAME);
                 memoryPerformanceCounter.ReadOnly = false;
-                cpuPerformanceCounter = new PerformanceCounterCategory("ACInvest").GetCounters().FirstOrDefault(c => c.CounterName == CPU_PERFORMANCE_COUNTER_NAME);
+                cpuPerformanceCounter = new PerformanceCounterCategory("GalveVo").GetCounters().FirstOrDefault(c => c.CounterName == CPU_PERFORMANCE_COUNTER_NAME);
                 cpuPerformanceCounter.ReadOnly = false;
             }
             catch (Exception ex)
@@ -175,7 +175,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities
                             // digits; a plan_task_id of 0 updates rows linked to task 0, if any.
                             string updateCommandText = string.Format("UPDATE adm.scheduler_link SET composition_view_id = {0} WHERE plan_task_id = {1}", compositionViewId, plan_task_id);
                             DataAccessGenericHelper.GenericModify(updateCommandText,
-                                        DataAccessGenericHelper.ProcedureExecutionTypeEnum.TextBased, cn);
+                                        DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, cn);
                         }
                     }
                 }

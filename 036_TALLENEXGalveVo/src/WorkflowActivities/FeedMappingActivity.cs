@@ -28,8 +28,8 @@ namespace TALLENEX.GalveVo.WorkflowActivities
         /// </summary>
         private const string ACTIVITY_DOMAIN = "Acquisition";
         private const string ACTIVITY_SUBDOMAIN = "Mapping";
-        public const string MEMORY_PERFORMANCE_COUNTER_NAME = "ACInvest.Mapping - Available Memory";
-        public const string CPU_PERFORMANCE_COUNTER_NAME = "ACInvest.Mapping - CPU Usage";
+        public const string MEMORY_PERFORMANCE_COUNTER_NAME = "GalveVo.Mapping - Available Memory";
+        public const string CPU_PERFORMANCE_COUNTER_NAME = "GalveVo.Mapping - CPU Usage";
         private const bool USE_THREADING = true;
 
         /// <summary>
@@ -59,9 +59,9 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             {
                 // FirstOrDefault returns null for an unknown counter name; the next line then
                 // throws and lands in the catch, leaving the CPU counter unset.
-                memoryPerformanceCounter = new PerformanceCounterCategory("ACInvest").GetCounters().FirstOrDefault(c => c.CounterName == MEMORY_PERFORMANCE_COUNTER_NAME);
+                memoryPerformanceCounter = new PerformanceCounterCategory("GalveVo").GetCounters().FirstOrDefault(c => c.CounterName == MEMORY_PERFORMANCE_COUNTER_NAME);
                 memoryPerformanceCounter.ReadOnly = false;
-                cpuPerformanceCounter = new PerformanceCounterCategory("ACInvest").GetCounters().FirstOrDefault(c => c.CounterName == CPU_PERFORMANCE_COUNTER_NAME);
+                cpuPerformanceCounter = new PerformanceCounterCategory("GalveVo").GetCounters().FirstOrDefault(c => c.CounterName == CPU_PERFORMANCE_COUNTER_NAME);
                 cpuPerformanceCounter.ReadOnly = false;
 
             }

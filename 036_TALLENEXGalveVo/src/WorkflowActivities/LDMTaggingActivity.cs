@@ -23,8 +23,8 @@ namespace TALLENEX.GalveVo.WorkflowActivities
         private const string ACTIVITY_NAME = "Acquisition.LDMTagging";
         private const string ACTIVITY_DOMAIN = "Acquisition";
         private const string ACTIVITY_SUBDOMAIN = "LDMTagging";
-        public const string MEMORY_PERFORMANCE_COUNTER_NAME = "ACInvest.LDMTagging - Available Memory";
-        public const string CPU_PERFORMANCE_COUNTER_NAME = "ACInvest.LDMTagging - CPU Usage";
+        public const string MEMORY_PERFORMANCE_COUNTER_NAME = "GalveVo.LDMTagging - Available Memory";
+        public const string CPU_PERFORMANCE_COUNTER_NAME = "GalveVo.LDMTagging - CPU Usage";
 
         /// <summary>
         /// Rule type whose rules the tagger service executes for this activity.
@@ -54,9 +54,9 @@ namespace TALLENEX.GalveVo.WorkflowActivities
             // Counter lookup failures are only logged so construction always completes.
             try
             {
-                memoryPerformanceCounter = new PerformanceCounterCategory("ACInvest").GetCounters().FirstOrDefault(c => c.CounterName == MEMORY_PERFORMANCE_COUNTER_NAME);
+                memoryPerformanceCounter = new PerformanceCounterCategory("GalveVo").GetCounters().FirstOrDefault(c => c.CounterName == MEMORY_PERFORMANCE_COUNTER_NAME);
                 memoryPerformanceCounter.ReadOnly = false;
-                cpuPerformanceCounter = new PerformanceCounterCategory("ACInvest").GetCounters().FirstOrDefault(c => c.CounterName == CPU_PERFORMANCE_COUNTER_NAME);
+                cpuPerformanceCounter = new PerformanceCounterCategory("GalveVo").GetCounters().FirstOrDefault(c => c.CounterName == CPU_PERFORMANCE_COUNTER_NAME);
                 cpuPerformanceCounter.ReadOnly = false;
 
             }

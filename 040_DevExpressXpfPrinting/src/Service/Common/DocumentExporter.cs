@@ -34,6 +34,7 @@ namespace DevExpress.Xpf.Printing.Service.Common {
                             exportMediator.FileName = document.Name + "." + fileExt;
                         }
                     }
+                    // Progress is kept in percent.
                     exportMediator.ProgressPosition = 100;
                     exportMediator.Status = TaskStatus.Complete;
                     ServiceContainer.Logger.Write("({0}) Document is exported ({1})", exportId.Value, documentId.Value);

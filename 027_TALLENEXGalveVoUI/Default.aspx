@@ -1,0 +1,48 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI._Default" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxLoadingPanel" TagPrefix="dxlp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<!DOCTYPE html>
+<html xmlns="http://www.w3.org/1999/xhtml">
+<head runat="server"><title>GalveVo</title></head>
+<body>
+<form id="form1" runat="server">
+  <dxhf:ASPxHiddenField ID="hidControl" runat="server" />
+  <dxe:ASPxHyperLink ID="ASPxHyperLink1" runat="server" />
+  <dxcb:ASPxCallback ID="cbkDefault" runat="server" />
+  <dxpc:ASPxPopupControl ID="popLogin" runat="server" ShowOnPageLoad="True">
+    <ContentCollection>
+      <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
+        <asp:Panel ID="pnlLogin" runat="server" />
+        <dxe:ASPxLabel ID="lblUsername1" runat="server" />
+        <dxe:ASPxTextBox ID="tbLogin" runat="server" />
+        <dxe:ASPxLabel ID="lblPass1" runat="server" />
+        <dxe:ASPxTextBox ID="tbPassword" runat="server" Password="True" />
+        <dxe:ASPxLabel ID="txtMessage" runat="server" />
+        <dxe:ASPxButton ID="btnLogin" runat="server" OnClick="BtnLogin_Click" />
+        <asp:Panel ID="pnlChangePassword" runat="server" />
+        <dxlp:ASPxLoadingPanel ID="fakeLoadingPanel" runat="server" />
+        <dxp:ASPxPanel ID="pnlChangePasswordHeader" runat="server" />
+        <dxe:ASPxLabel ID="lblExpiredTitleTitle" runat="server" />
+        <dxe:ASPxLabel ID="lblExpiredMessage" runat="server" />
+        <dxe:ASPxTextBox ID="txtAciCurrentPassword" runat="server" />
+        <dxe:ASPxTextBox ID="txtAciNewPassword" runat="server" OnValidation="PasswordValidation" />
+        <dxe:ASPxTextBox ID="txtAciConfirmNewPassword" runat="server" OnValidation="PasswordValidation" />
+        <dxe:ASPxLabel ID="lblChangePasswordStatus" runat="server" />
+        <dxe:ASPxButton ID="btnApplyChangePwd" runat="server" />
+        <dxe:ASPxButton ID="btnCloseChangePwd" runat="server" />
+      </dxpc:PopupControlContentControl>
+    </ContentCollection>
+  </dxpc:ASPxPopupControl>
+  <dxpc:ASPxPopupControl ID="popChangePassword" runat="server">
+    <ContentCollection>
+      <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      </dxpc:PopupControlContentControl>
+    </ContentCollection>
+  </dxpc:ASPxPopupControl>
+</form>
+</body>
+</html>

@@ -1,0 +1,147 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ExceptionDetail" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxLoadingPanel" TagPrefix="dxlp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Src="~/UserControls/StateToolbar.ascx" TagPrefix="uc" TagName="StateToolbar" %>
+<dxlp:ASPxLoadingPanel ID="SavingPanel" runat="server" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
+<dxcb:ASPxCallback ID="cbHelper2" runat="server" />
+<dxcp:ASPxCallbackPanel ID="cbpExceptionDetail" runat="server">
+  <PanelCollection>
+    <dxp:PanelContent ID="cbpExceptionDetailContent" runat="server">
+      <dxrp:ASPxRoundPanel ID="compositionInfoGroupBox" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel13" runat="server" />
+      <dxe:ASPxTextBox ID="txtCompSetName" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
+      <dxe:ASPxTextBox ID="txtCompId" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel11" runat="server" />
+      <dxe:ASPxTextBox ID="txtCompColName" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel10" runat="server" />
+      <dxe:ASPxTextBox ID="txtColumnID" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel9" runat="server" />
+      <dxe:ASPxTextBox ID="txtCompViewId" runat="server" />
+      <dxrp:ASPxRoundPanel ID="mappingInfoGroupBox" runat="server" />
+      <dxe:ASPxLabel ID="lblLDMName" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappLdmName" runat="server" />
+      <dxe:ASPxLabel ID="lblLdmAttr" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappLdmAttr" runat="server" />
+      <dxe:ASPxLabel ID="lblLdmAttrGrp" runat="server" />
+      <dxe:ASPxTextBox ID="txtLdmAttrGrp" runat="server" />
+      <dxrp:ASPxRoundPanel ID="ruleInfoGroupBox" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel8" runat="server" />
+      <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
+      <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
+      <dxrp:ASPxRoundPanel ID="dataCompInfoGroupBox" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
+      <dxe:ASPxTextBox ID="txtExcRecordName" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
+      <dxe:ASPxTextBox ID="txtRecordEntity" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
+      <dxe:ASPxTextBox ID="txtRecordId" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
+      <dxe:ASPxTextBox ID="txtOutputValue" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
+      <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" OnValidation="OverwriteValidation" />
+      <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
+      <dxe:ASPxTextBox ID="txtOverwriteUser" runat="server" />
+      <dxrp:ASPxRoundPanel ID="dataMapInfoGroupBox" runat="server" />
+      <dxe:ASPxLabel ID="lblMappDataSource" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappDataSource" runat="server" />
+      <dxe:ASPxLabel ID="lblMappSrcEntity" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappSrcEntity" runat="server" />
+      <dxe:ASPxLabel ID="lblMappSrcAttr" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappSrcAttr" runat="server" />
+      <dxe:ASPxLabel ID="lblMappSrcPK" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappSrcPK" runat="server" />
+      <dxe:ASPxLabel ID="lblMappAciRecID" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappAciRecID" runat="server" />
+      <dxe:ASPxLabel ID="lblMappOutVal" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappOutVal" runat="server" />
+      <dxrp:ASPxRoundPanel ID="causeInfoGroupBox" runat="server" />
+      <dxe:ASPxMemo ID="txtExcMsg" runat="server" />
+      <dxrp:ASPxRoundPanel ID="exceptionInfoGroupBox" runat="server" />
+      <dxe:ASPxTextBox ID="txtExceptionDate" runat="server" />
+      <dxe:ASPxTextBox ID="txtOriginalRaisedDate" runat="server" />
+      <dxe:ASPxTextBox ID="txtExcDetail" runat="server" />
+      <dxe:ASPxTextBox ID="txtSeverity" runat="server" />
+      <dxe:ASPxTextBox ID="txtExceptionID" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="cpbSaveComment" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent ID="savePanelContent" runat="server">
+            <dxrp:ASPxRoundPanel ID="commentInfoGroupBox" runat="server" />
+            <dxe:ASPxMemo ID="txtExcComment" runat="server" />
+            <dxe:ASPxButton ID="btnSaveOvd" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxcp:ASPxCallbackPanel>
+<dxpc:ASPxPopupControl ID="messagePopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxe:ASPxLabel ID="messagePopupContentText" runat="server" />
+      <dxrp:ASPxRoundPanel ID="auditInfoGroupBox" runat="server" />
+      <dxe:ASPxTextBox ID="txtLastUpdate" runat="server" />
+      <dxe:ASPxTextBox ID="txtLastUpdateUser" runat="server" />
+      <dxrp:ASPxRoundPanel ID="additionalInfoGroupBox" runat="server" />
+      <dxe:ASPxTextBox ID="txtPrevPubValue" runat="server" />
+      <div id="othDataBoxDynamicDiv" runat="server">
+      </div>
+      <dxrp:ASPxRoundPanel ID="stateInfoGroupBox" runat="server" />
+      <div id="stateMachineContainer" runat="server">
+      </div>
+      <uc:StateToolbar ID="stateToolbar" runat="server" />
+      <dxe:ASPxButton ID="btnNewOverride" runat="server" />
+      <dxe:ASPxButton ID="btnViewRule" runat="server" />
+      <dxe:ASPxButton ID="btnCompOvdClose" runat="server" />
+      <dxcb:ASPxCallback ID="CallbackPreviousValue" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popRuleDetails" runat="server" />
+<dxcp:ASPxCallbackPanel ID="ruleDetailsCBP" runat="server" OnCallback="ruleDetailsCBP_Callback" />
+<dxe:ASPxLabel ID="lblRuleType" runat="server" />
+<dxe:ASPxLabel ID="lblRuleDetails" runat="server" />
+<dxwgv:ASPxGridView ID="grdRuleDetails" runat="server" />
+<dxe:ASPxLabel ID="ruleErrorLabel" runat="server" />
+<dxpc:ASPxPopupControl ID="popOverride" runat="server" />
+<dxpc:ASPxPopupControl ID="popupInsertValue" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+      <dxe:ASPxLabel ID="lblInsertValue" runat="server" />
+      <dxe:ASPxTextBox ID="txtInsertValue" runat="server" />
+      <dxe:ASPxLabel ID="lblOverwriteComment" runat="server" />
+      <dxe:ASPxMemo ID="txtOverwriteComment" runat="server" />
+      <dxe:ASPxButton ID="btnInsertPopupOk" runat="server" />
+      <dxe:ASPxButton ID="btnInsertPopupCancel" runat="server" />
+      <dxcb:ASPxCallback ID="CallbackInsertValue" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="exceptionDetailAddComment" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
+      <dxe:ASPxMemo ID="txtComment" runat="server" />
+      <dxe:ASPxButton ID="btnCommentPopupOk" runat="server" />
+      <dxe:ASPxButton ID="btnCommentPopupCancel" runat="server" />
+      <dxcb:ASPxCallback ID="SaveCommentCbp" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+      <dxe:ASPxLabel ID="errmessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxcp:ASPxCallbackPanel ID="LoadExceptionDetail" runat="server" OnCallback="LoadExceptionDetail_Callback" />
+<dxcp:ASPxCallbackPanel ID="compExcDetailsCBP" runat="server" OnCallback="compExcDetailsCBP_Callback" />
+<dxcb:ASPxCallback ID="cbkUpdateException" runat="server" OnCallback="cbkUpdateException_Callback" />

@@ -1,0 +1,104 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.OverrideDetail" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Src="~/UserControls/StateToolbar.ascx" TagPrefix="uc" TagName="StateToolbar" %>
+<dxcp:ASPxCallbackPanel ID="cbpOvdView" runat="server">
+  <PanelCollection>
+    <dxp:PanelContent ID="cbpOvdViewContent" runat="server">
+      <div id="stateMachineContainer" runat="server">
+      </div>
+      <uc:StateToolbar ID="stateToolbar" runat="server" />
+      <div id="saveOvdItem" runat="server">
+      </div>
+      <dxe:ASPxButton ID="btnSaveOvd" runat="server" />
+      <div id="expireOvdItem" runat="server">
+      </div>
+      <dxe:ASPxButton ID="btnExpireOvd" runat="server" />
+      <dxe:ASPxButton ID="btnCompOvdClose" runat="server" />
+      <dxrp:ASPxRoundPanel ID="ovdInfoGroupBox" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" OnCallback="cbpOvdDataHelper_Callback">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent1" runat="server">
+            <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" />
+            <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" />
+            <dxe:ASPxTextBox ID="txtOvdInfoDescr" runat="server" />
+            <dxe:ASPxLabel ID="lblActiveDate" runat="server" />
+            <dxe:ASPxTextBox ID="txtActiveDate" runat="server" />
+            <dxe:ASPxLabel ID="lblExpireDate" runat="server" />
+            <dxe:ASPxDateEdit ID="dteExpireDate" runat="server" />
+            <dxe:ASPxTextBox ID="txtExpireDate" runat="server" />
+            <dxe:ASPxCheckBox ID="chkOvdValability" runat="server" />
+            <dxrp:ASPxRoundPanel ID="ovdAuditInfoGroupBox" runat="server" />
+            <dxe:ASPxTextBox ID="txtCreatedBy" runat="server" />
+            <dxe:ASPxTextBox ID="txtCdt" runat="server" />
+            <dxe:ASPxTextBox ID="txtLastUpd" runat="server" />
+            <dxe:ASPxTextBox ID="txtLastUpdBy" runat="server" />
+            <dxe:ASPxTextBox ID="txtExpDate" runat="server" />
+            <dxe:ASPxTextBox ID="txtExpBy" runat="server" />
+            <dxe:ASPxTextBox ID="txtLastOvdDate" runat="server" />
+            <dxe:ASPxLabel ID="lblAttrOrigVal" runat="server" />
+            <dxe:ASPxTextBox ID="txtAttrOrigVal" runat="server" />
+            <dxe:ASPxLabel ID="lblOvdVal" runat="server" />
+            <dxe:ASPxTextBox ID="txtOvdVal" runat="server" />
+            <dxrp:ASPxRoundPanel ID="ovdCompInfoGroupBox" runat="server" />
+            <dxe:ASPxTextBox ID="txtExceptionId" runat="server" />
+            <dxe:ASPxTextBox ID="txtCompName" runat="server" />
+            <dxe:ASPxTextBox ID="txtCompId" runat="server" />
+            <dxe:ASPxLabel ID="lblColName" runat="server" />
+            <dxe:ASPxTextBox ID="txtColName" runat="server" />
+            <dxe:ASPxLabel ID="lblColId" runat="server" />
+            <dxe:ASPxTextBox ID="txtColId" runat="server" />
+            <dxrp:ASPxRoundPanel ID="matchingRuleGroupBox" runat="server" />
+            <dxe:ASPxTextBox ID="txtMatchingRuleName" runat="server" />
+            <dxe:ASPxTextBox ID="txtMatchingRuleId" runat="server" />
+            <dxe:ASPxTextBox ID="txtMatchRuleAttr" runat="server" />
+            <dxe:ASPxTextBox ID="txtMatchRuleId" runat="server" />
+            <dxrp:ASPxRoundPanel ID="ovdRuleInfoGroupBox" runat="server" />
+            <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
+            <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
+            <dxrp:ASPxRoundPanel ID="sourceRowGroupBox" runat="server" />
+            <dxwgv:ASPxGridView ID="gvwInstrumentDetailRow" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
+              <Templates>
+                <TitlePanel>
+                  <dxe:ASPxButton ID="btnMoveFirst" runat="server" />
+                  <dxe:ASPxButton ID="btnMovePrevious" runat="server" />
+                  <dxe:ASPxButton ID="btnMoveNext" runat="server" />
+                  <dxe:ASPxButton ID="btnMoveLast" runat="server" />
+                </TitlePanel>
+              </Templates>
+            </dxwgv:ASPxGridView>
+            <dxrp:ASPxRoundPanel ID="targetRowGroupBox" runat="server" />
+            <dxwgv:ASPxGridView ID="gvwTargetInstrumentDetailRow" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
+              <Templates>
+                <TitlePanel>
+                  <dxe:ASPxButton ID="btnMoveFirst" runat="server" />
+                  <dxe:ASPxButton ID="btnMovePrevious" runat="server" />
+                  <dxe:ASPxButton ID="btnMoveNext" runat="server" />
+                  <dxe:ASPxButton ID="btnMoveLast" runat="server" />
+                </TitlePanel>
+              </Templates>
+            </dxwgv:ASPxGridView>
+            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxcp:ASPxCallbackPanel>
+<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+      <dxe:ASPxLabel ID="errmessage" runat="server" />
+      <dxe:ASPxButton ID="btOKError" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />

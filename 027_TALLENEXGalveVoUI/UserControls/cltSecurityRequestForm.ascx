@@ -1,0 +1,366 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.cltSecurityRequestForm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxLoadingPanel" TagPrefix="dxlp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<dxrp:ASPxRoundPanel ID="rplMain" runat="server" />
+<dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
+<dxhf:ASPxHiddenField ID="hidControls" runat="server" />
+<dxcp:ASPxCallbackPanel ID="cbpMain" runat="server">
+  <PanelCollection>
+    <dxp:PanelContent ID="PanelContent6" runat="server">
+      <dxsp:ASPxSplitter ID="securityinputformSplitter" runat="server">
+        <Panes>
+          <dxsp:SplitterPane Name="Pane 1">
+            <ContentCollection>
+              <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
+                <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server">
+                  <PanelCollection>
+                    <dxp:PanelContent runat="server">
+                      <dxcp:ASPxCallbackPanel ID="cbpReloadFormTemplates" runat="server" OnCallback="cbpReloadFormTemplates_Callback">
+                        <PanelCollection>
+                          <dxp:PanelContent runat="server">
+                            <dxwgv:ASPxGridView ID="grdFormTemplates" runat="server" OnCustomCallback="grdFormTemplates_CustomCallback" OnProcessColumnAutoFilter="grdFormTemplates_ProcessColumnAutoFilter" OnPageIndexChanged="grdFormTemplates_PageIndexChanged" />
+                          </dxp:PanelContent>
+                        </PanelCollection>
+                      </dxcp:ASPxCallbackPanel>
+                      <dxe:ASPxComboBox ID="cbxSchema" runat="server" />
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
+                <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
+              </dxsp:SplitterContentControl>
+            </ContentCollection>
+          </dxsp:SplitterPane>
+          <dxsp:SplitterPane Name="Pane 2">
+            <ContentCollection>
+              <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
+                <dxcp:ASPxCallbackPanel ID="cbpContent" runat="server" OnCallback="cbpContent_Callback" />
+                <dxp:ASPxPanel ID="pnlContentRHS" runat="server">
+                  <PanelCollection>
+                    <dxp:PanelContent ID="PanelContent9" runat="server">
+                      <dxe:ASPxLabel ID="ASPxLabel8" runat="server" />
+                      <dxe:ASPxLabel ID="lblID" runat="server" />
+                      <dxe:ASPxLabel ID="lblSchema" runat="server" />
+                      <dxe:ASPxTextBox ID="txtSchema" runat="server" />
+                      <dxe:ASPxLabel ID="lblName" runat="server" />
+                      <dxe:ASPxTextBox ID="txtName" runat="server" />
+                      <dxm:ASPxMenu ID="mnuToolbarActions" runat="server">
+                        <Items>
+                          <dxm:MenuItem Name="Item1" Text="Item1" />
+                          <dxm:MenuItem Name="Item2" Text="Item2" />
+                          <dxm:MenuItem Name="Item3" Text="Item3" />
+                          <dxm:MenuItem Name="Item4" Text="Item4" />
+                          <dxm:MenuItem Name="Item5" Text="Item5" />
+                        </Items>
+                      </dxm:ASPxMenu>
+                      <dxe:ASPxHyperLink ID="hypViewMode" runat="server" />
+                      <dxe:ASPxLabel ID="lblMessage" runat="server" />
+                      <asp:MultiView ID="mView" runat="server">
+                        <asp:View ID="RequestView" runat="server">
+                          <dxcp:ASPxCallbackPanel ID="cbpRequestData" runat="server" OnCallback="cbpRequestData_Callback" />
+                          <dxe:ASPxLabel ID="lblRequestLabeltext1" runat="server" />
+                          <dxe:ASPxLabel ID="lblRequestLabeltext2" runat="server" />
+                          <dxe:ASPxCheckBox ID="chkImmediate" runat="server" />
+                          <dxe:ASPxLabel ID="lblRequestLabeltext3" runat="server" />
+                          <dxe:ASPxDateEdit ID="dtRunDate" runat="server" />
+                          <dxe:ASPxLabel ID="lblRunTime" runat="server" />
+                          <dxe:ASPxTimeEdit ID="timeRun" runat="server" />
+                          <dxrp:ASPxRoundPanel ID="requestedItemsRP" runat="server" />
+                          <dxcp:ASPxCallbackPanel ID="cbpRequested" runat="server" OnCallback="cbpRequested_CallBack">
+                            <PanelCollection>
+                              <dxp:PanelContent ID="PanelContent7" runat="server">
+                                <dxwgv:ASPxGridView ID="grdRequestedItems" runat="server" OnInitNewRow="grdRequestedItems_InitNewRow" OnRowValidating="grdRequestedItems_RowValidating" OnProcessColumnAutoFilter="grdRequestedItems_ProcessColumnAutoFilter" OnCustomCallback="grdRequestedItems_CustomCallback" OnCancelRowEditing="grdRequestedItems_CancelRowEditing" OnCellEditorInitialize="grdRequestedItems_CellEditorInitialize" OnAutoFilterCellEditorInitialize="grdRequestedItems_AutoFilterCellEditorInitialize" OnHtmlRowCreated="grdRequestedItems_HtmlRowCreated" OnRowInserting="grdRequestedItems_RowInserting" OnRowUpdating="grdRequestedItems_RowUpdating" OnRowDeleting="grdRequestedItems_RowDeleting">
+                                  <Columns>
+                                    <dxwgv:GridViewDataTextColumn FieldName="security_id" />
+                                    <dxwgv:GridViewDataTextColumn FieldName="security" />
+                                    <dxwgv:GridViewDataTextColumn FieldName="market_sector" />
+                                    <dxwgv:GridViewDataTextColumn FieldName="description" />
+                                    <dxwgv:GridViewDataTextColumn FieldName="user_def_id" />
+                                    <dxwgv:GridViewDataTextColumn FieldName="Column5" />
+                                    <dxwgv:GridViewDataTextColumn FieldName="Column6" />
+                                  </Columns>
+                                  <Templates>
+                                    <TitlePanel>
+                                      <dxe:ASPxButton ID="btnHidefilter" runat="server" />
+                                    </TitlePanel>
+                                  </Templates>
+                                </dxwgv:ASPxGridView>
+                              </dxp:PanelContent>
+                            </PanelCollection>
+                          </dxcp:ASPxCallbackPanel>
+                        </asp:View>
+                        <asp:View ID="designView" runat="server">
+                          <dxcp:ASPxCallbackPanel ID="cbpFormDesign" runat="server" />
+                          <dxcp:ASPxCallbackPanel ID="cbpBloomberg" runat="server" />
+                          <dxe:ASPxLabel ID="lblProgram" runat="server" />
+                          <dxcp:ASPxCallbackPanel ID="cbpProgram" runat="server">
+                            <PanelCollection>
+                              <dxp:PanelContent ID="PanelContent2" runat="server">
+                                <dxe:ASPxComboBox ID="cboProgram" runat="server" />
+                                <dxe:ASPxLabel ID="lblReplyFile" runat="server" />
+                                <dxcp:ASPxCallbackPanel ID="cbpReplyFile" runat="server" OnCallback="cbReplyFile_CallBack">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent1" runat="server">
+                                      <dxe:ASPxComboBox ID="cboReplyFile" runat="server" />
+                                      <dxe:ASPxLabel ID="lblConnection" runat="server" />
+                                      <dxcp:ASPxCallbackPanel ID="cbpConnection" runat="server" OnCallback="cbConnection_CallBack">
+                                        <PanelCollection>
+                                          <dxp:PanelContent ID="PanelContent5" runat="server">
+                                            <dxe:ASPxComboBox ID="cboConnection" runat="server" />
+                                            <dxrp:ASPxRoundPanel ID="rplSec" runat="server" />
+                                            <dxcp:ASPxCallbackPanel ID="cbpRefreshValues" runat="server" OnCallback="cbpRefreshValues_CallBack">
+                                              <PanelCollection>
+                                                <dxp:PanelContent ID="PanelContent14" runat="server">
+                                                  <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
+                                                  <dxe:ASPxComboBox ID="cboSecIdLUV" runat="server" />
+                                                  <dxe:ASPxCheckBox ID="chkSecId" runat="server" />
+                                                  <dxcp:ASPxCallbackPanel ID="cbpSecurity" runat="server" OnCallback="cbSecurity_CallBack">
+                                                    <PanelCollection>
+                                                      <dxp:PanelContent ID="PanelContent3" runat="server">
+                                                        <dxe:ASPxDropDownEdit ID="ddeSecurity" runat="server">
+                                                          <DropDownWindowTemplate>
+                                                            <dxe:ASPxListBox ID="lstSecurity" runat="server" />
+                                                          </DropDownWindowTemplate>
+                                                        </dxe:ASPxDropDownEdit>
+                                                        <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
+                                                        <dxe:ASPxComboBox ID="cboYellowLUV" runat="server" />
+                                                        <dxe:ASPxCheckBox ID="chkYellowKey" runat="server" />
+                                                        <dxcp:ASPxCallbackPanel ID="cbpYellow" runat="server" OnCallback="cbYellow_CallBack">
+                                                          <PanelCollection>
+                                                            <dxp:PanelContent ID="PanelContent4" runat="server">
+                                                              <dxe:ASPxDropDownEdit ID="ddeYellow" runat="server">
+                                                                <DropDownWindowTemplate>
+                                                                  <dxe:ASPxListBox ID="lstYellow" runat="server" />
+                                                                </DropDownWindowTemplate>
+                                                              </dxe:ASPxDropDownEdit>
+                                                              <dxrp:ASPxRoundPanel ID="rplAttributes" runat="server" />
+                                                              <dxcp:ASPxCallbackPanel ID="cbpAttributes" runat="server" OnCallback="cbpAttributes_Callback">
+                                                                <PanelCollection>
+                                                                  <dxp:PanelContent ID="PanelContent8" runat="server">
+                                                                    <dxe:ASPxLabel ID="ASPxLabel10" runat="server" />
+                                                                    <dxe:ASPxLabel ID="ASPxLabel11" runat="server" />
+                                                                    <dxe:ASPxLabel ID="lblField1" runat="server" />
+                                                                    <dxe:ASPxTextBox ID="txtBloombergSecId" runat="server" />
+                                                                    <dxe:ASPxLabel ID="lblField2" runat="server" />
+                                                                    <dxe:ASPxTextBox ID="txtBloombergSecurity" runat="server" />
+                                                                    <dxe:ASPxLabel ID="lblField3" runat="server" />
+                                                                    <dxe:ASPxTextBox ID="txtBloombergYellowKey" runat="server" />
+                                                                    <dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server" />
+                                                                    <dxe:ASPxMemo ID="txtHeaderOptions" runat="server" />
+                                                                    <dxrp:ASPxRoundPanel ID="ASPxRoundPanel2" runat="server" />
+                                                                    <dxe:ASPxMemo ID="txtFields" runat="server" />
+                                                                    <dxcp:ASPxCallbackPanel ID="cbpReuters" runat="server" />
+                                                                    <dxe:ASPxLabel ID="ASPxLabel15" runat="server" />
+                                                                    <dxcp:ASPxCallbackPanel ID="cbpInputItemsList" runat="server">
+                                                                      <PanelCollection>
+                                                                        <dxp:PanelContent ID="PanelContent10" runat="server">
+                                                                          <dxe:ASPxComboBox ID="cboInputItemsList" runat="server" />
+                                                                          <dxe:ASPxLabel ID="ASPxLabel16" runat="server" />
+                                                                          <dxe:ASPxComboBox ID="cboInputListAction" runat="server" />
+                                                                          <dxe:ASPxLabel ID="ASPxLabel17" runat="server" />
+                                                                          <dxcp:ASPxCallbackPanel ID="cbpReutersConnection" runat="server" OnCallback="cbReutersConnection_CallBack">
+                                                                            <PanelCollection>
+                                                                              <dxp:PanelContent ID="PanelContent12" runat="server">
+                                                                                <dxe:ASPxComboBox ID="cboReutersConnection" runat="server" />
+                                                                                <dxe:ASPxLabel ID="ASPxLabel19" runat="server" />
+                                                                                <dxcp:ASPxCallbackPanel ID="cbpReportTemplate" runat="server" OnCallback="cbReportTemplate_CallBack">
+                                                                                  <PanelCollection>
+                                                                                    <dxp:PanelContent ID="PanelContent11" runat="server">
+                                                                                      <dxe:ASPxComboBox ID="cboReportTemplates" runat="server" />
+                                                                                      <dxe:ASPxLabel ID="ASPxLabel13" runat="server" />
+                                                                                      <dxcp:ASPxCallbackPanel ID="cbpScheduleList" runat="server">
+                                                                                        <PanelCollection>
+                                                                                          <dxp:PanelContent ID="PanelContent19" runat="server">
+                                                                                            <dxe:ASPxComboBox ID="cboScheduleList" runat="server" />
+                                                                                            <dxcp:ASPxCallbackPanel ID="cbpRefreshIdTypeValues" runat="server" OnCallback="cbpRefreshIdTypeValues_CallBack">
+                                                                                              <PanelCollection>
+                                                                                                <dxp:PanelContent ID="PanelContent17" runat="server">
+                                                                                                  <dxe:ASPxLabel ID="ASPxLabel25" runat="server" />
+                                                                                                  <dxe:ASPxComboBox ID="cboIdType" runat="server" />
+                                                                                                  <dxe:ASPxCheckBox ID="chkIdType" runat="server" />
+                                                                                                  <dxcp:ASPxCallbackPanel ID="cbpIdTypes" runat="server" OnCallback="cbIdTypes_CallBack">
+                                                                                                    <PanelCollection>
+                                                                                                      <dxp:PanelContent ID="PanelContent13" runat="server">
+                                                                                                        <dxe:ASPxDropDownEdit ID="ddeIdTypes" runat="server">
+                                                                                                          <DropDownWindowTemplate>
+                                                                                                            <dxe:ASPxListBox ID="lstIdTypes" runat="server" />
+                                                                                                          </DropDownWindowTemplate>
+                                                                                                        </dxe:ASPxDropDownEdit>
+                                                                                                        <dxrp:ASPxRoundPanel ID="ASPxRoundPanel5" runat="server" />
+                                                                                                        <dxcp:ASPxCallbackPanel ID="ASPxCallbackPanel6" runat="server">
+                                                                                                          <PanelCollection>
+                                                                                                            <dxp:PanelContent ID="PanelContent15" runat="server">
+                                                                                                              <dxe:ASPxLabel ID="ASPxLabel20" runat="server" />
+                                                                                                              <dxe:ASPxLabel ID="ASPxLabel21" runat="server" />
+                                                                                                              <dxe:ASPxLabel ID="ASPxLabel18" runat="server" />
+                                                                                                              <dxe:ASPxLabel ID="ASPxLabel22" runat="server" />
+                                                                                                              <dxe:ASPxTextBox ID="txtReutersIdType" runat="server" />
+                                                                                                              <dxe:ASPxCheckBox ID="chkReutersShowId" runat="server" />
+                                                                                                              <dxe:ASPxLabel ID="ASPxLabel23" runat="server" />
+                                                                                                              <dxe:ASPxTextBox ID="txtReutersIdentifier" runat="server" />
+                                                                                                              <dxe:ASPxCheckBox ID="chkReutersShowSecurity" runat="server" />
+                                                                                                              <dxe:ASPxLabel ID="ASPxLabel24" runat="server" />
+                                                                                                              <dxe:ASPxTextBox ID="txtReutersExchange" runat="server" OnValidation="txtReutersExchange_Validation" />
+                                                                                                              <dxe:ASPxCheckBox ID="chkReutersShowExchange" runat="server" />
+                                                                                                              <dxe:ASPxLabel ID="ASPxLabel26" runat="server" />
+                                                                                                              <dxe:ASPxTextBox ID="txtReutersDescription" runat="server" OnValidation="txtReutersDescription_Validation" />
+                                                                                                              <dxe:ASPxCheckBox ID="chkReutersShowDescription" runat="server" />
+                                                                                                              <dxe:ASPxLabel ID="ASPxLabel27" runat="server" />
+                                                                                                              <dxe:ASPxTextBox ID="txtReutersUDI" runat="server" OnValidation="txtReutersUDI_Validation" />
+                                                                                                              <dxe:ASPxCheckBox ID="chkReutersUDI" runat="server" />
+                                                                                                              <dxlp:ASPxLoadingPanel ID="lpfakePanel" runat="server" />
+                                                                                                              <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
+                                                                                                              <asp:ObjectDataSource ID="LupObjDs" runat="server" />
+                                                                                                              <asp:ObjectDataSource ID="LupValObjDs" runat="server" />
+                                                                                                            </dxp:PanelContent>
+                                                                                                          </PanelCollection>
+                                                                                                        </dxcp:ASPxCallbackPanel>
+                                                                                                      </dxp:PanelContent>
+                                                                                                    </PanelCollection>
+                                                                                                  </dxcp:ASPxCallbackPanel>
+                                                                                                </dxp:PanelContent>
+                                                                                              </PanelCollection>
+                                                                                            </dxcp:ASPxCallbackPanel>
+                                                                                          </dxp:PanelContent>
+                                                                                        </PanelCollection>
+                                                                                      </dxcp:ASPxCallbackPanel>
+                                                                                    </dxp:PanelContent>
+                                                                                  </PanelCollection>
+                                                                                </dxcp:ASPxCallbackPanel>
+                                                                              </dxp:PanelContent>
+                                                                            </PanelCollection>
+                                                                          </dxcp:ASPxCallbackPanel>
+                                                                        </dxp:PanelContent>
+                                                                      </PanelCollection>
+                                                                    </dxcp:ASPxCallbackPanel>
+                                                                  </dxp:PanelContent>
+                                                                </PanelCollection>
+                                                              </dxcp:ASPxCallbackPanel>
+                                                            </dxp:PanelContent>
+                                                          </PanelCollection>
+                                                        </dxcp:ASPxCallbackPanel>
+                                                      </dxp:PanelContent>
+                                                    </PanelCollection>
+                                                  </dxcp:ASPxCallbackPanel>
+                                                </dxp:PanelContent>
+                                              </PanelCollection>
+                                            </dxcp:ASPxCallbackPanel>
+                                          </dxp:PanelContent>
+                                        </PanelCollection>
+                                      </dxcp:ASPxCallbackPanel>
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxcp:ASPxCallbackPanel>
+                              </dxp:PanelContent>
+                            </PanelCollection>
+                          </dxcp:ASPxCallbackPanel>
+                        </asp:View>
+                      </asp:MultiView>
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxp:ASPxPanel>
+              </dxsp:SplitterContentControl>
+            </ContentCollection>
+          </dxsp:SplitterPane>
+        </Panes>
+      </dxsp:ASPxSplitter>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxcp:ASPxCallbackPanel>
+<dxpc:ASPxPopupControl ID="popSelectLookup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+      <div id="divwrapper" runat="server">
+      </div>
+      <dxcp:ASPxCallbackPanel ID="cbpPopSelectLookup" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent16" runat="server">
+            <dxwgv:ASPxGridView ID="Gv" runat="server" OnPageIndexChanged="GV_PageIndexChanged" OnInitNewRow="Gv_InitNewRow" OnRowInserting="Gv_RowInserting" OnRowUpdating="Gv_RowUpdating" OnRowInserted="Gv_RowInserted" OnRowDeleted="Gv_RowDeleted" OnRowUpdated="Gv_RowUpdated" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popNewProgram" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+      <dxe:ASPxTextBox ID="txtPopProgName" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popNewReplyFile" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
+      <dxe:ASPxTextBox ID="txtPopReplyFile" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popMaintainConnections" runat="server" />
+<dxpc:ASPxPopupControl ID="popAddInputItem" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl6" runat="server">
+      <dxe:ASPxTextBox ID="txtPopInputDesc" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popAddReportTemplate" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl8" runat="server">
+      <dxe:ASPxTextBox ID="txtPopRepTempDesc" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popAddSchedule" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl9" runat="server">
+      <dxe:ASPxTextBox ID="txtPopScheduleDesc" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popupSaveAs" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
+      <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
+      <dxe:ASPxTextBox ID="txtSaveAsName" runat="server" />
+      <dxe:ASPxLabel ID="lblSaveAsRuleMessage" runat="server" />
+      <dxcb:ASPxCallback ID="cbkSaveAs" runat="server" OnCallback="cbkSaveAs_Callback" />
+      <dxcb:ASPxCallback ID="cbkSave" runat="server" OnCallback="cbkSave_Callback" />
+      <dxcb:ASPxCallback ID="cbkRequest" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="saveWarnpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl7" runat="server">
+      <dxlp:ASPxLoadingPanel ID="lpWarnMessage" runat="server" />
+      <dxe:ASPxLabel ID="lblWarnMessage" runat="server" />
+      <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxe:ASPxLabel ID="errmessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popSaveMessage" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl10" runat="server">
+      <dxe:ASPxLabel ID="poplblSaveMessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxcp:ASPxCallbackPanel ID="cbSchedule" runat="server" OnCallback="cbSchedule_CallBack" />
+<dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="CbPnl_Callback" />
+<dxwgv:ASPxGridView ID="ValGv" runat="server" OnRowInserting="ValGv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback" />

@@ -1,0 +1,128 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctl3DVisualization" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxClasses" TagPrefix="dxw" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView.Export" TagPrefix="dxwgv2" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<dxrp:ASPxRoundPanel ID="rpl3dVisualization" runat="server" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" />
+<dxhf:ASPxHiddenField ID="hParams" runat="server" />
+<dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" />
+<dxsp:ASPxSplitter ID="VizSplitter" runat="server">
+  <Panes>
+    <dxsp:SplitterPane Name="Pane 1">
+      <ContentCollection>
+        <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
+          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback" />
+          <dxtc:ASPxPageControl ID="schemaTypeTabs" runat="server">
+            <TabPages>
+              <dxtc:TabPage Text="Tab 1">
+                <ContentCollection>
+                  <dxw:ContentControl ID="sourcesContent" runat="server">
+                    <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" />
+                    <dxwtl:ASPxTreeList ID="srcTree" runat="server" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnProcessDragNode="tree_ProcessDragNode" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
+                  </dxw:ContentControl>
+                </ContentCollection>
+              </dxtc:TabPage>
+              <dxtc:TabPage Text="Tab 2">
+                <ContentCollection>
+                  <dxw:ContentControl ID="LDMContent" runat="server">
+                    <dxe:ASPxButton ID="btnAddEntity" runat="server" />
+                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnProcessDragNode="tree_ProcessDragNode" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
+                  </dxw:ContentControl>
+                </ContentCollection>
+              </dxtc:TabPage>
+            </TabPages>
+          </dxtc:ASPxPageControl>
+        </dxsp:SplitterContentControl>
+      </ContentCollection>
+    </dxsp:SplitterPane>
+    <dxsp:SplitterPane Name="Pane 2">
+      <ContentCollection>
+        <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
+          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback" />
+          <dxe:ASPxLabel ID="lblVisID" runat="server" />
+          <dxe:ASPxLabel ID="lblVisName" runat="server" />
+          <dxe:ASPxLabel ID="lblFocusEntity" runat="server" />
+          <dxe:ASPxButton ID="btnSave" runat="server" />
+          <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" />
+          <asp:MultiView ID="mView" runat="server">
+            <asp:View ID="browseView" runat="server">
+              <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server" />
+              <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" />
+              <dxwgv2:ASPxGridViewExporter ID="gvwFocusEntityGridExport" runat="server" />
+              <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" />
+              <dxrp:ASPxRoundPanel ID="relEntRP" runat="server" />
+              <dxe:ASPxListBox ID="lbxRelEntities" runat="server" />
+              <dxwgv2:ASPxGridViewExporter ID="gvwRelatedEntityGridExport" runat="server" />
+              <dxwgv:ASPxGridView ID="gvwRelatedEntityGrid" runat="server" />
+            </asp:View>
+            <asp:View ID="designView" runat="server">
+              <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
+              <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
+              <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
+              <dxwgv:ASPxGridView ID="grdAttributes" runat="server" />
+              <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
+              <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
+              <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
+              <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" />
+              <dxwgv:ASPxGridView ID="designGrid" runat="server" OnHtmlRowCreated="designGrid_HtmlRowCreated" />
+              <dxe:ASPxButton ID="ASPxButton6" runat="server" />
+              <dxe:ASPxButton ID="ASPxButton7" runat="server" />
+              <dxe:ASPxLabel ID="lblDesignRelatedEntity" runat="server" />
+              <dxcp:ASPxCallbackPanel ID="relatedDesignTransferCBP" runat="server" />
+              <dxwgv:ASPxGridView ID="grdRelatedEntities" runat="server" />
+              <dxwgv:ASPxGridView ID="grdRelatedAttributes" runat="server" />
+              <dxe:ASPxButton ID="btnRelatedMoveAllItemsToRight" runat="server" />
+              <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToRight" runat="server" />
+              <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToLeft" runat="server" />
+              <dxe:ASPxButton ID="btnRelatedMoveAllItemsToLeft" runat="server" />
+              <dxwgv:ASPxGridView ID="relatedDesignGrid" runat="server" />
+            </asp:View>
+            <asp:View ID="searchView" runat="server">
+              <dxrp:ASPxRoundPanel ID="searchRP" runat="server" />
+              <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" />
+              <dxwgv:ASPxGridView ID="searchGrid" runat="server" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
+              <dxe:ASPxButton ID="btnClear" runat="server" />
+              <dxe:ASPxButton ID="btnAddNewRow" runat="server" />
+              <dxe:ASPxButton ID="btnSearch" runat="server" />
+            </asp:View>
+          </asp:MultiView>
+        </dxsp:SplitterContentControl>
+      </ContentCollection>
+    </dxsp:SplitterPane>
+  </Panes>
+</dxsp:ASPxSplitter>
+<dxpc:ASPxPopupControl ID="popAddSchemaEntity" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" />
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" />
+      <dxe:ASPxTextBox ID="txtPopVisualizationName" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popAddVisualization" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxe:ASPxTextBox ID="txtVisualizationName" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl7" runat="server">
+      <dxe:ASPxLabel ID="errmessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxm:ASPxMenu ID="FocusEntityToolbar" runat="server" OnItemClick="ToolbarItemClick" />
+<dxm:ASPxMenu ID="RelatedEntityToolbar" runat="server" OnItemClick="ToolbarItemClick" />

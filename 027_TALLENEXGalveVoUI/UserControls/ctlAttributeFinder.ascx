@@ -1,0 +1,8 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlAttributeFinder" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<dxe:ASPxButtonEdit ID="bedSource" runat="server" />
+<dxe:ASPxListBox ID="lstSource" runat="server" />
+<dxpc:ASPxPopupControl ID="popSearch" runat="server" />
+<dxwtl:ASPxTreeList ID="treLDM" runat="server" OnVirtualModeNodeCreating="treLDM_VirtualModeNodeCreating" OnCustomCallback="treLDM_CustomCallback" />

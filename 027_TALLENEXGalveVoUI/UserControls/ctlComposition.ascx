@@ -1,0 +1,233 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlComposition" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxClasses" TagPrefix="dxw" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView.Export" TagPrefix="dxwgv2" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxLoadingPanel" TagPrefix="dxlp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTimer" TagPrefix="dxt" %>
+<asp:ObjectDataSource ID="dsRules" runat="server" />
+<asp:ObjectDataSource ID="dsDataSourceGroups" runat="server" />
+<asp:ObjectDataSource ID="dsEntitiesLDMSourceList" runat="server" />
+<asp:ObjectDataSource ID="dsEntitiesAllList" runat="server" />
+<asp:ObjectDataSource ID="dsQualities" runat="server" />
+<asp:ObjectDataSource ID="dsScope" runat="server" />
+<dxhf:ASPxHiddenField ID="hidPageStore" runat="server" />
+<dxhf:ASPxHiddenField ID="hidCV" runat="server" />
+<dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server" />
+<dxsp:ASPxSplitter ID="compositionSplitter" runat="server">
+  <Panes>
+    <dxsp:SplitterPane Name="Pane 1">
+      <ContentCollection>
+        <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
+          <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback">
+            <PanelCollection>
+              <dxp:PanelContent runat="server">
+                <dxp:ASPxPanel ID="pnlFinder" runat="server">
+                  <PanelCollection>
+                    <dxp:PanelContent ID="PanelContent1" runat="server">
+                      <dxp:ASPxPanel ID="pnlResults" runat="server">
+                        <PanelCollection>
+                          <dxp:PanelContent ID="PanelContent3" runat="server">
+                            <dxwgv:ASPxGridView ID="grdRuleList" runat="server" OnPageIndexChanged="grdRuleList_PageIndexChanged" OnCustomCallback="grdRuleList_CustomCallback" OnProcessColumnAutoFilter="grdRuleList_ProcessColumnAutoFilter" />
+                          </dxp:PanelContent>
+                        </PanelCollection>
+                      </dxp:ASPxPanel>
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxp:ASPxPanel>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
+        </dxsp:SplitterContentControl>
+      </ContentCollection>
+    </dxsp:SplitterPane>
+    <dxsp:SplitterPane Name="Pane 2">
+      <ContentCollection>
+        <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
+          <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" OnCallback="cbpRuleDetail_CallBack">
+            <PanelCollection>
+              <dxp:PanelContent ID="PanelContent5" runat="server">
+                <dxe:ASPxLabel ID="lbl" runat="server" />
+                <dxe:ASPxLabel ID="lblRuleId" runat="server" />
+                <dxe:ASPxLabel ID="lblHead1" runat="server" />
+                <dxe:ASPxLabel ID="lblHeadLabel" runat="server" />
+                <dxe:ASPxButton ID="menuSave" runat="server" />
+                <dxe:ASPxButton ID="menuRunComp" runat="server" />
+                <dxtc:ASPxPageControl ID="pagComposition" runat="server">
+                  <TabPages>
+                    <dxtc:TabPage Text="Tab 1">
+                      <ContentCollection>
+                        <dxw:ContentControl ID="ContentControl3" runat="server">
+                          <dxcp:ASPxCallbackPanel ID="cbkComposition" runat="server" OnCallback="cbkComposition_CallBack" />
+                          <dxe:ASPxLabel ID="lblMessage" runat="server" />
+                          <dxsp:ASPxSplitter ID="RHSHorizSplitter" runat="server">
+                            <Panes>
+                              <dxsp:SplitterPane Name="Pane 1">
+                                <ContentCollection>
+                                  <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
+                                    <dxe:ASPxLabel ID="lblId" runat="server" />
+                                    <dxe:ASPxTextBox ID="txtName" runat="server" />
+                                    <dxe:ASPxLabel ID="lblMemo" runat="server" />
+                                    <dxe:ASPxMemo ID="txtMemo" runat="server" />
+                                    <dxrp:ASPxRoundPanel ID="columnsGroupBox" runat="server" />
+                                    <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboFocus" runat="server" />
+                                    <dxe:ASPxLabel ID="lblDataSource" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboDefaultDS" runat="server" />
+                                    <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
+                                    <dxcp:ASPxCallbackPanel ID="cbpScopeRefresh" runat="server" OnCallback="cbpScopeRefresh_CallBack" />
+                                    <dxe:ASPxComboBox ID="cboScope" runat="server" />
+                                    <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
+                                    <dxe:ASPxDropDownEdit ID="cboRefDataSource" runat="server">
+                                      <DropDownWindowTemplate>
+                                        <dxe:ASPxListBox ID="lstRefDataSource" runat="server" />
+                                      </DropDownWindowTemplate>
+                                    </dxe:ASPxDropDownEdit>
+                                    <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboDefaultSourceQuality" runat="server" />
+                                    <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
+                                    <dxe:ASPxDropDownEdit ID="cboDataSource" runat="server" />
+                                    <dxe:ASPxLabel ID="lblMinQlty" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboOtherSourcesQuality" runat="server" />
+                                  </dxsp:SplitterContentControl>
+                                </ContentCollection>
+                              </dxsp:SplitterPane>
+                              <dxsp:SplitterPane Name="Pane 2">
+                                <ContentCollection>
+                                  <dxsp:SplitterContentControl ID="SplitterContentControl4" runat="server">
+                                    <dxcp:ASPxCallbackPanel ID="cbpDesignView" runat="server" />
+                                    <dxt:ASPxTimer ID="CompTimer" runat="server" />
+                                    <dxwgv:ASPxGridView ID="grdComposition" runat="server" OnPageIndexChanged="grdComposition_PageIndexChanged" OnHtmlDataCellPrepared="grdComposition_HtmlDataCellPrepared">
+                                      <Columns>
+                                        <dxwgv:GridViewDataTextColumn Name="tplColumnName">
+                                          <DataItemTemplate>
+                                            <dxe:ASPxTextBox ID="ColumnName" runat="server" />
+                                          </DataItemTemplate>
+                                        </dxwgv:GridViewDataTextColumn>
+                                        <dxwgv:GridViewDataTextColumn FieldName="ColumnName" />
+                                        <dxwgv:GridViewDataTextColumn FieldName="DataStore" />
+                                        <dxwgv:GridViewDataTextColumn FieldName="DataSource" />
+                                        <dxwgv:GridViewDataTextColumn FieldName="Entity" />
+                                        <dxwgv:GridViewDataTextColumn Name="tplRule">
+                                          <DataItemTemplate>
+                                            <dxe:ASPxHyperLink ID="Rule" runat="server" />
+                                          </DataItemTemplate>
+                                        </dxwgv:GridViewDataTextColumn>
+                                      </Columns>
+                                      <Templates>
+                                        <TitlePanel>
+                                          <dxe:ASPxButton ID="btnShowSampleData" runat="server" />
+                                          <dxe:ASPxButton ID="btnHideSampleData" runat="server" />
+                                          <dxe:ASPxButton ID="btnRefreshSampleData" runat="server" />
+                                        </TitlePanel>
+                                      </Templates>
+                                    </dxwgv:ASPxGridView>
+                                  </dxsp:SplitterContentControl>
+                                </ContentCollection>
+                              </dxsp:SplitterPane>
+                            </Panes>
+                          </dxsp:ASPxSplitter>
+                        </dxw:ContentControl>
+                      </ContentCollection>
+                    </dxtc:TabPage>
+                    <dxtc:TabPage Text="Tab 2">
+                      <ContentCollection>
+                        <dxw:ContentControl ID="ContentControl2" runat="server">
+                          <dxcp:ASPxCallbackPanel ID="cbpLoadPreview" runat="server" OnCallback="cbpLoadPreview_Callback" />
+                          <dxwgv2:ASPxGridViewExporter ID="grdPreviewExp" runat="server" />
+                          <dxwgv:ASPxGridView ID="grdPreview" runat="server">
+                            <Columns>
+                              <dxwgv:GridViewDataTextColumn FieldName="composition_view_id" />
+                              <dxwgv:GridViewDataTextColumn FieldName="bucket_id" />
+                              <dxwgv:GridViewDataTextColumn FieldName="record_name" />
+                            </Columns>
+                          </dxwgv:ASPxGridView>
+                          <dxlp:ASPxLoadingPanel ID="loadingPanel" runat="server" />
+                        </dxw:ContentControl>
+                      </ContentCollection>
+                    </dxtc:TabPage>
+                  </TabPages>
+                </dxtc:ASPxPageControl>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
+        </dxsp:SplitterContentControl>
+      </ContentCollection>
+    </dxsp:SplitterPane>
+  </Panes>
+</dxsp:ASPxSplitter>
+<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxe:ASPxLabel ID="errmessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popColQuantity" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+      <dxe:ASPxLabel ID="ASPxLabel10" runat="server" />
+      <dxe:ASPxTextBox ID="txtColQty" runat="server" />
+      <dxe:ASPxButton ID="btnCreateCols" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popColumnSelection" runat="server" />
+<dxcb:ASPxCallback ID="cbkLoadColumnPicker" runat="server" />
+<dxpc:ASPxPopupControl ID="popColumnPicker" runat="server" />
+<dxm:ASPxPopupMenu ID="popMenu" runat="server" />
+<dxm:ASPxPopupMenu ID="popCompGridContextMenu" runat="server" />
+<dxpc:ASPxPopupControl ID="popupNewComposition" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+      <dxe:ASPxLabel ID="lblCompositionName" runat="server" />
+      <dxe:ASPxTextBox ID="txtNewName" runat="server" />
+      <dxe:ASPxLabel ID="lblNewRuleMessage" runat="server" />
+      <dxcb:ASPxCallback ID="cbkNewComposition" runat="server" OnCallback="cbkNewComposition_Callback" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popupRunComposition" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
+      <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
+      <dxe:ASPxMemo ID="txtRunNote" runat="server" />
+      <dxe:ASPxLabel ID="lblRunMessage" runat="server" />
+      <dxcb:ASPxCallback ID="cbkRunComposition" runat="server" />
+      <dxcb:ASPxCallback ID="cbkLoadFixedValue" runat="server" />
+      <dxcb:ASPxCallback ID="cbkLoadAttribute" runat="server" />
+      <dxcb:ASPxCallback ID="cbkLoadFunction" runat="server" />
+      <dxcb:ASPxCallback ID="cbkLoadRule" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
+<dxpc:ASPxPopupControl ID="popSelectSimpleRule" runat="server" />
+<dxpc:ASPxPopupControl ID="popRuleAttributeSelection" runat="server" />
+<dxpc:ASPxPopupControl ID="popRuleFixedValueEntry" runat="server" />
+<dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
+<dxpc:ASPxPopupControl ID="saveWarnpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl7" runat="server">
+      <dxlp:ASPxLoadingPanel ID="lpWarnMessage" runat="server" />
+      <dxe:ASPxLabel ID="lblWarnMessage" runat="server" />
+      <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxm:ASPxMenu ID="popContextMenu" runat="server" OnItemClick="popContextMenu_ItemClick" />
+<dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />
+<dxcb:ASPxCallback ID="cbkSetFixedValuePopupHeaderText" runat="server" OnCallback="cbkSetFixedValuePopupHeaderText_Callback" />
+<dxcb:ASPxCallback ID="cbkSetAttributePopupHeaderText" runat="server" OnCallback="cbkSetAttributePopupHeaderText_Callback" />
+<dxcb:ASPxCallback ID="cbkSetFunctionPopupHeaderText" runat="server" OnCallback="cbkSetFunctionPopupHeaderText_Callback" />
+<dxcb:ASPxCallback ID="cbkSetRulePopupHeaderText" runat="server" OnCallback="cbkSetRulePopupHeaderText_Callback" />
+<dxcb:ASPxCallback ID="cbkSetColPickerPopupHeaderText" runat="server" OnCallback="cbkSetColPickerPopupHeaderText_Callback" />

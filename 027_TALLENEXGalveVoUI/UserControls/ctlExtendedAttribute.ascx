@@ -1,0 +1,95 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlExtendedAttribute" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxClasses" TagPrefix="dxw" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
+<dxrp:ASPxRoundPanel ID="AttributeGridViewRoundPanel" runat="server">
+  <PanelCollection>
+    <dxp:PanelContent runat="server">
+      <dxe:ASPxComboBox ID="SchemaCombo" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="cbkEntityRefresh" runat="server" OnCallback="cbkEntityRefresh_CallBack">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
+            <dxe:ASPxComboBox ID="EntityCombo" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+      <dxcp:ASPxCallbackPanel ID="cbkAttrGroupRefresh" runat="server" OnCallback="cbkAttrGroupRefresh_CallBack">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
+            <dxe:ASPxComboBox ID="AttrGroupCombo" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+      <dxwgv:ASPxGridView ID="AttributeGridView" runat="server" OnCustomCallback="AttributeGridView_CustomCallback" OnCommandButtonInitialize="AttributeGridView_CommandButtonInitialize" OnInitNewRow="AttributeGridView_InitNewRow" OnCellEditorInitialize="AttributeGridView_CellEditorInitialize" OnHtmlRowCreated="AttributeGridView_HtmlRowCreated" OnHtmlEditFormCreated="AttributeGridView_HtmlEditFormCreated" OnRowInserted="AttributeGridView_RowInserted" OnRowUpdated="AttributeGridView_RowUpdated" OnHtmlDataCellPrepared="AttributeGridView_HtmlDataCellPrepared">
+        <Templates>
+          <EditForm>
+            <dxrp:ASPxRoundPanel ID="rdpEditDetails" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
+                  <dxe:ASPxComboBox ID="cboDataTypes" runat="server" />
+                  <dxe:ASPxTextBox ID="txtAttributeName" runat="server" />
+                  <dxe:ASPxTextBox ID="txtAttributeLabel" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <dxtc:ASPxPageControl ID="AttributePageControl" runat="server">
+              <TabPages>
+                <dxtc:TabPage Text="Tab 1">
+                  <ContentCollection>
+                    <dxw:ContentControl runat="server">
+                      <dxe:ASPxTextBox ID="NameTextBox" runat="server" />
+                      <dxe:ASPxComboBox ID="TypeCombo" runat="server" />
+                      <dxe:ASPxCheckBox ID="RequiredCheckBox" runat="server" />
+                      <dxe:ASPxCheckBox ID="ExtensionCheckBox" runat="server" />
+                    </dxw:ContentControl>
+                  </ContentCollection>
+                </dxtc:TabPage>
+                <dxtc:TabPage Text="Tab 2">
+                  <ContentCollection>
+                    <dxw:ContentControl runat="server">
+                      <dxe:ASPxComboBox ID="ReferenceTypeCombo" runat="server" />
+                      <dxe:ASPxComboBox ID="ReferenceAttributeCombo" runat="server" />
+                    </dxw:ContentControl>
+                  </ContentCollection>
+                </dxtc:TabPage>
+                <dxtc:TabPage Text="Tab 3">
+                  <ContentCollection>
+                    <dxw:ContentControl runat="server">
+                      <dxe:ASPxMemo ID="NotesMemo" runat="server" />
+                    </dxw:ContentControl>
+                  </ContentCollection>
+                </dxtc:TabPage>
+              </TabPages>
+            </dxtc:ASPxPageControl>
+          </EditForm>
+        </Templates>
+      </dxwgv:ASPxGridView>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxrp:ASPxRoundPanel>
+<asp:SqlDataSource ID="AttributeDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+<asp:SqlDataSource ID="EntityDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+<asp:SqlDataSource ID="ReferenceAttributeDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+<asp:SqlDataSource ID="DataTypeDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+<asp:SqlDataSource ID="ReferenceTypeDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+<dxpc:ASPxPopupControl ID="AttributePreviewPopupControl" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxcp:ASPxCallbackPanel ID="AttributePreviewCallbackPanel" runat="server" OnCallback="AttributePreviewCallbackPanel_Callback">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent1" runat="server">
+            <dxe:ASPxLabel ID="IDLabel" runat="server" />
+            <dxe:ASPxLabel ID="NameLabel" runat="server" />
+            <dxe:ASPxLabel ID="TypeLabel" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxe:ASPxComboBox ID="ReferenceEntityCombo" runat="server" OnSelectedIndexChanged="ReferenceEntityCombo_SelectedIndexChanged" />

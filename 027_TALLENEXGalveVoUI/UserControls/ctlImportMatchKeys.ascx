@@ -1,0 +1,146 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlImportMatchKeys" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxClasses" TagPrefix="dxw" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
+<asp:ObjectDataSource ID="dsGetRules" runat="server" />
+<asp:ObjectDataSource ID="dsImportMatchingRules" runat="server" />
+<asp:ObjectDataSource ID="dsEntities" runat="server" />
+<asp:ObjectDataSource ID="dsScope" runat="server" />
+<asp:ObjectDataSource ID="dsMatchStatuses" runat="server" />
+<asp:ObjectDataSource ID="dsSourceAttributesForSelection" runat="server" />
+<dxhf:ASPxHiddenField ID="hidControl" runat="server" />
+<dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" OnCallback="cbpMatching_CallBack">
+  <PanelCollection>
+    <dxp:PanelContent ID="PanelContent123" runat="server">
+      <dxsp:ASPxSplitter ID="ASPxSplitter1" runat="server">
+        <Panes>
+          <dxsp:SplitterPane Name="Pane 1">
+            <ContentCollection>
+              <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
+                <dxp:ASPxPanel ID="pnlFinder" runat="server">
+                  <PanelCollection>
+                    <dxp:PanelContent ID="PanelContent6" runat="server">
+                      <dxp:ASPxPanel ID="pnlSearchFields" runat="server">
+                        <PanelCollection>
+                          <dxp:PanelContent ID="PanelContent7" runat="server">
+                            <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
+                            <dxe:ASPxTextBox ID="txtName" runat="server" />
+                            <dxe:ASPxLabel ID="ASPxLabel21" runat="server" />
+                            <dxe:ASPxTextBox ID="txtId" runat="server" />
+                            <dxe:ASPxButton ID="menuSearch" runat="server" />
+                            <dxp:ASPxPanel ID="pnlResults" runat="server">
+                              <PanelCollection>
+                                <dxp:PanelContent ID="PanelContent8" runat="server">
+                                  <dxwgv:ASPxGridView ID="grdRuleList" runat="server" OnCustomCallback="grdRuleList_CustomCallback" />
+                                </dxp:PanelContent>
+                              </PanelCollection>
+                            </dxp:ASPxPanel>
+                          </dxp:PanelContent>
+                        </PanelCollection>
+                      </dxp:ASPxPanel>
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxp:ASPxPanel>
+              </dxsp:SplitterContentControl>
+            </ContentCollection>
+          </dxsp:SplitterPane>
+          <dxsp:SplitterPane Name="Pane 2">
+            <ContentCollection>
+              <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
+                <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" OnCallback="cbpRuleDetail_CallBack">
+                  <PanelCollection>
+                    <dxp:PanelContent ID="PanelContent2" runat="server">
+                      <dxtc:ASPxPageControl ID="pagMatching" runat="server">
+                        <TabPages>
+                          <dxtc:TabPage Text="Tab 1">
+                            <ContentCollection>
+                              <dxw:ContentControl ID="ContentControl3" runat="server">
+                                <dxe:ASPxButton ID="menuSave" runat="server" />
+                                <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
+                                <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
+                                <dxe:ASPxLabel ID="ASPxLabel8" runat="server" />
+                                <dxe:ASPxTextBox ID="txtMatchingName" runat="server" />
+                                <dxe:ASPxLabel ID="ASPxLabel11" runat="server" />
+                                <dxe:ASPxTextBox ID="txtkeywords" runat="server" />
+                                <dxe:ASPxLabel ID="ASPxLabel9" runat="server" />
+                                <dxe:ASPxMemo ID="txtMatchNotes" runat="server" />
+                                <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" OnCallback="cbpRefreshAttributeText_CallBack">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent4" runat="server">
+                                      <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
+                                        <Columns>
+                                          <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText">
+                                            <EditItemTemplate>
+                                              <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" />
+                                            </EditItemTemplate>
+                                          </dxwgv:GridViewDataTextColumn>
+                                        </Columns>
+                                      </dxwgv:ASPxGridView>
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxcp:ASPxCallbackPanel>
+                              </dxw:ContentControl>
+                            </ContentCollection>
+                          </dxtc:TabPage>
+                          <dxtc:TabPage Text="Tab 2">
+                            <ContentCollection>
+                              <dxw:ContentControl ID="ContentControl1" runat="server">
+                                <dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent5" runat="server">
+                                      <dxcb:ASPxCallback ID="cbkAssignSourceTable" runat="server" OnCallback="cbkAssignSourceTable_Callback" />
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxrp:ASPxRoundPanel>
+                              </dxw:ContentControl>
+                            </ContentCollection>
+                          </dxtc:TabPage>
+                        </TabPages>
+                      </dxtc:ASPxPageControl>
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
+              </dxsp:SplitterContentControl>
+            </ContentCollection>
+          </dxsp:SplitterPane>
+        </Panes>
+      </dxsp:ASPxSplitter>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxcp:ASPxCallbackPanel>
+<dxpc:ASPxPopupControl ID="popupNewRule" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+      <dxe:ASPxLabel ID="lblName" runat="server" />
+      <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
+      <dxe:ASPxButton ID="btnNewOk" runat="server" />
+      <dxe:ASPxButton ID="ASPxButton6" runat="server" />
+      <dxcb:ASPxCallback ID="cbkNewRule" runat="server" OnCallback="cbkNewRule_Callback" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popSelectAttributes" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributes" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent1" runat="server">
+            <dxe:ASPxDropDownEdit ID="cboAttributes" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />
+<dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback" />
+<dxcp:ASPxCallbackPanel ID="cbkRefreshAttributes" runat="server" OnCallback="cbkRefreshAttributes_CallBack" />

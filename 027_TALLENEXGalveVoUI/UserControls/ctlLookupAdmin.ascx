@@ -1,0 +1,14 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlLookupAdmin" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxUploadControl" TagPrefix="dxuc" %>
+<asp:ObjectDataSource ID="SchObjDs" runat="server" />
+<asp:ObjectDataSource ID="LupObjDs" runat="server" OnSelecting="LupObjDs_Selecting" OnInserting="LupObjDs_Inserting" OnDeleting="LupObjDs_Deleting" />
+<asp:ObjectDataSource ID="LupValObjDs" runat="server" />
+<dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
+<dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="CbPnl_Callback" />
+<dxe:ASPxComboBox ID="SchCbo" runat="server" />
+<dxwgv:ASPxGridView ID="Gv" runat="server" OnRowValidating="ValGv_RowValidating" OnRowInserting="Gv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnCustomErrorText="CustomErrorText" OnInitNewRow="Gv_InitNewRow" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback" />
+<dxuc:ASPxUploadControl ID="Upload" runat="server" OnFileUploadComplete="Upload_FileUploadComplete" />

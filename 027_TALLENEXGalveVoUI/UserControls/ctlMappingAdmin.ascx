@@ -1,0 +1,154 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlMappingAdmin" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<%@ Register Src="~/UserControls/AttributePicker.ascx" TagPrefix="uc" TagName="AttributePicker" %>
+<asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
+<dxrp:ASPxRoundPanel ID="rplHeader" runat="server">
+  <PanelCollection>
+    <dxp:PanelContent ID="PanelContent1" runat="server">
+      <dxhf:ASPxHiddenField ID="hParams" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="MainCbPnl" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent2" runat="server">
+            <dxsp:ASPxSplitter ID="mappingSplitter" runat="server">
+              <Panes>
+                <dxsp:SplitterPane Name="Pane 1">
+                  <ContentCollection>
+                    <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
+                      <dxcp:ASPxCallbackPanel ID="cbpMappingSets" runat="server">
+                        <PanelCollection>
+                          <dxp:PanelContent ID="PanelContent4" runat="server">
+                            <dxe:ASPxButton ID="btnAddMappingSet" runat="server" />
+                            <dxwtl:ASPxTreeList ID="tree" runat="server" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomCallback="tree_CustomCallback" />
+                          </dxp:PanelContent>
+                        </PanelCollection>
+                      </dxcp:ASPxCallbackPanel>
+                    </dxsp:SplitterContentControl>
+                  </ContentCollection>
+                </dxsp:SplitterPane>
+                <dxsp:SplitterPane Name="Pane 2">
+                  <ContentCollection>
+                    <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
+                      <dxcp:ASPxCallbackPanel ID="ContentCbp" runat="server" OnCallback="ContentCbpCallback">
+                        <PanelCollection>
+                          <dxp:PanelContent ID="InnerContentCbp" runat="server">
+                            <div id="dataContentDiv" runat="server">
+                            </div>
+                            <dxcp:ASPxCallbackPanel ID="cbpRuleMapSetTopBar" runat="server" />
+                            <div id="headerBox" runat="server">
+                            </div>
+                            <dxe:ASPxLabel ID="lblMappingId" runat="server" />
+                            <dxe:ASPxLabel ID="lblSchema" runat="server" />
+                            <dxe:ASPxLabel ID="lblSchemaEntity" runat="server" />
+                            <dxe:ASPxLabel ID="lblMappingRule" runat="server" />
+                            <dxe:ASPxLabel ID="lblScope" runat="server" />
+                            <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server">
+                              <PanelCollection>
+                                <dxp:PanelContent ID="PanelContent3" runat="server">
+                                  <dxrp:ASPxRoundPanel ID="MappingRuleRpl" runat="server" />
+                                  <dxm:ASPxMenu ID="mnuToolbar" runat="server" />
+                                  <dxe:ASPxLabel ID="lblValidation" runat="server" />
+                                  <dxp:ASPxPanel ID="pnlRule" runat="server" />
+                                  <dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server" />
+                                  <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
+                                  <dxe:ASPxTextBox ID="txtSourceEntity" runat="server" />
+                                  <uc:AttributePicker ID="srcAttributePicker" runat="server" />
+                                  <dxrp:ASPxRoundPanel ID="rulesTypeGrpBox" runat="server" />
+                                  <dxcp:ASPxCallbackPanel ID="cbpComplex" runat="server" OnCallback="cbpComplex_CallBack">
+                                    <PanelCollection>
+                                      <dxp:PanelContent ID="PanelContent7" runat="server">
+                                        <dxcp:ASPxCallbackPanel ID="cbpComplexRuleDataHelper" runat="server">
+                                          <PanelCollection>
+                                            <dxp:PanelContent ID="PanelContent9" runat="server">
+                                              <dxhf:ASPxHiddenField ID="hbteRuleTaskData" runat="server" />
+                                              <dxe:ASPxButtonEdit ID="bteRuleTask" runat="server" />
+                                              <dxe:ASPxCheckBox ID="cbRuleGroup" runat="server" />
+                                              <dxcp:ASPxCallbackPanel ID="cpRuleGroups" runat="server">
+                                                <PanelCollection>
+                                                  <dxp:PanelContent ID="PanelContent5" runat="server">
+                                                    <dxe:ASPxComboBox ID="cboRuleGroups" runat="server" />
+                                                    <dxrp:ASPxRoundPanel ID="ASPxRoundPanel2" runat="server" />
+                                                    <dxcp:ASPxCallbackPanel ID="cbpEntity" runat="server" OnCallback="cbpEntity_CallBack">
+                                                      <PanelCollection>
+                                                        <dxp:PanelContent ID="PanelContent6" runat="server">
+                                                          <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" />
+                                                          <uc:AttributePicker ID="ldmAttributePicker" runat="server" />
+                                                          <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
+                                                          <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" />
+                                                          <dxp:ASPxPanel ID="pnlGrid" runat="server" />
+                                                          <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" OnProcessColumnAutoFilter="MapDtlGv_OnProcessColumnAutoFilter" OnPageIndexChanged="MapDtlGv_OnPageIndexChanged" />
+                                                          <div id="noDataContentDiv" runat="server">
+                                                          </div>
+                                                        </dxp:PanelContent>
+                                                      </PanelCollection>
+                                                    </dxcp:ASPxCallbackPanel>
+                                                  </dxp:PanelContent>
+                                                </PanelCollection>
+                                              </dxcp:ASPxCallbackPanel>
+                                            </dxp:PanelContent>
+                                          </PanelCollection>
+                                        </dxcp:ASPxCallbackPanel>
+                                      </dxp:PanelContent>
+                                    </PanelCollection>
+                                  </dxcp:ASPxCallbackPanel>
+                                </dxp:PanelContent>
+                              </PanelCollection>
+                            </dxcp:ASPxCallbackPanel>
+                          </dxp:PanelContent>
+                        </PanelCollection>
+                      </dxcp:ASPxCallbackPanel>
+                    </dxsp:SplitterContentControl>
+                  </ContentCollection>
+                </dxsp:SplitterPane>
+              </Panes>
+            </dxsp:ASPxSplitter>
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxrp:ASPxRoundPanel>
+<dxpc:ASPxPopupControl ID="popMappingMessage" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+      <dxe:ASPxLabel ID="lblMappingMessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popSearch" runat="server" />
+<dxpc:ASPxPopupControl ID="popAttributeSearch" runat="server" />
+<dxpc:ASPxPopupControl ID="popRuleGroup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+      <dxe:ASPxTextBox ID="txtPopRuleGroupName" runat="server" />
+      <dxe:ASPxButton ID="ASPxButton1" runat="server" />
+      <dxe:ASPxButton ID="ASPxButton2" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popAddMappingSet" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxcp:ASPxCallbackPanel ID="cbpNewMappingRuleSet" runat="server" OnCallback="cbpNewMappingRuleSet_Callback" />
+      <dxe:ASPxTextBox ID="txtMappingSetName" runat="server" />
+      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" />
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" />
+      <dxe:ASPxComboBox ID="cboMSScope" runat="server" />
+      <dxe:ASPxCheckBox ID="chkActivePopupNewSet" runat="server" />
+      <dxe:ASPxButton ID="btnAddNewSet" runat="server" />
+      <dxe:ASPxButton ID="btnEditSet" runat="server" />
+      <dxe:ASPxButton ID="ASPxButton4" runat="server" />
+      <dxm:ASPxPopupMenu ID="popMenuNavigationTree" runat="server" />
+      <dxm:ASPxPopupMenu ID="popMenuMappingRules" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />

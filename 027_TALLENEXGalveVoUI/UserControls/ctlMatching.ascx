@@ -1,0 +1,124 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlMatching" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Data.Linq" TagPrefix="dxdl" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxLoadingPanel" TagPrefix="dxlp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<asp:ObjectDataSource ID="dsRules" runat="server" />
+<asp:ObjectDataSource ID="dsColumns" runat="server" />
+<dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
+<dxhf:ASPxHiddenField ID="hParams" runat="server" />
+<dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
+<dxcb:ASPxCallback ID="cbkUseAttributes" runat="server" OnCallback="cbkUseAttributes_Callback" />
+<dxcp:ASPxCallbackPanel ID="cbpHelper" runat="server" />
+<dxsp:ASPxSplitter ID="ASPxSplitter1" runat="server">
+  <Panes>
+    <dxsp:SplitterPane Name="Pane 1">
+      <ContentCollection>
+        <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
+          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback" />
+          <dxm:ASPxMenu ID="mnuToolbar" runat="server" />
+          <dxwgv:ASPxGridView ID="grdRuleList" runat="server" />
+        </dxsp:SplitterContentControl>
+      </ContentCollection>
+    </dxsp:SplitterPane>
+    <dxsp:SplitterPane Name="Pane 2">
+      <ContentCollection>
+        <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
+          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback" />
+          <dxe:ASPxLabel ID="lblSelId" runat="server" />
+          <dxe:ASPxLabel ID="lblSelName" runat="server" />
+          <dxe:ASPxLabel ID="lblSelEntity" runat="server" />
+          <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" />
+          <dxe:ASPxButton ID="btnSave" runat="server" />
+          <asp:MultiView ID="mView" runat="server">
+            <asp:View ID="designView" runat="server">
+              <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
+              <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
+              <dxe:ASPxLabel ID="lblMessage" runat="server" />
+              <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
+              <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
+              <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
+              <dxe:ASPxTextBox ID="txtMatchingName" runat="server" />
+              <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
+              <dxe:ASPxComboBox ID="cboEntity" runat="server" />
+              <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
+              <dxe:ASPxComboBox ID="cboScope" runat="server" />
+              <dxe:ASPxLabel ID="ASPxLabel10" runat="server" />
+              <dxe:ASPxTextBox ID="txtkeywords" runat="server" />
+              <dxe:ASPxCheckBox ID="chkCompleteKeySetRequired" runat="server" />
+              <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
+              <dxe:ASPxMemo ID="txtMatchNotes" runat="server" />
+              <dxcb:ASPxCallback ID="cbkCheckEntityUsed" runat="server" OnCallback="cbkCheckEntityUsed_Callback" />
+              <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" OnCallback="cbpRefreshAttributeText_CallBack">
+                <PanelCollection>
+                  <dxp:PanelContent ID="PanelContent11" runat="server">
+                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
+                      <Columns>
+                        <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText">
+                          <EditItemTemplate>
+                            <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" />
+                          </EditItemTemplate>
+                        </dxwgv:GridViewDataTextColumn>
+                      </Columns>
+                    </dxwgv:ASPxGridView>
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxcp:ASPxCallbackPanel>
+            </asp:View>
+            <asp:View ID="SummaryView" runat="server">
+              <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
+              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" OnCustomCallback="grid_CustomCallback" OnPageIndexChanged="summaryGrid_PageIndexChanged" />
+              <dxe:ASPxButton ID="ASPxButton3" runat="server" />
+              <dxe:ASPxButton ID="btnClear" runat="server" />
+              <dxe:ASPxButton ID="ASPxButton1" runat="server" />
+              <dxrp:ASPxRoundPanel ID="designViewRP" runat="server" />
+              <dxcp:ASPxCallbackPanel ID="detailViewCBP" runat="server" OnCallback="detailViewCBP_Callback" />
+              <dxwgv:ASPxGridView ID="detailsGrid" runat="server" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" OnPageIndexChanged="detailsGrid_PageIndexChanged" OnCustomCallback="grid_CustomCallback" />
+              <dxcb:ASPxCallback ID="cbkAssignEntitySessionValue" runat="server" OnCallback="cbkAssignEntitySessionValue_Callback" />
+            </asp:View>
+          </asp:MultiView>
+        </dxsp:SplitterContentControl>
+      </ContentCollection>
+    </dxsp:SplitterPane>
+  </Panes>
+</dxsp:ASPxSplitter>
+<dxpc:ASPxPopupControl ID="popupNewRule" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+      <dxe:ASPxLabel ID="lblName" runat="server" />
+      <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
+      <dxe:ASPxButton ID="btnNewOk" runat="server" />
+      <dxe:ASPxButton ID="ASPxButton6" runat="server" />
+      <dxcb:ASPxCallback ID="cbkNewRule" runat="server" OnCallback="cbkNewRule_Callback" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popSelectAttributes" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxcp:ASPxCallbackPanel ID="cbpAttributes" runat="server" OnCallback="cbpAttributes_Callback">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent1" runat="server">
+            <dxlp:ASPxLoadingPanel ID="fakeLoadingPanel" runat="server" />
+            <dxwgv:ASPxGridView ID="grdAttributesPicker" runat="server" OnHtmlRowCreated="grdAttributesPicker_HtmlRowCreated" OnLoad="grdAttributesPicker_Load" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl7" runat="server">
+      <dxe:ASPxLabel ID="errmessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>

@@ -1,0 +1,181 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlMatchingReview" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Data.Linq" TagPrefix="dxdl" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxLoadingPanel" TagPrefix="dxlp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<dxrp:ASPxRoundPanel ID="matchingRpl" runat="server" />
+<dxhf:ASPxHiddenField ID="hParams" runat="server" />
+<dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
+<dxcb:ASPxCallback ID="cbkUseAttributes" runat="server" OnCallback="cbkUseAttributes_Callback" />
+<dxcb:ASPxCallback ID="cbkAddMatchingRule" runat="server" OnCallback="cbkAddMatchingRule_Callback" />
+<dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" OnCallback="MatchingCallBack" />
+<dxsp:ASPxSplitter ID="matchingSplitter" runat="server">
+  <Panes>
+    <dxsp:SplitterPane Name="Pane 1">
+      <ContentCollection>
+        <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
+          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="LhsCbpCallback" />
+          <dxe:ASPxButton ID="btnAddEntity" runat="server" />
+          <dxwtl:ASPxTreeList ID="ruleTree" runat="server" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" />
+        </dxsp:SplitterContentControl>
+      </ContentCollection>
+    </dxsp:SplitterPane>
+    <dxsp:SplitterPane Name="Pane 2">
+      <ContentCollection>
+        <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
+          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="ContentCbpCallback" />
+          <div id="headerBox" runat="server">
+          </div>
+          <dxe:ASPxLabel ID="lblRuleId" runat="server" />
+          <dxe:ASPxLabel ID="lblRuleName" runat="server" />
+          <dxe:ASPxLabel ID="lblScopeName" runat="server" />
+          <div id="liMatchingRule" runat="server">
+          </div>
+          <dxe:ASPxButton ID="btnViewMatchingRule" runat="server" />
+          <div id="liDetails" runat="server">
+          </div>
+          <dxe:ASPxButton ID="btnViewDetail" runat="server" />
+          <div id="lnkSummaryViewSeparator" runat="server">
+          </div>
+          <div id="liSummary" runat="server">
+          </div>
+          <dxe:ASPxButton ID="btnViewMatchingSummary" runat="server" />
+          <div id="liSaveMatchingRule" runat="server">
+          </div>
+          <dxe:ASPxButton ID="btnSave" runat="server" />
+          <div id="liScope" runat="server">
+          </div>
+          <dxe:ASPxComboBox ID="cbxScope" runat="server" />
+          <div id="liScopeLabel" runat="server">
+          </div>
+          <asp:MultiView ID="mView" runat="server">
+            <asp:View ID="SummaryView" runat="server">
+              <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
+              <dxe:ASPxRadioButtonList ID="rblMatchingIssues" runat="server" />
+              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnPageIndexChanged="SummaryGridPageIndexChanged" OnCustomCallback="grid_CustomCallback" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
+                <Templates>
+                  <StatusBar>
+                    <dxe:ASPxHyperLink ID="lnkViewQualityDetails" runat="server" />
+                  </StatusBar>
+                </Templates>
+              </dxwgv:ASPxGridView>
+            </asp:View>
+            <asp:View ID="detailView" runat="server">
+              <dxrp:ASPxRoundPanel ID="detailViewRP" runat="server" />
+              <dxwgv:ASPxGridView ID="detailsGrid" runat="server" OnCustomCallback="grid_CustomCallback" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" />
+            </asp:View>
+            <asp:View ID="makeBreakView" runat="server">
+              <dxlp:ASPxLoadingPanel ID="mabFakeLoadingPanel" runat="server" />
+              <dxrp:ASPxRoundPanel ID="makeBreakViewRP" runat="server" />
+              <dxcp:ASPxCallbackPanel ID="makeBreakViewCbp" runat="server" />
+              <dxe:ASPxComboBox ID="cbxBucketRowEntities" runat="server" />
+              <dxwgv:ASPxGridView ID="makeBreakBucketRowGrid" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
+                <Templates>
+                  <TitlePanel>
+                    <dxe:ASPxButton ID="btnMoveFirst" runat="server" />
+                    <dxe:ASPxButton ID="btnMovePrevious" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveNext" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveLast" runat="server" />
+                  </TitlePanel>
+                </Templates>
+              </dxwgv:ASPxGridView>
+              <dxrp:ASPxRoundPanel ID="makeBreakInputPanel" runat="server" />
+              <dxcp:ASPxCallbackPanel ID="MakeAndBreakCbp" runat="server" />
+              <dxe:ASPxLabel ID="lblDescription" runat="server" />
+              <dxe:ASPxTextBox ID="txtDescription" runat="server" />
+              <dxe:ASPxLabel ID="lblMakeBreakAction" runat="server" />
+              <dxe:ASPxComboBox ID="cbxMakeBreakAction" runat="server" />
+              <dxe:ASPxButton ID="btnApply" runat="server" />
+              <dxe:ASPxLabel ID="lblExpiryDate" runat="server" />
+              <dxe:ASPxDateEdit ID="dteExpiryDate" runat="server" />
+              <dxe:ASPxCheckBox ID="chkApplyCondition" runat="server" />
+            </asp:View>
+            <asp:View ID="setupView" runat="server">
+              <dxcp:ASPxCallbackPanel ID="setupViewCbp" runat="server" />
+              <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
+              <dxcb:ASPxCallback ID="cbkCheckEntityUsed" runat="server" OnCallback="cbkCheckEntityUsed_Callback" />
+              <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" OnCallback="cbpRefreshAttributeText_CallBack">
+                <PanelCollection>
+                  <dxp:PanelContent ID="PanelContent11" runat="server">
+                    <div id="liKeywords" runat="server">
+                    </div>
+                    <dxe:ASPxTextBox ID="txtKeywords" runat="server" />
+                    <div id="liNotes" runat="server">
+                    </div>
+                    <dxe:ASPxTextBox ID="txtMatchNotes" runat="server" />
+                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
+                      <Columns>
+                        <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText">
+                          <EditItemTemplate>
+                            <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" />
+                          </EditItemTemplate>
+                        </dxwgv:GridViewDataTextColumn>
+                      </Columns>
+                    </dxwgv:ASPxGridView>
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxcp:ASPxCallbackPanel>
+            </asp:View>
+          </asp:MultiView>
+        </dxsp:SplitterContentControl>
+      </ContentCollection>
+    </dxsp:SplitterPane>
+  </Panes>
+</dxsp:ASPxSplitter>
+<dxpc:ASPxPopupControl ID="popTreeMessage" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+      <dxe:ASPxLabel ID="treeMessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popMakeAndBreakResult" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxe:ASPxLabel ID="lblMakeBreakResult" runat="server" />
+      <dxe:ASPxButton ID="btnMakeAndBreakResult" runat="server" />
+      <dxe:ASPxListBox ID="lbxEntitiesOfChoice" runat="server" />
+      <dxe:ASPxCheckBox ID="chkIgnoreMatchingScope" runat="server" />
+      <dxwgv:ASPxGridView ID="gvwSrcEntityOptionRows" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popSelectAttributes" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
+      <dxcp:ASPxCallbackPanel ID="cbpAttributes" runat="server" OnCallback="cbpAttributes_Callback">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent1" runat="server">
+            <dxlp:ASPxLoadingPanel ID="fakeLoadingPanel" runat="server" />
+            <dxwgv:ASPxGridView ID="grdAttributesPicker" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popAddSchemaEntity" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" />
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" />
+      <dxe:ASPxComboBox ID="cbxNewScope" runat="server" />
+      <dxe:ASPxTextBox ID="txtPopMatchRuleName" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
+      <dxe:ASPxLabel ID="errmessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>

@@ -1,0 +1,38 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlTagTypes" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Src="~/UserControls/ctlTagData.ascx" TagPrefix="uc" TagName="ctlTagData" %>
+<dxrp:ASPxRoundPanel ID="Rpnl" runat="server">
+  <PanelCollection>
+    <dxp:PanelContent ID="PnlCn" runat="server">
+      <dxrp:ASPxRoundPanel ID="TTRPnl" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent ID="TTPnlCn" runat="server">
+            <dxwgv:ASPxGridView ID="TTGv" runat="server" OnRowUpdating="TTGv_RowUpdating" OnRowDeleting="TTGv_RowDeleting" OnRowInserting="TTGv_RowInserting" OnCommandButtonInitialize="TTGv_CommandButtonInitialize" />
+            <dxrp:ASPxRoundPanel ID="TRPnl" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent ID="TPnlCn" runat="server">
+                  <dxwgv:ASPxGridView ID="TGv" runat="server" OnRowDeleting="TGv_RowDeleting" OnRowInserting="TGv_RowInserting" OnRowUpdating="TGv_RowUpdating">
+                    <Columns>
+                      <dxwgv:GridViewDataTextColumn FieldName="Column0" />
+                      <dxwgv:GridViewDataTextColumn FieldName="Column1" />
+                      <dxwgv:GridViewDataTextColumn FieldName="Column2" />
+                      <dxwgv:GridViewDataTextColumn FieldName="Column3" />
+                    </Columns>
+                    <Templates>
+                      <EditForm>
+                        <uc:ctlTagData ID="ctlTagDataControl" runat="server" />
+                      </EditForm>
+                    </Templates>
+                  </dxwgv:ASPxGridView>
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxrp:ASPxRoundPanel>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxrp:ASPxRoundPanel>
+<dxwgv:ASPxGridView ID="ASPxGridView2" runat="server" OnCommandButtonInitialize="ASPxGridView2_CommandButtonInitialize" OnBeforePerformDataSelect="ASPxGridView2_BeforePerformDataSelect" OnRowDeleting="ASPxGridView2_RowDeleting" OnRowInserting="ASPxGridView2_RowInserting" OnRowUpdating="ASPxGridView2_RowUpdating" />

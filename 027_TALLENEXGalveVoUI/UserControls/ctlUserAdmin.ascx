@@ -1,0 +1,221 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlUserAdmin" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxClasses" TagPrefix="dxw" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView.Export" TagPrefix="dxwgv2" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeView" TagPrefix="dxtv" %>
+<dxrp:ASPxRoundPanel ID="userRpl" runat="server">
+  <PanelCollection>
+    <dxp:PanelContent ID="userPanelContainer" runat="server">
+      <dxcp:ASPxCallbackPanel ID="CbpUserAdmin" runat="server" OnCallback="CbpUserAdminCallBack">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent6" runat="server">
+            <dxtc:ASPxPageControl ID="pgcUserMgmt" runat="server" OnActiveTabChanged="PgcUserMgmtActiveTabChanged">
+              <TabPages>
+                <dxtc:TabPage Text="Tab 1">
+                  <ContentCollection>
+                    <dxw:ContentControl ID="tabUsersContent" runat="server">
+                      <dxsp:ASPxSplitter ID="userSplitter" runat="server">
+                        <Panes>
+                          <dxsp:SplitterPane Name="Pane 1">
+                            <ContentCollection>
+                              <dxsp:SplitterContentControl ID="userMgmtNav" runat="server">
+                                <dxcp:ASPxCallbackPanel ID="CbpUserMgmtNav" runat="server" OnCallback="CbpUserMgmtNavCallBack">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent7" runat="server">
+                                      <dxe:ASPxButton ID="btnAddNewUser" runat="server" />
+                                      <dxwtl:ASPxTreeList ID="treeUserMgmt" runat="server" OnCustomJSProperties="TreeUserMgmtCustomJSProperties" OnCustomCallback="TreeUserMgmtCustomCallback" />
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxcp:ASPxCallbackPanel>
+                              </dxsp:SplitterContentControl>
+                            </ContentCollection>
+                          </dxsp:SplitterPane>
+                          <dxsp:SplitterPane Name="Pane 2">
+                            <ContentCollection>
+                              <dxsp:SplitterContentControl ID="userDetailContent" runat="server">
+                                <dxcp:ASPxCallbackPanel ID="CbpUserMgmtContent" runat="server" OnCallback="CbpUserMgmtContentCallBack">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent8" runat="server">
+                                      <dxrp:ASPxRoundPanel ID="rplUserDetails" runat="server">
+                                        <PanelCollection>
+                                          <dxp:PanelContent ID="PanelContent1" runat="server">
+                                            <dxe:ASPxTextBox ID="txtFirstName" runat="server" />
+                                            <dxe:ASPxTextBox ID="txtLastName" runat="server" />
+                                            <dxe:ASPxTextBox ID="txtEmail" runat="server" />
+                                            <dxe:ASPxLabel ID="txtAccountDisabledStatus" runat="server" />
+                                            <dxe:ASPxLabel ID="txtAccountLockedStatus" runat="server" />
+                                            <dxe:ASPxLabel ID="txtAccountExpiredStatus" runat="server" />
+                                            <dxe:ASPxButton ID="btnDisableAccount" runat="server" />
+                                            <dxe:ASPxButton ID="btnUnlockUser" runat="server" />
+                                            <dxe:ASPxButton ID="btnResetPassword" runat="server" />
+                                            <dxe:ASPxButton ID="btnSaveUserAccount" runat="server" />
+                                            <dxrp:ASPxRoundPanel ID="rplUserAuditDetails" runat="server">
+                                              <PanelCollection>
+                                                <dxp:PanelContent ID="PanelContent2" runat="server">
+                                                  <dxe:ASPxTextBox ID="txtAccountCreateDate" runat="server" />
+                                                  <dxe:ASPxTextBox ID="txtLastLoginDate" runat="server" />
+                                                  <dxe:ASPxTextBox ID="txtLastActivityDate" runat="server" />
+                                                  <dxe:ASPxTextBox ID="txtLastPasswordChanged" runat="server" />
+                                                  <dxe:ASPxTextBox ID="txtExpiryDate" runat="server" />
+                                                  <dxe:ASPxTextBox ID="txtLastLockout" runat="server" />
+                                                </dxp:PanelContent>
+                                              </PanelCollection>
+                                            </dxrp:ASPxRoundPanel>
+                                          </dxp:PanelContent>
+                                        </PanelCollection>
+                                      </dxrp:ASPxRoundPanel>
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxcp:ASPxCallbackPanel>
+                              </dxsp:SplitterContentControl>
+                            </ContentCollection>
+                          </dxsp:SplitterPane>
+                        </Panes>
+                      </dxsp:ASPxSplitter>
+                    </dxw:ContentControl>
+                  </ContentCollection>
+                </dxtc:TabPage>
+                <dxtc:TabPage Text="Tab 2">
+                  <ContentCollection>
+                    <dxw:ContentControl ID="tabRolesContent" runat="server">
+                      <dxsp:ASPxSplitter ID="splitterRolesMgmt" runat="server">
+                        <Panes>
+                          <dxsp:SplitterPane Name="Pane 1">
+                            <ContentCollection>
+                              <dxsp:SplitterContentControl ID="splitterUserRolesList" runat="server">
+                                <dxcp:ASPxCallbackPanel ID="CbpRoleMgmtNav" runat="server">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent9" runat="server">
+                                      <dxtv:ASPxTreeView ID="treeUserRolesMgmt" runat="server" />
+                                      <dxwtl:ASPxTreeList ID="treeUserRolesMgmt2" runat="server" />
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxcp:ASPxCallbackPanel>
+                              </dxsp:SplitterContentControl>
+                            </ContentCollection>
+                          </dxsp:SplitterPane>
+                          <dxsp:SplitterPane Name="Pane 2">
+                            <ContentCollection>
+                              <dxsp:SplitterContentControl ID="splitterUserRolesContent" runat="server">
+                                <dxcp:ASPxCallbackPanel ID="CbpRoleMgmtContent" runat="server">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent10" runat="server">
+                                      <dxrp:ASPxRoundPanel ID="rplRoles" runat="server">
+                                        <PanelCollection>
+                                          <dxp:PanelContent ID="PanelContent3" runat="server">
+                                            <dxwgv:ASPxGridView ID="gvwRoles" runat="server" OnProcessColumnAutoFilter="GridProcessColumnAutoFilter" />
+                                            <dxe:ASPxButton ID="ASPxButton3" runat="server" />
+                                            <dxrp:ASPxRoundPanel ID="rplRolesAuditDetails" runat="server">
+                                              <PanelCollection>
+                                                <dxp:PanelContent ID="PanelContent4" runat="server">
+                                                  <dxe:ASPxTextBox ID="txtLastRoleAssigned" runat="server" />
+                                                  <dxe:ASPxTextBox ID="txtRoleAssignedBy" runat="server" />
+                                                </dxp:PanelContent>
+                                              </PanelCollection>
+                                            </dxrp:ASPxRoundPanel>
+                                          </dxp:PanelContent>
+                                        </PanelCollection>
+                                      </dxrp:ASPxRoundPanel>
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxcp:ASPxCallbackPanel>
+                              </dxsp:SplitterContentControl>
+                            </ContentCollection>
+                          </dxsp:SplitterPane>
+                        </Panes>
+                      </dxsp:ASPxSplitter>
+                    </dxw:ContentControl>
+                  </ContentCollection>
+                </dxtc:TabPage>
+                <dxtc:TabPage Text="Tab 3">
+                  <ContentCollection>
+                    <dxw:ContentControl ID="tabAuditContent" runat="server">
+                      <dxsp:ASPxSplitter ID="splitterLoginAudit" runat="server">
+                        <Panes>
+                          <dxsp:SplitterPane Name="Pane 1">
+                            <ContentCollection>
+                              <dxsp:SplitterContentControl ID="splitterLoginAuditUsers" runat="server">
+                                <dxcp:ASPxCallbackPanel ID="CbpLoginAuditNav" runat="server">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent11" runat="server">
+                                      <dxtv:ASPxTreeView ID="treeLoginAuditMgmt2" runat="server" />
+                                      <dxwtl:ASPxTreeList ID="treeLoginAuditMgmt" runat="server" />
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxcp:ASPxCallbackPanel>
+                              </dxsp:SplitterContentControl>
+                            </ContentCollection>
+                          </dxsp:SplitterPane>
+                          <dxsp:SplitterPane Name="Pane 2">
+                            <ContentCollection>
+                              <dxsp:SplitterContentControl ID="splitterLoginAuditContent" runat="server">
+                                <dxcp:ASPxCallbackPanel ID="CbpLoginAuditContent" runat="server">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent12" runat="server">
+                                      <dxrp:ASPxRoundPanel ID="rplLoginAudit" runat="server">
+                                        <PanelCollection>
+                                          <dxp:PanelContent ID="PanelContent5" runat="server">
+                                            <dxwgv2:ASPxGridViewExporter ID="gvwLoginAuditExport" runat="server" />
+                                            <dxwgv:ASPxGridView ID="gvwLoginAudit" runat="server" OnProcessColumnAutoFilter="GridProcessColumnAutoFilter" />
+                                            <dxm:ASPxPopupMenu ID="UserMgmtNavMenu" runat="server" />
+                                          </dxp:PanelContent>
+                                        </PanelCollection>
+                                      </dxrp:ASPxRoundPanel>
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxcp:ASPxCallbackPanel>
+                              </dxsp:SplitterContentControl>
+                            </ContentCollection>
+                          </dxsp:SplitterPane>
+                        </Panes>
+                      </dxsp:ASPxSplitter>
+                    </dxw:ContentControl>
+                  </ContentCollection>
+                </dxtc:TabPage>
+              </TabPages>
+            </dxtc:ASPxPageControl>
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxrp:ASPxRoundPanel>
+<dxpc:ASPxPopupControl ID="popUserActionMessage" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+      <dxe:ASPxLabel ID="lblUserActionMessage" runat="server" />
+      <dxe:ASPxButton ID="btnUserActionMessageClose" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popUserMgmtNewUser" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
+      <dxe:ASPxTextBox ID="txtNewUserFirstName" runat="server" />
+      <dxe:ASPxTextBox ID="txtNewUserLastName" runat="server" />
+      <dxe:ASPxTextBox ID="txtNewUserEmail" runat="server" />
+      <dxe:ASPxTextBox ID="txtNewUserLogin" runat="server" />
+      <dxe:ASPxTextBox ID="txtNewUserPwd" runat="server" OnValidation="PasswordValidation" />
+      <dxe:ASPxTextBox ID="txtNewUserConfirmPwd" runat="server" />
+      <dxe:ASPxButton ID="ASPxButton1" runat="server" />
+      <dxe:ASPxButton ID="ASPxButton5" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popUserRolesMessage" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxe:ASPxLabel ID="lblUserRolesMessage" runat="server" />
+      <dxe:ASPxButton ID="btnCloseUserRolesMessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>

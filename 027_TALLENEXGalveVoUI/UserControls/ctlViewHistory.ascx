@@ -1,0 +1,81 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlViewHistory" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView.Export" TagPrefix="dxwgv2" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<asp:ObjectDataSource ID="dsSchemas" runat="server" />
+<asp:ObjectDataSource ID="EntObjDs" runat="server" OnSelecting="EntObjDs_Selecting" />
+<asp:ObjectDataSource ID="HstObjDs" runat="server" />
+<asp:ObjectDataSource ID="dsEntityAttributes" runat="server" />
+<dxpc:ASPxPopupControl ID="RulePopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxcp:ASPxCallbackPanel ID="popupCBP" runat="server" OnCallback="popupCBP_Callback" />
+      <dxwgv:ASPxGridView ID="gvPopUpRules" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="ruleDetailsCBP" runat="server" OnCallback="ruleDetailsCBP_Callback" />
+      <dxwgv:ASPxGridView ID="grdRule" runat="server" />
+      <dxwgv:ASPxGridView ID="grdRuleEmpty" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="RuleDetailsPopup" runat="server" />
+<dxrp:ASPxRoundPanel ID="Rpnl" runat="server">
+  <PanelCollection>
+    <dxp:PanelContent ID="Pnl1" runat="server">
+      <dxsp:ASPxSplitter ID="viewHistorySplitter" runat="server">
+        <Panes>
+          <dxsp:SplitterPane Name="Pane 1">
+            <ContentCollection>
+              <dxsp:SplitterContentControl ID="Pane1" runat="server">
+                <dxcp:ASPxCallbackPanel ID="SrchCbPnl" runat="server" OnCallback="SrchCbPnl_CallBack">
+                  <PanelCollection>
+                    <dxp:PanelContent ID="Pnl2" runat="server">
+                      <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
+                      <dxe:ASPxComboBox ID="cboSchema" runat="server" />
+                      <dxe:ASPxLabel ID="EntLbl" runat="server" />
+                      <dxe:ASPxComboBox ID="EntCbo" runat="server" />
+                      <dxe:ASPxLabel ID="FromLbl" runat="server" />
+                      <dxe:ASPxDateEdit ID="FromDtEdit" runat="server" />
+                      <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
+                      <dxe:ASPxTimeEdit ID="FromDtTime" runat="server" />
+                      <dxe:ASPxLabel ID="ToLbl" runat="server" />
+                      <dxe:ASPxDateEdit ID="ToDtEdit" runat="server" />
+                      <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
+                      <dxe:ASPxTimeEdit ID="ToDtTime" runat="server" />
+                      <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
+                      <dxcp:ASPxCallbackPanel ID="cbpEntityAttributes" runat="server" />
+                      <dxwtl:ASPxTreeList ID="tvEntityAttributes" runat="server" />
+                      <dxe:ASPxButton ID="ClearBtn" runat="server" />
+                      <dxe:ASPxButton ID="ApplyBtn" runat="server" />
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
+              </dxsp:SplitterContentControl>
+            </ContentCollection>
+          </dxsp:SplitterPane>
+          <dxsp:SplitterPane Name="Pane 2">
+            <ContentCollection>
+              <dxsp:SplitterContentControl ID="Pane2" runat="server">
+                <dxcp:ASPxCallbackPanel ID="GvCbPnl" runat="server" OnCallback="GvCbPnl_CallBack">
+                  <PanelCollection>
+                    <dxp:PanelContent ID="PanelContent1" runat="server">
+                      <dxwgv2:ASPxGridViewExporter ID="GvExp" runat="server" />
+                      <dxwgv:ASPxGridView ID="Gv" runat="server" OnHtmlDataCellPrepared="gv_HtmlDataCellPrepared" />
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
+              </dxsp:SplitterContentControl>
+            </ContentCollection>
+          </dxsp:SplitterPane>
+        </Panes>
+      </dxsp:ASPxSplitter>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxrp:ASPxRoundPanel>
+<dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />

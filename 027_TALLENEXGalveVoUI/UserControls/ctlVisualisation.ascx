@@ -1,0 +1,165 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.ctlVisualisation" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridLookup" TagPrefix="dxgl" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView.Export" TagPrefix="dxwgv2" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<dxhf:ASPxHiddenField ID="hidControls" runat="server" />
+<dxrp:ASPxRoundPanel ID="rplMain" runat="server">
+  <PanelCollection>
+    <dxp:PanelContent runat="server">
+      <dxsp:ASPxSplitter ID="compviewSplitter" runat="server">
+        <Panes>
+          <dxsp:SplitterPane Name="Pane 1">
+            <ContentCollection>
+              <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
+                <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback">
+                  <PanelCollection>
+                    <dxp:PanelContent runat="server">
+                      <dxgl:ASPxGridLookup ID="glComposition" runat="server" />
+                      <dxcp:ASPxCallbackPanel ID="cbpReloadVersions" runat="server" OnCallback="cbpReloadVersions_Callback">
+                        <PanelCollection>
+                          <dxp:PanelContent runat="server">
+                            <dxwgv:ASPxGridView ID="grdCompositionVersions" runat="server" />
+                          </dxp:PanelContent>
+                        </PanelCollection>
+                      </dxcp:ASPxCallbackPanel>
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
+                <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
+                <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
+                <dxe:ASPxButton ID="btnAddLabel" runat="server" />
+              </dxsp:SplitterContentControl>
+            </ContentCollection>
+          </dxsp:SplitterPane>
+          <dxsp:SplitterPane Name="Pane 2">
+            <ContentCollection>
+              <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
+                <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback" />
+                <dxe:ASPxLabel ID="lblViewID" runat="server" />
+                <dxe:ASPxLabel ID="lblViewName" runat="server" />
+                <dxe:ASPxLabel ID="lblViewVersId" runat="server" />
+                <dxe:ASPxLabel ID="lblViewLabel" runat="server" />
+                <dxe:ASPxButton ID="btnViewMode" runat="server" />
+                <asp:MultiView ID="mView" runat="server">
+                  <asp:View ID="designView" runat="server">
+                    <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
+                    <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
+                    <dxrp:ASPxRoundPanel ID="columnsGroupBox" runat="server" />
+                    <dxe:ASPxListBox ID="lbAvailable" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" />
+                    <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
+                    <dxrp:ASPxRoundPanel ID="attributesRP" runat="server" />
+                    <dxe:ASPxListBox ID="lbChosen" runat="server" />
+                    <dxe:ASPxButton ID="btnUp" runat="server" />
+                    <dxe:ASPxButton ID="btnDown" runat="server" />
+                  </asp:View>
+                  <asp:View ID="SummaryView" runat="server">
+                    <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
+                    <dxwgv2:ASPxGridViewExporter ID="gridExporter" runat="server" />
+                    <dxcp:ASPxCallbackPanel ID="cbpReloadData" runat="server" OnCallback="cbpReloadData_Callback" />
+                    <dxwgv:ASPxGridView ID="gvwVisualisation" runat="server" OnProcessColumnAutoFilter="gvwVisualisation_ProcessColumnAutoFilter" OnDataBound="gvwVisualisation_DataBound" OnHtmlDataCellPrepared="gvwVisualisation_HtmlDataCellPrepared" OnHeaderFilterFillItems="gvwVisualisation_HeaderFilterFillItems">
+                      <Columns>
+                        <dxwgv:GridViewDataTextColumn FieldName="record_name" />
+                      </Columns>
+                      <Templates>
+                        <TitlePanel>
+                          <dxe:ASPxButton ID="btnDistributeNow" runat="server" />
+                        </TitlePanel>
+                      </Templates>
+                    </dxwgv:ASPxGridView>
+                    <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
+                  </asp:View>
+                </asp:MultiView>
+              </dxsp:SplitterContentControl>
+            </ContentCollection>
+          </dxsp:SplitterPane>
+        </Panes>
+      </dxsp:ASPxSplitter>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxrp:ASPxRoundPanel>
+<dxhf:ASPxHiddenField ID="hParams" runat="server" />
+<dxpc:ASPxPopupControl ID="popup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+      <dxcp:ASPxCallbackPanel ID="cpPopup" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent3" runat="server">
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popOverwriteHistory" runat="server" />
+<dxpc:ASPxPopupControl ID="popupVizHistory" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
+      <dxwgv2:ASPxGridViewExporter ID="ASPxGridViewExporter1" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="cbpVizHistoryLoad" runat="server" OnCallback="cbpVizHistoryLoad_Callback" />
+      <dxwgv:ASPxGridView ID="gvwVizHistItemGridView" runat="server" OnCustomCallback="gvwVizHistItemGridView_CustomCallback" OnPageIndexChanged="gvwVizHistItemGridView_PageIndexChanged">
+        <Columns>
+          <dxwgv:GridViewDataTextColumn FieldName="composition_id" />
+          <dxwgv:GridViewDataTextColumn FieldName="bucket_id" />
+          <dxwgv:GridViewDataTextColumn FieldName="master_rule_id" />
+          <dxwgv:GridViewDataTextColumn FieldName="record_name" />
+        </Columns>
+      </dxwgv:ASPxGridView>
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+      <dxe:ASPxLabel ID="errmessage" runat="server" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popManualException" runat="server" />
+<dxm:ASPxPopupMenu ID="popHeaderMenu" runat="server" />
+<dxpc:ASPxPopupControl ID="popOverride" runat="server" />
+<dxpc:ASPxPopupControl ID="popupLabelCompView" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
+      <dxcp:ASPxCallbackPanel ID="cbpCompViewLoadLabel" runat="server" OnCallback="cbpCompViewLoadLabel_Callback" />
+      <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
+      <dxe:ASPxMemo ID="txtCompViewLabel" runat="server" />
+      <dxe:ASPxLabel ID="lblCompLabelMessage" runat="server" />
+      <dxe:ASPxButton ID="btnSaveLabel" runat="server" />
+      <dxe:ASPxButton ID="btnRemoveLabel" runat="server" />
+      <dxe:ASPxButton ID="btnCancelLabel" runat="server" />
+      <dxcb:ASPxCallback ID="cbkLabelCompView" runat="server" OnCallback="cbkLabelCompView_Callback" />
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxpc:ASPxPopupControl ID="popupDistributeNow" runat="server">
+  <ContentCollection>
+    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+      <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="cbpDistributionFids" runat="server" OnCallback="cbDistributionFids_CallBack">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent1" runat="server">
+            <dxe:ASPxComboBox ID="cboDistributionFids" runat="server" />
+            <dxe:ASPxLabel ID="lblDistributeMessage" runat="server" />
+            <dxcb:ASPxCallback ID="cbkDistributeNow" runat="server" OnCallback="cbkDistributeNow_Callback" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxpc:PopupControlContentControl>
+  </ContentCollection>
+</dxpc:ASPxPopupControl>
+<dxm:ASPxMenu ID="ASPxPopupMenu1" runat="server" OnItemClick="ASPxPopupMenu1_ItemClick" />
+<dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />
+<dxm:ASPxMenu ID="mnuToolbarHistory" runat="server" OnItemClick="mnuToolbarHistory_ItemClick" />

@@ -1,0 +1,132 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.popManualException" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxLoadingPanel" TagPrefix="dxlp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
+<!DOCTYPE html>
+<html xmlns="http://www.w3.org/1999/xhtml">
+<head runat="server" id="Head1"><title>GalveVo</title></head>
+<body>
+<form id="form1" runat="server">
+  <dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
+  <dxlp:ASPxLoadingPanel ID="fakeSavingPanel" runat="server" />
+  <dxcp:ASPxCallbackPanel ID="cbpOvwOvd" runat="server" OnCallback="cbpOvwOvd_Callback">
+    <PanelCollection>
+      <dxp:PanelContent ID="cbpParamsContent" runat="server">
+        <dxhf:ASPxHiddenField ID="hParams" runat="server" />
+        <asp:MultiView ID="mView" runat="server">
+          <asp:View ID="ovwView" runat="server">
+            <dxcp:ASPxCallbackPanel ID="cbpOvwView" runat="server" OnCallback="cbpOvwView_Callback">
+              <PanelCollection>
+                <dxp:PanelContent ID="PanelContent2" runat="server">
+                  <dxrp:ASPxRoundPanel ID="excInfoGroupBox" runat="server" />
+                  <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
+                  <dxe:ASPxTextBox ID="txtDescription" runat="server" />
+                  <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
+                  <dxe:ASPxComboBox ID="cboSeverity" runat="server" OnCustomJSProperties="Severity_CustomJSProperties" />
+                  <dxe:ASPxLabel ID="lblOverwriteValue" runat="server" />
+                  <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" />
+                  <dxrp:ASPxRoundPanel ID="dataInfoGroupBox" runat="server" />
+                  <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
+                  <dxe:ASPxTextBox ID="txtExcRecordName" runat="server" />
+                  <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
+                  <dxe:ASPxTextBox ID="txtRecordEntity" runat="server" />
+                  <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
+                  <dxe:ASPxTextBox ID="txtRecordId" runat="server" />
+                  <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
+                  <dxe:ASPxTextBox ID="txtOutputValue" runat="server" />
+                  <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
+                  <dxe:ASPxTextBox ID="txtPrevPubValue" runat="server" />
+                  <div id="liManualException" runat="server">
+                  </div>
+                  <dxe:ASPxButton ID="btnCreate" runat="server" />
+                  <div id="liOverride" runat="server">
+                  </div>
+                  <dxe:ASPxButton ID="btnOverride" runat="server" />
+                  <div id="liClose" runat="server">
+                  </div>
+                  <dxe:ASPxButton ID="btnClose" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxcp:ASPxCallbackPanel>
+          </asp:View>
+          <asp:View ID="ovdView" runat="server">
+            <dxcp:ASPxCallbackPanel ID="cbpOvdView" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent ID="cbpOvdViewContent" runat="server">
+                  <dxe:ASPxButton ID="btnSaveOvd" runat="server" />
+                  <dxe:ASPxButton ID="btnCompOvdClose" runat="server" />
+                  <dxrp:ASPxRoundPanel ID="ovdInfoGroupBox" runat="server" />
+                  <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" OnCallback="cbpOvdDataHelper_Callback">
+                    <PanelCollection>
+                      <dxp:PanelContent ID="PanelContent1" runat="server">
+                        <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" />
+                        <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" />
+                        <dxe:ASPxTextBox ID="txtOvdInfoDescr" runat="server" />
+                        <dxe:ASPxLabel ID="lblActiveDate" runat="server" />
+                        <dxe:ASPxTextBox ID="txtActiveDate" runat="server" />
+                        <dxe:ASPxLabel ID="lblExpireDate" runat="server" />
+                        <dxe:ASPxDateEdit ID="dteExpireDate" runat="server" />
+                        <dxe:ASPxCheckBox ID="chkOvdValability" runat="server" />
+                        <dxrp:ASPxRoundPanel ID="ovdAuditInfoGroupBox" runat="server" />
+                        <dxe:ASPxTextBox ID="txtCreatedBy" runat="server" />
+                        <dxe:ASPxTextBox ID="txtCdt" runat="server" />
+                        <dxe:ASPxTextBox ID="txtLastUpd" runat="server" />
+                        <dxe:ASPxTextBox ID="txtLastUpdBy" runat="server" />
+                        <dxe:ASPxTextBox ID="txtExpDate" runat="server" />
+                        <dxe:ASPxTextBox ID="txtExpBy" runat="server" />
+                        <dxe:ASPxTextBox ID="txtLastOvdDate" runat="server" />
+                        <dxe:ASPxLabel ID="lblAttrOrigVal" runat="server" />
+                        <dxe:ASPxTextBox ID="txtAttrOrigVal" runat="server" />
+                        <dxe:ASPxLabel ID="lblOvdVal" runat="server" />
+                        <dxe:ASPxTextBox ID="txtOvdVal" runat="server" />
+                        <dxrp:ASPxRoundPanel ID="ovdCompInfoGroupBox" runat="server" />
+                        <dxe:ASPxTextBox ID="txtCompName" runat="server" />
+                        <dxe:ASPxTextBox ID="txtCompId" runat="server" />
+                        <dxe:ASPxLabel ID="lblColName" runat="server" />
+                        <dxe:ASPxTextBox ID="txtColName" runat="server" />
+                        <dxe:ASPxLabel ID="lblColId" runat="server" />
+                        <dxe:ASPxTextBox ID="txtColId" runat="server" />
+                        <dxe:ASPxTextBox ID="txtExceptionId" runat="server" />
+                        <dxrp:ASPxRoundPanel ID="ovdRuleInfoGroupBox" runat="server" />
+                        <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
+                        <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
+                      </dxp:PanelContent>
+                    </PanelCollection>
+                  </dxcp:ASPxCallbackPanel>
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxcp:ASPxCallbackPanel>
+          </asp:View>
+          <asp:View ID="ovdBrowseView" runat="server">
+            <dxwgv:ASPxGridView ID="gvwOverrides" runat="server" />
+            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
+          </asp:View>
+        </asp:MultiView>
+      </dxp:PanelContent>
+    </PanelCollection>
+  </dxcp:ASPxCallbackPanel>
+  <dxpc:ASPxPopupControl ID="popMessage" runat="server">
+    <ContentCollection>
+      <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+        <dxe:ASPxLabel ID="lblUserActionMessage" runat="server" />
+      </dxpc:PopupControlContentControl>
+    </ContentCollection>
+  </dxpc:ASPxPopupControl>
+  <dxpc:ASPxPopupControl ID="errpopup" runat="server">
+    <ContentCollection>
+      <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+        <dxe:ASPxLabel ID="errmessage" runat="server" />
+      </dxpc:PopupControlContentControl>
+    </ContentCollection>
+  </dxpc:ASPxPopupControl>
+  <dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
+</form>
+</body>
+</html>

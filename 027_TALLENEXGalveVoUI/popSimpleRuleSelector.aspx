@@ -1,0 +1,160 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.popSimpleRuleSelector" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallback" TagPrefix="dxcb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxNavBar" TagPrefix="dxnb" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<!DOCTYPE html>
+<html xmlns="http://www.w3.org/1999/xhtml">
+<head runat="server" id="Head1"><title>GalveVo</title></head>
+<body>
+<form id="form1" runat="server">
+  <asp:ObjectDataSource ID="dsAllRules" runat="server" />
+  <asp:ObjectDataSource ID="dsFunctionParams" runat="server" />
+  <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
+  <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
+  <asp:ObjectDataSource ID="dsSchema" runat="server" />
+  <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
+  <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
+  <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
+    <PanelCollection>
+      <dxp:PanelContent ID="PanelContent6" runat="server">
+        <dxcp:ASPxCallbackPanel ID="cbpMenu" runat="server" OnCallback="cbpMenu_CallBack">
+          <PanelCollection>
+            <dxp:PanelContent runat="server">
+              <dxm:ASPxMenu ID="mnuToolbar" runat="server">
+                <Items>
+                  <dxm:MenuItem Name="Item1" Text="Item1" />
+                  <dxm:MenuItem Name="Item2" Text="Item2" />
+                  <dxm:MenuItem Name="Item3" Text="Item3">
+                    <Template>
+                      <dxe:ASPxButton ID="btnEdit" runat="server" />
+                    </Template>
+                  </dxm:MenuItem>
+                </Items>
+              </dxm:ASPxMenu>
+            </dxp:PanelContent>
+          </PanelCollection>
+        </dxcp:ASPxCallbackPanel>
+        <dxm:ASPxMenu ID="mnuToolbar2" runat="server" />
+        <dxcp:ASPxCallbackPanel ID="cbpFunctionFinder" runat="server" OnCallback="cbpFunctionFinder_Callback">
+          <PanelCollection>
+            <dxp:PanelContent runat="server">
+              <dxwgv:ASPxGridView ID="grdFunctions" runat="server" OnPageIndexChanged="grid_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" />
+            </dxp:PanelContent>
+          </PanelCollection>
+        </dxcp:ASPxCallbackPanel>
+        <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server">
+          <PanelCollection>
+            <dxp:PanelContent runat="server">
+              <dxwgv:ASPxGridView ID="grdRule" runat="server" OnCustomCallback="grdRuleRefresh" />
+            </dxp:PanelContent>
+          </PanelCollection>
+        </dxcp:ASPxCallbackPanel>
+        <dxcb:ASPxCallback ID="cbkAddToRecentUsed" runat="server" OnCallback="c_cbkAddToRecentUsed_Callback" />
+      </dxp:PanelContent>
+    </PanelCollection>
+  </dxcp:ASPxCallbackPanel>
+  <dxpc:ASPxPopupControl ID="popPickSelectNumParams" runat="server">
+    <ContentCollection>
+      <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
+        <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
+        <dxe:ASPxTextBox ID="txtNumberOfParameters" runat="server" />
+        <dxe:ASPxButton ID="ASPxButton1" runat="server" />
+      </dxpc:PopupControlContentControl>
+    </ContentCollection>
+  </dxpc:ASPxPopupControl>
+  <dxpc:ASPxPopupControl ID="popSelectNumParams" runat="server">
+    <ContentCollection>
+      <dxpc:PopupControlContentControl ID="PopupControlContentControl6" runat="server">
+        <dxe:ASPxLabel ID="ASPxLabel8" runat="server" />
+        <dxe:ASPxTextBox ID="txtNumberOfParams" runat="server" />
+        <dxe:ASPxButton ID="ASPxButton5" runat="server" />
+      </dxpc:PopupControlContentControl>
+    </ContentCollection>
+  </dxpc:ASPxPopupControl>
+  <dxpc:ASPxPopupControl ID="popSelectSchema" runat="server">
+    <ContentCollection>
+      <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+        <dxe:ASPxListBox ID="lstSelectSchema" runat="server" />
+      </dxpc:PopupControlContentControl>
+    </ContentCollection>
+  </dxpc:ASPxPopupControl>
+  <dxpc:ASPxPopupControl ID="popSelectSchemaAndClose" runat="server">
+    <ContentCollection>
+      <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+        <dxe:ASPxListBox ID="lstSelectAndCloseSchema" runat="server" />
+        <asp:ObjectDataSource ID="ObjectDataSource1" runat="server" />
+      </dxpc:PopupControlContentControl>
+    </ContentCollection>
+  </dxpc:ASPxPopupControl>
+  <dxpc:ASPxPopupControl ID="popRuleEntryOptions" runat="server">
+    <ContentCollection>
+      <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
+        <dxcp:ASPxCallbackPanel ID="cbpEntryOptions" runat="server" OnCallback="cbpEntryOptions_CallBack" />
+        <dxnb:ASPxNavBar ID="navbarColValueSelectOptions" runat="server">
+          <Groups>
+            <dxnb:NavBarGroup Name="Group1" Text="Group1">
+              <ContentTemplate>
+                <dxcp:ASPxCallbackPanel ID="cbpLDM" runat="server" OnCallback="cbpLDM_CallBack">
+                  <PanelCollection>
+                    <dxp:PanelContent runat="server">
+                      <dxwtl:ASPxTreeList ID="treLDM" runat="server" OnDataBound="tree_DataBound" />
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
+                <dxe:ASPxButtonEdit ID="bedDestination" runat="server" />
+                <dxe:ASPxListBox ID="lstDestination" runat="server" />
+              </ContentTemplate>
+            </dxnb:NavBarGroup>
+            <dxnb:NavBarGroup Name="Group2" Text="Group2">
+              <ContentTemplate>
+                <dxcp:ASPxCallbackPanel ID="cbpSource" runat="server" OnCallback="cbpSource_CallBack">
+                  <PanelCollection>
+                    <dxp:PanelContent runat="server">
+                      <dxwtl:ASPxTreeList ID="treSource" runat="server" OnDataBound="tree_DataBound" />
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
+                <dxe:ASPxButtonEdit ID="bedSource" runat="server" />
+                <dxe:ASPxListBox ID="lstSource" runat="server" />
+                <dxcp:ASPxCallbackPanel ID="cbpRecentList" runat="server" OnCallback="cbpRecentList_CallBack">
+                  <PanelCollection>
+                    <dxp:PanelContent runat="server">
+                      <dxe:ASPxListBox ID="lstRecentFunctions" runat="server" />
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
+              </ContentTemplate>
+            </dxnb:NavBarGroup>
+            <dxnb:NavBarGroup Name="Group3" Text="Group3">
+              <ContentTemplate>
+                <dxe:ASPxTextBox ID="txtLiteralEntry" runat="server" />
+              </ContentTemplate>
+            </dxnb:NavBarGroup>
+            <dxnb:NavBarGroup Name="Group4" Text="Group4" />
+          </Groups>
+        </dxnb:ASPxNavBar>
+      </dxpc:PopupControlContentControl>
+    </ContentCollection>
+  </dxpc:ASPxPopupControl>
+  <dxpc:ASPxPopupControl ID="popFunctionBuilder" runat="server" />
+  <dxm:ASPxPopupMenu ID="popEntryMenu" runat="server" />
+  <dxcb:ASPxCallback ID="cbkSaveInSessionAndClose" runat="server" OnCallback="cbkSaveInSessionAndClose_Callback" />
+  <dxwgv:ASPxGridView ID="grdParameterList" runat="server" OnHtmlDataCellPrepared="grdParameterList_HtmlDataCellPrepared" OnBeforePerformDataSelect="grdParameterList_BeforePerformDataSelect">
+    <Columns>
+      <dxwgv:GridViewDataTextColumn Name="tplhypFuncParam">
+        <DataItemTemplate>
+          <dxe:ASPxHyperLink ID="hypFuncParam" runat="server" />
+        </DataItemTemplate>
+      </dxwgv:GridViewDataTextColumn>
+    </Columns>
+  </dxwgv:ASPxGridView>
+</form>
+</body>
+</html>
