@@ -13,27 +13,37 @@
   <dxhf:ASPxHiddenField ID="hidControl" runat="server" />
   <dxe:ASPxHyperLink ID="ASPxHyperLink1" runat="server" />
   <dxcb:ASPxCallback ID="cbkDefault" runat="server" />
-  <dxpc:ASPxPopupControl ID="popLogin" runat="server" ShowOnPageLoad="True">
+  <dxpc:ASPxPopupControl ID="popLogin" runat="server" ShowOnPageLoad="True" HeaderText="GalveVo sign-in">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
         <asp:Panel ID="pnlLogin" runat="server" />
-        <dxe:ASPxLabel ID="lblUsername1" runat="server" />
-        <dxe:ASPxTextBox ID="tbLogin" runat="server" />
-        <dxe:ASPxLabel ID="lblPass1" runat="server" />
-        <dxe:ASPxTextBox ID="tbPassword" runat="server" Password="True" />
+        <dxe:ASPxLabel ID="lblUsername1" runat="server" Text="User name" />
+        <dxe:ASPxTextBox ID="tbLogin" runat="server">
+          <ValidationSettings ValidationGroup="Login"><RequiredField IsRequired="True" ErrorText="Enter your user name." /></ValidationSettings>
+        </dxe:ASPxTextBox>
+        <dxe:ASPxLabel ID="lblPass1" runat="server" Text="Password" />
+        <dxe:ASPxTextBox ID="tbPassword" runat="server" Password="True">
+          <ValidationSettings ValidationGroup="Login"><RequiredField IsRequired="True" ErrorText="Enter your password." /></ValidationSettings>
+        </dxe:ASPxTextBox>
         <dxe:ASPxLabel ID="txtMessage" runat="server" />
-        <dxe:ASPxButton ID="btnLogin" runat="server" OnClick="BtnLogin_Click" />
+        <dxe:ASPxButton ID="btnLogin" runat="server" Text="Sign in" ValidationGroup="Login" OnClick="BtnLogin_Click" />
         <asp:Panel ID="pnlChangePassword" runat="server" />
         <dxlp:ASPxLoadingPanel ID="fakeLoadingPanel" runat="server" />
         <dxp:ASPxPanel ID="pnlChangePasswordHeader" runat="server" />
         <dxe:ASPxLabel ID="lblExpiredTitleTitle" runat="server" />
         <dxe:ASPxLabel ID="lblExpiredMessage" runat="server" />
-        <dxe:ASPxTextBox ID="txtAciCurrentPassword" runat="server" />
-        <dxe:ASPxTextBox ID="txtAciNewPassword" runat="server" OnValidation="PasswordValidation" />
-        <dxe:ASPxTextBox ID="txtAciConfirmNewPassword" runat="server" OnValidation="PasswordValidation" />
+        <dxe:ASPxTextBox ID="txtAciCurrentPassword" runat="server" Password="True">
+          <ValidationSettings ValidationGroup="ChangePassword" />
+        </dxe:ASPxTextBox>
+        <dxe:ASPxTextBox ID="txtAciNewPassword" runat="server" Password="True" OnValidation="PasswordValidation">
+          <ValidationSettings ValidationGroup="ChangePassword" />
+        </dxe:ASPxTextBox>
+        <dxe:ASPxTextBox ID="txtAciConfirmNewPassword" runat="server" Password="True" OnValidation="PasswordValidation">
+          <ValidationSettings ValidationGroup="ChangePassword" />
+        </dxe:ASPxTextBox>
         <dxe:ASPxLabel ID="lblChangePasswordStatus" runat="server" />
-        <dxe:ASPxButton ID="btnApplyChangePwd" runat="server" />
-        <dxe:ASPxButton ID="btnCloseChangePwd" runat="server" />
+        <dxe:ASPxButton ID="btnApplyChangePwd" runat="server" Text="Change password" ValidationGroup="ChangePassword" OnClick="BtnApplyChangePwd_Click" />
+        <dxe:ASPxButton ID="btnCloseChangePwd" runat="server" Text="Close" CausesValidation="False" />
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>

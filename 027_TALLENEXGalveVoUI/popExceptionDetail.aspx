@@ -39,7 +39,7 @@
   <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
   <dxe:ASPxMemo ID="txtMessage" runat="server" />
   <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
-  <dxcp:ASPxCallbackPanel ID="cbpAttRefresh" runat="server">
+  <dxcp:ASPxCallbackPanel ID="cbpAttRefresh" runat="server" OnCallback="cbpAttRefresh_CallBack">
     <PanelCollection>
       <dxp:PanelContent ID="PanelContent6" runat="server">
         <dxe:ASPxListBox ID="lstAttributes" runat="server" />

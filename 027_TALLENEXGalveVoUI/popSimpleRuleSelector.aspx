@@ -45,7 +45,7 @@
         <dxcp:ASPxCallbackPanel ID="cbpFunctionFinder" runat="server" OnCallback="cbpFunctionFinder_Callback">
           <PanelCollection>
             <dxp:PanelContent runat="server">
-              <dxwgv:ASPxGridView ID="grdFunctions" runat="server" OnPageIndexChanged="grid_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" />
+              <dxwgv:ASPxGridView ID="grdFunctions" runat="server" OnPageIndexChanged="grdFunctions_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" />
             </dxp:PanelContent>
           </PanelCollection>
         </dxcp:ASPxCallbackPanel>

@@ -2,7 +2,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
-<dxwgv:ASPxGridView ID="gvwMultiColumn" runat="server" OnHtmlRowCreated="MultiColumnGridHtmlRowCreated" OnHtmlDataCellPrepared="MultiColumnGridHtmlDataCellPrepared">
+<dxwgv:ASPxGridView ID="gvwMultiColumn" runat="server" OnCustomCallback="MultiColumnGridCustomCallback" OnHtmlRowCreated="MultiColumnGridHtmlRowCreated" OnHtmlDataCellPrepared="MultiColumnGridHtmlDataCellPrepared">
   <Templates>
     <TitlePanel>
       <dxe:ASPxButton ID="btnMoveFirst" runat="server" />

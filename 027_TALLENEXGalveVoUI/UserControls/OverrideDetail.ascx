@@ -9,6 +9,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Src="~/UserControls/StateToolbar.ascx" TagPrefix="uc" TagName="StateToolbar" %>
+<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
 <dxcp:ASPxCallbackPanel ID="cbpOvdView" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="cbpOvdViewContent" runat="server">
@@ -101,4 +102,3 @@
   </ContentCollection>
 </dxpc:ASPxPopupControl>
 <dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
-<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />

@@ -15,7 +15,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
 <%@ Register Src="~/UserControls/OverrideDetail.ascx" TagPrefix="uc" TagName="OverrideDetail" %>
 <dxrp:ASPxRoundPanel ID="rplOverrides" runat="server" />
-<dxcb:ASPxCallback ID="cbHelper" runat="server" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" />
 <dxcp:ASPxCallbackPanel ID="cbpOverrides" runat="server" OnCallback="cbpOverrides_Callback" />
 <dxtc:ASPxPageControl ID="pgcEditForm" runat="server">
@@ -35,7 +35,7 @@
                 <ContentCollection>
                   <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                     <dxcp:ASPxCallbackPanel ID="compExcSummaryCBP" runat="server" />
-                    <dxwgv:ASPxGridView ID="gvwCompositionOverrides" runat="server" OnCustomCallback="Exceptions_CustomCallback" OnPageIndexChanged="gvwCompositionOverrides_PageIndexChanged" OnHeaderFilterFillItems="Exceptions_HeaderFilterFillItems" OnProcessColumnAutoFilter="gvwCompositionOverrides_ProcessColumnAutoFilter" OnHtmlRowCreated="Exceptions_HtmlRowCreated" OnHtmlDataCellPrepared="Exceptions_HtmlDataCellPrepared" />
+                    <dxwgv:ASPxGridView ID="gvwCompositionOverrides" runat="server" OnPageIndexChanged="gvwCompositionOverrides_PageIndexChanged" OnProcessColumnAutoFilter="gvwCompositionOverrides_ProcessColumnAutoFilter" OnCustomCallback="Exceptions_CustomCallback" OnHeaderFilterFillItems="Exceptions_HeaderFilterFillItems" OnHtmlRowCreated="Exceptions_HtmlRowCreated" OnHtmlDataCellPrepared="Exceptions_HtmlDataCellPrepared" />
                   </dxsp:SplitterContentControl>
                 </ContentCollection>
               </dxsp:SplitterPane>
@@ -81,3 +81,4 @@
 <dxcp:ASPxCallbackPanel ID="SummaryCBP" runat="server" OnCallback="SummaryCBP_Callback" />
 <dxcb:ASPxCallback ID="cbkFormatAllComments" runat="server" OnCallback="cbkFormatAllComments_Callback" />
 <dxcb:ASPxCallback ID="cbkFormatAllExpValues" runat="server" OnCallback="cbkFormatAllExpValues_Callback" />
+<dxcp:ASPxCallbackPanel ID="cbpParams" runat="server" OnCallback="cbpParams_Callback" />

@@ -1,8 +1,10 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="TALLENEX.GalveVo.UI.StorageDetail" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
 <%@ Register Src="~/UserControls/ctlFolderSelection.ascx" TagPrefix="uc" TagName="ctlFolderSelection" %>
+<dxhf:ASPxHiddenField ID="hidValues" runat="server" />
 <asp:MultiView ID="storageTypeViews" runat="server">
   <asp:View ID="filesystemView" runat="server">
     <uc:ctlFolderSelection ID="folderBrowser" runat="server" />
@@ -21,6 +23,8 @@
     <dxe:ASPxCheckBox ID="chbZip" runat="server" />
     <dxe:ASPxCheckBox ID="chbUnZipFirst" runat="server" />
     <dxe:ASPxCheckBox ID="chbActivate" runat="server" />
+  </asp:View>
+  <asp:View ID="databaseView" runat="server">
     <dxcp:ASPxCallbackPanel ID="cbpDBview" runat="server" OnCallback="cbpDBview_Callback">
       <PanelCollection>
         <dxp:PanelContent ID="PanelContent4" runat="server">
@@ -32,7 +36,7 @@
           <dxe:ASPxLabel ID="lblLogin" runat="server" />
           <dxe:ASPxTextBox ID="txtDatabaseUserName" runat="server" />
           <dxe:ASPxLabel ID="lblPwd" runat="server" />
-          <dxe:ASPxTextBox ID="txtDatabasePassword" runat="server" />
+          <dxe:ASPxTextBox ID="txtDatabasePassword" runat="server" OnValidation="OnLoginValidation" />
           <dxe:ASPxRadioButtonList ID="rdListReplaceAppend" runat="server" />
         </dxp:PanelContent>
       </PanelCollection>

@@ -10,10 +10,11 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxUploadControl" TagPrefix="dxuc" %>
 <dxrp:ASPxRoundPanel ID="rplMain" runat="server" />
 <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
 <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpMain" runat="server">
+<dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent6" runat="server">
       <dxsp:ASPxSplitter ID="securityinputformSplitter" runat="server">
@@ -101,7 +102,7 @@
                           <dxcp:ASPxCallbackPanel ID="cbpFormDesign" runat="server" />
                           <dxcp:ASPxCallbackPanel ID="cbpBloomberg" runat="server" />
                           <dxe:ASPxLabel ID="lblProgram" runat="server" />
-                          <dxcp:ASPxCallbackPanel ID="cbpProgram" runat="server">
+                          <dxcp:ASPxCallbackPanel ID="cbpProgram" runat="server" OnCallback="cbProgram_CallBack">
                             <PanelCollection>
                               <dxp:PanelContent ID="PanelContent2" runat="server">
                                 <dxe:ASPxComboBox ID="cboProgram" runat="server" />
@@ -159,7 +160,7 @@
                                                                     <dxe:ASPxMemo ID="txtFields" runat="server" />
                                                                     <dxcp:ASPxCallbackPanel ID="cbpReuters" runat="server" />
                                                                     <dxe:ASPxLabel ID="ASPxLabel15" runat="server" />
-                                                                    <dxcp:ASPxCallbackPanel ID="cbpInputItemsList" runat="server">
+                                                                    <dxcp:ASPxCallbackPanel ID="cbpInputItemsList" runat="server" OnCallback="cbInputItemsList_CallBack">
                                                                       <PanelCollection>
                                                                         <dxp:PanelContent ID="PanelContent10" runat="server">
                                                                           <dxe:ASPxComboBox ID="cboInputItemsList" runat="server" />
@@ -218,7 +219,7 @@
                                                                                                               <dxe:ASPxCheckBox ID="chkReutersUDI" runat="server" />
                                                                                                               <dxlp:ASPxLoadingPanel ID="lpfakePanel" runat="server" />
                                                                                                               <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
-                                                                                                              <asp:ObjectDataSource ID="LupObjDs" runat="server" />
+                                                                                                              <asp:ObjectDataSource ID="LupObjDs" runat="server" OnInserting="LupObjDs_Inserting" />
                                                                                                               <asp:ObjectDataSource ID="LupValObjDs" runat="server" />
                                                                                                             </dxp:PanelContent>
                                                                                                           </PanelCollection>
@@ -280,10 +281,10 @@
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
       <div id="divwrapper" runat="server">
       </div>
-      <dxcp:ASPxCallbackPanel ID="cbpPopSelectLookup" runat="server">
+      <dxcp:ASPxCallbackPanel ID="cbpPopSelectLookup" runat="server" OnCallback="cbpPopSelectLookup_Callback">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent16" runat="server">
-            <dxwgv:ASPxGridView ID="Gv" runat="server" OnPageIndexChanged="GV_PageIndexChanged" OnInitNewRow="Gv_InitNewRow" OnRowInserting="Gv_RowInserting" OnRowUpdating="Gv_RowUpdating" OnRowInserted="Gv_RowInserted" OnRowDeleted="Gv_RowDeleted" OnRowUpdated="Gv_RowUpdated" />
+            <dxwgv:ASPxGridView ID="Gv" runat="server" OnPageIndexChanged="GV_PageIndexChanged" OnStartRowEditing="Gv_StartRowEditing" OnInitNewRow="Gv_InitNewRow" OnRowInserting="Gv_RowInserting" OnRowUpdating="Gv_RowUpdating" OnRowInserted="Gv_RowInserted" OnRowDeleted="Gv_RowDeleted" OnRowUpdated="Gv_RowUpdated" />
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
@@ -334,7 +335,7 @@
       <dxe:ASPxLabel ID="lblSaveAsRuleMessage" runat="server" />
       <dxcb:ASPxCallback ID="cbkSaveAs" runat="server" OnCallback="cbkSaveAs_Callback" />
       <dxcb:ASPxCallback ID="cbkSave" runat="server" OnCallback="cbkSave_Callback" />
-      <dxcb:ASPxCallback ID="cbkRequest" runat="server" />
+      <dxcb:ASPxCallback ID="cbkRequest" runat="server" OnCallback="cbkRequest_Callback" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -361,6 +362,8 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
+<dxcp:ASPxCallbackPanel ID="cbpLHS" runat="server" OnCallback="cbpLHS_Callback" />
 <dxcp:ASPxCallbackPanel ID="cbSchedule" runat="server" OnCallback="cbSchedule_CallBack" />
 <dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="CbPnl_Callback" />
-<dxwgv:ASPxGridView ID="ValGv" runat="server" OnRowInserting="ValGv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback" />
+<dxwgv:ASPxGridView ID="ValGv" runat="server" OnCustomErrorText="CustomErrorText" OnRowValidating="ValGv_RowValidating" OnRowInserting="ValGv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback" />
+<dxuc:ASPxUploadControl ID="Upload" runat="server" OnFileUploadComplete="Upload_FileUploadComplete" />

@@ -11,24 +11,25 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
-<dxcb:ASPxCallback ID="cbHelper" runat="server" />
-<dxcb:ASPxCallback ID="cbError" runat="server" />
+<dxrp:ASPxRoundPanel ID="rpl3dVisualization" runat="server" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
+<dxcb:ASPxCallback ID="cbError" runat="server" OnCallback="cbError_Callback" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" />
 <dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" />
+<dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" OnCallback="cbpVisualization_Callback" />
 <dxsp:ASPxSplitter ID="securityInputSplitter" runat="server">
   <Panes>
     <dxsp:SplitterPane Name="Pane 1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
-          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" />
+          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback" />
           <dxtc:ASPxPageControl ID="schemaTypeTabs" runat="server">
             <TabPages>
               <dxtc:TabPage Text="Tab 1">
                 <ContentCollection>
                   <dxw:ContentControl ID="LDMContent" runat="server">
                     <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnProcessDragNode="tree_ProcessDragNode" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" OnCustomDataCallback="tree_CustomDataCallback" />
+                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnProcessDragNode="tree_ProcessDragNode" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" OnCustomDataCallback="tree_CustomDataCallback" />
                   </dxw:ContentControl>
                 </ContentCollection>
               </dxtc:TabPage>

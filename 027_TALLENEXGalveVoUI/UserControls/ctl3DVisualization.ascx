@@ -13,9 +13,9 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <dxrp:ASPxRoundPanel ID="rpl3dVisualization" runat="server" />
-<dxcb:ASPxCallback ID="cbHelper" runat="server" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" />
+<dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" OnCallback="cbpVisualization_Callback" />
 <dxsp:ASPxSplitter ID="VizSplitter" runat="server">
   <Panes>
     <dxsp:SplitterPane Name="Pane 1">
@@ -28,7 +28,7 @@
                 <ContentCollection>
                   <dxw:ContentControl ID="sourcesContent" runat="server">
                     <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" />
-                    <dxwtl:ASPxTreeList ID="srcTree" runat="server" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnProcessDragNode="tree_ProcessDragNode" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
+                    <dxwtl:ASPxTreeList ID="srcTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnProcessDragNode="tree_ProcessDragNode" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
                   </dxw:ContentControl>
                 </ContentCollection>
               </dxtc:TabPage>
@@ -36,7 +36,7 @@
                 <ContentCollection>
                   <dxw:ContentControl ID="LDMContent" runat="server">
                     <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnProcessDragNode="tree_ProcessDragNode" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
+                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnProcessDragNode="tree_ProcessDragNode" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
                   </dxw:ContentControl>
                 </ContentCollection>
               </dxtc:TabPage>
@@ -59,11 +59,11 @@
               <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server" />
               <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" />
               <dxwgv2:ASPxGridViewExporter ID="gvwFocusEntityGridExport" runat="server" />
-              <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" />
+              <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
               <dxrp:ASPxRoundPanel ID="relEntRP" runat="server" />
               <dxe:ASPxListBox ID="lbxRelEntities" runat="server" />
               <dxwgv2:ASPxGridViewExporter ID="gvwRelatedEntityGridExport" runat="server" />
-              <dxwgv:ASPxGridView ID="gvwRelatedEntityGrid" runat="server" />
+              <dxwgv:ASPxGridView ID="gvwRelatedEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
             </asp:View>
             <asp:View ID="designView" runat="server">
               <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
@@ -90,7 +90,7 @@
             <asp:View ID="searchView" runat="server">
               <dxrp:ASPxRoundPanel ID="searchRP" runat="server" />
               <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" />
-              <dxwgv:ASPxGridView ID="searchGrid" runat="server" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
+              <dxwgv:ASPxGridView ID="searchGrid" runat="server" OnCustomButtonCallback="searchGrid_CustomButtonCallback" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="searchGrid_HtmlDataCellPrepared" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnCustomCallback="grid_CustomCallback" />
               <dxe:ASPxButton ID="btnClear" runat="server" />
               <dxe:ASPxButton ID="btnAddNewRow" runat="server" />
               <dxe:ASPxButton ID="btnSearch" runat="server" />

@@ -46,7 +46,7 @@
               <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                 <dxe:ASPxButton ID="menuSave" runat="server" />
                 <dxe:ASPxLabel ID="lblMessage" runat="server" />
-                <dxcp:ASPxCallbackPanel ID="cbpImportTabs" runat="server" />
+                <dxcp:ASPxCallbackPanel ID="cbpImportTabs" runat="server" OnCallback="cbpImportTabs_Callback" />
                 <dxtc:ASPxPageControl ID="pgcMain" runat="server">
                   <TabPages>
                     <dxtc:TabPage Text="Tab 1">
@@ -132,7 +132,7 @@
                                     </dxcp:ASPxCallbackPanel>
                                   </asp:View>
                                   <asp:View ID="ftpLocationView" runat="server">
-                                    <dxcp:ASPxCallbackPanel ID="cbpFtpLocation" runat="server" />
+                                    <dxcp:ASPxCallbackPanel ID="cbpFtpLocation" runat="server" OnCallback="cbpFTPLocation_Callback" />
                                     <dxe:ASPxLabel ID="lblCurrentFTPLoc" runat="server" />
                                     <dxe:ASPxTextBox ID="txtCurrentFTPLocation" runat="server" />
                                     <dxe:ASPxButton ID="ASPxButton3" runat="server" />
@@ -264,7 +264,7 @@
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
       <dxm:ASPxMenu ID="ASPxMenu1" runat="server" />
       <dxcp:ASPxCallbackPanel ID="cbpFileFormat" runat="server" OnCallback="cbpFileFormat_CallBack" />
-      <dxwgv:ASPxGridView ID="grdFileFormats" runat="server" />
+      <dxwgv:ASPxGridView ID="grdFileFormats" runat="server" OnCustomCallback="grdFileFormats_CustomCallback" />
       <dxcp:ASPxCallbackPanel ID="cbpResetFileFormatFields" runat="server" OnCallback="cbpResetFileFormatFields_CallBack" />
       <dxtc:ASPxPageControl ID="pagFileTypes" runat="server">
         <TabPages>
@@ -370,7 +370,7 @@
                       <dxe:ASPxSpinEdit ID="spinTotalFixedLen" runat="server" />
                       <dxe:ASPxLabel ID="lblSingleFixedMessage" runat="server" />
                       <dxrp:ASPxRoundPanel ID="fixedSingleGroupBox" runat="server" />
-                      <dxwgv:ASPxGridView ID="grdFixedSingle" runat="server" OnRowDeleting="grdFixedSingle_RowDeleting" OnRowUpdating="grdFixedSingle_RowUpdating" OnPageIndexChanged="grdFixedSingle_PageIndexChanged" />
+                      <dxwgv:ASPxGridView ID="grdFixedSingle" runat="server" OnRowInserting="grdFixedSingle_RowInserting" OnRowDeleting="grdFixedSingle_RowDeleting" OnRowUpdating="grdFixedSingle_RowUpdating" OnPageIndexChanged="grdFixedSingle_PageIndexChanged" />
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxp:ASPxPanel>
@@ -382,5 +382,5 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxwgv:ASPxGridView ID="grdFixed" runat="server" OnInitNewRow="grdFixed_InitNewRow" />
+<dxwgv:ASPxGridView ID="grdFixed" runat="server" OnCustomCallback="grdFixed_CustomCallback" OnInitNewRow="grdFixed_InitNewRow" />
 <dxwgv:ASPxGridView ID="grdFixedGrid" runat="server" OnRowValidating="grdFixedGrid_RowValidating" />

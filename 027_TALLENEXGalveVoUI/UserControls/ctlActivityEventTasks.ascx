@@ -19,7 +19,7 @@
 <dxhf:ASPxHiddenField ID="hidErrors" runat="server" />
 <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
 <dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpMain" runat="server">
+<dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent6" runat="server">
       <dxsp:ASPxSplitter ID="activityEventsSplitter" runat="server">
@@ -28,7 +28,7 @@
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
                 <dxrp:ASPxRoundPanel ID="ActivityEventsGroupBox" runat="server" />
-                <dxcp:ASPxCallbackPanel ID="cbpActivityEvents" runat="server" />
+                <dxcp:ASPxCallbackPanel ID="cbpActivityEvents" runat="server" OnCallback="cbpActivityEvents_Callback" />
                 <div id="divEvents" runat="server">
                 </div>
                 <dxwtl:ASPxTreeList ID="tlActivityEvents" runat="server" />
@@ -43,7 +43,7 @@
           <dxsp:SplitterPane Name="Pane 2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-                <dxcp:ASPxCallbackPanel ID="cbpRHS" runat="server">
+                <dxcp:ASPxCallbackPanel ID="cbpRHS" runat="server" OnCallback="cbpRHS_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent ID="PanelContent5" runat="server">
                       <dxm:ASPxMenu ID="mnuToolbar" runat="server" />
@@ -59,7 +59,7 @@
                       <dxe:ASPxCheckBox ID="chkAsynchronous" runat="server" />
                       <dxrp:ASPxRoundPanel ID="ParamsGroupBox" runat="server" />
                       <dxcp:ASPxCallbackPanel ID="cbpParameterGrid" runat="server" OnCallback="cbpParameterGrid_Callback" />
-                      <dxwgv:ASPxGridView ID="grdParameters" runat="server" OnPageIndexChanged="grid_PageIndexChanged">
+                      <dxwgv:ASPxGridView ID="grdParameters" runat="server" OnPageIndexChanged="grdParameters_PageIndexChanged">
                         <Templates>
                           <TitlePanel>
                             <dxe:ASPxButton ID="btnAddRow" runat="server" />
@@ -94,7 +94,7 @@
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
       <dxe:ASPxLabel ID="lblTaskName" runat="server" />
       <dxe:ASPxTextBox ID="txtNewName" runat="server" />
-      <dxcb:ASPxCallback ID="cbkNewTask" runat="server" />
+      <dxcb:ASPxCallback ID="cbkNewTask" runat="server" OnCallback="cbkNewTask_Callback" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -126,7 +126,7 @@
 <dxpc:ASPxPopupControl ID="popRuleEntryOptions" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
-      <dxcp:ASPxCallbackPanel ID="cbpEntryOptions" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="cbpEntryOptions" runat="server" OnCallback="cbpEntryOptions_CallBack" />
       <dxnb:ASPxNavBar ID="navbarColValueSelectOptions" runat="server">
         <Groups>
           <dxnb:NavBarGroup Name="Group1" Text="Group1">
@@ -158,3 +158,12 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
+<dxwgv:ASPxGridView ID="grdParameterList" runat="server" OnHtmlDataCellPrepared="grdParameterList_HtmlDataCellPrepared" OnBeforePerformDataSelect="grdParameterList_BeforePerformDataSelect">
+  <Columns>
+    <dxwgv:GridViewDataTextColumn Name="tplhypFuncParam">
+      <DataItemTemplate>
+        <dxe:ASPxHyperLink ID="hypFuncParam" runat="server" />
+      </DataItemTemplate>
+    </dxwgv:GridViewDataTextColumn>
+  </Columns>
+</dxwgv:ASPxGridView>

@@ -104,7 +104,7 @@
                               <dxsp:SplitterPane Name="Pane 2">
                                 <ContentCollection>
                                   <dxsp:SplitterContentControl ID="SplitterContentControl4" runat="server">
-                                    <dxcp:ASPxCallbackPanel ID="cbpDesignView" runat="server" />
+                                    <dxcp:ASPxCallbackPanel ID="cbpDesignView" runat="server" OnCallback="cbpDesignView_Callback" />
                                     <dxt:ASPxTimer ID="CompTimer" runat="server" />
                                     <dxwgv:ASPxGridView ID="grdComposition" runat="server" OnPageIndexChanged="grdComposition_PageIndexChanged" OnHtmlDataCellPrepared="grdComposition_HtmlDataCellPrepared">
                                       <Columns>
@@ -202,7 +202,7 @@
       <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
       <dxe:ASPxMemo ID="txtRunNote" runat="server" />
       <dxe:ASPxLabel ID="lblRunMessage" runat="server" />
-      <dxcb:ASPxCallback ID="cbkRunComposition" runat="server" />
+      <dxcb:ASPxCallback ID="cbkRunComposition" runat="server" OnCallback="cbkRunComposition_Callback" />
       <dxcb:ASPxCallback ID="cbkLoadFixedValue" runat="server" />
       <dxcb:ASPxCallback ID="cbkLoadAttribute" runat="server" />
       <dxcb:ASPxCallback ID="cbkLoadFunction" runat="server" />

@@ -130,7 +130,7 @@
                               <dxp:PanelContent ID="PanelContent4" runat="server">
                                 <dxe:ASPxTextBox ID="txtCurrentFileLocation" runat="server" />
                                 <dxe:ASPxButton ID="cmdClear" runat="server" />
-                                <dxwgv:ASPxGridView ID="grdFileLocs" runat="server" OnRowInserting="GrdFileLocsRowInserting" OnRowUpdating="GrdFileLocsRowUpdating">
+                                <dxwgv:ASPxGridView ID="grdFileLocs" runat="server" OnHtmlEditFormCreated="GrdFileLocsHtmlEditFormCreated" OnRowInserting="GrdFileLocsRowInserting" OnRowUpdating="GrdFileLocsRowUpdating">
                                   <Columns>
                                     <dxwgv:GridViewDataTextColumn FieldName="LocationName">
                                       <EditItemTemplate>
@@ -152,7 +152,7 @@
                           <dxcp:ASPxCallbackPanel ID="cbpFtpLocation" runat="server" OnCallback="CbpFtpLocationCallback" />
                           <dxe:ASPxTextBox ID="txtCurrentFTPLocation" runat="server" />
                           <dxe:ASPxButton ID="ASPxButton3" runat="server" />
-                          <dxwgv:ASPxGridView ID="grdFtpLocs" runat="server" OnRowInserting="GrdFtpLocsRowInserting" OnRowUpdating="GrdFtpLocsRowUpdating" />
+                          <dxwgv:ASPxGridView ID="grdFtpLocs" runat="server" OnHtmlEditFormCreated="GrdFtpLocsHtmlEditFormCreated" OnRowInserting="GrdFtpLocsRowInserting" OnRowUpdating="GrdFtpLocsRowUpdating" />
                         </asp:View>
                         <asp:View ID="databaseConnectionView" runat="server">
                           <uc:StorageDetail ID="storageDatabaseConnection" runat="server" />

@@ -9,7 +9,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <asp:ObjectDataSource ID="dsSourceSchemasLDM" runat="server" />
-<asp:ObjectDataSource ID="TreeObjDs" runat="server" OnDeleting="TreeObjDs_Deleting" OnInserting="TreeObjDs_Inserting" />
+<asp:ObjectDataSource ID="TreeObjDs" runat="server" OnUpdating="TreeObjDs_Updating" OnDeleting="TreeObjDs_Deleting" OnInserting="TreeObjDs_Inserting" />
 <asp:ObjectDataSource ID="AtrObjDs" runat="server" OnUpdated="AtrObjDs_Updated" />
 <asp:ObjectDataSource ID="GrpObjDs" runat="server" OnSelecting="GrpObjDs_Selecting" />
 <asp:ObjectDataSource ID="TypObjDs" runat="server" />
@@ -26,15 +26,15 @@
 <dxe:ASPxLabel ID="ASPxLabel24" runat="server" />
 <dxe:ASPxComboBox ID="cboSchema" runat="server" />
 <dxcp:ASPxCallbackPanel ID="cbpLDM" runat="server" />
-<dxwtl:ASPxTreeList ID="Tl" runat="server" OnHtmlDataCellPrepared="Tl_HtmlDataCellPrepared" OnInitNewNode="Tl_InitNewNode" OnCellEditorInitialize="Tl_CellEditorInitialize" OnCustomJSProperties="Tl_CustomJSProperties">
+<dxwtl:ASPxTreeList ID="Tl" runat="server" OnCustomErrorText="Tl_CustomErrorText" OnHtmlDataCellPrepared="Tl_HtmlDataCellPrepared" OnInitNewNode="Tl_InitNewNode" OnCellEditorInitialize="Tl_CellEditorInitialize" OnCustomJSProperties="Tl_CustomJSProperties">
   <Columns>
     <dxwtl:TreeListDataColumn FieldName="Column0" />
     <dxwtl:TreeListDataColumn FieldName="Column1" />
   </Columns>
 </dxwtl:ASPxTreeList>
-<dxcp:ASPxCallbackPanel ID="GvCbPnl" runat="server" />
-<dxwgv:ASPxGridView ID="Gv" runat="server" OnCustomErrorText="Gv_CustomErrorText" OnInitNewRow="Gv_InitNewRow" OnCellEditorInitialize="Gv_CellEditorInitialize" OnCommandButtonInitialize="Gv_CommandButtonInitialize" OnHtmlDataCellPrepared="GV_HtmlDataCellPrepared" />
-<dxcb:ASPxCallback ID="Cb" runat="server" />
+<dxcp:ASPxCallbackPanel ID="GvCbPnl" runat="server" OnCallback="GvCbPnl_Callback" />
+<dxwgv:ASPxGridView ID="Gv" runat="server" OnCustomErrorText="Gv_CustomErrorText" OnInitNewRow="Gv_InitNewRow" OnCellEditorInitialize="Gv_CellEditorInitialize" OnCommandButtonInitialize="Gv_CommandButtonInitialize" OnHtmlDataCellPrepared="GV_HtmlDataCellPrepared" OnBeforePerformDataSelect="Gv_BeforePerformDataSelect" />
+<dxcb:ASPxCallback ID="Cb" runat="server" OnCallback="Cb_Callback" />
 <dxlp:ASPxLoadingPanel ID="loadingPanel" runat="server" />
 <dxpc:ASPxPopupControl ID="errpopup" runat="server">
   <ContentCollection>

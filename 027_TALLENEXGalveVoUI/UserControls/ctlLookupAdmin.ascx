@@ -10,5 +10,6 @@
 <dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
 <dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="CbPnl_Callback" />
 <dxe:ASPxComboBox ID="SchCbo" runat="server" />
-<dxwgv:ASPxGridView ID="Gv" runat="server" OnRowValidating="ValGv_RowValidating" OnRowInserting="Gv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnCustomErrorText="CustomErrorText" OnInitNewRow="Gv_InitNewRow" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback" />
+<dxwgv:ASPxGridView ID="Gv" runat="server" OnStartRowEditing="Gv_StartRowEditing" OnInitNewRow="Gv_InitNewRow" OnRowUpdating="Gv_RowUpdating" OnRowInserting="Gv_RowInserting" OnCustomErrorText="CustomErrorText" />
+<dxwgv:ASPxGridView ID="ValGv" runat="server" OnRowValidating="ValGv_RowValidating" OnRowInserting="ValGv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnCustomErrorText="CustomErrorText" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback" />
 <dxuc:ASPxUploadControl ID="Upload" runat="server" OnFileUploadComplete="Upload_FileUploadComplete" />

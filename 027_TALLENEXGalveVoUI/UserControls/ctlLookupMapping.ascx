@@ -15,13 +15,13 @@
 <dxhf:ASPxHiddenField ID="hLookups" runat="server" />
 <dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="CbPnl_Callback" />
 <dxe:ASPxComboBox ID="SchCbo" runat="server" />
-<dxwgv:ASPxGridView ID="Gv" runat="server" OnDetailRowExpandedChanged="Gv_DetailRowExpandedChanged" OnStartRowEditing="ValGv_StartRowEditing" OnCustomErrorText="CustomErrorText" OnRowUpdating="ValGv_OnRowUpdating" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnRowValidating="ValGv_RowValidating" OnRowDeleting="ValGv_RowDeleting">
+<dxwgv:ASPxGridView ID="Gv" runat="server" OnDetailRowExpandedChanged="Gv_DetailRowExpandedChanged" OnCustomErrorText="CustomErrorText">
   <Templates>
     <DetailRow>
       <dxcp:ASPxCallbackPanel ID="ValCbPnl" runat="server" OnCallback="ValCbPnl_Callback">
         <PanelCollection>
           <dxp:PanelContent runat="server">
-            <dxwgv:ASPxGridView ID="ValGv" runat="server" OnStartRowEditing="ValGv_StartRowEditing" OnRowUpdating="ValGv_OnRowUpdating" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnRowValidating="ValGv_RowValidating" OnRowDeleting="ValGv_RowDeleting" />
+            <dxwgv:ASPxGridView ID="ValGv" runat="server" OnStartRowEditing="ValGv_StartRowEditing" OnCustomErrorText="CustomErrorText" OnRowUpdating="ValGv_OnRowUpdating" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnRowValidating="ValGv_RowValidating" OnRowDeleting="ValGv_RowDeleting" />
             <dxe:ASPxComboBox ID="SysLupCbo" runat="server" />
           </dxp:PanelContent>
         </PanelCollection>

@@ -10,12 +10,13 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <%@ Register Src="~/UserControls/AttributePicker.ascx" TagPrefix="uc" TagName="AttributePicker" %>
+<asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
 <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
 <dxrp:ASPxRoundPanel ID="rplHeader" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent1" runat="server">
       <dxhf:ASPxHiddenField ID="hParams" runat="server" />
-      <dxcp:ASPxCallbackPanel ID="MainCbPnl" runat="server">
+      <dxcp:ASPxCallbackPanel ID="MainCbPnl" runat="server" OnCallback="MainCbPnl_CallBack" OnCustomJSProperties="Callback_CustomJSProperties">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent2" runat="server">
             <dxsp:ASPxSplitter ID="mappingSplitter" runat="server">
@@ -23,11 +24,11 @@
                 <dxsp:SplitterPane Name="Pane 1">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-                      <dxcp:ASPxCallbackPanel ID="cbpMappingSets" runat="server">
+                      <dxcp:ASPxCallbackPanel ID="cbpMappingSets" runat="server" OnCallback="cbpMappingSets_CallBack">
                         <PanelCollection>
                           <dxp:PanelContent ID="PanelContent4" runat="server">
                             <dxe:ASPxButton ID="btnAddMappingSet" runat="server" />
-                            <dxwtl:ASPxTreeList ID="tree" runat="server" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomCallback="tree_CustomCallback" />
+                            <dxwtl:ASPxTreeList ID="tree" runat="server" OnCustomJSProperties="tree_CustomJSProperties" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomCallback="tree_CustomCallback" />
                           </dxp:PanelContent>
                         </PanelCollection>
                       </dxcp:ASPxCallbackPanel>
@@ -42,7 +43,7 @@
                           <dxp:PanelContent ID="InnerContentCbp" runat="server">
                             <div id="dataContentDiv" runat="server">
                             </div>
-                            <dxcp:ASPxCallbackPanel ID="cbpRuleMapSetTopBar" runat="server" />
+                            <dxcp:ASPxCallbackPanel ID="cbpRuleMapSetTopBar" runat="server" OnCallback="cbpRuleMapSetTopBar_Callback" />
                             <div id="headerBox" runat="server">
                             </div>
                             <dxe:ASPxLabel ID="lblMappingId" runat="server" />
@@ -50,7 +51,7 @@
                             <dxe:ASPxLabel ID="lblSchemaEntity" runat="server" />
                             <dxe:ASPxLabel ID="lblMappingRule" runat="server" />
                             <dxe:ASPxLabel ID="lblScope" runat="server" />
-                            <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server">
+                            <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server" OnCallback="MapDtlCbPnl_Callback">
                               <PanelCollection>
                                 <dxp:PanelContent ID="PanelContent3" runat="server">
                                   <dxrp:ASPxRoundPanel ID="MappingRuleRpl" runat="server" />
@@ -65,13 +66,13 @@
                                   <dxcp:ASPxCallbackPanel ID="cbpComplex" runat="server" OnCallback="cbpComplex_CallBack">
                                     <PanelCollection>
                                       <dxp:PanelContent ID="PanelContent7" runat="server">
-                                        <dxcp:ASPxCallbackPanel ID="cbpComplexRuleDataHelper" runat="server">
+                                        <dxcp:ASPxCallbackPanel ID="cbpComplexRuleDataHelper" runat="server" OnCallback="cbpComplexRuleDataHelper_Callback">
                                           <PanelCollection>
                                             <dxp:PanelContent ID="PanelContent9" runat="server">
                                               <dxhf:ASPxHiddenField ID="hbteRuleTaskData" runat="server" />
                                               <dxe:ASPxButtonEdit ID="bteRuleTask" runat="server" />
                                               <dxe:ASPxCheckBox ID="cbRuleGroup" runat="server" />
-                                              <dxcp:ASPxCallbackPanel ID="cpRuleGroups" runat="server">
+                                              <dxcp:ASPxCallbackPanel ID="cpRuleGroups" runat="server" OnCallback="cpRuleGroups_CallBack">
                                                 <PanelCollection>
                                                   <dxp:PanelContent ID="PanelContent5" runat="server">
                                                     <dxe:ASPxComboBox ID="cboRuleGroups" runat="server" />
@@ -82,9 +83,9 @@
                                                           <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" />
                                                           <uc:AttributePicker ID="ldmAttributePicker" runat="server" />
                                                           <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
-                                                          <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" />
+                                                          <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" OnCallback="cbpMappingRulesGrid_Callback" />
                                                           <dxp:ASPxPanel ID="pnlGrid" runat="server" />
-                                                          <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" OnProcessColumnAutoFilter="MapDtlGv_OnProcessColumnAutoFilter" OnPageIndexChanged="MapDtlGv_OnPageIndexChanged" />
+                                                          <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" OnProcessColumnAutoFilter="MapDtlGv_OnProcessColumnAutoFilter" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" OnPageIndexChanged="MapDtlGv_OnPageIndexChanged" />
                                                           <div id="noDataContentDiv" runat="server">
                                                           </div>
                                                         </dxp:PanelContent>

@@ -14,7 +14,7 @@
 <dxrp:ASPxRoundPanel ID="rplHeader" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent1" runat="server">
-      <dxcp:ASPxCallbackPanel ID="MainCbPnl" runat="server">
+      <dxcp:ASPxCallbackPanel ID="MainCbPnl" runat="server" OnCallback="MainCbPnl_CallBack">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent2" runat="server">
             <dxsp:ASPxSplitter ID="mappingReviewSplitter" runat="server">

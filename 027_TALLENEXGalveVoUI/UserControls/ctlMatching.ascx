@@ -11,6 +11,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<asp:ObjectDataSource ID="dsMatchStatuses" runat="server" />
 <asp:ObjectDataSource ID="dsRules" runat="server" />
 <asp:ObjectDataSource ID="dsColumns" runat="server" />
 <dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
@@ -60,7 +61,7 @@
               <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" OnCallback="cbpRefreshAttributeText_CallBack">
                 <PanelCollection>
                   <dxp:PanelContent ID="PanelContent11" runat="server">
-                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
+                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
                       <Columns>
                         <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText">
                           <EditItemTemplate>
@@ -75,13 +76,13 @@
             </asp:View>
             <asp:View ID="SummaryView" runat="server">
               <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
-              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" OnCustomCallback="grid_CustomCallback" OnPageIndexChanged="summaryGrid_PageIndexChanged" />
+              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnCustomCallback="summaryGrid_CustomCallback" OnPageIndexChanged="summaryGrid_PageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" />
               <dxe:ASPxButton ID="ASPxButton3" runat="server" />
               <dxe:ASPxButton ID="btnClear" runat="server" />
               <dxe:ASPxButton ID="ASPxButton1" runat="server" />
               <dxrp:ASPxRoundPanel ID="designViewRP" runat="server" />
               <dxcp:ASPxCallbackPanel ID="detailViewCBP" runat="server" OnCallback="detailViewCBP_Callback" />
-              <dxwgv:ASPxGridView ID="detailsGrid" runat="server" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" OnPageIndexChanged="detailsGrid_PageIndexChanged" OnCustomCallback="grid_CustomCallback" />
+              <dxwgv:ASPxGridView ID="detailsGrid" runat="server" OnPageIndexChanged="detailsGrid_PageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" OnCustomCallback="grid_CustomCallback" />
               <dxcb:ASPxCallback ID="cbkAssignEntitySessionValue" runat="server" OnCallback="cbkAssignEntitySessionValue_Callback" />
             </asp:View>
           </asp:MultiView>
@@ -122,3 +123,4 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
+<dxcp:ASPxCallbackPanel ID="Helper" runat="server" OnCallback="Helper_CallBack" />

@@ -11,6 +11,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<asp:ObjectDataSource ID="dsMatchStatuses" runat="server" />
 <dxrp:ASPxRoundPanel ID="matchingRpl" runat="server" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" />
 <dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
@@ -24,7 +25,7 @@
         <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
           <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="LhsCbpCallback" />
           <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-          <dxwtl:ASPxTreeList ID="ruleTree" runat="server" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" />
+          <dxwtl:ASPxTreeList ID="ruleTree" runat="server" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomJSProperties="tree_CustomJSProperties" />
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
@@ -60,7 +61,7 @@
             <asp:View ID="SummaryView" runat="server">
               <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
               <dxe:ASPxRadioButtonList ID="rblMatchingIssues" runat="server" />
-              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnPageIndexChanged="SummaryGridPageIndexChanged" OnCustomCallback="grid_CustomCallback" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
+              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnHtmlRowPrepared="GridHtmlRowPrepared" OnPageIndexChanged="SummaryGridPageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
                 <Templates>
                   <StatusBar>
                     <dxe:ASPxHyperLink ID="lnkViewQualityDetails" runat="server" />
@@ -70,7 +71,7 @@
             </asp:View>
             <asp:View ID="detailView" runat="server">
               <dxrp:ASPxRoundPanel ID="detailViewRP" runat="server" />
-              <dxwgv:ASPxGridView ID="detailsGrid" runat="server" OnCustomCallback="grid_CustomCallback" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" />
+              <dxwgv:ASPxGridView ID="detailsGrid" runat="server" OnHtmlRowPrepared="GridHtmlRowPrepared" OnCustomCallback="grid_CustomCallback" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" />
             </asp:View>
             <asp:View ID="makeBreakView" runat="server">
               <dxlp:ASPxLoadingPanel ID="mabFakeLoadingPanel" runat="server" />

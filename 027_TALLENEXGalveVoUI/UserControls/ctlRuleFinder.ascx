@@ -6,7 +6,7 @@
 <asp:ObjectDataSource ID="dsEntities" runat="server" />
 <asp:ObjectDataSource ID="dsScope" runat="server" />
 <asp:ObjectDataSource ID="dsRules" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" />
+<dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback" />
 <dxp:ASPxPanel ID="pnlFinder" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent1" runat="server">

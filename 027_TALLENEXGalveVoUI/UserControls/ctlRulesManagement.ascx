@@ -9,6 +9,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
+<asp:ObjectDataSource ID="dsContextList" runat="server" />
 <asp:ObjectDataSource ID="dsKeywordList" runat="server" />
 <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
 <dxhf:ASPxHiddenField ID="hidControls" runat="server" />

@@ -9,6 +9,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<asp:ObjectDataSource ID="dsTimeZones" runat="server" />
 <asp:ObjectDataSource ID="dsPlans" runat="server" />
 <asp:ObjectDataSource ID="dsPlanTasks" runat="server" />
 <asp:ObjectDataSource ID="dsFIDs" runat="server" />
@@ -17,7 +18,7 @@
 <dxrp:ASPxRoundPanel ID="rpnlHeader" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent3" runat="server">
-      <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server">
+      <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent6" runat="server">
             <dxsp:ASPxSplitter ID="SchedulerSplitter" runat="server">
@@ -25,25 +26,25 @@
                 <dxsp:SplitterPane Name="Pane 1">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="LHSPane" runat="server">
-                      <dxwgv:ASPxGridView ID="grdPlanList" runat="server" />
+                      <dxwgv:ASPxGridView ID="grdPlanList" runat="server" OnProcessColumnAutoFilter="grdPlanList_ProcessColumnAutoFilter" OnCustomCallback="grdPlanList_CustomCallback" />
                     </dxsp:SplitterContentControl>
                   </ContentCollection>
                 </dxsp:SplitterPane>
                 <dxsp:SplitterPane Name="Pane 2">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-                      <dxcp:ASPxCallbackPanel ID="cbpPlanDetails" runat="server" />
+                      <dxcp:ASPxCallbackPanel ID="cbpPlanDetails" runat="server" OnCallback="cbpPlanDetails_CallBack" />
                       <div id="headerBox" runat="server">
                       </div>
                       <dxe:ASPxLabel ID="lblPlanId" runat="server" />
                       <dxe:ASPxLabel ID="lblPlanName" runat="server" />
-                      <dxwgv:ASPxGridView ID="grdTasks" runat="server" OnStartRowEditing="grdTasks_StartRowEditing">
+                      <dxwgv:ASPxGridView ID="grdTasks" runat="server" OnCustomCallback="grdTasks_Callback" OnStartRowEditing="grdTasks_StartRowEditing" OnInitNewRow="grdTasks_InitNewRow" OnHtmlEditFormCreated="grdTasks_HtmlEditFormCreated" OnRowInserting="grdTasks_RowInserting" OnRowUpdating="grdTasks_RowUpdating" OnRowDeleting="grdTasks_OnRowDeleting" OnRowValidating="grdTasks_RowValidating">
                         <Templates>
                           <TitlePanel>
                             <dxe:ASPxCheckBox ID="chkInactive" runat="server" />
                           </TitlePanel>
                           <EditForm>
-                            <dxcp:ASPxCallbackPanel ID="cbpToggleTaskSchedule" runat="server">
+                            <dxcp:ASPxCallbackPanel ID="cbpToggleTaskSchedule" runat="server" OnCallback="cbpToggleTaskSchedule_CallBack">
                               <PanelCollection>
                                 <dxp:PanelContent runat="server">
                                   <dxrp:ASPxRoundPanel ID="AcqScheduleGroupBox" runat="server">
@@ -55,7 +56,7 @@
                                               <dxe:ASPxTextBox ID="txtInterval" runat="server" />
                                               <dxe:ASPxTextBox ID="txtRetry" runat="server" />
                                               <dxe:ASPxTimeEdit ID="timeEditStart" runat="server" />
-                                              <dxcp:ASPxCallbackPanel ID="cbpRefreshEndTime" runat="server">
+                                              <dxcp:ASPxCallbackPanel ID="cbpRefreshEndTime" runat="server" OnCallback="cbpRefreshEndTime_CallBack">
                                                 <PanelCollection>
                                                   <dxp:PanelContent runat="server">
                                                     <dxe:ASPxLabel ID="timeEditEnd" runat="server" />
@@ -108,9 +109,9 @@
 <dxpc:ASPxPopupControl ID="popupNewSchedulePlan" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
-      <dxcp:ASPxCallbackPanel ID="cbkNewSchedulePlan" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="cbkNewSchedulePlan" runat="server" OnCallback="cbkNewSchedulePlan_Callback" />
       <dxe:ASPxLabel ID="lblName" runat="server" />
-      <dxe:ASPxTextBox ID="txtNewPlanName" runat="server" />
+      <dxe:ASPxTextBox ID="txtNewPlanName" runat="server" OnValidation="OnNewValidation" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -123,3 +124,4 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
+<dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />

@@ -112,7 +112,7 @@
                                       <dxrp:ASPxRoundPanel ID="rplRoles" runat="server">
                                         <PanelCollection>
                                           <dxp:PanelContent ID="PanelContent3" runat="server">
-                                            <dxwgv:ASPxGridView ID="gvwRoles" runat="server" OnProcessColumnAutoFilter="GridProcessColumnAutoFilter" />
+                                            <dxwgv:ASPxGridView ID="gvwRoles" runat="server" OnClientLayout="GridClientLayout" OnProcessColumnAutoFilter="GridProcessColumnAutoFilter" />
                                             <dxe:ASPxButton ID="ASPxButton3" runat="server" />
                                             <dxrp:ASPxRoundPanel ID="rplRolesAuditDetails" runat="server">
                                               <PanelCollection>
@@ -165,8 +165,8 @@
                                         <PanelCollection>
                                           <dxp:PanelContent ID="PanelContent5" runat="server">
                                             <dxwgv2:ASPxGridViewExporter ID="gvwLoginAuditExport" runat="server" />
-                                            <dxwgv:ASPxGridView ID="gvwLoginAudit" runat="server" OnProcessColumnAutoFilter="GridProcessColumnAutoFilter" />
-                                            <dxm:ASPxPopupMenu ID="UserMgmtNavMenu" runat="server" />
+                                            <dxwgv:ASPxGridView ID="gvwLoginAudit" runat="server" OnClientLayout="GridClientLayout" OnProcessColumnAutoFilter="GridProcessColumnAutoFilter" />
+                                            <dxm:ASPxPopupMenu ID="UserMgmtNavMenu" runat="server" OnItemClick="ToolbarItemClick" />
                                           </dxp:PanelContent>
                                         </PanelCollection>
                                       </dxrp:ASPxRoundPanel>

@@ -29,7 +29,7 @@
                       <dxe:ASPxDropDownEdit ID="cboSeverity" runat="server" />
                       <dxe:ASPxButton ID="cmdClear" runat="server" />
                       <dxe:ASPxButton ID="cmdApply" runat="server" />
-                      <dxcp:ASPxCallbackPanel ID="cbpViewLogs" runat="server" />
+                      <dxcp:ASPxCallbackPanel ID="cbpViewLogs" runat="server" OnCallback="cbpViewLogs_CallBack" />
                       <dxwgv:ASPxGridView ID="grd" runat="server" />
                       <dxwgv2:ASPxGridViewExporter ID="grid_Exporter" runat="server" />
                       <asp:SqlDataSource ID="SqlDataSource2" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />

@@ -12,7 +12,7 @@
 <asp:ObjectDataSource ID="dsSchemas" runat="server" />
 <asp:ObjectDataSource ID="EntObjDs" runat="server" OnSelecting="EntObjDs_Selecting" />
 <asp:ObjectDataSource ID="HstObjDs" runat="server" />
-<asp:ObjectDataSource ID="dsEntityAttributes" runat="server" />
+<asp:ObjectDataSource ID="dsEntityAttributes" runat="server" OnSelecting="dsEntityAttributes_Selecting" />
 <dxpc:ASPxPopupControl ID="RulePopup" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
@@ -66,7 +66,7 @@
                   <PanelCollection>
                     <dxp:PanelContent ID="PanelContent1" runat="server">
                       <dxwgv2:ASPxGridViewExporter ID="GvExp" runat="server" />
-                      <dxwgv:ASPxGridView ID="Gv" runat="server" OnHtmlDataCellPrepared="gv_HtmlDataCellPrepared" />
+                      <dxwgv:ASPxGridView ID="Gv" runat="server" OnCustomCallback="Gv_CustomCallback" OnHtmlDataCellPrepared="gv_HtmlDataCellPrepared" />
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>

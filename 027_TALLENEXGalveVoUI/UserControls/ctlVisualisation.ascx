@@ -69,7 +69,7 @@
                     <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
                     <dxwgv2:ASPxGridViewExporter ID="gridExporter" runat="server" />
                     <dxcp:ASPxCallbackPanel ID="cbpReloadData" runat="server" OnCallback="cbpReloadData_Callback" />
-                    <dxwgv:ASPxGridView ID="gvwVisualisation" runat="server" OnProcessColumnAutoFilter="gvwVisualisation_ProcessColumnAutoFilter" OnDataBound="gvwVisualisation_DataBound" OnHtmlDataCellPrepared="gvwVisualisation_HtmlDataCellPrepared" OnHeaderFilterFillItems="gvwVisualisation_HeaderFilterFillItems">
+                    <dxwgv:ASPxGridView ID="gvwVisualisation" runat="server" OnCustomCallback="gvwVisualisation_CustomCallback" OnClientLayout="gvwVisualisation_ClientLayout" OnProcessColumnAutoFilter="gvwVisualisation_ProcessColumnAutoFilter" OnDataBound="gvwVisualisation_DataBound" OnFocusedRowChanged="gvwVisualisation_FocusedRowChanged" OnHtmlDataCellPrepared="gvwVisualisation_HtmlDataCellPrepared" OnHeaderFilterFillItems="gvwVisualisation_HeaderFilterFillItems">
                       <Columns>
                         <dxwgv:GridViewDataTextColumn FieldName="record_name" />
                       </Columns>

@@ -8,6 +8,14 @@ namespace TALLENEX.GalveVo.UI
     public class WorkflowHelper
     {
         /// <summary>
+        /// Activity names the workflow queue files workers under (the ACTIVITY_NAME of each workflow activity).
+        /// </summary>
+        public static class WorkerTypes
+        {
+            public const string Composition = "Composition";
+        }
+
+        /// <summary>
         /// Read once at type initialization; a changed default connection needs an application
         /// restart.
         /// </summary>

@@ -1340,7 +1340,7 @@ namespace TALLENEX.GalveVo.UI
                                 // column count plus one. For example, with 3 columns the next two
                                 // get 4 and 5. Focus attributes are stored under the form's own
                                 // entity name.
-                                _activeVisualization.VisualizationColumns.Add(new VisualizationColumn(isFocus ? _activeVisualization.EntityName : passedValDict["ent"], a.ObjectName, a.ObjectLabel, a.ParentName, _activeVisualization.VisualizationColumns.Count + 1, ColumnSortOrder.NoOrder, a.ObjectDataType, true));
+                                _activeVisualization.VisualizationColumns.Add(new VisualizationColumn(isFocus ? _activeVisualization.EntityName : passedValDict["ent"], a.ObjectName, a.ObjectLabel, a.ParentName, _activeVisualization.VisualizationColumns.Count + 1, ColumnSortOrder.None, a.ObjectDataType, true));
                             }
                             Session[ActiveDataInputKey] = _activeVisualization;
                             LoadAttributes(isFocus ? grdAttributes : grdRelatedAttributes, _activeVisualization, passedValDict["ent"]);
@@ -1359,7 +1359,7 @@ namespace TALLENEX.GalveVo.UI
                                                                 x2.ObjectLabel,
                                                                 x2.ParentName,
                                                                 _activeVisualization.VisualizationColumns.Count + 1,
-                                                                ColumnSortOrder.NoOrder, x2.ObjectDataType, true));
+                                                                ColumnSortOrder.None, x2.ObjectDataType, true));
                                                         return true;
                                                     });
 

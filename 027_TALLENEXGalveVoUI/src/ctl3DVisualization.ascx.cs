@@ -1381,7 +1381,7 @@ namespace TALLENEX.GalveVo.UI
                                 {
                                     // New columns are appended with Order = current count + 1. For
                                     // example, with 3 columns already present the next gets 4.
-                                    _activeVisualization.VisualizationColumns.Add(new VisualizationColumn(isCurrentEntityBrowsingOn ? _activeVisualization.EntityName : passedValDict["ent"], v.ObjectName, v.ObjectLabel, v.ParentName, _activeVisualization.VisualizationColumns.Count + 1, TALLENEX.GalveVo.Framework.Visualization3D.ColumnSortOrder.NotSet, v.ObjectDataType, true));
+                                    _activeVisualization.VisualizationColumns.Add(new VisualizationColumn(isCurrentEntityBrowsingOn ? _activeVisualization.EntityName : passedValDict["ent"], v.ObjectName, v.ObjectLabel, v.ParentName, _activeVisualization.VisualizationColumns.Count + 1, TALLENEX.GalveVo.Framework.Visualization3D.ColumnSortOrder.None, v.ObjectDataType, true));
                                 }
 
                                 Session[ActiveVis] = _activeVisualization;
@@ -1396,7 +1396,7 @@ namespace TALLENEX.GalveVo.UI
                                 var selItemNotSelectedEntityAttr1 = Helper.GetNotSelectedEntityAttributes(_activeVisualization, passedValDict["ent"]).ToList();
                                 foreach (var v in selItemNotSelectedEntityAttr1)
                                 {
-                                    _activeVisualization.VisualizationColumns.Add(new VisualizationColumn(isCurrentEntityBrowsingOn1 ? _activeVisualization.EntityName : passedValDict["ent"], v.ObjectName, v.ObjectLabel, v.ParentName, _activeVisualization.VisualizationColumns.Count + 1, TALLENEX.GalveVo.Framework.Visualization3D.ColumnSortOrder.NotSet, v.ObjectDataType, true));
+                                    _activeVisualization.VisualizationColumns.Add(new VisualizationColumn(isCurrentEntityBrowsingOn1 ? _activeVisualization.EntityName : passedValDict["ent"], v.ObjectName, v.ObjectLabel, v.ParentName, _activeVisualization.VisualizationColumns.Count + 1, TALLENEX.GalveVo.Framework.Visualization3D.ColumnSortOrder.None, v.ObjectDataType, true));
                                 }
                                 Session[ActiveVis] = _activeVisualization;
                                 LoadAttributes(isCurrentEntityBrowsingOn1 ? grdAttributes : grdRelatedAttributes, _activeVisualization, passedValDict["ent"]);

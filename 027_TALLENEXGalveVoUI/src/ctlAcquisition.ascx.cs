@@ -1120,7 +1120,7 @@ namespace TALLENEX.GalveVo.UI
             // cboDataSubType.Value is resolved against the list that matches this type. This cast
             // throws when no file type is selected.
             ImportDataFileFormatTypeAdmin.FileFormatType selectedType = (ImportDataFileFormatTypeAdmin.FileFormatType) cboFileType.Value;
-            bool fxLen = selectedType == ImportDataFileFormatTypeAdmin.FileFormatType.FixedWidth;
+            bool fxLen = selectedType == ImportDataFileFormatTypeAdmin.FileFormatType.FixedLength;
 
             this.LoadSubFileTypes(fxLen);
             fileFormat.FileSubType = Convert.ToInt32(cboDataSubType.Value ?? 0);
@@ -1318,7 +1318,7 @@ namespace TALLENEX.GalveVo.UI
                 fileFormat.FileStartIdentifier = this.txtFileStart.Text;
 
                 ImportDataFileFormatTypeAdmin.FileFormatType selectedType = (ImportDataFileFormatTypeAdmin.FileFormatType) cboFileType.Value;
-                bool fxLen = selectedType == ImportDataFileFormatTypeAdmin.FileFormatType.FixedWidth;
+                bool fxLen = selectedType == ImportDataFileFormatTypeAdmin.FileFormatType.FixedLength;
                 this.LoadSubFileTypes(fxLen);
                 fileFormat.FileSubType = Convert.ToInt32(cboDataSubType.Value ?? 0);
                 fileFormat.FileTypeId = Convert.ToInt32(cboFileType.Value ?? 0);
@@ -1567,7 +1567,7 @@ namespace TALLENEX.GalveVo.UI
             // bound.
             if (cboFileType.Items.FindByValue((int)format.FileTypeId) != null)
                 cboFileType.SelectedIndex = cboFileType.Items.FindByValue((int)format.FileTypeId).Index;
-            if ((int)format.FileTypeId == (int) ImportDataFileFormatTypeAdmin.FileFormatType.FixedWidth)
+            if ((int)format.FileTypeId == (int) ImportDataFileFormatTypeAdmin.FileFormatType.FixedLength)
             {
                 LoadSubFileTypes(true);
                 cboDataSubType.SelectedIndex = -1;
@@ -1690,7 +1690,7 @@ namespace TALLENEX.GalveVo.UI
             ImportDataFileFormatTypeAdmin.FileFormatType enumTypeSelect = (ImportDataFileFormatTypeAdmin.FileFormatType) (int)filetype;
             switch ( enumTypeSelect )
             {
-                case ImportDataFileFormatTypeAdmin.FileFormatType.Csv:
+                case ImportDataFileFormatTypeAdmin.FileFormatType.CSV:
                     this.LoadSubFileTypes(false);
                     this.lblSingleFixedMessage.Text = "";
                     this.lblMultiFixedMessage.Text = "";
@@ -1707,7 +1707,7 @@ namespace TALLENEX.GalveVo.UI
                     this.pagFileTypes.TabPages[1].Enabled = true;
                     this.pagFileTypes.TabPages[2].Enabled = false;
                     break;
-                case ImportDataFileFormatTypeAdmin.FileFormatType.Text:
+                case ImportDataFileFormatTypeAdmin.FileFormatType.FlatTextFile:
                     this.LoadSubFileTypes(false);
                     this.lblSingleFixedMessage.Text = "";
                     this.lblMultiFixedMessage.Text = "";
@@ -1818,7 +1818,7 @@ namespace TALLENEX.GalveVo.UI
                     }
                     break;
 
-                case ImportDataFileFormatTypeAdmin.FileFormatType.FixedWidth:
+                case ImportDataFileFormatTypeAdmin.FileFormatType.FixedLength:
                     this.pnlXSD.Enabled = false;
                     this.pnlXSLT.Enabled = false;
                     this.pnlSubTypes.Enabled = true;
@@ -1849,7 +1849,7 @@ namespace TALLENEX.GalveVo.UI
                             break;
                     }
                     break;
-                case ImportDataFileFormatTypeAdmin.FileFormatType.Rtf:
+                case ImportDataFileFormatTypeAdmin.FileFormatType.PDF:
                     this.LoadSubFileTypes(false);
                     this.lblSingleFixedMessage.Text = "";
                     this.lblMultiFixedMessage.Text = "";
@@ -1866,7 +1866,7 @@ namespace TALLENEX.GalveVo.UI
                     this.pagFileTypes.TabPages[2].Enabled = false;
                     break;
 
-                case ImportDataFileFormatTypeAdmin.FileFormatType.Xml:
+                case ImportDataFileFormatTypeAdmin.FileFormatType.XML:
                 default:
                     this.LoadSubFileTypes(false);
                     this.lblSingleFixedMessage.Text = "";
@@ -1885,7 +1885,7 @@ namespace TALLENEX.GalveVo.UI
                     break;
                 // This label comes after default in the same switch, so the Database type leaves
                 // every control unchanged.
-                case ImportDataFileFormatTypeAdmin.FileFormatType.Database:
+                case ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable:
                     break;
             }
         }
@@ -1900,7 +1900,7 @@ namespace TALLENEX.GalveVo.UI
                 // The list is cleared before rebinding, so repeated loads do not duplicate record
                 // types.
                 this.cboRecordTypes.Items.Clear();
-                List<FileRecordType> recordType = FileRecordType.GetFileRecordTypes(FileRecordType.FileRecordTypeParameter.MultipleId, sda.Connection);
+                List<FileRecordType> recordType = FileRecordType.GetFileRecordTypes(FileRecordType.FileRecordTypeParameter.Multi, sda.Connection);
 
                 this.cboRecordTypes.DataSource = recordType;
                 this.cboRecordTypes.ValueField = "FileRecordTypeId";

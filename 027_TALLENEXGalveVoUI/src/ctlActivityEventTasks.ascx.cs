@@ -21,6 +21,7 @@ using TALLENEX.GalveVo.Service.DataRequest;
 using TALLENEX.GalveVo.Service.Mapping;
 using TALLENEX.GalveVo.Utilities.Lookups;
 using TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents;
+using ParameterType = TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents.ParameterType;
 using TALLENEX.GalveVo.Presentation.Helpers;
 
 

@@ -386,26 +386,26 @@ namespace TALLENEX.GalveVo.UI
                 var lstFormats = formatAdmin.GetFileFormatsForDistribution();
                 if (fileFormatId.HasValue)
                 {
-                    if (lstFormats.Any(a => (a.FileFormaId == fileFormatId && fileFormatId != null && a.FileTypeId == (int)ImportDataFileFormat.ImportDataFormatType.Database)))
+                    if (lstFormats.Any(a => (a.FileFormaId == fileFormatId && fileFormatId != null && a.FileTypeId == (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable)))
                     {
-                        objFileFormat = lstFormats.FirstOrDefault(f => (f.FileFormaId == fileFormatId && fileFormatId != null && f.FileTypeId == (int)ImportDataFileFormat.ImportDataFormatType.Database));
+                        objFileFormat = lstFormats.FirstOrDefault(f => (f.FileFormaId == fileFormatId && fileFormatId != null && f.FileTypeId == (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable));
                     }
                     else
                     {
-                        objFileFormat = lstFormats.FirstOrDefault(f => f.FileTypeId == (int)ImportDataFileFormat.ImportDataFormatType.Database);
+                        objFileFormat = lstFormats.FirstOrDefault(f => f.FileTypeId == (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable);
                     }
                 }
                 else
                 {
-                    objFileFormat = lstFormats.FirstOrDefault(f => f.FileTypeId == (int)ImportDataFileFormat.ImportDataFormatType.Database);
+                    objFileFormat = lstFormats.FirstOrDefault(f => f.FileTypeId == (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable);
                 }
                 if (objFileFormat == null)
                 {
                     objFileFormat = new ImportDataFileFormat
                     {
                         Description = "Remote Database Format",
-                        FileTypeId = (int)ImportDataFileFormat.ImportDataFormatType.Database,
-                        Visibility = (int)ImportDataFileFormat.ImportDataFormatVisibility.Hidden
+                        FileTypeId = (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable,
+                        Visibility = (int)ImportDataFileFormatTypeAdmin.FileFormatVisibility.Hidden
                     };
                     // The new format is hidden so it stays out of the format lists staff pick
                     // from; its id is read from this object after Add.
@@ -498,7 +498,7 @@ namespace TALLENEX.GalveVo.UI
                 {
                     switch (ffObject.FileTypeId)
                     {
-                        case (int)ImportDataFileFormat.ImportDataFormatType.Database:
+                        case (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable:
                             cbxStorageType.SelectedIndex = 2;
                             var dbObj = new ImportDatabaseConnection(fdd.DatabaseConnection);
                             // The connection is rebuilt from the stored raw string so the database
@@ -700,7 +700,7 @@ namespace TALLENEX.GalveVo.UI
                  RowStartIdentifier = txtRowStart.Text,
                  TrailerRowsToIgnore =
                      Convert.ToInt32(string.IsNullOrEmpty(txtIgnoreTrailerRow.Text) ? "0" : txtIgnoreTrailerRow.Text),
-                 Visibility = (int)ImportDataFileFormat.ImportDataFormatVisibility.Visible,
+                 Visibility = (int)ImportDataFileFormatTypeAdmin.FileFormatVisibility.Distribution,
                  XsdFilePath = btnXSD.Text
              };
 
@@ -812,7 +812,7 @@ namespace TALLENEX.GalveVo.UI
                 formatObject.TrailerRowsToIgnore =
                     Convert.ToInt32(string.IsNullOrEmpty(txtIgnoreTrailerRow.Text) ? "0" : txtIgnoreTrailerRow.Text);
                 formatObject.XsdFilePath = btnXSD.Text;
-                formatObject.Visibility = (int)ImportDataFileFormat.ImportDataFormatVisibility.Visible;
+                formatObject.Visibility = (int)ImportDataFileFormatTypeAdmin.FileFormatVisibility.Distribution;
 
                 if (!string.IsNullOrEmpty(cboHeadDelimiters.Text.ToString()))
                 {

@@ -269,8 +269,8 @@ namespace TALLENEX.GalveVo.UI
                 // _sourceChoiceRowEntity. Loading the entity combo or list first fills these
                 // fields.
                 DataTable dt = isBucketRowGrid
-                                        ? MatchingManager.GetMatchDetails(_activeMatchingRule.EntityId, _detailBucketRow.BucketId, _activeMatchingRule.RuleId, _detailBucketRow.MatchId, _bucketRowEntity.Id, ref _fixedColumnCount, ref _sourceRowValues)
-                                        : MatchingManager.GetChoiceRowsForSourceEntity(_activeMatchingRule.EntityId, _activeMatchingRule.RuleId, _isIgnoreScope, _sourceChoiceRowEntity.Id, ref _fixedColumnCount);
+                                        ? MatchingManager.GetMatchDetails(_activeMatchingRule.EntityId, _detailBucketRow.BucketId, _activeMatchingRule.RuleId, _detailBucketRow.MatchId, _bucketRowEntity.Id, out _fixedColumnCount, out _sourceRowValues)
+                                        : MatchingManager.GetChoiceRowsForSourceEntity(_activeMatchingRule.EntityId, _activeMatchingRule.RuleId, _isIgnoreScope, _sourceChoiceRowEntity.Id, out _fixedColumnCount);
 
                 grid.Columns.Clear();
                 var totalColumns = dt.Columns.Count;

@@ -362,7 +362,7 @@ namespace TALLENEX.GalveVo.UI
 
             // Clears the shared attribute dependency cache along with the session state, so
             // attribute data is refetched after a fresh entry to the tab.
-            Helpers.Common.InvalidateCache(AttributesDependencyCacheKey);
+            Presentation.Helpers.Common.InvalidateCache(AttributesDependencyCacheKey);
         }
 
         protected void Page_Init(object sender, EventArgs e)

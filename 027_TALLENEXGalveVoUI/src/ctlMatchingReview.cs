@@ -649,7 +649,7 @@ namespace TALLENEX.GalveVo.UI
                 this.lblRuleName.Text = "Name: " + mr.RuleName;
                 if (_matchHelper == null)
                 {
-                    _matchHelper = new Distribution.Helpers.MatchingHelper();
+                    _matchHelper = new MatchingHelper();
                 }
 
                 // Scopes are looked up under the ldm schema prefix plus the entity name. Only the

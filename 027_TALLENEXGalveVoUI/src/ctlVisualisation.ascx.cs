@@ -609,7 +609,7 @@ namespace TALLENEX.GalveVo.UI
                         // only logged.
                         var entit = this.service.GetCompositionEntity(glComposition.Text.Split(';')[1].Trim(), this._ddlService);
                         var availableColumns = new List<CompositionService.CompositionAttribute>();
-                        this.service.GetCompositionViewAttributes(entit, compositionViewIds, compositionViewDescriptionAttributesEntity, simpleDataAccess, ref availableColumns);
+                        this.service.GetCompositionViewAttributes(entit, compositionViewIds, compositionViewDescriptionAttributesEntity, simpleDataAccess, out availableColumns);
                         var res = availableColumns.Where(a => a.ColumnName != CompositionSourceRowIdFieldName
                                                            && a.ColumnName != CompositionViewIdFieldName)
                                                  .Select(s => s.ColumnName.ToString()).ToList();

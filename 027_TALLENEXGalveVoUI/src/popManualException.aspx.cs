@@ -569,7 +569,7 @@ namespace TALLENEX.GalveVo.UI
                                     if (Int32.TryParse(hBteOvdData.Get("ruleId").ToString(), out ruleId))
                                     {
                                         String ovid = String.Empty;
-                                        if (!oHelper.CreateOverrideAndProcess(this.__excData, DateTime.Today, this.txtOvdInfoDescr.Text,this.dteExpireDate.Date.AddHours(23.99), ruleId, this.chkOvdValability.Checked, SessionCommon.UserName,ref ovid))
+                                        if (!oHelper.CreateOverrideAndProcess(this.__excData, DateTime.Today, this.txtOvdInfoDescr.Text,this.dteExpireDate.Date.AddHours(23.99), ruleId, this.chkOvdValability.Checked, SessionCommon.UserName,out ovid))
                                         {
                                             e.Result = "Save operation failed. The override cannot be calculated for the given composition column.";
                                         }

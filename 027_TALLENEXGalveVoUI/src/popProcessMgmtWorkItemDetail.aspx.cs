@@ -219,8 +219,8 @@ namespace TALLENEX.GalveVo.UI
                         this.cbpWorkItemDetailControlContent.Controls.Clear();
                         this.cbpWorkItemDetailControlContent.Controls.Add(ovrdDetail);
                         break;
-                    // Infringement, and any item type not listed, loads no control.
-                    case StateMachineHelper.ItemObjectEnum.Infringement:
+                    // Unknown, and any item type not listed, loads no control.
+                    case StateMachineHelper.ItemObjectEnum.Unknown:
                         break;
                 }
             }

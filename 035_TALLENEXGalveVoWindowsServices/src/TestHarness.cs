@@ -25,8 +25,10 @@ namespace TALLENEX.GalveVo.WindowsServices
 
         protected override void OnStart(string[] args)
         {
-            // The wait below blocks, so it runs on its own thread to let OnStart return promptly.
-            new Thread(LaunchDistributionFileWatcher).Start();
+            // The wait below blocks, so it runs on its own thread to let OnStart return promptly; a
+            // background thread, so that it does not keep the process alive once the service stops.
+            new Thread(LaunchDistributionFileWatcher) { IsBackground = true }.Start();
+            LoggingManager.Info("TestHarness started, checking the work queue for finished matching workers every 10 s");
         }
 
         public void LaunchDistributionFileWatcher()

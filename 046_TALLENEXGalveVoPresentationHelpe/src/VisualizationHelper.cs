@@ -182,6 +182,14 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             return vcn.ToList();
         }
 
+        /// <summary>
+        /// True when entityName is the visualization's own (focus) entity.
+        /// </summary>
+        public bool IsFocusEntity(Visualization visualization, string entityName)
+        {
+            return visualization.EntityName == entityName;
+        }
+
         public static List<VisualizationColumn> GetFocusEntityVisualizationColumns(Visualization visualization)
         {
             return GetVisualizationColumns(visualization, visualization.EntityName);

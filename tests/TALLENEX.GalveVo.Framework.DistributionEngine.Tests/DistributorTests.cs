@@ -30,7 +30,7 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine.Tests
             table.Columns.Add("Rating");
             table.Rows.Add("XS0001", 101.5m, "AA");
             table.Rows.Add("XS0002", 99m, null);
-            string path = Path.Combine(folder, "Positions_20240131T154500.txt");
+            string path = Path.Combine(folder, "Positions.txt");
             File.WriteAllText(path, "an older run\nwith more lines\nthan this one\nand then some");
 
             using (var writer = new FlatFileWriter(path))

@@ -10,9 +10,6 @@ using Xunit;
 
 namespace TALLENEX.GalveVo.Presentation.Helpers.Tests
 {
-    // One collection runs its classes in file order: these first, because once Mono's ASP.NET cache
-    // has loaded the web configuration, Windsor no longer finds the castle section in App.config.
-    [Collection("AppDomain")]
     public class HelperTests
     {
         [Fact]
@@ -64,14 +61,51 @@ namespace TALLENEX.GalveVo.Presentation.Helpers.Tests
         }
     }
 
-    [Collection("AppDomain")]
-    public class SeverityCacheTests : IDisposable
+    public class SeverityCacheTests
     {
-        public SeverityCacheTests()
+        // Mono's ASP.NET cache switches its domain's configuration to the web application's, after
+        // which App.config (Windsor, connection strings) is no longer read, so the cache runs in a
+        // domain of its own.
+        private static readonly WebCacheDomain Web = WebCacheDomain.Create();
+
+        [Fact]
+        public void DashboardSeverityLegendLeavesOutSeverityZero()
         {
-            // Mono's ASP.NET cache reads the web application's settings, so the test domain names one.
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            Assert.Equal(new[] { "High", "Low" }, Web.LegendTitles());
+        }
+
+        [Fact]
+        public void OnlyActionableSeveritiesAreActionableByNameOrId()
+        {
+            Assert.Equal(new[] { true, false, false }, Web.Actionable("High", "high", 2));
+        }
+
+        [Fact]
+        public void RemovingTheDependencyKeyEvictsTheSeverities()
+        {
+            Assert.Null(Web.SeveritiesAfterRemove());
+        }
+
+        [Fact]
+        public void UserCacheItemsAreKeptPerUser()
+        {
+            Assert.Equal(new object[] { "a-views", null }, Web.UserItems());
+        }
+    }
+
+    public class WebCacheDomain : MarshalByRefObject
+    {
+        public static WebCacheDomain Create()
+        {
+            var setup = AppDomain.CurrentDomain.SetupInformation;
+            var domain = AppDomain.CreateDomain("web", null, setup);
+            domain.SetData(".appVPath", "/");
+            domain.SetData(".appPath", setup.ApplicationBase);
+            return (WebCacheDomain)domain.CreateInstanceAndUnwrap(typeof(WebCacheDomain).Assembly.FullName, typeof(WebCacheDomain).FullName);
+        }
+
+        private static void Seed()
+        {
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(new StringWriter()));
             ExceptionHelper.StoreInCache(ExceptionHelper.EXCEPTION_SEVERITIES, new List<GalveVoExceptionSeverity>
             {
@@ -81,40 +115,30 @@ namespace TALLENEX.GalveVo.Presentation.Helpers.Tests
             }, ExceptionHelper.EXCEPTION_HELPER_CACHE_KEY);
         }
 
-        public void Dispose()
+        public string[] LegendTitles()
         {
-            HttpContext.Current = null;
-            AppDomain.CurrentDomain.SetData(".appVPath", null);
-            AppDomain.CurrentDomain.SetData(".appPath", null);
+            Seed();
+            return DashBoardHelper.GetLegendTitles(true).ToArray();
         }
 
-        [Fact]
-        public void DashboardSeverityLegendLeavesOutSeverityZero()
+        public bool[] Actionable(string name, string otherCase, long notActionableId)
         {
-            Assert.Equal(new[] { "High", "Low" }, DashBoardHelper.GetLegendTitles(true));
+            Seed();
+            return new[] { ExceptionHelper.IsSeverityActionable(name), ExceptionHelper.IsSeverityActionable(otherCase), ExceptionHelper.IsSeverityActionable(notActionableId) };
         }
 
-        [Fact]
-        public void OnlyActionableSeveritiesAreActionableByNameOrId()
+        public object SeveritiesAfterRemove()
         {
-            Assert.True(ExceptionHelper.IsSeverityActionable("High"));
-            Assert.False(ExceptionHelper.IsSeverityActionable("high"));
-            Assert.False(ExceptionHelper.IsSeverityActionable(2));
-        }
-
-        [Fact]
-        public void RemovingTheDependencyKeyEvictsTheSeverities()
-        {
+            Seed();
             ExceptionHelper.RemoveFromCache(new[] { ExceptionHelper.EXCEPTION_HELPER_CACHE_KEY });
-            Assert.Null(ExceptionHelper.GetCacheItem(ExceptionHelper.EXCEPTION_SEVERITIES));
+            return ExceptionHelper.GetCacheItem(ExceptionHelper.EXCEPTION_SEVERITIES);
         }
 
-        [Fact]
-        public void UserCacheItemsAreKeptPerUser()
+        public object[] UserItems()
         {
+            Seed();
             Common.AddUserItemToCache("Views", "a-views", null, "alice");
-            Assert.Equal("a-views", Common.GetUserItem("Views", "alice"));
-            Assert.Null(Common.GetUserItem("Views", "bob"));
+            return new[] { Common.GetUserItem("Views", "alice"), Common.GetUserItem("Views", "bob") };
         }
     }
 }

@@ -162,6 +162,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
         /// </summary>
         public enum FileFormatVisibility
         {
+            Hidden = 0,
             Acquisition = 1,
             Distribution = 2,
             Both = 3,

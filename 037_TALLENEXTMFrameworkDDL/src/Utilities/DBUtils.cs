@@ -169,6 +169,15 @@ namespace TALLENEX.TM.Utilities
         {
             return value == null ? null : value.ToString();
         }
+
+        /// <summary>
+        /// The label for a database object name: underscores become blanks, e.g. "Sales_Region"
+        /// gives "Sales Region". Null stays null.
+        /// </summary>
+        public static string ToLabel(this string name)
+        {
+            return name == null ? null : name.Replace('_', ' ');
+        }
     }
 
     /// <summary>

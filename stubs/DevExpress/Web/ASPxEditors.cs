@@ -830,7 +830,7 @@ namespace DevExpress.Web.ASPxEditors
         public ListEditSelectionMode SelectionMode { get; set; }
         public int Rows { get; set; }
 
-        public IEnumerable<ListEditItem> SelectedItems { get { return Items.Where(i => i.Selected).ToList(); } }
+        public List<ListEditItem> SelectedItems { get { return Items.Where(i => i.Selected).ToList(); } }
 
         public IEnumerable<int> SelectedIndices { get { return Items.Where(i => i.Selected).Select(i => i.Index).ToList(); } }
 

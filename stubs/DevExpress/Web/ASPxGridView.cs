@@ -647,11 +647,12 @@ namespace DevExpress.Web.ASPxGridView
             return index < 0 ? 0 : index;
         }
 
-        public void MakeRowVisible(object keyValue)
+        public bool MakeRowVisible(object keyValue)
         {
             int index = FindVisibleIndexByKeyValue(keyValue);
             if (index >= 0 && settingsPager.Mode == PagerMode.ShowPager && settingsPager.PageSize > 0)
                 PageIndex = index / settingsPager.PageSize;
+            return index >= 0;
         }
 
         public void SortBy(GridViewColumn column, ColumnSortOrder order)

@@ -798,7 +798,7 @@ namespace DevExpress.Web.ASPxTreeList
         }
 
         /// <summary>Nodes shown: every node whose ancestors are all expanded, in display order.</summary>
-        public IList<TreeListNode> GetVisibleNodes()
+        public List<TreeListNode> GetVisibleNodes()
         {
             var result = new List<TreeListNode>();
             AddVisible(RootNode, result);
@@ -815,7 +815,7 @@ namespace DevExpress.Web.ASPxTreeList
             }
         }
 
-        public IList<TreeListNode> GetSelectedNodes()
+        public List<TreeListNode> GetSelectedNodes()
         {
             return AllNodes.Skip(1).Where(n => selectedKeys.Contains(n.Key)).ToList();
         }

@@ -134,9 +134,22 @@ namespace DevExpress.Xpo.Metadata
         /// <summary>Registers the persistent classes of the assemblies and returns them.</summary>
         public XPClassInfo[] GetDataStoreSchema(params Assembly[] assemblies)
         {
-            return assemblies.SelectMany(a => a.GetTypes())
-                .Where(t => typeof(XPBaseObject).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && !t.IsDefined(typeof(NonPersistentAttribute), false))
+            return assemblies.SelectMany(LoadableTypes)
+                .Where(t => IsPersistent(t) && !t.IsAbstract && !t.ContainsGenericParameters && !t.IsDefined(typeof(NonPersistentAttribute), false))
                 .Select(GetClassInfo).ToArray();
+        }
+
+        // Types whose base or fields live in assemblies the runtime lacks (WPF under Mono) are passed over.
+        static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
+        }
+
+        static bool IsPersistent(Type type)
+        {
+            try { return typeof(XPBaseObject).IsAssignableFrom(type); }
+            catch (TypeLoadException) { return false; }
         }
     }
 

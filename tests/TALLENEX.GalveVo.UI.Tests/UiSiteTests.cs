@@ -1,0 +1,340 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web.Security;
+using TALLENEX.GalveVo.Framework.Membership;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>
+    /// Serves the web site (027) with serve.sh on a free port of 127.0.0.1 for the tests of this class, and stops it
+    /// afterwards. The SQL Server stand-in with the GalveVo schema must be running (README, "The database").
+    /// </summary>
+    public class UiSiteFixture : IDisposable
+    {
+        public UiSiteFixture()
+        {
+            Root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(Root, "serve.sh")))
+            {
+                Root = Path.GetDirectoryName(Root);
+            }
+            Site = Path.Combine(Root, "027_TALLENEXGalveVoUI");
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            Serve("start 027_TALLENEXGalveVoUI " + Port);
+
+            // nginx listens before the Mono FastCGI server answers, and the first request compiles the site.
+            for (var attempt = 1; ; attempt++)
+            {
+                var status = new Browser(this).Get("Default.aspx").Status;
+                if (status != HttpStatusCode.BadGateway && status != HttpStatusCode.GatewayTimeout && status != 0 || attempt == 180)
+                {
+                    break;
+                }
+                Thread.Sleep(1000);
+            }
+        }
+
+        public string Root { get; private set; }
+
+        public string Site { get; private set; }
+
+        public int Port { get; private set; }
+
+        public void Dispose()
+        {
+            Serve("stop " + Port);
+        }
+
+        private void Serve(string arguments)
+        {
+            var start = new ProcessStartInfo("bash", "serve.sh " + arguments) { WorkingDirectory = Root, UseShellExecute = false };
+            using (var process = Process.Start(start))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+    }
+
+    /// <summary>A client that keeps its cookies (forms ticket, session) and does not follow redirects.</summary>
+    public class Browser
+    {
+        private readonly UiSiteFixture _site;
+        private readonly CookieContainer _cookies = new CookieContainer();
+
+        public Browser(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        public Answer Get(string path)
+        {
+            return Send(path, null);
+        }
+
+        /// <summary>Posts the page's form back with the given fields changed, as its button named button would.</summary>
+        public Answer Submit(string path, Answer page, string button, IDictionary<string, string> fields)
+        {
+            var values = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(page.Body, "<input[^>]*>"))
+            {
+                var name = Attribute(input.Value, "name");
+                var type = Attribute(input.Value, "type");
+                if (name != null && type != "submit" && type != "button")
+                {
+                    values[name] = WebUtility.HtmlDecode(Attribute(input.Value, "value") ?? string.Empty);
+                }
+            }
+            foreach (var field in fields)
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
+            values[FieldName(page, button)] = "x";
+            var body = string.Join("&", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value)));
+            return Send(path, body);
+        }
+
+        private static string FieldName(Answer page, string id)
+        {
+            var match = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + id + "\"");
+            Assert.True(match.Success, "The page has no field " + id);
+            return (match.Groups[1].Value) + id;
+        }
+
+        private static string Attribute(string tag, string name)
+        {
+            var match = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"");
+            return match.Success ? match.Groups[1].Value : null;
+        }
+
+        private Answer Send(string path, string form)
+        {
+            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + _site.Port + "/" + path);
+            request.AllowAutoRedirect = false;
+            request.CookieContainer = _cookies;
+            request.Timeout = 300000;
+            if (form != null)
+            {
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                var bytes = Encoding.UTF8.GetBytes(form);
+                using (var stream = request.GetRequestStream())
+                {
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+            }
+            try
+            {
+                using (var response = (HttpWebResponse)request.GetResponse())
+                {
+                    return new Answer(response);
+                }
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                using (var response = (HttpWebResponse)ex.Response)
+                {
+                    return new Answer(response);
+                }
+            }
+            catch (WebException)
+            {
+                return new Answer();
+            }
+        }
+    }
+
+    public class Answer
+    {
+        public Answer()
+        {
+            Body = string.Empty;
+        }
+
+        public Answer(HttpWebResponse response)
+        {
+            Status = response.StatusCode;
+            Location = response.Headers["Location"];
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                Body = reader.ReadToEnd();
+            }
+        }
+
+        public HttpStatusCode Status { get; private set; }
+
+        public string Location { get; private set; }
+
+        public string Body { get; private set; }
+
+        /// <summary>A page that rendered (200) or sent the visitor to sign in; anything else, with the error's title.</summary>
+        public string Failure
+        {
+            get
+            {
+                var signIn = (Status == HttpStatusCode.Found || Status == HttpStatusCode.Redirect)
+                             && Location != null && Location.IndexOf("default.aspx", StringComparison.OrdinalIgnoreCase) >= 0;
+                if (Status == HttpStatusCode.OK && !Body.Contains("Server Error in") || signIn)
+                {
+                    return null;
+                }
+                var title = Regex.Match(Body, "<title>([^<]*)</title>", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
+                var detail = Regex.Match(Body, "class=\"exceptionMessage\"[^>]*>([^<]*)<", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
+                return (int)Status + " " + Location + " " + WebUtility.HtmlDecode(title + " " + detail);
+            }
+        }
+    }
+
+    public class UiSiteTests : IClassFixture<UiSiteFixture>
+    {
+        private readonly UiSiteFixture _site;
+
+        public UiSiteTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void SignInFormRefusesAnEmptyAndAWrongSignInWithItsMessage()
+        {
+            var browser = new Browser(_site);
+            var form = browser.Get("Default.aspx");
+            Assert.Equal(HttpStatusCode.OK, form.Status);
+
+            var empty = browser.Submit("Default.aspx", form, "btnLogin", new Dictionary<string, string>());
+            Assert.Equal(HttpStatusCode.OK, empty.Status);
+            Assert.Contains("Enter your user name.", empty.Body);
+
+            var wrong = browser.Submit("Default.aspx", form, "btnLogin",
+                new Dictionary<string, string> { { "tbLogin", "nobody" }, { "tbPassword", "wrong-password" } });
+            Assert.Equal(HttpStatusCode.OK, wrong.Status);
+            Assert.Contains("Invalid Username and Password.", wrong.Body);
+        }
+
+        // The query strings the popups are opened with (client script of the screens that open them).
+        private static readonly Dictionary<string, string> PopupArguments = new Dictionary<string, string>
+        {
+            { "popAuditDetail.aspx", "cvdetailID=1" },
+            { "popExceptionMatchingDetail.aspx", "parameterString=1|1" },
+            { "popOverwriteHistory.aspx", "cvid=1&bucketid=1&colname1=record_name&ruleId=1&ruleVersionId=1&val=x" },
+            { "popRuleAttributeSelection.aspx", "proc=1&colID=1&coltype=ldm&CVID=1&rulescope=1&parentPopup=popupRuleWindow&returnJSMethod=setValue" },
+            { "popExceptionDetail.aspx", "par=1&rule=1&rt=1&proc=1" },
+        };
+
+        // Pages that fail for want of what is not the markup's: left out of the check, with the reason.
+        private static readonly Dictionary<string, string> KnownGaps = new Dictionary<string, string>
+        {
+            { "popAuditDetail.aspx", "ctlAuditSummary binds AuditInterfaceDataSource (audit rows by CVDetailID/AuditID): no such table in database/schema" },
+            { "popExceptionDetail.aspx", "reads adm.exception_severity, which database/schema does not create" },
+        };
+
+        [Fact]
+        public void EveryPageLoadsOrSendsToSignIn()
+        {
+            var failures = Directory.GetFiles(_site.Site, "*.aspx")
+                .Select(page => Path.GetFileName(page))
+                .Where(page => !KnownGaps.ContainsKey(page))
+                .Select(page => new { page, failure = new Browser(_site).Get(PopupArguments.ContainsKey(page) ? page + "?" + PopupArguments[page] : page).Failure })
+                .Where(p => p.failure != null)
+                .Select(p => p.page + ": " + p.failure)
+                .ToList();
+
+            Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
+        }
+
+        /// <summary>
+        /// Signs in as a new user and opens every tab of adm.ui_tab_control in the shell, and each other user control
+        /// of the site that the shell can host through a tab row added for the test.
+        /// </summary>
+        [Fact]
+        public void EveryUserControlLoadsInTheShell()
+        {
+            var userName = "uitest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            const string password = "Ui-tests-1";
+            var membership = new AciMembershipProvider();
+            membership.Initialize("AciMembershipProvider", new NameValueCollection
+            {
+                { "connectionStringName", "DefaultConnectionString" }, { "applicationName", "/" }, { "requiresQuestionAndAnswer", "false" },
+                { "minRequiredPasswordLength", "8" }, { "minRequiredNonalphanumericCharacters", "1" }
+            });
+            MembershipCreateStatus created;
+            membership.CreateUser(userName, password, userName + "@example.com", null, null, true, null, out created);
+            Assert.Equal(MembershipCreateStatus.Success, created);
+            var hosted = new[] { "ctlSplash", "ctlTagData", "ctlTagRule" }; // plain UserControls: hosted by pages and edit forms
+            var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnectionString"].ConnectionString);
+            connection.Open();
+            var tabs = new List<int>();
+            try
+            {
+                using (var command = new SqlCommand("SELECT DISTINCT tabid, control FROM adm.ui_tab_control", connection))
+                using (var reader = command.ExecuteReader())
+                {
+                    var controls = new List<string>();
+                    while (reader.Read())
+                    {
+                        tabs.Add(reader.GetInt32(0));
+                        controls.Add(Path.GetFileName(reader.GetString(1)));
+                    }
+                    reader.Close();
+                    var extra = Directory.GetFiles(Path.Combine(_site.Site, "UserControls"), "*.ascx")
+                        .Select(Path.GetFileName)
+                        .Where(c => !controls.Contains(c) && !hosted.Contains(Path.GetFileNameWithoutExtension(c)))
+                        .ToList();
+                    for (var i = 0; i < extra.Count; i++)
+                    {
+                        Execute(connection, "INSERT INTO adm.ui_tab_control (tabid, control, tab_pos, control_order) VALUES (@tabid, @control, 'Main', 0)",
+                            99000 + i, "~/UserControls/" + extra[i]);
+                        tabs.Add(99000 + i);
+                    }
+                }
+
+                var browser = new Browser(_site);
+                var form = browser.Get("Default.aspx");
+                var signedIn = browser.Submit("Default.aspx", form, "btnLogin",
+                    new Dictionary<string, string> { { "tbLogin", userName }, { "tbPassword", password } });
+                Assert.Equal("/pagACInvest.aspx", new Uri(new Uri("http://x/"), signedIn.Location ?? string.Empty).AbsolutePath);
+
+                var failures = tabs
+                    .Select(tab => new { tab, answer = browser.Get("pagACInvest.aspx?tabid=" + tab) })
+                    .Where(t => t.answer.Status != HttpStatusCode.OK || t.answer.Failure != null)
+                    .Select(t => "tab " + t.tab + ": " + ((int)t.answer.Status) + " " + t.answer.Failure)
+                    .ToList();
+
+                Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
+            }
+            finally
+            {
+                Execute(connection, "DELETE FROM adm.ui_tab_control WHERE tabid >= @tabid AND control <> @control", 99000, string.Empty);
+                connection.Dispose();
+                membership.DeleteUser(userName, true);
+            }
+        }
+
+        private static void Execute(SqlConnection connection, string sql, int tabid, string control)
+        {
+            using (var command = new SqlCommand(sql, connection))
+            {
+                command.Parameters.AddWithValue("@tabid", tabid);
+                command.Parameters.AddWithValue("@control", control);
+                command.ExecuteNonQuery();
+            }
+        }
+    }
+}
