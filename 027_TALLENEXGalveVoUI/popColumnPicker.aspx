@@ -11,7 +11,9 @@
 <head runat="server" id="Head1"><title>GalveVo</title></head>
 <body>
 <form id="form1" runat="server">
-  <asp:ObjectDataSource ID="dsColumns" runat="server" />
+  <asp:ObjectDataSource ID="dsColumns" runat="server">
+    <SelectParameters><asp:Parameter Name="selEntityId" /></SelectParameters>
+  </asp:ObjectDataSource>
   <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
   <dxcb:ASPxCallback ID="cbkUseColumns" runat="server" OnCallback="cbkUseColumns_Callback" />
   <dxe:ASPxLabel ID="lblMessage" runat="server" />

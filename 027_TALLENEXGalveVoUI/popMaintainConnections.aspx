@@ -22,14 +22,14 @@
       <dxp:PanelContent runat="server">
         <dxsp:ASPxSplitter ID="PopConnSplitter" runat="server">
           <Panes>
-            <dxsp:SplitterPane Name="Pane 1">
+            <dxsp:SplitterPane Name="Pane1">
               <ContentCollection>
                 <dxsp:SplitterContentControl ID="LHSPane" runat="server">
                   <dxwgv:ASPxGridView ID="grdConnections" runat="server" />
                 </dxsp:SplitterContentControl>
               </ContentCollection>
             </dxsp:SplitterPane>
-            <dxsp:SplitterPane Name="Pane 2">
+            <dxsp:SplitterPane Name="Pane2">
               <ContentCollection>
                 <dxsp:SplitterContentControl ID="RHSpane" runat="server">
                   <dxcp:ASPxCallbackPanel ID="cbpConnectionFields" runat="server" OnCallback="cbpConnectionFields_CallBack" />

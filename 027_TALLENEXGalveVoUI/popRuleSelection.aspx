@@ -18,7 +18,9 @@
 <body>
 <form id="form1" runat="server">
   <asp:ObjectDataSource ID="dsAllRules" runat="server" />
-  <asp:ObjectDataSource ID="dsFunctionParams" runat="server" />
+  <asp:ObjectDataSource ID="dsFunctionParams" runat="server">
+    <SelectParameters><asp:Parameter Name="ruleId" /></SelectParameters>
+  </asp:ObjectDataSource>
   <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
   <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
   <asp:ObjectDataSource ID="dsContextList" runat="server" />
@@ -30,7 +32,7 @@
       <dxp:PanelContent ID="PanelContent6" runat="server">
         <dxsp:ASPxSplitter ID="ruleSplitter" runat="server">
           <Panes>
-            <dxsp:SplitterPane Name="Pane 1">
+            <dxsp:SplitterPane Name="Pane1">
               <ContentCollection>
                 <dxsp:SplitterContentControl ID="LHSPane" runat="server">
                   <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback">
@@ -69,7 +71,7 @@
                 </dxsp:SplitterContentControl>
               </ContentCollection>
             </dxsp:SplitterPane>
-            <dxsp:SplitterPane Name="Pane 2">
+            <dxsp:SplitterPane Name="Pane2">
               <ContentCollection>
                 <dxsp:SplitterContentControl ID="RHSpane" runat="server">
                   <dxm:ASPxMenu ID="mnuToolbar" runat="server" />

@@ -15,7 +15,9 @@
 <body>
 <form id="form1" runat="server">
   <asp:ObjectDataSource ID="dsAllRules" runat="server" />
-  <asp:ObjectDataSource ID="dsFunctionParams" runat="server" />
+  <asp:ObjectDataSource ID="dsFunctionParams" runat="server">
+    <SelectParameters><asp:Parameter Name="ruleId" /></SelectParameters>
+  </asp:ObjectDataSource>
   <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
   <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
   <asp:ObjectDataSource ID="dsSchema" runat="server" />

@@ -20,7 +20,7 @@
 <dxcp:ASPxCallbackPanel ID="cbpOverrides" runat="server" OnCallback="cbpOverrides_Callback" />
 <dxtc:ASPxPageControl ID="pgcEditForm" runat="server">
   <TabPages>
-    <dxtc:TabPage Text="Tab 1">
+    <dxtc:TabPage Name="Tab1" Text="Tab1">
       <ContentCollection>
         <dxw:ContentControl ID="ContentControl4" runat="server">
           <dxdl:LinqServerModeDataSource ID="dsOverrides" runat="server" />
@@ -31,7 +31,7 @@
           <dxe:ASPxLabel ID="ASPxLabel33" runat="server" />
           <dxsp:ASPxSplitter ID="exceptionSplitter" runat="server">
             <Panes>
-              <dxsp:SplitterPane Name="Pane 1">
+              <dxsp:SplitterPane Name="Pane1">
                 <ContentCollection>
                   <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                     <dxcp:ASPxCallbackPanel ID="compExcSummaryCBP" runat="server" />
@@ -39,7 +39,7 @@
                   </dxsp:SplitterContentControl>
                 </ContentCollection>
               </dxsp:SplitterPane>
-              <dxsp:SplitterPane Name="Pane 2">
+              <dxsp:SplitterPane Name="Pane2">
                 <ContentCollection>
                   <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
                     <dxcp:ASPxCallbackPanel ID="compExcDetailsCBP" runat="server" OnCallback="compExcDetailsCBP_Callback" />
@@ -50,6 +50,18 @@
               </dxsp:SplitterPane>
             </Panes>
           </dxsp:ASPxSplitter>
+        </dxw:ContentControl>
+      </ContentCollection>
+    </dxtc:TabPage>
+    <dxtc:TabPage Name="RelatedOverrides" Text="RelatedOverrides">
+      <ContentCollection>
+        <dxw:ContentControl runat="server">
+        </dxw:ContentControl>
+      </ContentCollection>
+    </dxtc:TabPage>
+    <dxtc:TabPage Name="tabOverrides" Text="tabOverrides">
+      <ContentCollection>
+        <dxw:ContentControl runat="server">
         </dxw:ContentControl>
       </ContentCollection>
     </dxtc:TabPage>

@@ -19,7 +19,7 @@
     <dxp:PanelContent ID="PanelContent6" runat="server">
       <dxsp:ASPxSplitter ID="securityinputformSplitter" runat="server">
         <Panes>
-          <dxsp:SplitterPane Name="Pane 1">
+          <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
                 <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server">
@@ -40,7 +40,7 @@
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>
-          <dxsp:SplitterPane Name="Pane 2">
+          <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
                 <dxcp:ASPxCallbackPanel ID="cbpContent" runat="server" OnCallback="cbpContent_Callback" />
@@ -219,8 +219,16 @@
                                                                                                               <dxe:ASPxCheckBox ID="chkReutersUDI" runat="server" />
                                                                                                               <dxlp:ASPxLoadingPanel ID="lpfakePanel" runat="server" />
                                                                                                               <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
-                                                                                                              <asp:ObjectDataSource ID="LupObjDs" runat="server" OnInserting="LupObjDs_Inserting" />
-                                                                                                              <asp:ObjectDataSource ID="LupValObjDs" runat="server" />
+                                                                                                              <asp:ObjectDataSource ID="LupObjDs" runat="server" OnInserting="LupObjDs_Inserting">
+                                                                                                                <UpdateParameters><asp:Parameter Name="id" /><asp:Parameter Name="name" /></UpdateParameters>
+                                                                                                                <InsertParameters><asp:Parameter Name="name" /></InsertParameters>
+                                                                                                              </asp:ObjectDataSource>
+                                                                                                              <asp:ObjectDataSource ID="LupValObjDs" runat="server">
+                                                                                                                <InsertParameters><asp:Parameter Name="attributeLookupId" /><asp:Parameter Name="code" /><asp:Parameter Name="text" /></InsertParameters>
+                                                                                                                <DeleteParameters><asp:Parameter Name="id" /></DeleteParameters>
+                                                                                                                <SelectParameters><asp:Parameter Name="attributeLookupId" /></SelectParameters>
+                                                                                                                <UpdateParameters><asp:Parameter Name="id" /><asp:Parameter Name="code" /><asp:Parameter Name="text" /></UpdateParameters>
+                                                                                                              </asp:ObjectDataSource>
                                                                                                             </dxp:PanelContent>
                                                                                                           </PanelCollection>
                                                                                                         </dxcp:ASPxCallbackPanel>

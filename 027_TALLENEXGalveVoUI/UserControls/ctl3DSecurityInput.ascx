@@ -19,17 +19,17 @@
 <dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" OnCallback="cbpVisualization_Callback" />
 <dxsp:ASPxSplitter ID="securityInputSplitter" runat="server">
   <Panes>
-    <dxsp:SplitterPane Name="Pane 1">
+    <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
           <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback" />
           <dxtc:ASPxPageControl ID="schemaTypeTabs" runat="server">
             <TabPages>
-              <dxtc:TabPage Text="Tab 1">
+              <dxtc:TabPage Name="Tab1" Text="Tab1">
                 <ContentCollection>
                   <dxw:ContentControl ID="LDMContent" runat="server">
                     <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnProcessDragNode="tree_ProcessDragNode" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" OnCustomDataCallback="tree_CustomDataCallback" />
+                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" OnCustomDataCallback="tree_CustomDataCallback" />
                   </dxw:ContentControl>
                 </ContentCollection>
               </dxtc:TabPage>
@@ -38,7 +38,7 @@
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
-    <dxsp:SplitterPane Name="Pane 2">
+    <dxsp:SplitterPane Name="Pane2">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
           <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback" />

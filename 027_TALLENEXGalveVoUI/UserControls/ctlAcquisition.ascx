@@ -18,16 +18,20 @@
 <asp:ObjectDataSource ID="dsFileFormatTypes" runat="server" />
 <asp:ObjectDataSource ID="dsFileLocs" runat="server" />
 <asp:ObjectDataSource ID="dsFTPLocs" runat="server" />
-<asp:ObjectDataSource ID="dsDataSubTypes" runat="server" />
+<asp:ObjectDataSource ID="dsDataSubTypes" runat="server">
+  <SelectParameters><asp:Parameter Name="FileFormatType" /></SelectParameters>
+</asp:ObjectDataSource>
 <asp:ObjectDataSource ID="dsDataSourceGroups" runat="server" />
-<asp:ObjectDataSource ID="dsSourceAttributesForSelection" runat="server" />
+<asp:ObjectDataSource ID="dsSourceAttributesForSelection" runat="server">
+  <SelectParameters><asp:Parameter Name="schema" /><asp:Parameter Name="entity" /></SelectParameters>
+</asp:ObjectDataSource>
 <dxrp:ASPxRoundPanel ID="rpnlHeader" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent3" runat="server">
       <dxcp:ASPxCallbackPanel ID="cbpAcquisition" runat="server" OnCallback="cbpAcquisition_Callback" />
       <dxsp:ASPxSplitter ID="mainSplitter" runat="server">
         <Panes>
-          <dxsp:SplitterPane Name="Pane 1">
+          <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="LHSPane" runat="server">
                 <dxwgv:ASPxGridView ID="grdFileImportDefs" runat="server" OnPageIndexChanged="grdFileImportDefs_PageIndexChanged" OnCustomCallback="grdFileImportDefs_CustomCallback">
@@ -41,7 +45,7 @@
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>
-          <dxsp:SplitterPane Name="Pane 2">
+          <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                 <dxe:ASPxButton ID="menuSave" runat="server" />
@@ -49,7 +53,7 @@
                 <dxcp:ASPxCallbackPanel ID="cbpImportTabs" runat="server" OnCallback="cbpImportTabs_Callback" />
                 <dxtc:ASPxPageControl ID="pgcMain" runat="server">
                   <TabPages>
-                    <dxtc:TabPage Text="Tab 1">
+                    <dxtc:TabPage Name="Tab1" Text="Tab1">
                       <ContentCollection>
                         <dxw:ContentControl ID="ContentControl3" runat="server">
                           <dxcp:ASPxCallbackPanel ID="cbpFileImportDef" runat="server" OnCallback="cbpFileImportDef_Callback" />
@@ -105,7 +109,7 @@
                         </dxw:ContentControl>
                       </ContentCollection>
                     </dxtc:TabPage>
-                    <dxtc:TabPage Text="Tab 2">
+                    <dxtc:TabPage Name="Tab2" Text="Tab2">
                       <ContentCollection>
                         <dxw:ContentControl ID="ContentControl1" runat="server">
                           <dxcp:ASPxCallbackPanel ID="cbpLocation" runat="server">
@@ -162,7 +166,7 @@
                         </dxw:ContentControl>
                       </ContentCollection>
                     </dxtc:TabPage>
-                    <dxtc:TabPage Text="Tab 3">
+                    <dxtc:TabPage Name="Tab3" Text="Tab3">
                       <ContentCollection>
                         <dxw:ContentControl ID="ContentControl2" runat="server">
                           <dxp:ASPxPanel ID="pnlImportMatching" runat="server">
@@ -268,7 +272,7 @@
       <dxcp:ASPxCallbackPanel ID="cbpResetFileFormatFields" runat="server" OnCallback="cbpResetFileFormatFields_CallBack" />
       <dxtc:ASPxPageControl ID="pagFileTypes" runat="server">
         <TabPages>
-          <dxtc:TabPage Text="Tab 1">
+          <dxtc:TabPage Name="Tab1" Text="Tab1">
             <ContentCollection>
               <dxw:ContentControl ID="ContentControl5" runat="server">
                 <dxp:ASPxPanel ID="pnlFileTypeFields" runat="server">
@@ -308,7 +312,7 @@
               </dxw:ContentControl>
             </ContentCollection>
           </dxtc:TabPage>
-          <dxtc:TabPage Text="Tab 2">
+          <dxtc:TabPage Name="Tab2" Text="Tab2">
             <ContentCollection>
               <dxw:ContentControl ID="ContentControl6" runat="server">
                 <dxp:ASPxPanel ID="pnlDefFields" runat="server">
@@ -359,7 +363,7 @@
               </dxw:ContentControl>
             </ContentCollection>
           </dxtc:TabPage>
-          <dxtc:TabPage Text="Tab 3">
+          <dxtc:TabPage Name="Tab3" Text="Tab3">
             <ContentCollection>
               <dxw:ContentControl ID="ContentControl7" runat="server">
                 <dxm:ASPxMenu ID="mnuToolbarFixed" runat="server" />

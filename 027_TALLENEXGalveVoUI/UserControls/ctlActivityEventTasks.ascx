@@ -15,7 +15,9 @@
 <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
 <asp:ObjectDataSource ID="dsAllRules" runat="server" />
 <asp:ObjectDataSource ID="dsFunctions" runat="server" />
-<asp:ObjectDataSource ID="dsFunctionParams" runat="server" />
+<asp:ObjectDataSource ID="dsFunctionParams" runat="server">
+  <SelectParameters><asp:Parameter Name="ruleId" /></SelectParameters>
+</asp:ObjectDataSource>
 <dxhf:ASPxHiddenField ID="hidErrors" runat="server" />
 <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
 <dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server" />
@@ -24,7 +26,7 @@
     <dxp:PanelContent ID="PanelContent6" runat="server">
       <dxsp:ASPxSplitter ID="activityEventsSplitter" runat="server">
         <Panes>
-          <dxsp:SplitterPane Name="Pane 1">
+          <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
                 <dxrp:ASPxRoundPanel ID="ActivityEventsGroupBox" runat="server" />
@@ -40,7 +42,7 @@
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>
-          <dxsp:SplitterPane Name="Pane 2">
+          <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                 <dxcp:ASPxCallbackPanel ID="cbpRHS" runat="server" OnCallback="cbpRHS_CallBack">

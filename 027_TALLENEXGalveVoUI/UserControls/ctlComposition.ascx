@@ -19,13 +19,15 @@
 <asp:ObjectDataSource ID="dsEntitiesLDMSourceList" runat="server" />
 <asp:ObjectDataSource ID="dsEntitiesAllList" runat="server" />
 <asp:ObjectDataSource ID="dsQualities" runat="server" />
-<asp:ObjectDataSource ID="dsScope" runat="server" />
+<asp:ObjectDataSource ID="dsScope" runat="server">
+  <SelectParameters><asp:Parameter Name="entityname" /></SelectParameters>
+</asp:ObjectDataSource>
 <dxhf:ASPxHiddenField ID="hidPageStore" runat="server" />
 <dxhf:ASPxHiddenField ID="hidCV" runat="server" />
 <dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server" />
 <dxsp:ASPxSplitter ID="compositionSplitter" runat="server">
   <Panes>
-    <dxsp:SplitterPane Name="Pane 1">
+    <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
           <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback">
@@ -50,7 +52,7 @@
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
-    <dxsp:SplitterPane Name="Pane 2">
+    <dxsp:SplitterPane Name="Pane2">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
           <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" OnCallback="cbpRuleDetail_CallBack">
@@ -64,14 +66,14 @@
                 <dxe:ASPxButton ID="menuRunComp" runat="server" />
                 <dxtc:ASPxPageControl ID="pagComposition" runat="server">
                   <TabPages>
-                    <dxtc:TabPage Text="Tab 1">
+                    <dxtc:TabPage Name="Tab1" Text="Tab1">
                       <ContentCollection>
                         <dxw:ContentControl ID="ContentControl3" runat="server">
                           <dxcp:ASPxCallbackPanel ID="cbkComposition" runat="server" OnCallback="cbkComposition_CallBack" />
                           <dxe:ASPxLabel ID="lblMessage" runat="server" />
                           <dxsp:ASPxSplitter ID="RHSHorizSplitter" runat="server">
                             <Panes>
-                              <dxsp:SplitterPane Name="Pane 1">
+                              <dxsp:SplitterPane Name="Pane1">
                                 <ContentCollection>
                                   <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
                                     <dxe:ASPxLabel ID="lblId" runat="server" />
@@ -101,7 +103,7 @@
                                   </dxsp:SplitterContentControl>
                                 </ContentCollection>
                               </dxsp:SplitterPane>
-                              <dxsp:SplitterPane Name="Pane 2">
+                              <dxsp:SplitterPane Name="Pane2">
                                 <ContentCollection>
                                   <dxsp:SplitterContentControl ID="SplitterContentControl4" runat="server">
                                     <dxcp:ASPxCallbackPanel ID="cbpDesignView" runat="server" OnCallback="cbpDesignView_Callback" />
@@ -139,7 +141,7 @@
                         </dxw:ContentControl>
                       </ContentCollection>
                     </dxtc:TabPage>
-                    <dxtc:TabPage Text="Tab 2">
+                    <dxtc:TabPage Name="Tab2" Text="Tab2">
                       <ContentCollection>
                         <dxw:ContentControl ID="ContentControl2" runat="server">
                           <dxcp:ASPxCallbackPanel ID="cbpLoadPreview" runat="server" OnCallback="cbpLoadPreview_Callback" />

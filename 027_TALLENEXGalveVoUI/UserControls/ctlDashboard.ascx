@@ -24,7 +24,7 @@
       <dxchartsui:WebChartControl ID="dynamicChart3" runat="server" />
       <dxtc:ASPxPageControl ID="pgcDashboard" runat="server">
         <TabPages>
-          <dxtc:TabPage Text="Tab 1">
+          <dxtc:TabPage Name="Tab1" Text="Tab1">
             <ContentCollection>
               <dxw:ContentControl ID="ContentControl2" runat="server">
                 <dxwgv2:ASPxGridViewExporter ID="gridExportOutbound" runat="server" />
@@ -33,7 +33,7 @@
               </dxw:ContentControl>
             </ContentCollection>
           </dxtc:TabPage>
-          <dxtc:TabPage Text="Tab 2">
+          <dxtc:TabPage Name="Tab2" Text="Tab2">
             <ContentCollection>
               <dxw:ContentControl ID="inboxContent" runat="server">
               </dxw:ContentControl>

@@ -20,7 +20,9 @@
 <asp:ObjectDataSource ID="dsDataSubTypes" runat="server" />
 <asp:ObjectDataSource ID="dsCompositionRules" runat="server" />
 <asp:ObjectDataSource ID="TagTypesObjDS" runat="server" />
-<asp:ObjectDataSource ID="TagsObjDS" runat="server" />
+<asp:ObjectDataSource ID="TagsObjDS" runat="server">
+  <SelectParameters><asp:Parameter Name="tagtypeId" /></SelectParameters>
+</asp:ObjectDataSource>
 <asp:ObjectDataSource ID="dsExceptionSeverity" runat="server" />
 <asp:ObjectDataSource ID="dsExceptionStatus" runat="server" />
 <asp:ObjectDataSource ID="dsReleaseIntervals" runat="server" />
@@ -30,14 +32,14 @@
       <dxcp:ASPxCallbackPanel ID="cbpDistribution" runat="server" OnCallback="cbpDistribution_Callback" />
       <dxsp:ASPxSplitter ID="distributionSplitter" runat="server">
         <Panes>
-          <dxsp:SplitterPane Name="Pane 1">
+          <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="LHSPane" runat="server">
                 <dxwgv:ASPxGridView ID="grdDistributions" runat="server" />
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>
-          <dxsp:SplitterPane Name="Pane 2">
+          <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                 <dxm:ASPxMenu ID="mnuToolbar" runat="server" />
@@ -57,7 +59,7 @@
       <dxe:ASPxLabel ID="errmessage" runat="server" />
       <dxtc:ASPxPageControl ID="pgcMain" runat="server">
         <TabPages>
-          <dxtc:TabPage Text="Tab 1">
+          <dxtc:TabPage Name="Tab1" Text="Tab1">
             <ContentCollection>
               <dxw:ContentControl ID="ContentControl3" runat="server">
                 <dxp:ASPxPanel ID="pnlDistributionFields" runat="server">
@@ -93,7 +95,7 @@
               </dxw:ContentControl>
             </ContentCollection>
           </dxtc:TabPage>
-          <dxtc:TabPage Text="Tab 2">
+          <dxtc:TabPage Name="Tab2" Text="Tab2">
             <ContentCollection>
               <dxw:ContentControl ID="ContentControl2" runat="server">
                 <dxcp:ASPxCallbackPanel ID="cbpComposition" runat="server" OnCallback="CbpCompositionCallback" />
@@ -116,7 +118,7 @@
               </dxw:ContentControl>
             </ContentCollection>
           </dxtc:TabPage>
-          <dxtc:TabPage Text="Tab 3">
+          <dxtc:TabPage Name="Tab3" Text="Tab3">
             <ContentCollection>
               <dxw:ContentControl ID="ContentControl1" runat="server">
                 <dxcp:ASPxCallbackPanel ID="cbpLocation" runat="server">

@@ -16,7 +16,9 @@
       <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
       <dxe:ASPxTextBox ID="txtMatchRuleTitle" runat="server" />
       <dxe:ASPxButton ID="btnApplyMatch" runat="server" />
-      <asp:SqlDataSource ID="sqlGetMatchingRules" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+      <asp:SqlDataSource ID="sqlGetMatchingRules" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient">
+        <SelectParameters><asp:Parameter Name="matchRuleID" /></SelectParameters>
+      </asp:SqlDataSource>
       <dxcp:ASPxCallbackPanel ID="cbkApplyMatch" runat="server" OnCallback="cbkApplyMatch_CallBack" />
       <dxwgv:ASPxGridView ID="grdMatching" runat="server" OnCustomCallback="grdMatching_Callback" OnCellEditorInitialize="grdMatching_CellEditorInitialize" OnHtmlRowCreated="grdMatching_HtmlRowCreated" OnHtmlDataCellPrepared="grdMatching_HtmlDataCellPrepared" OnDataBound="grdMatching_DataBound">
         <Columns>
@@ -29,8 +31,13 @@
       </dxwgv:ASPxGridView>
       <asp:SqlDataSource ID="AttributesDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
       <asp:SqlDataSource ID="MatchActionDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
-      <asp:SqlDataSource ID="MatchingResultsDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
-      <asp:SqlDataSource ID="MatchSelectedDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+      <asp:SqlDataSource ID="MatchingResultsDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient">
+        <SelectParameters><asp:Parameter Name="matchRuleID" /><asp:Parameter Name="DataSourceID" /></SelectParameters>
+      </asp:SqlDataSource>
+      <asp:SqlDataSource ID="MatchSelectedDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient">
+        <UpdateParameters><asp:Parameter Name="MatchResultID" /><asp:Parameter Name="MatchId" /></UpdateParameters>
+        <SelectParameters><asp:Parameter Name="RuleID" /><asp:Parameter Name="DataSourceGroupId" /><asp:Parameter Name="MatchId" /></SelectParameters>
+      </asp:SqlDataSource>
       <dxwgv:ASPxGridView ID="grdOtherMatching" runat="server">
         <Columns>
           <dxwgv:GridViewDataTextColumn Name="tplcbOther1Selected">
@@ -40,7 +47,9 @@
           </dxwgv:GridViewDataTextColumn>
         </Columns>
       </dxwgv:ASPxGridView>
-      <asp:SqlDataSource ID="MatchingResultsDataSource1" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+      <asp:SqlDataSource ID="MatchingResultsDataSource1" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient">
+        <SelectParameters><asp:Parameter Name="matchRuleID" /><asp:Parameter Name="DataSourceID" /></SelectParameters>
+      </asp:SqlDataSource>
       <dxwgv:ASPxGridView ID="grdOtherMatching2" runat="server">
         <Columns>
           <dxwgv:GridViewDataTextColumn Name="tplcbOther2Selected">
@@ -50,7 +59,9 @@
           </dxwgv:GridViewDataTextColumn>
         </Columns>
       </dxwgv:ASPxGridView>
-      <asp:SqlDataSource ID="MatchingResultsDataSource2" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+      <asp:SqlDataSource ID="MatchingResultsDataSource2" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient">
+        <SelectParameters><asp:Parameter Name="matchRuleID" /><asp:Parameter Name="DataSourceID" /></SelectParameters>
+      </asp:SqlDataSource>
     </dxp:PanelContent>
   </PanelCollection>
 </dxrp:ASPxRoundPanel>

@@ -39,7 +39,7 @@
             </dxrp:ASPxRoundPanel>
             <dxtc:ASPxPageControl ID="AttributePageControl" runat="server">
               <TabPages>
-                <dxtc:TabPage Text="Tab 1">
+                <dxtc:TabPage Name="Tab1" Text="Tab1">
                   <ContentCollection>
                     <dxw:ContentControl runat="server">
                       <dxe:ASPxTextBox ID="NameTextBox" runat="server" />
@@ -49,7 +49,7 @@
                     </dxw:ContentControl>
                   </ContentCollection>
                 </dxtc:TabPage>
-                <dxtc:TabPage Text="Tab 2">
+                <dxtc:TabPage Name="Tab2" Text="Tab2">
                   <ContentCollection>
                     <dxw:ContentControl runat="server">
                       <dxe:ASPxComboBox ID="ReferenceTypeCombo" runat="server" />
@@ -57,7 +57,7 @@
                     </dxw:ContentControl>
                   </ContentCollection>
                 </dxtc:TabPage>
-                <dxtc:TabPage Text="Tab 3">
+                <dxtc:TabPage Name="Tab3" Text="Tab3">
                   <ContentCollection>
                     <dxw:ContentControl runat="server">
                       <dxe:ASPxMemo ID="NotesMemo" runat="server" />

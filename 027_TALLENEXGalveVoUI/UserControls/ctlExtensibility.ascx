@@ -9,12 +9,18 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <asp:ObjectDataSource ID="dsSourceSchemasLDM" runat="server" />
-<asp:ObjectDataSource ID="TreeObjDs" runat="server" OnUpdating="TreeObjDs_Updating" OnDeleting="TreeObjDs_Deleting" OnInserting="TreeObjDs_Inserting" />
+<asp:ObjectDataSource ID="TreeObjDs" runat="server" OnUpdating="TreeObjDs_Updating" OnDeleting="TreeObjDs_Deleting" OnInserting="TreeObjDs_Inserting">
+  <SelectParameters><asp:Parameter Name="schema" /></SelectParameters>
+</asp:ObjectDataSource>
 <asp:ObjectDataSource ID="AtrObjDs" runat="server" OnUpdated="AtrObjDs_Updated" />
 <asp:ObjectDataSource ID="GrpObjDs" runat="server" OnSelecting="GrpObjDs_Selecting" />
 <asp:ObjectDataSource ID="TypObjDs" runat="server" />
-<asp:ObjectDataSource ID="LupObjDs" runat="server" />
-<asp:ObjectDataSource ID="EntObjDs" runat="server" />
+<asp:ObjectDataSource ID="LupObjDs" runat="server">
+  <SelectParameters><asp:Parameter Name="schemaName" /></SelectParameters>
+</asp:ObjectDataSource>
+<asp:ObjectDataSource ID="EntObjDs" runat="server">
+  <SelectParameters><asp:Parameter Name="schemaName" /></SelectParameters>
+</asp:ObjectDataSource>
 <dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
 <dxcp:ASPxCallbackPanel ID="TlCbPnl" runat="server" OnCallback="TlCbPnl_Callback" />
 <dxe:ASPxButton ID="NewEntBtn" runat="server" />

@@ -16,14 +16,16 @@
 <asp:ObjectDataSource ID="dsEntities" runat="server" />
 <asp:ObjectDataSource ID="dsScope" runat="server" />
 <asp:ObjectDataSource ID="dsMatchStatuses" runat="server" />
-<asp:ObjectDataSource ID="dsSourceAttributesForSelection" runat="server" />
+<asp:ObjectDataSource ID="dsSourceAttributesForSelection" runat="server">
+  <SelectParameters><asp:Parameter Name="schema" /><asp:Parameter Name="entity" /></SelectParameters>
+</asp:ObjectDataSource>
 <dxhf:ASPxHiddenField ID="hidControl" runat="server" />
 <dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" OnCallback="cbpMatching_CallBack">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent123" runat="server">
       <dxsp:ASPxSplitter ID="ASPxSplitter1" runat="server">
         <Panes>
-          <dxsp:SplitterPane Name="Pane 1">
+          <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                 <dxp:ASPxPanel ID="pnlFinder" runat="server">
@@ -53,7 +55,7 @@
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>
-          <dxsp:SplitterPane Name="Pane 2">
+          <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
                 <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" OnCallback="cbpRuleDetail_CallBack">
@@ -61,7 +63,7 @@
                     <dxp:PanelContent ID="PanelContent2" runat="server">
                       <dxtc:ASPxPageControl ID="pagMatching" runat="server">
                         <TabPages>
-                          <dxtc:TabPage Text="Tab 1">
+                          <dxtc:TabPage Name="Tab1" Text="Tab1">
                             <ContentCollection>
                               <dxw:ContentControl ID="ContentControl3" runat="server">
                                 <dxe:ASPxButton ID="menuSave" runat="server" />
@@ -91,7 +93,7 @@
                               </dxw:ContentControl>
                             </ContentCollection>
                           </dxtc:TabPage>
-                          <dxtc:TabPage Text="Tab 2">
+                          <dxtc:TabPage Name="Tab2" Text="Tab2">
                             <ContentCollection>
                               <dxw:ContentControl ID="ContentControl1" runat="server">
                                 <dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server">

@@ -5,8 +5,16 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxUploadControl" TagPrefix="dxuc" %>
 <asp:ObjectDataSource ID="SchObjDs" runat="server" />
-<asp:ObjectDataSource ID="LupObjDs" runat="server" OnSelecting="LupObjDs_Selecting" OnInserting="LupObjDs_Inserting" OnDeleting="LupObjDs_Deleting" />
-<asp:ObjectDataSource ID="LupValObjDs" runat="server" />
+<asp:ObjectDataSource ID="LupObjDs" runat="server" OnSelecting="LupObjDs_Selecting" OnInserting="LupObjDs_Inserting" OnDeleting="LupObjDs_Deleting">
+  <UpdateParameters><asp:Parameter Name="id" /><asp:Parameter Name="name" /></UpdateParameters>
+  <InsertParameters><asp:Parameter Name="name" /></InsertParameters>
+</asp:ObjectDataSource>
+<asp:ObjectDataSource ID="LupValObjDs" runat="server">
+  <InsertParameters><asp:Parameter Name="attributeLookupId" /><asp:Parameter Name="code" /><asp:Parameter Name="text" /></InsertParameters>
+  <DeleteParameters><asp:Parameter Name="id" /></DeleteParameters>
+  <SelectParameters><asp:Parameter Name="attributeLookupId" /></SelectParameters>
+  <UpdateParameters><asp:Parameter Name="id" /><asp:Parameter Name="code" /><asp:Parameter Name="text" /></UpdateParameters>
+</asp:ObjectDataSource>
 <dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
 <dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="CbPnl_Callback" />
 <dxe:ASPxComboBox ID="SchCbo" runat="server" />

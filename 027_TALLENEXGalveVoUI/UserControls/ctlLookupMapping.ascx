@@ -8,9 +8,15 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxUploadControl" TagPrefix="dxuc" %>
 <asp:ObjectDataSource ID="SchObjDs" runat="server" />
 <asp:ObjectDataSource ID="LupObjDs" runat="server" OnSelecting="LupObjDs_Selecting" />
-<asp:ObjectDataSource ID="LupValObjDs" runat="server" />
+<asp:ObjectDataSource ID="LupValObjDs" runat="server">
+  <SelectParameters><asp:Parameter Name="vendorAttributeLookupId" /></SelectParameters>
+  <UpdateParameters><asp:Parameter Name="vendorLookupValueId" /><asp:Parameter Name="systemLookupValueId" /></UpdateParameters>
+  <DeleteParameters><asp:Parameter Name="vendorLookupValueId" /></DeleteParameters>
+</asp:ObjectDataSource>
 <asp:ObjectDataSource ID="SysLupObjDs" runat="server" />
-<asp:ObjectDataSource ID="SysLupValObjDs" runat="server" />
+<asp:ObjectDataSource ID="SysLupValObjDs" runat="server">
+  <SelectParameters><asp:Parameter Name="attributeLookupId" /></SelectParameters>
+</asp:ObjectDataSource>
 <dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
 <dxhf:ASPxHiddenField ID="hLookups" runat="server" />
 <dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="CbPnl_Callback" />

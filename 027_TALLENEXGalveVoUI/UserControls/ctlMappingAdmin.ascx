@@ -21,7 +21,7 @@
           <dxp:PanelContent ID="PanelContent2" runat="server">
             <dxsp:ASPxSplitter ID="mappingSplitter" runat="server">
               <Panes>
-                <dxsp:SplitterPane Name="Pane 1">
+                <dxsp:SplitterPane Name="Pane1">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                       <dxcp:ASPxCallbackPanel ID="cbpMappingSets" runat="server" OnCallback="cbpMappingSets_CallBack">
@@ -35,7 +35,7 @@
                     </dxsp:SplitterContentControl>
                   </ContentCollection>
                 </dxsp:SplitterPane>
-                <dxsp:SplitterPane Name="Pane 2">
+                <dxsp:SplitterPane Name="Pane2">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
                       <dxcp:ASPxCallbackPanel ID="ContentCbp" runat="server" OnCallback="ContentCbpCallback">

@@ -19,7 +19,7 @@
           <dxp:PanelContent ID="PanelContent2" runat="server">
             <dxsp:ASPxSplitter ID="mappingReviewSplitter" runat="server">
               <Panes>
-                <dxsp:SplitterPane Name="Pane 1">
+                <dxsp:SplitterPane Name="Pane1">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                       <dxe:ASPxButton ID="cmdClear" runat="server" />
@@ -47,7 +47,7 @@
                     </dxsp:SplitterContentControl>
                   </ContentCollection>
                 </dxsp:SplitterPane>
-                <dxsp:SplitterPane Name="Pane 2">
+                <dxsp:SplitterPane Name="Pane2">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
                       <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server" OnCallback="MapDtlCbPnl_Callback">

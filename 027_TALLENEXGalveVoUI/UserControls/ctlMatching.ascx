@@ -13,7 +13,9 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <asp:ObjectDataSource ID="dsMatchStatuses" runat="server" />
 <asp:ObjectDataSource ID="dsRules" runat="server" />
-<asp:ObjectDataSource ID="dsColumns" runat="server" />
+<asp:ObjectDataSource ID="dsColumns" runat="server">
+  <SelectParameters><asp:Parameter Name="selEntityId" /></SelectParameters>
+</asp:ObjectDataSource>
 <dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" />
 <dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
@@ -21,7 +23,7 @@
 <dxcp:ASPxCallbackPanel ID="cbpHelper" runat="server" />
 <dxsp:ASPxSplitter ID="ASPxSplitter1" runat="server">
   <Panes>
-    <dxsp:SplitterPane Name="Pane 1">
+    <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
           <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback" />
@@ -30,7 +32,7 @@
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
-    <dxsp:SplitterPane Name="Pane 2">
+    <dxsp:SplitterPane Name="Pane2">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
           <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback" />

@@ -20,7 +20,7 @@
 <dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" OnCallback="MatchingCallBack" />
 <dxsp:ASPxSplitter ID="matchingSplitter" runat="server">
   <Panes>
-    <dxsp:SplitterPane Name="Pane 1">
+    <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
           <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="LhsCbpCallback" />
@@ -29,7 +29,7 @@
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
-    <dxsp:SplitterPane Name="Pane 2">
+    <dxsp:SplitterPane Name="Pane2">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
           <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="ContentCbpCallback" />

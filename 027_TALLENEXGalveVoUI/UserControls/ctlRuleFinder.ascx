@@ -5,7 +5,9 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
 <asp:ObjectDataSource ID="dsEntities" runat="server" />
 <asp:ObjectDataSource ID="dsScope" runat="server" />
-<asp:ObjectDataSource ID="dsRules" runat="server" />
+<asp:ObjectDataSource ID="dsRules" runat="server">
+  <SelectParameters><asp:Parameter Name="Process" /><asp:Parameter Name="SubProcess" /></SelectParameters>
+</asp:ObjectDataSource>
 <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback" />
 <dxp:ASPxPanel ID="pnlFinder" runat="server">
   <PanelCollection>

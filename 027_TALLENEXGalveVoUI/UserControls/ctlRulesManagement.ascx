@@ -19,7 +19,7 @@
     <dxp:PanelContent ID="PanelContent6" runat="server">
       <dxsp:ASPxSplitter ID="RuleMgtSplitter" runat="server">
         <Panes>
-          <dxsp:SplitterPane Name="Pane 1">
+          <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="LHSPane" runat="server">
                 <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback" />
@@ -53,7 +53,7 @@
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>
-          <dxsp:SplitterPane Name="Pane 2">
+          <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="RHSpane" runat="server">
                 <dxcp:ASPxCallbackPanel ID="cbpDetails" runat="server" OnCallback="cbpDetails_CallBack" />
@@ -70,14 +70,14 @@
                 <dxcp:ASPxCallbackPanel ID="cbpRuleTabs" runat="server" OnCallback="cbpRuleTabs_Callback" />
                 <dxtc:ASPxPageControl ID="pgcRuleMgmt" runat="server">
                   <TabPages>
-                    <dxtc:TabPage Text="Tab 1">
+                    <dxtc:TabPage Name="Tab1" Text="Tab1">
                       <ContentCollection>
                         <dxw:ContentControl ID="tabAuthorshipContent" runat="server">
                           <dxwgv:ASPxGridView ID="grdAuthorship" runat="server" />
                         </dxw:ContentControl>
                       </ContentCollection>
                     </dxtc:TabPage>
-                    <dxtc:TabPage Text="Tab 2">
+                    <dxtc:TabPage Name="Tab2" Text="Tab2">
                       <ContentCollection>
                         <dxw:ContentControl ID="tabUsedByContent" runat="server">
                           <dxwgv:ASPxGridView ID="grdWhereUsed" runat="server" />

@@ -11,7 +11,9 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <asp:ObjectDataSource ID="dsTimeZones" runat="server" />
 <asp:ObjectDataSource ID="dsPlans" runat="server" />
-<asp:ObjectDataSource ID="dsPlanTasks" runat="server" />
+<asp:ObjectDataSource ID="dsPlanTasks" runat="server">
+  <SelectParameters><asp:Parameter Name="SchedulePlanId" /><asp:Parameter Name="inactive" /></SelectParameters>
+</asp:ObjectDataSource>
 <asp:ObjectDataSource ID="dsFIDs" runat="server" />
 <asp:ObjectDataSource ID="dsFDDs" runat="server" />
 <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
@@ -23,14 +25,14 @@
           <dxp:PanelContent ID="PanelContent6" runat="server">
             <dxsp:ASPxSplitter ID="SchedulerSplitter" runat="server">
               <Panes>
-                <dxsp:SplitterPane Name="Pane 1">
+                <dxsp:SplitterPane Name="Pane1">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="LHSPane" runat="server">
                       <dxwgv:ASPxGridView ID="grdPlanList" runat="server" OnProcessColumnAutoFilter="grdPlanList_ProcessColumnAutoFilter" OnCustomCallback="grdPlanList_CustomCallback" />
                     </dxsp:SplitterContentControl>
                   </ContentCollection>
                 </dxsp:SplitterPane>
-                <dxsp:SplitterPane Name="Pane 2">
+                <dxsp:SplitterPane Name="Pane2">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                       <dxcp:ASPxCallbackPanel ID="cbpPlanDetails" runat="server" OnCallback="cbpPlanDetails_CallBack" />

@@ -20,12 +20,12 @@
           <dxp:PanelContent ID="PanelContent6" runat="server">
             <dxtc:ASPxPageControl ID="pgcUserMgmt" runat="server" OnActiveTabChanged="PgcUserMgmtActiveTabChanged">
               <TabPages>
-                <dxtc:TabPage Text="Tab 1">
+                <dxtc:TabPage Name="Tab1" Text="Tab1">
                   <ContentCollection>
                     <dxw:ContentControl ID="tabUsersContent" runat="server">
                       <dxsp:ASPxSplitter ID="userSplitter" runat="server">
                         <Panes>
-                          <dxsp:SplitterPane Name="Pane 1">
+                          <dxsp:SplitterPane Name="Pane1">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="userMgmtNav" runat="server">
                                 <dxcp:ASPxCallbackPanel ID="CbpUserMgmtNav" runat="server" OnCallback="CbpUserMgmtNavCallBack">
@@ -39,7 +39,7 @@
                               </dxsp:SplitterContentControl>
                             </ContentCollection>
                           </dxsp:SplitterPane>
-                          <dxsp:SplitterPane Name="Pane 2">
+                          <dxsp:SplitterPane Name="Pane2">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="userDetailContent" runat="server">
                                 <dxcp:ASPxCallbackPanel ID="CbpUserMgmtContent" runat="server" OnCallback="CbpUserMgmtContentCallBack">
@@ -84,12 +84,12 @@
                     </dxw:ContentControl>
                   </ContentCollection>
                 </dxtc:TabPage>
-                <dxtc:TabPage Text="Tab 2">
+                <dxtc:TabPage Name="Tab2" Text="Tab2">
                   <ContentCollection>
                     <dxw:ContentControl ID="tabRolesContent" runat="server">
                       <dxsp:ASPxSplitter ID="splitterRolesMgmt" runat="server">
                         <Panes>
-                          <dxsp:SplitterPane Name="Pane 1">
+                          <dxsp:SplitterPane Name="Pane1">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="splitterUserRolesList" runat="server">
                                 <dxcp:ASPxCallbackPanel ID="CbpRoleMgmtNav" runat="server">
@@ -103,7 +103,7 @@
                               </dxsp:SplitterContentControl>
                             </ContentCollection>
                           </dxsp:SplitterPane>
-                          <dxsp:SplitterPane Name="Pane 2">
+                          <dxsp:SplitterPane Name="Pane2">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="splitterUserRolesContent" runat="server">
                                 <dxcp:ASPxCallbackPanel ID="CbpRoleMgmtContent" runat="server">
@@ -136,12 +136,12 @@
                     </dxw:ContentControl>
                   </ContentCollection>
                 </dxtc:TabPage>
-                <dxtc:TabPage Text="Tab 3">
+                <dxtc:TabPage Name="Tab3" Text="Tab3">
                   <ContentCollection>
                     <dxw:ContentControl ID="tabAuditContent" runat="server">
                       <dxsp:ASPxSplitter ID="splitterLoginAudit" runat="server">
                         <Panes>
-                          <dxsp:SplitterPane Name="Pane 1">
+                          <dxsp:SplitterPane Name="Pane1">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="splitterLoginAuditUsers" runat="server">
                                 <dxcp:ASPxCallbackPanel ID="CbpLoginAuditNav" runat="server">
@@ -155,7 +155,7 @@
                               </dxsp:SplitterContentControl>
                             </ContentCollection>
                           </dxsp:SplitterPane>
-                          <dxsp:SplitterPane Name="Pane 2">
+                          <dxsp:SplitterPane Name="Pane2">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="splitterLoginAuditContent" runat="server">
                                 <dxcp:ASPxCallbackPanel ID="CbpLoginAuditContent" runat="server">

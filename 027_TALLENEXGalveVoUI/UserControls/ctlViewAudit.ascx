@@ -11,7 +11,7 @@
     <dxp:PanelContent ID="PanelContent1" runat="server">
       <dxsp:ASPxSplitter ID="ASPxSplitter1" runat="server">
         <Panes>
-          <dxsp:SplitterPane Name="Pane 1">
+          <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="LHSPane" runat="server">
                 <dxcp:ASPxCallbackPanel ID="cbpViewLogSearch" runat="server" OnCallback="cbpViewLogSearch_CallBack">

@@ -11,7 +11,9 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <asp:ObjectDataSource ID="dsSchemas" runat="server" />
 <asp:ObjectDataSource ID="EntObjDs" runat="server" OnSelecting="EntObjDs_Selecting" />
-<asp:ObjectDataSource ID="HstObjDs" runat="server" />
+<asp:ObjectDataSource ID="HstObjDs" runat="server">
+  <SelectParameters><asp:Parameter Name="query" /></SelectParameters>
+</asp:ObjectDataSource>
 <asp:ObjectDataSource ID="dsEntityAttributes" runat="server" OnSelecting="dsEntityAttributes_Selecting" />
 <dxpc:ASPxPopupControl ID="RulePopup" runat="server">
   <ContentCollection>
@@ -30,7 +32,7 @@
     <dxp:PanelContent ID="Pnl1" runat="server">
       <dxsp:ASPxSplitter ID="viewHistorySplitter" runat="server">
         <Panes>
-          <dxsp:SplitterPane Name="Pane 1">
+          <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="Pane1" runat="server">
                 <dxcp:ASPxCallbackPanel ID="SrchCbPnl" runat="server" OnCallback="SrchCbPnl_CallBack">
@@ -59,7 +61,7 @@
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>
-          <dxsp:SplitterPane Name="Pane 2">
+          <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="Pane2" runat="server">
                 <dxcp:ASPxCallbackPanel ID="GvCbPnl" runat="server" OnCallback="GvCbPnl_CallBack">

@@ -1,6 +1,6 @@
 // Stands in for SQL Server: what each PostgreSQL database gets so that translated T-SQL runs on it — the dbo schema,
 // stored procedure storage, sys.objects/sys.schemas/sys.columns views, OBJECT_ID, GETDATE, SCOPE_IDENTITY, DATEDIFF,
-// string '+', and bit columns that accept 0/1.
+// string '+', nvarchar = int, sql_variant values that keep their base type, and bit columns that accept 0/1.
 namespace SqlServerStandIn
 {
     public static class PgSetup
@@ -25,6 +25,44 @@ UPDATE pg_cast SET castcontext = 'i' WHERE castsource = 'integer'::regtype AND c
 DO $$ BEGIN
     CREATE OPERATOR public.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat);
 EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+
+-- nvarchar compared with int: T-SQL converts the string to int (int ranks higher); '=' also serves IN.
+CREATE OR REPLACE FUNCTION public.standin_eq(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1::integer = $2';
+CREATE OR REPLACE FUNCTION public.standin_eq(integer, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = $2::integer';
+DO $$ BEGIN
+    CREATE OPERATOR public.= (LEFTARG = text, RIGHTARG = integer, FUNCTION = public.standin_eq);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+DO $$ BEGIN
+    CREATE OPERATOR public.= (LEFTARG = integer, RIGHTARG = text, FUNCTION = public.standin_eq);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+
+-- sql_variant keeps a string as its text and a value of another base type (given through the casts below) as
+-- chr(1) || T-SQL base type || chr(1) || text, so that it comes back in that type (SqlType.FromVariant).
+DO $$
+DECLARE
+    source record;
+BEGIN
+    CREATE TYPE public.sql_variant;
+    CREATE FUNCTION public.sql_variant_in(cstring) RETURNS public.sql_variant LANGUAGE internal IMMUTABLE STRICT AS 'textin';
+    CREATE FUNCTION public.sql_variant_out(public.sql_variant) RETURNS cstring LANGUAGE internal IMMUTABLE STRICT AS 'textout';
+    CREATE FUNCTION public.sql_variant_recv(internal) RETURNS public.sql_variant LANGUAGE internal IMMUTABLE STRICT AS 'textrecv';
+    CREATE FUNCTION public.sql_variant_send(public.sql_variant) RETURNS bytea LANGUAGE internal IMMUTABLE STRICT AS 'textsend';
+    CREATE TYPE public.sql_variant (INPUT = public.sql_variant_in, OUTPUT = public.sql_variant_out,
+        RECEIVE = public.sql_variant_recv, SEND = public.sql_variant_send, LIKE = text);
+    CREATE CAST (text AS public.sql_variant) WITHOUT FUNCTION AS ASSIGNMENT;
+    CREATE CAST (varchar AS public.sql_variant) WITHOUT FUNCTION AS ASSIGNMENT;
+    FOR source IN SELECT * FROM (VALUES ('smallint', 'smallint'), ('integer', 'int'), ('bigint', 'bigint'), ('numeric', 'decimal'),
+        ('real', 'real'), ('double precision', 'float'), ('boolean', 'bit'), ('timestamp', 'datetime'), ('date', 'date'),
+        ('time', 'time'), ('uuid', 'uniqueidentifier')) AS t (pg, tsql)
+    LOOP
+        EXECUTE format('CREATE FUNCTION public.sql_variant(%s) RETURNS public.sql_variant LANGUAGE sql IMMUTABLE AS %L', source.pg,
+            format('SELECT CAST(chr(1) || %L || chr(1) || $1 AS public.sql_variant)', source.tsql));
+        EXECUTE format('CREATE CAST (%s AS public.sql_variant) WITH FUNCTION public.sql_variant(%s) AS ASSIGNMENT', source.pg, source.pg);
+    END LOOP;
+EXCEPTION WHEN duplicate_object THEN NULL;
 END $$;
 
 CREATE OR REPLACE FUNCTION public.getdate() RETURNS timestamp(3) LANGUAGE sql STABLE

@@ -6,6 +6,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using Npgsql;
+using Npgsql.TypeHandlers;
+using Npgsql.TypeMapping;
 
 namespace SqlServerStandIn
 {
@@ -57,6 +59,12 @@ namespace SqlServerStandIn
         public string Login = string.Empty;
         public TdsWriter Writer;
         private long transactionId;
+
+        static Session()
+        {
+            // PgSetup's sql_variant is read as text: SqlType.FromVariant finds the base type in it.
+            NpgsqlConnection.GlobalTypeMapper.AddMapping(new NpgsqlTypeMappingBuilder { PgTypeName = "sql_variant", TypeHandlerFactory = new TextHandlerFactory() }.Build());
+        }
 
         public Session(int spid)
         {
@@ -134,6 +142,7 @@ namespace SqlServerStandIn
                 if (Prepared.Contains(pgDatabase))
                     return;
                 RunScript(c, PgSetup.Script);
+                c.ReloadTypes();
                 ConcurrentDictionary<string, string> names = NameMaps.GetOrAdd(pgDatabase, k => new ConcurrentDictionary<string, string>());
                 using (NpgsqlCommand cmd = new NpgsqlCommand("SELECT lower_name, name FROM standin.names", c))
                 using (NpgsqlDataReader r = cmd.ExecuteReader())
@@ -505,6 +514,9 @@ namespace SqlServerStandIn
         private static List<object[]> ReadAll(NpgsqlDataReader reader)
         {
             List<object[]> rows = new List<object[]>();
+            bool[] variant = new bool[reader.FieldCount];
+            for (int i = 0; i < variant.Length; i++)
+                variant[i] = reader.GetDataTypeName(i).EndsWith("sql_variant", StringComparison.Ordinal);
             while (reader.Read())
             {
                 object[] row = new object[reader.FieldCount];
@@ -513,6 +525,8 @@ namespace SqlServerStandIn
                     try
                     {
                         row[i] = reader.GetValue(i);
+                        if (variant[i] && row[i] is string)
+                            row[i] = SqlType.FromVariant((string)row[i]);
                     }
                     catch (InvalidCastException)
                     {

@@ -169,6 +169,7 @@ namespace SqlServerStandIn
                     case "sysname": return "varchar(128)";
                     case "uniqueidentifier": return "uuid";
                     case "binary": case "varbinary": case "image": case "timestamp": return "bytea";
+                    case "sql_variant": return "sql_variant";
                     default: return "text";
                 }
             }
@@ -277,6 +278,19 @@ namespace SqlServerStandIn
             if (DateTime.TryParseExact(s, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
                 return d;
             return DateTime.Parse(s, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A sql_variant value as PostgreSQL keeps it (PgSetup): a string's text, or chr(1) base type chr(1) text.</summary>
+        public static object FromVariant(string stored)
+        {
+            if (stored.Length == 0 || stored[0] != '\u0001')
+                return stored;
+            int mark = stored.IndexOf('\u0001', 1);
+            string name = stored.Substring(1, mark - 1);
+            string text = stored.Substring(mark + 1);
+            if (name == "decimal")
+                return decimal.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
+            return Of(name).Coerce(text);
         }
 
         /// <summary>The T-SQL type a .NET value read from PostgreSQL stands for, used when such a value fills an undeclared slot.</summary>

@@ -15,7 +15,7 @@ namespace SqlServerStandIn
         public const byte IntN = 0x26, BitN = 0x68, FltN = 0x6D, MoneyN = 0x6E, DateTimeN = 0x6F, Guid = 0x24, DecimalN = 0x6A, NumericN = 0x6C;
         public const byte DateN = 0x28, TimeN = 0x29, DateTime2N = 0x2A, DateTimeOffsetN = 0x2B;
         public const byte BigVarBinary = 0xA5, BigVarChar = 0xA7, BigBinary = 0xAD, BigChar = 0xAF, NVarChar = 0xE7, NChar = 0xEF;
-        public const byte Text = 0x23, NText = 0x63, Image = 0x22, Xml = 0xF1;
+        public const byte Text = 0x23, NText = 0x63, Image = 0x22, Xml = 0xF1, SsVariant = 0x62;
 
         /// <summary>SQL_Latin1_General_CP1_CI_AS</summary>
         public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
@@ -180,6 +180,7 @@ namespace SqlServerStandIn
                 case "time": case "time without time zone": return new TdsType(TimeN, 5, 0, 7);
                 case "uuid": return new TdsType(Guid, 16, 0, 0);
                 case "bytea": return new TdsType(BigVarBinary, 0xFFFF, 0, 0);
+                case "sql_variant": case "public.sql_variant": return new TdsType(SsVariant, 8009, 0, 0);
                 case "character varying":
                 case "varchar":
                 case "character":
@@ -383,6 +384,9 @@ namespace SqlServerStandIn
                 case Xml:
                     w.Write((byte)0);
                     break;
+                case SsVariant:
+                    w.Write(this.MaxLength);
+                    break;
             }
         }
 
@@ -546,6 +550,12 @@ namespace SqlServerStandIn
                     w.Write((byte)16);
                     w.Write((value is System.Guid ? (System.Guid)value : new System.Guid(value.ToString())).ToByteArray());
                     return;
+                case SsVariant:
+                    if (isNull)
+                        w.Write(0);
+                    else
+                        WriteVariant(w, value);
+                    return;
                 case BigVarBinary:
                 case BigBinary:
                     this.WriteBytes(w, isNull ? null : value is byte[] ? (byte[])value : Encoding.Unicode.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture)));
@@ -558,6 +568,34 @@ namespace SqlServerStandIn
                     this.WriteBytes(w, isNull ? null : Encoding.Unicode.GetBytes(ToText(value)));
                     return;
             }
+        }
+
+        /// <summary>A sql_variant value: its length, its base type with that type's properties, and the value as that type writes it.</summary>
+        private static void WriteVariant(BinaryWriter w, object value)
+        {
+            TdsType b = value is string ? new TdsType(NVarChar, 8000, 0, 0) : For(SqlType.ForValue(value));
+            MemoryStream ms = new MemoryStream();
+            b.WriteValue(new BinaryWriter(ms), value);
+            byte[] data = ms.ToArray();
+            byte type = b.Type;
+            byte[] properties = new byte[0];
+            switch (b.Type)
+            {
+                case IntN: type = b.MaxLength == 8 ? Int8 : b.MaxLength == 4 ? Int4 : b.MaxLength == 2 ? Int2 : Int1; break;
+                case BitN: type = Bit; break;
+                case FltN: type = b.MaxLength == 4 ? Flt4 : Flt8; break;
+                case DateTimeN: type = DateTime; break;
+                case DecimalN: properties = new[] { b.Precision, b.Scale }; break;
+                case TimeN: properties = new[] { b.Scale }; break;
+                case NVarChar: properties = new byte[] { Collation[0], Collation[1], Collation[2], Collation[3], Collation[4], 0x40, 0x1F }; break;
+            }
+            // The value's own length ahead of it (two bytes for nvarchar, one for the others) is not sent.
+            int skip = b.Type == NVarChar ? 2 : 1;
+            w.Write(2 + properties.Length + data.Length - skip);
+            w.Write(type);
+            w.Write((byte)properties.Length);
+            w.Write(properties);
+            w.Write(data, skip, data.Length - skip);
         }
 
         private void WriteBytes(BinaryWriter w, byte[] data)

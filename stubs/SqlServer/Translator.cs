@@ -173,9 +173,10 @@ namespace SqlServerStandIn
         private void TranslateSelect(List<Token> tokens, StringBuilder sb)
         {
             // SELECT @a = x, @b = y ...: the values go to variables, not to the client.
-            int listStart = 1;
-            if (tokens.Count > 1 && (tokens[1].Is("DISTINCT") || tokens[1].Is("ALL")))
-                listStart = 2;
+            // A first branch that RewriteTop put in parentheses starts a token later.
+            int listStart = tokens[0].IsOp("(") ? 2 : 1;
+            if (tokens.Count > listStart && (tokens[listStart].Is("DISTINCT") || tokens[listStart].Is("ALL")))
+                listStart++;
             if (tokens.Count > listStart + 1 && tokens[listStart].Kind == TokenKind.Variable && tokens[listStart + 1].IsOp("="))
             {
                 this.result.AssignTo = new List<string>();
@@ -311,6 +312,27 @@ namespace SqlServerStandIn
             return alias;
         }
 
+        /// <summary>In a FROM clause, the alias that table is given there, or the table itself when it has none.</summary>
+        private static List<Token> FindTableAlias(List<Token> from, List<Token> table)
+        {
+            for (int i = 0; i + table.Count < from.Count; i++)
+            {
+                if (i > 0 && from[i - 1].IsOp("."))
+                    continue;
+                int k = 0;
+                while (k < table.Count && (table[k].IsName ? from[i + k].IsName && string.Equals(from[i + k].Value, table[k].Value, StringComparison.OrdinalIgnoreCase) : from[i + k].IsOp(table[k].Text)))
+                    k++;
+                if (k < table.Count)
+                    continue;
+                int a = i + k;
+                if (from[a].Is("AS") && a + 1 < from.Count)
+                    a++;
+                if (from[a].IsName && !IsClauseWord(from[a]) && !from[a].Is("WITH") && (a + 1 >= from.Count || !from[a + 1].IsOp(".")))
+                    return from.GetRange(a, 1);
+            }
+            return table;
+        }
+
         private static bool IsClauseWord(Token t)
         {
             switch (t.Upper)
@@ -352,11 +374,13 @@ namespace SqlServerStandIn
             // UPDATE x SET ... FROM <joins> WHERE ...: the joined rows are picked by ctid in a subquery.
             List<Token> fromClause = tokens.GetRange(from + 1, (where > from ? where : tokens.Count) - from - 1);
             List<Token> table = FindAliasedTable(fromClause, target);
+            // UPDATE t ... FROM t AS a JOIN ...: the rows updated are a's.
+            List<Token> source = table == target ? FindTableAlias(fromClause, table) : target;
             sb.Append("UPDATE ");
             this.Emit(table, 0, table.Count, sb);
             sb.Append(" AS standin_target SET ");
             StringBuilder inner = new StringBuilder("SELECT ");
-            this.Emit(target, 0, target.Count, inner);
+            this.Emit(source, 0, source.Count, inner);
             inner.Append(".ctid AS standin_ctid");
             for (int i = 0; i < assignments.Count; i++)
             {
@@ -477,6 +501,8 @@ namespace SqlServerStandIn
                 if (after < tokens.Count && tokens[after].Is("PERCENT"))
                     throw new SqlError(50000, "The SQL Server stand-in does not support TOP ... PERCENT.");
                 tokens.RemoveRange(t, after - t);
+                // A branch of UNION/EXCEPT/INTERSECT keeps its LIMIT in parentheses; an ORDER BY after the last branch sorts them all.
+                bool afterSetOperator = k > 0 && (IsSetOperator(tokens[k - 1]) || (k > 1 && (tokens[k - 1].Is("ALL") || tokens[k - 1].Is("DISTINCT")) && IsSetOperator(tokens[k - 2])));
                 int depth = 0;
                 int end = tokens.Count;
                 for (int i = k + 1; i < tokens.Count; i++)
@@ -492,16 +518,26 @@ namespace SqlServerStandIn
                         }
                         depth--;
                     }
-                    else if (depth == 0 && (tokens[i].Is("UNION") || tokens[i].Is("EXCEPT") || tokens[i].Is("INTERSECT")))
+                    else if (depth == 0 && (IsSetOperator(tokens[i]) || (afterSetOperator && tokens[i].Is("ORDER"))))
                     {
                         end = i;
                         break;
                     }
                 }
+                bool branch = afterSetOperator || (end < tokens.Count && IsSetOperator(tokens[end]));
                 List<Token> insert = new List<Token> { Synthetic(TokenKind.Word, "LIMIT") };
                 insert.AddRange(limit);
+                if (branch)
+                    insert.Add(Synthetic(TokenKind.Operator, ")"));
                 tokens.InsertRange(end, insert);
+                if (branch)
+                    tokens.Insert(k, Synthetic(TokenKind.Operator, "("));
             }
+        }
+
+        private static bool IsSetOperator(Token t)
+        {
+            return t.Is("UNION") || t.Is("EXCEPT") || t.Is("INTERSECT");
         }
 
         private static int MatchParen(List<Token> tokens, int open)

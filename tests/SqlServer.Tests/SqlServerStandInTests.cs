@@ -183,5 +183,86 @@ namespace SqlServerStandIn.Tests
                 Assert.Equal("none-8134", command.ExecuteScalar());
             }
         }
+
+        // T-SQL forms the project's statements use (run against database/schema/10_rules_matching.sql).
+
+        [Fact]
+        public void NvarcharComparedWithIntIsConvertedToInt()
+        {
+            using (SqlConnection connection = Open())
+            using (SqlCommand command = new SqlCommand(@"
+                CREATE TABLE #guard (value nvarchar(256) NOT NULL)
+                INSERT INTO #guard (value) VALUES (N'2'), (N'5')
+                SELECT g.value FROM #guard g WHERE g.value IN (SELECT @role) AND @role = g.value", connection))
+            {
+                command.Parameters.AddWithValue("@role", 5);
+                Assert.Equal("5", command.ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void UpdateOfTableAliasedInFromChangesJoinedRowsOnly()
+        {
+            using (SqlConnection connection = Open())
+            {
+                Run(connection, @"IF OBJECT_ID('dbo.update_matches') IS NULL CREATE TABLE dbo.update_matches (rule_id int NOT NULL, active bit NOT NULL)
+                    IF OBJECT_ID('dbo.update_rules') IS NULL CREATE TABLE dbo.update_rules (rule_id int NOT NULL, enabled bit NOT NULL)
+                    DELETE FROM dbo.update_matches
+                    DELETE FROM dbo.update_rules
+                    INSERT INTO dbo.update_rules (rule_id, enabled) VALUES (1, 0), (2, 1)
+                    INSERT INTO dbo.update_matches (rule_id, active) VALUES (1, 1), (2, 1)");
+                using (SqlCommand update = new SqlCommand(@"UPDATE dbo.update_matches SET active=0
+                    FROM dbo.update_matches m JOIN dbo.update_rules r ON m.rule_id=r.rule_id
+                    WHERE r.enabled='0' AND m.active <> '0'", connection))
+                {
+                    Assert.Equal(1, update.ExecuteNonQuery());
+                }
+                Assert.Equal(2, new SqlCommand("SELECT rule_id FROM dbo.update_matches WHERE active = 1", connection).ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void TopAppliesToEachUnionBranch()
+        {
+            using (SqlConnection connection = Open())
+            using (SqlCommand command = new SqlCommand(@"SELECT TOP 1 v FROM (VALUES (1), (2)) a (v)
+                UNION ALL
+                SELECT TOP 1 v FROM (VALUES (3), (4)) b (v)", connection))
+            using (SqlDataReader reader = command.ExecuteReader())
+            {
+                int sum = 0, rows = 0;
+                while (reader.Read())
+                {
+                    sum += reader.GetInt32(0);
+                    rows++;
+                }
+                Assert.Equal(2, rows);
+                Assert.Equal(4, sum);
+            }
+        }
+
+        [Fact]
+        public void SqlVariantReturnsValueInItsBaseType()
+        {
+            using (SqlConnection connection = Open())
+            {
+                Run(connection, "CREATE TABLE #parameters (id int IDENTITY(1,1) NOT NULL, data sql_variant NULL)");
+                foreach (object data in new object[] { (int)DayOfWeek.Friday, "rule name" })
+                {
+                    using (SqlCommand insert = new SqlCommand("INSERT INTO #parameters (data) VALUES (@data)", connection))
+                    {
+                        insert.Parameters.Add(new SqlParameter("@data", data));
+                        insert.ExecuteNonQuery();
+                    }
+                }
+                using (SqlDataReader reader = new SqlCommand("SELECT data FROM #parameters ORDER BY id", connection).ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(DayOfWeek.Friday, (DayOfWeek)reader.GetValue(0));
+                    Assert.True(reader.Read());
+                    Assert.Equal("rule name", reader.GetValue(0));
+                }
+            }
+        }
     }
 }
