@@ -979,6 +979,8 @@ namespace SqlServerStandIn
                 case "COALESCE":
                 {
                     // A string parameter beside only literals gets a type, or PostgreSQL cannot settle the parameter's type.
+                    // A 0 or 1 beside a column or expression goes untyped, so that it takes that type: a bit (boolean)
+                    // column's false/true, as T-SQL makes it bit.
                     bool plain = args.All(a => a.Count == 1 && (a[0].Kind == TokenKind.Variable || a[0].Kind == TokenKind.String || a[0].Kind == TokenKind.Number || a[0].Is("NULL")));
                     sb.Append("coalesce(");
                     for (int k = 0; k < args.Count; k++)
@@ -992,6 +994,8 @@ namespace SqlServerStandIn
                             this.Emit(args[k], 0, 1, sb);
                             sb.Append(" AS text)");
                         }
+                        else if (!plain && args[k].Count == 1 && (args[k][0].Text == "0" || args[k][0].Text == "1"))
+                            sb.Append('\'').Append(args[k][0].Text).Append('\'');
                         else
                             this.Emit(args[k], 0, args[k].Count, sb);
                     }

@@ -201,6 +201,20 @@ namespace SqlServerStandIn.Tests
         }
 
         [Fact]
+        public void IsNullAndCoalesceOfBitColumnTakeZeroAsFalse()
+        {
+            using (SqlConnection connection = Open())
+            using (SqlCommand command = new SqlCommand(@"
+                CREATE TABLE #template (id int NOT NULL, inactive bit NULL)
+                INSERT INTO #template (id, inactive) VALUES (1, NULL), (2, 1), (3, 0)
+                SELECT COUNT(*) FROM #template WHERE COALESCE(inactive,0) = 0 AND isnull(inactive,0) = @returnInactive", connection))
+            {
+                command.Parameters.AddWithValue("@returnInactive", false);
+                Assert.Equal(2, command.ExecuteScalar());
+            }
+        }
+
+        [Fact]
         public void UpdateOfTableAliasedInFromChangesJoinedRowsOnly()
         {
             using (SqlConnection connection = Open())
