@@ -19,6 +19,7 @@
       <dxnb:NavBarGroup Name="Group1" Text="Group1">
         <ContentTemplate>
           <dxwtl:ASPxTreeList ID="treSource" runat="server" OnDataBound="tree_DataBound" />
+          <dxe:ASPxListBox ID="lstSource" runat="server" OnCallback="lstSource_Callback" />
         </ContentTemplate>
       </dxnb:NavBarGroup>
       <dxnb:NavBarGroup Name="Group2" Text="Group2">
@@ -30,6 +31,7 @@
               </dxp:PanelContent>
             </PanelCollection>
           </dxcp:ASPxCallbackPanel>
+          <dxe:ASPxListBox ID="lstDestination" runat="server" OnCallback="lstDestination_Callback" />
         </ContentTemplate>
       </dxnb:NavBarGroup>
     </Groups>

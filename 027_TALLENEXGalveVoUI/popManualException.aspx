@@ -29,7 +29,7 @@
                   <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
                   <dxe:ASPxTextBox ID="txtDescription" runat="server" />
                   <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
-                  <dxe:ASPxComboBox ID="cboSeverity" runat="server" OnCustomJSProperties="Severity_CustomJSProperties" />
+                  <dxe:ASPxComboBox ID="cboSeverity" runat="server" OnCallback="Severity_Callback" OnCustomJSProperties="Severity_CustomJSProperties" />
                   <dxe:ASPxLabel ID="lblOverwriteValue" runat="server" />
                   <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" />
                   <dxrp:ASPxRoundPanel ID="dataInfoGroupBox" runat="server" />

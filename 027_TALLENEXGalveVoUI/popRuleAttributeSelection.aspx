@@ -32,14 +32,14 @@
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedDestination" runat="server" />
-                <dxe:ASPxListBox ID="lstDestination" runat="server" />
+                <dxe:ASPxListBox ID="lstDestination" runat="server" OnCallback="lstDestination_Callback" />
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group2" Text="Group2">
               <ContentTemplate>
                 <dxwtl:ASPxTreeList ID="treSource" runat="server" OnDataBound="tree_DataBound" />
                 <dxe:ASPxButtonEdit ID="bedSource" runat="server" />
-                <dxe:ASPxListBox ID="lstSource" runat="server" />
+                <dxe:ASPxListBox ID="lstSource" runat="server" OnCallback="lstSource_Callback" />
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group3" Text="Group3" />

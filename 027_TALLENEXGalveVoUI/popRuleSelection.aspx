@@ -85,7 +85,7 @@
                   <dxe:ASPxTextBox ID="txtRuleDetail" runat="server" />
                   <dxe:ASPxLabel ID="ASPxLabel9" runat="server" />
                   <dxe:ASPxMemo ID="txtDescription" runat="server" />
-                  <dxwgv:ASPxGridView ID="grdRule" runat="server" OnCustomCallback="grdRuleRefresh" />
+                  <dxwgv:ASPxGridView ID="grdRule" runat="server" OnCallback="grdRule_Callback" OnCustomCallback="grdRuleRefresh" />
                   <dxrp:ASPxRoundPanel ID="rdpkeywords" runat="server" />
                   <dxe:ASPxListBox ID="lstRuleKeywords" runat="server" />
                   <dxrp:ASPxRoundPanel ID="rdpWhereused" runat="server" />
@@ -141,7 +141,7 @@
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedDestination" runat="server" />
-                <dxe:ASPxListBox ID="lstDestination" runat="server" />
+                <dxe:ASPxListBox ID="lstDestination" runat="server" OnCallback="lstDestination_Callback" />
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group2" Text="Group2">
@@ -154,7 +154,7 @@
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedSource" runat="server" />
-                <dxe:ASPxListBox ID="lstSource" runat="server" />
+                <dxe:ASPxListBox ID="lstSource" runat="server" OnCallback="lstSource_Callback" />
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group3" Text="Group3">

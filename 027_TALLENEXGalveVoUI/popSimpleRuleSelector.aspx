@@ -54,7 +54,7 @@
         <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server">
           <PanelCollection>
             <dxp:PanelContent runat="server">
-              <dxwgv:ASPxGridView ID="grdRule" runat="server" OnCustomCallback="grdRuleRefresh" />
+              <dxwgv:ASPxGridView ID="grdRule" runat="server" OnCallback="grdRule_Callback" OnCustomCallback="grdRuleRefresh" />
             </dxp:PanelContent>
           </PanelCollection>
         </dxcp:ASPxCallbackPanel>
@@ -111,7 +111,7 @@
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedDestination" runat="server" />
-                <dxe:ASPxListBox ID="lstDestination" runat="server" />
+                <dxe:ASPxListBox ID="lstDestination" runat="server" OnCallback="lstDestination_Callback" />
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group2" Text="Group2">
@@ -124,7 +124,7 @@
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedSource" runat="server" />
-                <dxe:ASPxListBox ID="lstSource" runat="server" />
+                <dxe:ASPxListBox ID="lstSource" runat="server" OnCallback="lstSource_Callback" />
                 <dxcp:ASPxCallbackPanel ID="cbpRecentList" runat="server" OnCallback="cbpRecentList_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">

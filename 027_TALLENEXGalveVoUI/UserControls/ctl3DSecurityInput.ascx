@@ -11,6 +11,14 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<script runat="server">
+    // tree_ProcessDragNode is static; an OnProcessDragNode attribute binds its handler as this.<name>, which does not compile, so it is attached here.
+    protected override void OnInit(EventArgs e)
+    {
+        ldmTree.ProcessDragNode += tree_ProcessDragNode;
+        base.OnInit(e);
+    }
+</script>
 <dxrp:ASPxRoundPanel ID="rpl3dVisualization" runat="server" />
 <dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
 <dxcb:ASPxCallback ID="cbError" runat="server" OnCallback="cbError_Callback" />
@@ -72,7 +80,7 @@
               <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToLeft" runat="server" />
               <dxe:ASPxButton ID="btnRelatedMoveAllItemsToLeft" runat="server" />
               <dxwgv:ASPxGridView ID="relatedDesignGrid" runat="server" />
-              <dxe:ASPxComboBox ID="cbxRelatedEntFid" runat="server" />
+              <dxe:ASPxComboBox ID="cbxRelatedEntFid" runat="server" OnCallback="cbxRelatedEntFid_Callback" />
             </asp:View>
             <asp:View ID="dataEntryView" runat="server">
               <dxrp:ASPxRoundPanel ID="dataEntryViewRP" runat="server" />
@@ -103,7 +111,7 @@
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
       <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" />
-      <dxe:ASPxListBox ID="lbPopEntity" runat="server" />
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" OnCallback="lbPopEntity_Callback" />
       <dxe:ASPxTextBox ID="txtPopVisualizationName" runat="server" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>

@@ -12,6 +12,15 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
+<script runat="server">
+    // tree_ProcessDragNode is static; an OnProcessDragNode attribute binds its handler as this.<name>, which does not compile, so it is attached here.
+    protected override void OnInit(EventArgs e)
+    {
+        srcTree.ProcessDragNode += tree_ProcessDragNode;
+        ldmTree.ProcessDragNode += tree_ProcessDragNode;
+        base.OnInit(e);
+    }
+</script>
 <dxrp:ASPxRoundPanel ID="rpl3dVisualization" runat="server" />
 <dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" />
@@ -69,7 +78,7 @@
               <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
               <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
               <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
-              <dxwgv:ASPxGridView ID="grdAttributes" runat="server" />
+              <dxwgv:ASPxGridView ID="grdAttributes" runat="server" OnCallback="grdAttributes_Callback" />
               <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
               <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
               <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
@@ -104,8 +113,8 @@
 <dxpc:ASPxPopupControl ID="popAddSchemaEntity" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" />
-      <dxe:ASPxListBox ID="lbPopEntity" runat="server" />
+      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ValueField="Id" TextField="Name" />
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" OnCallback="lbPopEntity_Callback" />
       <dxe:ASPxTextBox ID="txtPopVisualizationName" runat="server" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>

@@ -140,6 +140,7 @@
                   </dxp:PanelContent>
                 </PanelCollection>
               </dxcp:ASPxCallbackPanel>
+              <dxe:ASPxListBox ID="lstDestination" runat="server" OnCallback="lstDestination_Callback" />
             </ContentTemplate>
           </dxnb:NavBarGroup>
           <dxnb:NavBarGroup Name="Group2" Text="Group2">
@@ -151,6 +152,7 @@
                   </dxp:PanelContent>
                 </PanelCollection>
               </dxcp:ASPxCallbackPanel>
+              <dxe:ASPxListBox ID="lstSource" runat="server" OnCallback="lstSource_Callback" />
             </ContentTemplate>
           </dxnb:NavBarGroup>
           <dxnb:NavBarGroup Name="Group3" Text="Group3" />

@@ -222,7 +222,7 @@
     <dxpc:PopupControlContentControl ID="PopupControlContentControl7" runat="server">
       <dxlp:ASPxLoadingPanel ID="lpWarnMessage" runat="server" />
       <dxe:ASPxLabel ID="lblWarnMessage" runat="server" />
-      <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" />
+      <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" OnCallback="cbkIsDirtySave_Callback" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>

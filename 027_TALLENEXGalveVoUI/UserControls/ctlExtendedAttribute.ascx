@@ -53,7 +53,7 @@
                   <ContentCollection>
                     <dxw:ContentControl runat="server">
                       <dxe:ASPxComboBox ID="ReferenceTypeCombo" runat="server" />
-                      <dxe:ASPxComboBox ID="ReferenceAttributeCombo" runat="server" />
+                      <dxe:ASPxComboBox ID="ReferenceAttributeCombo" runat="server" OnCallback="ReferenceAttributeCombo_Callback" />
                     </dxw:ContentControl>
                   </ContentCollection>
                 </dxtc:TabPage>

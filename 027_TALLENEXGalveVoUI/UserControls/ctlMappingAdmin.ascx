@@ -80,7 +80,7 @@
                                                     <dxcp:ASPxCallbackPanel ID="cbpEntity" runat="server" OnCallback="cbpEntity_CallBack">
                                                       <PanelCollection>
                                                         <dxp:PanelContent ID="PanelContent6" runat="server">
-                                                          <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" />
+                                                          <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" OnCallback="cboDestinationEntity_Callback" />
                                                           <uc:AttributePicker ID="ldmAttributePicker" runat="server" />
                                                           <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
                                                           <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" OnCallback="cbpMappingRulesGrid_Callback" />
@@ -141,8 +141,8 @@
       <dxcp:ASPxCallbackPanel ID="cbpNewMappingRuleSet" runat="server" OnCallback="cbpNewMappingRuleSet_Callback" />
       <dxe:ASPxTextBox ID="txtMappingSetName" runat="server" />
       <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" />
-      <dxe:ASPxListBox ID="lbPopEntity" runat="server" />
-      <dxe:ASPxComboBox ID="cboMSScope" runat="server" />
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" OnCallback="lbPopEntity_Callback" />
+      <dxe:ASPxComboBox ID="cboMSScope" runat="server" OnCallback="cboMSScope_Callback" />
       <dxe:ASPxCheckBox ID="chkActivePopupNewSet" runat="server" />
       <dxe:ASPxButton ID="btnAddNewSet" runat="server" />
       <dxe:ASPxButton ID="btnEditSet" runat="server" />

@@ -7,8 +7,8 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
-<dxe:ASPxListBox ID="LdmLst" runat="server" />
-<dxe:ASPxListBox ID="SrcLst" runat="server" />
+<dxe:ASPxListBox ID="LdmLst" runat="server" OnCallback="LdmLst_Callback" />
+<dxe:ASPxListBox ID="SrcLst" runat="server" OnCallback="SrcLst_Callback" />
 <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
 <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
 <dxrp:ASPxRoundPanel ID="rplHeader" runat="server">

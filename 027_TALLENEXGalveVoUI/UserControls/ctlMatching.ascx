@@ -53,7 +53,7 @@
               <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
               <dxe:ASPxComboBox ID="cboEntity" runat="server" />
               <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
-              <dxe:ASPxComboBox ID="cboScope" runat="server" />
+              <dxe:ASPxComboBox ID="cboScope" runat="server" OnCallback="cboScope_Callback" />
               <dxe:ASPxLabel ID="ASPxLabel10" runat="server" />
               <dxe:ASPxTextBox ID="txtkeywords" runat="server" />
               <dxe:ASPxCheckBox ID="chkCompleteKeySetRequired" runat="server" />

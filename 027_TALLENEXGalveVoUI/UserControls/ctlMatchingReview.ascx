@@ -61,7 +61,7 @@
             <asp:View ID="SummaryView" runat="server">
               <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
               <dxe:ASPxRadioButtonList ID="rblMatchingIssues" runat="server" />
-              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnHtmlRowPrepared="GridHtmlRowPrepared" OnPageIndexChanged="SummaryGridPageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
+              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnHtmlRowPrepared="GridHtmlRowPrepared" OnCustomCallback="SummaryGridCustomCallback" OnPageIndexChanged="SummaryGridPageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
                 <Templates>
                   <StatusBar>
                     <dxe:ASPxHyperLink ID="lnkViewQualityDetails" runat="server" />
@@ -167,8 +167,8 @@
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
       <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" />
-      <dxe:ASPxListBox ID="lbPopEntity" runat="server" />
-      <dxe:ASPxComboBox ID="cbxNewScope" runat="server" />
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" OnCallback="LbPopEntityCallback" />
+      <dxe:ASPxComboBox ID="cbxNewScope" runat="server" OnCallback="cbxNewScope_Callback" />
       <dxe:ASPxTextBox ID="txtPopMatchRuleName" runat="server" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>

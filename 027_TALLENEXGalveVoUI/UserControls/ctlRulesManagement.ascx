@@ -66,7 +66,7 @@
                 <div id="Div1" runat="server">
                 </div>
                 <dxrp:ASPxRoundPanel ID="ruleGridGroupBox" runat="server" />
-                <dxwgv:ASPxGridView ID="grdRule" runat="server" />
+                <dxwgv:ASPxGridView ID="grdRule" runat="server" OnCallback="grdRule_Callback" />
                 <dxcp:ASPxCallbackPanel ID="cbpRuleTabs" runat="server" OnCallback="cbpRuleTabs_Callback" />
                 <dxtc:ASPxPageControl ID="pgcRuleMgmt" runat="server">
                   <TabPages>

@@ -15,10 +15,10 @@
                 <dxp:PanelContent ID="TPnlCn" runat="server">
                   <dxwgv:ASPxGridView ID="TGv" runat="server" OnRowDeleting="TGv_RowDeleting" OnRowInserting="TGv_RowInserting" OnRowUpdating="TGv_RowUpdating">
                     <Columns>
-                      <dxwgv:GridViewDataTextColumn FieldName="Column0" />
-                      <dxwgv:GridViewDataTextColumn FieldName="Column1" />
-                      <dxwgv:GridViewDataTextColumn FieldName="Column2" />
-                      <dxwgv:GridViewDataTextColumn FieldName="Column3" />
+                      <dxwgv:GridViewDataTextColumn FieldName="TagId" />
+                      <dxwgv:GridViewDataTextColumn FieldName="Label" />
+                      <dxwgv:GridViewDataTextColumn FieldName="TagData" />
+                      <dxwgv:GridViewDataComboBoxColumn FieldName="TagTypeId" />
                     </Columns>
                     <Templates>
                       <EditForm>

@@ -4,7 +4,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
-<dxtc:ASPxPageControl ID="pagCtrlUsersAndGroups" runat="server" OnActiveTabChanged="pagCtrlUsersAndGroups_ActiveTabChanged" OnTabClick="pagCtrlUsersAndGroups_TabClick">
+<dxtc:ASPxPageControl ID="pagCtrlUsersAndGroups" runat="server" OnActiveTabChanging="pagCtrlUsersAndGroups_ActiveTabChanging" OnActiveTabChanged="pagCtrlUsersAndGroups_ActiveTabChanged" OnTabClick="pagCtrlUsersAndGroups_TabClick">
   <TabPages>
   </TabPages>
 </dxtc:ASPxPageControl>

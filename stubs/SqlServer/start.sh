@@ -21,6 +21,11 @@ if [ "$1" = "stop" ]; then
         kill "$(cat "$pid_file")" 2>/dev/null || true
         rm -f "$pid_file"
     fi
+    # Wait until the port is free, so a start right after this one finds it closed.
+    for i in $(seq 1 20); do
+        listening 1433 || break
+        sleep 0.5
+    done
     exit 0
 fi
 

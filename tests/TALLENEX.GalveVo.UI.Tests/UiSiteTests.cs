@@ -90,6 +90,26 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// <summary>Posts the page's form back with the given fields changed, as its button named button would.</summary>
         public Answer Submit(string path, Answer page, string button, IDictionary<string, string> fields)
         {
+            var values = FormValues(page);
+            foreach (var field in fields)
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
+            values[FieldName(page, button)] = "x";
+            return Send(path, Encode(values));
+        }
+
+        /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would.</summary>
+        public Answer Callback(string path, Answer page, string id, string argument)
+        {
+            var values = FormValues(page);
+            values["__CALLBACKID"] = FieldName(page, id);
+            values["__CALLBACKPARAM"] = argument;
+            return Send(path, Encode(values));
+        }
+
+        private static Dictionary<string, string> FormValues(Answer page)
+        {
             var values = new Dictionary<string, string>();
             foreach (Match input in Regex.Matches(page.Body, "<input[^>]*>"))
             {
@@ -100,13 +120,12 @@ namespace TALLENEX.GalveVo.UI.Tests
                     values[name] = WebUtility.HtmlDecode(Attribute(input.Value, "value") ?? string.Empty);
                 }
             }
-            foreach (var field in fields)
-            {
-                values[FieldName(page, field.Key)] = field.Value;
-            }
-            values[FieldName(page, button)] = "x";
-            var body = string.Join("&", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value)));
-            return Send(path, body);
+            return values;
+        }
+
+        private static string Encode(Dictionary<string, string> values)
+        {
+            return string.Join("&", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value)));
         }
 
         private static string FieldName(Answer page, string id)
@@ -239,34 +258,36 @@ namespace TALLENEX.GalveVo.UI.Tests
         // Pages that fail for want of what is not the markup's: left out of the check, with the reason.
         private static readonly Dictionary<string, string> KnownGaps = new Dictionary<string, string>
         {
-            { "popAuditDetail.aspx", "ctlAuditSummary binds AuditInterfaceDataSource (audit rows by CVDetailID/AuditID): no such table in database/schema" },
-            { "popExceptionDetail.aspx", "reads adm.exception_severity, which database/schema does not create" },
-            { "popExceptionMatchingDetail.aspx", "binds its SqlDataSources, whose matching-result SQL and tables are not known" },
-            { "popOverwriteHistory.aspx", "needs an existing composition view, rule and override history" },
+            { "popAuditDetail.aspx", "ctlAuditSummary binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
+            { "popExceptionMatchingDetail.aspx", "ctlExceptionMatchingDetail selects from its SqlDataSources, whose matching-result SQL is not known (no SelectCommand)" },
+            { "popOverwriteHistory.aspx", "the database holds no composition rule version (ruleVersionId), so the rule's Columns are null: needs a composition view, rule and override history" },
         };
 
         // User controls that fail for want of what is not the markup's: left out of the check, with the reason.
         private static readonly Dictionary<string, string> KnownControlGaps = new Dictionary<string, string>
         {
-            { "ctlDashboard.ascx", "reads adm.exception_entry, which database/schema does not create" },
+            { "ctlDashboard.ascx", "charts pending exceptions per state of contexts 6 and 7: adm.state and adm.state_transition hold no states, so the chart has no series and no diagram" },
             { "ctlMatching.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlMatchingReview.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlAttributeFinder.ascx", "reads the ldm schema of the metadata repository, which holds none" },
-            { "ctlMappingAdmin.ascx", "reads adm.rule_set, which database/schema does not create" },
             { "ctlUserAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
             { "ctlProcessAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
-            { "ctlAbout.ascx", "reads adm.parameter, which database/schema does not create" },
-            { "ctlTagTypes.ascx", "reads adm.tag_type, which database/schema does not create" },
-            { "ctlTagPostImport.ascx", "reads adm.tag_rule, which database/schema does not create" },
-            { "ctlTagPostMapping.ascx", "reads adm.tag_rule, which database/schema does not create" },
-            { "ctlTagDistribution.ascx", "reads adm.tag_rule, which database/schema does not create" },
-            { "ctl3DVisualization.ascx", "reads adm.visualization, which database/schema does not create" },
-            { "ctl3DSecurityInput.ascx", "reads adm.visualization, which database/schema does not create" },
-            { "ctlChart.ascx", "a dashboard widget: reads adm.dashboard_script (not in database/schema) by the DashboardDataID its host sets" },
+            { "ctlChart.ascx", "a dashboard widget: reads the adm.dashboard_script row of the DashboardDataID its host sets; the table holds none" },
             { "ctlGauge.ascx", "a dashboard widget: needs the GaugeStyle its host sets and that style's ~/images/GaugeStyles layout" },
-            { "ctlAuditSummary.ascx", "binds AuditInterfaceDataSource (audit rows by CVDetailID/AuditID): no such table in database/schema" },
-            { "ctlExceptionMatchingDetail.ascx", "needs its parameterString and the matching-result SQL of its SqlDataSources" },
+            { "ctlAuditSummary.ascx", "binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
+            { "ctlExceptionMatchingDetail.ascx", "needs its parameterString (popExceptionMatchingDetail's query) and the matching-result SQL of its SqlDataSources" },
         };
+
+        [Fact]
+        public void SeverityBoxCallbackSelectsTheSeverityItNames()
+        {
+            var browser = new Browser(_site);
+            var form = browser.Get("popManualException.aspx?cvid=0");
+            var answer = browser.Callback("popManualException.aspx?cvid=0", form, "cboSeverity", "severity~5");
+
+            Assert.Null(answer.Failure);
+            Assert.Matches("selected=\"selected\">\\s*Error\\s*<", answer.Body);
+        }
 
         [Fact]
         public void EveryPageLoadsOrSendsToSignIn()

@@ -179,11 +179,25 @@ namespace DevExpress.Web.ASPxClasses
                 var args = new CustomJSPropertiesEventArgs(jsProperties);
                 CustomJSProperties(this, args);
             }
-            var state = new Dictionary<string, object>(jsProperties);
+            var state = new Dictionary<string, object>();
+            foreach (var property in jsProperties)
+                state[property.Key] = ToClientValue(property.Value);
             state["name"] = ClientObjectName;
             state["id"] = ClientID;
             var json = new JavaScriptSerializer().Serialize(state);
             writer.Write("<script type=\"text/javascript\">window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]=" + json + ";</script>");
+        }
+
+        /// <summary>A dictionary goes to the client as an object keyed by the texts of its keys (a Hashtable of ids, say).</summary>
+        static object ToClientValue(object value)
+        {
+            var dictionary = value as IDictionary;
+            if (dictionary == null)
+                return value;
+            var result = new Dictionary<string, object>();
+            foreach (DictionaryEntry entry in dictionary)
+                result[Convert.ToString(entry.Key, CultureInfo.InvariantCulture)] = ToClientValue(entry.Value);
+            return result;
         }
     }
 

@@ -825,8 +825,11 @@ namespace DevExpress.Web.ASPxEditors
         }
     }
 
+    /// <summary>A list; the client's PerformCallback(arg) raises Callback and the re-rendered list replaces the old one.</summary>
     public class ASPxListBox : ASPxListEdit
     {
+        public event CallbackEventHandlerBase Callback;
+
         public ListEditSelectionMode SelectionMode { get; set; }
         public int Rows { get; set; }
 
@@ -864,6 +867,19 @@ namespace DevExpress.Web.ASPxEditors
             writer.RenderBeginTag(HtmlTextWriterTag.Select);
             ListRendering.RenderOptions(writer, Items, i => Items[i].Selected);
             writer.RenderEndTag();
+        }
+
+        protected override void RaiseCallbackEvent(string eventArgument)
+        {
+            if (Callback != null)
+                Callback(this, new CallbackEventArgsBase(eventArgument));
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Callback != null)
+                ListRendering.RenderPerformCallback(this, writer);
         }
     }
 
@@ -920,16 +936,36 @@ namespace DevExpress.Web.ASPxEditors
                 writer.RenderEndTag();
             }
         }
+
+        /// <summary>
+        /// Writes the client's PerformCallback(arg) for a list editor with a Callback handler: the
+        /// callback's result (the editor rendered again) replaces the editor, then EndCallback runs.
+        /// </summary>
+        public static void RenderPerformCallback(ASPxEdit edit, HtmlTextWriter writer)
+        {
+            if (edit.Page == null)
+                return;
+            string name = HttpUtility.JavaScriptStringEncode(edit.ClientObjectName);
+            string endCallback = edit.ClientSideEvents.EndCallback;
+            writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].PerformCallback=function(arg){"
+                + edit.GetCallbackScript("arg",
+                    "function(r){var d=document.getElementById('" + edit.ClientID + "');if(d){d.outerHTML=r;}"
+                    + (endCallback.Length > 0 ? "(" + endCallback + ")(window['" + name + "'],{});" : string.Empty) + "}")
+                + ";};</script>");
+        }
     }
 
     /// <summary>
     /// A drop-down list: renders a select of its items, posts the selected index; its Text is the
-    /// selected item's text.
+    /// selected item's text. The client's PerformCallback(arg) raises Callback and the re-rendered
+    /// box replaces the old one.
     /// </summary>
     public class ASPxComboBox : ASPxDropDownEditBase
     {
         static readonly object EventSelectedIndexChanged = new object();
         readonly ListEditData data = new ListEditData();
+
+        public event CallbackEventHandlerBase Callback;
 
         public event EventHandler SelectedIndexChanged
         {
@@ -1031,6 +1067,19 @@ namespace DevExpress.Web.ASPxEditors
             }
             ListRendering.RenderOptions(writer, Items, i => i == SelectedIndex);
             writer.RenderEndTag();
+        }
+
+        protected override void RaiseCallbackEvent(string eventArgument)
+        {
+            if (Callback != null)
+                Callback(this, new CallbackEventArgsBase(eventArgument));
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Callback != null)
+                ListRendering.RenderPerformCallback(this, writer);
         }
 
         protected override object SaveViewState()

@@ -96,6 +96,7 @@ namespace DevExpress.Web.ASPxGridView
         #region events
 
         public event ASPxGridViewCustomCallbackEventHandler CustomCallback;
+        public event CallbackEventHandlerBase Callback;
         public event ASPxGridViewCustomButtonCallbackEventHandler CustomButtonCallback;
         public event ASPxDataInsertingEventHandler RowInserting;
         public event ASPxDataInsertedEventHandler RowInserted;
@@ -1267,8 +1268,9 @@ namespace DevExpress.Web.ASPxGridView
             }
         }
 
-        /// <summary>Runs a command: CUSTOM|arg, PAGE|n, SORT|column, FILTER|column, HFILTER|column|entry, STARTEDIT|row,
-        /// ADDNEW, UPDATE, CANCEL, DELETE|row, CUSTOMBUTTON|id|row, EXPAND|row, COLLAPSE|row, SHOWDETAIL|row, HIDEDETAIL|row.</summary>
+        /// <summary>Runs a command: CUSTOM|arg (client PerformCallback), CALLBACK|arg (client SendCallback), PAGE|n, SORT|column,
+        /// FILTER|column, HFILTER|column|entry, STARTEDIT|row, ADDNEW, UPDATE, CANCEL, DELETE|row, CUSTOMBUTTON|id|row, EXPAND|row,
+        /// COLLAPSE|row, SHOWDETAIL|row, HIDEDETAIL|row.</summary>
         void ProcessCommand(string argument)
         {
             errorText = null;
@@ -1282,6 +1284,10 @@ namespace DevExpress.Web.ASPxGridView
                     case "CUSTOM":
                         if (CustomCallback != null)
                             CustomCallback(this, new ASPxGridViewCustomCallbackEventArgs(parts.Length > 1 ? argument.Substring(7) : string.Empty));
+                        break;
+                    case "CALLBACK":
+                        if (Callback != null)
+                            Callback(this, new CallbackEventArgsBase(parts.Length > 1 ? argument.Substring(9) : string.Empty));
                         break;
                     case "PAGE":
                         if (int.TryParse(parts[1], out number) && number != PageIndex)
@@ -2016,7 +2022,8 @@ namespace DevExpress.Web.ASPxGridView
                 return;
             string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
             writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].PerformCallback=function(arg){"
-                + GetCallbackScript("'CUSTOM|'+arg", ReplaceScript) + ";};</script>");
+                + GetCallbackScript("'CUSTOM|'+arg", ReplaceScript) + ";};window[\"" + name + "\"].SendCallback=function(arg){"
+                + GetCallbackScript("'CALLBACK|'+arg", ReplaceScript) + ";};</script>");
         }
 
         #endregion

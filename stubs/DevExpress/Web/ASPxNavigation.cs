@@ -514,7 +514,10 @@ namespace DevExpress.Web.ASPxTabControl
     public delegate void TabControlEventHandler(object source, TabControlEventArgs e);
     public delegate void TabControlCancelEventHandler(object source, TabControlCancelEventArgs e);
 
-    /// <summary>Tabs over pages; a tab click posts back (TabClick, then ActiveTabChanged) and only the active page is shown.</summary>
+    /// <summary>
+    /// Tabs over pages; a tab click posts back (TabClick, then ActiveTabChanging, then ActiveTabChanged; either of the
+    /// first two can cancel the change) and only the active page is shown.
+    /// </summary>
     [ParseChildren(true), PersistChildren(false)]
     public class ASPxPageControl : ASPxWebControl, INamingContainer, IPostBackEventHandler
     {
@@ -527,6 +530,7 @@ namespace DevExpress.Web.ASPxTabControl
         }
 
         public event TabControlEventHandler ActiveTabChanged;
+        public event TabControlCancelEventHandler ActiveTabChanging;
         public event TabControlCancelEventHandler TabClick;
 
         [PersistenceMode(PersistenceMode.InnerProperty)]
@@ -588,6 +592,11 @@ namespace DevExpress.Web.ASPxTabControl
             if (TabClick != null)
                 TabClick(this, click);
             if (click.Cancel || index == ActiveTabIndex)
+                return;
+            var changing = new TabControlCancelEventArgs(tabPages[index]);
+            if (ActiveTabChanging != null)
+                ActiveTabChanging(this, changing);
+            if (changing.Cancel)
                 return;
             ActiveTabIndex = index;
             if (ActiveTabChanged != null)
