@@ -35,6 +35,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
+            CreateUser();
             Serve("start 027_TALLENEXGalveVoUI " + Port);
 
             // nginx listens before the Mono FastCGI server answers, and the first request compiles the site.
@@ -55,9 +56,62 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         public int Port { get; private set; }
 
+        /// <summary>A user the fixture made for the tests (see CreateUser), and its password.</summary>
+        public string UserName { get; private set; }
+
+        public const string Password = "Ui-tests-1";
+
+        /// <summary>A connection to the site's database; the caller disposes it.</summary>
+        public static SqlConnection OpenDatabase()
+        {
+            var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnectionString"].ConnectionString);
+            connection.Open();
+            return connection;
+        }
+
+        /// <summary>A browser signed in as the fixture's user, on the shell page.</summary>
+        public Browser SignIn()
+        {
+            var browser = new Browser(this);
+            var form = browser.Get("Default.aspx");
+            var signedIn = browser.Submit("Default.aspx", form, "btnLogin",
+                new Dictionary<string, string> { { "tbLogin", UserName }, { "tbPassword", Password } });
+            Assert.Equal("/pagACInvest.aspx", new Uri(new Uri("http://x/"), signedIn.Location ?? string.Empty).AbsolutePath);
+            return browser;
+        }
+
+        // The user is made with the membership procedure the provider calls; its password is kept in clear
+        // (format 0), which the provider honours per user when it checks a sign-in.
+        private void CreateUser()
+        {
+            UserName = "uitest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = OpenDatabase())
+            using (var create = new SqlCommand("dbo.aspnet_Membership_CreateUser", connection) { CommandType = CommandType.StoredProcedure })
+            {
+                create.Parameters.AddWithValue("@ApplicationName", "/");
+                create.Parameters.AddWithValue("@UserName", UserName);
+                create.Parameters.AddWithValue("@Password", Password);
+                create.Parameters.AddWithValue("@PasswordSalt", string.Empty);
+                create.Parameters.AddWithValue("@IsApproved", true);
+                create.Parameters.AddWithValue("@CurrentTimeUtc", DateTime.UtcNow);
+                create.Parameters.AddWithValue("@PasswordFormat", 0);
+                create.Parameters.Add("@UserId", SqlDbType.UniqueIdentifier).Direction = ParameterDirection.Output;
+                create.ExecuteNonQuery();
+            }
+        }
+
         public void Dispose()
         {
             Serve("stop " + Port);
+            using (var connection = OpenDatabase())
+            using (var delete = new SqlCommand("dbo.aspnet_Users_DeleteUser", connection) { CommandType = CommandType.StoredProcedure })
+            {
+                delete.Parameters.AddWithValue("@ApplicationName", "/");
+                delete.Parameters.AddWithValue("@UserName", UserName);
+                delete.Parameters.AddWithValue("@TablesToDeleteFrom", 15);
+                delete.Parameters.Add("@NumTablesDeletedFrom", SqlDbType.Int).Direction = ParameterDirection.Output;
+                delete.ExecuteNonQuery();
+            }
         }
 
         private void Serve(string arguments)
@@ -219,7 +273,14 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
     }
 
-    public class UiSiteTests : IClassFixture<UiSiteFixture>
+    /// <summary>The test classes of the site share one served site and its user.</summary>
+    [CollectionDefinition("UI site")]
+    public class UiSiteCollection : ICollectionFixture<UiSiteFixture>
+    {
+    }
+
+    [Collection("UI site")]
+    public class UiSiteTests
     {
         private readonly UiSiteFixture _site;
 
@@ -310,24 +371,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         [Fact]
         public void EveryUserControlLoadsInTheShell()
         {
-            var userName = "uitest" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            const string password = "Ui-tests-1";
-            var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnectionString"].ConnectionString);
-            connection.Open();
-            // The user is made with the membership procedure the provider calls; its password is kept in clear
-            // (format 0), which the provider honours per user when it checks a sign-in.
-            using (var create = new SqlCommand("dbo.aspnet_Membership_CreateUser", connection) { CommandType = CommandType.StoredProcedure })
-            {
-                create.Parameters.AddWithValue("@ApplicationName", "/");
-                create.Parameters.AddWithValue("@UserName", userName);
-                create.Parameters.AddWithValue("@Password", password);
-                create.Parameters.AddWithValue("@PasswordSalt", string.Empty);
-                create.Parameters.AddWithValue("@IsApproved", true);
-                create.Parameters.AddWithValue("@CurrentTimeUtc", DateTime.UtcNow);
-                create.Parameters.AddWithValue("@PasswordFormat", 0);
-                create.Parameters.Add("@UserId", SqlDbType.UniqueIdentifier).Direction = ParameterDirection.Output;
-                create.ExecuteNonQuery();
-            }
+            var connection = UiSiteFixture.OpenDatabase();
             var hosted = new[] { "ctlSplash", "ctlTagData", "ctlTagRule" }; // plain UserControls: hosted by pages and edit forms
             var tabs = new Dictionary<int, string>();
             try
@@ -354,11 +398,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     }
                 }
 
-                var browser = new Browser(_site);
-                var form = browser.Get("Default.aspx");
-                var signedIn = browser.Submit("Default.aspx", form, "btnLogin",
-                    new Dictionary<string, string> { { "tbLogin", userName }, { "tbPassword", password } });
-                Assert.Equal("/pagACInvest.aspx", new Uri(new Uri("http://x/"), signedIn.Location ?? string.Empty).AbsolutePath);
+                var browser = _site.SignIn();
 
                 var failures = tabs
                     .Where(tab => !KnownControlGaps.ContainsKey(tab.Value))
@@ -372,14 +412,6 @@ namespace TALLENEX.GalveVo.UI.Tests
             finally
             {
                 Execute(connection, "DELETE FROM adm.ui_tab_control WHERE tabid >= @tabid AND control <> @control", 99000, string.Empty);
-                using (var delete = new SqlCommand("dbo.aspnet_Users_DeleteUser", connection) { CommandType = CommandType.StoredProcedure })
-                {
-                    delete.Parameters.AddWithValue("@ApplicationName", "/");
-                    delete.Parameters.AddWithValue("@UserName", userName);
-                    delete.Parameters.AddWithValue("@TablesToDeleteFrom", 15);
-                    delete.Parameters.Add("@NumTablesDeletedFrom", SqlDbType.Int).Direction = ParameterDirection.Output;
-                    delete.ExecuteNonQuery();
-                }
                 connection.Dispose();
             }
         }
