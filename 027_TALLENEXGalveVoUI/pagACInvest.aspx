@@ -12,8 +12,18 @@
 <body>
 <form id="form1" runat="server">
   <dxhf:ASPxHiddenField ID="hidPage" runat="server" />
-  <dxm:ASPxMenu ID="menu1" runat="server" />
-  <dxm:ASPxMenu ID="logoutMenu" runat="server" />
+  <%-- A menu item is named after the tab it opens (BuildMenu): the page reads the chosen tab from hidPage["selTab"] on postback. --%>
+  <dxm:ASPxMenu ID="menu1" runat="server">
+    <ClientSideEvents ItemClick="function(s, e) { if (e.item.name) { hidPage.Set('selTab', e.item.name); e.processOnServer = true; } }" />
+  </dxm:ASPxMenu>
+  <%-- Change own password opens popChangePassword, whose Apply starts cbkMain's "changePassword"; sign out is cbkMain's "logout". --%>
+  <dxm:ASPxMenu ID="logoutMenu" runat="server">
+    <Items>
+      <dxm:MenuItem Name="changePasswordItem" Text="Change password" />
+      <dxm:MenuItem Name="logoutItem" Text="Sign out" />
+    </Items>
+    <ClientSideEvents ItemClick="function(s, e) { if (e.item.name == 'changePasswordItem') { document.getElementById('popChangePassword').style.display = 'block'; } else if (e.item.name == 'logoutItem') { cbkMain.PerformCallback('logout'); } }" />
+  </dxm:ASPxMenu>
   <dxcp:ASPxCallbackPanel ID="cbkMain" runat="server" OnCallback="cbkMain_Callback">
     <PanelCollection>
       <dxp:PanelContent runat="server">
@@ -22,27 +32,33 @@
         <asp:Panel ID="pnlMain" runat="server" />
         <asp:Panel ID="pnlRight" runat="server" />
         <asp:Panel ID="pnlBottom" runat="server" />
+        <dxpc:ASPxPopupControl ID="popAciMessage" runat="server" ClientInstanceName="popAciMessage" HeaderText="Change password">
+          <ContentCollection>
+            <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+              <dxe:ASPxLabel ID="lblAciUserActionMessage" runat="server" />
+              <dxe:ASPxButton ID="btnAciMessageClose" runat="server" Text="Close">
+                <ClientSideEvents Click="function(s, e) { e.processOnServer = false; document.getElementById(popAciMessage.id).style.display = 'none'; }" />
+              </dxe:ASPxButton>
+            </dxpc:PopupControlContentControl>
+          </ContentCollection>
+        </dxpc:ASPxPopupControl>
       </dxp:PanelContent>
     </PanelCollection>
   </dxcp:ASPxCallbackPanel>
   <uc:ctlSplash ID="splashscreen" runat="server" />
   <dxcp:ASPxCallbackPanel ID="cbpChangePassword" runat="server" />
-  <dxpc:ASPxPopupControl ID="popChangePassword" runat="server">
+  <dxpc:ASPxPopupControl ID="popChangePassword" runat="server" HeaderText="Change password">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-        <dxe:ASPxTextBox ID="txtAciCurrentPassword" runat="server" />
-        <dxe:ASPxTextBox ID="txtAciNewPassword" runat="server" OnValidation="PasswordValidation" />
-        <dxe:ASPxTextBox ID="txtAciConfirmNewPassword" runat="server" OnValidation="PasswordValidation" />
-        <dxe:ASPxButton ID="btnApplyChangePwd" runat="server" />
-        <dxe:ASPxButton ID="btnCloseChangePwd" runat="server" />
-      </dxpc:PopupControlContentControl>
-    </ContentCollection>
-  </dxpc:ASPxPopupControl>
-  <dxpc:ASPxPopupControl ID="popAciMessage" runat="server">
-    <ContentCollection>
-      <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
-        <dxe:ASPxLabel ID="lblAciUserActionMessage" runat="server" />
-        <dxe:ASPxButton ID="btnAciMessageClose" runat="server" />
+        <dxe:ASPxTextBox ID="txtAciCurrentPassword" runat="server" Password="True" Caption="Current password" />
+        <dxe:ASPxTextBox ID="txtAciNewPassword" runat="server" Password="True" Caption="New password" OnValidation="PasswordValidation" />
+        <dxe:ASPxTextBox ID="txtAciConfirmNewPassword" runat="server" Password="True" Caption="Confirm new password" OnValidation="PasswordValidation" />
+        <dxe:ASPxButton ID="btnApplyChangePwd" runat="server" Text="Change password">
+          <ClientSideEvents Click="function(s, e) { e.processOnServer = false; document.getElementById('popChangePassword').style.display = 'none'; cbkMain.PerformCallback('changePassword'); }" />
+        </dxe:ASPxButton>
+        <dxe:ASPxButton ID="btnCloseChangePwd" runat="server" Text="Close">
+          <ClientSideEvents Click="function(s, e) { e.processOnServer = false; document.getElementById('popChangePassword').style.display = 'none'; }" />
+        </dxe:ASPxButton>
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
