@@ -9,16 +9,21 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
-<asp:ObjectDataSource ID="dsSchemas" runat="server" />
-<asp:ObjectDataSource ID="EntObjDs" runat="server" OnSelecting="EntObjDs_Selecting" />
-<asp:ObjectDataSource ID="HstObjDs" runat="server">
+<%-- The schemas and entities that keep history, the entity's attributes, and the history rows of the query the search builds (HistoryHelper). --%>
+<asp:ObjectDataSource ID="dsSchemas" runat="server" TypeName="TALLENEX.GalveVo.UI.HistoryHelper" SelectMethod="GetSchemasForHistory" />
+<asp:ObjectDataSource ID="EntObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.HistoryHelper" SelectMethod="GetEntitiesForSchema" OnSelecting="EntObjDs_Selecting">
+  <SelectParameters><asp:Parameter Name="schemaId" Type="Int64" /></SelectParameters>
+</asp:ObjectDataSource>
+<asp:ObjectDataSource ID="HstObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.HistoryHelper" SelectMethod="ExecuteQuery">
   <SelectParameters><asp:Parameter Name="query" /></SelectParameters>
 </asp:ObjectDataSource>
-<asp:ObjectDataSource ID="dsEntityAttributes" runat="server" OnSelecting="dsEntityAttributes_Selecting" />
-<dxpc:ASPxPopupControl ID="RulePopup" runat="server">
+<asp:ObjectDataSource ID="dsEntityAttributes" runat="server" TypeName="TALLENEX.GalveVo.UI.HistoryHelper" SelectMethod="GetAttributesTreeView" OnSelecting="dsEntityAttributes_Selecting">
+  <SelectParameters><asp:Parameter Name="entityId" Type="Int64" /></SelectParameters>
+</asp:ObjectDataSource>
+<dxpc:ASPxPopupControl ID="RulePopup" runat="server" ClientInstanceName="RulePopup">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-      <dxcp:ASPxCallbackPanel ID="popupCBP" runat="server" OnCallback="popupCBP_Callback" />
+      <dxcp:ASPxCallbackPanel ID="popupCBP" runat="server" ClientInstanceName="popupCBP" OnCallback="popupCBP_Callback" />
       <dxwgv:ASPxGridView ID="gvPopUpRules" runat="server" />
       <dxcp:ASPxCallbackPanel ID="ruleDetailsCBP" runat="server" OnCallback="ruleDetailsCBP_Callback" />
       <dxwgv:ASPxGridView ID="grdRule" runat="server" />
@@ -35,13 +40,17 @@
           <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="Pane1" runat="server">
-                <dxcp:ASPxCallbackPanel ID="SrchCbPnl" runat="server" OnCallback="SrchCbPnl_CallBack">
+                <dxcp:ASPxCallbackPanel ID="SrchCbPnl" runat="server" ClientInstanceName="SrchCbPnl" OnCallback="SrchCbPnl_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent ID="Pnl2" runat="server">
                       <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
-                      <dxe:ASPxComboBox ID="cboSchema" runat="server" />
+                      <dxe:ASPxComboBox ID="cboSchema" runat="server" DataSourceID="dsSchemas" ValueField="Id" TextField="Name">
+                        <ClientSideEvents SelectedIndexChanged="function(s, e) { SrchCbPnl.PerformCallback('schema'); }" />
+                      </dxe:ASPxComboBox>
                       <dxe:ASPxLabel ID="EntLbl" runat="server" />
-                      <dxe:ASPxComboBox ID="EntCbo" runat="server" />
+                      <dxe:ASPxComboBox ID="EntCbo" runat="server" DataSourceID="EntObjDs" ValueField="Id" TextField="Label">
+                        <ClientSideEvents SelectedIndexChanged="function(s, e) { SrchCbPnl.PerformCallback('entity'); }" />
+                      </dxe:ASPxComboBox>
                       <dxe:ASPxLabel ID="FromLbl" runat="server" />
                       <dxe:ASPxDateEdit ID="FromDtEdit" runat="server" />
                       <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
@@ -52,9 +61,18 @@
                       <dxe:ASPxTimeEdit ID="ToDtTime" runat="server" />
                       <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
                       <dxcp:ASPxCallbackPanel ID="cbpEntityAttributes" runat="server" />
-                      <dxwtl:ASPxTreeList ID="tvEntityAttributes" runat="server" />
-                      <dxe:ASPxButton ID="ClearBtn" runat="server" />
-                      <dxe:ASPxButton ID="ApplyBtn" runat="server" />
+                      <dxwtl:ASPxTreeList ID="tvEntityAttributes" runat="server" DataSourceID="dsEntityAttributes" KeyFieldName="Field" ParentFieldName="ParentID">
+                        <Columns>
+                          <dxwtl:TreeListDataColumn FieldName="FieldLabel" Caption="Attribute" />
+                        </Columns>
+                        <SettingsSelection Enabled="True" />
+                      </dxwtl:ASPxTreeList>
+                      <dxe:ASPxButton ID="ClearBtn" runat="server" Text="Clear">
+                        <ClientSideEvents Click="function(s, e) { e.processOnServer = false; SrchCbPnl.PerformCallback('cmd~clear'); GvCbPnl.PerformCallback('cmd~clear'); }" />
+                      </dxe:ASPxButton>
+                      <dxe:ASPxButton ID="ApplyBtn" runat="server" Text="Apply">
+                        <ClientSideEvents Click="function(s, e) { e.processOnServer = false; GvCbPnl.PerformCallback('cmd~select'); }" />
+                      </dxe:ASPxButton>
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
@@ -64,10 +82,10 @@
           <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="Pane2" runat="server">
-                <dxcp:ASPxCallbackPanel ID="GvCbPnl" runat="server" OnCallback="GvCbPnl_CallBack">
+                <dxcp:ASPxCallbackPanel ID="GvCbPnl" runat="server" ClientInstanceName="GvCbPnl" OnCallback="GvCbPnl_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent ID="PanelContent1" runat="server">
-                      <dxwgv2:ASPxGridViewExporter ID="GvExp" runat="server" />
+                      <dxwgv2:ASPxGridViewExporter ID="GvExp" runat="server" GridViewID="Gv" FileName="History" />
                       <dxwgv:ASPxGridView ID="Gv" runat="server" OnCustomCallback="Gv_CustomCallback" OnHtmlDataCellPrepared="gv_HtmlDataCellPrepared" />
                     </dxp:PanelContent>
                   </PanelCollection>
@@ -80,4 +98,10 @@
     </dxp:PanelContent>
   </PanelCollection>
 </dxrp:ASPxRoundPanel>
-<dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />
+<%-- Export of the history rows found (postback: the file downloads). --%>
+<dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick">
+  <Items>
+    <dxm:MenuItem Name="ExportToExcel" Text="Export to Excel" />
+    <dxm:MenuItem Name="ExportToCSV" Text="Export to CSV" />
+  </Items>
+</dxm:ASPxMenu>

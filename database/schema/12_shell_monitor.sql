@@ -22,3 +22,14 @@ INSERT INTO adm.state_transition (state_transition_id, transition_name, transiti
 INSERT INTO adm.state_transition (state_transition_id, transition_name, transition_label, context_id, from_state_id, to_state_id, default_transition)
     VALUES (702, 'Release', 'Release', 7, 1, 4, 1)
 GO
+
+-- The version the About tab shows (013 VersionInformation: the rows 'major', 'minor' and 'build' of adm.parameter).
+IF NOT EXISTS (SELECT * FROM adm.parameter WHERE parameter_name = 'major')
+    INSERT INTO adm.parameter (parameter_name, parameter_value) VALUES ('major', '1')
+GO
+IF NOT EXISTS (SELECT * FROM adm.parameter WHERE parameter_name = 'minor')
+    INSERT INTO adm.parameter (parameter_name, parameter_value) VALUES ('minor', '0')
+GO
+IF NOT EXISTS (SELECT * FROM adm.parameter WHERE parameter_name = 'build')
+    INSERT INTO adm.parameter (parameter_name, parameter_value) VALUES ('build', '1')
+GO

@@ -327,7 +327,6 @@ namespace TALLENEX.GalveVo.UI.Tests
         // User controls that fail for want of what is not the markup's: left out of the check, with the reason.
         private static readonly Dictionary<string, string> KnownControlGaps = new Dictionary<string, string>
         {
-            { "ctlDashboard.ascx", "charts pending exceptions per state of contexts 6 and 7: adm.state and adm.state_transition hold no states, so the chart has no series and no diagram" },
             { "ctlMatching.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlMatchingReview.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlAttributeFinder.ascx", "reads the ldm schema of the metadata repository, which holds none" },
