@@ -28,7 +28,7 @@
                       <dxe:ASPxLabel ID="ASPxLabel4" runat="server" Text="Severity (separated by ;)" />
                       <dxe:ASPxDropDownEdit ID="cboSeverity" runat="server" />
                       <dxe:ASPxButton ID="cmdClear" runat="server" Text="Clear">
-                        <ClientSideEvents Click="function(s, e) { e.processOnServer = false; cbpViewLogsSearch.PerformCallback('cmd~clear'); }" />
+                        <ClientSideEvents Click="function(s, e) { e.processOnServer = false; cbpViewLogsSearch.PerformCallback('cmd~clear'); cbpViewLogs.PerformCallback('cmd~clear'); }" />
                       </dxe:ASPxButton>
                       <dxe:ASPxButton ID="cmdApply" runat="server" Text="Apply">
                         <ClientSideEvents Click="function(s, e) { e.processOnServer = false; cbpViewLogs.PerformCallback('cmd~select'); }" />

@@ -94,7 +94,8 @@ namespace TALLENEX.GalveVo.UI.Tests
 
             var answer = Callback(browser, "pagACInvest.aspx?tabid=960", shell, "cbkMain", "logout", new Dictionary<string, string>());
 
-            Assert.Contains("default.aspx", answer.Location, StringComparison.OrdinalIgnoreCase);
+            // The callback's result sends the browser to the sign-in page, which the shell now sends it to as well.
+            Assert.StartsWith("0|redirect:/default.aspx", answer.Body);
             Assert.Contains("default.aspx", browser.Get("pagACInvest.aspx").Location, StringComparison.OrdinalIgnoreCase);
         }
 

@@ -83,13 +83,28 @@ namespace DevExpress.Web.ASPxClasses
             get { return string.IsNullOrEmpty(ClientInstanceName) ? ClientID : ClientInstanceName; }
         }
 
-        /// <summary>Sends the browser to url; during a callback the redirect header ends the callback.</summary>
+        /// <summary>Starts the result of a callback that sends the browser to the address after it (see GetCallbackScript).</summary>
+        const string CallbackRedirect = "redirect:";
+
+        /// <summary>
+        /// Sends the browser to url. During a callback the result names the address and the callback script goes there
+        /// (the browser's request object would follow a redirect header itself and leave the page as it is).
+        /// </summary>
         public static void RedirectOnCallback(string url)
         {
             HttpContext context = HttpContext.Current;
             if (context == null)
                 return;
-            context.Response.Redirect(url, false);
+            var page = context.Handler as Page;
+            if (page != null && page.IsCallback)
+            {
+                context.Response.Clear();
+                context.Response.Write("0|" + CallbackRedirect + page.ResolveUrl(url));
+                context.Response.Flush();
+                context.Response.SuppressContent = true;
+            }
+            else
+                context.Response.Redirect(url, false);
             context.ApplicationInstance.CompleteRequest();
         }
 
@@ -136,7 +151,9 @@ namespace DevExpress.Web.ASPxClasses
             if (Page == null)
                 return string.Empty;
             return "__theFormPostData='';__theFormPostCollection=[];WebForm_InitCallback();"
-                + Page.ClientScript.GetCallbackEventReference(this, argExpression, onResult, "null", "function(m){alert(m);}", true);
+                + Page.ClientScript.GetCallbackEventReference(this, argExpression,
+                    "function(r){if(r.indexOf('" + CallbackRedirect + "')==0){window.location=r.substring(" + CallbackRedirect.Length + ");return;}(" + onResult + ")(r);}",
+                    "null", "function(m){alert(m);}", true);
         }
 
         protected string GetPostBackScript(string argument)
