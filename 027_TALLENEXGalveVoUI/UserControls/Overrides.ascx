@@ -22,6 +22,18 @@
   <TabPages>
     <dxtc:TabPage Name="Tab1" Text="Tab1">
       <ContentCollection>
+        <dxw:ContentControl runat="server">
+        </dxw:ContentControl>
+      </ContentCollection>
+    </dxtc:TabPage>
+    <dxtc:TabPage Name="RelatedOverrides" Text="RelatedOverrides">
+      <ContentCollection>
+        <dxw:ContentControl runat="server">
+        </dxw:ContentControl>
+      </ContentCollection>
+    </dxtc:TabPage>
+    <dxtc:TabPage Name="tabOverrides" Text="Overrides">
+      <ContentCollection>
         <dxw:ContentControl ID="ContentControl4" runat="server">
           <dxdl:LinqServerModeDataSource ID="dsOverrides" runat="server" />
           <dxwgv2:ASPxGridViewExporter ID="gridExportOverrides" runat="server" />
@@ -35,7 +47,19 @@
                 <ContentCollection>
                   <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                     <dxcp:ASPxCallbackPanel ID="compExcSummaryCBP" runat="server" />
-                    <dxwgv:ASPxGridView ID="gvwCompositionOverrides" runat="server" OnPageIndexChanged="gvwCompositionOverrides_PageIndexChanged" OnProcessColumnAutoFilter="gvwCompositionOverrides_ProcessColumnAutoFilter" OnCustomCallback="Exceptions_CustomCallback" OnHeaderFilterFillItems="Exceptions_HeaderFilterFillItems" OnHtmlRowCreated="Exceptions_HtmlRowCreated" OnHtmlDataCellPrepared="Exceptions_HtmlDataCellPrepared" />
+                    <dxwgv:ASPxGridView ID="gvwCompositionOverrides" runat="server" DataSourceID="dsOverrides" KeyFieldName="OverrideId" OnPageIndexChanged="gvwCompositionOverrides_PageIndexChanged" OnProcessColumnAutoFilter="gvwCompositionOverrides_ProcessColumnAutoFilter" OnCustomCallback="Exceptions_CustomCallback" OnHeaderFilterFillItems="Exceptions_HeaderFilterFillItems" OnHtmlRowCreated="Exceptions_HtmlRowCreated" OnHtmlDataCellPrepared="Exceptions_HtmlDataCellPrepared">
+                      <Columns>
+                        <dxwgv:GridViewDataTextColumn FieldName="OverrideId" Caption="Id" />
+                        <dxwgv:GridViewDataTextColumn FieldName="ActivityName" Caption="Activity" />
+                        <dxwgv:GridViewDataTextColumn FieldName="ProcessName" Caption="Process" />
+                        <dxwgv:GridViewDataTextColumn FieldName="TargetAttributeName" Caption="Column" />
+                        <dxwgv:GridViewDataTextColumn FieldName="OriginalValue" Caption="Original value" />
+                        <dxwgv:GridViewDataTextColumn FieldName="Description" Caption="Description" />
+                        <dxwgv:GridViewDataDateColumn FieldName="ActiveDate" Caption="Active" />
+                        <dxwgv:GridViewDataDateColumn FieldName="ExpireDate" Caption="Expires" />
+                        <dxwgv:GridViewDataTextColumn FieldName="UserId" Caption="Created by" />
+                      </Columns>
+                    </dxwgv:ASPxGridView>
                   </dxsp:SplitterContentControl>
                 </ContentCollection>
               </dxsp:SplitterPane>
@@ -50,18 +74,6 @@
               </dxsp:SplitterPane>
             </Panes>
           </dxsp:ASPxSplitter>
-        </dxw:ContentControl>
-      </ContentCollection>
-    </dxtc:TabPage>
-    <dxtc:TabPage Name="RelatedOverrides" Text="RelatedOverrides">
-      <ContentCollection>
-        <dxw:ContentControl runat="server">
-        </dxw:ContentControl>
-      </ContentCollection>
-    </dxtc:TabPage>
-    <dxtc:TabPage Name="tabOverrides" Text="tabOverrides">
-      <ContentCollection>
-        <dxw:ContentControl runat="server">
         </dxw:ContentControl>
       </ContentCollection>
     </dxtc:TabPage>
