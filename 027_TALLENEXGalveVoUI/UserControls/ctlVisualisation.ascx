@@ -23,11 +23,24 @@
                 <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxgl:ASPxGridLookup ID="glComposition" runat="server" />
+                      <dxgl:ASPxGridLookup ID="glComposition" runat="server" KeyFieldName="CompositionId" TextFormatString="{0}; {1}">
+                        <Columns>
+                          <dxwgv:GridViewDataTextColumn FieldName="CompositionId" Caption="Id" />
+                          <dxwgv:GridViewDataTextColumn FieldName="CompositionName" Caption="Composition" />
+                        </Columns>
+                      </dxgl:ASPxGridLookup>
                       <dxcp:ASPxCallbackPanel ID="cbpReloadVersions" runat="server" OnCallback="cbpReloadVersions_Callback">
                         <PanelCollection>
                           <dxp:PanelContent runat="server">
-                            <dxwgv:ASPxGridView ID="grdCompositionVersions" runat="server" />
+                            <dxwgv:ASPxGridView ID="grdCompositionVersions" runat="server">
+                              <Columns>
+                                <dxwgv:GridViewDataTextColumn FieldName="CompositionViewId" Caption="View" />
+                                <dxwgv:GridViewDataTextColumn FieldName="VersionedCompositionId" Caption="Version" />
+                                <dxwgv:GridViewDataDateColumn FieldName="ViewCreationDate" Caption="Run" />
+                                <dxwgv:GridViewDataTextColumn FieldName="RunNote" Caption="Note" />
+                                <dxwgv:GridViewDataTextColumn FieldName="Label" Caption="Label" />
+                              </Columns>
+                            </dxwgv:ASPxGridView>
                           </dxp:PanelContent>
                         </PanelCollection>
                       </dxcp:ASPxCallbackPanel>
@@ -43,45 +56,60 @@
           <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-                <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback" />
-                <dxe:ASPxLabel ID="lblViewID" runat="server" />
-                <dxe:ASPxLabel ID="lblViewName" runat="server" />
-                <dxe:ASPxLabel ID="lblViewVersId" runat="server" />
-                <dxe:ASPxLabel ID="lblViewLabel" runat="server" />
-                <dxe:ASPxButton ID="btnViewMode" runat="server" />
-                <asp:MultiView ID="mView" runat="server">
-                  <asp:View ID="designView" runat="server">
-                    <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
-                    <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
-                    <dxrp:ASPxRoundPanel ID="columnsGroupBox" runat="server" />
-                    <dxe:ASPxListBox ID="lbAvailable" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" />
-                    <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
-                    <dxrp:ASPxRoundPanel ID="attributesRP" runat="server" />
-                    <dxe:ASPxListBox ID="lbChosen" runat="server" />
-                    <dxe:ASPxButton ID="btnUp" runat="server" />
-                    <dxe:ASPxButton ID="btnDown" runat="server" />
-                  </asp:View>
-                  <asp:View ID="SummaryView" runat="server">
-                    <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
-                    <dxwgv2:ASPxGridViewExporter ID="gridExporter" runat="server" />
-                    <dxcp:ASPxCallbackPanel ID="cbpReloadData" runat="server" OnCallback="cbpReloadData_Callback" />
-                    <dxwgv:ASPxGridView ID="gvwVisualisation" runat="server" OnCustomCallback="gvwVisualisation_CustomCallback" OnClientLayout="gvwVisualisation_ClientLayout" OnProcessColumnAutoFilter="gvwVisualisation_ProcessColumnAutoFilter" OnDataBound="gvwVisualisation_DataBound" OnFocusedRowChanged="gvwVisualisation_FocusedRowChanged" OnHtmlDataCellPrepared="gvwVisualisation_HtmlDataCellPrepared" OnHeaderFilterFillItems="gvwVisualisation_HeaderFilterFillItems">
-                      <Columns>
-                        <dxwgv:GridViewDataTextColumn FieldName="record_name" />
-                      </Columns>
-                      <Templates>
-                        <TitlePanel>
-                          <dxe:ASPxButton ID="btnDistributeNow" runat="server" />
-                        </TitlePanel>
-                      </Templates>
-                    </dxwgv:ASPxGridView>
-                    <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
-                  </asp:View>
-                </asp:MultiView>
+                <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback">
+                  <PanelCollection>
+                    <dxp:PanelContent runat="server">
+                      <dxe:ASPxLabel ID="lblViewID" runat="server" />
+                      <dxe:ASPxLabel ID="lblViewName" runat="server" />
+                      <dxe:ASPxLabel ID="lblViewVersId" runat="server" />
+                      <dxe:ASPxLabel ID="lblViewLabel" runat="server" />
+                      <dxe:ASPxButton ID="btnViewMode" runat="server" />
+                      <asp:MultiView ID="mView" runat="server">
+                        <asp:View ID="designView" runat="server">
+                          <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server">
+                            <PanelCollection>
+                              <dxp:PanelContent runat="server">
+                                <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
+                                <dxrp:ASPxRoundPanel ID="columnsGroupBox" runat="server" />
+                                <dxe:ASPxListBox ID="lbAvailable" runat="server" />
+                                <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
+                                <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
+                                <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
+                                <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" />
+                                <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
+                                <dxrp:ASPxRoundPanel ID="attributesRP" runat="server" />
+                                <dxe:ASPxListBox ID="lbChosen" runat="server" />
+                                <dxe:ASPxButton ID="btnUp" runat="server" />
+                                <dxe:ASPxButton ID="btnDown" runat="server" />
+                              </dxp:PanelContent>
+                            </PanelCollection>
+                          </dxcp:ASPxCallbackPanel>
+                        </asp:View>
+                        <asp:View ID="SummaryView" runat="server">
+                          <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server">
+                            <PanelCollection>
+                              <dxp:PanelContent runat="server">
+                                <dxwgv2:ASPxGridViewExporter ID="gridExporter" runat="server" />
+                                <dxcp:ASPxCallbackPanel ID="cbpReloadData" runat="server" OnCallback="cbpReloadData_Callback" />
+                                <dxwgv:ASPxGridView ID="gvwVisualisation" runat="server" OnCustomCallback="gvwVisualisation_CustomCallback" OnClientLayout="gvwVisualisation_ClientLayout" OnProcessColumnAutoFilter="gvwVisualisation_ProcessColumnAutoFilter" OnDataBound="gvwVisualisation_DataBound" OnFocusedRowChanged="gvwVisualisation_FocusedRowChanged" OnHtmlDataCellPrepared="gvwVisualisation_HtmlDataCellPrepared" OnHeaderFilterFillItems="gvwVisualisation_HeaderFilterFillItems">
+                                  <Columns>
+                                    <dxwgv:GridViewDataTextColumn FieldName="record_name" />
+                                  </Columns>
+                                  <Templates>
+                                    <TitlePanel>
+                                      <dxe:ASPxButton ID="btnDistributeNow" runat="server" />
+                                    </TitlePanel>
+                                  </Templates>
+                                </dxwgv:ASPxGridView>
+                                <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
+                              </dxp:PanelContent>
+                            </PanelCollection>
+                          </dxrp:ASPxRoundPanel>
+                        </asp:View>
+                      </asp:MultiView>
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>

@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Net;
 using System.Text.RegularExpressions;
+using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
+using TALLENEX.GalveVo.Framework.LogicEngine;
+using TALLENEX.GalveVo.Service.Composition.LogicRules;
 using Xunit;
 
 namespace TALLENEX.GalveVo.UI.Tests
@@ -15,12 +19,55 @@ namespace TALLENEX.GalveVo.UI.Tests
     public class VisualisationExceptionsTests
     {
         private const string OverridesTab = "pagACInvest.aspx?tabid=610";
+        private const string VisualisationTab = "pagACInvest.aspx?tabid=860";
 
         private readonly UiSiteFixture _site;
 
         public VisualisationExceptionsTests(UiSiteFixture site)
         {
             _site = site;
+        }
+
+        /// <summary>
+        /// A composition with a run lists in the visualisation tab; choosing it lists its views (runs) with their
+        /// notes and labels.
+        /// </summary>
+        [Fact]
+        public void VisualisationTabListsTheCompositionsAndTheViewsOfTheChosenOne()
+        {
+            string name = "Bonds" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var rule = new CompositionRule(name) { Focus = 1, Store = "vendorA" };
+            rule.DataSources.Add("vendorA");
+            rule.Columns.Add(new CompositionRuleColumn { Name = "Price", CompositionAttributeName = "price", AttributeLabel = "price", ColumnOrder = 1, ColumnRuleEntry = new RuleEntry(ParameterType.Static, "12.5") });
+            var manager = new CompositionRuleManager();
+            // Only the rule: the composition's table needs the composition schema of the metadata repository.
+            int compositionId = manager.SaveComposition(rule, "uitest", true);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                string note = "run of " + name;
+                long viewId = InsertCompositionView(connection, compositionId, rule.RuleVersionId, note);
+                try
+                {
+                    var browser = _site.SignIn();
+                    var tab = browser.Get(VisualisationTab);
+
+                    Assert.Null(tab.Failure);
+                    Assert.Contains(name, tab.Body);
+
+                    var versions = Callback(browser, VisualisationTab, tab, "cbpReloadVersions", "clear~1",
+                        "glComposition$DDD_gv", "{\"s\":[\"" + compositionId + "\"],\"f\":-1}");
+
+                    Assert.Null(versions.Failure);
+                    Assert.Contains(viewId.ToString(), versions.Body);
+                    Assert.Contains(note, versions.Body);
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id", "@id", viewId);
+                    Execute(connection, "DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", viewId);
+                    manager.DeleteComposition(compositionId);
+                }
+            }
         }
 
         [Fact]
@@ -120,14 +167,39 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         // Browser.Callback names its target by a form field; a callback panel or ASPxCallback has none, so the page is
-        // given one named as the control's callback target (the id its client PerformCallback sends).
-        private static Answer Callback(Browser browser, string path, Answer page, string id, string argument)
+        // given one named as the control's callback target (the id its client PerformCallback sends). Pairs of field
+        // and value that follow change those fields, as the browser would post them (e.g. a grid's selection state).
+        private static Answer Callback(Browser browser, string path, Answer page, string id, string argument, params string[] fields)
         {
             var target = Regex.Match(page.Body, "WebForm_DoCallback\\('((?:[^']*\\$)?" + id + ")'");
             Assert.True(target.Success, "The page has no callback control " + id);
-            var withField = new Answer();
-            typeof(Answer).GetProperty("Body").SetValue(withField, page.Body + "<input type=\"hidden\" name=\"" + target.Groups[1].Value + "\" value=\"\" />");
-            return browser.Callback(path, withField, id, argument);
+            var body = page.Body + "<input type=\"hidden\" name=\"" + target.Groups[1].Value + "\" value=\"\" />";
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                var field = Regex.Match(page.Body, "name=\"((?:[^\"]*\\$)?" + Regex.Escape(fields[i]) + ")\"");
+                Assert.True(field.Success, "The page has no field " + fields[i]);
+                body += "<input type=\"hidden\" name=\"" + field.Groups[1].Value + "\" value=\"" + WebUtility.HtmlEncode(fields[i + 1]) + "\" />";
+            }
+            var withFields = new Answer();
+            typeof(Answer).GetProperty("Body").SetValue(withFields, body);
+            return browser.Callback(path, withFields, id, argument);
+        }
+
+        // The rows a run of the composition writes for its view: the view, active, and the view's column.
+        private static long InsertCompositionView(SqlConnection connection, int compositionId, int ruleVersionId, string note)
+        {
+            long id = NextIdentifier(connection);
+            using (var command = new SqlCommand(
+                "INSERT INTO adm.composition_view (composition_view_id, composition_id, create_date, active, note, composition_version_id) VALUES (@id, @composition, getdate(), 1, @note, @version); " +
+                "INSERT INTO adm.composition_view_description (composition_view_description_id, composition_view_id, column_name, composition_attribute_name, column_order) VALUES (@id, @id, 'Price', 'price', 1)", connection))
+            {
+                command.Parameters.AddWithValue("@id", id);
+                command.Parameters.AddWithValue("@composition", compositionId);
+                command.Parameters.AddWithValue("@note", note);
+                command.Parameters.AddWithValue("@version", ruleVersionId);
+                command.ExecuteNonQuery();
+            }
+            return id;
         }
 
         // A composition override of the Composition activity (5), as OverrideService.SaveOverride writes it.
