@@ -70,6 +70,42 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// The history popup of a composition cell names the cell and its value and, for a column that takes an
+        /// attribute as it is, the attribute; it has no overwrites or overrides to list.
+        /// </summary>
+        [Fact]
+        public void OverwriteHistoryOfACellShowsTheColumnAndItsAttribute()
+        {
+            string name = "Bonds" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var rule = new CompositionRule(name) { Focus = 1, Store = "vendorA" };
+            rule.DataSources.Add("vendorA");
+            rule.Columns.Add(new CompositionRuleColumn { Name = "Price", CompositionAttributeName = "price", AttributeLabel = "clean price", ColumnOrder = 1, ColumnRuleEntry = new RuleEntry(ParameterType.Attribute, "ldm.vendorA.bond.price") });
+            var manager = new CompositionRuleManager();
+            int compositionId = manager.SaveComposition(rule, "uitest", true);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                long viewId = InsertCompositionView(connection, compositionId, rule.RuleVersionId, "run of " + name);
+                try
+                {
+                    var popup = _site.SignIn().Get(string.Format("popOverwriteHistory.aspx?cvid={0}&bucketid=7&colname1=Price&ruleId={1}&ruleVersionId={2}&val=101.25",
+                        viewId, compositionId, rule.RuleVersionId));
+
+                    Assert.Null(popup.Failure);
+                    Assert.Matches("id=\"lblSelectedField\">Price<", popup.Body);
+                    Assert.Matches("id=\"lblValue\">101.25<", popup.Body);
+                    Assert.Matches("lblRuleDetails\">clean price<", popup.Body);
+                    Assert.Contains("Attribute name: ", popup.Body);
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id", "@id", viewId);
+                    Execute(connection, "DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", viewId);
+                    manager.DeleteComposition(compositionId);
+                }
+            }
+        }
+
         [Fact]
         public void OverridesTabListsTheActiveOverrides()
         {
