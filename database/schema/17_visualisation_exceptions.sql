@@ -44,7 +44,7 @@ GO
 -- them. In the repository of the app settings' ApplicationRepositoryName (GalveVo), laid out as
 -- LogicalDataModelManager.AddSchema lays out a schema (logical + physical "<name>_pdm", extended property
 -- physical_schema_id) with the extended property history_schema_id that names the history schema. Each row is added
--- only when missing.
+-- only when missing, and the schemas only once the repository is there.
 IF SCHEMA_ID('cdm') IS NULL EXEC('CREATE SCHEMA cdm')
 GO
 IF SCHEMA_ID('cdm_pdm') IS NULL EXEC('CREATE SCHEMA cdm_pdm')
@@ -64,6 +64,7 @@ BEGIN
 END
 GO
 IF NOT EXISTS (SELECT * FROM mdm.[_schema] WHERE schema_name = N'cdm')
+    AND EXISTS (SELECT * FROM mdm.[_repository] WHERE repository_name = N'GalveVo')
 BEGIN
     DECLARE @repository_id bigint, @cdm_id bigint, @pdm_id bigint, @hdm_id bigint, @id bigint, @value nvarchar(20)
     SELECT @repository_id = repository_id FROM mdm.[_repository] WHERE repository_name = N'GalveVo'
