@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Net;
@@ -30,7 +29,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         /// <summary>
         /// A composition with a run lists in the visualisation tab; choosing it lists its views (runs) with their
-        /// notes and labels.
+        /// notes.
         /// </summary>
         [Fact]
         public void VisualisationTabListsTheCompositionsAndTheViewsOfTheChosenOne()
@@ -40,7 +39,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             rule.DataSources.Add("vendorA");
             rule.Columns.Add(new CompositionRuleColumn { Name = "Price", CompositionAttributeName = "price", AttributeLabel = "price", ColumnOrder = 1, ColumnRuleEntry = new RuleEntry(ParameterType.Static, "12.5") });
             var manager = new CompositionRuleManager();
-            // Only the rule: the composition's table needs the composition schema of the metadata repository.
+            // Only the rule: the composition's table is made through the metadata repository, which does not yet give
+            // logical entities and attributes their extended properties (is_primary, ...).
             int compositionId = manager.SaveComposition(rule, "uitest", true);
             using (var connection = UiSiteFixture.OpenDatabase())
             {
