@@ -693,10 +693,21 @@ namespace DevExpress.Web.ASPxEditors
         public string TextFormatString { get; set; }
         public Type ValueType { get; set; }
 
+        /// <summary>True once the items came from the data source.</summary>
+        public bool Bound { get; private set; }
+
+        /// <summary>As an ASP.NET data-bound control does before it renders: a list bound by DataSourceID that has not
+        /// been bound and holds no items yet (none kept in view state) binds itself.</summary>
+        public bool RequiresDataBinding
+        {
+            get { return !Bound && !string.IsNullOrEmpty(DataSourceID) && Items.Count == 0; }
+        }
+
         public void DataBind(Control owner)
         {
             if (DataSource == null && string.IsNullOrEmpty(DataSourceID))
                 return;
+            Bound = true;
             Items.Clear();
             foreach (object row in DataHelper.Select(owner, DataSource, DataSourceID, DataMember))
                 Items.Add(CreateItem(row));
@@ -801,6 +812,13 @@ namespace DevExpress.Web.ASPxEditors
             data.DataBind(this);
             if (value != null)
                 SelectedIndex = Items.IndexOfValue(value);
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            if (data.RequiresDataBinding)
+                DataBind();
+            base.OnPreRender(e);
         }
 
         protected override void OnValueChanged(EventArgs e)
@@ -1025,6 +1043,13 @@ namespace DevExpress.Web.ASPxEditors
         {
             OnDataBinding(EventArgs.Empty);
             DataBindItems();
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            if (data.RequiresDataBinding)
+                DataBind();
+            base.OnPreRender(e);
         }
 
         /// <summary>Fills the items from the data source, keeping the selected value.</summary>
