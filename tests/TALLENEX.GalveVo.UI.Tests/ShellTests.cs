@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Net;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -249,25 +248,9 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
-        /// <summary>
-        /// Sends the page's form as the callback of the control with the given id (found by its element id, as the client
-        /// object knows it), with the given editors changed, as the client does after the user typed in them.
-        /// </summary>
         private static Answer Callback(Browser browser, string path, Answer page, string id, string argument, IDictionary<string, string> fields)
         {
-            var values = (Dictionary<string, string>)typeof(Browser).GetMethod("FormValues", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { page });
-            foreach (var field in fields)
-            {
-                var name = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + field.Key + "\"");
-                Assert.True(name.Success, "The page has no field " + field.Key);
-                values[name.Groups[1].Value + field.Key] = field.Value;
-            }
-            var element = Regex.Match(page.Body, "id=\"([^\"]*_)?" + id + "\"");
-            Assert.True(element.Success, "The page has no element " + id);
-            values["__CALLBACKID"] = (element.Groups[1].Value + id).Replace('_', '$');
-            values["__CALLBACKPARAM"] = argument;
-            var form = (string)typeof(Browser).GetMethod("Encode", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { values });
-            return (Answer)typeof(Browser).GetMethod("Send", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(browser, new object[] { path, form });
+            return browser.Callback(path, page, id, argument, fields);
         }
 
         /// <summary>Runs the action while the fixture's user has role 1 (Administrator), which may open every menu item.</summary>

@@ -156,7 +156,17 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would.</summary>
         public Answer Callback(string path, Answer page, string id, string argument)
         {
+            return Callback(path, page, id, argument, new Dictionary<string, string>());
+        }
+
+        /// <summary>As Callback, with the given fields of the form changed first (what the user typed).</summary>
+        public Answer Callback(string path, Answer page, string id, string argument, IDictionary<string, string> fields)
+        {
             var values = FormValues(page);
+            foreach (var field in fields)
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
             values["__CALLBACKID"] = FieldName(page, id);
             values["__CALLBACKPARAM"] = argument;
             return Send(path, Encode(values));
@@ -184,7 +194,12 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static string FieldName(Answer page, string id)
         {
-            var match = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + id + "\"");
+            var match = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + Regex.Escape(id) + "\"");
+            if (!match.Success)
+            {
+                // a control with no field of its own (a callback panel, a callback control) is named by its callback script
+                match = Regex.Match(page.Body, "WebForm_DoCallback\\('([^']*\\$)?" + Regex.Escape(id) + "'");
+            }
             Assert.True(match.Success, "The page has no field " + id);
             return (match.Groups[1].Value) + id;
         }

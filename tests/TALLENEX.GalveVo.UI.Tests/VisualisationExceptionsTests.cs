@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Net;
@@ -202,23 +203,15 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
-        // Browser.Callback names its target by a form field; a callback panel or ASPxCallback has none, so the page is
-        // given one named as the control's callback target (the id its client PerformCallback sends). Pairs of field
-        // and value that follow change those fields, as the browser would post them (e.g. a grid's selection state).
+        // Pairs of field and value that follow the argument change those fields, as the browser would post them.
         private static Answer Callback(Browser browser, string path, Answer page, string id, string argument, params string[] fields)
         {
-            var target = Regex.Match(page.Body, "WebForm_DoCallback\\('((?:[^']*\\$)?" + id + ")'");
-            Assert.True(target.Success, "The page has no callback control " + id);
-            var body = page.Body + "<input type=\"hidden\" name=\"" + target.Groups[1].Value + "\" value=\"\" />";
+            var changed = new Dictionary<string, string>();
             for (int i = 0; i < fields.Length; i += 2)
             {
-                var field = Regex.Match(page.Body, "name=\"((?:[^\"]*\\$)?" + Regex.Escape(fields[i]) + ")\"");
-                Assert.True(field.Success, "The page has no field " + fields[i]);
-                body += "<input type=\"hidden\" name=\"" + field.Groups[1].Value + "\" value=\"" + WebUtility.HtmlEncode(fields[i + 1]) + "\" />";
+                changed[fields[i]] = fields[i + 1];
             }
-            var withFields = new Answer();
-            typeof(Answer).GetProperty("Body").SetValue(withFields, body);
-            return browser.Callback(path, withFields, id, argument);
+            return browser.Callback(path, page, id, argument, changed);
         }
 
         // The rows a run of the composition writes for its view: the view, active, and the view's column.
