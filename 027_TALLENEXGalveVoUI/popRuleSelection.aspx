@@ -14,20 +14,60 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <!DOCTYPE html>
 <html xmlns="http://www.w3.org/1999/xhtml">
-<head runat="server"><title>GalveVo</title></head>
+<head runat="server"><title>GalveVo</title>
+<script type="text/javascript">
+  // Client side of the rule builder: the toolbar, the new/save/save-as callbacks and the entries of the rule grid
+  // (RuleBuilderTemplate) post their choices back through cbpDetails and the callbacks below.
+  function popupShow(id, show) { var d = document.getElementById(id); if (d) d.style.display = show ? '' : 'none'; }
+  function openRule(id) {
+    if (!(parseInt(id, 10) > 0)) return;
+    var q = location.search.replace(/([?&])ruleid=[^&]*&?/, '$1').replace(/[?&]$/, '');
+    location.search = (q.length > 0 ? q + '&' : '?') + 'ruleid=' + id;
+  }
+  function toolbarClick(name) {
+    if (name == 'new') popupShow('popupNewCondition', true);
+    else if (name == 'save') cbkNewCondition.PerformCallback('saveNew~1');
+    else if (name == 'saveas') popupShow('popupSaveAs', true);
+    else if (name == 'remove') cbpMain.PerformCallback('remove~1');
+  }
+  function newConditionDone(arg, result) {
+    if (arg.indexOf('setupNew') == 0) {
+      if (result == '-2') { alert('A rule with this name exists already.'); return; }
+      popupShow('popupNewCondition', false);
+      cbpDetails.PerformCallback('selectnewrule~1');
+    } else {
+      if (result == '-1') { alert('The rule is not complete.'); return; }
+      openRule(result);
+    }
+  }
+  function AddNewRuleBefore(parentId, position) { cbpDetails.PerformCallback('addbefore~' + position); }
+  function AddNewRuleAfter(parentId, position) { cbpDetails.PerformCallback('addafter~' + position); }
+  function DeleteRule(parentId, position) { cbpDetails.PerformCallback('deletenewrule~' + position); }
+  function ChangeRuleOperator(parentId, position, value) { cbpDetails.PerformCallback('changeopnewrule~1|ruleid~' + position + '|opvalue~' + value); }
+  // An entry of the rule (IF, THEN, ELSE, a parameter or an action): asks for a fixed value and sets it.
+  function ruleclick(proc, parentId, position, type, subRuleId, text, paramNo, elseDefault, entryPosition, evt) {
+    var value = prompt('Value', text || '');
+    if (value == null) return;
+    cbpDetails.PerformCallback('reloadnewrule~1|proc~' + proc + '|ruleid~' + position + '|subruleid~0|subrulevalue~' + (value.length > 0 ? value : 'reset')
+      + '|elseDefault~' + elseDefault + '|ruleType~L|paramno~' + (paramNo || 0) + '|ruleentryposition~' + (entryPosition || 0));
+  }
+</script>
+</head>
 <body>
 <form id="form1" runat="server">
   <asp:ObjectDataSource ID="dsAllRules" runat="server" />
-  <asp:ObjectDataSource ID="dsFunctionParams" runat="server">
-    <SelectParameters><asp:Parameter Name="ruleId" /></SelectParameters>
+  <asp:ObjectDataSource ID="dsFunctionParams" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRuleParameters">
+    <SelectParameters><asp:Parameter Name="ruleId" Type="Int32" /></SelectParameters>
   </asp:ObjectDataSource>
-  <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
-  <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
-  <asp:ObjectDataSource ID="dsContextList" runat="server" />
-  <asp:ObjectDataSource ID="dsKeywordList" runat="server" />
+  <asp:ObjectDataSource ID="dsLDMSchema" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetLdmEntityTreeview" />
+  <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetSourceEntityTreeview">
+    <SelectParameters><asp:Parameter Name="excludePrimary" Type="Boolean" DefaultValue="false" /></SelectParameters>
+  </asp:ObjectDataSource>
+  <asp:ObjectDataSource ID="dsContextList" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetContextList" />
+  <asp:ObjectDataSource ID="dsKeywordList" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetKeywordList" />
   <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
   <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
-  <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
+  <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" ClientInstanceName="cbpMain" OnCallback="cbpMain_CallBack">
     <PanelCollection>
       <dxp:PanelContent ID="PanelContent6" runat="server">
         <dxsp:ASPxSplitter ID="ruleSplitter" runat="server">
@@ -35,7 +75,7 @@
             <dxsp:SplitterPane Name="Pane1">
               <ContentCollection>
                 <dxsp:SplitterContentControl ID="LHSPane" runat="server">
-                  <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback">
+                  <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" ClientInstanceName="cbpFinder" OnCallback="cbpFinder_Callback">
                     <PanelCollection>
                       <dxp:PanelContent runat="server">
                         <dxp:ASPxPanel ID="pnlFinder" runat="server">
@@ -45,23 +85,38 @@
                                 <PanelCollection>
                                   <dxp:PanelContent ID="PanelContent4" runat="server">
                                     <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboContext" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboContext" runat="server" DataSourceID="dsContextList" TextField="GroupValue" ValueField="GroupValue" />
                                     <dxe:ASPxHyperLink ID="hypClearContext" runat="server" />
                                     <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboKeyword" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboKeyword" runat="server" DataSourceID="dsKeywordList" TextField="GroupValue" ValueField="GroupValue" />
                                     <dxe:ASPxHyperLink ID="hypClearKeyword" runat="server" />
-                                    <dxe:ASPxButton ID="btnSearch" runat="server" />
-                                    <dxe:ASPxButton ID="btnClear" runat="server" />
-                                    <dxp:ASPxPanel ID="pnlResults" runat="server">
-                                      <PanelCollection>
-                                        <dxp:PanelContent ID="PanelContent3" runat="server">
-                                          <dxwgv:ASPxGridView ID="grdAllRules" runat="server" OnCustomCallback="grdAllRules_CustomCallback" OnPageIndexChanged="grid_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnProcessColumnAutoFilter="grd_ProcessColumnAutoFilter" />
-                                        </dxp:PanelContent>
-                                      </PanelCollection>
-                                    </dxp:ASPxPanel>
+                                    <dxe:ASPxButton ID="btnSearch" runat="server" Text="Search" AutoPostBack="false">
+                                      <ClientSideEvents Click="function(s,e){cbpFinder.PerformCallback('search~1');}" />
+                                    </dxe:ASPxButton>
+                                    <dxe:ASPxButton ID="btnClear" runat="server" Text="Clear" AutoPostBack="false">
+                                      <ClientSideEvents Click="function(s,e){cbpFinder.PerformCallback('clearfilter~1');}" />
+                                    </dxe:ASPxButton>
                                   </dxp:PanelContent>
                                 </PanelCollection>
                               </dxp:ASPxPanel>
+                                <dxp:ASPxPanel ID="pnlResults" runat="server">
+                                  <PanelCollection>
+                                    <dxp:PanelContent ID="PanelContent3" runat="server">
+                                      <dxwgv:ASPxGridView ID="grdAllRules" runat="server" OnCustomCallback="grdAllRules_CustomCallback" OnPageIndexChanged="grid_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnProcessColumnAutoFilter="grd_ProcessColumnAutoFilter" KeyFieldName="RuleId">
+                                        <Columns>
+                                          <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
+                                          <dxwgv:GridViewDataTextColumn FieldName="RuleId" Caption="Id" />
+                                          <dxwgv:GridViewDataTextColumn FieldName="RuleLabel" Caption="Rule">
+                                            <DataItemTemplate>
+                                              <a href="javascript:void(0)" onclick="openRule(<%# Eval("RuleId") %>);"><%# Server.HtmlEncode(Convert.ToString(Eval("RuleLabel"))) %></a>
+                                            </DataItemTemplate>
+                                          </dxwgv:GridViewDataTextColumn>
+                                          <dxwgv:GridViewDataTextColumn FieldName="SubProcess" Caption="Context" />
+                                        </Columns>
+                                      </dxwgv:ASPxGridView>
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxp:ASPxPanel>
                             </dxp:PanelContent>
                           </PanelCollection>
                         </dxp:ASPxPanel>
@@ -74,9 +129,19 @@
             <dxsp:SplitterPane Name="Pane2">
               <ContentCollection>
                 <dxsp:SplitterContentControl ID="RHSpane" runat="server">
-                  <dxm:ASPxMenu ID="mnuToolbar" runat="server" />
+                  <dxm:ASPxMenu ID="mnuToolbar" runat="server">
+                    <Items>
+                      <dxm:MenuItem Name="new" Text="New" />
+                      <dxm:MenuItem Name="save" Text="Save" />
+                      <dxm:MenuItem Name="saveas" Text="Save as" />
+                      <dxm:MenuItem Name="remove" Text="Delete" />
+                    </Items>
+                    <ClientSideEvents ItemClick="function(s,e){toolbarClick(e.item.name);}" />
+                  </dxm:ASPxMenu>
                   <dxe:ASPxLabel ID="lblMessage" runat="server" />
-                  <dxcp:ASPxCallbackPanel ID="cbpDetails" runat="server" OnCallback="cbpDetails_CallBack" />
+                  <dxcp:ASPxCallbackPanel ID="cbpDetails" runat="server" ClientInstanceName="cbpDetails" OnCallback="cbpDetails_CallBack">
+                  <PanelCollection>
+                  <dxp:PanelContent runat="server">
                   <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" />
                   <dxrp:ASPxRoundPanel ID="ruleDetailsGroupBox" runat="server" />
                   <dxe:ASPxLabel ID="lblHeadId" runat="server" />
@@ -85,13 +150,18 @@
                   <dxe:ASPxTextBox ID="txtRuleDetail" runat="server" />
                   <dxe:ASPxLabel ID="ASPxLabel9" runat="server" />
                   <dxe:ASPxMemo ID="txtDescription" runat="server" />
-                  <dxwgv:ASPxGridView ID="grdRule" runat="server" OnCallback="grdRule_Callback" OnCustomCallback="grdRuleRefresh" />
+                  <dxwgv:ASPxGridView ID="grdRule" runat="server" ClientInstanceName="grdRule" OnCallback="grdRule_Callback" OnCustomCallback="grdRuleRefresh" />
                   <dxrp:ASPxRoundPanel ID="rdpkeywords" runat="server" />
-                  <dxe:ASPxListBox ID="lstRuleKeywords" runat="server" />
+                  <dxe:ASPxListBox ID="lstRuleKeywords" runat="server" SelectionMode="CheckColumn" TextField="GroupValue" ValueField="GroupValue" />
                   <dxrp:ASPxRoundPanel ID="rdpWhereused" runat="server" />
                   <dxwgv:ASPxGridView ID="grdWhereUsed" runat="server" />
+                  </dxp:PanelContent>
+                  </PanelCollection>
+                  </dxcp:ASPxCallbackPanel>
                   <dxcb:ASPxCallback ID="cbkAddToRecentUsed" runat="server" OnCallback="c_cbkAddToRecentUsed_Callback" />
-                  <dxcb:ASPxCallback ID="cbkNewCondition" runat="server" OnCallback="cbkNewCondition_Callback" />
+                  <dxcb:ASPxCallback ID="cbkNewCondition" runat="server" ClientInstanceName="cbkNewCondition" OnCallback="cbkNewCondition_Callback">
+                    <ClientSideEvents CallbackComplete="function(s,e){newConditionDone(e.parameter,e.result);}" />
+                  </dxcb:ASPxCallback>
                 </dxsp:SplitterContentControl>
               </ContentCollection>
             </dxsp:SplitterPane>
@@ -180,12 +250,13 @@
     </ContentCollection>
   </dxpc:ASPxPopupControl>
   <dxpc:ASPxPopupControl ID="popExceptionSelection" runat="server" />
-  <dxpc:ASPxPopupControl ID="popupNewCondition" runat="server">
+  <dxpc:ASPxPopupControl ID="popupNewCondition" runat="server" HeaderText="New conditional rule">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
-        <dxe:ASPxLabel ID="lblName" runat="server" />
+        <dxe:ASPxLabel ID="lblName" runat="server" Text="Name" />
         <dxe:ASPxTextBox ID="txtNewName" runat="server" />
         <dxe:ASPxLabel ID="lblNewRuleMessage" runat="server" />
+        <input type="button" value="Create" onclick="cbkNewCondition.PerformCallback('setupNew~1');" />
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
@@ -196,11 +267,12 @@
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
-  <dxpc:ASPxPopupControl ID="popupSaveAs" runat="server">
+  <dxpc:ASPxPopupControl ID="popupSaveAs" runat="server" HeaderText="Save as">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
         <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
         <dxe:ASPxTextBox ID="txtSaveAsName" runat="server" />
+        <input type="button" value="Save as" onclick="popupShow('popupSaveAs', false);cbkSaveAs.PerformCallback('saveas~1');" />
         <dxcb:ASPxCallback ID="cbkSaveAsCondition" runat="server" />
         <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
         <dxm:ASPxPopupMenu ID="popEntryMenu" runat="server" />
@@ -220,7 +292,9 @@
     </ContentCollection>
   </dxpc:ASPxPopupControl>
   <dxpc:ASPxPopupControl ID="popFunctionBuilder" runat="server" />
-  <dxcb:ASPxCallback ID="cbkSaveAs" runat="server" OnCallback="cbkSaveAs_Callback" />
+  <dxcb:ASPxCallback ID="cbkSaveAs" runat="server" ClientInstanceName="cbkSaveAs" OnCallback="cbkSaveAs_Callback">
+    <ClientSideEvents CallbackComplete="function(s,e){openRule(e.result);}" />
+  </dxcb:ASPxCallback>
   <dxwgv:ASPxGridView ID="grdParameterList" runat="server" OnHtmlDataCellPrepared="grdParameterList_HtmlDataCellPrepared" OnBeforePerformDataSelect="grdParameterList_BeforePerformDataSelect">
     <Columns>
       <dxwgv:GridViewDataTextColumn Name="tplhypFuncParam">

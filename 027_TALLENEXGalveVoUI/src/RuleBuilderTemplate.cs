@@ -184,7 +184,7 @@ namespace TALLENEX.GalveVo.UI
                 cboEntry.Font.Bold = true;
                 cboEntry.Border.BorderStyle = BorderStyle.None;
 
-                System.Web.UI.WebControls.ObjectDataSource _DataSource = new System.Web.UI.WebControls.ObjectDataSource("AC.GalveVo.UI.Rules", "GetConditionOperators");
+                System.Web.UI.WebControls.ObjectDataSource _DataSource = new System.Web.UI.WebControls.ObjectDataSource("TALLENEX.GalveVo.UI.Rules", "GetConditionOperators");
                 cboEntry.DataSource = _DataSource;
                 cboEntry.TextField = "Value";
                 cboEntry.ValueField = "Key";

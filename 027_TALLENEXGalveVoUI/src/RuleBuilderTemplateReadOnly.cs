@@ -186,7 +186,7 @@ namespace TALLENEX.GalveVo.UI
                 // Operators are bound from Rules.GetConditionOperators, with Key as the value and
                 // Value as the text. The match below compares the operator's integer value as a
                 // string against those keys.
-                ObjectDataSource ds = new ObjectDataSource("AC.GalveVo.UI.Rules", "GetConditionOperators");
+                ObjectDataSource ds = new ObjectDataSource("TALLENEX.GalveVo.UI.Rules", "GetConditionOperators");
                 cboIs.DataSource = ds;
                 cboIs.TextField = "Value";
                 cboIs.ValueField = "Key";

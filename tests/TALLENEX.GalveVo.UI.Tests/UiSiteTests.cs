@@ -156,8 +156,18 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would.</summary>
         public Answer Callback(string path, Answer page, string id, string argument)
         {
+            return Callback(path, page, id, argument, new Dictionary<string, string>());
+        }
+
+        /// <summary>As Callback, with the given fields of the form changed first (what the user typed).</summary>
+        public Answer Callback(string path, Answer page, string id, string argument, IDictionary<string, string> fields)
+        {
             var values = FormValues(page);
-            values["__CALLBACKID"] = FieldName(page, id);
+            foreach (var field in fields)
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
+            values["__CALLBACKID"] = CallbackName(page, id);
             values["__CALLBACKPARAM"] = argument;
             return Send(path, Encode(values));
         }
@@ -187,6 +197,13 @@ namespace TALLENEX.GalveVo.UI.Tests
             var match = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + id + "\"");
             Assert.True(match.Success, "The page has no field " + id);
             return (match.Groups[1].Value) + id;
+        }
+
+        // A control without a form field of its own (callback panel, callback control) is named in its callback script.
+        private static string CallbackName(Answer page, string id)
+        {
+            var match = Regex.Match(page.Body, "WebForm_DoCallback\\('([^']*\\$)?" + id + "'");
+            return match.Success ? match.Groups[1].Value + id : FieldName(page, id);
         }
 
         private static string Attribute(string tag, string name)

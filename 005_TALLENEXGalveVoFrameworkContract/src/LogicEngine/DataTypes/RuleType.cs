@@ -51,9 +51,11 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     BuiltIn = 36,
     NthPreviousValue = 37,
     /// <summary>
-    /// Added for callers from 38 on; the gaps 4, 22, 28 and 33 stay unassigned.
+    /// Added for callers from 38 on; the gaps 4, 22, 28 and 33 stay unassigned. Attribute is the type the
+    /// rules manager (022) lists as the conditional rules of an attribute, which the rule builder saves as
+    /// Conditional, so it shares that value.
     /// </summary>
-    Attribute = 38,
+    Attribute = Conditional,
     AttributeConditions = 39,
     BusinessRule = 40,
     CompositionColumnRule = 41,
