@@ -108,7 +108,7 @@
                                           <dxwgv:GridViewDataTextColumn FieldName="RuleId" Caption="Id" />
                                           <dxwgv:GridViewDataTextColumn FieldName="RuleLabel" Caption="Rule">
                                             <DataItemTemplate>
-                                              <a href="javascript:void(0)" onclick="openRule(<%# Eval("RuleId") %>);"><%# Server.HtmlEncode(Convert.ToString(Eval("RuleLabel"))) %></a>
+                                              <a href="javascript:void(0)" onclick="openRule(<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>);"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleLabel"))) %></a>
                                             </DataItemTemplate>
                                           </dxwgv:GridViewDataTextColumn>
                                           <dxwgv:GridViewDataTextColumn FieldName="SubProcess" Caption="Context" />

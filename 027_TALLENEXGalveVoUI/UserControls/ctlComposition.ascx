@@ -14,12 +14,18 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTimer" TagPrefix="dxt" %>
-<asp:ObjectDataSource ID="dsRules" runat="server" />
-<asp:ObjectDataSource ID="dsDataSourceGroups" runat="server" />
-<asp:ObjectDataSource ID="dsEntitiesLDMSourceList" runat="server" />
-<asp:ObjectDataSource ID="dsEntitiesAllList" runat="server" />
-<asp:ObjectDataSource ID="dsQualities" runat="server" />
-<asp:ObjectDataSource ID="dsScope" runat="server">
+<asp:ObjectDataSource ID="dsRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRulesByType">
+  <SelectParameters>
+    <asp:Parameter Name="process" DefaultValue="Delivery" />
+    <asp:Parameter Name="subprocess" DefaultValue="Composition" />
+    <asp:Parameter Name="ruletype" DefaultValue="CompositionRule" />
+  </SelectParameters>
+</asp:ObjectDataSource>
+<asp:ObjectDataSource ID="dsDataSourceGroups" runat="server" TypeName="TALLENEX.GalveVo.UI.SourceData" SelectMethod="GetSourceSchemasOnly" />
+<asp:ObjectDataSource ID="dsEntitiesLDMSourceList" runat="server" TypeName="TALLENEX.GalveVo.UI.MetadataHelper" SelectMethod="GetEntitiesLDMSourceListAllCustom" />
+<asp:ObjectDataSource ID="dsEntitiesAllList" runat="server" TypeName="TALLENEX.GalveVo.UI.LDM" SelectMethod="GetEntitiesAGSourceListAllCustom" />
+<asp:ObjectDataSource ID="dsQualities" runat="server" TypeName="TALLENEX.GalveVo.UI.MatchingHelper" SelectMethod="getCompositionQualities" />
+<asp:ObjectDataSource ID="dsScope" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetScopeListAll">
   <SelectParameters><asp:Parameter Name="entityname" /></SelectParameters>
 </asp:ObjectDataSource>
 <dxhf:ASPxHiddenField ID="hidPageStore" runat="server" />
@@ -30,16 +36,27 @@
     <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-          <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback">
+          <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" ClientInstanceName="cbpCompFinder" OnCallback="cbpFinder_Callback">
             <PanelCollection>
               <dxp:PanelContent runat="server">
+                <input type="button" value="New composition" onclick="var d=document.querySelector('[id$=_popupNewComposition]');if(d)d.style.display='';" />
                 <dxp:ASPxPanel ID="pnlFinder" runat="server">
                   <PanelCollection>
                     <dxp:PanelContent ID="PanelContent1" runat="server">
                       <dxp:ASPxPanel ID="pnlResults" runat="server">
                         <PanelCollection>
                           <dxp:PanelContent ID="PanelContent3" runat="server">
-                            <dxwgv:ASPxGridView ID="grdRuleList" runat="server" OnPageIndexChanged="grdRuleList_PageIndexChanged" OnCustomCallback="grdRuleList_CustomCallback" OnProcessColumnAutoFilter="grdRuleList_ProcessColumnAutoFilter" />
+                            <dxwgv:ASPxGridView ID="grdRuleList" runat="server" ClientInstanceName="grdCompositionList" DataSourceID="dsRules" KeyFieldName="RuleId" OnPageIndexChanged="grdRuleList_PageIndexChanged" OnCustomCallback="grdRuleList_CustomCallback" OnProcessColumnAutoFilter="grdRuleList_ProcessColumnAutoFilter">
+                              <Columns>
+                                <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
+                                <dxwgv:GridViewDataTextColumn FieldName="RuleId" Caption="Id" />
+                                <dxwgv:GridViewDataTextColumn FieldName="RuleName" Caption="Composition">
+                                  <DataItemTemplate>
+                                    <a href="javascript:void(0)" onclick="cbpCompDetail.PerformCallback('selectnewrule~<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>');"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleName"))) %></a>
+                                  </DataItemTemplate>
+                                </dxwgv:GridViewDataTextColumn>
+                              </Columns>
+                            </dxwgv:ASPxGridView>
                           </dxp:PanelContent>
                         </PanelCollection>
                       </dxp:ASPxPanel>
@@ -55,15 +72,19 @@
     <dxsp:SplitterPane Name="Pane2">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-          <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" OnCallback="cbpRuleDetail_CallBack">
+          <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" ClientInstanceName="cbpCompDetail" OnCallback="cbpRuleDetail_CallBack">
             <PanelCollection>
               <dxp:PanelContent ID="PanelContent5" runat="server">
                 <dxe:ASPxLabel ID="lbl" runat="server" />
                 <dxe:ASPxLabel ID="lblRuleId" runat="server" />
                 <dxe:ASPxLabel ID="lblHead1" runat="server" />
                 <dxe:ASPxLabel ID="lblHeadLabel" runat="server" />
-                <dxe:ASPxButton ID="menuSave" runat="server" />
-                <dxe:ASPxButton ID="menuRunComp" runat="server" />
+                <dxe:ASPxButton ID="menuSave" runat="server" Text="Save" AutoPostBack="false">
+                  <ClientSideEvents Click="function(s,e){cbpCompDetail.PerformCallback('save~1');}" />
+                </dxe:ASPxButton>
+                <dxe:ASPxButton ID="menuRunComp" runat="server" Text="Run" AutoPostBack="false">
+                  <ClientSideEvents Click="function(s,e){var d=document.querySelector('[id$=_popupRunComposition]');if(d)d.style.display='';}" />
+                </dxe:ASPxButton>
                 <dxtc:ASPxPageControl ID="pagComposition" runat="server">
                   <TabPages>
                     <dxtc:TabPage Name="Tab1" Text="Tab1">
@@ -82,24 +103,29 @@
                                     <dxe:ASPxMemo ID="txtMemo" runat="server" />
                                     <dxrp:ASPxRoundPanel ID="columnsGroupBox" runat="server" />
                                     <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboFocus" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboFocus" runat="server" DataSourceID="dsEntitiesAllList" TextField="ObjectFullLabel" ValueField="ObjectId">
+                                      <Columns>
+                                        <dxe:ListBoxColumn FieldName="ObjectFullLabel" />
+                                        <dxe:ListBoxColumn FieldName="ObjectType" Visible="false" />
+                                      </Columns>
+                                    </dxe:ASPxComboBox>
                                     <dxe:ASPxLabel ID="lblDataSource" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboDefaultDS" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboDefaultDS" runat="server" DataSourceID="dsDataSourceGroups" TextField="SchemaName" ValueField="SchemaName" />
                                     <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
                                     <dxcp:ASPxCallbackPanel ID="cbpScopeRefresh" runat="server" OnCallback="cbpScopeRefresh_CallBack" />
-                                    <dxe:ASPxComboBox ID="cboScope" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboScope" runat="server" DataSourceID="dsScope" TextField="Label" ValueField="TagId" />
                                     <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
                                     <dxe:ASPxDropDownEdit ID="cboRefDataSource" runat="server">
                                       <DropDownWindowTemplate>
-                                        <dxe:ASPxListBox ID="lstRefDataSource" runat="server" />
+                                        <dxe:ASPxListBox ID="lstRefDataSource" runat="server" DataSourceID="dsEntitiesLDMSourceList" SelectionMode="CheckColumn" TextField="ObjectFullLabel" ValueField="ObjectId" />
                                       </DropDownWindowTemplate>
                                     </dxe:ASPxDropDownEdit>
                                     <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboDefaultSourceQuality" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboDefaultSourceQuality" runat="server" DataSourceID="dsQualities" TextField="Name" ValueField="Id" />
                                     <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
                                     <dxe:ASPxDropDownEdit ID="cboDataSource" runat="server" />
                                     <dxe:ASPxLabel ID="lblMinQlty" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboOtherSourcesQuality" runat="server" />
+                                    <dxe:ASPxComboBox ID="cboOtherSourcesQuality" runat="server" DataSourceID="dsQualities" TextField="Name" ValueField="Id" />
                                   </dxsp:SplitterContentControl>
                                 </ContentCollection>
                               </dxsp:SplitterPane>
@@ -194,7 +220,10 @@
       <dxe:ASPxLabel ID="lblCompositionName" runat="server" />
       <dxe:ASPxTextBox ID="txtNewName" runat="server" />
       <dxe:ASPxLabel ID="lblNewRuleMessage" runat="server" />
-      <dxcb:ASPxCallback ID="cbkNewComposition" runat="server" OnCallback="cbkNewComposition_Callback" />
+      <input type="button" value="Create" onclick="cbkNewComposition.PerformCallback('new~1');" />
+      <dxcb:ASPxCallback ID="cbkNewComposition" runat="server" ClientInstanceName="cbkNewComposition" OnCallback="cbkNewComposition_Callback">
+        <ClientSideEvents CallbackComplete="function(s,e){if(parseInt(e.result,10)>0){grdCompositionList.PerformCallback('newruleid~'+e.result);cbpCompDetail.PerformCallback('selectnewrule~'+e.result);}else{alert(e.result=='-1'?'A composition with this name exists already.':'The name is not valid.');}}" />
+      </dxcb:ASPxCallback>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -204,7 +233,10 @@
       <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
       <dxe:ASPxMemo ID="txtRunNote" runat="server" />
       <dxe:ASPxLabel ID="lblRunMessage" runat="server" />
-      <dxcb:ASPxCallback ID="cbkRunComposition" runat="server" OnCallback="cbkRunComposition_Callback" />
+      <input type="button" value="Run" onclick="cbkRunComposition.PerformCallback('runcomp~'+document.querySelector('[id$=_lblRuleId]').innerHTML);" />
+      <dxcb:ASPxCallback ID="cbkRunComposition" runat="server" ClientInstanceName="cbkRunComposition" OnCallback="cbkRunComposition_Callback">
+        <ClientSideEvents CallbackComplete="function(s,e){alert({'-1':'The composition is not complete.','-2':'A run is waiting already.','-3':'A run is in process.','0':'Composition job scheduled - view its status in the Dashboard.'}[e.result]);}" />
+      </dxcb:ASPxCallback>
       <dxcb:ASPxCallback ID="cbkLoadFixedValue" runat="server" />
       <dxcb:ASPxCallback ID="cbkLoadAttribute" runat="server" />
       <dxcb:ASPxCallback ID="cbkLoadFunction" runat="server" />

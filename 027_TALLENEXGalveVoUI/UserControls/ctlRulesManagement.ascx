@@ -52,7 +52,7 @@
                                       <dxwgv:GridViewDataTextColumn FieldName="RuleId" Caption="Id" />
                                       <dxwgv:GridViewDataTextColumn FieldName="RuleLabel" Caption="Rule">
                                         <DataItemTemplate>
-                                          <a href="javascript:void(0)" onclick="grdRule.SendCallback('SelectByMasterId~<%# Eval("RuleId") %>');cbpRuleTabs.PerformCallback('tabs~1');"><%# Server.HtmlEncode(Convert.ToString(Eval("RuleLabel"))) %></a>
+                                          <a href="javascript:void(0)" onclick="grdRule.SendCallback('SelectByMasterId~<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>');cbpRuleTabs.PerformCallback('tabs~1');"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleLabel"))) %></a>
                                         </DataItemTemplate>
                                       </dxwgv:GridViewDataTextColumn>
                                       <dxwgv:GridViewDataTextColumn FieldName="Process" />

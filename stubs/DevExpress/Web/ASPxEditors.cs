@@ -811,6 +811,14 @@ namespace DevExpress.Web.ASPxEditors
                 handler(this, e);
         }
 
+        /// <summary>A list named by DataSourceID and not bound by the code fills itself before it is first shown.</summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            if (!string.IsNullOrEmpty(DataSourceID) && Items.Count == 0)
+                DataBind();
+            base.OnPreRender(e);
+        }
+
         protected override object SaveViewState()
         {
             return new Pair(base.SaveViewState(), Items.SaveState());
@@ -1080,6 +1088,14 @@ namespace DevExpress.Web.ASPxEditors
             base.Render(writer);
             if (Callback != null)
                 ListRendering.RenderPerformCallback(this, writer);
+        }
+
+        /// <summary>A list named by DataSourceID and not bound by the code fills itself before it is first shown.</summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            if (!string.IsNullOrEmpty(DataSourceID) && Items.Count == 0)
+                DataBind();
+            base.OnPreRender(e);
         }
 
         protected override object SaveViewState()
