@@ -107,6 +107,7 @@
                                       <Columns>
                                         <dxe:ListBoxColumn FieldName="ObjectFullLabel" />
                                         <dxe:ListBoxColumn FieldName="ObjectType" Visible="false" />
+                                        <dxe:ListBoxColumn FieldName="ObjectFullName" Visible="false" />
                                       </Columns>
                                     </dxe:ASPxComboBox>
                                     <dxe:ASPxLabel ID="lblDataSource" runat="server" />

@@ -621,14 +621,15 @@ namespace DevExpress.Web.ASPxEditors
 
         internal object SaveState()
         {
-            return this.Select(i => new object[] { i.Text, i.Value, i.ImageUrl, i.Selected }).ToArray();
+            // The column values go along, so an item's GetValue(column) answers on postbacks and callbacks too.
+            return this.Select(i => new object[] { i.Text, i.Value, i.ImageUrl, i.Selected, i.ColumnValues }).ToArray();
         }
 
         internal void LoadState(object state)
         {
             Clear();
             foreach (object[] entry in (object[])state)
-                Add(new ListEditItem((string)entry[0], entry[1], (string)entry[2]) { Selected = (bool)entry[3] });
+                Add(new ListEditItem((string)entry[0], entry[1], (string)entry[2]) { Selected = (bool)entry[3], ColumnValues = (Dictionary<string, object>)entry[4] });
         }
     }
 
@@ -1363,7 +1364,11 @@ namespace DevExpress.Web.ASPxEditors
         }
     }
 
-    public class ASPxLabel : ASPxStaticEdit
+    /// <summary>
+    /// A label; it keeps its text in a hidden field of the form, so a text set in a callback comes back with the next
+    /// request (the composition screen reads its composition id back from lblRuleId).
+    /// </summary>
+    public class ASPxLabel : ASPxStaticEdit, IPostBackDataHandler
     {
         public string Text
         {
@@ -1383,7 +1388,18 @@ namespace DevExpress.Web.ASPxEditors
         protected override void RenderContents(HtmlTextWriter writer)
         {
             WriteText(writer, Text);
+            writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "\" value=\"" + HttpUtility.HtmlAttributeEncode(Text) + "\" />");
         }
+
+        bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
+        {
+            string text = postCollection[postDataKey];
+            if (text != null)
+                Text = text;
+            return false;
+        }
+
+        void IPostBackDataHandler.RaisePostDataChangedEvent() { }
     }
 
     public class ASPxHyperLink : ASPxStaticEdit
