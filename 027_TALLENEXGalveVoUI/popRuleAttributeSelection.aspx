@@ -9,15 +9,31 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <!DOCTYPE html>
 <html xmlns="http://www.w3.org/1999/xhtml">
-<head runat="server" id="Head1"><title>GalveVo</title></head>
+<head runat="server" id="Head1"><title>GalveVo</title>
+<script type="text/javascript">
+  // Returns the chosen attribute to the screen that opened the popup (cpParentReturnMethod, set by the page).
+  function selectedText(name) { var o = window[name], s = o && document.getElementById(o.id + '_I'); return s && s.selectedIndex >= 0 ? s.options[s.selectedIndex].text.trim() : ''; }
+  function returnAttribute(value) {
+    var m = window['cbpMain'] && cbpMain.cpParentReturnMethod, p = window['cbpMain'] && cbpMain.cpParentPopup;
+    if (typeof m == 'function') m(value);
+    if (p && p.Hide) p.Hide();
+  }
+  function CloseAndReturnLDMSchemaAttribute(schema, returnMethod, parentPopup) {
+    if (typeof returnMethod == 'function') returnMethod(selectedText('lstDestination'), schema);
+    if (parentPopup && parentPopup.Hide) parentPopup.Hide();
+  }
+</script>
+</head>
 <body>
 <form id="form1" runat="server">
-  <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
-  <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
-  <asp:ObjectDataSource ID="dsSchema" runat="server" />
+  <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetSourceEntityTreeview">
+    <SelectParameters><asp:Parameter Name="excludePrimary" Type="Boolean" DefaultValue="false" /></SelectParameters>
+  </asp:ObjectDataSource>
+  <asp:ObjectDataSource ID="dsLDMSchema" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetLdmEntityTreeview" />
+  <asp:ObjectDataSource ID="dsSchema" runat="server" TypeName="TALLENEX.GalveVo.UI.SourceData" SelectMethod="GetSourceSchemasOnly" />
   <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
   <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
-  <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
+  <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" ClientInstanceName="cbpMain" OnCallback="cbpMain_CallBack">
     <PanelCollection>
       <dxp:PanelContent ID="PanelContent6" runat="server">
         <dxnb:ASPxNavBar ID="navbarColValueSelectOptions" runat="server">
@@ -27,19 +43,29 @@
                 <dxcp:ASPxCallbackPanel ID="cbpLDM" runat="server">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxwtl:ASPxTreeList ID="treLDM" runat="server" OnDataBound="tree_DataBound" />
+                      <dxwtl:ASPxTreeList ID="treLDM" runat="server" DataSourceID="dsLDMSchema" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
+                        <Columns><dxwtl:TreeListDataColumn FieldName="FieldLabel" /></Columns>
+                      </dxwtl:ASPxTreeList>
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedDestination" runat="server" />
-                <dxe:ASPxListBox ID="lstDestination" runat="server" OnCallback="lstDestination_Callback" />
+                <input type="button" value="Search" onclick="lstDestination.PerformCallback('desttxt~'+document.querySelector('[id$=_bedDestination_I]').value);" />
+                <dxe:ASPxListBox ID="lstDestination" runat="server" ClientInstanceName="lstDestination" TextField="ObjectFullName" ValueField="ObjectFullName" OnCallback="lstDestination_Callback">
+                  <ClientSideEvents ValueChanged="function(s,e){var d=document.getElementById('popSelectSchemaAndClose');if(d)d.style.display='';}" />
+                </dxe:ASPxListBox>
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group2" Text="Group2">
               <ContentTemplate>
-                <dxwtl:ASPxTreeList ID="treSource" runat="server" OnDataBound="tree_DataBound" />
+                <dxwtl:ASPxTreeList ID="treSource" runat="server" Caption="SOURCE" DataSourceID="dsSourceSchemas" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
+                        <Columns><dxwtl:TreeListDataColumn FieldName="FieldLabel" /></Columns>
+                      </dxwtl:ASPxTreeList>
                 <dxe:ASPxButtonEdit ID="bedSource" runat="server" />
-                <dxe:ASPxListBox ID="lstSource" runat="server" OnCallback="lstSource_Callback" />
+                <input type="button" value="Search" onclick="lstSource.PerformCallback('srctxt~'+document.querySelector('[id$=_bedSource_I]').value);" />
+                <dxe:ASPxListBox ID="lstSource" runat="server" ClientInstanceName="lstSource" TextField="ObjectFullName" ValueField="ObjectFullName" OnCallback="lstSource_Callback">
+                  <ClientSideEvents ValueChanged="function(s,e){returnAttribute(selectedText('lstSource'));}" />
+                </dxe:ASPxListBox>
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group3" Text="Group3" />
@@ -71,7 +97,7 @@
   <dxpc:ASPxPopupControl ID="popSelectSchemaAndClose" runat="server">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-        <dxe:ASPxListBox ID="lstSelectAndCloseSchema" runat="server" />
+        <dxe:ASPxListBox ID="lstSelectAndCloseSchema" runat="server" ClientInstanceName="c_lstSelectAndCloseSchema" DataSourceID="dsSchema" TextField="SchemaName" ValueField="SchemaName" />
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>

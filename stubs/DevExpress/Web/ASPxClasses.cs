@@ -186,6 +186,12 @@ namespace DevExpress.Web.ASPxClasses
             state["id"] = ClientID;
             var json = new JavaScriptSerializer().Serialize(state);
             writer.Write("<script type=\"text/javascript\">window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]=" + json + ";</script>");
+            // The client Init handler runs once the page has loaded, given the client object.
+            var eventsProperty = GetType().GetProperty("ClientSideEvents", typeof(ClientSideEvents));
+            var events = eventsProperty == null ? null : eventsProperty.GetValue(this, null) as ClientSideEvents;
+            if (events != null && events.Init.Length > 0)
+                writer.Write("<script type=\"text/javascript\">window.addEventListener('load',function(){try{(" + events.Init + ")(window[\""
+                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],{});}catch(x){}});</script>");
         }
 
         /// <summary>A dictionary goes to the client as an object keyed by the texts of its keys (a Hashtable of ids, say).</summary>

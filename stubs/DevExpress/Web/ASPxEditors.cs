@@ -281,6 +281,18 @@ namespace DevExpress.Web.ASPxEditors
             if (!Width.IsEmpty)
                 writer.AddStyleAttribute(HtmlTextWriterStyle.Width, "100%");
             string script = AutoPostBackScript;
+            // Client ValueChanged / SelectedIndexChanged handlers run on change, given the client object with
+            // GetSelectedItem() ({text, value: the item's index}).
+            var eventsProperty = GetType().GetProperty("ClientSideEvents", typeof(ClientSideEvents));
+            var events = eventsProperty == null ? null : eventsProperty.GetValue(this, null) as ClientSideEvents;
+            if (events != null && (events.ValueChanged.Length > 0 || events.SelectedIndexChanged.Length > 0))
+            {
+                string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
+                string change = "var s=window['" + name + "'];s.GetSelectedItem=function(){var l=document.getElementById(s.id+'_I'),o=l&&l.options?l.options[l.selectedIndex]:null;return o?{text:o.text.trim(),value:o.value}:null;};"
+                    + (events.ValueChanged.Length > 0 ? "(" + events.ValueChanged + ")(s,{});" : string.Empty)
+                    + (events.SelectedIndexChanged.Length > 0 ? "(" + events.SelectedIndexChanged + ")(s,{});" : string.Empty);
+                script = change + (script ?? string.Empty);
+            }
             if (script != null)
                 writer.AddAttribute(HtmlTextWriterAttribute.Onchange, script);
         }
