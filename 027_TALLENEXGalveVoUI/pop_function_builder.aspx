@@ -14,23 +14,34 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <!DOCTYPE html>
 <html xmlns="http://www.w3.org/1999/xhtml">
-<head runat="server" id="Head1"><title>GalveVo</title></head>
+<head runat="server" id="Head1"><title>GalveVo</title>
+<script type="text/javascript">
+  // The function builder's toolbar: a new function (name popup, then cbkNewFunction), delete the ticked one, save.
+  function functionToolbarClick(name) {
+    if (name == 'new') document.getElementById('popupNewFunction').style.display = '';
+    else if (name == 'remove') cbpMain.PerformCallback('remove~1');
+    else if (name == 'save') cbpFunctionBuilderDetails.PerformCallback('savefunction~1');
+  }
+</script>
+</head>
 <body>
 <form id="form1" runat="server">
-  <asp:ObjectDataSource ID="dsExpressionRules" runat="server" />
-  <asp:ObjectDataSource ID="dsFunctionParams" runat="server">
-    <SelectParameters><asp:Parameter Name="ruleId" /></SelectParameters>
+  <asp:ObjectDataSource ID="dsExpressionRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetExpressionRules" />
+  <asp:ObjectDataSource ID="dsFunctionParams" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRuleParameters">
+    <SelectParameters><asp:Parameter Name="ruleId" Type="Int32" DefaultValue="0" /></SelectParameters>
   </asp:ObjectDataSource>
   <asp:ObjectDataSource ID="dsAllRules" runat="server" />
-  <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
-  <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
-  <asp:ObjectDataSource ID="dsPopupFunctionParams" runat="server">
-    <SelectParameters><asp:Parameter Name="ruleId" /></SelectParameters>
+  <asp:ObjectDataSource ID="dsLDMSchema" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetLdmEntityTreeview" />
+  <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetSourceEntityTreeview">
+    <SelectParameters><asp:Parameter Name="excludePrimary" Type="Boolean" DefaultValue="false" /></SelectParameters>
+  </asp:ObjectDataSource>
+  <asp:ObjectDataSource ID="dsPopupFunctionParams" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRuleParametersFromDB">
+    <SelectParameters><asp:Parameter Name="ruleId" Type="Int32" DefaultValue="0" /></SelectParameters>
   </asp:ObjectDataSource>
   <asp:ObjectDataSource ID="dsSchema" runat="server" />
   <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
   <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
-  <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
+  <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" ClientInstanceName="cbpMain" OnCallback="cbpMain_CallBack">
     <PanelCollection>
       <dxp:PanelContent ID="PanelContent6" runat="server">
         <dxsp:ASPxSplitter ID="ASPxSplitter1" runat="server">
@@ -41,10 +52,15 @@
                   <dxcp:ASPxCallbackPanel ID="cbpFunctionBuilderFinder" runat="server" OnCallback="cbpFunctionBuilderFinder_Callback">
                     <PanelCollection>
                       <dxp:PanelContent runat="server">
-                        <dxwgv:ASPxGridView ID="grdFunctionBuilderList" runat="server" KeyFieldName="RuleId" OnCustomCallback="grdFunctionBuilderList_CustomCallback" OnProcessColumnAutoFilter="grd_ProcessColumnAutoFilter" OnPageIndexChanged="grid_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize">
+                        <dxwgv:ASPxGridView ID="grdFunctionBuilderList" runat="server" DataSourceID="dsExpressionRules" KeyFieldName="RuleId" OnCustomCallback="grdFunctionBuilderList_CustomCallback" OnProcessColumnAutoFilter="grd_ProcessColumnAutoFilter" OnPageIndexChanged="grid_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize">
                           <Columns>
-                            <dxwgv:GridViewDataTextColumn FieldName="RuleId" />
-                            <dxwgv:GridViewDataTextColumn FieldName="RuleName" />
+                            <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
+                            <dxwgv:GridViewDataTextColumn FieldName="RuleId" Caption="Id" />
+                            <dxwgv:GridViewDataTextColumn FieldName="RuleLabel" Caption="Function">
+                              <DataItemTemplate>
+                                <a href="javascript:void(0)" onclick="cbpFunctionBuilderDetails.PerformCallback('selectnewfunction~<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>');"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleLabel"))) %></a>
+                              </DataItemTemplate>
+                            </dxwgv:GridViewDataTextColumn>
                           </Columns>
                         </dxwgv:ASPxGridView>
                       </dxp:PanelContent>
@@ -56,15 +72,16 @@
             <dxsp:SplitterPane Name="Pane2">
               <ContentCollection>
                 <dxsp:SplitterContentControl ID="RHSpane" runat="server">
-                  <dxcp:ASPxCallbackPanel ID="cbpFunctionBuilderDetails" runat="server" OnCallback="cbpFunctionBuilderDetails_CallBack">
+                  <dxcp:ASPxCallbackPanel ID="cbpFunctionBuilderDetails" runat="server" ClientInstanceName="cbpFunctionBuilderDetails" OnCallback="cbpFunctionBuilderDetails_CallBack">
                     <PanelCollection>
                       <dxp:PanelContent runat="server">
                         <dxm:ASPxMenu ID="mnuToolbarMain" runat="server">
                           <Items>
-                            <dxm:MenuItem Name="Item1" Text="Item1" />
-                            <dxm:MenuItem Name="Item2" Text="Item2" />
-                            <dxm:MenuItem Name="Item3" Text="Item3" />
+                            <dxm:MenuItem Name="new" Text="New" />
+                            <dxm:MenuItem Name="remove" Text="Delete" />
+                            <dxm:MenuItem Name="save" Text="Save" />
                           </Items>
+                          <ClientSideEvents ItemClick="function(s,e){functionToolbarClick(e.item.name);}" />
                         </dxm:ASPxMenu>
                         <dxe:ASPxLabel ID="lblFuncMessage" runat="server" />
                         <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
@@ -87,7 +104,7 @@
                         <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
                         <dxe:ASPxMemo ID="memoDescription" runat="server" />
                         <dxrp:ASPxRoundPanel ID="parametersGroupBox" runat="server" />
-                        <dxwgv:ASPxGridView ID="grdFunctionParameters" runat="server" KeyFieldName="Order" OnCustomCallback="grdFunctionParameters_CustomCallback" OnRowValidating="grdFunctionParameters_RowValidating" OnInitNewRow="grdFunctionParameters_InitNewRow" OnRowInserting="grdFunctionParameters_RowInserting" OnRowUpdating="grdFunctionParameters_RowUpdating" OnRowDeleting="grdFunctionParameters_RowDeleting">
+                        <dxwgv:ASPxGridView ID="grdFunctionParameters" runat="server" DataSourceID="dsFunctionParams" KeyFieldName="Order" OnCustomCallback="grdFunctionParameters_CustomCallback" OnRowValidating="grdFunctionParameters_RowValidating" OnInitNewRow="grdFunctionParameters_InitNewRow" OnRowInserting="grdFunctionParameters_RowInserting" OnRowUpdating="grdFunctionParameters_RowUpdating" OnRowDeleting="grdFunctionParameters_RowDeleting">
                           <Columns>
                             <dxwgv:GridViewDataTextColumn FieldName="Order" />
                             <dxwgv:GridViewDataTextColumn FieldName="Description" />
@@ -150,12 +167,16 @@
   <dxpc:ASPxPopupControl ID="popupNewFunction" runat="server">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-        <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
+        <dxe:ASPxLabel ID="ASPxLabel7" runat="server" Text="Name" />
         <dxe:ASPxTextBox ID="txtNewFunctionName" runat="server" />
         <dxe:ASPxLabel ID="lblNewFuncMessage" runat="server" />
-        <dxe:ASPxButton ID="btnNewFuncOk" runat="server" />
+        <dxe:ASPxButton ID="btnNewFuncOk" runat="server" Text="OK" AutoPostBack="false">
+          <ClientSideEvents Click="function(s,e){cbkNewFunction.PerformCallback('new~1');}" />
+        </dxe:ASPxButton>
         <dxe:ASPxButton ID="ASPxButton4" runat="server" />
-        <dxcb:ASPxCallback ID="cbkNewFunction" runat="server" OnCallback="cbkNewFunction_Callback" />
+        <dxcb:ASPxCallback ID="cbkNewFunction" runat="server" ClientInstanceName="cbkNewFunction" OnCallback="cbkNewFunction_Callback">
+          <ClientSideEvents CallbackComplete="function(s,e){if(e.result=='-1'){alert('A function with this name exists already.');return;}document.getElementById('popupNewFunction').style.display='none';cbpMain.PerformCallback('selectnewfunction~'+e.result);}" />
+        </dxcb:ASPxCallback>
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>

@@ -18,11 +18,13 @@ namespace TALLENEX.GalveVo.UI.Tests
             _site = site;
         }
 
-        // The text an ASPxCallback sends back to its CallbackComplete handler (after ASP.NET's "n|" prefix).
+        // The text an ASPxCallback sends back to its CallbackComplete handler: ASP.NET puts "n|" and n characters of
+        // event validation before it.
         private static string Result(Answer answer)
         {
             Assert.Null(answer.Failure);
-            return answer.Body.Substring(answer.Body.IndexOf('|') + 1);
+            var bar = answer.Body.IndexOf('|');
+            return answer.Body.Substring(bar + 1 + int.Parse(answer.Body.Substring(0, bar)));
         }
 
         private static object Scalar(string sql, string name, object value)
@@ -94,6 +96,77 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Null(preview.Failure);
             Assert.Contains("1 = 1", preview.Body);
             Assert.Contains("Approved", preview.Body);
+        }
+
+        [Fact]
+        public void FunctionBuilderCreatesAFunctionAndSavesItsExpressionAndResultType()
+        {
+            var browser = _site.SignIn();
+            const string popup = "pop_function_builder.aspx?funcid=ALL";
+            var name = "uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get(popup);
+            Assert.Null(page.Failure);
+
+            var id = int.Parse(Result(browser.Callback(popup, page, "cbkNewFunction", "new~1",
+                new Dictionary<string, string> { { "txtNewFunctionName", name } })));
+            var details = browser.Callback(popup, page, "cbpFunctionBuilderDetails", "selectnewfunction~" + id);
+            Assert.Null(details.Failure);
+            Assert.Contains("value=\"" + name + "\"", details.Body);
+
+            // Result type item 1 is Number.
+            var saved = browser.Callback(popup, page, "cbpFunctionBuilderDetails", "savefunction~1", new Dictionary<string, string>
+            {
+                { "txtFunctionName", name }, { "cboResultType", "1" }, { "memoDescription", "adds one" }, { "funcTextArea", "@p1 + 1" },
+            });
+            Assert.Null(saved.Failure);
+            Assert.Equal("@p1 + 1", Scalar("SELECT data FROM adm.rules WHERE master_rule_id = @id AND enabled = 1 AND rule_type = 8 AND result_type = 3 AND process = 'Global'", "@id", id));
+        }
+
+        [Fact]
+        public void ExceptionDetailShowsTheRulesExceptionActionAndAddsAnAttribute()
+        {
+            const string popup = "popExceptionDetail.aspx?par=0&rule=0&rt=E&exist=1&existval=Price%20missing;5;;ldm.security.isin&else=False&proc=TRUEACTION";
+            var browser = new Browser(_site);
+            var page = browser.Get(popup);
+
+            Assert.Null(page.Failure);
+            Assert.Matches("selected=\"selected\">\\s*Error\\s*<", page.Body);
+            Assert.Contains(">Price missing</textarea>", page.Body);
+            Assert.Contains("ldm.security.isin", page.Body);
+            var added = browser.Callback(popup, page, "cbpAttRefresh", "additem~ldm.security.name");
+            Assert.Null(added.Failure);
+            Assert.Contains("ldm.security.name", added.Body);
+        }
+
+        [Fact]
+        public void FixedValueEntryOffersTheValueBoxAndNamesTheOpenersReturnMethod()
+        {
+            var page = new Browser(_site).Get("popRuleFixedValueEntry.aspx?colID=1&CVID=0&rulescope=simple&proc=MAP&coltype=fixedvalue&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP");
+
+            Assert.Null(page.Failure);
+            Assert.Contains("id=\"txtFixedValue\"", page.Body);
+            Assert.Contains("s.cpParentReturnMethod=CloseRuleSelection_MAP;s.cpParentPopup=window.parent.c_popRuleSelection;", page.Body);
+        }
+
+        [Fact]
+        public void CompositionScreenDefinesANewCompositionAndOpensIt()
+        {
+            var browser = _site.SignIn();
+            const string tab = "pagACInvest.aspx?tabid=700";
+            var name = "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get(tab);
+            Assert.Null(page.Failure);
+
+            var id = int.Parse(Result(browser.Callback(tab, page, "cbkNewComposition", "new~1",
+                new Dictionary<string, string> { { "txtNewName", name } })));
+            Assert.Equal(name, Scalar("SELECT rule_name FROM adm.rules WHERE master_rule_id = @id AND enabled = 1 AND rule_type = 17 AND process = 'Delivery'", "@id", id));
+
+            var opened = browser.Callback(tab, page, "cbpRuleDetail", "selectnewrule~" + id);
+            Assert.Null(opened.Failure);
+            Assert.Contains("value=\"" + name + "\"", opened.Body);
+            var list = browser.Callback(tab, page, "grdRuleList", "CUSTOM|newruleid~" + id);
+            Assert.Null(list.Failure);
+            Assert.Contains(name, list.Body);
         }
     }
 }
