@@ -168,5 +168,42 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Null(list.Failure);
             Assert.Contains(name, list.Body);
         }
+
+        /// <summary>
+        /// Picks two attributes of an LDM entity as columns of a new composition (popColumnPicker), then moves the second
+        /// up in the column order (popColumnSelection). Needs an LDM entity with two attributes besides its key.
+        /// </summary>
+        [Fact]
+        public void ColumnPickerAddsColumnsAndColumnSelectionReordersThem()
+        {
+            var browser = _site.SignIn();
+            const string tab = "pagACInvest.aspx?tabid=700";
+            var page = browser.Get(tab);
+            var id = int.Parse(Result(browser.Callback(tab, page, "cbkNewComposition", "new~1",
+                new Dictionary<string, string> { { "txtNewName", "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8) } })));
+            Assert.Null(browser.Callback(tab, page, "cbpRuleDetail", "selectnewrule~" + id).Failure);
+            var entityId = Scalar("SELECT TOP 1 e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = @schema ORDER BY e.entity_id", "@schema", "ldm");
+            Assert.NotNull(entityId);
+
+            var picker = "popColumnPicker.aspx?cvid=" + id + "&focusid=" + entityId + "&focustext=LDM&defaultdatasource=";
+            var attributes = browser.Get(picker);
+            Assert.Null(attributes.Failure);
+            var keys = System.Text.RegularExpressions.Regex.Matches(attributes.Body, "var k=&#39;(\\d+)&#39;");
+            Assert.True(keys.Count >= 2, "the entity offers fewer than two attributes");
+            var labels = System.Text.RegularExpressions.Regex.Matches(attributes.Body, "<td>([^<]+)</td><td>ldm\\.");
+            Assert.Equal("0", Result(browser.Callback(picker, attributes, "cbkUseColumns", "use~1", new Dictionary<string, string>
+            {
+                { "grdColumnPicker", "{\"s\":[\"" + keys[0].Groups[1].Value + "\",\"" + keys[1].Groups[1].Value + "\"],\"f\":-1}" },
+            })));
+
+            var order = "popColumnSelection.aspx?cvid=" + id;
+            var columns = browser.Get(order);
+            Assert.Null(columns.Failure);
+            Assert.Matches("<td>1</td><td>" + labels[0].Groups[1].Value + "</td>", columns.Body);
+            var moved = browser.Callback(order, columns, "grdColumnOrder", "CUSTOM|up",
+                new Dictionary<string, string> { { "grdColumnOrder", "{\"s\":[\"2\"],\"f\":-1}" } });
+            Assert.Null(moved.Failure);
+            Assert.Matches("<td>1</td><td>" + labels[1].Groups[1].Value + "</td>", moved.Body);
+        }
     }
 }

@@ -189,7 +189,8 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static string Encode(Dictionary<string, string> values)
         {
-            return string.Join("&", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value)));
+            // WebUtility.UrlEncode, as Uri.EscapeDataString refuses texts over 32766 characters (a large view state).
+            return string.Join("&", values.Select(v => WebUtility.UrlEncode(v.Key) + "=" + WebUtility.UrlEncode(v.Value)));
         }
 
         private static string FieldName(Answer page, string id)
