@@ -14,12 +14,14 @@
 <head runat="server" id="Head1"><title>GalveVo</title></head>
 <body>
 <form id="form1" runat="server">
-  <asp:ObjectDataSource ID="dsAllRules" runat="server" />
-  <asp:ObjectDataSource ID="dsFunctionParams" runat="server">
-    <SelectParameters><asp:Parameter Name="ruleId" /></SelectParameters>
+  <asp:ObjectDataSource ID="dsAllRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetFunctions" />
+  <asp:ObjectDataSource ID="dsFunctionParams" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRuleParametersFromDB">
+    <SelectParameters><asp:Parameter Name="ruleId" Type="Int32" DefaultValue="0" /></SelectParameters>
   </asp:ObjectDataSource>
-  <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
-  <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
+  <asp:ObjectDataSource ID="dsLDMSchema" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetLdmEntityTreeview" />
+  <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetSourceEntityTreeview">
+    <SelectParameters><asp:Parameter Name="excludePrimary" Type="Boolean" DefaultValue="false" /></SelectParameters>
+  </asp:ObjectDataSource>
   <asp:ObjectDataSource ID="dsSchema" runat="server" />
   <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
   <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
@@ -44,17 +46,28 @@
           </PanelCollection>
         </dxcp:ASPxCallbackPanel>
         <dxm:ASPxMenu ID="mnuToolbar2" runat="server" />
-        <dxcp:ASPxCallbackPanel ID="cbpFunctionFinder" runat="server" OnCallback="cbpFunctionFinder_Callback">
+        <dxcp:ASPxCallbackPanel ID="cbpFunctionFinder" runat="server" ClientInstanceName="cbpFunctionFinder" OnCallback="cbpFunctionFinder_Callback">
+          <ClientSideEvents EndCallback="function(s,e){grdRule.SendCallback('proc~SELRULE');}" />
           <PanelCollection>
             <dxp:PanelContent runat="server">
-              <dxwgv:ASPxGridView ID="grdFunctions" runat="server" OnPageIndexChanged="grdFunctions_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" />
+              <dxwgv:ASPxGridView ID="grdFunctions" runat="server" DataSourceID="dsAllRules" KeyFieldName="RuleId" OnPageIndexChanged="grdFunctions_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize">
+                <Columns>
+                  <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
+                  <dxwgv:GridViewDataTextColumn FieldName="RuleLabel" Caption="Function">
+                    <DataItemTemplate>
+                      <a href="javascript:void(0)" onclick="cbpFunctionFinder.PerformCallback('ruleid~<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>');"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleCleanName"))) %></a>
+                    </DataItemTemplate>
+                  </dxwgv:GridViewDataTextColumn>
+                  <dxwgv:GridViewDataTextColumn FieldName="RuleDesc" Caption="Description" />
+                </Columns>
+              </dxwgv:ASPxGridView>
             </dxp:PanelContent>
           </PanelCollection>
         </dxcp:ASPxCallbackPanel>
         <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server">
           <PanelCollection>
             <dxp:PanelContent runat="server">
-              <dxwgv:ASPxGridView ID="grdRule" runat="server" OnCallback="grdRule_Callback" OnCustomCallback="grdRuleRefresh" />
+              <dxwgv:ASPxGridView ID="grdRule" runat="server" ClientInstanceName="grdRule" OnCallback="grdRule_Callback" OnCustomCallback="grdRuleRefresh" />
             </dxp:PanelContent>
           </PanelCollection>
         </dxcp:ASPxCallbackPanel>

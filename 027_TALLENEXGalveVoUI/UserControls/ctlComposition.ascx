@@ -87,7 +87,7 @@
                 </dxe:ASPxButton>
                 <dxtc:ASPxPageControl ID="pagComposition" runat="server">
                   <TabPages>
-                    <dxtc:TabPage Name="Tab1" Text="Tab1">
+                    <dxtc:TabPage Name="tabDesign" Text="Design">
                       <ContentCollection>
                         <dxw:ContentControl ID="ContentControl3" runat="server">
                           <dxcp:ASPxCallbackPanel ID="cbkComposition" runat="server" OnCallback="cbkComposition_CallBack" />
@@ -168,10 +168,13 @@
                         </dxw:ContentControl>
                       </ContentCollection>
                     </dxtc:TabPage>
-                    <dxtc:TabPage Name="Tab2" Text="Tab2">
+                    <dxtc:TabPage Name="tabPreview" Text="Preview">
                       <ContentCollection>
                         <dxw:ContentControl ID="ContentControl2" runat="server">
-                          <dxcp:ASPxCallbackPanel ID="cbpLoadPreview" runat="server" OnCallback="cbpLoadPreview_Callback" />
+                          <input type="button" value="Load preview" onclick="cbpLoadPreview.PerformCallback('load~1');" />
+                          <dxcp:ASPxCallbackPanel ID="cbpLoadPreview" runat="server" ClientInstanceName="cbpLoadPreview" OnCallback="cbpLoadPreview_Callback">
+                          <PanelCollection>
+                          <dxp:PanelContent runat="server">
                           <dxwgv2:ASPxGridViewExporter ID="grdPreviewExp" runat="server" />
                           <dxwgv:ASPxGridView ID="grdPreview" runat="server">
                             <Columns>
@@ -180,6 +183,9 @@
                               <dxwgv:GridViewDataTextColumn FieldName="record_name" />
                             </Columns>
                           </dxwgv:ASPxGridView>
+                          </dxp:PanelContent>
+                          </PanelCollection>
+                          </dxcp:ASPxCallbackPanel>
                           <dxlp:ASPxLoadingPanel ID="loadingPanel" runat="server" />
                         </dxw:ContentControl>
                       </ContentCollection>

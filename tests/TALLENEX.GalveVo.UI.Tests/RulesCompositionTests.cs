@@ -98,6 +98,16 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Contains("Approved", preview.Body);
         }
 
+        // A new function made in the function builder (cbkNewFunction); returns its master rule id.
+        private static int CreateFunction(Browser browser, string name)
+        {
+            const string popup = "pop_function_builder.aspx?funcid=ALL";
+            var page = browser.Get(popup);
+            Assert.Null(page.Failure);
+            return int.Parse(Result(browser.Callback(popup, page, "cbkNewFunction", "new~1",
+                new Dictionary<string, string> { { "txtNewFunctionName", name } })));
+        }
+
         [Fact]
         public void FunctionBuilderCreatesAFunctionAndSavesItsExpressionAndResultType()
         {
@@ -107,8 +117,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             var page = browser.Get(popup);
             Assert.Null(page.Failure);
 
-            var id = int.Parse(Result(browser.Callback(popup, page, "cbkNewFunction", "new~1",
-                new Dictionary<string, string> { { "txtNewFunctionName", name } })));
+            var id = CreateFunction(browser, name);
             var details = browser.Callback(popup, page, "cbpFunctionBuilderDetails", "selectnewfunction~" + id);
             Assert.Null(details.Failure);
             Assert.Contains("value=\"" + name + "\"", details.Body);
@@ -204,6 +213,48 @@ namespace TALLENEX.GalveVo.UI.Tests
                 new Dictionary<string, string> { { "grdColumnOrder", "{\"s\":[\"2\"],\"f\":-1}" } });
             Assert.Null(moved.Failure);
             Assert.Matches("<td>1</td><td>" + labels[1].Groups[1].Value + "</td>", moved.Body);
+        }
+
+        [Fact]
+        public void SimpleRuleSelectorPicksAFunctionForTheColumnRule()
+        {
+            var browser = _site.SignIn();
+            var name = "uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var id = CreateFunction(browser, name).ToString();
+            const string popup = "popSimpleRuleSelector.aspx?colID=1&CVID=0&rulescope=simple&proc=MAP&coltype=function&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP";
+            var page = browser.Get(popup);
+            Assert.Null(page.Failure);
+            Assert.Contains(name, page.Body);
+
+            var found = browser.Callback(popup, page, "cbpFunctionFinder", "ruleid~" + id);
+            Assert.Null(found.Failure);
+            Assert.Contains("{&quot;s&quot;:[&quot;" + id + "&quot;]", found.Body);
+            var chosen = browser.Callback(popup, page, "grdRule", "CALLBACK|proc~SELRULE",
+                new Dictionary<string, string> { { "grdFunctions", "{\"s\":[\"" + id + "\"],\"f\":-1}" } });
+            Assert.Null(chosen.Failure);
+            Assert.Contains(">" + name + "</a>", chosen.Body);
+        }
+
+        [Fact]
+        public void RunCompositionQueuesACompositionWorker()
+        {
+            var browser = _site.SignIn();
+            const string tab = "pagACInvest.aspx?tabid=700";
+            var name = "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get(tab);
+            var id = Result(browser.Callback(tab, page, "cbkNewComposition", "new~1", new Dictionary<string, string> { { "txtNewName", name } }));
+            Assert.Null(browser.Callback(tab, page, "cbpRuleDetail", "selectnewrule~" + id).Failure);
+
+            // The form as the user leaves it: the composition opened (its id in lblRuleId), a focus entity chosen.
+            var form = new Dictionary<string, string>
+            {
+                { "lblRuleId", id }, { "txtName", name }, { "cboFocus", "0" }, { "cboDefaultDS", "0" }, { "cboDataSource", "src" },
+                { "cboDefaultSourceQuality", "1" }, { "cboOtherSourcesQuality", "2" }, { "txtRunNote", "run by the UI tests" },
+            };
+            Assert.Equal("0", Result(browser.Callback(tab, page, "cbkRunComposition", "runcomp~" + id, form)));
+
+            Assert.Equal("Waiting", Scalar("SELECT state FROM adm.workers WHERE worker_name = @name AND current_activity = 'Composition'", "@name", name));
+            Assert.Equal("-2", Result(browser.Callback(tab, page, "cbkRunComposition", "runcomp~" + id, form)));
         }
     }
 }
