@@ -340,6 +340,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             { "popAuditDetail.aspx", "ctlAuditSummary binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
             { "popExceptionMatchingDetail.aspx", "ctlExceptionMatchingDetail selects from its SqlDataSources, whose matching-result SQL is not known (no SelectCommand)" },
             { "popOverwriteHistory.aspx", "the database holds no composition rule version (ruleVersionId), so the rule's Columns are null: needs a composition view, rule and override history" },
+            { "popColumnSelection.aspx", "lists the columns of the composition the composition screen holds in the session (RulesCompositionTests opens it so); a new browser has none" },
         };
 
         // User controls that fail for want of what is not the markup's: left out of the check, with the reason.
