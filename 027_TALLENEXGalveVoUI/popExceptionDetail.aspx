@@ -32,7 +32,7 @@
     <Groups>
       <dxnb:NavBarGroup Name="Group1" Text="Group1">
         <ContentTemplate>
-          <dxwtl:ASPxTreeList ID="treSource" runat="server" Caption="SOURCE" DataSourceID="dsSourceSchemas" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
+          <dxwtl:ASPxTreeList ID="treSource" runat="server" DataSourceID="dsSourceSchemas" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
                         <Columns><dxwtl:TreeListDataColumn FieldName="FieldLabel" /></Columns>
                       </dxwtl:ASPxTreeList>
           <dxe:ASPxListBox ID="lstSource" runat="server" ClientInstanceName="lstSource" TextField="ObjectFullName" ValueField="ObjectFullName" OnCallback="lstSource_Callback" />

@@ -58,7 +58,7 @@
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group2" Text="Group2">
               <ContentTemplate>
-                <dxwtl:ASPxTreeList ID="treSource" runat="server" Caption="SOURCE" DataSourceID="dsSourceSchemas" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
+                <dxwtl:ASPxTreeList ID="treSource" runat="server" DataSourceID="dsSourceSchemas" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
                         <Columns><dxwtl:TreeListDataColumn FieldName="FieldLabel" /></Columns>
                       </dxwtl:ASPxTreeList>
                 <dxe:ASPxButtonEdit ID="bedSource" runat="server" />

@@ -256,5 +256,36 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Equal("Waiting", Scalar("SELECT state FROM adm.workers WHERE worker_name = @name AND current_activity = 'Composition'", "@name", name));
             Assert.Equal("-2", Result(browser.Callback(tab, page, "cbkRunComposition", "runcomp~" + id, form)));
         }
+
+        /// <summary>Looks an LDM attribute up by the text of its label in the attribute popup. Needs an LDM entity with an attribute.</summary>
+        [Fact]
+        public void AttributeSelectionFindsAnLdmAttributeByItsLabel()
+        {
+            string entity, attribute, label;
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var command = new SqlCommand("SELECT TOP 1 e.entity_name, a.attribute_name, a.attribute_label FROM mdm.[_attribute] a "
+                + "JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id JOIN mdm.[_entity] e ON e.entity_id = g.entity_id "
+                + "JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = @schema AND a.attribute_label <> '' ORDER BY a.attribute_id DESC", connection))
+            {
+                command.Parameters.AddWithValue("@schema", "ldm");
+                using (var reader = command.ExecuteReader())
+                {
+                    Assert.True(reader.Read(), "the ldm schema holds no attribute");
+                    entity = reader.GetString(0);
+                    attribute = reader.GetString(1);
+                    label = reader.GetString(2);
+                }
+            }
+            var popup = "popRuleAttributeSelection.aspx?proc=MAP&colID=&coltype=ldm&CVID=0&rulescope=attribute&colText=ldm.x." + Uri.EscapeDataString(label)
+                + "&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP";
+            var browser = _site.SignIn();
+            var page = browser.Get(popup);
+
+            Assert.Null(page.Failure);
+            Assert.Matches(">\\s*ldm\\." + entity + "\\." + attribute + "\\s*</option>", page.Body);
+            var searched = browser.Callback(popup, page, "lstDestination", "desttxt~" + label.ToLowerInvariant());
+            Assert.Null(searched.Failure);
+            Assert.Matches(">\\s*ldm\\." + entity + "\\." + attribute + "\\s*</option>", searched.Body);
+        }
     }
 }
