@@ -282,10 +282,11 @@ namespace TALLENEX.GalveVo.UI.Tests
             var page = browser.Get(popup);
 
             Assert.Null(page.Failure);
-            Assert.Matches(">\\s*ldm\\." + entity + "\\." + attribute + "\\s*</option>", page.Body);
+            var option = ">\\s*" + System.Text.RegularExpressions.Regex.Escape("ldm." + entity + "." + attribute) + "\\s*</option>";
+            Assert.Matches(option, page.Body);
             var searched = browser.Callback(popup, page, "lstDestination", "desttxt~" + label.ToLowerInvariant());
             Assert.Null(searched.Failure);
-            Assert.Matches(">\\s*ldm\\." + entity + "\\." + attribute + "\\s*</option>", searched.Body);
+            Assert.Matches(option, searched.Body);
         }
     }
 }
