@@ -189,7 +189,8 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static string Encode(Dictionary<string, string> values)
         {
-            return string.Join("&", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value)));
+            // WebUtility.UrlEncode, as Uri.EscapeDataString refuses texts over 32766 characters (a large view state).
+            return string.Join("&", values.Select(v => WebUtility.UrlEncode(v.Key) + "=" + WebUtility.UrlEncode(v.Value)));
         }
 
         private static string FieldName(Answer page, string id)
@@ -337,6 +338,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             { "popAuditDetail.aspx", "ctlAuditSummary binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
             { "popExceptionMatchingDetail.aspx", "ctlExceptionMatchingDetail selects from its SqlDataSources, whose matching-result SQL is not known (no SelectCommand)" },
             { "popOverwriteHistory.aspx", "the database holds no composition rule version (ruleVersionId), so the rule's Columns are null: needs a composition view, rule and override history" },
+            { "popColumnSelection.aspx", "lists the columns of the composition the composition screen holds in the session (RulesCompositionTests opens it so); a new browser has none" },
         };
 
         // User controls that fail for want of what is not the markup's: left out of the check, with the reason.

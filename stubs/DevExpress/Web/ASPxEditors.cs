@@ -281,6 +281,18 @@ namespace DevExpress.Web.ASPxEditors
             if (!Width.IsEmpty)
                 writer.AddStyleAttribute(HtmlTextWriterStyle.Width, "100%");
             string script = AutoPostBackScript;
+            // Client ValueChanged / SelectedIndexChanged handlers run on change, given the client object with
+            // GetSelectedItem() ({text, value: the item's index}).
+            var eventsProperty = GetType().GetProperty("ClientSideEvents", typeof(ClientSideEvents));
+            var events = eventsProperty == null ? null : eventsProperty.GetValue(this, null) as ClientSideEvents;
+            if (events != null && (events.ValueChanged.Length > 0 || events.SelectedIndexChanged.Length > 0))
+            {
+                string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
+                string change = "var s=window['" + name + "'];s.GetSelectedItem=function(){var l=document.getElementById(s.id+'_I'),o=l&&l.options?l.options[l.selectedIndex]:null;return o?{text:o.text.trim(),value:o.value}:null;};"
+                    + (events.ValueChanged.Length > 0 ? "(" + events.ValueChanged + ")(s,{});" : string.Empty)
+                    + (events.SelectedIndexChanged.Length > 0 ? "(" + events.SelectedIndexChanged + ")(s,{});" : string.Empty);
+                script = change + (script ?? string.Empty);
+            }
             if (script != null)
                 writer.AddAttribute(HtmlTextWriterAttribute.Onchange, script);
         }
@@ -621,14 +633,15 @@ namespace DevExpress.Web.ASPxEditors
 
         internal object SaveState()
         {
-            return this.Select(i => new object[] { i.Text, i.Value, i.ImageUrl, i.Selected }).ToArray();
+            // The column values go along, so an item's GetValue(column) answers on postbacks and callbacks too.
+            return this.Select(i => new object[] { i.Text, i.Value, i.ImageUrl, i.Selected, i.ColumnValues }).ToArray();
         }
 
         internal void LoadState(object state)
         {
             Clear();
             foreach (object[] entry in (object[])state)
-                Add(new ListEditItem((string)entry[0], entry[1], (string)entry[2]) { Selected = (bool)entry[3] });
+                Add(new ListEditItem((string)entry[0], entry[1], (string)entry[2]) { Selected = (bool)entry[3], ColumnValues = (Dictionary<string, object>)entry[4] });
         }
     }
 
@@ -1372,7 +1385,11 @@ namespace DevExpress.Web.ASPxEditors
         }
     }
 
-    public class ASPxLabel : ASPxStaticEdit
+    /// <summary>
+    /// A label; it keeps its text in a hidden field of the form, so a text set in a callback comes back with the next
+    /// request (the composition screen reads its composition id back from lblRuleId).
+    /// </summary>
+    public class ASPxLabel : ASPxStaticEdit, IPostBackDataHandler
     {
         public string Text
         {
@@ -1392,7 +1409,18 @@ namespace DevExpress.Web.ASPxEditors
         protected override void RenderContents(HtmlTextWriter writer)
         {
             WriteText(writer, Text);
+            writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "\" value=\"" + HttpUtility.HtmlAttributeEncode(Text) + "\" />");
         }
+
+        bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
+        {
+            string text = postCollection[postDataKey];
+            if (text != null)
+                Text = text;
+            return false;
+        }
+
+        void IPostBackDataHandler.RaisePostDataChangedEvent() { }
     }
 
     public class ASPxHyperLink : ASPxStaticEdit

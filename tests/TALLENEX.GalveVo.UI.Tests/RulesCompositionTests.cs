@@ -1,0 +1,298 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>The rule screens (rule builder, rules management, function builder, rule popups) and the composition screen.</summary>
+    [Collection("UI site")]
+    public class RulesCompositionTests
+    {
+        private const string RulePopup = "popRuleSelection.aspx?process=Delivery&subprocess=Composition";
+
+        private readonly UiSiteFixture _site;
+
+        public RulesCompositionTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        // The text an ASPxCallback sends back to its CallbackComplete handler: ASP.NET puts "n|" and n characters of
+        // event validation before it.
+        private static string Result(Answer answer)
+        {
+            Assert.Null(answer.Failure);
+            var bar = answer.Body.IndexOf('|');
+            return answer.Body.Substring(bar + 1 + int.Parse(answer.Body.Substring(0, bar)));
+        }
+
+        private static object Scalar(string sql, string name, object value)
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var command = new SqlCommand(sql, connection))
+            {
+                command.Parameters.AddWithValue(name, value);
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>
+        /// Builds a conditional rule in the rule builder as its toolbar and rule grid do (new rule, IF and THEN set to fixed
+        /// values, save) and returns its master rule id and label.
+        /// </summary>
+        private static int BuildRule(Browser browser, string label)
+        {
+            var page = browser.Get(RulePopup);
+            Assert.Null(page.Failure);
+            Assert.Equal("0", Result(browser.Callback(RulePopup, page, "cbkNewCondition", "setupNew~1",
+                new Dictionary<string, string> { { "txtNewName", label } })));
+            var details = browser.Callback(RulePopup, page, "cbpDetails", "selectnewrule~1");
+            Assert.Null(details.Failure);
+            Assert.Contains("value=\"NEW\"", details.Body);
+            Assert.Contains("1 = 1", browser.Callback(RulePopup, page, "cbpDetails",
+                "reloadnewrule~1|proc~IF|ruleid~0|subruleid~0|subrulevalue~1 = 1|elseDefault~False|ruleType~L").Body);
+            Assert.Contains("Approved", browser.Callback(RulePopup, page, "cbpDetails",
+                "reloadnewrule~1|proc~TRUETHEN|ruleid~0|subruleid~0|subrulevalue~Approved|elseDefault~False|ruleType~L").Body);
+            var saved = Result(browser.Callback(RulePopup, page, "cbkNewCondition", "saveNew~1",
+                new Dictionary<string, string> { { "txtRuleId", "NEW" }, { "txtRuleDetail", label } }));
+            return int.Parse(saved);
+        }
+
+        [Fact]
+        public void RuleBuilderSavesANewConditionalRuleWithItsConditionAndReturnValue()
+        {
+            var browser = _site.SignIn();
+            var label = "uitest rule " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            var masterId = BuildRule(browser, label);
+
+            Assert.True(masterId > 0);
+            Assert.Equal(label, Scalar("SELECT label FROM adm.rules WHERE master_rule_id = @id AND enabled = 1 AND rule_type = 0 AND process = 'Delivery'", "@id", masterId));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM adm.child_rules c JOIN adm.rules r ON r.rule_id = c.parent_rule_id WHERE r.master_rule_id = @id AND c.child_rule = 'Approved'", "@id", masterId)));
+
+            // Opened again with the rule's id, the builder shows the saved rule.
+            var reopened = browser.Get(RulePopup + "&ruleid=" + masterId);
+            Assert.Null(reopened.Failure);
+            Assert.Contains("1 = 1", reopened.Body);
+            Assert.Contains("value=\"" + masterId + "\"", reopened.Body);
+        }
+
+        [Fact]
+        public void RulesManagementFindsASavedRuleAndPreviewsItsConditions()
+        {
+            var browser = _site.SignIn();
+            var label = "uitest rule " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var masterId = BuildRule(browser, label);
+
+            const string tab = "pagACInvest.aspx?tabid=980";
+            var page = browser.Get(tab);
+            Assert.Null(page.Failure);
+            var found = browser.Callback(tab, page, "cbpFinder", "search~1");
+            Assert.Null(found.Failure);
+            // The database may hold more rules than a page of the grid shows: the rule is on one of its pages.
+            for (var pageIndex = 1; !found.Body.Contains(label) && pageIndex < 50; pageIndex++)
+            {
+                found = browser.Callback(tab, page, "grdAllRules", "PAGE|" + pageIndex);
+                Assert.Null(found.Failure);
+            }
+            Assert.Contains(label, found.Body);
+
+            var preview = browser.Callback(tab, page, "grdRule", "CALLBACK|SelectByMasterId~" + masterId);
+            Assert.Null(preview.Failure);
+            Assert.Contains("1 = 1", preview.Body);
+            Assert.Contains("Approved", preview.Body);
+        }
+
+        // A new function made in the function builder (cbkNewFunction); returns its master rule id.
+        private static int CreateFunction(Browser browser, string name)
+        {
+            const string popup = "pop_function_builder.aspx?funcid=ALL";
+            var page = browser.Get(popup);
+            Assert.Null(page.Failure);
+            return int.Parse(Result(browser.Callback(popup, page, "cbkNewFunction", "new~1",
+                new Dictionary<string, string> { { "txtNewFunctionName", name } })));
+        }
+
+        [Fact]
+        public void FunctionBuilderCreatesAFunctionAndSavesItsExpressionAndResultType()
+        {
+            var browser = _site.SignIn();
+            const string popup = "pop_function_builder.aspx?funcid=ALL";
+            var name = "uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get(popup);
+            Assert.Null(page.Failure);
+
+            var id = CreateFunction(browser, name);
+            var details = browser.Callback(popup, page, "cbpFunctionBuilderDetails", "selectnewfunction~" + id);
+            Assert.Null(details.Failure);
+            Assert.Contains("value=\"" + name + "\"", details.Body);
+
+            // Result type item 1 is Number.
+            var saved = browser.Callback(popup, page, "cbpFunctionBuilderDetails", "savefunction~1", new Dictionary<string, string>
+            {
+                { "txtFunctionName", name }, { "cboResultType", "1" }, { "memoDescription", "adds one" }, { "funcTextArea", "@p1 + 1" },
+            });
+            Assert.Null(saved.Failure);
+            Assert.Equal("@p1 + 1", Scalar("SELECT data FROM adm.rules WHERE master_rule_id = @id AND enabled = 1 AND rule_type = 8 AND result_type = 3 AND process = 'Global'", "@id", id));
+        }
+
+        [Fact]
+        public void ExceptionDetailShowsTheRulesExceptionActionAndAddsAnAttribute()
+        {
+            const string popup = "popExceptionDetail.aspx?par=0&rule=0&rt=E&exist=1&existval=Price%20missing;5;;ldm.security.isin&else=False&proc=TRUEACTION";
+            var browser = new Browser(_site);
+            var page = browser.Get(popup);
+
+            Assert.Null(page.Failure);
+            Assert.Matches("selected=\"selected\">\\s*Error\\s*<", page.Body);
+            Assert.Contains(">Price missing</textarea>", page.Body);
+            Assert.Contains("ldm.security.isin", page.Body);
+            var added = browser.Callback(popup, page, "cbpAttRefresh", "additem~ldm.security.name");
+            Assert.Null(added.Failure);
+            Assert.Contains("ldm.security.name", added.Body);
+        }
+
+        [Fact]
+        public void FixedValueEntryOffersTheValueBoxAndNamesTheOpenersReturnMethod()
+        {
+            var page = new Browser(_site).Get("popRuleFixedValueEntry.aspx?colID=1&CVID=0&rulescope=simple&proc=MAP&coltype=fixedvalue&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP");
+
+            Assert.Null(page.Failure);
+            Assert.Contains("id=\"txtFixedValue\"", page.Body);
+            Assert.Contains("s.cpParentReturnMethod=CloseRuleSelection_MAP;s.cpParentPopup=window.parent.c_popRuleSelection;", page.Body);
+        }
+
+        [Fact]
+        public void CompositionScreenDefinesANewCompositionAndOpensIt()
+        {
+            var browser = _site.SignIn();
+            const string tab = "pagACInvest.aspx?tabid=700";
+            var name = "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get(tab);
+            Assert.Null(page.Failure);
+
+            var id = int.Parse(Result(browser.Callback(tab, page, "cbkNewComposition", "new~1",
+                new Dictionary<string, string> { { "txtNewName", name } })));
+            Assert.Equal(name, Scalar("SELECT rule_name FROM adm.rules WHERE master_rule_id = @id AND enabled = 1 AND rule_type = 17 AND process = 'Delivery'", "@id", id));
+
+            var opened = browser.Callback(tab, page, "cbpRuleDetail", "selectnewrule~" + id);
+            Assert.Null(opened.Failure);
+            Assert.Contains("value=\"" + name + "\"", opened.Body);
+            var list = browser.Callback(tab, page, "grdRuleList", "CUSTOM|newruleid~" + id);
+            Assert.Null(list.Failure);
+            Assert.Contains(name, list.Body);
+        }
+
+        /// <summary>
+        /// Picks two attributes of an LDM entity as columns of a new composition (popColumnPicker), then moves the second
+        /// up in the column order (popColumnSelection). Needs an LDM entity with two attributes besides its key.
+        /// </summary>
+        [Fact]
+        public void ColumnPickerAddsColumnsAndColumnSelectionReordersThem()
+        {
+            var browser = _site.SignIn();
+            const string tab = "pagACInvest.aspx?tabid=700";
+            var page = browser.Get(tab);
+            var id = int.Parse(Result(browser.Callback(tab, page, "cbkNewComposition", "new~1",
+                new Dictionary<string, string> { { "txtNewName", "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8) } })));
+            Assert.Null(browser.Callback(tab, page, "cbpRuleDetail", "selectnewrule~" + id).Failure);
+            var entityId = Scalar("SELECT TOP 1 e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = @schema ORDER BY e.entity_id", "@schema", "ldm");
+            Assert.NotNull(entityId);
+
+            var picker = "popColumnPicker.aspx?cvid=" + id + "&focusid=" + entityId + "&focustext=LDM&defaultdatasource=";
+            var attributes = browser.Get(picker);
+            Assert.Null(attributes.Failure);
+            var keys = System.Text.RegularExpressions.Regex.Matches(attributes.Body, "var k=&#39;(\\d+)&#39;");
+            Assert.True(keys.Count >= 2, "the entity offers fewer than two attributes");
+            var labels = System.Text.RegularExpressions.Regex.Matches(attributes.Body, "<td>([^<]+)</td><td>ldm\\.");
+            Assert.Equal("0", Result(browser.Callback(picker, attributes, "cbkUseColumns", "use~1", new Dictionary<string, string>
+            {
+                { "grdColumnPicker", "{\"s\":[\"" + keys[0].Groups[1].Value + "\",\"" + keys[1].Groups[1].Value + "\"],\"f\":-1}" },
+            })));
+
+            var order = "popColumnSelection.aspx?cvid=" + id;
+            var columns = browser.Get(order);
+            Assert.Null(columns.Failure);
+            Assert.Matches("<td>1</td><td>" + labels[0].Groups[1].Value + "</td>", columns.Body);
+            var moved = browser.Callback(order, columns, "grdColumnOrder", "CUSTOM|up",
+                new Dictionary<string, string> { { "grdColumnOrder", "{\"s\":[\"2\"],\"f\":-1}" } });
+            Assert.Null(moved.Failure);
+            Assert.Matches("<td>1</td><td>" + labels[1].Groups[1].Value + "</td>", moved.Body);
+        }
+
+        [Fact]
+        public void SimpleRuleSelectorPicksAFunctionForTheColumnRule()
+        {
+            var browser = _site.SignIn();
+            var name = "uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var id = CreateFunction(browser, name).ToString();
+            const string popup = "popSimpleRuleSelector.aspx?colID=1&CVID=0&rulescope=simple&proc=MAP&coltype=function&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP";
+            var page = browser.Get(popup);
+            Assert.Null(page.Failure);
+            Assert.Contains(name, page.Body);
+
+            var found = browser.Callback(popup, page, "cbpFunctionFinder", "ruleid~" + id);
+            Assert.Null(found.Failure);
+            Assert.Contains("{&quot;s&quot;:[&quot;" + id + "&quot;]", found.Body);
+            var chosen = browser.Callback(popup, page, "grdRule", "CALLBACK|proc~SELRULE",
+                new Dictionary<string, string> { { "grdFunctions", "{\"s\":[\"" + id + "\"],\"f\":-1}" } });
+            Assert.Null(chosen.Failure);
+            Assert.Contains(">" + name + "</a>", chosen.Body);
+        }
+
+        [Fact]
+        public void RunCompositionQueuesACompositionWorker()
+        {
+            var browser = _site.SignIn();
+            const string tab = "pagACInvest.aspx?tabid=700";
+            var name = "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get(tab);
+            var id = Result(browser.Callback(tab, page, "cbkNewComposition", "new~1", new Dictionary<string, string> { { "txtNewName", name } }));
+            Assert.Null(browser.Callback(tab, page, "cbpRuleDetail", "selectnewrule~" + id).Failure);
+
+            // The form as the user leaves it: the composition opened (its id in lblRuleId), a focus entity chosen.
+            var form = new Dictionary<string, string>
+            {
+                { "lblRuleId", id }, { "txtName", name }, { "cboFocus", "0" }, { "cboDefaultDS", "0" }, { "cboDataSource", "src" },
+                { "cboDefaultSourceQuality", "1" }, { "cboOtherSourcesQuality", "2" }, { "txtRunNote", "run by the UI tests" },
+            };
+            Assert.Equal("0", Result(browser.Callback(tab, page, "cbkRunComposition", "runcomp~" + id, form)));
+
+            Assert.Equal("Waiting", Scalar("SELECT state FROM adm.workers WHERE worker_name = @name AND current_activity = 'Composition'", "@name", name));
+            Assert.Equal("-2", Result(browser.Callback(tab, page, "cbkRunComposition", "runcomp~" + id, form)));
+        }
+
+        /// <summary>Looks an LDM attribute up by the text of its label in the attribute popup. Needs an LDM entity with an attribute.</summary>
+        [Fact]
+        public void AttributeSelectionFindsAnLdmAttributeByItsLabel()
+        {
+            string entity, attribute, label;
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var command = new SqlCommand("SELECT TOP 1 e.entity_name, a.attribute_name, a.attribute_label FROM mdm.[_attribute] a "
+                + "JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id JOIN mdm.[_entity] e ON e.entity_id = g.entity_id "
+                + "JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = @schema AND a.attribute_label <> '' ORDER BY a.attribute_id DESC", connection))
+            {
+                command.Parameters.AddWithValue("@schema", "ldm");
+                using (var reader = command.ExecuteReader())
+                {
+                    Assert.True(reader.Read(), "the ldm schema holds no attribute");
+                    entity = reader.GetString(0);
+                    attribute = reader.GetString(1);
+                    label = reader.GetString(2);
+                }
+            }
+            var popup = "popRuleAttributeSelection.aspx?proc=MAP&colID=&coltype=ldm&CVID=0&rulescope=attribute&colText=ldm.x." + Uri.EscapeDataString(label)
+                + "&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP";
+            var browser = _site.SignIn();
+            var page = browser.Get(popup);
+
+            Assert.Null(page.Failure);
+            var option = ">\\s*" + System.Text.RegularExpressions.Regex.Escape("ldm." + entity + "." + attribute) + "\\s*</option>";
+            Assert.Matches(option, page.Body);
+            var searched = browser.Callback(popup, page, "lstDestination", "desttxt~" + label.ToLowerInvariant());
+            Assert.Null(searched.Failure);
+            Assert.Matches(option, searched.Body);
+        }
+    }
+}
