@@ -185,6 +185,11 @@ namespace TALLENEX.GalveVo.UI.Tests
         private static string FieldName(Answer page, string id)
         {
             var match = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + id + "\"");
+            if (!match.Success)
+            {
+                // a control with no field of its own (a callback panel) is named by its callback script
+                match = Regex.Match(page.Body, "WebForm_DoCallback\\('([^']*\\$)?" + id + "'");
+            }
             Assert.True(match.Success, "The page has no field " + id);
             return (match.Groups[1].Value) + id;
         }
@@ -332,7 +337,6 @@ namespace TALLENEX.GalveVo.UI.Tests
             { "ctlMatchingReview.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlAttributeFinder.ascx", "reads the ldm schema of the metadata repository, which holds none" },
             { "ctlUserAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
-            { "ctlProcessAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
             { "ctlChart.ascx", "a dashboard widget: reads the adm.dashboard_script row of the DashboardDataID its host sets; the table holds none" },
             { "ctlGauge.ascx", "a dashboard widget: needs the GaugeStyle its host sets and that style's ~/images/GaugeStyles layout" },
             { "ctlAuditSummary.ascx", "binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
