@@ -30,10 +30,11 @@ namespace TALLENEX.GalveVo.Framework.UserProfile
         {
             using (var context = CreateContainer())
             {
-                var type = context.SettingTypes.FirstOrDefault(t => t.Name == settingType.ToString());
+                var typeName = settingType.ToString();
+                var type = context.SettingTypes.FirstOrDefault(t => t.Name == typeName);
                 if (type == null)
                 {
-                    type = SettingType.CreateSettingType(0, settingType.ToString(), settingType.ToString());
+                    type = SettingType.CreateSettingType(0, typeName, typeName);
                     context.AddToSettingTypes(type);
                     context.SaveChanges();
                 }

@@ -1,6 +1,10 @@
 using System.Data.EntityClient;
 using System.Data.Objects;
 using System.Data.Objects.DataClasses;
+using System.Data.Metadata.Edm;
+
+[assembly: EdmSchemaAttribute()]
+[assembly: EdmRelationshipAttribute("SettingsModel", "SettingTypeSetting", "SettingType", RelationshipMultiplicity.One, typeof(TALLENEX.GalveVo.Framework.UserProfile.SettingType), "Setting", RelationshipMultiplicity.Many, typeof(TALLENEX.GalveVo.Framework.UserProfile.Setting), true)]
 
 namespace TALLENEX.GalveVo.Framework.UserProfile {
     public class SettingsModelContainer : ObjectContext {

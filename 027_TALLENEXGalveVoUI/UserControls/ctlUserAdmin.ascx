@@ -32,7 +32,11 @@
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent7" runat="server">
                                       <dxe:ASPxButton ID="btnAddNewUser" runat="server" />
-                                      <dxwtl:ASPxTreeList ID="treeUserMgmt" runat="server" OnCustomJSProperties="TreeUserMgmtCustomJSProperties" OnCustomCallback="TreeUserMgmtCustomCallback" />
+                                      <dxwtl:ASPxTreeList ID="treeUserMgmt" runat="server" KeyFieldName="UserId" ParentFieldName="ParentId" OnCustomJSProperties="TreeUserMgmtCustomJSProperties" OnCustomCallback="TreeUserMgmtCustomCallback">
+                                        <Columns>
+                                          <dxwtl:TreeListDataColumn FieldName="UserName" Caption="User" />
+                                        </Columns>
+                                      </dxwtl:ASPxTreeList>
                                     </dxp:PanelContent>
                                   </PanelCollection>
                                 </dxcp:ASPxCallbackPanel>
@@ -45,6 +49,14 @@
                                 <dxcp:ASPxCallbackPanel ID="CbpUserMgmtContent" runat="server" OnCallback="CbpUserMgmtContentCallBack">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent8" runat="server">
+                                      <dxpc:ASPxPopupControl ID="popUserActionMessage" runat="server">
+                                        <ContentCollection>
+                                          <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+                                            <dxe:ASPxLabel ID="lblUserActionMessage" runat="server" />
+                                            <dxe:ASPxButton ID="btnUserActionMessageClose" runat="server" />
+                                          </dxpc:PopupControlContentControl>
+                                        </ContentCollection>
+                                      </dxpc:ASPxPopupControl>
                                       <dxrp:ASPxRoundPanel ID="rplUserDetails" runat="server">
                                         <PanelCollection>
                                           <dxp:PanelContent ID="PanelContent1" runat="server">
@@ -96,7 +108,11 @@
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent9" runat="server">
                                       <dxtv:ASPxTreeView ID="treeUserRolesMgmt" runat="server" />
-                                      <dxwtl:ASPxTreeList ID="treeUserRolesMgmt2" runat="server" />
+                                      <dxwtl:ASPxTreeList ID="treeUserRolesMgmt2" runat="server" KeyFieldName="UserId" ParentFieldName="ParentId">
+                                        <Columns>
+                                          <dxwtl:TreeListDataColumn FieldName="UserName" Caption="User" />
+                                        </Columns>
+                                      </dxwtl:ASPxTreeList>
                                     </dxp:PanelContent>
                                   </PanelCollection>
                                 </dxcp:ASPxCallbackPanel>
@@ -106,13 +122,26 @@
                           <dxsp:SplitterPane Name="Pane2">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="splitterUserRolesContent" runat="server">
-                                <dxcp:ASPxCallbackPanel ID="CbpRoleMgmtContent" runat="server">
+                                <dxcp:ASPxCallbackPanel ID="CbpRoleMgmtContent" runat="server" OnCallback="CbpUserMgmtContentCallBack">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent10" runat="server">
+                                      <dxpc:ASPxPopupControl ID="popUserRolesMessage" runat="server">
+                                        <ContentCollection>
+                                          <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+                                            <dxe:ASPxLabel ID="lblUserRolesMessage" runat="server" />
+                                            <dxe:ASPxButton ID="btnCloseUserRolesMessage" runat="server" />
+                                          </dxpc:PopupControlContentControl>
+                                        </ContentCollection>
+                                      </dxpc:ASPxPopupControl>
                                       <dxrp:ASPxRoundPanel ID="rplRoles" runat="server">
                                         <PanelCollection>
                                           <dxp:PanelContent ID="PanelContent3" runat="server">
-                                            <dxwgv:ASPxGridView ID="gvwRoles" runat="server" OnClientLayout="GridClientLayout" OnProcessColumnAutoFilter="GridProcessColumnAutoFilter" />
+                                            <dxwgv:ASPxGridView ID="gvwRoles" runat="server" KeyFieldName="roleid" OnClientLayout="GridClientLayout" OnProcessColumnAutoFilter="GridProcessColumnAutoFilter">
+                                              <Columns>
+                                                <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
+                                                <dxwgv:GridViewDataTextColumn FieldName="rolesdesc" Caption="Role" />
+                                              </Columns>
+                                            </dxwgv:ASPxGridView>
                                             <dxe:ASPxButton ID="ASPxButton3" runat="server" />
                                             <dxrp:ASPxRoundPanel ID="rplRolesAuditDetails" runat="server">
                                               <PanelCollection>
@@ -148,7 +177,11 @@
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent11" runat="server">
                                       <dxtv:ASPxTreeView ID="treeLoginAuditMgmt2" runat="server" />
-                                      <dxwtl:ASPxTreeList ID="treeLoginAuditMgmt" runat="server" />
+                                      <dxwtl:ASPxTreeList ID="treeLoginAuditMgmt" runat="server" KeyFieldName="UserId" ParentFieldName="ParentId">
+                                        <Columns>
+                                          <dxwtl:TreeListDataColumn FieldName="UserName" Caption="User" />
+                                        </Columns>
+                                      </dxwtl:ASPxTreeList>
                                     </dxp:PanelContent>
                                   </PanelCollection>
                                 </dxcp:ASPxCallbackPanel>
@@ -158,7 +191,7 @@
                           <dxsp:SplitterPane Name="Pane2">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="splitterLoginAuditContent" runat="server">
-                                <dxcp:ASPxCallbackPanel ID="CbpLoginAuditContent" runat="server">
+                                <dxcp:ASPxCallbackPanel ID="CbpLoginAuditContent" runat="server" OnCallback="CbpUserMgmtContentCallBack">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent12" runat="server">
                                       <dxrp:ASPxRoundPanel ID="rplLoginAudit" runat="server">
@@ -189,14 +222,6 @@
     </dxp:PanelContent>
   </PanelCollection>
 </dxrp:ASPxRoundPanel>
-<dxpc:ASPxPopupControl ID="popUserActionMessage" runat="server">
-  <ContentCollection>
-    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
-      <dxe:ASPxLabel ID="lblUserActionMessage" runat="server" />
-      <dxe:ASPxButton ID="btnUserActionMessageClose" runat="server" />
-    </dxpc:PopupControlContentControl>
-  </ContentCollection>
-</dxpc:ASPxPopupControl>
 <dxpc:ASPxPopupControl ID="popUserMgmtNewUser" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
@@ -208,14 +233,6 @@
       <dxe:ASPxTextBox ID="txtNewUserConfirmPwd" runat="server" />
       <dxe:ASPxButton ID="ASPxButton1" runat="server" />
       <dxe:ASPxButton ID="ASPxButton5" runat="server" />
-    </dxpc:PopupControlContentControl>
-  </ContentCollection>
-</dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popUserRolesMessage" runat="server">
-  <ContentCollection>
-    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-      <dxe:ASPxLabel ID="lblUserRolesMessage" runat="server" />
-      <dxe:ASPxButton ID="btnCloseUserRolesMessage" runat="server" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>

@@ -17,13 +17,63 @@ namespace TALLENEX.GalveVo.UI.Tests
             _site = site;
         }
 
+        /// <summary>
+        /// An administrator opens user administration, picks a user in the users tree and resets its password: the
+        /// new password is shown and the stored one changes.
+        /// </summary>
         [Fact]
-        public void UserAdminShowsTheUsersOfTheMembershipModel()
+        public void UserAdminResetsThePasswordOfTheChosenUser()
         {
-            var browser = _site.SignIn();
-            var page = browser.Get("pagACInvest.aspx?tabid=950");
-            Assert.Null(page.Failure);
-            Assert.Contains(_site.UserName, page.Body);
+            var userName = "uireset" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Guid userId;
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var create = new SqlCommand("dbo.aspnet_Membership_CreateUser", connection) { CommandType = CommandType.StoredProcedure })
+            {
+                create.Parameters.AddWithValue("@ApplicationName", "/");
+                create.Parameters.AddWithValue("@UserName", userName);
+                create.Parameters.AddWithValue("@Password", UiSiteFixture.Password);
+                create.Parameters.AddWithValue("@PasswordSalt", string.Empty);
+                create.Parameters.AddWithValue("@IsApproved", true);
+                create.Parameters.AddWithValue("@CurrentTimeUtc", DateTime.UtcNow);
+                create.Parameters.AddWithValue("@PasswordFormat", 0);
+                create.Parameters.Add("@UserId", SqlDbType.UniqueIdentifier).Direction = ParameterDirection.Output;
+                create.ExecuteNonQuery();
+                userId = (Guid)create.Parameters["@UserId"].Value;
+            }
+            try
+            {
+                var browser = _site.SignIn();
+                var page = browser.Get("pagACInvest.aspx?tabid=950");
+                Assert.Null(page.Failure);
+                Assert.Contains(userName, page.Body);
+
+                var details = browser.Callback("pagACInvest.aspx?tabid=950", page, "CbpUserMgmtContent", "loadUserDetails~" + userId);
+                Assert.Null(details.Failure);
+                Assert.Contains("User Details - " + userName, details.Body);
+
+                var reset = browser.Callback("pagACInvest.aspx?tabid=950", page, "CbpUserMgmtContent", "resetPassword~1");
+                Assert.Null(reset.Failure);
+                Assert.Contains("Password reset succeeded", reset.Body);
+
+                using (var connection = UiSiteFixture.OpenDatabase())
+                using (var password = new SqlCommand("SELECT Password FROM adm.aspnet_Membership WHERE UserId = @UserId", connection))
+                {
+                    password.Parameters.AddWithValue("@UserId", userId);
+                    Assert.NotEqual(UiSiteFixture.Password, (string)password.ExecuteScalar());
+                }
+            }
+            finally
+            {
+                using (var connection = UiSiteFixture.OpenDatabase())
+                using (var delete = new SqlCommand("dbo.aspnet_Users_DeleteUser", connection) { CommandType = CommandType.StoredProcedure })
+                {
+                    delete.Parameters.AddWithValue("@ApplicationName", "/");
+                    delete.Parameters.AddWithValue("@UserName", userName);
+                    delete.Parameters.AddWithValue("@TablesToDeleteFrom", 15);
+                    delete.Parameters.Add("@NumTablesDeletedFrom", SqlDbType.Int).Direction = ParameterDirection.Output;
+                    delete.ExecuteNonQuery();
+                }
+            }
         }
 
         /// <summary>

@@ -336,7 +336,6 @@ namespace TALLENEX.GalveVo.UI.Tests
             { "ctlMatching.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlMatchingReview.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlAttributeFinder.ascx", "reads the ldm schema of the metadata repository, which holds none" },
-            { "ctlUserAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
             { "ctlChart.ascx", "a dashboard widget: reads the adm.dashboard_script row of the DashboardDataID its host sets; the table holds none" },
             { "ctlGauge.ascx", "a dashboard widget: needs the GaugeStyle its host sets and that style's ~/images/GaugeStyles layout" },
             { "ctlAuditSummary.ascx", "binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
