@@ -33,12 +33,21 @@
                 <dxcp:ASPxCallbackPanel ID="cbpActivityEvents" runat="server" OnCallback="cbpActivityEvents_Callback" />
                 <div id="divEvents" runat="server">
                 </div>
-                <dxwtl:ASPxTreeList ID="tlActivityEvents" runat="server" />
+                <dxwtl:ASPxTreeList ID="tlActivityEvents" runat="server" KeyFieldName="UniqueId" ParentFieldName="ParentId">
+                  <Columns>
+                    <dxwtl:TreeListDataColumn FieldName="FieldName" Caption="Activity event" />
+                  </Columns>
+                </dxwtl:ASPxTreeList>
                 <dxrp:ASPxRoundPanel ID="TaskListGroupBox" runat="server" />
-                <dxcp:ASPxCallbackPanel ID="cbpTasks" runat="server" OnCallback="cbpTasks_Callback" />
+                <dxcp:ASPxCallbackPanel ID="cbpTasks" runat="server" OnCallback="cbpTasks_Callback">
+                  <PanelCollection>
+                    <dxp:PanelContent ID="PanelContentTasks" runat="server">
+                      <dxe:ASPxListBox ID="lbTasks" runat="server" ValueField="Id" TextField="Name" />
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButton ID="btnTaskDown" runat="server" />
                 <dxe:ASPxButton ID="btnTaskUp" runat="server" />
-                <dxe:ASPxListBox ID="lbTasks" runat="server" />
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>

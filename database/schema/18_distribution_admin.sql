@@ -59,3 +59,11 @@ BEGIN
     RETURN 0
 END
 GO
+
+-- Each activity has its three events (begin, complete, error), to which ctlActivityEventTasks attaches the tasks the
+-- workflow runs.
+INSERT INTO adm.activity_event (activity_id, event_type_id)
+SELECT a.activity_id, t.event_type_id
+FROM adm.activities a CROSS JOIN adm.event_type t
+WHERE NOT EXISTS (SELECT * FROM adm.activity_event e WHERE e.activity_id = a.activity_id AND e.event_type_id = t.event_type_id)
+GO

@@ -86,9 +86,9 @@ namespace TALLENEX.GalveVo.UI.Tests
             int roleId;
             using (var connection = UiSiteFixture.OpenDatabase())
             {
-                roleId = Convert.ToInt32(Scalar(connection, "SELECT COALESCE(MAX(roleid), 0) + 1 FROM adm.ui_role", null));
-                Scalar(connection, "INSERT INTO adm.ui_role (roleid, rolesdesc, roleorder) VALUES (@roleid, 'UI test role', 99)", roleId);
-                Scalar(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @username)", null, _site.UserName);
+                roleId = Convert.ToInt32(Scalar(connection, "SELECT COALESCE(MAX(roleid), 0) + 1 FROM adm.ui_role"));
+                Scalar(connection, "INSERT INTO adm.ui_role (roleid, rolesdesc, roleorder) VALUES (@roleid, 'UI test role', 99)", "@roleid", roleId);
+                Scalar(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @username)", "@username", _site.UserName);
             }
             try
             {
@@ -103,31 +103,79 @@ namespace TALLENEX.GalveVo.UI.Tests
 
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Assert.Equal(1, Convert.ToInt32(Scalar(connection, "SELECT COUNT(*) FROM adm.ui_permission WHERE roleId = @roleid AND processId = 25", roleId)));
+                    Assert.Equal(1, Convert.ToInt32(Scalar(connection, "SELECT COUNT(*) FROM adm.ui_permission WHERE roleId = @roleid AND processId = 25", "@roleid", roleId)));
                 }
             }
             finally
             {
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Scalar(connection, "DELETE FROM adm.ui_permission WHERE roleId = @roleid", roleId);
-                    Scalar(connection, "DELETE FROM adm.ui_role WHERE roleid = @roleid", roleId);
-                    Scalar(connection, "DELETE FROM adm.ui_user_role WHERE username = @username", null, _site.UserName);
+                    Scalar(connection, "DELETE FROM adm.ui_permission WHERE roleId = @roleid", "@roleid", roleId);
+                    Scalar(connection, "DELETE FROM adm.ui_role WHERE roleid = @roleid", "@roleid", roleId);
+                    Scalar(connection, "DELETE FROM adm.ui_user_role WHERE username = @username", "@username", _site.UserName);
                 }
             }
         }
 
-        private static object Scalar(SqlConnection connection, string sql, int? roleId, string userName = null)
+        /// <summary>
+        /// A user picks an activity event in the tree, which lists its tasks, and moves the first task down: the two
+        /// tasks swap their order in adm.activity_event_task.
+        /// </summary>
+        [Fact]
+        public void ActivityEventTasksMovesATaskDownInItsEvent()
+        {
+            int eventId, first, second, order;
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                eventId = Convert.ToInt32(Scalar(connection, "SELECT activity_event_id FROM adm.activity_event WHERE activity_id = 6 AND event_type_id = 2"));
+                order = Convert.ToInt32(Scalar(connection, "SELECT COALESCE(MAX(task_order), 0) FROM adm.activity_event_task WHERE activity_event_id = @event", "@event", eventId));
+                const string task = "INSERT INTO adm.task (task_name, task_type_id, asynchronous, command, repository_id) VALUES (@name, 1, 0, 'SELECT 1', 1); "
+                                  + "SELECT CAST(SCOPE_IDENTITY() AS int)";
+                const string link = "INSERT INTO adm.activity_event_task (activity_event_id, task_id, task_order) VALUES (@event, @task, @order)";
+                first = Convert.ToInt32(Scalar(connection, task, "@name", "UI test first task"));
+                second = Convert.ToInt32(Scalar(connection, task, "@name", "UI test second task"));
+                Scalar(connection, link, "@event", eventId, "@task", first, "@order", order + 1);
+                Scalar(connection, link, "@event", eventId, "@task", second, "@order", order + 2);
+            }
+            try
+            {
+                var browser = _site.SignIn();
+                var page = browser.Get("pagACInvest.aspx?tabid=9000");
+                Assert.Null(page.Failure);
+
+                var tasks = browser.Callback("pagACInvest.aspx?tabid=9000", page, "cbpTasks", "activitychanged~0_6_" + eventId);
+                Assert.Null(tasks.Failure);
+                Assert.Contains("UI test first task", tasks.Body);
+                Assert.Contains("UI test second task", tasks.Body);
+
+                var moved = browser.Callback("pagACInvest.aspx?tabid=9000", page, "cbpTasks", "down~" + first);
+                Assert.Null(moved.Failure);
+
+                using (var connection = UiSiteFixture.OpenDatabase())
+                {
+                    const string taskOrder = "SELECT task_order FROM adm.activity_event_task WHERE task_id = @task";
+                    Assert.Equal(order + 2, Convert.ToInt32(Scalar(connection, taskOrder, "@task", first)));
+                    Assert.Equal(order + 1, Convert.ToInt32(Scalar(connection, taskOrder, "@task", second)));
+                }
+            }
+            finally
+            {
+                using (var connection = UiSiteFixture.OpenDatabase())
+                {
+                    Scalar(connection, "DELETE FROM adm.activity_event_task WHERE task_id IN (@first, @second)", "@first", first, "@second", second);
+                    Scalar(connection, "DELETE FROM adm.task WHERE task_id IN (@first, @second)", "@first", first, "@second", second);
+                }
+            }
+        }
+
+        /// <summary>Runs sql with the given parameters (name, value, name, value ...) and returns its first value.</summary>
+        private static object Scalar(SqlConnection connection, string sql, params object[] parameters)
         {
             using (var command = new SqlCommand(sql, connection))
             {
-                if (roleId.HasValue)
+                for (var i = 0; i < parameters.Length; i += 2)
                 {
-                    command.Parameters.AddWithValue("@roleid", roleId.Value);
-                }
-                if (userName != null)
-                {
-                    command.Parameters.AddWithValue("@username", userName);
+                    command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
                 }
                 return command.ExecuteScalar();
             }
