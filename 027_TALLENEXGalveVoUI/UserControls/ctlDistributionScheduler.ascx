@@ -9,11 +9,13 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
-<asp:ObjectDataSource ID="dsPlans" runat="server" />
-<asp:ObjectDataSource ID="dsPlanTasks" runat="server">
-  <SelectParameters><asp:Parameter Name="SchedulePlanId" /><asp:Parameter Name="inactive" /></SelectParameters>
+<asp:ObjectDataSource ID="dsPlans" runat="server" TypeName="TALLENEX.GalveVo.Schedule.Helpers.SchedulePlanAdmin" SelectMethod="GetSchedulePlansByPlanType">
+  <SelectParameters><asp:Parameter Name="schedulePlanType" DefaultValue="distribution" /></SelectParameters>
 </asp:ObjectDataSource>
-<asp:ObjectDataSource ID="dsFIDs" runat="server" />
+<asp:ObjectDataSource ID="dsPlanTasks" runat="server" TypeName="TALLENEX.GalveVo.Schedule.Helpers.SchedulePlanTaskAdmin" SelectMethod="GetSchedulePlanTasksByPlanId">
+  <SelectParameters><asp:Parameter Name="SchedulePlanId" Type="Int64" DefaultValue="0" /><asp:Parameter Name="inactive" Type="Boolean" DefaultValue="false" /></SelectParameters>
+</asp:ObjectDataSource>
+<asp:ObjectDataSource ID="dsFIDs" runat="server" TypeName="TALLENEX.GalveVo.Distribution.Helpers.DistributionFileDefinitionHelper" SelectMethod="GetDistributionFileDefinitions" />
 <asp:ObjectDataSource ID="dsFDDs" runat="server" />
 <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
 <dxrp:ASPxRoundPanel ID="rpnlHeader" runat="server">
@@ -27,7 +29,13 @@
                 <dxsp:SplitterPane Name="Pane1">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="LHSPane" runat="server">
-                      <dxwgv:ASPxGridView ID="grdPlanList" runat="server" OnProcessColumnAutoFilter="grdPlanList_ProcessColumnAutoFilter" OnCustomCallback="grdPlanList_CustomCallback" />
+                      <dxwgv:ASPxGridView ID="grdPlanList" runat="server" DataSourceID="dsPlans" KeyFieldName="SchedulePlanId" OnProcessColumnAutoFilter="grdPlanList_ProcessColumnAutoFilter" OnCustomCallback="grdPlanList_CustomCallback">
+                        <Columns>
+                          <dxwgv:GridViewDataTextColumn FieldName="SchedulePlanId" Caption="Id" />
+                          <dxwgv:GridViewDataTextColumn FieldName="SchedulePlanDesc" Caption="Schedule plan" />
+                        </Columns>
+                        <SettingsBehavior AllowSelectSingleRowOnly="true" AllowSelectByRowClick="true" />
+                      </dxwgv:ASPxGridView>
                     </dxsp:SplitterContentControl>
                   </ContentCollection>
                 </dxsp:SplitterPane>
@@ -39,7 +47,14 @@
                       </div>
                       <dxe:ASPxLabel ID="lblPlanId" runat="server" />
                       <dxe:ASPxLabel ID="lblPlanName" runat="server" />
-                      <dxwgv:ASPxGridView ID="grdTasks" runat="server" OnInitNewRow="grdTasks_InitNewRow" OnCustomCallback="grdTasks_Callback" OnStartRowEditing="grdTasks_StartRowEditing" OnHtmlEditFormCreated="grdTasks_HtmlEditFormCreated" OnRowInserting="grdTasks_RowInserting" OnRowUpdating="grdTasks_RowUpdating" OnRowDeleting="grdTasks_OnRowDeleting" OnRowValidating="grdTasks_RowValidating">
+                      <dxwgv:ASPxGridView ID="grdTasks" runat="server" DataSourceID="dsPlanTasks" KeyFieldName="PlanTaskId" OnInitNewRow="grdTasks_InitNewRow" OnCustomCallback="grdTasks_Callback" OnStartRowEditing="grdTasks_StartRowEditing" OnHtmlEditFormCreated="grdTasks_HtmlEditFormCreated" OnRowInserting="grdTasks_RowInserting" OnRowUpdating="grdTasks_RowUpdating" OnRowDeleting="grdTasks_OnRowDeleting" OnRowValidating="grdTasks_RowValidating">
+                        <Columns>
+                          <dxwgv:GridViewDataTextColumn FieldName="Sequence" Caption="Sequence" />
+                          <dxwgv:GridViewDataTextColumn FieldName="FileDistributionName" Caption="Distribution" />
+                          <dxwgv:GridViewDataTextColumn FieldName="StartTime" Caption="Start" />
+                          <dxwgv:GridViewDataTextColumn FieldName="Timezone" Caption="Time zone" />
+                          <dxwgv:GridViewDataCheckColumn FieldName="Enabled" Caption="Active" />
+                        </Columns>
                         <Templates>
                           <TitlePanel>
                             <dxe:ASPxCheckBox ID="chkInactive" runat="server" />
@@ -80,7 +95,7 @@
                             <asp:HiddenField ID="hidDeleted" runat="server" />
                             <dxe:ASPxTextBox ID="txtTaskId" runat="server" />
                             <dxe:ASPxTextBox ID="txtSequence" runat="server" />
-                            <dxe:ASPxComboBox ID="cboDistFID" runat="server" />
+                            <dxe:ASPxComboBox ID="cboDistFID" runat="server" DataSourceID="dsFIDs" ValueField="FileDistributionId" TextField="FileDistributionName" />
                           </EditForm>
                         </Templates>
                       </dxwgv:ASPxGridView>

@@ -168,6 +168,39 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// A user names a new distribution schedule plan in the new-plan popup: its callback adds the plan, which the
+        /// plans grid then lists.
+        /// </summary>
+        [Fact]
+        public void DistributionSchedulerAddsANamedPlan()
+        {
+            var planName = "UI test plan " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            try
+            {
+                var browser = _site.SignIn();
+                var page = browser.Get("pagACInvest.aspx?tabid=901");
+                Assert.Null(page.Failure);
+
+                var added = browser.Callback("pagACInvest.aspx?tabid=901", page, "cbkNewSchedulePlan", "new",
+                    new Dictionary<string, string> { { "txtNewPlanName", planName } });
+                Assert.Null(added.Failure);
+
+                using (var connection = UiSiteFixture.OpenDatabase())
+                {
+                    Assert.Equal("distribution", Scalar(connection, "SELECT schedule_plan_type FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", planName));
+                }
+                Assert.Contains(planName, browser.Get("pagACInvest.aspx?tabid=901").Body);
+            }
+            finally
+            {
+                using (var connection = UiSiteFixture.OpenDatabase())
+                {
+                    Scalar(connection, "DELETE FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", planName);
+                }
+            }
+        }
+
         /// <summary>Runs sql with the given parameters (name, value, name, value ...) and returns its first value.</summary>
         private static object Scalar(SqlConnection connection, string sql, params object[] parameters)
         {
