@@ -201,6 +201,42 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// A user starts a new distribution file definition, names it, picks the file system as its location and saves:
+        /// the definition is stored and the save is confirmed.
+        /// </summary>
+        [Fact]
+        public void DistributionSavesANewFileDefinition()
+        {
+            var name = "UI test distribution " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            try
+            {
+                var browser = _site.SignIn();
+                var page = browser.Get("pagACInvest.aspx?tabid=400");
+                Assert.Null(page.Failure);
+
+                var started = browser.Callback("pagACInvest.aspx?tabid=400", page, "cbpDistribution", "newfdd~1");
+                Assert.Null(started.Failure);
+
+                var saved = browser.Callback("pagACInvest.aspx?tabid=400", page, "cbpDistribution", "save~1",
+                    new Dictionary<string, string> { { "txtDefinitionName", name }, { "cbxStorageType", "0" } });
+                Assert.Null(saved.Failure);
+                Assert.Contains("File distribution definition saved successfully.", saved.Body);
+
+                using (var connection = UiSiteFixture.OpenDatabase())
+                {
+                    Assert.Equal(1, Convert.ToInt32(Scalar(connection, "SELECT COUNT(*) FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name)));
+                }
+            }
+            finally
+            {
+                using (var connection = UiSiteFixture.OpenDatabase())
+                {
+                    Scalar(connection, "DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name);
+                }
+            }
+        }
+
         /// <summary>Runs sql with the given parameters (name, value, name, value ...) and returns its first value.</summary>
         private static object Scalar(SqlConnection connection, string sql, params object[] parameters)
         {

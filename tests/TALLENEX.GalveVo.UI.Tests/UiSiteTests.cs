@@ -176,7 +176,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 var name = Attribute(input.Value, "name");
                 var type = Attribute(input.Value, "type");
-                if (name != null && type != "submit" && type != "button")
+                var cleared = (type == "checkbox" || type == "radio") && !Regex.IsMatch(input.Value, "\\schecked[\\s=/>]");
+                if (name != null && type != "submit" && type != "button" && !cleared)
                 {
                     values[name] = WebUtility.HtmlDecode(Attribute(input.Value, "value") ?? string.Empty);
                 }
