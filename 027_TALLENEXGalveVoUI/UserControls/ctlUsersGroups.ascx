@@ -8,13 +8,41 @@
   <TabPages>
   </TabPages>
 </dxtc:ASPxPageControl>
-<dxwgv:ASPxGridView ID="gridViewUsers" runat="server" />
-<asp:SqlDataSource ID="SqlDataSourceUsers" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+<dxwgv:ASPxGridView ID="gridViewUsers" runat="server" DataSourceID="SqlDataSourceUsers" KeyFieldName="userId">
+  <Columns>
+    <dxwgv:GridViewDataTextColumn FieldName="userId" Caption="User" />
+    <dxwgv:GridViewDataTextColumn FieldName="fullName" Caption="Name" />
+  </Columns>
+</dxwgv:ASPxGridView>
+<asp:SqlDataSource ID="SqlDataSourceUsers" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient"
+    SelectCommand="SELECT userId, fullName FROM Users ORDER BY userId" />
+<asp:SqlDataSource ID="SqlDataSourceUserChoice" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient"
+    SelectCommand="SELECT '(All)' AS userId, 0 AS sortOrder UNION ALL SELECT userId, 1 FROM Users ORDER BY sortOrder, userId" />
 <asp:SqlDataSource ID="SqlDataSourceRoles" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
 <dxrp:ASPxRoundPanel ID="pngGroups" runat="server" />
-<dxe:ASPxComboBox ID="comUserId111" runat="server" OnSelectedIndexChanged="comUserId_SelectedIndexChanged" OnTextChanged="comUserId_TextChanged" OnUnload="comUserId_Unload" />
-<dxwgv:ASPxGridView ID="grdUserGroup" runat="server" />
-<asp:SqlDataSource ID="SqlDataSrcUsersGroups" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
-<dxwtl:ASPxTreeList ID="treeGroups" runat="server" OnNodeInserting="treeGroups_NodeInserting" />
-<asp:SqlDataSource ID="SqlDataSourceGroup" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
+<dxe:ASPxComboBox ID="comUserId111" runat="server" DataSourceID="SqlDataSourceUserChoice" TextField="userId" ValueField="userId" AutoPostBack="true" OnSelectedIndexChanged="comUserId_SelectedIndexChanged" OnTextChanged="comUserId_TextChanged" OnUnload="comUserId_Unload" />
+<dxwgv:ASPxGridView ID="grdUserGroup" runat="server" DataSourceID="SqlDataSrcUsersGroups" KeyFieldName="UserGroupId">
+  <Columns>
+    <dxwgv:GridViewDataTextColumn FieldName="userId" Caption="User" />
+    <dxwgv:GridViewDataTextColumn FieldName="fullName" Caption="Name" />
+    <dxwgv:GridViewDataTextColumn FieldName="Group" Caption="Group" />
+    <dxwgv:GridViewDataCheckColumn FieldName="inGroup" Caption="In group" />
+  </Columns>
+</dxwgv:ASPxGridView>
+<asp:SqlDataSource ID="SqlDataSrcUsersGroups" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient"
+    SelectCommand="SELECT UserGroupId, inGroup, [Group], Users.userId, fullName FROM UserGroup, Users, Groups WHERE Users.userId = UserGroup.userId AND UserGroup.GroupId = Groups.GroupId ORDER BY Users.userId" />
+<dxwtl:ASPxTreeList ID="treeGroups" runat="server" DataSourceID="SqlDataSourceGroup" KeyFieldName="GroupID" ParentFieldName="ParentGroupID" OnNodeInserting="treeGroups_NodeInserting">
+  <Columns>
+    <dxwtl:TreeListDataColumn FieldName="Group" Caption="Group" />
+  </Columns>
+</dxwtl:ASPxTreeList>
+<asp:SqlDataSource ID="SqlDataSourceGroup" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient"
+    SelectCommand="SELECT GroupID, ParentGroupID, [Group] FROM Groups ORDER BY [Group]"
+    InsertCommand="INSERT INTO Groups (GroupID, ParentGroupID, [Group]) VALUES (@GroupID, @ParentGroupID, @Group)">
+  <InsertParameters>
+    <asp:Parameter Name="GroupID" Type="Int32" />
+    <asp:Parameter Name="ParentGroupID" Type="Int32" />
+    <asp:Parameter Name="Group" Type="String" />
+  </InsertParameters>
+</asp:SqlDataSource>
 <asp:Panel ID="pnlMain" runat="server" OnPreRender="pnlMain_PreRender" />

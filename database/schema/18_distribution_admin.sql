@@ -67,3 +67,24 @@ SELECT a.activity_id, t.event_type_id
 FROM adm.activities a CROSS JOIN adm.event_type t
 WHERE NOT EXISTS (SELECT * FROM adm.activity_event e WHERE e.activity_id = a.activity_id AND e.event_type_id = t.event_type_id)
 GO
+
+-- Users and groups of 027 ctlUsersGroups, which reads and writes them with its own SQL: users, a tree of groups
+-- (ParentGroupID NULL at the top; the screen numbers a new group one above the highest GroupID) and the users' groups.
+CREATE TABLE dbo.Users (
+    userId nvarchar(256) NOT NULL PRIMARY KEY,
+    fullName nvarchar(256) NULL
+)
+GO
+CREATE TABLE dbo.Groups (
+    GroupID int NOT NULL PRIMARY KEY,
+    ParentGroupID int NULL,
+    [Group] nvarchar(256) NOT NULL
+)
+GO
+CREATE TABLE dbo.UserGroup (
+    UserGroupId int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    userId nvarchar(256) NOT NULL,
+    GroupId int NOT NULL,
+    inGroup bit NOT NULL DEFAULT (1)
+)
+GO

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace TALLENEX.GalveVo.UI.Tests
@@ -233,6 +234,56 @@ namespace TALLENEX.GalveVo.UI.Tests
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
                     Scalar(connection, "DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name);
+                }
+            }
+        }
+
+        /// <summary>
+        /// ctlUsersGroups (hosted by a tab row the test adds) lists the users' groups; choosing a user in its user box
+        /// narrows the list to that user's groups.
+        /// </summary>
+        [Fact]
+        public void UsersGroupsListsTheGroupsOfTheChosenUser()
+        {
+            const int tabId = 98950;
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            string first = "uiug1" + suffix, second = "uiug2" + suffix;
+            int firstGroup;
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                Scalar(connection, "INSERT INTO adm.ui_tab_control (tabid, control, tab_pos, control_order) VALUES (@tab, '~/UserControls/ctlUsersGroups.ascx', 'Main', 0)", "@tab", tabId);
+                firstGroup = Convert.ToInt32(Scalar(connection, "SELECT COALESCE(MAX(GroupID), 0) + 1 FROM Groups"));
+                Scalar(connection, "INSERT INTO Groups (GroupID, ParentGroupID, [Group]) VALUES (@id, NULL, @name)", "@id", firstGroup, "@name", "Group of " + first);
+                Scalar(connection, "INSERT INTO Groups (GroupID, ParentGroupID, [Group]) VALUES (@id, NULL, @name)", "@id", firstGroup + 1, "@name", "Group of " + second);
+                foreach (var user in new[] { first, second })
+                {
+                    Scalar(connection, "INSERT INTO Users (userId, fullName) VALUES (@user, @user)", "@user", user);
+                    Scalar(connection, "INSERT INTO UserGroup (userId, GroupId, inGroup) VALUES (@user, @group, 1)", "@user", user, "@group", user == first ? firstGroup : firstGroup + 1);
+                }
+            }
+            try
+            {
+                var browser = _site.SignIn();
+                var page = browser.Get("pagACInvest.aspx?tabid=" + tabId);
+                Assert.Null(page.Failure);
+                Assert.Contains("Group of " + second, page.Body);
+
+                var option = Regex.Match(page.Body, "<option value=\"(\\d+)\">\\s*" + first + "\\s*</option>");
+                Assert.True(option.Success, "The user box does not offer " + first);
+                var chosen = browser.Callback("pagACInvest.aspx?tabid=" + tabId, page, "grdUserGroup", "CUSTOM|",
+                    new Dictionary<string, string> { { "comUserId111", option.Groups[1].Value } });
+                Assert.Null(chosen.Failure);
+                Assert.Contains("Group of " + first, chosen.Body);
+                Assert.DoesNotContain("Group of " + second, chosen.Body);
+            }
+            finally
+            {
+                using (var connection = UiSiteFixture.OpenDatabase())
+                {
+                    Scalar(connection, "DELETE FROM adm.ui_tab_control WHERE tabid = @tab", "@tab", tabId);
+                    Scalar(connection, "DELETE FROM UserGroup WHERE userId IN (@first, @second)", "@first", first, "@second", second);
+                    Scalar(connection, "DELETE FROM Users WHERE userId IN (@first, @second)", "@first", first, "@second", second);
+                    Scalar(connection, "DELETE FROM Groups WHERE GroupID IN (@id, @next)", "@id", firstGroup, "@next", firstGroup + 1);
                 }
             }
         }

@@ -1045,6 +1045,14 @@ namespace DevExpress.Web.ASPxEditors
             return true;
         }
 
+        /// <summary>A box bound through DataSourceID fills its items on the first request; view state keeps them.</summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            if (!string.IsNullOrEmpty(DataSourceID) && Items.Count == 0 && Page != null && !Page.IsPostBack)
+                DataBindItems();
+            base.OnPreRender(e);
+        }
+
         protected override void OnValueChanged(EventArgs e)
         {
             base.OnValueChanged(e);
