@@ -46,7 +46,7 @@
                           <dxsp:SplitterPane Name="Pane2">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="userDetailContent" runat="server">
-                                <dxcp:ASPxCallbackPanel ID="CbpUserMgmtContent" runat="server" OnCallback="CbpUserMgmtContentCallBack">
+                                <dxcp:ASPxCallbackPanel ID="CbpUserMgmtContent" runat="server" ClientInstanceName="CbpUserMgmtContent" OnCallback="CbpUserMgmtContentCallBack">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent8" runat="server">
                                       <dxpc:ASPxPopupControl ID="popUserActionMessage" runat="server">
@@ -66,10 +66,10 @@
                                             <dxe:ASPxLabel ID="txtAccountDisabledStatus" runat="server" />
                                             <dxe:ASPxLabel ID="txtAccountLockedStatus" runat="server" />
                                             <dxe:ASPxLabel ID="txtAccountExpiredStatus" runat="server" />
-                                            <dxe:ASPxButton ID="btnDisableAccount" runat="server" />
-                                            <dxe:ASPxButton ID="btnUnlockUser" runat="server" />
-                                            <dxe:ASPxButton ID="btnResetPassword" runat="server" />
-                                            <dxe:ASPxButton ID="btnSaveUserAccount" runat="server" />
+                                            <dxe:ASPxButton ID="btnDisableAccount" runat="server"><ClientSideEvents Click="function(s,e){e.processOnServer=false;CbpUserMgmtContent.PerformCallback('disable~1');}" /></dxe:ASPxButton>
+                                            <dxe:ASPxButton ID="btnUnlockUser" runat="server"><ClientSideEvents Click="function(s,e){e.processOnServer=false;CbpUserMgmtContent.PerformCallback('unlock~1');}" /></dxe:ASPxButton>
+                                            <dxe:ASPxButton ID="btnResetPassword" runat="server"><ClientSideEvents Click="function(s,e){e.processOnServer=false;CbpUserMgmtContent.PerformCallback('resetPassword~1');}" /></dxe:ASPxButton>
+                                            <dxe:ASPxButton ID="btnSaveUserAccount" runat="server"><ClientSideEvents Click="function(s,e){e.processOnServer=false;CbpUserMgmtContent.PerformCallback('updateUserDetails~1');}" /></dxe:ASPxButton>
                                             <dxrp:ASPxRoundPanel ID="rplUserAuditDetails" runat="server">
                                               <PanelCollection>
                                                 <dxp:PanelContent ID="PanelContent2" runat="server">
