@@ -35,7 +35,7 @@
 <dxrp:ASPxRoundPanel ID="rpnlHeader" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent3" runat="server">
-      <dxcp:ASPxCallbackPanel ID="cbpDistribution" runat="server" OnCallback="cbpDistribution_Callback">
+      <dxcp:ASPxCallbackPanel ID="cbpDistribution" runat="server" ClientInstanceName="cbpDistribution" OnCallback="cbpDistribution_Callback">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContentDistribution" runat="server">
             <dxsp:ASPxSplitter ID="distributionSplitter" runat="server">
@@ -56,7 +56,13 @@
                 <dxsp:SplitterPane Name="Pane2">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-                      <dxm:ASPxMenu ID="mnuToolbar" runat="server" />
+                      <dxm:ASPxMenu ID="mnuToolbar" runat="server">
+                        <Items>
+                          <dxm:MenuItem Name="new" Text="New" />
+                          <dxm:MenuItem Name="save" Text="Save" />
+                        </Items>
+                        <ClientSideEvents ItemClick="function(s,e){e.processOnServer=false;cbpDistribution.PerformCallback(e.item.name=='new'?'newfdd~1':'save~1');}" />
+                      </dxm:ASPxMenu>
                       <dxe:ASPxLabel ID="lblMessage" runat="server" />
                       <dxcp:ASPxCallbackPanel ID="cbpDistributionTab" runat="server" OnCallback="CbpDistributionTabCallback">
                         <PanelCollection>
