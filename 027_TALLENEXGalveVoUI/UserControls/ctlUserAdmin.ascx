@@ -15,7 +15,7 @@
 <dxrp:ASPxRoundPanel ID="userRpl" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="userPanelContainer" runat="server">
-      <dxcp:ASPxCallbackPanel ID="CbpUserAdmin" runat="server" OnCallback="CbpUserAdminCallBack">
+      <dxcp:ASPxCallbackPanel ID="CbpUserAdmin" runat="server" ClientInstanceName="CbpUserAdmin" OnCallback="CbpUserAdminCallBack">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent6" runat="server">
             <dxtc:ASPxPageControl ID="pgcUserMgmt" runat="server" OnActiveTabChanged="PgcUserMgmtActiveTabChanged">
@@ -122,7 +122,7 @@
                           <dxsp:SplitterPane Name="Pane2">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="splitterUserRolesContent" runat="server">
-                                <dxcp:ASPxCallbackPanel ID="CbpRoleMgmtContent" runat="server" OnCallback="CbpUserMgmtContentCallBack">
+                                <dxcp:ASPxCallbackPanel ID="CbpRoleMgmtContent" runat="server" ClientInstanceName="CbpRoleMgmtContent" OnCallback="CbpUserMgmtContentCallBack">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent10" runat="server">
                                       <dxpc:ASPxPopupControl ID="popUserRolesMessage" runat="server">
@@ -142,7 +142,7 @@
                                                 <dxwgv:GridViewDataTextColumn FieldName="rolesdesc" Caption="Role" />
                                               </Columns>
                                             </dxwgv:ASPxGridView>
-                                            <dxe:ASPxButton ID="ASPxButton3" runat="server" />
+                                            <dxe:ASPxButton ID="ASPxButton3" runat="server"><ClientSideEvents Click="function(s,e){e.processOnServer=false;CbpRoleMgmtContent.PerformCallback('saveRoleDetails~1');}" /></dxe:ASPxButton>
                                             <dxrp:ASPxRoundPanel ID="rplRolesAuditDetails" runat="server">
                                               <PanelCollection>
                                                 <dxp:PanelContent ID="PanelContent4" runat="server">
@@ -231,7 +231,7 @@
       <dxe:ASPxTextBox ID="txtNewUserLogin" runat="server" />
       <dxe:ASPxTextBox ID="txtNewUserPwd" runat="server" OnValidation="PasswordValidation" />
       <dxe:ASPxTextBox ID="txtNewUserConfirmPwd" runat="server" />
-      <dxe:ASPxButton ID="ASPxButton1" runat="server" />
+      <dxe:ASPxButton ID="ASPxButton1" runat="server"><ClientSideEvents Click="function(s,e){e.processOnServer=false;CbpUserAdmin.PerformCallback('newUser~1');}" /></dxe:ASPxButton>
       <dxe:ASPxButton ID="ASPxButton5" runat="server" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
