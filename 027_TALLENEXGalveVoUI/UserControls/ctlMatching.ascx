@@ -11,9 +11,15 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
-<asp:ObjectDataSource ID="dsMatchStatuses" runat="server" />
-<asp:ObjectDataSource ID="dsRules" runat="server" />
-<asp:ObjectDataSource ID="dsColumns" runat="server">
+<asp:ObjectDataSource ID="dsMatchStatuses" runat="server" TypeName="TALLENEX.GalveVo.UI.MatchingHelper" SelectMethod="getCompositionQualities" />
+<asp:ObjectDataSource ID="dsRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRulesByType">
+  <SelectParameters>
+    <asp:Parameter Name="process" DefaultValue="Matching" />
+    <asp:Parameter Name="subprocess" DefaultValue="" ConvertEmptyStringToNull="false" />
+    <asp:Parameter Name="ruletype" DefaultValue="MatchingRule" />
+  </SelectParameters>
+</asp:ObjectDataSource>
+<asp:ObjectDataSource ID="dsColumns" runat="server" TypeName="TALLENEX.GalveVo.UI.MetadataHelper" SelectMethod="GetAttributesForEntity">
   <SelectParameters><asp:Parameter Name="selEntityId" /></SelectParameters>
 </asp:ObjectDataSource>
 <dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
@@ -28,14 +34,24 @@
         <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
           <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback" />
           <dxm:ASPxMenu ID="mnuToolbar" runat="server" />
-          <dxwgv:ASPxGridView ID="grdRuleList" runat="server" />
+          <dxwgv:ASPxGridView ID="grdRuleList" runat="server" ClientInstanceName="grdRuleList" DataSourceID="dsRules" KeyFieldName="RuleId">
+            <Columns>
+              <dxwgv:GridViewCommandColumn ShowSelectCheckbox="True" />
+              <dxwgv:GridViewDataTextColumn FieldName="RuleId" Caption="Id" />
+              <dxwgv:GridViewDataTextColumn FieldName="RuleName" Caption="Matching rule" />
+            </Columns>
+            <SettingsBehavior AllowSelectSingleRowOnly="True" />
+            <ClientSideEvents SelectionChanged="function(s,e){contentCBP.PerformCallback('load~1');}" />
+          </dxwgv:ASPxGridView>
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
     <dxsp:SplitterPane Name="Pane2">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback" />
+          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" ClientInstanceName="contentCBP" OnCallback="contentCBP_Callback">
+            <PanelCollection>
+              <dxp:PanelContent ID="PanelContentMain" runat="server">
           <dxe:ASPxLabel ID="lblSelId" runat="server" />
           <dxe:ASPxLabel ID="lblSelName" runat="server" />
           <dxe:ASPxLabel ID="lblSelEntity" runat="server" />
@@ -88,19 +104,26 @@
               <dxcb:ASPxCallback ID="cbkAssignEntitySessionValue" runat="server" OnCallback="cbkAssignEntitySessionValue_Callback" />
             </asp:View>
           </asp:MultiView>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
   </Panes>
 </dxsp:ASPxSplitter>
-<dxpc:ASPxPopupControl ID="popupNewRule" runat="server">
+<dxpc:ASPxPopupControl ID="popupNewRule" runat="server" ClientInstanceName="popupNewRule">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
       <dxe:ASPxLabel ID="lblName" runat="server" />
       <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
-      <dxe:ASPxButton ID="btnNewOk" runat="server" />
+      <dxe:ASPxButton ID="btnNewOk" runat="server" Text="OK" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){cbkNewRule.PerformCallback('new');}" />
+      </dxe:ASPxButton>
       <dxe:ASPxButton ID="ASPxButton6" runat="server" />
-      <dxcb:ASPxCallback ID="cbkNewRule" runat="server" OnCallback="cbkNewRule_Callback" />
+      <dxcb:ASPxCallback ID="cbkNewRule" runat="server" ClientInstanceName="cbkNewRule" OnCallback="cbkNewRule_Callback">
+        <ClientSideEvents CallbackComplete="function(s,e){Helper.PerformCallback('newruleid~'+e.result);}" />
+      </dxcb:ASPxCallback>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -111,7 +134,7 @@
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent1" runat="server">
             <dxlp:ASPxLoadingPanel ID="fakeLoadingPanel" runat="server" />
-            <dxwgv:ASPxGridView ID="grdAttributesPicker" runat="server" OnHtmlRowCreated="grdAttributesPicker_HtmlRowCreated" OnLoad="grdAttributesPicker_Load" />
+            <dxwgv:ASPxGridView ID="grdAttributesPicker" runat="server" DataSourceID="dsColumns" KeyFieldName="Id" OnHtmlRowCreated="grdAttributesPicker_HtmlRowCreated" OnLoad="grdAttributesPicker_Load" />
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
@@ -125,4 +148,6 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxcp:ASPxCallbackPanel ID="Helper" runat="server" OnCallback="Helper_CallBack" />
+<dxcp:ASPxCallbackPanel ID="Helper" runat="server" ClientInstanceName="Helper" OnCallback="Helper_CallBack">
+  <ClientSideEvents EndCallback="function(s,e){grdRuleList.PerformCallback('');contentCBP.PerformCallback('view~Design');}" />
+</dxcp:ASPxCallbackPanel>

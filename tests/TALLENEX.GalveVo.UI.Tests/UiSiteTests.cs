@@ -153,10 +153,14 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send(path, Encode(values));
         }
 
-        /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would.</summary>
-        public Answer Callback(string path, Answer page, string id, string argument)
+        /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would, with the given fields changed.</summary>
+        public Answer Callback(string path, Answer page, string id, string argument, IDictionary<string, string> fields = null)
         {
             var values = FormValues(page);
+            foreach (var field in fields ?? new Dictionary<string, string>())
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
             values["__CALLBACKID"] = FieldName(page, id);
             values["__CALLBACKPARAM"] = argument;
             return Send(path, Encode(values));
@@ -184,7 +188,8 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static string FieldName(Answer page, string id)
         {
-            var match = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + id + "\"");
+            // A field's name, or the name a control without a field (ASPxCallback) calls back with.
+            var match = Regex.Match(page.Body, "(?:name=\"|DoCallback\\(')([^\"']*\\$)?" + id + "[\"']");
             Assert.True(match.Success, "The page has no field " + id);
             return (match.Groups[1].Value) + id;
         }
