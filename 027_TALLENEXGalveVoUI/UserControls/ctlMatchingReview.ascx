@@ -11,28 +11,43 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
-<asp:ObjectDataSource ID="dsMatchStatuses" runat="server" />
+<asp:ObjectDataSource ID="dsMatchStatuses" runat="server" TypeName="TALLENEX.GalveVo.UI.MatchingHelper" SelectMethod="getCompositionQualities" />
 <dxrp:ASPxRoundPanel ID="matchingRpl" runat="server" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" />
 <dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
 <dxcb:ASPxCallback ID="cbkUseAttributes" runat="server" OnCallback="cbkUseAttributes_Callback" />
-<dxcb:ASPxCallback ID="cbkAddMatchingRule" runat="server" OnCallback="cbkAddMatchingRule_Callback" />
+<dxcb:ASPxCallback ID="cbkAddMatchingRule" runat="server" ClientInstanceName="cbkAddMatchingRule" OnCallback="cbkAddMatchingRule_Callback">
+  <ClientSideEvents CallbackComplete="function(s,e){lhsCBP.PerformCallback('refresh~1');contentCBP.PerformCallback('view~setup');}" />
+</dxcb:ASPxCallback>
 <dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" OnCallback="MatchingCallBack" />
 <dxsp:ASPxSplitter ID="matchingSplitter" runat="server">
   <Panes>
     <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="LhsCbpCallback" />
+          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" ClientInstanceName="lhsCBP" OnCallback="LhsCbpCallback">
+            <PanelCollection>
+              <dxp:PanelContent ID="PanelContentLhs" runat="server">
           <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-          <dxwtl:ASPxTreeList ID="ruleTree" runat="server" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomJSProperties="tree_CustomJSProperties" />
+          <dxwtl:ASPxTreeList ID="ruleTree" runat="server" ClientInstanceName="ruleTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomJSProperties="tree_CustomJSProperties">
+            <Columns>
+              <dxwtl:TreeListDataColumn FieldName="RuleName" Caption="Matching rules" />
+            </Columns>
+            <SettingsBehavior AllowFocusedNode="True" />
+            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
+          </dxwtl:ASPxTreeList>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
     <dxsp:SplitterPane Name="Pane2">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="ContentCbpCallback" />
+          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" ClientInstanceName="contentCBP" OnCallback="ContentCbpCallback">
+            <PanelCollection>
+              <dxp:PanelContent ID="PanelContentMain" runat="server">
           <div id="headerBox" runat="server">
           </div>
           <dxe:ASPxLabel ID="lblRuleId" runat="server" />
@@ -61,7 +76,7 @@
             <asp:View ID="SummaryView" runat="server">
               <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
               <dxe:ASPxRadioButtonList ID="rblMatchingIssues" runat="server" />
-              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnHtmlRowPrepared="GridHtmlRowPrepared" OnCustomCallback="SummaryGridCustomCallback" OnPageIndexChanged="SummaryGridPageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
+              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" ClientInstanceName="summaryGrid" KeyFieldName="bucket_id" OnHtmlRowPrepared="GridHtmlRowPrepared" OnCustomCallback="SummaryGridCustomCallback" OnPageIndexChanged="SummaryGridPageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
                 <Templates>
                   <StatusBar>
                     <dxe:ASPxHyperLink ID="lnkViewQualityDetails" runat="server" />
@@ -126,6 +141,9 @@
               </dxcp:ASPxCallbackPanel>
             </asp:View>
           </asp:MultiView>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>

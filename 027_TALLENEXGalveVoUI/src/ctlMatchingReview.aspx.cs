@@ -528,9 +528,10 @@ namespace TALLENEX.GalveVo.UI
                                                 } into eb
                                                 select new LightMatchingRule
                                                 {
-                                                    // The group rows copy only the entity fields; rule
-                                                    // name, type and scope stay unset on these tree
-                                                    // nodes.
+                                                    // The group rows copy only the entity fields; type
+                                                    // and scope stay unset on these tree nodes.
+                                                    EntityId = eb.Key.mr_id,
+                                                    RuleName = eb.Key.mr_label,
                                                     EntityLabel = eb.Key.mr_label,
                                                     EntityName = eb.Key.mr_name,
                                                     SchemaName = eb.Key.mr_key,
@@ -540,9 +541,10 @@ namespace TALLENEX.GalveVo.UI
                 // distinct RuleId; these ids are positions, not real rule ids. All is used only
                 // for its side effect: the lambda always returns true, so it visits every element,
                 // and it runs at once because the list is already materialized.
-                rets.All(ent => { ent.RuleId = i++; return true; });
+                rets.All(ent => { ent.RuleId = i++; ent.Id = i; return true; });
 
-                result = rets;
+                // The entity rows (Id 1..n) are the tree's level 1; each rule is a level 2 node under its entity's row.
+                result = rets.Concat(allVis.Select(rule => { rule.ParentId = rets.First(ent => ent.EntityName == rule.EntityName && ent.EntityId == rule.EntityId).Id; rule.Id = ++i; return rule; })).ToList();
 
                 //Store the tree in the session so that the LHS does not need to
                 //retrieve the rules until the user logs out.

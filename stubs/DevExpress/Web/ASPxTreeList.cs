@@ -1298,16 +1298,15 @@ namespace DevExpress.Web.ASPxTreeList
             if (settingsBehavior.AllowFocusedNode)
                 row.Attributes["onclick"] = StateScript("o.f='" + HttpUtility.JavaScriptStringEncode(node.Key) + "';")
                     + (settingsBehavior.ProcessFocusedNodeChangedOnServer ? GetCommandScript("FOCUS|" + node.Key) + ";" : string.Empty);
-            bool first = true;
-            foreach (var column in visibleColumns)
+            // As in DevExpress, a node's row starts with one cell per level (its indents, the last one holding the
+            // expand button), so its first data cell is Cells[Level].
+            for (int level = 1; level <= node.Level; level++)
             {
                 var cell = new TableCell();
                 row.Cells.Add(cell);
-                cell.ApplyStyle(styles.Cell);
-                cell.ApplyStyle(column.CellStyle);
-                if (first)
+                cell.Style[HtmlTextWriterStyle.Width] = "18px";
+                if (level == node.Level)
                 {
-                    cell.Style[HtmlTextWriterStyle.PaddingLeft] = ((node.Level - 1) * 18).ToString(CultureInfo.InvariantCulture) + "px";
                     string toggle = node.HasChildren
                         ? "<a href=\"#\" onclick=\"" + HttpUtility.HtmlAttributeEncode(GetCommandScript((node.Expanded ? "COLLAPSE|" : "EXPAND|") + node.Key) + ";return false;") + "\">" + (node.Expanded ? "&#9660;" : "&#9658;") + "</a> "
                         : "<span style=\"display:inline-block;width:1em\"></span> ";
@@ -1315,8 +1314,14 @@ namespace DevExpress.Web.ASPxTreeList
                     if (settingsSelection.Enabled && node.AllowSelect)
                         cell.Controls.Add(new LiteralControl("<input type=\"checkbox\"" + (selectedKeys.Contains(node.Key) ? " checked=\"checked\"" : string.Empty) + " onclick=\""
                             + HttpUtility.HtmlAttributeEncode(StateScript("var k='" + HttpUtility.JavaScriptStringEncode(node.Key) + "',i=o.s.indexOf(k);if(this.checked){if(i<0)o.s.push(k);}else if(i>=0)o.s.splice(i,1);") + "event.cancelBubble=true;") + "\" /> "));
-                    first = false;
                 }
+            }
+            foreach (var column in visibleColumns)
+            {
+                var cell = new TableCell();
+                row.Cells.Add(cell);
+                cell.ApplyStyle(styles.Cell);
+                cell.ApplyStyle(column.CellStyle);
                 var dataColumn = column as TreeListDataColumn;
                 if (dataColumn == null)
                     continue;
@@ -1400,11 +1405,11 @@ namespace DevExpress.Web.ASPxTreeList
                 if (HtmlDataCellPrepared != null && row.Kind == TreeListRowKind.Data)
                 {
                     var visibleColumns = VisibleColumns;
-                    for (int i = 0; i < row.Cells.Count && i < visibleColumns.Count; i++)
+                    for (int i = 0; i + row.Node.Level < row.Cells.Count && i < visibleColumns.Count; i++)
                     {
                         var dataColumn = visibleColumns[i] as TreeListDataColumn;
                         if (dataColumn != null)
-                            HtmlDataCellPrepared(this, new TreeListHtmlDataCellEventArgs(row.Node, row.Cells[i], dataColumn));
+                            HtmlDataCellPrepared(this, new TreeListHtmlDataCellEventArgs(row.Node, row.Cells[i + row.Node.Level], dataColumn));
                     }
                 }
                 if (HtmlRowPrepared != null)
