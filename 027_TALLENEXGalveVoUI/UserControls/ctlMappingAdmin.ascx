@@ -28,7 +28,11 @@
                         <PanelCollection>
                           <dxp:PanelContent ID="PanelContent4" runat="server">
                             <dxe:ASPxButton ID="btnAddMappingSet" runat="server" />
-                            <dxwtl:ASPxTreeList ID="tree" runat="server" OnCustomJSProperties="tree_CustomJSProperties" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomCallback="tree_CustomCallback" />
+                            <dxwtl:ASPxTreeList ID="tree" runat="server" ClientInstanceName="tree" KeyFieldName="RuleSetId" ParentFieldName="ParentId" OnCustomJSProperties="tree_CustomJSProperties" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomCallback="tree_CustomCallback">
+                              <Columns>
+                                <dxwtl:TreeListDataColumn FieldName="RuleSetName" Caption="Mapping sets" />
+                              </Columns>
+                            </dxwtl:ASPxTreeList>
                           </dxp:PanelContent>
                         </PanelCollection>
                       </dxcp:ASPxCallbackPanel>
