@@ -9,8 +9,8 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <dxe:ASPxListBox ID="LdmLst" runat="server" OnCallback="LdmLst_Callback" />
 <dxe:ASPxListBox ID="SrcLst" runat="server" OnCallback="SrcLst_Callback" />
-<asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
-<asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
+<asp:ObjectDataSource ID="dsLDMSchema" runat="server" TypeName="TALLENEX.GalveVo.UI.MetadataHelper" SelectMethod="GetLdmEntityTreeview" />
+<asp:ObjectDataSource ID="dsSourceSchemas" runat="server" TypeName="TALLENEX.GalveVo.UI.MetadataHelper" SelectMethod="GetSourceEntityTreeview" />
 <dxrp:ASPxRoundPanel ID="rplHeader" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent1" runat="server">
@@ -31,12 +31,22 @@
                               <Groups>
                                 <dxnb:NavBarGroup Name="Group1" Text="Group1">
                                   <ContentTemplate>
-                                    <dxwtl:ASPxTreeList ID="SrcTl" runat="server" OnDataBound="SrcTl_DataBound" />
+                                    <dxwtl:ASPxTreeList ID="SrcTl" runat="server" DataSourceID="dsSourceSchemas" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="SrcTl_DataBound">
+                                      <Columns>
+                                        <dxwtl:TreeListDataColumn FieldName="FieldLabel" Caption="Source" />
+                                      </Columns>
+                                      <SettingsSelection Enabled="True" />
+                                    </dxwtl:ASPxTreeList>
                                   </ContentTemplate>
                                 </dxnb:NavBarGroup>
                                 <dxnb:NavBarGroup Name="Group2" Text="Group2">
                                   <ContentTemplate>
-                                    <dxwtl:ASPxTreeList ID="LdmTl" runat="server" />
+                                    <dxwtl:ASPxTreeList ID="LdmTl" runat="server" DataSourceID="dsLDMSchema" KeyFieldName="Field" ParentFieldName="ParentID">
+                                      <Columns>
+                                        <dxwtl:TreeListDataColumn FieldName="FieldLabel" Caption="LDM" />
+                                      </Columns>
+                                      <SettingsSelection Enabled="True" />
+                                    </dxwtl:ASPxTreeList>
                                   </ContentTemplate>
                                 </dxnb:NavBarGroup>
                               </Groups>

@@ -325,7 +325,6 @@ namespace TALLENEX.GalveVo.UI.Tests
         private static readonly Dictionary<string, string> KnownGaps = new Dictionary<string, string>
         {
             { "popAuditDetail.aspx", "ctlAuditSummary binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
-            { "popExceptionMatchingDetail.aspx", "ctlExceptionMatchingDetail selects from its SqlDataSources, whose matching-result SQL is not known (no SelectCommand)" },
             { "popOverwriteHistory.aspx", "the database holds no composition rule version (ruleVersionId), so the rule's Columns are null: needs a composition view, rule and override history" },
         };
 
@@ -333,15 +332,13 @@ namespace TALLENEX.GalveVo.UI.Tests
         private static readonly Dictionary<string, string> KnownControlGaps = new Dictionary<string, string>
         {
             { "ctlDashboard.ascx", "charts pending exceptions per state of contexts 6 and 7: adm.state and adm.state_transition hold no states, so the chart has no series and no diagram" },
-            { "ctlMatching.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
-            { "ctlMatchingReview.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlAttributeFinder.ascx", "reads the ldm schema of the metadata repository, which holds none" },
             { "ctlUserAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
             { "ctlProcessAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
             { "ctlChart.ascx", "a dashboard widget: reads the adm.dashboard_script row of the DashboardDataID its host sets; the table holds none" },
             { "ctlGauge.ascx", "a dashboard widget: needs the GaugeStyle its host sets and that style's ~/images/GaugeStyles layout" },
             { "ctlAuditSummary.ascx", "binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
-            { "ctlExceptionMatchingDetail.ascx", "needs its parameterString (popExceptionMatchingDetail's query) and the matching-result SQL of its SqlDataSources" },
+            { "ctlExceptionMatchingDetail.ascx", "needs its parameterString, the query string of popExceptionMatchingDetail, which hosts it" },
         };
 
         [Fact]
