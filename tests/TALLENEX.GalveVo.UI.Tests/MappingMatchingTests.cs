@@ -107,6 +107,52 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// A bucket of a matching rule as a matching run leaves it: two rows of data sources 1 and 2. The popup lists
+        /// the source 1 row as the match to choose and the source 2 row among the others; applying marks it chosen.
+        /// </summary>
+        [Fact]
+        public void ExceptionMatchingPopupListsTheRuleResultsOfASourceAndAppliesTheChosenMatch()
+        {
+            var seed = new Random().Next(1000000, 2000000);
+            var rows = new Dictionary<string, object> { { "@bucket", 9000000000L + seed }, { "@rule", seed }, { "@ac1", 8000000000L + seed }, { "@ac2", 8100000000L + seed } };
+            Execute("INSERT INTO adm.bucket_no_hash (bucket_id, entity_id, matching_rule_id, garbage_bucket) VALUES (@bucket, 0, @rule, 0); "
+                + "INSERT INTO adm.match_no_hash (bucket_id, ac_id, parent_rule_id, rule_id, status_id, actioned, bucket_is_active) VALUES (@bucket, @ac1, @rule, @rule, 1, 0, 1); "
+                + "INSERT INTO adm.match_no_hash (bucket_id, ac_id, parent_rule_id, rule_id, status_id, actioned, bucket_is_active) VALUES (@bucket, @ac2, @rule, @rule, 2, 0, 1); "
+                + "INSERT INTO adm.row_source (ac_id, source_id) VALUES (@ac1, 1); INSERT INTO adm.row_source (ac_id, source_id) VALUES (@ac2, 2)", rows);
+            try
+            {
+                var path = "popExceptionMatchingDetail.aspx?parameterString=1|" + seed;
+                var browser = new Browser(_site);
+                var page = browser.Get(path);
+                Assert.Null(page.Failure);
+                Assert.Matches(">\\s*" + rows["@ac1"] + "\\s*<[\\s\\S]*>\\s*Good Match\\s*<[\\s\\S]*>\\s*" + rows["@ac2"] + "\\s*<", page.Body);
+
+                var matchId = Convert.ToInt64(Scalar("SELECT match_id FROM adm.match_no_hash WHERE ac_id = @id", rows["@ac1"]));
+                var applied = browser.Callback(path, page, "cbkApplyMatch", "1", new Dictionary<string, string> { { "grdMatching", "{\"s\":[\"" + matchId + "\"],\"f\":-1}" } });
+
+                Assert.Null(applied.Failure);
+                Assert.True((bool)Scalar("SELECT actioned FROM adm.match_no_hash WHERE match_id = @id", matchId));
+            }
+            finally
+            {
+                Execute("DELETE FROM adm.row_source WHERE ac_id IN (@ac1, @ac2); DELETE FROM adm.match_no_hash WHERE bucket_id = @bucket; DELETE FROM adm.bucket_no_hash WHERE bucket_id = @bucket", rows);
+            }
+        }
+
+        private static void Execute(string sql, Dictionary<string, object> parameters)
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var command = new SqlCommand(sql, connection))
+            {
+                foreach (var parameter in parameters)
+                {
+                    command.Parameters.AddWithValue(parameter.Key, parameter.Value);
+                }
+                command.ExecuteNonQuery();
+            }
+        }
+
         /// <summary>The first enabled entity of the ldm schema: id, label and name.</summary>
         private static Tuple<long, string, string> LdmEntity()
         {
