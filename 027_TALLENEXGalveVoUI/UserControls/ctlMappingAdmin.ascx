@@ -42,7 +42,7 @@
                 <dxsp:SplitterPane Name="Pane2">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-                      <dxcp:ASPxCallbackPanel ID="ContentCbp" runat="server" OnCallback="ContentCbpCallback">
+                      <dxcp:ASPxCallbackPanel ID="ContentCbp" runat="server" ClientInstanceName="ContentCbp" OnCallback="ContentCbpCallback">
                         <PanelCollection>
                           <dxp:PanelContent ID="InnerContentCbp" runat="server">
                             <div id="dataContentDiv" runat="server">
@@ -55,11 +55,40 @@
                             <dxe:ASPxLabel ID="lblSchemaEntity" runat="server" />
                             <dxe:ASPxLabel ID="lblMappingRule" runat="server" />
                             <dxe:ASPxLabel ID="lblScope" runat="server" />
-                            <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server" OnCallback="MapDtlCbPnl_Callback">
+                            <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server" ClientInstanceName="MapDtlCbPnl" OnCallback="MapDtlCbPnl_Callback">
                               <PanelCollection>
                                 <dxp:PanelContent ID="PanelContent3" runat="server">
                                   <dxrp:ASPxRoundPanel ID="MappingRuleRpl" runat="server" />
-                                  <dxm:ASPxMenu ID="mnuToolbar" runat="server" />
+                                  <dxm:ASPxMenu ID="mnuToolbar" runat="server">
+                                    <Items>
+                                      <dxm:MenuItem Name="btnAddNew">
+                                        <Template>
+                                          <dxe:ASPxButton ID="btnAddNew" runat="server" Text="New" AutoPostBack="False">
+                                            <ClientSideEvents Click="function(s,e){ContentCbp.PerformCallback('new~1');}" />
+                                          </dxe:ASPxButton>
+                                        </Template>
+                                      </dxm:MenuItem>
+                                      <dxm:MenuItem Name="btnSave">
+                                        <Template>
+                                          <dxe:ASPxButton ID="btnSave" runat="server" Text="Save" AutoPostBack="False">
+                                            <ClientSideEvents Click="function(s,e){ContentCbp.PerformCallback('save~1');}" />
+                                          </dxe:ASPxButton>
+                                        </Template>
+                                      </dxm:MenuItem>
+                                      <dxm:MenuItem Name="btnClear">
+                                        <Template>
+                                          <dxe:ASPxButton ID="btnClear" runat="server" Text="Clear" AutoPostBack="False">
+                                            <ClientSideEvents Click="function(s,e){ContentCbp.PerformCallback('cancel~1');}" />
+                                          </dxe:ASPxButton>
+                                        </Template>
+                                      </dxm:MenuItem>
+                                      <dxm:MenuItem Name="btnRemove">
+                                        <Template>
+                                          <dxe:ASPxButton ID="btnRemove" runat="server" Text="Remove" AutoPostBack="False" />
+                                        </Template>
+                                      </dxm:MenuItem>
+                                    </Items>
+                                  </dxm:ASPxMenu>
                                   <dxe:ASPxLabel ID="lblValidation" runat="server" />
                                   <dxp:ASPxPanel ID="pnlRule" runat="server" />
                                   <dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server" />
@@ -79,12 +108,12 @@
                                               <dxcp:ASPxCallbackPanel ID="cpRuleGroups" runat="server" OnCallback="cpRuleGroups_CallBack">
                                                 <PanelCollection>
                                                   <dxp:PanelContent ID="PanelContent5" runat="server">
-                                                    <dxe:ASPxComboBox ID="cboRuleGroups" runat="server" />
+                                                    <dxe:ASPxComboBox ID="cboRuleGroups" runat="server" ValueField="RuleGroupId" TextField="RuleGroupName" />
                                                     <dxrp:ASPxRoundPanel ID="ASPxRoundPanel2" runat="server" />
                                                     <dxcp:ASPxCallbackPanel ID="cbpEntity" runat="server" OnCallback="cbpEntity_CallBack">
                                                       <PanelCollection>
                                                         <dxp:PanelContent ID="PanelContent6" runat="server">
-                                                          <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" OnCallback="cboDestinationEntity_Callback" />
+                                                          <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" ValueField="Id" TextField="Label" OnCallback="cboDestinationEntity_Callback" />
                                                           <uc:AttributePicker ID="ldmAttributePicker" runat="server" />
                                                           <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
                                                           <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" OnCallback="cbpMappingRulesGrid_Callback" />
@@ -144,9 +173,9 @@
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
       <dxcp:ASPxCallbackPanel ID="cbpNewMappingRuleSet" runat="server" OnCallback="cbpNewMappingRuleSet_Callback" />
       <dxe:ASPxTextBox ID="txtMappingSetName" runat="server" />
-      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" />
-      <dxe:ASPxListBox ID="lbPopEntity" runat="server" OnCallback="lbPopEntity_Callback" />
-      <dxe:ASPxComboBox ID="cboMSScope" runat="server" OnCallback="cboMSScope_Callback" />
+      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ValueField="Id" TextField="Name" />
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" ValueField="Id" TextField="Name" OnCallback="lbPopEntity_Callback" />
+      <dxe:ASPxComboBox ID="cboMSScope" runat="server" ValueField="TagId" TextField="Label" OnCallback="cboMSScope_Callback" />
       <dxe:ASPxCheckBox ID="chkActivePopupNewSet" runat="server" />
       <dxe:ASPxButton ID="btnAddNewSet" runat="server" />
       <dxe:ASPxButton ID="btnEditSet" runat="server" />
