@@ -75,35 +75,105 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
-        public void MatchingManagerCreatesARuleForAnEntityAndListsItUnderTheEntity()
+        public void MatchingManagerCreatesARuleForAnEntityWithAMatchKeyAndListsItUnderTheEntity()
         {
             var entity = LdmEntity();
-            var schemaId = Scalar("SELECT schema_id FROM mdm.[_entity] WHERE entity_id = @id", entity.Item1);
-            var name = "Manager " + Guid.NewGuid().ToString("N").Substring(0, 8);
             var browser = _site.SignIn();
-            var page = browser.Get("pagACInvest.aspx?tabid=782");
-            Assert.Null(page.Failure);
-            long ruleId = 0;
+            var rule = CreateMatchingRuleWithKey(browser, entity);
             try
             {
-                var created = browser.Callback("pagACInvest.aspx?tabid=782", page, "cbkAddMatchingRule", "sch~" + schemaId + "|ent~" + entity.Item1 + "|scope~-1|name~" + name);
-                Assert.Null(created.Failure);
-                var id = Regex.Match(created.Body, "New Rule Id:\\|(\\d+)");
-                Assert.True(id.Success, created.Body);
-                ruleId = long.Parse(id.Groups[1].Value);
-                Assert.Equal(entity.Item3, (string)Scalar("SELECT c.child_rule FROM adm.rules r JOIN adm.child_rules c ON c.parent_rule_id = r.rule_id WHERE r.master_rule_id = @id AND r.enabled = 1", ruleId));
+                Assert.Equal(entity.Item3, (string)Scalar("SELECT c.child_rule FROM adm.rules r JOIN adm.child_rules c ON c.parent_rule_id = r.rule_id WHERE r.master_rule_id = @id AND r.enabled = 1 AND c.child_rule_id = (SELECT MIN(child_rule_id) FROM adm.child_rules WHERE parent_rule_id = r.rule_id)", rule.Item1));
+                Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rules r JOIN adm.child_rules c ON c.parent_rule_id = r.rule_id WHERE r.master_rule_id = @id AND r.enabled = 1 AND c.child_rule LIKE '% MatchRuleChild 1'", rule.Item1)));
 
                 // The entity's row of the rule tree, opened, lists the new rule.
-                page = browser.Get("pagACInvest.aspx?tabid=782");
+                var page = browser.Get("pagACInvest.aspx?tabid=782");
                 Assert.Null(page.Failure);
                 var node = Regex.Match(page.Body, "EXPAND\\|(\\d+)&#39;(?:(?!EXPAND\\|).)*>" + Regex.Escape(entity.Item2) + "<", RegexOptions.Singleline).Groups[1].Value;
                 var opened = browser.Callback("pagACInvest.aspx?tabid=782", page, "ruleTree", "EXPAND|" + node);
                 Assert.Null(opened.Failure);
-                Assert.Matches(">" + Regex.Escape(entity.Item2) + "<[\\s\\S]*>" + Regex.Escape(name) + "<", opened.Body);
+                Assert.Matches(">" + Regex.Escape(entity.Item2) + "<[\\s\\S]*>" + Regex.Escape(rule.Item2) + "<", opened.Body);
             }
             finally
             {
+                DeleteRule(rule.Item1);
+            }
+        }
+
+        /// <summary>A bucket of the rule's entity as a matching run leaves it: two rows of one source, one key value.</summary>
+        [Fact]
+        public void MatchingManagerSummaryShowsTheBucketsOfTheRuleWithTheirKeyValueAndQuality()
+        {
+            var entity = LdmEntity();
+            var browser = _site.SignIn();
+            var rule = CreateMatchingRuleWithKey(browser, entity);
+            var seed = new Random().Next(1000000, 2000000);
+            var rows = new Dictionary<string, object>
+            {
+                { "@bucket", 9100000000L + seed }, { "@rule", rule.Item1 }, { "@entity", entity.Item1 }, { "@ac1", 8200000000L + seed }, { "@ac2", 8300000000L + seed },
+                { "@version", Convert.ToInt64(Scalar("SELECT rule_id FROM adm.rules WHERE master_rule_id = @id AND enabled = 1", rule.Item1)) },
+                { "@attribute", Convert.ToInt64(Scalar("SELECT MAX(a.attribute_id) FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @id", entity.Item1)) },
+                { "@value", "KEY" + seed }
+            };
+            try
+            {
+                Execute("INSERT INTO adm.bucket_no_hash (bucket_id, entity_id, matching_rule_id, garbage_bucket) VALUES (@bucket, @entity, @rule, 0); "
+                    + "INSERT INTO adm.bucket_attribute_value (bucket_id, attribute_id, attribute_value, parent_rule_id, rule_id) VALUES (@bucket, @attribute, @value, @version, @version); "
+                    + "INSERT INTO adm.match_no_hash (bucket_id, ac_id, parent_rule_id, rule_id, status_id, actioned, bucket_is_active) VALUES (@bucket, @ac1, @version, @version, 1, 0, 1); "
+                    + "INSERT INTO adm.match_no_hash (bucket_id, ac_id, parent_rule_id, rule_id, status_id, actioned, bucket_is_active) VALUES (@bucket, @ac2, @version, @version, 1, 0, 1); "
+                    + "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (0, 1, @entity, @ac1); "
+                    + "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (0, 2, @entity, @ac2)", rows);
+
+                var summary = browser.Callback("pagACInvest.aspx?tabid=782", rule.Item3, "contentCBP", "view~summary");
+
+                Assert.Null(summary.Failure);
+                Assert.Matches(">\\s*" + rows["@bucket"] + "\\s*<[\\s\\S]*>\\s*" + rows["@value"] + "\\s*<[\\s\\S]*>\\s*Good Match\\s*<", summary.Body);
+            }
+            finally
+            {
+                Execute("DELETE FROM adm.mapping_link WHERE destination_row_id IN (@ac1, @ac2); DELETE FROM adm.match_no_hash WHERE bucket_id = @bucket; "
+                    + "DELETE FROM adm.bucket_attribute_value WHERE bucket_id = @bucket; DELETE FROM adm.bucket_no_hash WHERE bucket_id = @bucket", rows);
+                DeleteRule(rule.Item1);
+            }
+        }
+
+        /// <summary>
+        /// Makes a matching rule for the entity in the matching manager, adds a match key on its first attribute in the
+        /// setup view's key grid (a good match) and saves the rule: master rule id, name and the last page.
+        /// </summary>
+        private static Tuple<long, string, Answer> CreateMatchingRuleWithKey(Browser browser, Tuple<long, string, string> entity)
+        {
+            var schemaId = Scalar("SELECT schema_id FROM mdm.[_entity] WHERE entity_id = @id", entity.Item1);
+            var attribute = (string)Scalar("SELECT TOP 1 a.attribute_label FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @id ORDER BY a.attribute_id DESC", entity.Item1);
+            var name = "Manager " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get("pagACInvest.aspx?tabid=782");
+            Assert.Null(page.Failure);
+            var created = browser.Callback("pagACInvest.aspx?tabid=782", page, "cbkAddMatchingRule", "sch~" + schemaId + "|ent~" + entity.Item1 + "|scope~-1|name~" + name);
+            Assert.Null(created.Failure);
+            var id = Regex.Match(created.Body, "New Rule Id:\\|(\\d+)");
+            Assert.True(id.Success, created.Body);
+            var ruleId = long.Parse(id.Groups[1].Value);
+            try
+            {
+                var setup = browser.Callback("pagACInvest.aspx?tabid=782", page, "contentCBP", "view~setup");
+                Assert.Null(setup.Failure);
+                var grid = Regex.Match(setup.Body, "name=\"([^\"]*\\$grdMatchRules)\"").Groups[1].Value;
+
+                var editing = browser.PostBack("pagACInvest.aspx?tabid=782", page, grid, "ADDNEW", new Dictionary<string, string>());
+                Assert.Null(editing.Failure);
+                var quality = Regex.Match(editing.Body, "<select name=\"([^\"]*\\$grdMatchRules\\$[^\"]*)\"(?:(?!</select>).)*?<option value=\"(\\d+)\"[^>]*>\\s*Good Match", RegexOptions.Singleline);
+                Assert.True(quality.Success, "the key grid shows no quality editor");
+                var added = browser.PostBack("pagACInvest.aspx?tabid=782", editing, "grdMatchRules", "UPDATE",
+                    new Dictionary<string, string> { { "btnDisplayAttributes", attribute }, { quality.Groups[1].Value, quality.Groups[2].Value } });
+                Assert.Null(added.Failure);
+                Assert.Contains(">" + attribute + "<", added.Body);
+
+                Assert.Null(browser.Callback("pagACInvest.aspx?tabid=782", added, "lhsCBP", "save~1").Failure);
+                return Tuple.Create(ruleId, name, added);
+            }
+            catch
+            {
                 DeleteRule(ruleId);
+                throw;
             }
         }
 
@@ -182,8 +252,10 @@ namespace TALLENEX.GalveVo.UI.Tests
         // The matching rules a test made go again, so an entity may take a new rule without a scope next time.
         private static void DeleteRule(long masterRuleId)
         {
+            // Its match keys are rules named after it ("<name> MatchRuleChild <n>").
+            const string Rules = "SELECT rule_id FROM adm.rules WHERE master_rule_id = @id OR rule_name LIKE (SELECT TOP 1 rule_name FROM adm.rules WHERE master_rule_id = @id) + ' MatchRuleChild %'";
             using (var connection = UiSiteFixture.OpenDatabase())
-            using (var command = new SqlCommand("DELETE FROM adm.child_rules WHERE parent_rule_id IN (SELECT rule_id FROM adm.rules WHERE master_rule_id = @id); DELETE FROM adm.rule_scopes WHERE rule_id IN (SELECT rule_id FROM adm.rules WHERE master_rule_id = @id); DELETE FROM adm.rules WHERE master_rule_id = @id", connection))
+            using (var command = new SqlCommand("DELETE FROM adm.child_rules WHERE parent_rule_id IN (" + Rules + "); DELETE FROM adm.rule_scopes WHERE rule_id IN (" + Rules + "); DELETE FROM adm.rules WHERE rule_id IN (" + Rules + ")", connection))
             {
                 command.Parameters.AddWithValue("@id", masterRuleId);
                 command.ExecuteNonQuery();

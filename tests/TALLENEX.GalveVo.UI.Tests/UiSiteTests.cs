@@ -166,6 +166,19 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send(path, Encode(values));
         }
 
+        /// <summary>Posts the page's form back as the control with the given id raising a postback event with the argument would (__doPostBack), with the given fields changed.</summary>
+        public Answer PostBack(string path, Answer page, string id, string argument, IDictionary<string, string> fields)
+        {
+            var values = FormValues(page);
+            foreach (var field in fields)
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
+            values["__EVENTTARGET"] = FieldName(page, id);
+            values["__EVENTARGUMENT"] = argument;
+            return Send(path, Encode(values));
+        }
+
         private static Dictionary<string, string> FormValues(Answer page)
         {
             var values = new Dictionary<string, string>();
@@ -188,6 +201,10 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static string FieldName(Answer page, string id)
         {
+            if (id.Contains("$"))
+            {
+                return id; // a full name, e.g. of a control a callback has shown since the page was sent
+            }
             // A field's name, or the name a control without a field (ASPxCallback) calls back with.
             var match = Regex.Match(page.Body, "(?:name=\"|DoCallback\\(')([^\"']*\\$)?" + id + "[\"']");
             Assert.True(match.Success, "The page has no field " + id);
