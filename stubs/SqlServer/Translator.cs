@@ -214,7 +214,7 @@ namespace SqlServerStandIn
             this.Emit(tokens, 0, tokens.Count, sb);
         }
 
-        /// <summary>SELECT name = expression (T-SQL's alias form) becomes SELECT expression AS name.</summary>
+        /// <summary>SELECT name = expression (T-SQL's alias form) becomes SELECT expression AS name; expression AS 'name' takes the name quoted.</summary>
         private void RewriteAliasEquals(List<Token> tokens, int listStart)
         {
             List<int> starts = new List<int> { listStart };
@@ -244,6 +244,10 @@ namespace SqlServerStandIn
                     tokens.Insert(itemEnd, alias);
                     tokens.Insert(itemEnd, Synthetic(TokenKind.Word, "AS"));
                     tokens.RemoveRange(a, 2);
+                }
+                else if (a + 2 < itemEnd && tokens[itemEnd - 1].Kind == TokenKind.String && tokens[itemEnd - 2].Is("AS"))
+                {
+                    tokens[itemEnd - 1] = new Token(TokenKind.Quoted, tokens[itemEnd - 1].Text, tokens[itemEnd - 1].Value);
                 }
             }
         }
