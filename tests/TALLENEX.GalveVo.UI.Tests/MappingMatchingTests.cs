@@ -39,6 +39,22 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
+        public void MappingReviewSearchListsTheLdmAttributesWhoseLabelHoldsTheText()
+        {
+            var entity = LdmEntity();
+            var attribute = (string)Scalar("SELECT TOP 1 a.attribute_label FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @id ORDER BY a.attribute_id DESC", entity.Item1);
+            var browser = _site.SignIn();
+            var page = browser.Get("pagACInvest.aspx?tabid=881");
+            Assert.Null(page.Failure);
+            Assert.Contains(">" + entity.Item2 + "<", page.Body);
+
+            var found = browser.Callback("pagACInvest.aspx?tabid=881", page, "LdmLst", attribute);
+
+            Assert.Null(found.Failure);
+            Assert.Contains("ldm." + entity.Item2 + "." + attribute, found.Body);
+        }
+
+        [Fact]
         public void MatchingCreatesARuleLoadsItAndSavesItsFocusEntity()
         {
             var entity = LdmEntity();
