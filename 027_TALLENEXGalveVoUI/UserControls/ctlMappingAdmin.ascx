@@ -118,7 +118,7 @@
                                                           <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
                                                           <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" OnCallback="cbpMappingRulesGrid_Callback" />
                                                           <dxp:ASPxPanel ID="pnlGrid" runat="server" />
-                                                          <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" OnProcessColumnAutoFilter="MapDtlGv_OnProcessColumnAutoFilter" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" OnPageIndexChanged="MapDtlGv_OnPageIndexChanged" />
+                                                          <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" KeyFieldName="VersionId" OnProcessColumnAutoFilter="MapDtlGv_OnProcessColumnAutoFilter" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" OnPageIndexChanged="MapDtlGv_OnPageIndexChanged" />
                                                           <div id="noDataContentDiv" runat="server">
                                                           </div>
                                                         </dxp:PanelContent>

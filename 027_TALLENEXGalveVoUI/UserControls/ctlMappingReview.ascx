@@ -63,7 +63,7 @@
                       <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server" OnCallback="MapDtlCbPnl_Callback">
                         <PanelCollection>
                           <dxp:PanelContent ID="PanelContent3" runat="server">
-                            <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" />
+                            <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" KeyFieldName="VersionId" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" />
                           </dxp:PanelContent>
                         </PanelCollection>
                       </dxcp:ASPxCallbackPanel>

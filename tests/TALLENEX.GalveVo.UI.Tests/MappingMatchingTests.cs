@@ -23,35 +23,93 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
-        public void MappingAdminAddsAMappingSetForASourceEntityAndShowsItInTheTree()
+        public void MappingAdminAddsAMappingSetAndMapsASourceAttributeToAnLdmAttributeInIt()
         {
-            var entityId = Convert.ToInt64(Scalar("SELECT TOP 1 e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema_schema_type] t ON t.schema_id = e.schema_id WHERE t.schema_type_id = 3 AND e.enabled = 1 ORDER BY e.entity_id"));
-            var name = "Set " + Guid.NewGuid().ToString("N").Substring(0, 8);
             var browser = _site.SignIn();
-            var page = browser.Get("pagACInvest.aspx?tabid=882");
-            Assert.Null(page.Failure);
-
-            var answer = browser.Callback("pagACInvest.aspx?tabid=882", page, "cbpMappingSets", "add~1|name~" + name + "|entity~" + entityId + "|scope~-1|active~true");
-
-            Assert.Null(answer.Failure);
-            Assert.Contains(name, answer.Body);
-            Assert.Equal(entityId, Convert.ToInt64(Scalar("SELECT source_entity_id FROM adm.rule_set WHERE ruleset_name = @name", name)));
+            var mapping = CreateMapping(browser);
+            try
+            {
+                Assert.Contains(mapping.Item3, mapping.Item4.Body);
+                Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rule_set_assigment a JOIN adm.rules r ON r.master_rule_id = a.rule_id WHERE a.ruleset_id = @id AND r.enabled = 1", mapping.Item1)));
+            }
+            finally
+            {
+                DeleteMapping(mapping.Item1);
+            }
         }
 
         [Fact]
-        public void MappingReviewSearchListsTheLdmAttributesWhoseLabelHoldsTheText()
+        public void MappingReviewShowsTheMappingsOfTheSelectedSourceEntityAndDeletesTheSelectedOne()
         {
-            var entity = LdmEntity();
-            var attribute = (string)Scalar("SELECT TOP 1 a.attribute_label FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @id ORDER BY a.attribute_id DESC", entity.Item1);
             var browser = _site.SignIn();
-            var page = browser.Get("pagACInvest.aspx?tabid=881");
+            var mapping = CreateMapping(browser);
+            try
+            {
+                var page = browser.Get("pagACInvest.aspx?tabid=881");
+                Assert.Null(page.Failure);
+                var source = new Dictionary<string, string> { { "SrcTl", "{\"s\":[\"" + mapping.Item5 + "\"],\"f\":null}" } };
+                var applied = browser.Callback("pagACInvest.aspx?tabid=881", page, "MapDtlCbPnl", "Apply~1", source);
+                Assert.Null(applied.Failure);
+                Assert.Matches(">\\s*" + mapping.Item2 + "\\s*<", applied.Body);
+
+                var version = Convert.ToInt64(Scalar("SELECT rule_id FROM adm.rules WHERE master_rule_id = @id AND enabled = 1", mapping.Item2));
+                source["MapDtlGv"] = "{\"s\":[\"" + version + "\"],\"f\":-1}";
+                var deleted = browser.Callback("pagACInvest.aspx?tabid=881", page, "MapDtlCbPnl", "Delete~1", source);
+
+                Assert.Null(deleted.Failure);
+                Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rules WHERE master_rule_id = @id AND enabled = 1", mapping.Item2)));
+            }
+            finally
+            {
+                DeleteMapping(mapping.Item1);
+            }
+        }
+
+        /// <summary>
+        /// In the mapping admin: adds a mapping set for the first source entity, opens it, picks the first ldm entity
+        /// as destination and saves a direct mapping of the source entity's last attribute to the ldm entity's last
+        /// attribute. Gives the set id, the mapping's master rule id, the set name, the last answer and the source
+        /// entity id.
+        /// </summary>
+        private static Tuple<long, long, string, Answer, long> CreateMapping(Browser browser)
+        {
+            var sourceEntity = Convert.ToInt64(Scalar("SELECT TOP 1 e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema_schema_type] t ON t.schema_id = e.schema_id WHERE t.schema_type_id = 3 AND e.enabled = 1 AND EXISTS (SELECT 1 FROM mdm.[_attribute_group] g WHERE g.entity_id = e.entity_id) ORDER BY e.entity_id"));
+            var ldm = LdmEntity();
+            const string LastAttribute = "SELECT MAX(a.attribute_id) FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @id";
+            var sourceAttribute = Convert.ToInt64(Scalar(LastAttribute, sourceEntity));
+            var ldmAttribute = Convert.ToInt64(Scalar(LastAttribute, ldm.Item1));
+            var name = "Set " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            var page = browser.Get("pagACInvest.aspx?tabid=882");
             Assert.Null(page.Failure);
-            Assert.Contains(">" + entity.Item2 + "<", page.Body);
+            var added = browser.Callback("pagACInvest.aspx?tabid=882", page, "cbpMappingSets", "add~1|name~" + name + "|entity~" + sourceEntity + "|scope~-1|active~true");
+            Assert.Null(added.Failure);
+            Assert.Contains(name, added.Body);
+            var setId = Convert.ToInt64(Scalar("SELECT ruleset_id FROM adm.rule_set WHERE ruleset_name = @name", name));
 
-            var found = browser.Callback("pagACInvest.aspx?tabid=881", page, "LdmLst", attribute);
+            var loaded = browser.Callback("pagACInvest.aspx?tabid=882", page, "ContentCbp", "load~" + setId);
+            Assert.Null(loaded.Failure);
+            Assert.Contains(name, loaded.Body);
+            Assert.Null(browser.Callback("pagACInvest.aspx?tabid=882", page, "cbpEntity", "load~" + ldm.Item1).Failure);
+            var destination = Regex.Match(loaded.Body, "<option value=\"(\\d+)\"[^>]*>\\s*" + Regex.Escape(ldm.Item2) + "\\s*<").Groups[1].Value;
+            var saved = browser.Callback("pagACInvest.aspx?tabid=882", page, "ContentCbp", "save~1", new Dictionary<string, string>
+            {
+                { "cboDestinationEntity", destination },
+                { "srcAttributePicker$attributeLookup$DDD_gv", "{\"s\":[\"" + sourceAttribute + "\"],\"f\":-1}" },
+                { "ldmAttributePicker$attributeLookup$DDD_gv", "{\"s\":[\"" + ldmAttribute + "\"],\"f\":-1}" },
+            });
+            Assert.Null(saved.Failure);
+            var rule = Scalar("SELECT MAX(rule_id) FROM adm.rule_set_assigment WHERE ruleset_id = @id", setId);
+            Assert.True(rule is long || rule is int, "no mapping was saved in the set");
+            return Tuple.Create(setId, Convert.ToInt64(rule), name, saved, sourceEntity);
+        }
 
-            Assert.Null(found.Failure);
-            Assert.Contains("ldm." + entity.Item2 + "." + attribute, found.Body);
+        // The mapping set a test made goes again, with its mapping rules.
+        private static void DeleteMapping(long setId)
+        {
+            Execute("DELETE FROM adm.child_rules WHERE parent_rule_id IN (SELECT r.rule_id FROM adm.rules r JOIN adm.rule_set_assigment a ON a.rule_id = r.master_rule_id WHERE a.ruleset_id = @set); "
+                + "DELETE FROM adm.rules WHERE master_rule_id IN (SELECT rule_id FROM adm.rule_set_assigment WHERE ruleset_id = @set); "
+                + "DELETE FROM adm.rule_set_assigment WHERE ruleset_id = @set; DELETE FROM adm.rule_set WHERE ruleset_id = @set", new Dictionary<string, object> { { "@set", setId } });
         }
 
         [Fact]

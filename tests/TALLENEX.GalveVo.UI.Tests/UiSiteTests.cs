@@ -201,12 +201,12 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static string FieldName(Answer page, string id)
         {
-            if (id.Contains("$"))
+            // A field's name, or the name a control without a field (ASPxCallback) calls back with.
+            var match = Regex.Match(page.Body, "(?:name=\"|DoCallback\\(')([^\"']*\\$)?" + Regex.Escape(id) + "[\"']");
+            if (!match.Success && id.Contains("$"))
             {
                 return id; // a full name, e.g. of a control a callback has shown since the page was sent
             }
-            // A field's name, or the name a control without a field (ASPxCallback) calls back with.
-            var match = Regex.Match(page.Body, "(?:name=\"|DoCallback\\(')([^\"']*\\$)?" + id + "[\"']");
             Assert.True(match.Success, "The page has no field " + id);
             return (match.Groups[1].Value) + id;
         }

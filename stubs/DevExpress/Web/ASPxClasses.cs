@@ -244,6 +244,12 @@ namespace DevExpress.Web.ASPxClasses
             get { return DataSource != null || !string.IsNullOrEmpty(DataSourceID); }
         }
 
+        /// <summary>True when a BeforePerformDataSelect handler may supply the data source when the data is needed.</summary>
+        protected bool HasDataSelectHandler
+        {
+            get { return BeforePerformDataSelect != null; }
+        }
+
         /// <summary>Reads the rows of the data source (raising BeforePerformDataSelect first).</summary>
         protected IEnumerable SelectData()
         {

@@ -314,14 +314,15 @@ namespace DevExpress.Web.ASPxGridView
             ChildControlsCreated = false;
         }
 
-        /// <summary>The rows of the data source, read when the grid was not bound in this request.</summary>
+        /// <summary>The rows of the data source, read when the grid was not bound in this request (a BeforePerformDataSelect
+        /// handler may set the data source then).</summary>
         List<object> DataRows
         {
             get
             {
                 if (dataRows == null)
                 {
-                    if (HasDataSource)
+                    if (HasDataSource || HasDataSelectHandler)
                     {
                         dataRows = SelectData().Cast<object>().ToList();
                         GenerateColumns();
