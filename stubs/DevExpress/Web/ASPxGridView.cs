@@ -314,15 +314,14 @@ namespace DevExpress.Web.ASPxGridView
             ChildControlsCreated = false;
         }
 
-        /// <summary>The rows of the data source, read when the grid was not bound in this request (a BeforePerformDataSelect
-        /// handler may set the data source then).</summary>
+        /// <summary>The rows of the data source, read when the grid was not bound in this request.</summary>
         List<object> DataRows
         {
             get
             {
                 if (dataRows == null)
                 {
-                    if (HasDataSource || HasDataSelectHandler)
+                    if (HasDataSource)
                     {
                         dataRows = SelectData().Cast<object>().ToList();
                         GenerateColumns();
@@ -560,6 +559,11 @@ namespace DevExpress.Web.ASPxGridView
         /// <summary>Values of the given fields of every selected row (all pages): values for one field, object[] rows for several.</summary>
         public List<object> GetSelectedFieldValues(params string[] fieldNames)
         {
+            // Selected rows of a grid not bound in this request: a BeforePerformDataSelect handler may give the data.
+            if (dataRows == null && !HasDataSource && HasDataSelectHandler && selectedKeys.Count > 0)
+            {
+                dataRows = SelectData().Cast<object>().ToList();
+            }
             var result = new List<object>();
             foreach (var p in FilteredRows())
             {
