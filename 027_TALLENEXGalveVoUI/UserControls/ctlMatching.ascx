@@ -56,7 +56,9 @@
           <dxe:ASPxLabel ID="lblSelName" runat="server" />
           <dxe:ASPxLabel ID="lblSelEntity" runat="server" />
           <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" />
-          <dxe:ASPxButton ID="btnSave" runat="server" />
+          <dxe:ASPxButton ID="btnSave" runat="server" Text="Save" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('save~1');}" />
+          </dxe:ASPxButton>
           <asp:MultiView ID="mView" runat="server">
             <asp:View ID="designView" runat="server">
               <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />

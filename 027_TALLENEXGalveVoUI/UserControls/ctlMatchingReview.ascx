@@ -55,18 +55,26 @@
           <dxe:ASPxLabel ID="lblScopeName" runat="server" />
           <div id="liMatchingRule" runat="server">
           </div>
-          <dxe:ASPxButton ID="btnViewMatchingRule" runat="server" />
+          <dxe:ASPxButton ID="btnViewMatchingRule" runat="server" Text="Matching rule" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('view~setup');}" />
+          </dxe:ASPxButton>
           <div id="liDetails" runat="server">
           </div>
-          <dxe:ASPxButton ID="btnViewDetail" runat="server" />
+          <dxe:ASPxButton ID="btnViewDetail" runat="server" Text="Detail" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('view~detail');}" />
+          </dxe:ASPxButton>
           <div id="lnkSummaryViewSeparator" runat="server">
           </div>
           <div id="liSummary" runat="server">
           </div>
-          <dxe:ASPxButton ID="btnViewMatchingSummary" runat="server" />
+          <dxe:ASPxButton ID="btnViewMatchingSummary" runat="server" Text="Summary" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('view~summary');}" />
+          </dxe:ASPxButton>
           <div id="liSaveMatchingRule" runat="server">
           </div>
-          <dxe:ASPxButton ID="btnSave" runat="server" />
+          <dxe:ASPxButton ID="btnSave" runat="server" Text="Save" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){lhsCBP.PerformCallback('save~1');}" />
+          </dxe:ASPxButton>
           <div id="liScope" runat="server">
           </div>
           <dxe:ASPxComboBox ID="cbxScope" runat="server" />
@@ -109,7 +117,9 @@
               <dxe:ASPxTextBox ID="txtDescription" runat="server" />
               <dxe:ASPxLabel ID="lblMakeBreakAction" runat="server" />
               <dxe:ASPxComboBox ID="cbxMakeBreakAction" runat="server" />
-              <dxe:ASPxButton ID="btnApply" runat="server" />
+              <dxe:ASPxButton ID="btnApply" runat="server" Text="Apply" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('makeBreakAction~1');}" />
+          </dxe:ASPxButton>
               <dxe:ASPxLabel ID="lblExpiryDate" runat="server" />
               <dxe:ASPxDateEdit ID="dteExpiryDate" runat="server" />
               <dxe:ASPxCheckBox ID="chkApplyCondition" runat="server" />
