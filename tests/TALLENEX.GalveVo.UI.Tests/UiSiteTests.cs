@@ -153,11 +153,17 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send(path, Encode(values));
         }
 
-        /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would, with the given fields changed.</summary>
-        public Answer Callback(string path, Answer page, string id, string argument, IDictionary<string, string> fields = null)
+        /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would.</summary>
+        public Answer Callback(string path, Answer page, string id, string argument)
+        {
+            return Callback(path, page, id, argument, new Dictionary<string, string>());
+        }
+
+        /// <summary>As Callback, with the given fields of the form changed first (what the user typed).</summary>
+        public Answer Callback(string path, Answer page, string id, string argument, IDictionary<string, string> fields)
         {
             var values = FormValues(page);
-            foreach (var field in fields ?? new Dictionary<string, string>())
+            foreach (var field in fields)
             {
                 values[FieldName(page, field.Key)] = field.Value;
             }
@@ -186,7 +192,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 var name = Attribute(input.Value, "name");
                 var type = Attribute(input.Value, "type");
-                if (name != null && type != "submit" && type != "button")
+                var cleared = (type == "checkbox" || type == "radio") && !Regex.IsMatch(input.Value, "\\schecked[\\s=/>]");
+                if (name != null && type != "submit" && type != "button" && !cleared)
                 {
                     values[name] = WebUtility.HtmlDecode(Attribute(input.Value, "value") ?? string.Empty);
                 }
@@ -196,13 +203,18 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static string Encode(Dictionary<string, string> values)
         {
-            return string.Join("&", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value)));
+            // WebUtility.UrlEncode, as Uri.EscapeDataString refuses texts over 32766 characters (a large view state).
+            return string.Join("&", values.Select(v => WebUtility.UrlEncode(v.Key) + "=" + WebUtility.UrlEncode(v.Value)));
         }
 
         private static string FieldName(Answer page, string id)
         {
-            // A field's name, or the name a control without a field (ASPxCallback) calls back with.
-            var match = Regex.Match(page.Body, "(?:name=\"|DoCallback\\(')([^\"']*\\$)?" + Regex.Escape(id) + "[\"']");
+            var match = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + Regex.Escape(id) + "\"");
+            if (!match.Success)
+            {
+                // a control with no field of its own (a callback panel, a callback control) is named by its callback script
+                match = Regex.Match(page.Body, "WebForm_DoCallback\\('([^']*\\$)?" + Regex.Escape(id) + "'");
+            }
             if (!match.Success && id.Contains("$"))
             {
                 return id; // a full name, e.g. of a control a callback has shown since the page was sent
@@ -343,15 +355,13 @@ namespace TALLENEX.GalveVo.UI.Tests
         {
             { "popAuditDetail.aspx", "ctlAuditSummary binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
             { "popOverwriteHistory.aspx", "the database holds no composition rule version (ruleVersionId), so the rule's Columns are null: needs a composition view, rule and override history" },
+            { "popColumnSelection.aspx", "lists the columns of the composition the composition screen holds in the session (RulesCompositionTests opens it so); a new browser has none" },
         };
 
         // User controls that fail for want of what is not the markup's: left out of the check, with the reason.
         private static readonly Dictionary<string, string> KnownControlGaps = new Dictionary<string, string>
         {
-            { "ctlDashboard.ascx", "charts pending exceptions per state of contexts 6 and 7: adm.state and adm.state_transition hold no states, so the chart has no series and no diagram" },
             { "ctlAttributeFinder.ascx", "reads the ldm schema of the metadata repository, which holds none" },
-            { "ctlUserAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
-            { "ctlProcessAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
             { "ctlChart.ascx", "a dashboard widget: reads the adm.dashboard_script row of the DashboardDataID its host sets; the table holds none" },
             { "ctlGauge.ascx", "a dashboard widget: needs the GaugeStyle its host sets and that style's ~/images/GaugeStyles layout" },
             { "ctlAuditSummary.ascx", "binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
