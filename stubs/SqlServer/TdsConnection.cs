@@ -1,5 +1,7 @@
 // Stands in for SQL Server: one client's TDS conversation — pre-login (no encryption), LOGIN7 (any login is accepted),
 // SQL batches, RPC requests, transaction manager requests (BEGIN/COMMIT/ROLLBACK from SqlTransaction) and attention.
+// A client that asks for MARS (MultipleActiveResultSets=True) gets it: after login its TDS packets travel in SMP
+// (session multiplexing) packets, each SMP session a request stream of its own over the one database session.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +19,9 @@ namespace SqlServerStandIn
         private static int spidCounter = 50;
         private readonly TcpClient client;
         private readonly Stream stream;
+        private Stream output;
+        private bool marsRequested, mars;
+        private readonly Dictionary<ushort, MarsSession> marsSessions = new Dictionary<ushort, MarsSession>();
         private readonly Session session;
         private readonly Interpreter interpreter;
         private int packetSize = 4096;
@@ -26,6 +31,7 @@ namespace SqlServerStandIn
             this.client = client;
             this.client.NoDelay = true;
             this.stream = client.GetStream();
+            this.output = this.stream;
             this.session = new Session(Interlocked.Increment(ref spidCounter));
             this.interpreter = new Interpreter(this.session);
         }
@@ -36,11 +42,13 @@ namespace SqlServerStandIn
             {
                 byte type, status;
                 byte[] message;
-                while (this.ReadMessage(out type, out status, out message))
+                while (!this.mars && this.ReadMessage(out type, out status, out message))
                 {
                     if (!this.Handle(type, status, message))
                         break;
                 }
+                if (this.mars)
+                    this.RunMars();
             }
             catch (IOException)
             {
@@ -111,13 +119,14 @@ namespace SqlServerStandIn
             switch (type)
             {
                 case PreLogin:
-                    TdsWriter.SendPackets(this.stream, 0x04, PreLoginResponse(), this.packetSize, 0);
+                    this.marsRequested = ClientAsksForMars(message);
+                    TdsWriter.SendPackets(this.output, 0x04, PreLoginResponse(this.marsRequested), this.packetSize, 0);
                     return true;
                 case Login7:
                     return this.Login(message, writer);
                 case Attention:
                     writer.Done(TdsWriter.TokenDone, TdsWriter.DoneAttention, 0, 0);
-                    writer.Send(this.stream, this.packetSize, this.session.Spid, 0);
+                    writer.Send(this.output, this.packetSize, this.session.Spid, 0);
                     return true;
             }
             try
@@ -152,7 +161,7 @@ namespace SqlServerStandIn
                 writer.Message(new SqlError(50000, "The SQL Server stand-in failed: " + e.Message), false, Session.ServerName);
                 writer.Done(TdsWriter.TokenDone, TdsWriter.DoneError, 0, 0);
             }
-            writer.Send(this.stream, this.packetSize, this.session.Spid, this.session.TranCount > 0 ? TdsWriter.DoneInTransaction : (ushort)0);
+            writer.Send(this.output, this.packetSize, this.session.Spid, this.session.TranCount > 0 ? TdsWriter.DoneInTransaction : (ushort)0);
             return true;
         }
 
@@ -170,7 +179,7 @@ namespace SqlServerStandIn
             r.BaseStream.Position = total;
         }
 
-        private static byte[] PreLoginResponse()
+        private static byte[] PreLoginResponse(bool mars)
         {
             MemoryStream ms = new MemoryStream();
             byte[][] options =
@@ -179,7 +188,7 @@ namespace SqlServerStandIn
                 new byte[] { 0x02 },                      // ENCRYPTION: not supported
                 new byte[] { 0x00 },                      // INSTOPT
                 new byte[0],                              // THREADID
-                new byte[] { 0x00 }                       // MARS off
+                new byte[] { (byte)(mars ? 1 : 0) }       // MARS as the client asked
             };
             int offset = options.Length * 5 + 1;
             for (int i = 0; i < options.Length; i++)
@@ -195,6 +204,105 @@ namespace SqlServerStandIn
             foreach (byte[] o in options)
                 ms.Write(o, 0, o.Length);
             return ms.ToArray();
+        }
+
+        /// <summary>The client's pre-login MARS option (token 4) is 1.</summary>
+        private static bool ClientAsksForMars(byte[] m)
+        {
+            for (int i = 0; i + 4 < m.Length && m[i] != 0xFF; i += 5)
+            {
+                int offset = (m[i + 1] << 8) | m[i + 2];
+                if (m[i] == 0x04 && offset < m.Length)
+                    return m[offset] == 1;
+            }
+            return false;
+        }
+
+        private class MarsSession
+        {
+            public readonly MemoryStream Pending = new MemoryStream();
+            public uint Sent;
+            public uint Received;
+        }
+
+        /// <summary>
+        /// Reads SMP packets (16-byte header: 0x53, flags SYN 1 / ACK 2 / FIN 4 / DATA 8, session id, length,
+        /// sequence number, window), gathers each session's TDS packets to a whole message, answers it in DATA packets
+        /// of that session, and keeps the client's send window open.
+        /// </summary>
+        private void RunMars()
+        {
+            byte[] header = new byte[16];
+            while (this.ReadExactly(header, 16))
+            {
+                if (header[0] != 0x53)
+                    throw new InvalidDataException("SMP packet expected.");
+                byte flags = header[1];
+                ushort sid = BitConverter.ToUInt16(header, 2);
+                byte[] body = new byte[BitConverter.ToInt32(header, 4) - 16];
+                if (!this.ReadExactly(body, body.Length))
+                    return;
+                MarsSession m;
+                if (!this.marsSessions.TryGetValue(sid, out m))
+                    this.marsSessions[sid] = m = new MarsSession();
+                if ((flags & 0x04) != 0)
+                {
+                    this.marsSessions.Remove(sid);
+                    continue;
+                }
+                if ((flags & 0x08) == 0)
+                    continue;
+                m.Received = BitConverter.ToUInt32(header, 8);
+                m.Pending.Write(body, 0, body.Length);
+                byte[] pending = m.Pending.ToArray();
+                int end = 0;
+                bool complete = false;
+                while (end + 8 <= pending.Length && end + ((pending[end + 2] << 8) | pending[end + 3]) <= pending.Length)
+                {
+                    complete = (pending[end + 1] & 0x01) != 0;
+                    end += (pending[end + 2] << 8) | pending[end + 3];
+                    if (complete)
+                        break;
+                }
+                if (!complete)
+                {
+                    this.SendSmp(0x02, sid, m, null, 0, 0);
+                    continue;
+                }
+                byte type = pending[0], status = pending[1];
+                MemoryStream message = new MemoryStream();
+                for (int at = 0; at < end; at += (pending[at + 2] << 8) | pending[at + 3])
+                    message.Write(pending, at + 8, ((pending[at + 2] << 8) | pending[at + 3]) - 8);
+                m.Pending.SetLength(0);
+                m.Pending.Write(pending, end, pending.Length - end);
+
+                MemoryStream answer = new MemoryStream();
+                this.output = answer;
+                bool go = this.Handle(type, status, message.ToArray());
+                this.output = this.stream;
+                byte[] tds = answer.ToArray();
+                for (int at = 0; at < tds.Length; at += (tds[at + 2] << 8) | tds[at + 3])
+                    this.SendSmp(0x08, sid, m, tds, at, (tds[at + 2] << 8) | tds[at + 3]);
+                this.stream.Flush();
+                if (!go)
+                    return;
+            }
+        }
+
+        private void SendSmp(byte flags, ushort sid, MarsSession m, byte[] data, int offset, int count)
+        {
+            byte[] header = new byte[16];
+            header[0] = 0x53;
+            header[1] = flags;
+            BitConverter.GetBytes(sid).CopyTo(header, 2);
+            BitConverter.GetBytes(16 + count).CopyTo(header, 4);
+            BitConverter.GetBytes(flags == 0x08 ? ++m.Sent : m.Sent).CopyTo(header, 8);
+            BitConverter.GetBytes(m.Received + 16).CopyTo(header, 12);
+            this.stream.Write(header, 0, 16);
+            if (count > 0)
+                this.stream.Write(data, offset, count);
+            if (flags != 0x08)
+                this.stream.Flush();
         }
 
         private static string LoginString(byte[] m, int offsetAt)
@@ -222,14 +330,14 @@ namespace SqlServerStandIn
             {
                 writer.Message(e, false, Session.ServerName);
                 writer.Done(TdsWriter.TokenDone, TdsWriter.DoneError, 0, 0);
-                writer.Send(this.stream, this.packetSize, this.session.Spid, 0);
+                writer.Send(this.output, this.packetSize, this.session.Spid, 0);
                 return false;
             }
             catch (Exception e)
             {
                 writer.Message(new SqlError(18456, "Login failed for user '" + user + "'. The SQL Server stand-in could not reach PostgreSQL: " + e.Message, 14, 1), false, Session.ServerName);
                 writer.Done(TdsWriter.TokenDone, TdsWriter.DoneError, 0, 0);
-                writer.Send(this.stream, this.packetSize, this.session.Spid, 0);
+                writer.Send(this.output, this.packetSize, this.session.Spid, 0);
                 return false;
             }
             writer.EnvChange(1, this.session.Database, "master");
@@ -242,7 +350,8 @@ namespace SqlServerStandIn
             if (extension)
                 writer.Raw(new byte[] { 0xAE, 0xFF });
             writer.Done(TdsWriter.TokenDone, 0, 0, 0);
-            writer.Send(this.stream, this.packetSize, this.session.Spid, 0);
+            writer.Send(this.output, this.packetSize, this.session.Spid, 0);
+            this.mars = this.marsRequested;
             return true;
         }
 
