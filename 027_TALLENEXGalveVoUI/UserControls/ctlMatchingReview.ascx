@@ -11,28 +11,43 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
-<asp:ObjectDataSource ID="dsMatchStatuses" runat="server" />
+<asp:ObjectDataSource ID="dsMatchStatuses" runat="server" TypeName="TALLENEX.GalveVo.UI.MatchingHelper" SelectMethod="getCompositionQualities" />
 <dxrp:ASPxRoundPanel ID="matchingRpl" runat="server" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" />
 <dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
 <dxcb:ASPxCallback ID="cbkUseAttributes" runat="server" OnCallback="cbkUseAttributes_Callback" />
-<dxcb:ASPxCallback ID="cbkAddMatchingRule" runat="server" OnCallback="cbkAddMatchingRule_Callback" />
+<dxcb:ASPxCallback ID="cbkAddMatchingRule" runat="server" ClientInstanceName="cbkAddMatchingRule" OnCallback="cbkAddMatchingRule_Callback">
+  <ClientSideEvents CallbackComplete="function(s,e){lhsCBP.PerformCallback('refresh~1');contentCBP.PerformCallback('view~setup');}" />
+</dxcb:ASPxCallback>
 <dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" OnCallback="MatchingCallBack" />
 <dxsp:ASPxSplitter ID="matchingSplitter" runat="server">
   <Panes>
     <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="LhsCbpCallback" />
+          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" ClientInstanceName="lhsCBP" OnCallback="LhsCbpCallback">
+            <PanelCollection>
+              <dxp:PanelContent ID="PanelContentLhs" runat="server">
           <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-          <dxwtl:ASPxTreeList ID="ruleTree" runat="server" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomJSProperties="tree_CustomJSProperties" />
+          <dxwtl:ASPxTreeList ID="ruleTree" runat="server" ClientInstanceName="ruleTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomJSProperties="tree_CustomJSProperties">
+            <Columns>
+              <dxwtl:TreeListDataColumn FieldName="RuleName" Caption="Matching rules" />
+            </Columns>
+            <SettingsBehavior AllowFocusedNode="True" />
+            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
+          </dxwtl:ASPxTreeList>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
     <dxsp:SplitterPane Name="Pane2">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="ContentCbpCallback" />
+          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" ClientInstanceName="contentCBP" OnCallback="ContentCbpCallback">
+            <PanelCollection>
+              <dxp:PanelContent ID="PanelContentMain" runat="server">
           <div id="headerBox" runat="server">
           </div>
           <dxe:ASPxLabel ID="lblRuleId" runat="server" />
@@ -40,18 +55,26 @@
           <dxe:ASPxLabel ID="lblScopeName" runat="server" />
           <div id="liMatchingRule" runat="server">
           </div>
-          <dxe:ASPxButton ID="btnViewMatchingRule" runat="server" />
+          <dxe:ASPxButton ID="btnViewMatchingRule" runat="server" Text="Matching rule" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('view~setup');}" />
+          </dxe:ASPxButton>
           <div id="liDetails" runat="server">
           </div>
-          <dxe:ASPxButton ID="btnViewDetail" runat="server" />
+          <dxe:ASPxButton ID="btnViewDetail" runat="server" Text="Detail" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('view~detail');}" />
+          </dxe:ASPxButton>
           <div id="lnkSummaryViewSeparator" runat="server">
           </div>
           <div id="liSummary" runat="server">
           </div>
-          <dxe:ASPxButton ID="btnViewMatchingSummary" runat="server" />
+          <dxe:ASPxButton ID="btnViewMatchingSummary" runat="server" Text="Summary" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('view~summary');}" />
+          </dxe:ASPxButton>
           <div id="liSaveMatchingRule" runat="server">
           </div>
-          <dxe:ASPxButton ID="btnSave" runat="server" />
+          <dxe:ASPxButton ID="btnSave" runat="server" Text="Save" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){lhsCBP.PerformCallback('save~1');}" />
+          </dxe:ASPxButton>
           <div id="liScope" runat="server">
           </div>
           <dxe:ASPxComboBox ID="cbxScope" runat="server" />
@@ -61,7 +84,7 @@
             <asp:View ID="SummaryView" runat="server">
               <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
               <dxe:ASPxRadioButtonList ID="rblMatchingIssues" runat="server" />
-              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnHtmlRowPrepared="GridHtmlRowPrepared" OnCustomCallback="SummaryGridCustomCallback" OnPageIndexChanged="SummaryGridPageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
+              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" ClientInstanceName="summaryGrid" KeyFieldName="bucket_id" OnHtmlRowPrepared="GridHtmlRowPrepared" OnCustomCallback="SummaryGridCustomCallback" OnPageIndexChanged="SummaryGridPageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
                 <Templates>
                   <StatusBar>
                     <dxe:ASPxHyperLink ID="lnkViewQualityDetails" runat="server" />
@@ -94,7 +117,9 @@
               <dxe:ASPxTextBox ID="txtDescription" runat="server" />
               <dxe:ASPxLabel ID="lblMakeBreakAction" runat="server" />
               <dxe:ASPxComboBox ID="cbxMakeBreakAction" runat="server" />
-              <dxe:ASPxButton ID="btnApply" runat="server" />
+              <dxe:ASPxButton ID="btnApply" runat="server" Text="Apply" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('makeBreakAction~1');}" />
+          </dxe:ASPxButton>
               <dxe:ASPxLabel ID="lblExpiryDate" runat="server" />
               <dxe:ASPxDateEdit ID="dteExpiryDate" runat="server" />
               <dxe:ASPxCheckBox ID="chkApplyCondition" runat="server" />
@@ -112,13 +137,19 @@
                     <div id="liNotes" runat="server">
                     </div>
                     <dxe:ASPxTextBox ID="txtMatchNotes" runat="server" />
-                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
+                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" ClientInstanceName="grdMatchRules" KeyFieldName="Priority" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
                       <Columns>
-                        <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText">
+                        <dxwgv:GridViewCommandColumn NewButton-Visible="True" EditButton-Visible="True" DeleteButton-Visible="True" />
+                        <dxwgv:GridViewDataTextColumn FieldName="Priority" ReadOnly="True" />
+                        <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText" Caption="Attributes">
                           <EditItemTemplate>
                             <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" />
                           </EditItemTemplate>
                         </dxwgv:GridViewDataTextColumn>
+                        <dxwgv:GridViewDataComboBoxColumn FieldName="Action" Caption="Quality">
+                          <PropertiesComboBox DataSourceID="dsMatchStatuses" ValueField="Id" TextField="Name" />
+                        </dxwgv:GridViewDataComboBoxColumn>
+                        <dxwgv:GridViewDataComboBoxColumn FieldName="Scope" Name="Scope" />
                       </Columns>
                     </dxwgv:ASPxGridView>
                   </dxp:PanelContent>
@@ -126,6 +157,9 @@
               </dxcp:ASPxCallbackPanel>
             </asp:View>
           </asp:MultiView>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>

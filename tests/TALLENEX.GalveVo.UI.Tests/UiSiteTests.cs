@@ -172,6 +172,19 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send(path, Encode(values));
         }
 
+        /// <summary>Posts the page's form back as the control with the given id raising a postback event with the argument would (__doPostBack), with the given fields changed.</summary>
+        public Answer PostBack(string path, Answer page, string id, string argument, IDictionary<string, string> fields)
+        {
+            var values = FormValues(page);
+            foreach (var field in fields)
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
+            values["__EVENTTARGET"] = FieldName(page, id);
+            values["__EVENTARGUMENT"] = argument;
+            return Send(path, Encode(values));
+        }
+
         private static Dictionary<string, string> FormValues(Answer page)
         {
             var values = new Dictionary<string, string>();
@@ -201,6 +214,10 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 // a control with no field of its own (a callback panel, a callback control) is named by its callback script
                 match = Regex.Match(page.Body, "WebForm_DoCallback\\('([^']*\\$)?" + Regex.Escape(id) + "'");
+            }
+            if (!match.Success && id.Contains("$"))
+            {
+                return id; // a full name, e.g. of a control a callback has shown since the page was sent
             }
             Assert.True(match.Success, "The page has no field " + id);
             return (match.Groups[1].Value) + id;
@@ -337,7 +354,6 @@ namespace TALLENEX.GalveVo.UI.Tests
         private static readonly Dictionary<string, string> KnownGaps = new Dictionary<string, string>
         {
             { "popAuditDetail.aspx", "ctlAuditSummary binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
-            { "popExceptionMatchingDetail.aspx", "ctlExceptionMatchingDetail selects from its SqlDataSources, whose matching-result SQL is not known (no SelectCommand)" },
             { "popOverwriteHistory.aspx", "the database holds no composition rule version (ruleVersionId), so the rule's Columns are null: needs a composition view, rule and override history" },
             { "popColumnSelection.aspx", "lists the columns of the composition the composition screen holds in the session (RulesCompositionTests opens it so); a new browser has none" },
         };
@@ -345,13 +361,11 @@ namespace TALLENEX.GalveVo.UI.Tests
         // User controls that fail for want of what is not the markup's: left out of the check, with the reason.
         private static readonly Dictionary<string, string> KnownControlGaps = new Dictionary<string, string>
         {
-            { "ctlMatching.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
-            { "ctlMatchingReview.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlAttributeFinder.ascx", "reads the ldm schema of the metadata repository, which holds none" },
             { "ctlChart.ascx", "a dashboard widget: reads the adm.dashboard_script row of the DashboardDataID its host sets; the table holds none" },
             { "ctlGauge.ascx", "a dashboard widget: needs the GaugeStyle its host sets and that style's ~/images/GaugeStyles layout" },
             { "ctlAuditSummary.ascx", "binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },
-            { "ctlExceptionMatchingDetail.ascx", "needs its parameterString (popExceptionMatchingDetail's query) and the matching-result SQL of its SqlDataSources" },
+            { "ctlExceptionMatchingDetail.ascx", "needs its parameterString, the query string of popExceptionMatchingDetail, which hosts it" },
         };
 
         [Fact]
