@@ -984,6 +984,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                     return new StagingDataModelManager(repository);
                 case SchemaTypeEnum.SourceFlat:
                     return new SourceDataModelManager(repository);
+                case SchemaTypeEnum.HistoricLogical:
                 case SchemaTypeEnum.Logical:
                     return new LogicalDataModelManager(repository);
                 case SchemaTypeEnum.Physical:

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>The Acquisition screens: import definitions (tab 800) with their formats and locations.</summary>
+    [Collection("UI site")]
+    public class AcquisitionTests
+    {
+        private const string Acquisition = "pagACInvest.aspx?tabid=800";
+
+        private readonly UiSiteFixture _site;
+
+        public AcquisitionTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void SavingANewImportDefinitionStoresItWithItsDataSourceFormatAndFolder()
+        {
+            var name = "uiacq" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var schemaId = Scalar(connection, DataSourceSql, name);
+                var formatId = Scalar(connection, "INSERT INTO adm.File_format (description, file_type_Id, file_format_visibility) VALUES (@name, 5, 1) SELECT CAST(SCOPE_IDENTITY() AS bigint)", name);
+                var folderId = Scalar(connection, "INSERT INTO adm.File_location (location_name, enabled) VALUES (@name, 1) SELECT CAST(SCOPE_IDENTITY() AS bigint)", "/data/" + name + "/");
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(Acquisition);
+                    Assert.Null(page.Failure);
+                    // The user picks the file system as storage: the folder grid comes with the location view.
+                    var storage = browser.Callback(Acquisition, page, "cbpFileLocation", "loadStorage~1", new Dictionary<string, string> { { "cbxStorageType", "0" } });
+                    var folders = Browser.FieldName(storage, "grdFileLocs");
+
+                    var saved = browser.Callback(Acquisition, page, "cbkSave", "save", new Dictionary<string, string>
+                    {
+                        { "cboSchema", OptionIndex(page, "cboSchema", name) },
+                        { "txtFIDName", name },
+                        { "cboFIDFileFormats", OptionIndex(page, "cboFIDFileFormats", name) },
+                        { "txtFIDFileFilter", "*.csv" },
+                        { "cboFIDImportType", "0" },
+                        { "txtFIDStageTableName", name + "_stage" },
+                        { "txtFIDSourceTableName", name + "_source" },
+                        { "cbxStorageType", "0" },
+                        { folders, "{\"s\":[],\"f\":" + RowIndex(storage, "grdFileLocs", "/data/" + name + "/") + "}" },
+                    });
+
+                    Assert.Null(saved.Failure);
+                    var id = Regex.Match(saved.Body, "fid~(\\d+)").Groups[1].Value;
+                    Assert.True(id.Length > 0, saved.Body);
+                    using (var command = new SqlCommand("SELECT schema_id, file_format_id, file_location_id, import_type, staging_table_name, source_table_name, file_name_filter FROM adm.File_Import_Definition WHERE file_import_definition_id = @id", connection))
+                    {
+                        command.Parameters.AddWithValue("@id", long.Parse(id));
+                        using (var row = command.ExecuteReader())
+                        {
+                            Assert.True(row.Read());
+                            Assert.Equal(new object[] { schemaId, formatId, folderId, "Append", name + "_stage", name + "_source", "*.csv" },
+                                new object[] { row.GetInt64(0), row.GetInt64(1), row.GetInt64(2), row.GetString(3).Trim(), row.GetString(4), row.GetString(5), row.GetString(6) });
+                        }
+                    }
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.File_Import_Definition WHERE file_import_definition = @name", name);
+                    Execute(connection, "DELETE FROM adm.File_format WHERE description = @name", name);
+                    Execute(connection, "DELETE FROM adm.File_location WHERE location_name = @name", "/data/" + name + "/");
+                    RemoveDataSource(connection, schemaId);
+                }
+            }
+        }
+
+        // A source data source as the metadata layer keeps it: a schema object of the logical (2) and source (3) types.
+        private const string DataSourceSql = @"DECLARE @id bigint, @link bigint, @repository_id bigint
+SELECT @repository_id = MIN(repository_id) FROM mdm.[_repository]
+EXEC mdm.get_next_identifier NULL, @id OUTPUT
+INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 1)
+INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@id, @name, @name, @repository_id)
+EXEC mdm.get_next_identifier NULL, @link OUTPUT
+INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@link, @id, 2)
+EXEC mdm.get_next_identifier NULL, @link OUTPUT
+INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@link, @id, 3)
+SELECT @id";
+
+        private static void RemoveDataSource(SqlConnection connection, long schemaId)
+        {
+            foreach (var sql in new[] { "DELETE FROM mdm.[_schema_schema_type] WHERE schema_id = @id", "DELETE FROM mdm.[_schema] WHERE schema_id = @id", "DELETE FROM mdm.[_object] WHERE object_id = @id" })
+            {
+                using (var command = new SqlCommand(sql, connection))
+                {
+                    command.Parameters.AddWithValue("@id", schemaId);
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>The value of the option with the given text in the page's select of that id (its index, as the stand-in posts it).</summary>
+        internal static string OptionIndex(Answer page, string id, string text)
+        {
+            var select = Regex.Match(page.Body, "<select[^>]*name=\"[^\"]*\\$" + id + "\"[^>]*>(.*?)</select>", RegexOptions.Singleline);
+            Assert.True(select.Success, "The page has no list " + id);
+            var option = Regex.Match(select.Groups[1].Value, "<option[^>]*value=\"(\\d+)\"[^>]*>\\s*" + Regex.Escape(text) + "\\s*<");
+            Assert.True(option.Success, id + " offers no " + text);
+            return option.Groups[1].Value;
+        }
+
+        /// <summary>The visible index of the row of the grid with the given id that shows the text.</summary>
+        internal static int RowIndex(Answer page, string id, string text)
+        {
+            var grid = Regex.Match(page.Body, "id=\"[^\"]*_" + id + "\".*?</table>", RegexOptions.Singleline).Value;
+            var rows = Regex.Matches(grid, "<tr[^>]*>.*?</tr>", RegexOptions.Singleline);
+            var index = 0;
+            foreach (Match row in rows)
+            {
+                if (row.Value.Contains("<td"))
+                {
+                    if (row.Value.Contains(">" + text + "<"))
+                    {
+                        return index;
+                    }
+                    index++;
+                }
+            }
+            Assert.True(false, id + " shows no row " + text);
+            return -1;
+        }
+
+        internal static long Scalar(SqlConnection connection, string sql, string name)
+        {
+            using (var command = new SqlCommand(sql, connection))
+            {
+                command.Parameters.AddWithValue("@name", name);
+                return Convert.ToInt64(command.ExecuteScalar());
+            }
+        }
+
+        internal static void Execute(SqlConnection connection, string sql, string name)
+        {
+            using (var command = new SqlCommand(sql, connection))
+            {
+                command.Parameters.AddWithValue("@name", name);
+                command.ExecuteNonQuery();
+            }
+        }
+    }
+}
