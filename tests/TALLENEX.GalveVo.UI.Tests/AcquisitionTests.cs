@@ -74,6 +74,69 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        [Fact]
+        public void ANewFileFormatIsStoredWithItsTypeAndDelimiter()
+        {
+            var name = "uifmt" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(Acquisition);
+                    var created = browser.Callback(Acquisition, page, "cbkCreateNewFileFormat", "new", new Dictionary<string, string>
+                    {
+                        { "txtNewFileFormatName", name },
+                        { "cboFileType", OptionIndex(page, "cboFileType", "CSV") },
+                        { "cboBodyDelimiters", OptionIndex(page, "cboBodyDelimiters", ";") },
+                        { "txtDataRow", "2" },
+                    });
+
+                    Assert.Null(created.Failure);
+                    var id = Regex.Match(created.Body, "^\\d+\\|(\\d+)$").Groups[1].Value;
+                    Assert.True(id.Length > 0, created.Body);
+                    using (var command = new SqlCommand("SELECT description, file_type_Id, body_delimiter, data_row, file_format_visibility FROM adm.File_format WHERE file_format_id = @id", connection))
+                    {
+                        command.Parameters.AddWithValue("@id", long.Parse(id));
+                        using (var row = command.ExecuteReader())
+                        {
+                            Assert.True(row.Read());
+                            Assert.Equal(new object[] { name, 5L, ";", 2, 1 }, new object[] { row.GetString(0), row.GetInt64(1), row.GetString(2), row.GetInt32(3), row.GetInt32(4) });
+                        }
+                    }
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.File_format WHERE description = @name", name);
+                }
+            }
+        }
+
+        [Fact]
+        public void AFolderAddedForFtpFilesIsStoredAndChosen()
+        {
+            var folder = "/data/uiftp" + Guid.NewGuid().ToString("N").Substring(0, 8) + "/";
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(Acquisition);
+                    var storage = browser.Callback(Acquisition, page, "cbpFileLocation", "loadStorage~1", new Dictionary<string, string> { { "cbxStorageType", "1" } });
+                    var added = browser.Callback(Acquisition, page, Browser.FieldName(storage, "cbpImportFTPFileLocation"), "addfilelocation~" + folder,
+                        new Dictionary<string, string> { { "cbxStorageType", "1" } });
+
+                    Assert.Null(added.Failure);
+                    Assert.Matches("selected=\"selected\">\\s*" + Regex.Escape(folder) + "\\s*<", added.Body);
+                    Assert.Equal(1L, Scalar(connection, "SELECT COUNT(*) FROM adm.File_location WHERE location_name = @name AND enabled = 1", folder));
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.File_location WHERE location_name = @name", folder);
+                }
+            }
+        }
+
         // A source data source as the metadata layer keeps it: a schema object of the logical (2) and source (3) types.
         private const string DataSourceSql = @"DECLARE @id bigint, @link bigint, @repository_id bigint
 SELECT @repository_id = MIN(repository_id) FROM mdm.[_repository]
