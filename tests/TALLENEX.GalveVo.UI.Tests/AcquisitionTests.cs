@@ -137,6 +137,41 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        [Fact]
+        public void SavingANewFtpConnectionStoresIt()
+        {
+            var name = "uiconn" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get("popMaintainConnections.aspx");
+                    Assert.Null(page.Failure);
+                    var saved = browser.Callback("popMaintainConnections.aspx", page, "cbkSave", "save", new Dictionary<string, string>
+                    {
+                        { "txtPopConnName", name },
+                        { "txtPopAccount", "feed" },
+                        { "txtPopPwd", "secret" },
+                        { "txtPopHost", "ftp.example.org" },
+                        { "txtPopHostPort", "21" },
+                        { "txtPopDir", "/outgoing" },
+                        { "cboMode", OptionIndex(page, "cboMode", "Active") },
+                    });
+
+                    Assert.Null(saved.Failure);
+                    var id = Regex.Match(saved.Body, "^\\d+\\|(\\d+)$").Groups[1].Value;
+                    Assert.True(id.Length > 0, saved.Body);
+                    Assert.Equal(long.Parse(id), Scalar(connection, "SELECT location_id FROM adm.Ftp_location WHERE name = @name"
+                        + " AND host_name = 'ftp.example.org' AND user_name = 'feed' AND port = '21' AND ftp_folder_name = '/outgoing' AND mode = 'Active'", name));
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.Ftp_location WHERE name = @name", name);
+                }
+            }
+        }
+
         // A source data source as the metadata layer keeps it: a schema object of the logical (2) and source (3) types.
         private const string DataSourceSql = @"DECLARE @id bigint, @link bigint, @repository_id bigint
 SELECT @repository_id = MIN(repository_id) FROM mdm.[_repository]
