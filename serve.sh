@@ -40,7 +40,8 @@ http {
 }
 CONF
 export MONO_IOMAP=all
-nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcgi_port > "$run/fastcgi.log" 2>&1 &
+# Each site compiles its pages in its own temporary folder, so sites served side by side do not remove each other's.
+TMPDIR="$run" nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcgi_port > "$run/fastcgi.log" 2>&1 &
 echo $! > "$run/fastcgi.pid"
 nohup nginx -c "$run/nginx.conf" > "$run/nginx.out" 2>&1 &
 echo $! > "$run/nginx-master.pid"

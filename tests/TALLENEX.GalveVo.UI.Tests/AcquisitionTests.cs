@@ -172,6 +172,32 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        [Fact]
+        public void ANewImportSchedulePlanIsStoredAndOffered()
+        {
+            var name = "uiplan" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get("pagACInvest.aspx?tabid=900");
+                    Assert.Null(page.Failure);
+                    var created = browser.Callback("pagACInvest.aspx?tabid=900", page, "cbkNewSchedulePlan", "new~1",
+                        new Dictionary<string, string> { { "txtNewPlanName", name } });
+
+                    Assert.Null(created.Failure);
+                    var id = Scalar(connection, "SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name AND schedule_plan_type = 'import'", name);
+                    Assert.Contains("\"cpNewPlanId\":" + id, created.Body);
+                    Assert.Contains(">" + name + "<", browser.Get("pagACInvest.aspx?tabid=900").Body);
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", name);
+                }
+            }
+        }
+
         // A source data source as the metadata layer keeps it: a schema object of the logical (2) and source (3) types.
         private const string DataSourceSql = @"DECLARE @id bigint, @link bigint, @repository_id bigint
 SELECT @repository_id = MIN(repository_id) FROM mdm.[_repository]
