@@ -11,16 +11,22 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
-<asp:ObjectDataSource ID="dsGetRules" runat="server" />
-<asp:ObjectDataSource ID="dsImportMatchingRules" runat="server" />
+<asp:ObjectDataSource ID="dsGetRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRulesByType">
+  <SelectParameters>
+    <asp:Parameter Name="process" DefaultValue="ImportMatching" />
+    <asp:Parameter Name="subprocess" DefaultValue="" ConvertEmptyStringToNull="False" />
+    <asp:Parameter Name="ruletype" DefaultValue="MatchingRule" />
+  </SelectParameters>
+</asp:ObjectDataSource>
+<asp:ObjectDataSource ID="dsImportMatchingRules" runat="server" TypeName="TALLENEX.GalveVo.Service.Import.LogicRules.ImportMatchingRuleHelper" SelectMethod="GetAllMatchingRules" />
 <asp:ObjectDataSource ID="dsEntities" runat="server" />
 <asp:ObjectDataSource ID="dsScope" runat="server" />
 <asp:ObjectDataSource ID="dsMatchStatuses" runat="server" />
-<asp:ObjectDataSource ID="dsSourceAttributesForSelection" runat="server">
+<asp:ObjectDataSource ID="dsSourceAttributesForSelection" runat="server" TypeName="TALLENEX.GalveVo.UI.SourceData" SelectMethod="GetSourceColumns">
   <SelectParameters><asp:Parameter Name="schema" /><asp:Parameter Name="entity" /></SelectParameters>
 </asp:ObjectDataSource>
 <dxhf:ASPxHiddenField ID="hidControl" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" OnCallback="cbpMatching_CallBack">
+<dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" ClientInstanceName="cbpMatching" OnCallback="cbpMatching_CallBack">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent123" runat="server">
       <dxsp:ASPxSplitter ID="ASPxSplitter1" runat="server">
@@ -42,7 +48,18 @@
                             <dxp:ASPxPanel ID="pnlResults" runat="server">
                               <PanelCollection>
                                 <dxp:PanelContent ID="PanelContent8" runat="server">
-                                  <dxwgv:ASPxGridView ID="grdRuleList" runat="server" OnCustomCallback="grdRuleList_CustomCallback" />
+                                  <dxe:ASPxButton ID="btnNewRule" runat="server" Text="New Rule" AutoPostBack="False">
+                                    <ClientSideEvents Click="function(s,e){popupNewRule.Show();}" />
+                                  </dxe:ASPxButton>
+                                  <dxwgv:ASPxGridView ID="grdRuleList" runat="server" ClientInstanceName="grdRuleList" DataSourceID="dsGetRules" KeyFieldName="RuleId" AutoGenerateColumns="False" OnCustomCallback="grdRuleList_CustomCallback">
+                                    <Columns>
+                                      <dxwgv:GridViewCommandColumn ShowSelectCheckbox="True" />
+                                      <dxwgv:GridViewDataTextColumn FieldName="RuleId" Caption="Id" />
+                                      <dxwgv:GridViewDataTextColumn FieldName="RuleName" Caption="Match Rule" />
+                                    </Columns>
+                                    <SettingsBehavior AllowSelectSingleRowOnly="True" />
+                                    <ClientSideEvents SelectionChanged="function(s,e){cbpRuleDetail.PerformCallback('selectedRule~1');}" />
+                                  </dxwgv:ASPxGridView>
                                 </dxp:PanelContent>
                               </PanelCollection>
                             </dxp:ASPxPanel>
@@ -58,7 +75,7 @@
           <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-                <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" OnCallback="cbpRuleDetail_CallBack">
+                <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" ClientInstanceName="cbpRuleDetail" OnCallback="cbpRuleDetail_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent ID="PanelContent2" runat="server">
                       <dxtc:ASPxPageControl ID="pagMatching" runat="server">
@@ -66,23 +83,29 @@
                           <dxtc:TabPage Name="Tab1" Text="Tab1">
                             <ContentCollection>
                               <dxw:ContentControl ID="ContentControl3" runat="server">
-                                <dxe:ASPxButton ID="menuSave" runat="server" />
-                                <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
+                                <dxe:ASPxButton ID="menuSave" runat="server" Text="Save" AutoPostBack="False">
+                                  <ClientSideEvents Click="function(s,e){cbpRuleDetail.PerformCallback('save~1');}" />
+                                </dxe:ASPxButton>
+                                <dxe:ASPxLabel ID="ASPxLabel7" runat="server" Text="Id" />
                                 <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
-                                <dxe:ASPxLabel ID="ASPxLabel8" runat="server" />
+                                <dxe:ASPxLabel ID="ASPxLabel8" runat="server" Text="Name" />
                                 <dxe:ASPxTextBox ID="txtMatchingName" runat="server" />
-                                <dxe:ASPxLabel ID="ASPxLabel11" runat="server" />
+                                <dxe:ASPxLabel ID="ASPxLabel11" runat="server" Text="Keywords" />
                                 <dxe:ASPxTextBox ID="txtkeywords" runat="server" />
-                                <dxe:ASPxLabel ID="ASPxLabel9" runat="server" />
+                                <dxe:ASPxLabel ID="ASPxLabel9" runat="server" Text="Notes" />
                                 <dxe:ASPxMemo ID="txtMatchNotes" runat="server" />
-                                <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" OnCallback="cbpRefreshAttributeText_CallBack">
+                                <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" ClientInstanceName="cbpRefreshAttributeText" OnCallback="cbpRefreshAttributeText_CallBack">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent4" runat="server">
-                                      <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
+                                      <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" ClientInstanceName="grdMatchRules" KeyFieldName="AlternateId" AutoGenerateColumns="False" EnableCallBacks="False" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
                                         <Columns>
-                                          <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText">
+                                          <dxwgv:GridViewCommandColumn ShowSelectCheckbox="True" NewButton-Visible="True" EditButton-Visible="True" DeleteButton-Visible="True" />
+                                          <dxwgv:GridViewDataTextColumn FieldName="Priority" ReadOnly="True" />
+                                          <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText" Caption="Match Keys">
                                             <EditItemTemplate>
-                                              <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" />
+                                              <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" ClientInstanceName="btnDisplayAttributes">
+                                                <ClientSideEvents ButtonClick="function(s,e){popSelectAttributes.Show();}" />
+                                              </dxe:ASPxButtonEdit>
                                             </EditItemTemplate>
                                           </dxwgv:GridViewDataTextColumn>
                                         </Columns>
@@ -119,24 +142,33 @@
     </dxp:PanelContent>
   </PanelCollection>
 </dxcp:ASPxCallbackPanel>
-<dxpc:ASPxPopupControl ID="popupNewRule" runat="server">
+<dxpc:ASPxPopupControl ID="popupNewRule" runat="server" ClientInstanceName="popupNewRule" HeaderText="New Match Rule">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
-      <dxe:ASPxLabel ID="lblName" runat="server" />
+      <dxe:ASPxLabel ID="lblName" runat="server" Text="Name" />
       <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
-      <dxe:ASPxButton ID="btnNewOk" runat="server" />
-      <dxe:ASPxButton ID="ASPxButton6" runat="server" />
-      <dxcb:ASPxCallback ID="cbkNewRule" runat="server" OnCallback="cbkNewRule_Callback" />
+      <dxe:ASPxButton ID="btnNewOk" runat="server" Text="OK" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){cbkNewRule.PerformCallback('new');}" />
+      </dxe:ASPxButton>
+      <dxe:ASPxButton ID="ASPxButton6" runat="server" Text="Cancel" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){popupNewRule.Hide();}" />
+      </dxe:ASPxButton>
+      <dxcb:ASPxCallback ID="cbkNewRule" runat="server" ClientInstanceName="cbkNewRule" OnCallback="cbkNewRule_Callback">
+        <ClientSideEvents CallbackComplete="function(s,e){if(e.result!='-1'){popupNewRule.Hide();grdRuleList.PerformCallback('newruleid~'+e.result);cbpRuleDetail.PerformCallback('selectnewrule~'+e.result);}}" />
+      </dxcb:ASPxCallback>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popSelectAttributes" runat="server">
+<dxpc:ASPxPopupControl ID="popSelectAttributes" runat="server" ClientInstanceName="popSelectAttributes" HeaderText="Match Keys">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
       <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributes" runat="server">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent1" runat="server">
-            <dxe:ASPxDropDownEdit ID="cboAttributes" runat="server" />
+            <dxe:ASPxDropDownEdit ID="cboAttributes" runat="server" ClientInstanceName="cboAttributes" />
+            <dxe:ASPxButton ID="btnUseAttributes" runat="server" Text="OK" AutoPostBack="False">
+              <ClientSideEvents Click="function(s,e){popSelectAttributes.Hide();cbpRefreshAttributeText.PerformCallback(cboAttributes.GetText());}" />
+            </dxe:ASPxButton>
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>

@@ -198,6 +198,43 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        [Fact]
+        public void ANewImportMatchRuleIsStoredWithTheMatchKeysAddedToIt()
+        {
+            var name = "uimatch" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(Acquisition);
+                    var created = browser.Callback(Acquisition, page, "cbkNewRule", "new", new Dictionary<string, string> { { "txtRuleName", name } });
+                    var ruleId = Regex.Match(created.Body, "^\\d+\\|(\\d+)$").Groups[1].Value;
+                    Assert.True(ruleId.Length > 0 && ruleId != "-1", created.Body);
+                    var loaded = browser.Callback(Acquisition, page, "cbpRuleDetail", "selectnewrule~" + ruleId);
+                    Assert.Matches("txtMatchingName\"[^>]*value=\"" + name + "\"", loaded.Body);
+
+                    // The user adds a step to the rule and types its match keys in the step's edit form.
+                    var rule = new Dictionary<string, string> { { "txtRuleId", ruleId }, { "txtMatchingName", name } };
+                    var editing = browser.PostBack(Acquisition, page, "grdMatchRules", "ADDNEW", rule);
+                    rule["btnDisplayAttributes"] = "isin;currency";
+                    var added = browser.PostBack(Acquisition, editing, "grdMatchRules", "UPDATE", rule);
+
+                    Assert.Null(added.Failure);
+                    Assert.Contains(">isin;currency<", added.Body);
+                    Assert.Equal(1L, Scalar(connection, "SELECT COUNT(*) FROM adm.rules WHERE rule_name = @name AND process = 'ImportMatching'", name + " MatchRuleChild 0"));
+                }
+                finally
+                {
+                    const string Rules = "SELECT rule_id FROM adm.rules WHERE rule_name LIKE @name AND process = 'ImportMatching'";
+                    Execute(connection, "DELETE FROM adm.child_rules WHERE parent_rule_id IN (" + Rules + ")", name + "%");
+                    Execute(connection, "DELETE FROM adm.rule_keywords WHERE rule_id IN (" + Rules + ")", name + "%");
+                    Execute(connection, "DELETE FROM adm.master_rules WHERE master_rule_id IN (SELECT master_rule_id FROM adm.rules WHERE rule_name LIKE @name AND process = 'ImportMatching')", name + "%");
+                    Execute(connection, "DELETE FROM adm.rules WHERE rule_name LIKE @name AND process = 'ImportMatching'", name + "%");
+                }
+            }
+        }
+
         // A source data source as the metadata layer keeps it: a schema object of the logical (2) and source (3) types.
         private const string DataSourceSql = @"DECLARE @id bigint, @link bigint, @repository_id bigint
 SELECT @repository_id = MIN(repository_id) FROM mdm.[_repository]

@@ -153,6 +153,19 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send(path, Encode(values));
         }
 
+        /// <summary>Posts the page's form back to the control with the given id with the given argument, as its client __doPostBack would.</summary>
+        public Answer PostBack(string path, Answer page, string id, string argument, IDictionary<string, string> fields)
+        {
+            var values = FormValues(page);
+            foreach (var field in fields)
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
+            values["__EVENTTARGET"] = FieldName(page, id);
+            values["__EVENTARGUMENT"] = argument;
+            return Send(path, Encode(values));
+        }
+
         /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would.</summary>
         public Answer Callback(string path, Answer page, string id, string argument)
         {
