@@ -32,7 +32,13 @@
                           </dxp:PanelContent>
                         </PanelCollection>
                       </dxcp:ASPxCallbackPanel>
-                      <dxe:ASPxComboBox ID="cbxSchema" runat="server" />
+                      <dxe:ASPxComboBox ID="cbxSchema" runat="server" Caption="Vendor">
+                        <Items>
+                          <dxe:ListEditItem Text="Bloomberg" Value="Bloomberg" />
+                          <dxe:ListEditItem Text="Reuters" Value="Reuters" />
+                        </Items>
+                        <ClientSideEvents SelectedIndexChanged="function(s,e){cbpReloadFormTemplates.PerformCallback('clear~1');}" />
+                      </dxe:ASPxComboBox>
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
