@@ -1196,10 +1196,9 @@ namespace TALLENEX.GalveVo.UI
                 if ( database == null )
                 {
                     // The created format gets Visibility 3, apart from the 1 given to formats made
-                    // by users. The code returns this object after Add, so its FileFormaId is
-                    // whatever Add leaves on it.
+                    // by users, and takes the id Add returns.
                     database = new ImportDataFileFormat() { Description = "Remote Database Format", FileTypeId = 13, Visibility = 3 };
-                    admin.Add(database);
+                    database.FileFormaId = admin.Add(database);
                 }
                 return database;
             }

@@ -113,26 +113,56 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
-        public void AFolderAddedForFtpFilesIsStoredAndChosen()
+        public void ADefinitionReadFromADatabaseTableKeepsItsConnectionAndTheDatabaseFormat()
         {
-            var folder = "/data/uiftp" + Guid.NewGuid().ToString("N").Substring(0, 8) + "/";
+            var name = "uidb" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (var connection = UiSiteFixture.OpenDatabase())
             {
+                var schemaId = Scalar(connection, DataSourceSql, name);
+                Scalar(connection, "INSERT INTO adm.File_format (description, file_type_Id, file_format_visibility) VALUES (@name, 5, 1) SELECT CAST(SCOPE_IDENTITY() AS bigint)", name);
+                var databaseFormats = Scalar(connection, "SELECT COUNT(*) FROM adm.File_format WHERE file_type_Id = 13 AND description <> @name", name);
                 try
                 {
                     var browser = _site.SignIn();
                     var page = browser.Get(Acquisition);
-                    var storage = browser.Callback(Acquisition, page, "cbpFileLocation", "loadStorage~1", new Dictionary<string, string> { { "cbxStorageType", "1" } });
-                    var added = browser.Callback(Acquisition, page, Browser.FieldName(storage, "cbpImportFTPFileLocation"), "addfilelocation~" + folder,
-                        new Dictionary<string, string> { { "cbxStorageType", "1" } });
+                    // The user picks a database as storage and fills in its connection.
+                    var storage = browser.Callback(Acquisition, page, "cbpFileLocation", "loadStorage~1", new Dictionary<string, string> { { "cbxStorageType", "2" } });
+                    var saved = browser.Callback(Acquisition, page, "cbkSave", "save", new Dictionary<string, string>
+                    {
+                        { "cboSchema", OptionIndex(page, "cboSchema", name) },
+                        { "txtFIDName", name },
+                        { "cboFIDFileFormats", OptionIndex(page, "cboFIDFileFormats", name) },
+                        { "txtFIDFileFilter", "*" },
+                        { "cboFIDImportType", "0" },
+                        { "txtFIDStageTableName", name },
+                        { "txtFIDSourceTableName", name },
+                        { "cbxStorageType", "2" },
+                        { Browser.FieldName(storage, "cbxDatabaseServerType"), OptionIndex(storage, "cbxDatabaseServerType", "Sql Server 2008") },
+                        { Browser.FieldName(storage, "txtDatabaseServer"), "127.0.0.1" },
+                        { Browser.FieldName(storage, "txtDatabaseName"), "Feeds" },
+                        { Browser.FieldName(storage, "txtTableName"), "prices" },
+                        { Browser.FieldName(storage, "txtDatabaseUserName"), "feed" },
+                        { Browser.FieldName(storage, "txtDatabasePassword"), "secret" },
+                    });
+                    var id = Regex.Match(saved.Body, "fid~(\\d+)").Groups[1].Value;
+                    Assert.True(id.Length > 0, saved.Body);
+                    Assert.Equal(13L, Scalar(connection, "SELECT f.file_type_Id FROM adm.File_Import_Definition d INNER JOIN adm.File_format f ON f.file_format_id = d.file_format_id WHERE d.file_import_definition = @name AND d.database_connection IS NOT NULL", name));
 
-                    Assert.Null(added.Failure);
-                    Assert.Matches("selected=\"selected\">\\s*" + Regex.Escape(folder) + "\\s*<", added.Body);
-                    Assert.Equal(1L, Scalar(connection, "SELECT COUNT(*) FROM adm.File_location WHERE location_name = @name AND enabled = 1", folder));
+                    // Chosen again from the list, the definition shows its stored connection.
+                    var chosen = browser.Callback(Acquisition, page, "cbpImportTabs", "fidselected~1",
+                        new Dictionary<string, string> { { "grdFileImportDefs", "{\"s\":[\"" + id + "\"],\"f\":-1}" } });
+                    Assert.Matches("txtDatabaseServer\"[^>]*value=\"127.0.0.1\"", chosen.Body);
+                    Assert.Matches("txtTableName\"[^>]*value=\"prices\"", chosen.Body);
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.File_location WHERE location_name = @name", folder);
+                    Execute(connection, "DELETE FROM adm.File_Import_Definition WHERE file_import_definition = @name", name);
+                    Execute(connection, "DELETE FROM adm.File_format WHERE description = @name", name);
+                    if (databaseFormats == 0)
+                    {
+                        Execute(connection, "DELETE FROM adm.File_format WHERE file_type_Id = 13 AND description <> @name", name);
+                    }
+                    RemoveDataSource(connection, schemaId);
                 }
             }
         }
