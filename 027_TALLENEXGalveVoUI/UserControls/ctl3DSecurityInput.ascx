@@ -37,7 +37,11 @@
                 <ContentCollection>
                   <dxw:ContentControl ID="LDMContent" runat="server">
                     <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" OnCustomDataCallback="tree_CustomDataCallback" />
+                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" ClientInstanceName="ldmTree" KeyFieldName="Id" ParentFieldName="ParentId" AutoGenerateColumns="False" EnableCallBacks="False" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" OnCustomDataCallback="tree_CustomDataCallback">
+                      <Columns>
+                        <dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Data Input Forms" />
+                      </Columns>
+                    </dxwtl:ASPxTreeList>
                   </dxw:ContentControl>
                 </ContentCollection>
               </dxtc:TabPage>

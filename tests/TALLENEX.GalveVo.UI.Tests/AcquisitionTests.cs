@@ -265,6 +265,35 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        [Fact]
+        public void ADataInputFormAddedForAnEntityIsSavedAndListedUnderIt()
+        {
+            var name = "uiform" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get("pagACInvest.aspx?tabid=8000");
+                    Assert.Null(page.Failure);
+                    var added = browser.Callback("pagACInvest.aspx?tabid=8000", page, "lhsCBP", "add~1|ent~" + name + "_entity|name~" + name);
+                    Assert.Null(added.Failure);
+                    var saved = browser.Callback("pagACInvest.aspx?tabid=8000", page, "cbHelper", "Save");
+
+                    Assert.Contains("saved successfully", saved.Body);
+                    Assert.Equal(1L, Scalar(connection, "SELECT COUNT(*) FROM adm.visualization WHERE visualization_name = @name AND entity_schema_name = 'ldm' AND is_data_input = 1", name));
+                    var reloaded = browser.Get("pagACInvest.aspx?tabid=8000");
+                    Assert.Null(reloaded.Failure);
+                    Assert.Contains("LDM " + name + "_entity", reloaded.Body);
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.visualization_column WHERE visualization_id IN (SELECT visualization_id FROM adm.visualization WHERE visualization_name = @name)", name);
+                    Execute(connection, "DELETE FROM adm.visualization WHERE visualization_name = @name", name);
+                }
+            }
+        }
+
         // A source data source as the metadata layer keeps it: a schema object of the logical (2) and source (3) types.
         private const string DataSourceSql = @"DECLARE @id bigint, @link bigint, @repository_id bigint
 SELECT @repository_id = MIN(repository_id) FROM mdm.[_repository]

@@ -1244,10 +1244,13 @@ namespace DevExpress.Web.ASPxTreeList
             table = new Table { ID = "DXMainTable", CellSpacing = 0 };
             Controls.Add(table);
             var visibleColumns = VisibleColumns;
+            var visibleNodes = GetVisibleNodes();
+            MaxVisibleLevel = visibleNodes.Count == 0 ? 1 : visibleNodes.Max(n => n.Level);
             if (settings.ShowColumnHeaders)
             {
                 var header = new TableRow();
                 table.Rows.Add(header);
+                header.Cells.Add(new TableHeaderCell { ColumnSpan = MaxVisibleLevel });
                 foreach (var column in visibleColumns)
                 {
                     var cell = new TableHeaderCell();
@@ -1263,7 +1266,7 @@ namespace DevExpress.Web.ASPxTreeList
                 }
             }
             int number = 0;
-            foreach (var node in GetVisibleNodes())
+            foreach (var node in visibleNodes)
             {
                 bool editing = !IsNewNodeEditing && node.Key == EditingNodeKey;
                 AddNodeRow(node, visibleColumns, editing, number++ % 2 == 1);
@@ -1279,6 +1282,9 @@ namespace DevExpress.Web.ASPxTreeList
                 row.Cells.Add(new TableCell { ColumnSpan = Math.Max(1, visibleColumns.Count), Text = HttpUtility.HtmlEncode(errorText), CssClass = "dxtlError" });
             }
         }
+
+        /// <summary>The deepest level shown: the indent cells a row of the top level spans.</summary>
+        int MaxVisibleLevel { get; set; }
 
         sealed class NodeRow : TableRow
         {
@@ -1298,22 +1304,37 @@ namespace DevExpress.Web.ASPxTreeList
             if (settingsBehavior.AllowFocusedNode)
                 row.Attributes["onclick"] = StateScript("o.f='" + HttpUtility.JavaScriptStringEncode(node.Key) + "';")
                     + (settingsBehavior.ProcessFocusedNodeChangedOnServer ? GetCommandScript("FOCUS|" + node.Key) + ";" : string.Empty);
+            // As DevExpress lays a node out: one indent cell per level, the last holding the expand
+            // button, so Cells[node.Level] is the first data cell; it spans the deeper levels' indents.
+            for (int level = 1; level < node.Level; level++)
+            {
+                var indent = new TableCell();
+                indent.ApplyStyle(styles.Indent);
+                indent.Style[HtmlTextWriterStyle.Width] = "18px";
+                row.Cells.Add(indent);
+            }
             bool first = true;
             foreach (var column in visibleColumns)
             {
                 var cell = new TableCell();
+                if (first)
+                {
+                    row.Cells.Add(cell);
+                    cell.ApplyStyle(styles.Indent);
+                    cell = new TableCell { ColumnSpan = MaxVisibleLevel - node.Level + 1 };
+                }
                 row.Cells.Add(cell);
                 cell.ApplyStyle(styles.Cell);
                 cell.ApplyStyle(column.CellStyle);
                 if (first)
                 {
-                    cell.Style[HtmlTextWriterStyle.PaddingLeft] = ((node.Level - 1) * 18).ToString(CultureInfo.InvariantCulture) + "px";
+                    var indentCell = row.Cells[row.Cells.Count - 2];
                     string toggle = node.HasChildren
                         ? "<a href=\"#\" onclick=\"" + HttpUtility.HtmlAttributeEncode(GetCommandScript((node.Expanded ? "COLLAPSE|" : "EXPAND|") + node.Key) + ";return false;") + "\">" + (node.Expanded ? "&#9660;" : "&#9658;") + "</a> "
                         : "<span style=\"display:inline-block;width:1em\"></span> ";
-                    cell.Controls.Add(new LiteralControl(toggle));
+                    indentCell.Controls.Add(new LiteralControl(toggle));
                     if (settingsSelection.Enabled && node.AllowSelect)
-                        cell.Controls.Add(new LiteralControl("<input type=\"checkbox\"" + (selectedKeys.Contains(node.Key) ? " checked=\"checked\"" : string.Empty) + " onclick=\""
+                        indentCell.Controls.Add(new LiteralControl("<input type=\"checkbox\"" + (selectedKeys.Contains(node.Key) ? " checked=\"checked\"" : string.Empty) + " onclick=\""
                             + HttpUtility.HtmlAttributeEncode(StateScript("var k='" + HttpUtility.JavaScriptStringEncode(node.Key) + "',i=o.s.indexOf(k);if(this.checked){if(i<0)o.s.push(k);}else if(i>=0)o.s.splice(i,1);") + "event.cancelBubble=true;") + "\" /> "));
                     first = false;
                 }
@@ -1341,6 +1362,8 @@ namespace DevExpress.Web.ASPxTreeList
         {
             var row = new NodeRow { Node = parent, Kind = TreeListRowKind.InlineEdit };
             table.Rows.Add(row);
+            for (int level = 0; level < parent.Level; level++)
+                row.Cells.Add(new TableCell());
             foreach (var column in visibleColumns)
             {
                 var cell = new TableCell();
