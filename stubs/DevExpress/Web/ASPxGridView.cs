@@ -1673,6 +1673,7 @@ namespace DevExpress.Web.ASPxGridView
                 row.ApplyStyle(styles.FocusedRow);
             if (settingsBehavior.AllowFocusedRow)
                 row.Attributes["onclick"] = StateScript("o.f=" + visibleIndex.ToString(CultureInfo.InvariantCulture) + ";")
+                    + ClientEventScript(clientSideEvents.FocusedRowChanged)
                     + (settingsBehavior.ProcessFocusedRowChangedOnServer && Page != null ? Page.ClientScript.GetPostBackEventReference(this, "FOCUS|" + visibleIndex.ToString(CultureInfo.InvariantCulture)) + ";" : string.Empty);
             if (settingsDetail.ShowDetailRow)
             {
@@ -1721,7 +1722,7 @@ namespace DevExpress.Web.ASPxGridView
                 string script = StateScript("var k='" + HttpUtility.JavaScriptStringEncode(key) + "',i=o.s.indexOf(k);"
                     + (settingsBehavior.AllowSelectSingleRowOnly ? "if(this.checked){o.s=[k];}else if(i>=0)o.s.splice(i,1);" : "if(this.checked){if(i<0)o.s.push(k);}else if(i>=0)o.s.splice(i,1);"));
                 cell.Controls.Add(new LiteralControl("<input type=\"checkbox\"" + (selectedKeys.Contains(key) ? " checked=\"checked\"" : string.Empty)
-                    + " onclick=\"" + HttpUtility.HtmlAttributeEncode(script + "event.cancelBubble=true;") + "\" />"));
+                    + " onclick=\"" + HttpUtility.HtmlAttributeEncode(script + ClientEventScript(clientSideEvents.SelectionChanged) + "event.cancelBubble=true;") + "\" />"));
             }
             if (column.EditButton.Visible)
                 cell.Controls.Add(CreateCommandLink(column, ColumnCommandButtonType.Edit, visibleIndex, column.EditButton.Text ?? settingsText.CommandEdit, "STARTEDIT|" + index));
@@ -1951,6 +1952,12 @@ namespace DevExpress.Web.ASPxGridView
         }
 
         /// <summary>Script that edits the posted state object o (selection "s", focused row "f").</summary>
+        /// <summary>Client script that runs the given client-side event handler of this grid, or nothing when none is set.</summary>
+        string ClientEventScript(string handler)
+        {
+            return handler.Length == 0 ? string.Empty : "(" + handler + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});";
+        }
+
         string StateScript(string body)
         {
             return "var h=document.getElementById('" + ClientID + "_State'),o=JSON.parse(h.value);" + body + "h.value=JSON.stringify(o);";
