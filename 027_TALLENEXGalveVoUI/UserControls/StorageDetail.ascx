@@ -7,7 +7,7 @@
 <dxhf:ASPxHiddenField ID="hidValues" runat="server" />
 <asp:MultiView ID="storageTypeViews" runat="server">
   <asp:View ID="filesystemView" runat="server">
-    <uc:ctlFolderSelection ID="folderBrowser" runat="server" />
+    <uc:ctlFolderSelection ID="folderBrowser" runat="server" OkCancelButtonVisible="False" />
   </asp:View>
   <asp:View ID="ftpView" runat="server">
     <dxe:ASPxTextBox ID="txtName" runat="server" />

@@ -117,7 +117,9 @@
                                       <dxcp:ASPxCallbackPanel ID="cbpFIDFileExcFilter" runat="server" ClientInstanceName="cbpFIDFileExcFilter" OnCallback="cbFIDFileExcFilter_CallBack">
                                         <PanelCollection>
                                           <dxp:PanelContent ID="PanelContent11" runat="server">
-                                            <dxe:ASPxButtonEdit ID="btnFIDFileExcFilter" runat="server" />
+                                            <dxe:ASPxButtonEdit ID="btnFIDFileExcFilter" runat="server">
+                                              <ClientSideEvents ButtonClick="function(s,e){popAddExclusion.Show();}" />
+                                            </dxe:ASPxButtonEdit>
                                             <dxe:ASPxLabel ID="ASPxLabel11" runat="server" Text="Import Mode" />
                                             <dxe:ASPxComboBox ID="cboFIDImportType" runat="server">
                                               <Items>
@@ -314,17 +316,17 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popSelectFileLocation" runat="server">
+<dxpc:ASPxPopupControl ID="popSelectFileLocation" runat="server" ClientInstanceName="popSelectFileLocation" HeaderText="XSD File">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
-      <uc:ctlFolderSelection ID="FolderSelection1" runat="server" />
+      <uc:ctlFolderSelection ID="FolderSelection1" runat="server" DisplayFiles="True" FileExtentionFilter=".xsd" ParentButtonEditClientId="btnXSD" ParentPopupClientInstanceName="popSelectFileLocation" SelectedFolderClientInstanceName="txtSelectedXsd" UsePathButtonClientInstanceName="btnUseXsdPath" CloseButtonClientInstanceName="btnCloseXsd" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popSelectXSLTLocation" runat="server">
+<dxpc:ASPxPopupControl ID="popSelectXSLTLocation" runat="server" ClientInstanceName="popSelectXSLTLocation" HeaderText="XSLT File">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <uc:ctlFolderSelection ID="FolderSelection2" runat="server" />
+      <uc:ctlFolderSelection ID="FolderSelection2" runat="server" DisplayFiles="True" FileExtentionFilter=".xslt|.xsl" ParentButtonEditClientId="btnXSLT" ParentPopupClientInstanceName="popSelectXSLTLocation" SelectedFolderClientInstanceName="txtSelectedXslt" UsePathButtonClientInstanceName="btnUseXsltPath" CloseButtonClientInstanceName="btnCloseXslt" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -431,12 +433,16 @@
                         <PanelCollection>
                           <dxp:PanelContent ID="PanelContent5" runat="server">
                             <dxe:ASPxLabel ID="ASPxLabel52" runat="server" />
-                            <dxe:ASPxButtonEdit ID="btnXSD" runat="server" />
+                            <dxe:ASPxButtonEdit ID="btnXSD" runat="server" ClientInstanceName="btnXSD">
+                              <ClientSideEvents ButtonClick="function(s,e){popSelectFileLocation.Show();}" />
+                            </dxe:ASPxButtonEdit>
                             <dxp:ASPxPanel ID="pnlXSLT" runat="server">
                               <PanelCollection>
                                 <dxp:PanelContent ID="PanelContent2" runat="server">
                                   <dxe:ASPxLabel ID="ASPxLabel26" runat="server" />
-                                  <dxe:ASPxButtonEdit ID="btnXSLT" runat="server" />
+                                  <dxe:ASPxButtonEdit ID="btnXSLT" runat="server" ClientInstanceName="btnXSLT">
+                                    <ClientSideEvents ButtonClick="function(s,e){popSelectXSLTLocation.Show();}" />
+                                  </dxe:ASPxButtonEdit>
                                   <dxp:ASPxPanel ID="pnlSubTypes" runat="server">
                                     <PanelCollection>
                                       <dxp:PanelContent ID="PanelContent6" runat="server">

@@ -268,6 +268,16 @@ namespace DevExpress.Web.ASPxEditors
 
         protected abstract void RenderEditor(HtmlTextWriter writer);
 
+        /// <summary>Adds the client members GetText, SetText and GetValue (the text; a list gives its item's value) to the client object.</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Page == null)
+                return;
+            writer.Write("<script type=\"text/javascript\">(function(c,i){c.GetText=function(){var e=document.getElementById(i);return !e?'':e.tagName=='SELECT'?(e.selectedIndex<0?'':e.options[e.selectedIndex].text.trim()):e.value;};"
+                + "c.SetText=function(t){var e=document.getElementById(i);if(e)e.value=t;};c.GetValue=c.GetText;})(window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "_I');</script>");
+        }
+
         protected void AddInputAttributes(HtmlTextWriter writer)
         {
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
@@ -1094,6 +1104,8 @@ namespace DevExpress.Web.ASPxEditors
         protected override void RenderEditor(HtmlTextWriter writer)
         {
             AddInputAttributes(writer);
+            if (ClientSideEvents.SelectedIndexChanged.Length > 0 && !AutoPostBack)
+                writer.AddAttribute(HtmlTextWriterAttribute.Onchange, "(" + ClientSideEvents.SelectedIndexChanged + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});");
             writer.RenderBeginTag(HtmlTextWriterTag.Select);
             if (SelectedIndex < 0)
             {
@@ -1116,6 +1128,9 @@ namespace DevExpress.Web.ASPxEditors
         protected override void Render(HtmlTextWriter writer)
         {
             base.Render(writer);
+            if (Page != null)
+                writer.Write("<script type=\"text/javascript\">(function(c,v){c.GetValue=function(){var e=document.getElementById('" + ClientID + "_I'),k=e?parseInt(e.value,10):-1;return k>=0?v[k]:null;};})(window[\""
+                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]," + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(Items.Select(i => Convert.ToString(i.Value, CultureInfo.InvariantCulture)).ToArray()) + ");</script>");
             if (Callback != null)
                 ListRendering.RenderPerformCallback(this, writer);
         }

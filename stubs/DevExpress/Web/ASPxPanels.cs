@@ -247,6 +247,15 @@ namespace DevExpress.Web.ASPxPopupControl
         public PopupVerticalAlign PopupVerticalAlign { get; set; }
         public string PopupElementID { get; set; }
 
+        /// <summary>Adds the client members Show and Hide to the client object.</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Page != null)
+                writer.Write("<script type=\"text/javascript\">(function(c,i){c.Show=function(){document.getElementById(i).style.display='';};c.Hide=function(){document.getElementById(i).style.display='none';};})(window[\""
+                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "');</script>");
+        }
+
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             base.AddAttributesToRender(writer);
