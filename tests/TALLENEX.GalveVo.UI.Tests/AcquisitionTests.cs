@@ -203,27 +203,40 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
-        public void ANewImportSchedulePlanIsStoredAndOffered()
+        public void ANewImportSchedulePlanIsStoredWithATaskForADefinition()
         {
+            const string Scheduler = "pagACInvest.aspx?tabid=900";
             var name = "uiplan" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (var connection = UiSiteFixture.OpenDatabase())
             {
+                Scalar(connection, "INSERT INTO adm.File_format (description, file_type_Id, file_format_visibility) VALUES (@name, 5, 1) SELECT CAST(SCOPE_IDENTITY() AS bigint)", name);
+                var definitionId = Scalar(connection, "INSERT INTO adm.File_Import_Definition (file_import_definition, file_name_filter, import_type, enabled, file_format_id) "
+                    + "SELECT @name, '*', 'Append', 1, file_format_id FROM adm.File_format WHERE description = @name SELECT CAST(SCOPE_IDENTITY() AS bigint)", name);
                 try
                 {
                     var browser = _site.SignIn();
-                    var page = browser.Get("pagACInvest.aspx?tabid=900");
+                    var page = browser.Get(Scheduler);
                     Assert.Null(page.Failure);
-                    var created = browser.Callback("pagACInvest.aspx?tabid=900", page, "cbkNewSchedulePlan", "new~1",
-                        new Dictionary<string, string> { { "txtNewPlanName", name } });
+                    var created = browser.Callback(Scheduler, page, "cbkNewSchedulePlan", "new~1", new Dictionary<string, string> { { "txtNewPlanName", name } });
+                    var planId = Scalar(connection, "SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name AND schedule_plan_type = 'import'", name);
+                    Assert.Contains("\"cpNewPlanId\":" + planId, created.Body);
 
-                    Assert.Null(created.Failure);
-                    var id = Scalar(connection, "SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name AND schedule_plan_type = 'import'", name);
-                    Assert.Contains("\"cpNewPlanId\":" + id, created.Body);
-                    Assert.Contains(">" + name + "<", browser.Get("pagACInvest.aspx?tabid=900").Body);
+                    // The user picks the plan in the refreshed list and adds a task running the definition.
+                    page = browser.Get(Scheduler);
+                    var plan = new Dictionary<string, string> { { "grdPlanList", "{\"s\":[\"" + planId + "\"],\"f\":-1}" } };
+                    var editing = browser.PostBack(Scheduler, page, "grdTasks", "ADDNEW", plan);
+                    plan["cboImportFID"] = OptionIndex(editing, "cboImportFID", name);
+                    var added = browser.PostBack(Scheduler, editing, "grdTasks", "UPDATE", plan);
+
+                    Assert.Null(added.Failure);
+                    Assert.Equal(definitionId, Scalar(connection, "SELECT t.file_definition_id FROM adm.Plan_Tasks t INNER JOIN adm.Schedule_Plan p ON p.schedule_plan_id = t.schedule_plan_id WHERE p.schedule_plan_desc = @name", name));
                 }
                 finally
                 {
+                    Execute(connection, "DELETE FROM adm.Plan_Tasks WHERE schedule_plan_id IN (SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name)", name);
                     Execute(connection, "DELETE FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", name);
+                    Execute(connection, "DELETE FROM adm.File_Import_Definition WHERE file_import_definition = @name", name);
+                    Execute(connection, "DELETE FROM adm.File_format WHERE description = @name", name);
                 }
             }
         }
