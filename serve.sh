@@ -25,6 +25,7 @@ error_log $run/nginx.log;
 events {}
 http {
   access_log off;
+  client_max_body_size 64m;
   client_body_temp_path $run/body;
   fastcgi_temp_path $run/fastcgi;
   server {
@@ -40,7 +41,8 @@ http {
 }
 CONF
 export MONO_IOMAP=all
-nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcgi_port > "$run/fastcgi.log" 2>&1 &
+# Each site compiles its pages in its own temporary folder, so sites served side by side do not remove each other's.
+TMPDIR="$run" nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcgi_port > "$run/fastcgi.log" 2>&1 &
 echo $! > "$run/fastcgi.pid"
 nohup nginx -c "$run/nginx.conf" > "$run/nginx.out" 2>&1 &
 echo $! > "$run/nginx-master.pid"

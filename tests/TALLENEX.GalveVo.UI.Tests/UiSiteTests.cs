@@ -153,6 +153,19 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send(path, Encode(values));
         }
 
+        /// <summary>Posts the page's form back to the control with the given id with the given argument, as its client __doPostBack would.</summary>
+        public Answer PostBack(string path, Answer page, string id, string argument, IDictionary<string, string> fields)
+        {
+            var values = FormValues(page);
+            foreach (var field in fields)
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
+            values["__EVENTTARGET"] = FieldName(page, id);
+            values["__EVENTARGUMENT"] = argument;
+            return Send(path, Encode(values));
+        }
+
         /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would.</summary>
         public Answer Callback(string path, Answer page, string id, string argument)
         {
@@ -169,19 +182,6 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
             values["__CALLBACKID"] = FieldName(page, id);
             values["__CALLBACKPARAM"] = argument;
-            return Send(path, Encode(values));
-        }
-
-        /// <summary>Posts the page's form back as the control with the given id raising a postback event with the argument would (__doPostBack), with the given fields changed.</summary>
-        public Answer PostBack(string path, Answer page, string id, string argument, IDictionary<string, string> fields)
-        {
-            var values = FormValues(page);
-            foreach (var field in fields)
-            {
-                values[FieldName(page, field.Key)] = field.Value;
-            }
-            values["__EVENTTARGET"] = FieldName(page, id);
-            values["__EVENTARGUMENT"] = argument;
             return Send(path, Encode(values));
         }
 
@@ -207,7 +207,9 @@ namespace TALLENEX.GalveVo.UI.Tests
             return string.Join("&", values.Select(v => WebUtility.UrlEncode(v.Key) + "=" + WebUtility.UrlEncode(v.Value)));
         }
 
-        private static string FieldName(Answer page, string id)
+        /// <summary>The name the form gives the control with the given id: its field's name, or for a control without a field
+        /// (a callback panel) the name its callback script sends; a name with '$' is taken as it is.</summary>
+        public static string FieldName(Answer page, string id)
         {
             var match = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + Regex.Escape(id) + "\"");
             if (!match.Success)

@@ -268,6 +268,16 @@ namespace DevExpress.Web.ASPxEditors
 
         protected abstract void RenderEditor(HtmlTextWriter writer);
 
+        /// <summary>Adds the client members GetText, SetText and GetValue (the text; a list gives its item's value) to the client object.</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Page == null)
+                return;
+            writer.Write("<script type=\"text/javascript\">(function(c,i){c.GetText=function(){var e=document.getElementById(i);return !e?'':e.tagName=='SELECT'?(e.selectedIndex<0?'':e.options[e.selectedIndex].text.trim()):e.value;};"
+                + "c.SetText=function(t){var e=document.getElementById(i);if(e)e.value=t;};c.GetValue=c.GetText;})(window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "_I');</script>");
+        }
+
         protected void AddInputAttributes(HtmlTextWriter writer)
         {
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
@@ -769,6 +779,34 @@ namespace DevExpress.Web.ASPxEditors
         }
     }
 
+    /// <summary>Reads a ValueType written in markup ("System.Int32") and lets the page compiler emit it as Type.GetType(name).</summary>
+    public class ValueTypeConverter : System.ComponentModel.TypeConverter
+    {
+        public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            var name = value as string;
+            return name != null ? Type.GetType(name, true) : base.ConvertFrom(context, culture, value);
+        }
+
+        public override bool CanConvertTo(System.ComponentModel.ITypeDescriptorContext context, Type destinationType)
+        {
+            return destinationType == typeof(System.ComponentModel.Design.Serialization.InstanceDescriptor) || base.CanConvertTo(context, destinationType);
+        }
+
+        public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+        {
+            var type = value as Type;
+            if (type != null && destinationType == typeof(System.ComponentModel.Design.Serialization.InstanceDescriptor))
+                return new System.ComponentModel.Design.Serialization.InstanceDescriptor(typeof(Type).GetMethod("GetType", new[] { typeof(string) }), new object[] { type.AssemblyQualifiedName });
+            return base.ConvertTo(context, culture, value, destinationType);
+        }
+    }
+
     /// <summary>Base of list editors: items, data binding, selection kept in view state.</summary>
     public abstract class ASPxListEdit : ASPxEdit
     {
@@ -793,6 +831,7 @@ namespace DevExpress.Web.ASPxEditors
         public string ValueField { get { return data.ValueField; } set { data.ValueField = value; } }
         public string ImageUrlField { get { return data.ImageUrlField; } set { data.ImageUrlField = value; } }
         public string TextFormatString { get { return data.TextFormatString; } set { data.TextFormatString = value; } }
+        [System.ComponentModel.TypeConverter(typeof(ValueTypeConverter))]
         public Type ValueType { get { return data.ValueType; } set { data.ValueType = value; } }
 
         public virtual int SelectedIndex
@@ -1013,6 +1052,7 @@ namespace DevExpress.Web.ASPxEditors
         public string ValueField { get { return data.ValueField; } set { data.ValueField = value; } }
         public string ImageUrlField { get { return data.ImageUrlField; } set { data.ImageUrlField = value; } }
         public string TextFormatString { get { return data.TextFormatString; } set { data.TextFormatString = value; } }
+        [System.ComponentModel.TypeConverter(typeof(ValueTypeConverter))]
         public Type ValueType { get { return data.ValueType; } set { data.ValueType = value; } }
         public IncrementalFilteringMode IncrementalFilteringMode { get; set; }
         public bool EnableIncrementalFiltering { get; set; }
@@ -1094,6 +1134,8 @@ namespace DevExpress.Web.ASPxEditors
         protected override void RenderEditor(HtmlTextWriter writer)
         {
             AddInputAttributes(writer);
+            if (ClientSideEvents.SelectedIndexChanged.Length > 0 && !AutoPostBack)
+                writer.AddAttribute(HtmlTextWriterAttribute.Onchange, "(" + ClientSideEvents.SelectedIndexChanged + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});");
             writer.RenderBeginTag(HtmlTextWriterTag.Select);
             if (SelectedIndex < 0)
             {
@@ -1116,6 +1158,9 @@ namespace DevExpress.Web.ASPxEditors
         protected override void Render(HtmlTextWriter writer)
         {
             base.Render(writer);
+            if (Page != null)
+                writer.Write("<script type=\"text/javascript\">(function(c,v){c.GetValue=function(){var e=document.getElementById('" + ClientID + "_I'),k=e?parseInt(e.value,10):-1;return k>=0?v[k]:null;};})(window[\""
+                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]," + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(Items.Select(i => Convert.ToString(i.Value, CultureInfo.InvariantCulture)).ToArray()) + ");</script>");
             if (Callback != null)
                 ListRendering.RenderPerformCallback(this, writer);
         }

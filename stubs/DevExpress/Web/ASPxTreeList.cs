@@ -104,7 +104,7 @@ namespace DevExpress.Web.ASPxTreeList
         public object this[string fieldName] { get { return GetValue(fieldName); } }
     }
 
-    /// <summary>Walks a start node and the nodes below it, depth first.</summary>
+    /// <summary>Walks the nodes below a start node, depth first.</summary>
     public class TreeListNodeIterator
     {
         readonly TreeListNode start;
@@ -118,11 +118,10 @@ namespace DevExpress.Web.ASPxTreeList
 
         public TreeListNode Current { get; private set; }
 
-        /// <summary>Starts over at the start node itself (Current), as callers walk "while (it.Current != null)".</summary>
         public void Reset()
         {
             pending = new Stack<TreeListNode>();
-            Current = start;
+            Current = null;
             if (start != null)
                 for (int i = start.Children.Count - 1; i >= 0; i--)
                     pending.Push(start.Children[i]);
@@ -1245,10 +1244,13 @@ namespace DevExpress.Web.ASPxTreeList
             table = new Table { ID = "DXMainTable", CellSpacing = 0 };
             Controls.Add(table);
             var visibleColumns = VisibleColumns;
+            var visibleNodes = GetVisibleNodes();
+            MaxVisibleLevel = visibleNodes.Count == 0 ? 1 : visibleNodes.Max(n => n.Level);
             if (settings.ShowColumnHeaders)
             {
                 var header = new TableRow();
                 table.Rows.Add(header);
+                header.Cells.Add(new TableHeaderCell { ColumnSpan = MaxVisibleLevel });
                 foreach (var column in visibleColumns)
                 {
                     var cell = new TableHeaderCell();
@@ -1264,7 +1266,7 @@ namespace DevExpress.Web.ASPxTreeList
                 }
             }
             int number = 0;
-            foreach (var node in GetVisibleNodes())
+            foreach (var node in visibleNodes)
             {
                 bool editing = !IsNewNodeEditing && node.Key == EditingNodeKey;
                 AddNodeRow(node, visibleColumns, editing, number++ % 2 == 1);
@@ -1280,6 +1282,9 @@ namespace DevExpress.Web.ASPxTreeList
                 row.Cells.Add(new TableCell { ColumnSpan = Math.Max(1, visibleColumns.Count), Text = HttpUtility.HtmlEncode(errorText), CssClass = "dxtlError" });
             }
         }
+
+        /// <summary>The deepest level shown: the indent cells a row of the top level spans.</summary>
+        int MaxVisibleLevel { get; set; }
 
         sealed class NodeRow : TableRow
         {
@@ -1299,30 +1304,40 @@ namespace DevExpress.Web.ASPxTreeList
             if (settingsBehavior.AllowFocusedNode)
                 row.Attributes["onclick"] = StateScript("o.f='" + HttpUtility.JavaScriptStringEncode(node.Key) + "';")
                     + (settingsBehavior.ProcessFocusedNodeChangedOnServer ? GetCommandScript("FOCUS|" + node.Key) + ";" : string.Empty);
-            // As in DevExpress, a node's row starts with one cell per level (its indents, the last one holding the
-            // expand button), so its first data cell is Cells[Level].
-            for (int level = 1; level <= node.Level; level++)
+            // As DevExpress lays a node out: one indent cell per level, the last holding the expand
+            // button, so Cells[node.Level] is the first data cell; it spans the deeper levels' indents.
+            for (int level = 1; level < node.Level; level++)
             {
-                var cell = new TableCell();
-                row.Cells.Add(cell);
-                cell.Style[HtmlTextWriterStyle.Width] = "18px";
-                if (level == node.Level)
-                {
-                    string toggle = node.HasChildren
-                        ? "<a href=\"#\" onclick=\"" + HttpUtility.HtmlAttributeEncode(GetCommandScript((node.Expanded ? "COLLAPSE|" : "EXPAND|") + node.Key) + ";return false;") + "\">" + (node.Expanded ? "&#9660;" : "&#9658;") + "</a> "
-                        : "<span style=\"display:inline-block;width:1em\"></span> ";
-                    cell.Controls.Add(new LiteralControl(toggle));
-                    if (settingsSelection.Enabled && node.AllowSelect)
-                        cell.Controls.Add(new LiteralControl("<input type=\"checkbox\"" + (selectedKeys.Contains(node.Key) ? " checked=\"checked\"" : string.Empty) + " onclick=\""
-                            + HttpUtility.HtmlAttributeEncode(StateScript("var k='" + HttpUtility.JavaScriptStringEncode(node.Key) + "',i=o.s.indexOf(k);if(this.checked){if(i<0)o.s.push(k);}else if(i>=0)o.s.splice(i,1);") + "event.cancelBubble=true;") + "\" /> "));
-                }
+                var indent = new TableCell();
+                indent.ApplyStyle(styles.Indent);
+                indent.Style[HtmlTextWriterStyle.Width] = "18px";
+                row.Cells.Add(indent);
             }
+            bool first = true;
             foreach (var column in visibleColumns)
             {
                 var cell = new TableCell();
+                if (first)
+                {
+                    row.Cells.Add(cell);
+                    cell.ApplyStyle(styles.Indent);
+                    cell = new TableCell { ColumnSpan = MaxVisibleLevel - node.Level + 1 };
+                }
                 row.Cells.Add(cell);
                 cell.ApplyStyle(styles.Cell);
                 cell.ApplyStyle(column.CellStyle);
+                if (first)
+                {
+                    var indentCell = row.Cells[row.Cells.Count - 2];
+                    string toggle = node.HasChildren
+                        ? "<a href=\"#\" onclick=\"" + HttpUtility.HtmlAttributeEncode(GetCommandScript((node.Expanded ? "COLLAPSE|" : "EXPAND|") + node.Key) + ";return false;") + "\">" + (node.Expanded ? "&#9660;" : "&#9658;") + "</a> "
+                        : "<span style=\"display:inline-block;width:1em\"></span> ";
+                    indentCell.Controls.Add(new LiteralControl(toggle));
+                    if (settingsSelection.Enabled && node.AllowSelect)
+                        indentCell.Controls.Add(new LiteralControl("<input type=\"checkbox\"" + (selectedKeys.Contains(node.Key) ? " checked=\"checked\"" : string.Empty) + " onclick=\""
+                            + HttpUtility.HtmlAttributeEncode(StateScript("var k='" + HttpUtility.JavaScriptStringEncode(node.Key) + "',i=o.s.indexOf(k);if(this.checked){if(i<0)o.s.push(k);}else if(i>=0)o.s.splice(i,1);") + "event.cancelBubble=true;") + "\" /> "));
+                    first = false;
+                }
                 var dataColumn = column as TreeListDataColumn;
                 if (dataColumn == null)
                     continue;
@@ -1347,6 +1362,8 @@ namespace DevExpress.Web.ASPxTreeList
         {
             var row = new NodeRow { Node = parent, Kind = TreeListRowKind.InlineEdit };
             table.Rows.Add(row);
+            for (int level = 0; level < parent.Level; level++)
+                row.Cells.Add(new TableCell());
             foreach (var column in visibleColumns)
             {
                 var cell = new TableCell();
