@@ -5,4 +5,8 @@
 <dxe:ASPxButtonEdit ID="bedSource" runat="server" />
 <dxe:ASPxListBox ID="lstSource" runat="server" OnCallback="lstSource_Callback" />
 <dxpc:ASPxPopupControl ID="popSearch" runat="server" />
-<dxwtl:ASPxTreeList ID="treLDM" runat="server" OnVirtualModeCreateChildren="treLDM_VirtualModeCreateChildren" OnVirtualModeNodeCreating="treLDM_VirtualModeNodeCreating" OnCustomCallback="treLDM_CustomCallback" />
+<dxwtl:ASPxTreeList ID="treLDM" runat="server" OnVirtualModeCreateChildren="treLDM_VirtualModeCreateChildren" OnVirtualModeNodeCreating="treLDM_VirtualModeNodeCreating" OnCustomCallback="treLDM_CustomCallback">
+  <Columns>
+    <dxwtl:TreeListDataColumn FieldName="FieldLabel" />
+  </Columns>
+</dxwtl:ASPxTreeList>
