@@ -2,22 +2,55 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxCallbackPanel" TagPrefix="dxcp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxUploadControl" TagPrefix="dxuc" %>
-<asp:ObjectDataSource ID="SchObjDs" runat="server" />
-<asp:ObjectDataSource ID="LupObjDs" runat="server" OnSelecting="LupObjDs_Selecting" OnInserting="LupObjDs_Inserting" OnDeleting="LupObjDs_Deleting">
-  <UpdateParameters><asp:Parameter Name="id" /><asp:Parameter Name="name" /></UpdateParameters>
+<asp:ObjectDataSource ID="SchObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.GuiSchema" SelectMethod="Select" />
+<asp:ObjectDataSource ID="LupObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.GuiAttributeLookup" SelectMethod="Select" InsertMethod="Insert" UpdateMethod="Update" DeleteMethod="Delete" OnSelecting="LupObjDs_Selecting" OnInserting="LupObjDs_Inserting" OnDeleting="LupObjDs_Deleting">
+  <SelectParameters><asp:Parameter Name="schemaId" Type="Int64" /></SelectParameters>
+  <UpdateParameters><asp:Parameter Name="id" Type="Int64" /><asp:Parameter Name="name" /></UpdateParameters>
   <InsertParameters><asp:Parameter Name="name" /></InsertParameters>
+  <DeleteParameters><asp:Parameter Name="id" Type="Int64" /></DeleteParameters>
 </asp:ObjectDataSource>
-<asp:ObjectDataSource ID="LupValObjDs" runat="server">
-  <InsertParameters><asp:Parameter Name="attributeLookupId" /><asp:Parameter Name="code" /><asp:Parameter Name="text" /></InsertParameters>
-  <DeleteParameters><asp:Parameter Name="id" /></DeleteParameters>
-  <SelectParameters><asp:Parameter Name="attributeLookupId" /></SelectParameters>
-  <UpdateParameters><asp:Parameter Name="id" /><asp:Parameter Name="code" /><asp:Parameter Name="text" /></UpdateParameters>
+<asp:ObjectDataSource ID="LupValObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.GuiLookupValue" SelectMethod="Select" InsertMethod="Insert" UpdateMethod="Update" DeleteMethod="Delete">
+  <InsertParameters><asp:Parameter Name="attributeLookupId" Type="Int64" /><asp:Parameter Name="code" /><asp:Parameter Name="text" /></InsertParameters>
+  <DeleteParameters><asp:Parameter Name="id" Type="Int64" /></DeleteParameters>
+  <SelectParameters><asp:Parameter Name="attributeLookupId" Type="Int64" /></SelectParameters>
+  <UpdateParameters><asp:Parameter Name="id" Type="Int64" /><asp:Parameter Name="code" /><asp:Parameter Name="text" /></UpdateParameters>
 </asp:ObjectDataSource>
-<dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
-<dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="CbPnl_Callback" />
-<dxe:ASPxComboBox ID="SchCbo" runat="server" />
-<dxwgv:ASPxGridView ID="Gv" runat="server" OnStartRowEditing="Gv_StartRowEditing" OnInitNewRow="Gv_InitNewRow" OnRowUpdating="Gv_RowUpdating" OnRowInserting="Gv_RowInserting" OnCustomErrorText="CustomErrorText" />
-<dxwgv:ASPxGridView ID="ValGv" runat="server" OnRowValidating="ValGv_RowValidating" OnRowInserting="ValGv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnCustomErrorText="CustomErrorText" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback" />
-<dxuc:ASPxUploadControl ID="Upload" runat="server" OnFileUploadComplete="Upload_FileUploadComplete" />
+<dxrp:ASPxRoundPanel ID="Rpnl" runat="server" HeaderText="Lookups">
+  <PanelCollection>
+    <dxp:PanelContent runat="server">
+      <dxe:ASPxComboBox ID="SchCbo" runat="server" DataSourceID="SchObjDs" TextField="SchemaName" ValueField="SchemaID">
+        <ClientSideEvents SelectedIndexChanged="function(s, e) { lkpCbPnl.PerformCallback('SchemaSelected~' + s.GetValue()); }" />
+      </dxe:ASPxComboBox>
+      <dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" ClientInstanceName="lkpCbPnl" OnCallback="CbPnl_Callback">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
+            <dxwgv:ASPxGridView ID="Gv" runat="server" DataSourceID="LupObjDs" KeyFieldName="ID" ClientInstanceName="lkpGv" OnStartRowEditing="Gv_StartRowEditing" OnInitNewRow="Gv_InitNewRow" OnRowUpdating="Gv_RowUpdating" OnRowInserting="Gv_RowInserting" OnCustomErrorText="CustomErrorText">
+              <SettingsBehavior AllowFocusedRow="true" />
+              <SettingsDetail ShowDetailRow="true" />
+              <Columns>
+                <dxwgv:GridViewCommandColumn NewButton-Visible="true" EditButton-Visible="true" DeleteButton-Visible="true" />
+                <dxwgv:GridViewDataTextColumn FieldName="Name" />
+                <dxwgv:GridViewDataTextColumn FieldName="AttributesCsv" Caption="Attributes" ReadOnly="true" />
+              </Columns>
+              <Templates>
+                <DetailRow>
+                  <dxwgv:ASPxGridView ID="ValGv" runat="server" DataSourceID="LupValObjDs" KeyFieldName="Id" OnRowValidating="ValGv_RowValidating" OnRowInserting="ValGv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnCustomErrorText="CustomErrorText" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback">
+                    <Columns>
+                      <dxwgv:GridViewCommandColumn NewButton-Visible="true" EditButton-Visible="true" DeleteButton-Visible="true" />
+                      <dxwgv:GridViewDataTextColumn FieldName="Code" />
+                      <dxwgv:GridViewDataTextColumn FieldName="Text" />
+                    </Columns>
+                  </dxwgv:ASPxGridView>
+                  <dxuc:ASPxUploadControl ID="Upload" runat="server" OnFileUploadComplete="Upload_FileUploadComplete" />
+                </DetailRow>
+              </Templates>
+            </dxwgv:ASPxGridView>
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxrp:ASPxRoundPanel>

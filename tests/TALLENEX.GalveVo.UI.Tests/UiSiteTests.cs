@@ -162,6 +162,26 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send(path, Encode(values));
         }
 
+        /// <summary>
+        /// As Callback, continuing from an earlier callback's answer: its fields (editors, the grid's state) are posted
+        /// too, with the given fields changed; a field is named by its id as in that answer.
+        /// </summary>
+        public Answer Callback(string path, Answer page, string id, string argument, Answer previous, IDictionary<string, string> fields)
+        {
+            var values = FormValues(page);
+            foreach (var value in FormValues(previous))
+            {
+                values[value.Key] = value.Value;
+            }
+            foreach (var field in fields)
+            {
+                values[FieldName(previous, field.Key)] = field.Value;
+            }
+            values["__CALLBACKID"] = FieldName(page, id);
+            values["__CALLBACKPARAM"] = argument;
+            return Send(path, Encode(values));
+        }
+
         private static Dictionary<string, string> FormValues(Answer page)
         {
             var values = new Dictionary<string, string>();
@@ -330,7 +350,6 @@ namespace TALLENEX.GalveVo.UI.Tests
             { "ctlDashboard.ascx", "charts pending exceptions per state of contexts 6 and 7: adm.state and adm.state_transition hold no states, so the chart has no series and no diagram" },
             { "ctlMatching.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
             { "ctlMatchingReview.ascx", "reads the LDM entities of the metadata repository, which holds no ldm schema" },
-            { "ctlAttributeFinder.ascx", "reads the ldm schema of the metadata repository, which holds none" },
             { "ctlUserAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
             { "ctlProcessAdmin.ascx", "uses the EF RoleModelContainer, which Mono's System.Data.Entity cannot load (README)" },
             { "ctlChart.ascx", "a dashboard widget: reads the adm.dashboard_script row of the DashboardDataID its host sets; the table holds none" },

@@ -755,11 +755,13 @@ namespace DevExpress.Web.ASPxGridView
 
         public void AddNewRow()
         {
+            // A handler that throws (e.g. a permission check) leaves the grid out of edit mode.
+            var values = new OrderedDictionary();
+            if (InitNewRow != null)
+                InitNewRow(this, new ASPxDataInitNewRowEventArgs(values));
             EditingKey = null;
             IsNewRowEditing = true;
-            newRowValues = new OrderedDictionary();
-            if (InitNewRow != null)
-                InitNewRow(this, new ASPxDataInitNewRowEventArgs(newRowValues));
+            newRowValues = values;
             editErrors.Clear();
             ChildControlsCreated = false;
         }
@@ -1203,6 +1205,17 @@ namespace DevExpress.Web.ASPxGridView
                     ViewState["SelectionChanged"] = true;
                     changed = true;
                 }
+            }
+            // The row being edited travels with the client's state, as a callback's view state is the page's.
+            if (state.TryGetValue("n", out value) && Convert.ToBoolean(value, CultureInfo.InvariantCulture) != IsNewRowEditing)
+            {
+                IsNewRowEditing = !IsNewRowEditing;
+                ChildControlsCreated = false;
+            }
+            if (state.TryGetValue("e", out value) && (string)value != EditingKey)
+            {
+                EditingKey = (string)value;
+                ChildControlsCreated = false;
             }
             if (state.TryGetValue("f", out value))
             {
@@ -2006,7 +2019,7 @@ namespace DevExpress.Web.ASPxGridView
             writer.RenderEndTag();
             if (settings.ShowStatusBar && statusBarContainer != null)
                 statusBarContainer.RenderControl(writer);
-            var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedRowIndex } };
+            var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedRowIndex }, { "n", IsNewRowEditing }, { "e", EditingKey } };
             writer.AddAttribute(HtmlTextWriterAttribute.Type, "hidden");
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_State");
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
