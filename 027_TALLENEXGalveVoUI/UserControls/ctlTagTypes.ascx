@@ -9,7 +9,24 @@
       <dxrp:ASPxRoundPanel ID="TTRPnl" runat="server">
         <PanelCollection>
           <dxp:PanelContent ID="TTPnlCn" runat="server">
-            <dxwgv:ASPxGridView ID="TTGv" runat="server" OnRowUpdating="TTGv_RowUpdating" OnRowDeleting="TTGv_RowDeleting" OnRowInserting="TTGv_RowInserting" OnCommandButtonInitialize="TTGv_CommandButtonInitialize" />
+            <dxwgv:ASPxGridView ID="TTGv" runat="server" KeyFieldName="TagTypeId" OnRowUpdating="TTGv_RowUpdating" OnRowDeleting="TTGv_RowDeleting" OnRowInserting="TTGv_RowInserting" OnCommandButtonInitialize="TTGv_CommandButtonInitialize">
+              <SettingsDetail ShowDetailRow="true" />
+              <Columns>
+                <dxwgv:GridViewCommandColumn NewButton-Visible="true" EditButton-Visible="true" DeleteButton-Visible="true" />
+                <dxwgv:GridViewDataTextColumn FieldName="TagTypeName" Caption="Tag type" />
+                <dxwgv:GridViewDataCheckColumn FieldName="Locked" />
+              </Columns>
+              <Templates>
+                <DetailRow>
+                  <dxwgv:ASPxGridView ID="ASPxGridView2" runat="server" KeyFieldName="LookUpId" OnCommandButtonInitialize="ASPxGridView2_CommandButtonInitialize" OnBeforePerformDataSelect="ASPxGridView2_BeforePerformDataSelect" OnRowDeleting="ASPxGridView2_RowDeleting" OnRowInserting="ASPxGridView2_RowInserting" OnRowUpdating="ASPxGridView2_RowUpdating">
+                    <Columns>
+                      <dxwgv:GridViewCommandColumn NewButton-Visible="true" EditButton-Visible="true" DeleteButton-Visible="true" />
+                      <dxwgv:GridViewDataTextColumn FieldName="LookUpValue" Caption="Lookup value" />
+                    </Columns>
+                  </dxwgv:ASPxGridView>
+                </DetailRow>
+              </Templates>
+            </dxwgv:ASPxGridView>
             <dxrp:ASPxRoundPanel ID="TRPnl" runat="server">
               <PanelCollection>
                 <dxp:PanelContent ID="TPnlCn" runat="server">
@@ -18,7 +35,8 @@
                       <dxwgv:GridViewDataTextColumn FieldName="TagId" />
                       <dxwgv:GridViewDataTextColumn FieldName="Label" />
                       <dxwgv:GridViewDataTextColumn FieldName="TagData" />
-                      <dxwgv:GridViewDataComboBoxColumn FieldName="TagTypeId" />
+                      <dxwgv:GridViewDataComboBoxColumn FieldName="TagTypeId" Caption="Tag type" />
+                      <dxwgv:GridViewCommandColumn NewButton-Visible="true" EditButton-Visible="true" DeleteButton-Visible="true" />
                     </Columns>
                     <Templates>
                       <EditForm>
@@ -35,4 +53,3 @@
     </dxp:PanelContent>
   </PanelCollection>
 </dxrp:ASPxRoundPanel>
-<dxwgv:ASPxGridView ID="ASPxGridView2" runat="server" OnCommandButtonInitialize="ASPxGridView2_CommandButtonInitialize" OnBeforePerformDataSelect="ASPxGridView2_BeforePerformDataSelect" OnRowDeleting="ASPxGridView2_RowDeleting" OnRowInserting="ASPxGridView2_RowInserting" OnRowUpdating="ASPxGridView2_RowUpdating" />

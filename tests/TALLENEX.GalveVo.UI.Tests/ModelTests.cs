@@ -69,22 +69,67 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
-        private static void Execute(SqlConnection connection, string sql, string parameter, object value)
+        [Fact]
+        public void TagTypesAddsATagTypeAndATagOfThatType()
         {
-            using (var command = new SqlCommand(sql, connection))
+            const string path = "pagACInvest.aspx?tabid=1200";
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var typeName = "Type " + suffix;
+            var label = "Tag " + suffix;
+            using (var connection = UiSiteFixture.OpenDatabase())
             {
-                command.Parameters.AddWithValue(parameter, value);
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(path);
+                    Assert.Null(page.Failure);
+                    var typeForm = browser.Callback(path, page, "TTGv", "ADDNEW");
+                    Assert.Contains(typeName, browser.Callback(path, page, "TTGv", "UPDATE", typeForm, new Dictionary<string, string> { { "DXEditor1", typeName } }).Body);
+
+                    // The tag's edit form (ctlTagData) offers the tag types by their name.
+                    page = browser.Get(path);
+                    var tagForm = browser.Callback(path, page, "TGv", "ADDNEW");
+                    var type = Regex.Match(tagForm.Body, "<option value=\"(\\d+)\">\\s*" + typeName + "\\s*<").Groups[1].Value;
+                    var saved = browser.Callback(path, page, "TGv", "UPDATE", tagForm,
+                        new Dictionary<string, string> { { "txtTagLabel", label }, { "cmbTagTypes", type }, { "tbTagData", "EU" } });
+
+                    Assert.Contains(label, saved.Body);
+                    Assert.Equal(1, Scalar(connection, "SELECT COUNT(*) FROM adm.tag t INNER JOIN adm.tag_type tt ON tt.tag_type_id = t.tag_type_id "
+                                                     + "WHERE t.tag_label = @label AND t.tag_data = 'EU' AND tt.tag_type_name = @type", "@label", label, "@type", typeName));
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.tag WHERE tag_label = @label", "@label", label);
+                    Execute(connection, "DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", typeName);
+                }
+            }
+        }
+
+        private static void Execute(SqlConnection connection, string sql, params object[] parameters)
+        {
+            using (var command = Command(connection, sql, parameters))
+            {
                 command.ExecuteNonQuery();
             }
         }
 
-        private static int Scalar(SqlConnection connection, string sql, string parameter, object value)
+        private static int Scalar(SqlConnection connection, string sql, params object[] parameters)
         {
-            using (var command = new SqlCommand(sql, connection))
+            using (var command = Command(connection, sql, parameters))
             {
-                command.Parameters.AddWithValue(parameter, value);
                 return Convert.ToInt32(command.ExecuteScalar());
             }
+        }
+
+        /// <summary>A command with its parameters given as name, value, name, value...</summary>
+        private static SqlCommand Command(SqlConnection connection, string sql, object[] parameters)
+        {
+            var command = new SqlCommand(sql, connection);
+            for (var i = 0; i < parameters.Length; i += 2)
+            {
+                command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
+            }
+            return command;
         }
     }
 }
