@@ -1,34 +1,217 @@
 -- The data model the metadata layer (037, 038) and the site's model screens start from: the repository the app
--- settings LDMRepositoryName/SourceRepositoryName/ApplicationRepositoryName name (the database itself), its logical
--- data model schema "ldm" (LDMSchemaName), still without entities, and the history schema "ldm_hdm" that
--- Schema.HistorySchema (extended property history_schema_id) names for the history of the ldm entities. The
--- entities are added through the Extensibility screen, which creates their tables in the database schemas below.
-CREATE SCHEMA ldm
+-- settings LDMRepositoryName/SourceRepositoryName/ApplicationRepositoryName name (the database itself) and its logical
+-- data model schema "ldm" (LDMSchemaName), still without entities, laid out as LogicalDataModelManager.AddSchema lays
+-- out a schema: the physical schema "ldm_pdm" that holds its tables (extended property physical_schema_id), and the
+-- history schema "ldm_hdm" (history_schema_id) that HistoricDataModelManager keeps the history of its entities in.
+-- The entities are added through the Extensibility screen, which creates their tables in the database schemas
+-- below. Each row is added only when missing.
+IF SCHEMA_ID('ldm') IS NULL EXEC('CREATE SCHEMA ldm')
 GO
-CREATE SCHEMA ldm_hdm
+IF SCHEMA_ID('ldm_pdm') IS NULL EXEC('CREATE SCHEMA ldm_pdm')
 GO
-DECLARE @repository_id bigint, @ldm_id bigint, @hdm_id bigint, @link_id bigint, @property_id bigint, @property_value nvarchar(20)
+IF SCHEMA_ID('ldm_hdm') IS NULL EXEC('CREATE SCHEMA ldm_hdm')
+GO
+DECLARE @repository_id bigint, @property_id bigint
+IF NOT EXISTS (SELECT * FROM mdm.[_repository] WHERE repository_name = N'GalveVo')
+BEGIN
+    EXEC mdm.get_next_identifier NULL, @repository_id OUTPUT
+    INSERT INTO mdm.[_repository] (repository_id, repository_name, connection_string)
+    VALUES (@repository_id, N'GalveVo', N'Data Source=127.0.0.1;Initial Catalog=GalveVo;User ID=galvevo;Password=galvevo')
+END
+IF NOT EXISTS (SELECT * FROM mdm.[_property] WHERE property_name = N'physical_schema_id')
+BEGIN
+    EXEC mdm.get_next_identifier NULL, @property_id OUTPUT
+    INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@property_id, N'physical_schema_id', 2)
+END
+IF NOT EXISTS (SELECT * FROM mdm.[_property] WHERE property_name = N'history_schema_id')
+BEGIN
+    EXEC mdm.get_next_identifier NULL, @property_id OUTPUT
+    INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@property_id, N'history_schema_id', 2)
+END
+GO
+-- A schema is an object of type Schema (1); its types are Physical 1, Logical 2, Historical 4.
+DECLARE @repository_id bigint, @schema_id bigint, @id bigint, @name nvarchar(256), @type bigint, @i int
+DECLARE @schemas TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, schema_type_id bigint NOT NULL)
+INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (1, N'ldm_pdm', 1)
+INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (2, N'ldm_hdm', 4)
+INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (3, N'ldm_hdm', 1)
+INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (4, N'ldm', 2)
+SELECT @repository_id = repository_id FROM mdm.[_repository] WHERE repository_name = N'GalveVo'
+SET @i = 1
+WHILE @i <= 4
+BEGIN
+    SELECT @name = schema_name, @type = schema_type_id FROM @schemas WHERE n = @i
+    SET @schema_id = NULL
+    SELECT @schema_id = schema_id FROM mdm.[_schema] WHERE schema_name = @name
+    IF @schema_id IS NULL
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @schema_id OUTPUT
+        INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@schema_id, 1)
+        INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@schema_id, @name, @name, @repository_id)
+    END
+    IF NOT EXISTS (SELECT * FROM mdm.[_schema_schema_type] WHERE schema_id = @schema_id AND schema_type_id = @type)
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @schema_id, @type)
+    END
+    SET @i = @i + 1
+END
+GO
+-- The ldm schema's links to its physical and history schemas.
+DECLARE @ldm_id bigint, @id bigint, @property_id bigint, @value nvarchar(20), @name nvarchar(256), @target nvarchar(256), @i int
+DECLARE @links TABLE (n int NOT NULL, property_name nvarchar(256) NOT NULL, schema_name nvarchar(256) NOT NULL)
+INSERT INTO @links (n, property_name, schema_name) VALUES (1, N'physical_schema_id', N'ldm_pdm')
+INSERT INTO @links (n, property_name, schema_name) VALUES (2, N'history_schema_id', N'ldm_hdm')
+SELECT @ldm_id = schema_id FROM mdm.[_schema] WHERE schema_name = N'ldm'
+SET @i = 1
+WHILE @i <= 2
+BEGIN
+    SELECT @name = property_name, @target = schema_name FROM @links WHERE n = @i
+    SELECT @property_id = property_id FROM mdm.[_property] WHERE property_name = @name
+    SELECT @value = CAST(schema_id AS nvarchar(20)) FROM mdm.[_schema] WHERE schema_name = @target
+    IF NOT EXISTS (SELECT * FROM mdm.[_object_property] WHERE object_id = @ldm_id AND property_id = @property_id)
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @ldm_id, @property_id, @value)
+    END
+    SET @i = @i + 1
+END
+GO
+-- The extended properties the DDL objects (037 Entity, AttributeGroup, Attribute, Relationship) read and write, given to
+-- those object types in the schema types of the ldm schemas (Physical 1, Logical 2, Historical 4): a new object gets a
+-- row for each (mdm._object.CreateDefaultProperties), and a flag such as is_primary without its row is not kept, so
+-- without them a new entity has no key and its tables cannot be made. Each property is added once, by name.
+DECLARE @properties TABLE (n int NOT NULL, property_name nvarchar(256) NOT NULL, object_type_id bigint NOT NULL, data_type_id bigint NOT NULL)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (1, N'clr_format', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (2, N'data_type_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (3, N'delete_command', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (4, N'dim_type_entity_id', 2, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (5, N'fact_entity_id', 2, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (6, N'history_by_date_function_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (7, N'history_by_range_function_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (8, N'history_delta_version_view_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (9, N'history_delta_view_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (10, N'history_entity_id', 2, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (11, N'history_from_date_function_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (12, N'history_latest_view_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (13, N'history_log_latest_view_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (14, N'history_to_date_function_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (15, N'insert_command', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (16, N'is_dimension', 2, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (17, N'is_dimension_type', 2, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (18, N'is_fact', 2, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (19, N'length', 2, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (20, N'master_entity_id', 2, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (21, N'pivot_view_name', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (22, N'precision', 2, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (23, N'save_history_command', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (24, N'save_history_version_command', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (25, N'scale', 2, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (26, N'update_command', 2, 1)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (27, N'is_fact', 3, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (28, N'is_primary', 3, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (29, N'is_reference', 3, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (30, N'physical_entity_id', 3, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (31, N'dim_entity_id', 4, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (32, N'is_clustered', 4, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (33, N'is_excluded_from_difference_checks', 4, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (34, N'is_external_reference', 4, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (35, N'is_identity', 4, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (36, N'is_index', 4, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (37, N'is_primary', 4, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (38, N'is_unique', 4, 4)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (39, N'length', 4, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (40, N'physical_attribute_id', 4, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (41, N'precision', 4, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (42, N'scale', 4, 2)
+INSERT INTO @properties (n, property_name, object_type_id, data_type_id) VALUES (43, N'associate_relationship_id', 5, 2)
+DECLARE @property_id bigint, @id bigint, @name nvarchar(256), @object_type_id bigint, @data_type_id bigint, @schema_type_id bigint, @i int, @count int
+SELECT @count = COUNT(*) FROM @properties
+SET @i = 1
+WHILE @i <= @count
+BEGIN
+    SELECT @name = property_name, @object_type_id = object_type_id, @data_type_id = data_type_id FROM @properties WHERE n = @i
+    SET @property_id = NULL
+    SELECT @property_id = property_id FROM mdm.[_property] WHERE property_name = @name
+    IF @property_id IS NULL
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @property_id OUTPUT
+        INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@property_id, @name, @data_type_id)
+    END
+    SET @schema_type_id = 1
+    WHILE @schema_type_id <= 4
+    BEGIN
+        IF @schema_type_id <> 3 AND NOT EXISTS (SELECT * FROM mdm.[_schema_type_object_type_property]
+                       WHERE schema_type_id = @schema_type_id AND object_type_id = @object_type_id AND property_id = @property_id)
+        BEGIN
+            EXEC mdm.get_next_identifier NULL, @id OUTPUT
+            INSERT INTO mdm.[_schema_type_object_type_property] (schema_type_object_property_id, schema_type_id, object_type_id, property_id)
+            VALUES (@id, @schema_type_id, @object_type_id, @property_id)
+        END
+        SET @schema_type_id = @schema_type_id + 1
+    END
+    SET @i = @i + 1
+END
+GO
+-- The history log entity of ldm_hdm, as HistoricDataModelManager.AddSchema adds it to a history schema
+-- (AddHistoryLogEntity, CreateHistoryLogEntity): the physical entity history_log with the groups pk_history_log
+-- (log_id, the key) and history_log_fact (log_date, user_id, mapping_process_id), named by the schema's extended
+-- property history_log_entity_id; the history entities of the ldm entities refer to it.
+IF OBJECT_ID('ldm_hdm.history_log') IS NULL
+    EXEC('CREATE TABLE ldm_hdm.history_log (log_id bigint NOT NULL PRIMARY KEY, log_date datetime NOT NULL, user_id nvarchar(max) NOT NULL, mapping_process_id bigint NULL)')
+GO
+DECLARE @hdm_id bigint, @entity_id bigint, @pk_id bigint, @fact_id bigint, @log_id bigint, @id bigint, @property_id bigint, @value nvarchar(20)
+SELECT @hdm_id = schema_id FROM mdm.[_schema] WHERE schema_name = N'ldm_hdm'
+IF NOT EXISTS (SELECT * FROM mdm.[_entity] WHERE schema_id = @hdm_id AND entity_name = N'history_log')
+BEGIN
+    EXEC mdm.get_next_identifier NULL, @entity_id OUTPUT
+    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@entity_id, 2)
+    INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled) VALUES (@entity_id, N'history_log', N'history_log', NULL, @hdm_id, 1)
 
-EXEC mdm.get_next_identifier NULL, @repository_id OUTPUT
-INSERT INTO mdm.[_repository] (repository_id, repository_name, connection_string)
-VALUES (@repository_id, N'GalveVo', N'Data Source=127.0.0.1;Initial Catalog=GalveVo;User ID=galvevo;Password=galvevo')
+    EXEC mdm.get_next_identifier NULL, @pk_id OUTPUT
+    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@pk_id, 3)
+    INSERT INTO mdm.[_attribute_group] (attribute_group_id, attribute_group_name, attribute_group_label, entity_id, ordinal, data_class_id, enabled)
+    VALUES (@pk_id, N'pk_history_log', N'pk_history_log', @entity_id, 0, NULL, 1)
+    EXEC mdm.get_next_identifier NULL, @fact_id OUTPUT
+    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@fact_id, 3)
+    INSERT INTO mdm.[_attribute_group] (attribute_group_id, attribute_group_name, attribute_group_label, entity_id, ordinal, data_class_id, enabled)
+    VALUES (@fact_id, N'history_log_fact', N'history_log_fact', @entity_id, 1, NULL, 1)
 
--- A schema is an object of type Schema (1): its object row carries its extended properties.
-EXEC mdm.get_next_identifier NULL, @ldm_id OUTPUT
-INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@ldm_id, 1)
-INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@ldm_id, N'ldm', N'ldm', @repository_id)
-EXEC mdm.get_next_identifier NULL, @link_id OUTPUT
-INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@link_id, @ldm_id, 2)
+    -- Data types: Text 1, Number 2, Date 3.
+    EXEC mdm.get_next_identifier NULL, @log_id OUTPUT
+    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@log_id, 4)
+    INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId)
+    VALUES (@log_id, N'log_id', N'log_id', 2, @pk_id, 1, 0, 1, NULL)
+    EXEC mdm.get_next_identifier NULL, @id OUTPUT
+    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 4)
+    INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId)
+    VALUES (@id, N'log_date', N'log_date', 3, @fact_id, 1, 0, 1, NULL)
+    EXEC mdm.get_next_identifier NULL, @id OUTPUT
+    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 4)
+    INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId)
+    VALUES (@id, N'user_id', N'user_id', 1, @fact_id, 1, 1, 1, NULL)
+    EXEC mdm.get_next_identifier NULL, @id OUTPUT
+    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 4)
+    INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId)
+    VALUES (@id, N'mapping_process_id', N'mapping_process_id', 2, @fact_id, 0, 2, 1, NULL)
 
-EXEC mdm.get_next_identifier NULL, @hdm_id OUTPUT
-INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@hdm_id, 1)
-INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@hdm_id, N'ldm_hdm', N'ldm_hdm', @repository_id)
-EXEC mdm.get_next_identifier NULL, @link_id OUTPUT
-INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@link_id, @hdm_id, 4)
-
-EXEC mdm.get_next_identifier NULL, @property_id OUTPUT
-INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@property_id, N'history_schema_id', 2)
-EXEC mdm.get_next_identifier NULL, @link_id OUTPUT
-SET @property_value = CAST(@hdm_id AS nvarchar(20))
-INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@link_id, @ldm_id, @property_id, @property_value)
+    -- The key's and the groups' flags (AddAttributeGroup isFact/isPrimary) and the schema's link to the entity.
+    SELECT @property_id = property_id FROM mdm.[_property] WHERE property_name = N'is_primary'
+    EXEC mdm.get_next_identifier NULL, @id OUTPUT
+    INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @log_id, @property_id, N'True')
+    EXEC mdm.get_next_identifier NULL, @id OUTPUT
+    INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @pk_id, @property_id, N'True')
+    EXEC mdm.get_next_identifier NULL, @id OUTPUT
+    INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
+        SELECT @id, @fact_id, property_id, N'True' FROM mdm.[_property] WHERE property_name = N'is_fact'
+    IF NOT EXISTS (SELECT * FROM mdm.[_property] WHERE property_name = N'history_log_entity_id')
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @property_id OUTPUT
+        INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@property_id, N'history_log_entity_id', 2)
+    END
+    EXEC mdm.get_next_identifier NULL, @id OUTPUT
+    SET @value = CAST(@entity_id AS nvarchar(20))
+    INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
+        SELECT @id, @hdm_id, property_id, @value FROM mdm.[_property] WHERE property_name = N'history_log_entity_id'
+END
 GO

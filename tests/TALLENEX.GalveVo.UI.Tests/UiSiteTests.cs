@@ -156,7 +156,17 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// <summary>Sends the page's form as an ASP.NET callback to the control with the given id, as its client PerformCallback(argument) would.</summary>
         public Answer Callback(string path, Answer page, string id, string argument)
         {
+            return Callback(path, page, id, argument, new Dictionary<string, string>());
+        }
+
+        /// <summary>As Callback, with the given fields changed first, as the user would have set them.</summary>
+        public Answer Callback(string path, Answer page, string id, string argument, IDictionary<string, string> fields)
+        {
             var values = FormValues(page);
+            foreach (var field in fields)
+            {
+                values[FieldName(page, field.Key)] = field.Value;
+            }
             values["__CALLBACKID"] = FieldName(page, id);
             values["__CALLBACKPARAM"] = argument;
             return Send(path, Encode(values));
@@ -202,9 +212,19 @@ namespace TALLENEX.GalveVo.UI.Tests
             return string.Join("&", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value)));
         }
 
-        private static string FieldName(Answer page, string id)
+        /// <summary>The name the form gives the control with the given id: its field's name, or for a control without a field
+        /// (a callback panel) the name its callback script sends; a name with '$' is taken as it is.</summary>
+        public static string FieldName(Answer page, string id)
         {
+            if (id.Contains("$"))
+            {
+                return id;
+            }
             var match = Regex.Match(page.Body, "name=\"([^\"]*\\$)?" + id + "\"");
+            if (!match.Success)
+            {
+                match = Regex.Match(page.Body, "WebForm_DoCallback\\('([^']*\\$)?" + id + "'");
+            }
             Assert.True(match.Success, "The page has no field " + id);
             return (match.Groups[1].Value) + id;
         }

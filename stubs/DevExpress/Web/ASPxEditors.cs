@@ -113,6 +113,14 @@ namespace DevExpress.Web.ASPxEditors
 
         public ValidationSettings ValidationSettings { get { return validationSettings; } }
         public ClientSideEvents ClientSideEvents { get { return clientSideEvents; } }
+
+        /// <summary>Focuses the editor on the client; an editor not yet in the page (an edit cell being initialized) is left as it is.</summary>
+        public override void Focus()
+        {
+            if (Page != null)
+                base.Focus();
+        }
+
         public AppearanceStyle InvalidStyle { get { return invalidStyle ?? (invalidStyle = new AppearanceStyle()); } }
         public AppearanceStyle FocusedStyle { get { return focusedStyle ?? (focusedStyle = new AppearanceStyle()); } }
         public AppearanceStyle ReadOnlyStyle { get { return readOnlyStyle ?? (readOnlyStyle = new AppearanceStyle()); } }
@@ -745,6 +753,34 @@ namespace DevExpress.Web.ASPxEditors
         }
     }
 
+    /// <summary>Reads a ValueType written in markup ("System.Int32") and lets the page compiler emit it as Type.GetType(name).</summary>
+    public class ValueTypeConverter : System.ComponentModel.TypeConverter
+    {
+        public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            var name = value as string;
+            return name != null ? Type.GetType(name, true) : base.ConvertFrom(context, culture, value);
+        }
+
+        public override bool CanConvertTo(System.ComponentModel.ITypeDescriptorContext context, Type destinationType)
+        {
+            return destinationType == typeof(System.ComponentModel.Design.Serialization.InstanceDescriptor) || base.CanConvertTo(context, destinationType);
+        }
+
+        public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+        {
+            var type = value as Type;
+            if (type != null && destinationType == typeof(System.ComponentModel.Design.Serialization.InstanceDescriptor))
+                return new System.ComponentModel.Design.Serialization.InstanceDescriptor(typeof(Type).GetMethod("GetType", new[] { typeof(string) }), new object[] { type.AssemblyQualifiedName });
+            return base.ConvertTo(context, culture, value, destinationType);
+        }
+    }
+
     /// <summary>Base of list editors: items, data binding, selection kept in view state.</summary>
     public abstract class ASPxListEdit : ASPxEdit
     {
@@ -769,6 +805,7 @@ namespace DevExpress.Web.ASPxEditors
         public string ValueField { get { return data.ValueField; } set { data.ValueField = value; } }
         public string ImageUrlField { get { return data.ImageUrlField; } set { data.ImageUrlField = value; } }
         public string TextFormatString { get { return data.TextFormatString; } set { data.TextFormatString = value; } }
+        [System.ComponentModel.TypeConverter(typeof(ValueTypeConverter))]
         public Type ValueType { get { return data.ValueType; } set { data.ValueType = value; } }
 
         public virtual int SelectedIndex
@@ -982,6 +1019,7 @@ namespace DevExpress.Web.ASPxEditors
         public string ValueField { get { return data.ValueField; } set { data.ValueField = value; } }
         public string ImageUrlField { get { return data.ImageUrlField; } set { data.ImageUrlField = value; } }
         public string TextFormatString { get { return data.TextFormatString; } set { data.TextFormatString = value; } }
+        [System.ComponentModel.TypeConverter(typeof(ValueTypeConverter))]
         public Type ValueType { get { return data.ValueType; } set { data.ValueType = value; } }
         public IncrementalFilteringMode IncrementalFilteringMode { get; set; }
         public bool EnableIncrementalFiltering { get; set; }
@@ -1034,6 +1072,14 @@ namespace DevExpress.Web.ASPxEditors
             data.DataBind(this);
             if (value != null)
                 SelectedIndex = Items.IndexOfValue(value);
+        }
+
+        /// <summary>A list named by DataSourceID is read when the page first renders it, as the bound controls do.</summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (Items.Count == 0 && !string.IsNullOrEmpty(DataSourceID))
+                DataBindItems();
         }
 
         protected override bool LoadPostData(string postDataKey, NameValueCollection postCollection)

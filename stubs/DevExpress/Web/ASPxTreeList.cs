@@ -933,7 +933,11 @@ namespace DevExpress.Web.ASPxTreeList
                     oldValues[column.FieldName] = node.GetValue(column.FieldName);
             }
             else if (!string.IsNullOrEmpty(ParentFieldName))
-                newValues[ParentFieldName] = NewNodeParentKey;
+            {
+                // The parent's own key value (as its data holds it), or null for a top-level node.
+                var parent = string.IsNullOrEmpty(NewNodeParentKey) ? null : FindNodeByKeyValue(NewNodeParentKey);
+                newValues[ParentFieldName] = parent == null || parent.DataItem == null ? null : DataHelper.GetValue(parent.DataItem, KeyFieldName);
+            }
             foreach (var pair in editCells)
             {
                 var editor = pair.Value as ASPxEdit;
@@ -1103,6 +1107,18 @@ namespace DevExpress.Web.ASPxTreeList
                     ViewState["SelectionChanged"] = true;
                     changed = true;
                 }
+            }
+            // The node being edited travels with the client's state, as a callback's view state is the page's.
+            if (state.TryGetValue("n", out value) && Convert.ToBoolean(value, CultureInfo.InvariantCulture) != IsNewNodeEditing)
+            {
+                IsNewNodeEditing = !IsNewNodeEditing;
+                NewNodeParentKey = state.TryGetValue("p", out value) ? (string)value : null;
+                ChildControlsCreated = false;
+            }
+            if (state.TryGetValue("e", out value) && (string)value != EditingNodeKey)
+            {
+                EditingNodeKey = (string)value;
+                ChildControlsCreated = false;
             }
             if (state.TryGetValue("f", out value) && value != null && (string)value != FocusedNodeKey)
             {
@@ -1411,7 +1427,7 @@ namespace DevExpress.Web.ASPxTreeList
                     HtmlRowPrepared(this, new TreeListHtmlRowEventArgs(row.Node, row, row.Kind));
             }
             table.RenderControl(writer);
-            var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedNodeKey } };
+            var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedNodeKey }, { "n", IsNewNodeEditing }, { "e", EditingNodeKey }, { "p", NewNodeParentKey } };
             writer.AddAttribute(HtmlTextWriterAttribute.Type, "hidden");
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_State");
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
