@@ -38,6 +38,58 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// The data model tree lists the ldm entities and field groups; focusing an entity loads its fields into the
+        /// grid. (Adding an entity is not tested: its history model creates table-valued functions, which the SQL Server
+        /// stand-in does not support.) The entity is written to the metadata repository as the DDL objects store one.
+        /// </summary>
+        [Fact]
+        public void ExtensibilityShowsTheFieldsOfTheFocusedEntity()
+        {
+            const string path = "pagACInvest.aspx?tabid=2000";
+            var name = "ext" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var entity = Scalar(connection,
+                    "DECLARE @entity bigint, @group bigint, @attribute bigint "
+                    + "EXEC mdm.get_next_identifier NULL, @entity OUTPUT "
+                    + "EXEC mdm.get_next_identifier NULL, @group OUTPUT "
+                    + "EXEC mdm.get_next_identifier NULL, @attribute OUTPUT "
+                    + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@entity, 2) "
+                    + "INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled) "
+                    + "SELECT @entity, @name, @name, NULL, schema_id, 1 FROM mdm.[_schema] WHERE schema_name = 'ldm' "
+                    + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@group, 3) "
+                    + "INSERT INTO mdm.[_attribute_group] (attribute_group_id, attribute_group_name, attribute_group_label, entity_id, ordinal, data_class_id, enabled) "
+                    + "VALUES (@group, @name, @name, @entity, 0, NULL, 1) "
+                    + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@attribute, 4) "
+                    + "INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId) "
+                    + "VALUES (@attribute, 'country_code', 'Country code', 1, @group, 0, 0, 1, NULL) "
+                    + "SELECT @entity", "@name", name);
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(path);
+                    Assert.Null(page.Failure);
+                    Assert.Contains(name, page.Body);
+                    Assert.DoesNotContain("Country code", page.Body);
+
+                    var focused = browser.Callback(path, page, "TlCbPnl", "loadattributes~1",
+                        new Dictionary<string, string> { { "Tl", "{\"s\":[],\"f\":\"" + entity + "\"}" } });
+
+                    Assert.Matches(">\\s*Country code\\s*<", focused.Body);
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @entity "
+                                        + "OR object_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
+                                        + "OR object_id IN (SELECT a.attribute_id FROM mdm.[_attribute] a INNER JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @entity) "
+                                        + "DELETE FROM mdm.[_attribute] WHERE attribute_group_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
+                                        + "DELETE FROM mdm.[_attribute_group] WHERE entity_id = @entity "
+                                        + "DELETE FROM mdm.[_entity] WHERE entity_id = @entity", "@entity", (long)entity);
+                }
+            }
+        }
+
         [Fact]
         public void LookupAdminAddsALookupToTheLdmSchema()
         {
