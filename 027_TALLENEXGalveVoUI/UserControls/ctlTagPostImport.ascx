@@ -6,10 +6,16 @@
 <dxrp:ASPxRoundPanel ID="Rpnl" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PnlCn" runat="server">
-      <dxwgv:ASPxGridView ID="ASPxGridView1" runat="server" OnRowInserting="ASPxGridView1_RowInserting" OnRowUpdating="ASPxGridView1_RowUpdating" OnRowDeleting="ASPxGridView1_RowDeleting" OnCustomCallback="ASPxGridView1_CustomCallback">
+      <dxwgv:ASPxGridView ID="ASPxGridView1" runat="server" ClientInstanceName="tagPostImportGrid" KeyFieldName="RuleId" OnRowInserting="ASPxGridView1_RowInserting" OnRowUpdating="ASPxGridView1_RowUpdating" OnRowDeleting="ASPxGridView1_RowDeleting" OnCustomCallback="ASPxGridView1_CustomCallback">
+        <Columns>
+          <dxwgv:GridViewCommandColumn NewButton-Visible="true" EditButton-Visible="true" DeleteButton-Visible="true" />
+          <dxwgv:GridViewDataTextColumn FieldName="RuleName" Caption="Tag" />
+          <dxwgv:GridViewDataTextColumn FieldName="EntityName" Caption="Entity" />
+          <dxwgv:GridViewDataCheckColumn FieldName="IsActive" Caption="Active" />
+        </Columns>
         <Templates>
           <EditForm>
-            <uc:ctlTagRule ID="ctlTagRuleControl" runat="server" />
+            <uc:ctlTagRule ID="ctlTagRuleControl" runat="server" GridClientName="tagPostImportGrid" CurrentRuleTypeId="32" />
           </EditForm>
         </Templates>
       </dxwgv:ASPxGridView>

@@ -50,21 +50,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             var name = "ext" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (var connection = UiSiteFixture.OpenDatabase())
             {
-                var entity = Scalar(connection,
-                    "DECLARE @entity bigint, @group bigint, @attribute bigint "
-                    + "EXEC mdm.get_next_identifier NULL, @entity OUTPUT "
-                    + "EXEC mdm.get_next_identifier NULL, @group OUTPUT "
-                    + "EXEC mdm.get_next_identifier NULL, @attribute OUTPUT "
-                    + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@entity, 2) "
-                    + "INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled) "
-                    + "SELECT @entity, @name, @name, NULL, schema_id, 1 FROM mdm.[_schema] WHERE schema_name = 'ldm' "
-                    + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@group, 3) "
-                    + "INSERT INTO mdm.[_attribute_group] (attribute_group_id, attribute_group_name, attribute_group_label, entity_id, ordinal, data_class_id, enabled) "
-                    + "VALUES (@group, @name, @name, @entity, 0, NULL, 1) "
-                    + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@attribute, 4) "
-                    + "INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId) "
-                    + "VALUES (@attribute, 'country_code', 'Country code', 1, @group, 0, 0, 1, NULL) "
-                    + "SELECT @entity", "@name", name);
+                var entity = AddLdmEntity(connection, name);
                 try
                 {
                     var browser = _site.SignIn();
@@ -80,12 +66,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @entity "
-                                        + "OR object_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
-                                        + "OR object_id IN (SELECT a.attribute_id FROM mdm.[_attribute] a INNER JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @entity) "
-                                        + "DELETE FROM mdm.[_attribute] WHERE attribute_group_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
-                                        + "DELETE FROM mdm.[_attribute_group] WHERE entity_id = @entity "
-                                        + "DELETE FROM mdm.[_entity] WHERE entity_id = @entity", "@entity", (long)entity);
+                    DeleteLdmEntity(connection, entity);
                 }
             }
         }
@@ -157,6 +138,78 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// A tag rule after mapping (rule type 33) is saved for an ldm entity through ctlTagRule in the grid's edit form.
+        /// The other two rule screens (after import, 32; for distribution, 37) take the same path over other entities.
+        /// </summary>
+        [Fact]
+        public void TagPostMappingSavesARuleForAnLdmEntity()
+        {
+            const string path = "pagACInvest.aspx?tabid=1220";
+            var name = "tag" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var entity = AddLdmEntity(connection, name);
+                Execute(connection, "INSERT INTO adm.tag_type (tag_type_name, locked) VALUES (@name, 0) "
+                                    + "INSERT INTO adm.tag (tag_type_id, tag_label, tag_data) SELECT tag_type_id, @name, 'x' FROM adm.tag_type WHERE tag_type_name = @name", "@name", name);
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(path);
+                    Assert.Null(page.Failure);
+                    var form = browser.Callback(path, page, "ASPxGridView1", "ADDNEW");
+                    var saved = browser.Callback(path, page, "ASPxGridView1", "UPDATE", form, new Dictionary<string, string>
+                    {
+                        { "cmbEntities", Option(form, "cmbEntities", "ldm." + name) },
+                        { "cmbTags", Option(form, "cmbTags", name) },
+                        { "whereClause", "country_code = 'DE'" },
+                        { "activeCheckBox", "on" },
+                    });
+
+                    Assert.Contains("ldm." + name, saved.Body);
+                    Assert.Equal(1, Scalar(connection, "SELECT COUNT(*) FROM adm.tag_rule r INNER JOIN adm.tag t ON t.tag_id = r.tag_id "
+                                                     + "WHERE r.entity_name = @entity AND t.tag_label = @name AND r.rule_type_id = 33 AND r.where_clause LIKE '%country_code = ''DE''%'",
+                                                     "@entity", "ldm." + name, "@name", name));
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.tag_rule WHERE entity_name = @entity", "@entity", "ldm." + name);
+                    Execute(connection, "DELETE FROM adm.tag WHERE tag_label = @name DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", name);
+                    DeleteLdmEntity(connection, entity);
+                }
+            }
+        }
+
+        /// <summary>Writes an ldm entity with one field group and one text field "Country code" as the DDL objects store one; its id.</summary>
+        private static long AddLdmEntity(SqlConnection connection, string name)
+        {
+            return Scalar(connection,
+                "DECLARE @entity bigint, @group bigint, @attribute bigint "
+                + "EXEC mdm.get_next_identifier NULL, @entity OUTPUT "
+                + "EXEC mdm.get_next_identifier NULL, @group OUTPUT "
+                + "EXEC mdm.get_next_identifier NULL, @attribute OUTPUT "
+                + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@entity, 2) "
+                + "INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled) "
+                + "SELECT @entity, @name, @name, NULL, schema_id, 1 FROM mdm.[_schema] WHERE schema_name = 'ldm' "
+                + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@group, 3) "
+                + "INSERT INTO mdm.[_attribute_group] (attribute_group_id, attribute_group_name, attribute_group_label, entity_id, ordinal, data_class_id, enabled) "
+                + "VALUES (@group, @name, @name, @entity, 0, NULL, 1) "
+                + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@attribute, 4) "
+                + "INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId) "
+                + "VALUES (@attribute, 'country_code', 'Country code', 1, @group, 0, 0, 1, NULL) "
+                + "SELECT @entity", "@name", name);
+        }
+
+        private static void DeleteLdmEntity(SqlConnection connection, long entity)
+        {
+            Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @entity "
+                                + "OR object_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
+                                + "OR object_id IN (SELECT a.attribute_id FROM mdm.[_attribute] a INNER JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @entity) "
+                                + "DELETE FROM mdm.[_attribute] WHERE attribute_group_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
+                                + "DELETE FROM mdm.[_attribute_group] WHERE entity_id = @entity "
+                                + "DELETE FROM mdm.[_entity] WHERE entity_id = @entity", "@entity", entity);
+        }
+
         private static void Execute(SqlConnection connection, string sql, params object[] parameters)
         {
             using (var command = Command(connection, sql, parameters))
@@ -171,6 +224,15 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 return Convert.ToInt32(command.ExecuteScalar());
             }
+        }
+
+        /// <summary>The value the select box with the given id gives the option with the given text.</summary>
+        private static string Option(Answer answer, string id, string text)
+        {
+            var select = Regex.Match(answer.Body, "<select name=\"[^\"]*\\$" + id + "\".*?</select>", RegexOptions.Singleline).Value;
+            var option = Regex.Match(select, "<option value=\"(\\d+)\">\\s*" + Regex.Escape(text) + "\\s*<");
+            Assert.True(option.Success, id + " offers no " + text);
+            return option.Groups[1].Value;
         }
 
         /// <summary>A command with its parameters given as name, value, name, value...</summary>
