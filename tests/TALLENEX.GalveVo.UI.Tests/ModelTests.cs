@@ -139,6 +139,52 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// A vendor lookup's value is mapped to a value of a system (ldm) lookup: the vendor lookup's row is expanded, the
+        /// system lookup chosen, and the value row edited with the system value.
+        /// </summary>
+        [Fact]
+        public void LookupMappingMapsAVendorValueToASystemValue()
+        {
+            const string path = "pagACInvest.aspx?tabid=1110";
+            var name = "map" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var vendor = AddLdmLookup(connection, name + "v", "USD", "US dollar");
+                var system = AddLdmLookup(connection, name + "s", "DOL", "Dollar");
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(path);
+                    Assert.Null(page.Failure);
+                    var schema = new Dictionary<string, string> { { Browser.FieldName(page, "SchCbo"), Option(page, "SchCbo", "ldm") } };
+                    var lookups = browser.Callback(path, page, "CbPnl", "SchemaSelected~" + Scalar(connection, "SELECT schema_id FROM mdm.[_schema] WHERE schema_name = @name", "@name", "ldm"), schema);
+                    var row = Regex.Match(lookups.Body, "SHOWDETAIL\\|(\\d+)(?:(?!</tr>).)*>\\s*" + name + "v\\s*<", RegexOptions.Singleline).Groups[1].Value;
+
+                    var expanded = browser.Callback(path, page, "Gv", "SHOWDETAIL|" + row, schema);
+                    Assert.Contains("USD - US dollar", expanded.Body);
+                    browser.Callback(path, page, Browser.FieldName(expanded, "ValCbPnl"), "SysLookupSelected~" + system, expanded, schema);
+                    var values = Browser.FieldName(expanded, "ValGv");
+                    var form = browser.Callback(path, page, values, "STARTEDIT|0", expanded, schema);
+                    var fields = new Dictionary<string, string>(schema) { { Browser.FieldName(expanded, "Gv"), Input(expanded, "Gv") }, { "DXEditor3", Option(form, "DXEditor3", "DOL - Dollar") } };
+                    var saved = browser.Callback(path, page, values, "UPDATE", form, fields);
+
+                    Assert.Contains("DOL - Dollar", saved.Body);
+                    Assert.Equal(1, Scalar(connection, "SELECT COUNT(*) FROM mdm.[_lookup_domain] d "
+                                                     + "INNER JOIN mdm.[_lookup_value] v ON v.lookupValueId = d.VendorLookupValueId AND v.attributeLookupId = @vendor "
+                                                     + "INNER JOIN mdm.[_lookup_value] s ON s.lookupValueId = d.SystemLookupValueId AND s.attributeLookupId = @system",
+                                                     "@vendor", vendor, "@system", system));
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id IN (SELECT LookupDomainId FROM mdm.[_lookup_domain] WHERE VendorLookupValueId IN (SELECT lookupValueId FROM mdm.[_lookup_value] WHERE attributeLookupId = @vendor)) "
+                                        + "DELETE FROM mdm.[_lookup_domain] WHERE VendorLookupValueId IN (SELECT lookupValueId FROM mdm.[_lookup_value] WHERE attributeLookupId = @vendor)", "@vendor", vendor);
+                    DeleteLookup(connection, vendor);
+                    DeleteLookup(connection, system);
+                }
+            }
+        }
+
+        /// <summary>
         /// A tag rule after mapping (rule type 33) is saved for an ldm entity through ctlTagRule in the grid's edit form.
         /// The other two rule screens (after import, 32; for distribution, 37) take the same path over other entities.
         /// </summary>
@@ -200,6 +246,34 @@ namespace TALLENEX.GalveVo.UI.Tests
                 + "SELECT @entity", "@name", name);
         }
 
+        /// <summary>Writes an ldm lookup with one value as the DDL objects store one; its id.</summary>
+        private static long AddLdmLookup(SqlConnection connection, string name, string code, string text)
+        {
+            return Scalar(connection,
+                "DECLARE @lookup bigint, @value bigint "
+                + "EXEC mdm.get_next_identifier NULL, @lookup OUTPUT "
+                + "EXEC mdm.get_next_identifier NULL, @value OUTPUT "
+                + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@lookup, 6) "
+                + "INSERT INTO mdm.[_attribute_lookup] (attributeLookupId, lookupName, schema_Id) SELECT @lookup, @name, schema_id FROM mdm.[_schema] WHERE schema_name = 'ldm' "
+                + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@value, 7) "
+                + "INSERT INTO mdm.[_lookup_value] (lookupValueId, lookupValue, lookupCode, attributeLookupId) VALUES (@value, @text, @code, @lookup) "
+                + "SELECT @lookup", "@name", name, "@code", code, "@text", text);
+        }
+
+        private static void DeleteLookup(SqlConnection connection, long lookup)
+        {
+            Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @lookup OR object_id IN (SELECT lookupValueId FROM mdm.[_lookup_value] WHERE attributeLookupId = @lookup) "
+                                + "DELETE FROM mdm.[_lookup_value] WHERE attributeLookupId = @lookup "
+                                + "DELETE FROM mdm.[_attribute_lookup] WHERE attributeLookupId = @lookup", "@lookup", lookup);
+        }
+
+        /// <summary>The value of the input (e.g. a grid's state) of the control with the given id in the answer.</summary>
+        private static string Input(Answer answer, string id)
+        {
+            var input = Regex.Match(answer.Body, "<input[^>]*name=\"[^\"]*\\$" + id + "\"[^>]*>").Value;
+            return System.Net.WebUtility.HtmlDecode(Regex.Match(input, "value=\"([^\"]*)\"").Groups[1].Value);
+        }
+
         private static void DeleteLdmEntity(SqlConnection connection, long entity)
         {
             Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @entity "
@@ -230,7 +304,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         private static string Option(Answer answer, string id, string text)
         {
             var select = Regex.Match(answer.Body, "<select name=\"[^\"]*\\$" + id + "\".*?</select>", RegexOptions.Singleline).Value;
-            var option = Regex.Match(select, "<option value=\"(\\d+)\">\\s*" + Regex.Escape(text) + "\\s*<");
+            var option = Regex.Match(select, "<option value=\"(\\d+)\"[^>]*>\\s*" + Regex.Escape(text) + "\\s*<");
             Assert.True(option.Success, id + " offers no " + text);
             return option.Groups[1].Value;
         }

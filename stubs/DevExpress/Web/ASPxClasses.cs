@@ -221,8 +221,17 @@ namespace DevExpress.Web.ASPxClasses
         public string DataSourceID
         {
             get { return (string)ViewState["DataSourceID"] ?? string.Empty; }
-            set { ViewState["DataSourceID"] = value; }
+            set
+            {
+                bool changed = (value ?? string.Empty) != DataSourceID;
+                ViewState["DataSourceID"] = value;
+                if (changed)
+                    OnDataSourceIDChanged();
+            }
         }
+
+        /// <summary>Another data source control is named: rows read from the former one are dropped.</summary>
+        protected virtual void OnDataSourceIDChanged() { }
 
         public string DataMember
         {

@@ -59,6 +59,7 @@ namespace DevExpress.Web.ASPxGridView
         // state kept in view state
         HashSet<string> selectedKeys = new HashSet<string>();
         HashSet<string> expandedDetailKeys = new HashSet<string>();
+        readonly Dictionary<string, GridViewDetailRowTemplateContainer> keptDetailContainers = new Dictionary<string, GridViewDetailRowTemplateContainer>();
         HashSet<string> toggledGroups = new HashSet<string>();
         Dictionary<string, string> filterRowTexts = new Dictionary<string, string>();
         object[] columnsState;
@@ -265,6 +266,13 @@ namespace DevExpress.Web.ASPxGridView
         #endregion
 
         #region data
+
+        protected override void OnDataSourceIDChanged()
+        {
+            dataRows = null;
+            InvalidateRows();
+            ChildControlsCreated = false;
+        }
 
         protected override void PerformDataBinding(IEnumerable data)
         {
@@ -1130,6 +1138,50 @@ namespace DevExpress.Web.ASPxGridView
             columnsState = (object[])state[6];
             settingsPager.PageSize = (int)state[7];
             ApplyColumnsState(columnsState);
+            ApplyClientState();
+        }
+
+        /// <summary>
+        /// The row being edited and the expanded detail rows travel with the client's state, as a callback's view state is
+        /// the page's; the detail rows are read with the view state too, so that a grid in a control loaded late shows
+        /// them (and their controls) before the page loads.
+        /// </summary>
+        void ApplyClientState(Dictionary<string, object> state, bool detailRowsOnly)
+        {
+            object value;
+            if (!detailRowsOnly && state.TryGetValue("n", out value) && Convert.ToBoolean(value, CultureInfo.InvariantCulture) != IsNewRowEditing)
+            {
+                IsNewRowEditing = !IsNewRowEditing;
+                ChildControlsCreated = false;
+            }
+            if (!detailRowsOnly && state.TryGetValue("e", out value) && (string)value != EditingKey)
+            {
+                EditingKey = (string)value;
+                ChildControlsCreated = false;
+            }
+            if (state.TryGetValue("d", out value))
+            {
+                var posted_details = new HashSet<string>(((IEnumerable)value).Cast<object>().Select(o => Convert.ToString(o, CultureInfo.InvariantCulture)));
+                if (!posted_details.SetEquals(expandedDetailKeys))
+                {
+                    expandedDetailKeys = posted_details;
+                    ChildControlsCreated = false;
+                }
+            }
+        }
+
+        void ApplyClientState()
+        {
+            string posted = Page == null || !Page.IsPostBack ? null : Page.Request.Form[UniqueID];
+            if (string.IsNullOrEmpty(posted))
+                return;
+            try
+            {
+                ApplyClientState(new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(posted), true);
+            }
+            catch (ArgumentException)
+            {
+            }
         }
 
         protected override object SaveViewState()
@@ -1206,17 +1258,7 @@ namespace DevExpress.Web.ASPxGridView
                     changed = true;
                 }
             }
-            // The row being edited travels with the client's state, as a callback's view state is the page's.
-            if (state.TryGetValue("n", out value) && Convert.ToBoolean(value, CultureInfo.InvariantCulture) != IsNewRowEditing)
-            {
-                IsNewRowEditing = !IsNewRowEditing;
-                ChildControlsCreated = false;
-            }
-            if (state.TryGetValue("e", out value) && (string)value != EditingKey)
-            {
-                EditingKey = (string)value;
-                ChildControlsCreated = false;
-            }
+            ApplyClientState(state, false);
             if (state.TryGetValue("f", out value))
             {
                 int focused = Convert.ToInt32(value, CultureInfo.InvariantCulture);
@@ -1888,12 +1930,23 @@ namespace DevExpress.Web.ASPxGridView
             table.Rows.Add(row);
             row.ApplyStyle(styles.DetailRow);
             var cell = new TableCell { ColumnSpan = span };
-            var container = new GridViewDetailRowTemplateContainer(this, dataRow.Data, visibleIndex) { ID = "DXDetail" + visibleIndex.ToString(CultureInfo.InvariantCulture) };
-            templates.DetailRow.InstantiateIn(container);
+            // A row's detail controls are kept when the grid builds its rows again, so what the page set on them stays.
+            string id = "DXDetail" + visibleIndex.ToString(CultureInfo.InvariantCulture);
+            GridViewDetailRowTemplateContainer container;
+            bool kept = keptDetailContainers.TryGetValue(RowKey(dataRow), out container) && container.ID == id;
+            if (kept)
+                container.Parent.Controls.Remove(container);
+            else
+            {
+                container = new GridViewDetailRowTemplateContainer(this, dataRow.Data, visibleIndex) { ID = id };
+                templates.DetailRow.InstantiateIn(container);
+                keptDetailContainers[RowKey(dataRow)] = container;
+            }
             cell.Controls.Add(container);
             row.Cells.Add(cell);
             detailContainers[visibleIndex] = container;
-            container.DataBind();
+            if (!kept)
+                container.DataBind();
             RaiseRowCreated(row);
             return row;
         }
@@ -2019,7 +2072,7 @@ namespace DevExpress.Web.ASPxGridView
             writer.RenderEndTag();
             if (settings.ShowStatusBar && statusBarContainer != null)
                 statusBarContainer.RenderControl(writer);
-            var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedRowIndex }, { "n", IsNewRowEditing }, { "e", EditingKey } };
+            var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedRowIndex }, { "n", IsNewRowEditing }, { "e", EditingKey }, { "d", expandedDetailKeys.ToArray() } };
             writer.AddAttribute(HtmlTextWriterAttribute.Type, "hidden");
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_State");
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
