@@ -10,30 +10,44 @@
 <dxrp:ASPxRoundPanel ID="AttributeGridViewRoundPanel" runat="server">
   <PanelCollection>
     <dxp:PanelContent runat="server">
-      <dxe:ASPxComboBox ID="SchemaCombo" runat="server" />
-      <dxcp:ASPxCallbackPanel ID="cbkEntityRefresh" runat="server" OnCallback="cbkEntityRefresh_CallBack">
+      <dxe:ASPxComboBox ID="SchemaCombo" runat="server" Caption="Schema">
+        <ClientSideEvents SelectedIndexChanged="function(s, e) { extAttrEntityPanel.PerformCallback(s.GetValue()); }" />
+      </dxe:ASPxComboBox>
+      <dxcp:ASPxCallbackPanel ID="cbkEntityRefresh" runat="server" ClientInstanceName="extAttrEntityPanel" OnCallback="cbkEntityRefresh_CallBack">
         <PanelCollection>
           <dxp:PanelContent runat="server">
-            <dxe:ASPxComboBox ID="EntityCombo" runat="server" />
+            <dxe:ASPxComboBox ID="EntityCombo" runat="server" Caption="Entity">
+              <ClientSideEvents SelectedIndexChanged="function(s, e) { extAttrGroupPanel.PerformCallback(s.GetValue()); }" />
+            </dxe:ASPxComboBox>
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
-      <dxcp:ASPxCallbackPanel ID="cbkAttrGroupRefresh" runat="server" OnCallback="cbkAttrGroupRefresh_CallBack">
+      <dxcp:ASPxCallbackPanel ID="cbkAttrGroupRefresh" runat="server" ClientInstanceName="extAttrGroupPanel" OnCallback="cbkAttrGroupRefresh_CallBack">
         <PanelCollection>
           <dxp:PanelContent runat="server">
-            <dxe:ASPxComboBox ID="AttrGroupCombo" runat="server" />
+            <dxe:ASPxComboBox ID="AttrGroupCombo" runat="server" Caption="Field group">
+              <ClientSideEvents SelectedIndexChanged="function(s, e) { extAttrGrid.PerformCallback(s.GetValue()); }" />
+            </dxe:ASPxComboBox>
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
-      <dxwgv:ASPxGridView ID="AttributeGridView" runat="server" OnCustomCallback="AttributeGridView_CustomCallback" OnCommandButtonInitialize="AttributeGridView_CommandButtonInitialize" OnInitNewRow="AttributeGridView_InitNewRow" OnCellEditorInitialize="AttributeGridView_CellEditorInitialize" OnHtmlRowCreated="AttributeGridView_HtmlRowCreated" OnHtmlEditFormCreated="AttributeGridView_HtmlEditFormCreated" OnRowInserted="AttributeGridView_RowInserted" OnRowUpdated="AttributeGridView_RowUpdated" OnHtmlDataCellPrepared="AttributeGridView_HtmlDataCellPrepared">
+      <dxwgv:ASPxGridView ID="AttributeGridView" runat="server" ClientInstanceName="extAttrGrid" KeyFieldName="AttributeID" OnCustomCallback="AttributeGridView_CustomCallback" OnCommandButtonInitialize="AttributeGridView_CommandButtonInitialize" OnInitNewRow="AttributeGridView_InitNewRow" OnCellEditorInitialize="AttributeGridView_CellEditorInitialize" OnHtmlRowCreated="AttributeGridView_HtmlRowCreated" OnHtmlEditFormCreated="AttributeGridView_HtmlEditFormCreated" OnRowInserted="AttributeGridView_RowInserted" OnRowUpdated="AttributeGridView_RowUpdated" OnHtmlDataCellPrepared="AttributeGridView_HtmlDataCellPrepared">
+        <Columns>
+          <dxwgv:GridViewCommandColumn NewButton-Visible="true" EditButton-Visible="true" />
+          <dxwgv:GridViewDataTextColumn FieldName="AttributeName" Caption="Name" />
+          <dxwgv:GridViewDataTextColumn FieldName="AttributeLabel" Caption="Label" />
+          <dxwgv:GridViewDataComboBoxColumn Name="DataType" FieldName="DataType" Caption="Data type" />
+        </Columns>
         <Templates>
           <EditForm>
             <dxrp:ASPxRoundPanel ID="rdpEditDetails" runat="server">
               <PanelCollection>
                 <dxp:PanelContent runat="server">
-                  <dxe:ASPxComboBox ID="cboDataTypes" runat="server" />
-                  <dxe:ASPxTextBox ID="txtAttributeName" runat="server" />
-                  <dxe:ASPxTextBox ID="txtAttributeLabel" runat="server" />
+                  <dxe:ASPxComboBox ID="cboDataTypes" runat="server" Caption="Data type" />
+                  <dxe:ASPxTextBox ID="txtAttributeName" runat="server" Caption="Name" />
+                  <dxe:ASPxTextBox ID="txtAttributeLabel" runat="server" Caption="Label" />
+                  <dxwgv:ASPxGridViewTemplateReplacement ID="updateButton" runat="server" ReplacementType="EditFormUpdateButton" />
+                  <dxwgv:ASPxGridViewTemplateReplacement ID="cancelButton" runat="server" ReplacementType="EditFormCancelButton" />
                 </dxp:PanelContent>
               </PanelCollection>
             </dxrp:ASPxRoundPanel>

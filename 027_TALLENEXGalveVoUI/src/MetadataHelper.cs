@@ -512,9 +512,11 @@ namespace TALLENEX.GalveVo.UI
         public static void InsertAttribute(long SchemaId, long AttributeGroupId, Dictionary<string, object> values)
         {
 
-            TALLENEX.TM.Framework.DDL.Schema schema = SessionCommon.DdlManagerInstance.Schemas.GetByID(SchemaId);
+            // One manager for the whole change: each read of DdlManagerInstance builds a new one.
+            var ddl = SessionCommon.DdlManagerInstance;
+            TALLENEX.TM.Framework.DDL.Schema schema = ddl.Schemas.GetByID(SchemaId);
 
-            TALLENEX.TM.Framework.DDL.Attribute attr = SessionCommon.DdlManagerInstance.Create<TALLENEX.TM.Framework.DDL.Attribute>(schema.SchemaTypes);
+            TALLENEX.TM.Framework.DDL.Attribute attr = ddl.Create<TALLENEX.TM.Framework.DDL.Attribute>(schema.SchemaTypes);
 
             // The keys "AttributeName", "AttributeLabel" and "DataType" must be present. A missing
             // key throws KeyNotFoundException, and a null value throws on ToString.
@@ -523,15 +525,15 @@ namespace TALLENEX.GalveVo.UI
 
             // The group and the data type are both set before Commit, so the attribute is never
             // saved without them.
-            attr.AttributeGroup = SessionCommon.DdlManagerInstance.Get<TALLENEX.TM.Framework.DDL.AttributeGroup>(AttributeGroupId);
+            attr.AttributeGroup = ddl.Get<TALLENEX.TM.Framework.DDL.AttributeGroup>(AttributeGroupId);
             
             // Data Type
             long dataTypeId = Convert.ToInt64(values["DataType"]);
-            attr.DataType = SessionCommon.DdlManagerInstance.DataTypes.GetByID(dataTypeId);
+            attr.DataType = ddl.DataTypes.GetByID(dataTypeId);
             
-            // Commit acts on the session's manager instance. The cached lists above are not
-            // refreshed by this call, since MetaDataDependencyCacheKey is not touched.
-            SessionCommon.DdlManagerInstance.Commit();
+            // The cached lists above are not refreshed by this call, since
+            // MetaDataDependencyCacheKey is not touched.
+            ddl.Commit();
         }
 
         /// <summary>
@@ -544,18 +546,19 @@ namespace TALLENEX.GalveVo.UI
             // Attribute
             long attributeId = Convert.ToInt64(values["AttributeId"]);
 
-            TALLENEX.TM.Framework.DDL.Attribute attr = SessionCommon.DdlManagerInstance.Get<TALLENEX.TM.Framework.DDL.Attribute>(attributeId);
+            var ddl = SessionCommon.DdlManagerInstance;
+            TALLENEX.TM.Framework.DDL.Attribute attr = ddl.Get<TALLENEX.TM.Framework.DDL.Attribute>(attributeId);
 
             attr.AttributeName = values["AttributeName"].ToString();
             attr.AttributeLabel = values["AttributeLabel"].ToString();
 
             // Data Type
             long dataTypeId = Convert.ToInt64(values["DataType"]);
-            attr.DataType = SessionCommon.DdlManagerInstance.DataTypes.GetByID(dataTypeId);
+            attr.DataType = ddl.DataTypes.GetByID(dataTypeId);
 
             // As with the insert, no cache entry is invalidated here, so cached pickers can show
             // the old name or label until the dependency entry changes.
-            SessionCommon.DdlManagerInstance.Commit();
+            ddl.Commit();
         }
     }
 }

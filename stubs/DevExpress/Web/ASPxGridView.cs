@@ -848,6 +848,16 @@ namespace DevExpress.Web.ASPxGridView
                     RowInserting(this, args);
                 if (args.Cancel)
                     return;
+                if (GetDataSourceControl() == null)
+                {
+                    // Rows bound from a DataSource object cannot be inserted by the grid: RowInserted gets the exception to handle.
+                    var failed = new ASPxDataInsertedEventArgs(0, new NotSupportedException("Specified method is not supported."), newValues);
+                    if (RowInserted != null)
+                        RowInserted(this, failed);
+                    if (!FinishDataOperation(failed.Exception, failed.ExceptionHandled))
+                        throw failed.Exception;
+                    return;
+                }
                 var view = DataSourceView("insert");
                 view.Insert(newValues, (affected, exception) =>
                 {
@@ -864,6 +874,16 @@ namespace DevExpress.Web.ASPxGridView
                     RowUpdating(this, args);
                 if (args.Cancel)
                     return;
+                if (GetDataSourceControl() == null)
+                {
+                    // Rows bound from a DataSource object cannot be updated by the grid: RowUpdated gets the exception to handle.
+                    var failed = new ASPxDataUpdatedEventArgs(0, new NotSupportedException("Specified method is not supported."), keys, oldValues, newValues);
+                    if (RowUpdated != null)
+                        RowUpdated(this, failed);
+                    if (!FinishDataOperation(failed.Exception, failed.ExceptionHandled))
+                        throw failed.Exception;
+                    return;
+                }
                 var view = DataSourceView("update");
                 view.Update(keys, newValues, oldValues, (affected, exception) =>
                 {
