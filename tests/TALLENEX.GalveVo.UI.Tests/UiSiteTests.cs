@@ -185,6 +185,26 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send(path, Encode(values));
         }
 
+        /// <summary>
+        /// As Callback, continuing from an earlier callback's answer: its fields (editors, the grid's state) are posted
+        /// too, with the given fields changed; a field is named by its id as in that answer.
+        /// </summary>
+        public Answer Callback(string path, Answer page, string id, string argument, Answer previous, IDictionary<string, string> fields)
+        {
+            var values = FormValues(page);
+            foreach (var value in FormValues(previous))
+            {
+                values[value.Key] = value.Value;
+            }
+            foreach (var field in fields)
+            {
+                values[FieldName(previous, field.Key)] = field.Value;
+            }
+            values["__CALLBACKID"] = FieldName(page, id);
+            values["__CALLBACKPARAM"] = argument;
+            return Send(path, Encode(values));
+        }
+
         private static Dictionary<string, string> FormValues(Answer page)
         {
             var values = new Dictionary<string, string>();
@@ -363,7 +383,6 @@ namespace TALLENEX.GalveVo.UI.Tests
         // User controls that fail for want of what is not the markup's: left out of the check, with the reason.
         private static readonly Dictionary<string, string> KnownControlGaps = new Dictionary<string, string>
         {
-            { "ctlAttributeFinder.ascx", "reads the ldm schema of the metadata repository, which holds none" },
             { "ctlChart.ascx", "a dashboard widget: reads the adm.dashboard_script row of the DashboardDataID its host sets; the table holds none" },
             { "ctlGauge.ascx", "a dashboard widget: needs the GaugeStyle its host sets and that style's ~/images/GaugeStyles layout" },
             { "ctlAuditSummary.ascx", "binds AuditInterfaceDataSource, which has no SelectCommand: database/schema holds no table of audit rows by CVDetailID/AuditID" },

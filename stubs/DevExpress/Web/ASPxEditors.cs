@@ -113,6 +113,14 @@ namespace DevExpress.Web.ASPxEditors
 
         public ValidationSettings ValidationSettings { get { return validationSettings; } }
         public ClientSideEvents ClientSideEvents { get { return clientSideEvents; } }
+
+        /// <summary>Focuses the editor on the client; an editor not yet in the page (an edit cell being initialized) is left as it is.</summary>
+        public override void Focus()
+        {
+            if (Page != null)
+                base.Focus();
+        }
+
         public AppearanceStyle InvalidStyle { get { return invalidStyle ?? (invalidStyle = new AppearanceStyle()); } }
         public AppearanceStyle FocusedStyle { get { return focusedStyle ?? (focusedStyle = new AppearanceStyle()); } }
         public AppearanceStyle ReadOnlyStyle { get { return readOnlyStyle ?? (readOnlyStyle = new AppearanceStyle()); } }
