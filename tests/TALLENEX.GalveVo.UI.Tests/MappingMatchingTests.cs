@@ -73,8 +73,8 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// </summary>
         private static Tuple<long, long, string, Answer, long> CreateMapping(Browser browser)
         {
-            var sourceEntity = Convert.ToInt64(Scalar("SELECT TOP 1 e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema_schema_type] t ON t.schema_id = e.schema_id WHERE t.schema_type_id = 3 AND e.enabled = 1 AND EXISTS (SELECT 1 FROM mdm.[_attribute_group] g WHERE g.entity_id = e.entity_id) ORDER BY e.entity_id"));
-            var ldm = LdmEntity();
+            var sourceEntity = TestModel.SourceEntity();
+            var ldm = TestModel.LdmEntity();
             const string LastAttribute = "SELECT MAX(a.attribute_id) FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @id";
             var sourceAttribute = Convert.ToInt64(Scalar(LastAttribute, sourceEntity));
             var ldmAttribute = Convert.ToInt64(Scalar(LastAttribute, ldm.Item1));
@@ -115,7 +115,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         [Fact]
         public void MatchingCreatesARuleLoadsItAndSavesItsFocusEntity()
         {
-            var entity = LdmEntity();
+            var entity = TestModel.LdmEntity();
             var name = "Matching " + Guid.NewGuid().ToString("N").Substring(0, 8);
             var browser = _site.SignIn();
             var page = browser.Get("pagACInvest.aspx?tabid=780");
@@ -151,7 +151,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         [Fact]
         public void MatchingManagerCreatesARuleForAnEntityWithAMatchKeyAndListsItUnderTheEntity()
         {
-            var entity = LdmEntity();
+            var entity = TestModel.LdmEntity();
             var browser = _site.SignIn();
             var rule = CreateMatchingRuleWithKey(browser, entity);
             try
@@ -177,7 +177,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         [Fact]
         public void MatchingManagerSummaryShowsTheBucketsOfTheRuleWithTheirKeyValueAndQuality()
         {
-            var entity = LdmEntity();
+            var entity = TestModel.LdmEntity();
             var browser = _site.SignIn();
             var rule = CreateMatchingRuleWithKey(browser, entity);
             var seed = new Random().Next(1000000, 2000000);
@@ -294,18 +294,6 @@ namespace TALLENEX.GalveVo.UI.Tests
                     command.Parameters.AddWithValue(parameter.Key, parameter.Value);
                 }
                 command.ExecuteNonQuery();
-            }
-        }
-
-        /// <summary>The first enabled entity of the ldm schema: id, label and name.</summary>
-        private static Tuple<long, string, string> LdmEntity()
-        {
-            using (var connection = UiSiteFixture.OpenDatabase())
-            using (var command = new SqlCommand("SELECT TOP 1 e.entity_id, e.entity_label, e.entity_name FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'ldm' AND e.enabled = 1 ORDER BY e.entity_id", connection))
-            using (var reader = command.ExecuteReader())
-            {
-                Assert.True(reader.Read(), "the ldm schema holds no enabled entity");
-                return Tuple.Create(Convert.ToInt64(reader[0]), (string)reader[1], (string)reader[2]);
             }
         }
 

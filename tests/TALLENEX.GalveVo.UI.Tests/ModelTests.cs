@@ -29,7 +29,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     var page = _site.SignIn().Get("pagACInvest.aspx?tabid=" + tab);
 
                     Assert.Null(page.Failure);
-                    Assert.Matches(new Regex("treLDM_DXMainTable.*</a> ldm</td>", RegexOptions.Singleline), page.Body);
+                    Assert.Matches(new Regex("treLDM_DXMainTable.*</a> </td><td[^>]*>ldm</td>", RegexOptions.Singleline), page.Body);
                 }
                 finally
                 {

@@ -197,8 +197,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             var id = int.Parse(Result(browser.Callback(tab, page, "cbkNewComposition", "new~1",
                 new Dictionary<string, string> { { "txtNewName", "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8) } })));
             Assert.Null(browser.Callback(tab, page, "cbpRuleDetail", "selectnewrule~" + id).Failure);
-            var entityId = Scalar("SELECT TOP 1 e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = @schema ORDER BY e.entity_id", "@schema", "ldm");
-            Assert.NotNull(entityId);
+            var entityId = TestModel.LdmEntity().Item1;
 
             var picker = "popColumnPicker.aspx?cvid=" + id + "&focusid=" + entityId + "&focustext=LDM&defaultdatasource=";
             var attributes = browser.Get(picker);
@@ -271,9 +270,9 @@ namespace TALLENEX.GalveVo.UI.Tests
             using (var connection = UiSiteFixture.OpenDatabase())
             using (var command = new SqlCommand("SELECT TOP 1 e.entity_name, a.attribute_name, a.attribute_label FROM mdm.[_attribute] a "
                 + "JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id JOIN mdm.[_entity] e ON e.entity_id = g.entity_id "
-                + "JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = @schema AND a.attribute_label <> '' ORDER BY a.attribute_id DESC", connection))
+                + "WHERE e.entity_id = @id ORDER BY a.attribute_id DESC", connection))
             {
-                command.Parameters.AddWithValue("@schema", "ldm");
+                command.Parameters.AddWithValue("@id", TestModel.LdmEntity().Item1);
                 using (var reader = command.ExecuteReader())
                 {
                     Assert.True(reader.Read(), "the ldm schema holds no attribute");

@@ -36,6 +36,9 @@ namespace TALLENEX.GalveVo.UI.Tests
             listener.Stop();
 
             CreateUser();
+            // The data model the tests work on is in the database before the site reads (and caches) the metadata.
+            TestModel.LdmEntity();
+            TestModel.SourceEntity();
             Serve("start 027_TALLENEXGalveVoUI " + Port);
 
             // nginx listens before the Mono FastCGI server answers, and the first request compiles the site.

@@ -1124,8 +1124,9 @@ namespace DevExpress.Web.ASPxEditors
 
         protected override bool LoadPostData(string postDataKey, NameValueCollection postCollection)
         {
-            int index;
-            if (!int.TryParse(postCollection[postDataKey], out index) || index == SelectedIndex)
+            int index, previous = viewStateIndex ?? SelectedIndex;
+            viewStateIndex = null;
+            if (!int.TryParse(postCollection[postDataKey], out index) || index == previous)
                 return false;
             SelectedIndex = index;
             return true;
@@ -1178,12 +1179,23 @@ namespace DevExpress.Web.ASPxEditors
             return new Pair(base.SaveViewState(), Items.SaveState());
         }
 
+        // The item selected in the view state, while the posted one is applied early.
+        int? viewStateIndex;
+
         protected override void LoadViewState(object savedState)
         {
             var pair = (Pair)savedState;
             base.LoadViewState(pair.First);
             if (pair.Second != null)
                 Items.LoadState(pair.Second);
+            // The posted item is taken with the view state, as the grid takes its client state, so that in a control loaded
+            // late the data sources read during Load (a grid binds then) see the user's choice; LoadPostData still reports it.
+            int index;
+            if (Page != null && Page.IsPostBack && int.TryParse(Page.Request.Form[UniqueID], out index) && index != SelectedIndex && index < Items.Count)
+            {
+                viewStateIndex = SelectedIndex;
+                SelectedIndex = index;
+            }
         }
     }
 

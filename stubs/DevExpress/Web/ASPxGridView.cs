@@ -768,15 +768,22 @@ namespace DevExpress.Web.ASPxGridView
 
         public void AddNewRow()
         {
-            // A handler that throws (e.g. a permission check) leaves the grid out of edit mode.
-            var values = new OrderedDictionary();
-            if (InitNewRow != null)
-                InitNewRow(this, new ASPxDataInitNewRowEventArgs(values));
             EditingKey = null;
             IsNewRowEditing = true;
-            newRowValues = values;
+            newRowValues = new OrderedDictionary();
             editErrors.Clear();
             ChildControlsCreated = false;
+            // InitNewRow finds the edit form's controls; a handler that throws (e.g. a permission check) leaves the grid out of edit mode.
+            try
+            {
+                if (InitNewRow != null)
+                    InitNewRow(this, new ASPxDataInitNewRowEventArgs(newRowValues));
+            }
+            catch
+            {
+                EndEdit();
+                throw;
+            }
         }
 
         public void CancelEdit()

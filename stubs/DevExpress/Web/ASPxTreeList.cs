@@ -104,7 +104,7 @@ namespace DevExpress.Web.ASPxTreeList
         public object this[string fieldName] { get { return GetValue(fieldName); } }
     }
 
-    /// <summary>Walks the nodes below a start node, depth first.</summary>
+    /// <summary>Walks a start node and the nodes below it, depth first.</summary>
     public class TreeListNodeIterator
     {
         readonly TreeListNode start;
@@ -118,10 +118,11 @@ namespace DevExpress.Web.ASPxTreeList
 
         public TreeListNode Current { get; private set; }
 
+        /// <summary>Starts over at the start node itself (Current), as callers walk "while (it.Current != null)".</summary>
         public void Reset()
         {
             pending = new Stack<TreeListNode>();
-            Current = null;
+            Current = start;
             if (start != null)
                 for (int i = start.Children.Count - 1; i >= 0; i--)
                     pending.Push(start.Children[i]);

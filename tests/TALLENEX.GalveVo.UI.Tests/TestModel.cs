@@ -1,0 +1,112 @@
+using System;
+using System.Data.SqlClient;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>
+    /// The data model the tests of the model, mapping, matching and composition screens work on, written to the metadata
+    /// repository as the DDL objects store it, once: the ldm entity mm_security (its key "TALLENEX ID", isin and
+    /// security_name in one field group) and, in the source schema mm_src, the entity mm_feed (isin_code, long_name).
+    /// Adding an entity through the metadata managers would also create the functions of its history model, which the
+    /// SQL Server stand-in does not support.
+    /// </summary>
+    public static class TestModel
+    {
+        // An entity with one field group named after it and the given fields: name, data type (Text 1, Number 2), mandatory.
+        private const string AddEntity =
+            "DECLARE @entity bigint, @group bigint, @attribute bigint "
+            + "EXEC mdm.get_next_identifier NULL, @entity OUTPUT "
+            + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@entity, 2) "
+            + "INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled) "
+            + "SELECT @entity, @name, @name, NULL, schema_id, 1 FROM mdm.[_schema] WHERE schema_name = @schema "
+            + "EXEC mdm.get_next_identifier NULL, @group OUTPUT "
+            + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@group, 3) "
+            + "INSERT INTO mdm.[_attribute_group] (attribute_group_id, attribute_group_name, attribute_group_label, entity_id, ordinal, data_class_id, enabled) "
+            + "VALUES (@group, @name, @name, @entity, 1, NULL, 1) ";
+
+        private const string AddAttribute =
+            "EXEC mdm.get_next_identifier NULL, @attribute OUTPUT "
+            + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@attribute, 4) "
+            + "INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId) "
+            + "VALUES (@attribute, @a{0}, @a{0}, @t{0}, @group, @m{0}, {0}, 1, NULL) ";
+
+        /// <summary>The ldm entity mm_security: id, label and name.</summary>
+        public static Tuple<long, string, string> LdmEntity()
+        {
+            const string name = "mm_security";
+            return Tuple.Create(Entity("ldm", name, "TALLENEX ID", 2, true, "isin", 1, false, "security_name", 1, false), name, name);
+        }
+
+        /// <summary>The entity mm_feed of the source schema mm_src: its id.</summary>
+        public static long SourceEntity()
+        {
+            // A source schema: an object of type Schema (1) of the repository, of the schema type Source (3).
+            Execute("IF NOT EXISTS (SELECT * FROM mdm.[_schema] WHERE schema_name = @schema) "
+                    + "BEGIN "
+                    + "DECLARE @id bigint, @type bigint "
+                    + "EXEC mdm.get_next_identifier NULL, @id OUTPUT "
+                    + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 1) "
+                    + "INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) "
+                    + "SELECT @id, @schema, @schema, repository_id FROM mdm.[_repository] WHERE repository_name = 'GalveVo' "
+                    + "EXEC mdm.get_next_identifier NULL, @type OUTPUT "
+                    + "INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@type, @id, 3) "
+                    + "END", new object[] { "@schema", "mm_src" });
+            return Entity("mm_src", "mm_feed", "isin_code", 1, false, "long_name", 1, false);
+        }
+
+        // The entity's id; the entity is written first when the schema does not hold it. Fields come as name, type, mandatory.
+        private static long Entity(string schema, string name, params object[] fields)
+        {
+            const string Find = "SELECT e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = @schema AND e.entity_name = @name";
+            var parameters = new object[] { "@schema", schema, "@name", name };
+            var id = Scalar(Find, parameters);
+            if (id != null)
+            {
+                return Convert.ToInt64(id);
+            }
+            var sql = AddEntity;
+            var all = new object[parameters.Length + fields.Length * 2];
+            parameters.CopyTo(all, 0);
+            for (var i = 0; i < fields.Length / 3; i++)
+            {
+                sql += string.Format(AddAttribute, i);
+                all[parameters.Length + i * 6] = "@a" + i;
+                all[parameters.Length + i * 6 + 1] = fields[i * 3];
+                all[parameters.Length + i * 6 + 2] = "@t" + i;
+                all[parameters.Length + i * 6 + 3] = fields[i * 3 + 1];
+                all[parameters.Length + i * 6 + 4] = "@m" + i;
+                all[parameters.Length + i * 6 + 5] = fields[i * 3 + 2];
+            }
+            Execute(sql, all);
+            return Convert.ToInt64(Scalar(Find, parameters));
+        }
+
+        private static void Execute(string sql, object[] parameters)
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var command = Command(connection, sql, parameters))
+            {
+                command.ExecuteNonQuery();
+            }
+        }
+
+        private static object Scalar(string sql, object[] parameters)
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var command = Command(connection, sql, parameters))
+            {
+                return command.ExecuteScalar();
+            }
+        }
+
+        private static SqlCommand Command(SqlConnection connection, string sql, object[] parameters)
+        {
+            var command = new SqlCommand(sql, connection);
+            for (var i = 0; i < parameters.Length; i += 2)
+            {
+                command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
+            }
+            return command;
+        }
+    }
+}
