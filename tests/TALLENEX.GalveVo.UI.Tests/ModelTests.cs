@@ -71,6 +71,27 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// On the extended attributes tab, choosing the ldm schema lists its entities, and choosing an entity lists its
+        /// field groups (the entity's items came with a callback, so the entity box posts its value with its item).
+        /// </summary>
+        [Fact]
+        public void ExtendedAttributesListTheFieldGroupsOfTheChosenEntity()
+        {
+            const string path = "pagACInvest.aspx?tabid=2001";
+            var entity = TestModel.LdmEntity();
+            var browser = _site.SignIn();
+            var page = browser.Get(path);
+            Assert.Null(page.Failure);
+            var schema = new Dictionary<string, string> { { Browser.FieldName(page, "SchemaCombo"), Option(page, "SchemaCombo", "ldm") } };
+            var entities = browser.Callback(path, page, "cbkEntityRefresh", "ldm", schema);
+
+            var chosen = new Dictionary<string, string>(schema) { { Browser.FieldName(page, "EntityCombo"), Option(entities, "EntityCombo", entity.Item2) }, { Browser.FieldName(page, "EntityCombo$VI"), entity.Item1.ToString() } };
+            var groups = browser.Callback(path, page, "cbkAttrGroupRefresh", entity.Item1.ToString(), chosen);
+
+            Option(groups, "AttrGroupCombo", entity.Item3);
+        }
+
         [Fact]
         public void LookupAdminAddsALookupToTheLdmSchema()
         {

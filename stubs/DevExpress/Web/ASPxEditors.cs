@@ -1096,9 +1096,12 @@ namespace DevExpress.Web.ASPxEditors
 
         public override object Value
         {
-            get { var item = SelectedItem; return item == null ? (DropDownStyle == DropDownStyle.DropDown && base.Text.Length > 0 ? base.Text : null) : item.Value; }
-            set { SelectedIndex = Items.IndexOfValue(data.ConvertValue(value)); }
+            get { var item = SelectedItem; return item != null ? item.Value : postedValue != null ? data.ConvertValue(postedValue) : (DropDownStyle == DropDownStyle.DropDown && base.Text.Length > 0 ? base.Text : null); }
+            set { postedValue = null; SelectedIndex = Items.IndexOfValue(data.ConvertValue(value)); }
         }
+
+        // The value posted with an item the view state does not hold (a callback listed the items): selected when they are bound.
+        string postedValue;
 
         public override void DataBind()
         {
@@ -1118,6 +1121,7 @@ namespace DevExpress.Web.ASPxEditors
         {
             object value = Value;
             data.DataBind(this);
+            postedValue = null;
             if (value != null)
                 SelectedIndex = Items.IndexOfValue(value);
         }
@@ -1126,6 +1130,8 @@ namespace DevExpress.Web.ASPxEditors
         {
             int index, previous = viewStateIndex ?? SelectedIndex;
             viewStateIndex = null;
+            if (int.TryParse(postCollection[postDataKey], out index) && index >= Items.Count && !string.IsNullOrEmpty(postCollection[UniqueID + "$VI"]))
+                postedValue = postCollection[UniqueID + "$VI"];
             if (!int.TryParse(postCollection[postDataKey], out index) || index == previous)
                 return false;
             SelectedIndex = index;
@@ -1168,7 +1174,9 @@ namespace DevExpress.Web.ASPxEditors
         {
             base.Render(writer);
             if (Page != null)
-                writer.Write("<script type=\"text/javascript\">(function(c,v){c.GetValue=function(){var e=document.getElementById('" + ClientID + "_I'),k=e?parseInt(e.value,10):-1;return k>=0?v[k]:null;};})(window[\""
+                writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "$VI\" id=\"" + ClientID + "_VI\" value=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(SelectedItem != null ? SelectedItem.Value : null, CultureInfo.InvariantCulture)) + "\" />"
+                    + "<script type=\"text/javascript\">(function(c,v){c.GetValue=function(){var e=document.getElementById('" + ClientID + "_I'),k=e?parseInt(e.value,10):-1;return k>=0?v[k]:null;};"
+                    + "var s=document.getElementById('" + ClientID + "_I'),h=document.getElementById('" + ClientID + "_VI');if(s&&h)s.addEventListener('change',function(){h.value=c.GetValue()||'';});})(window[\""
                     + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]," + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(Items.Select(i => Convert.ToString(i.Value, CultureInfo.InvariantCulture)).ToArray()) + ");</script>");
             if (Callback != null)
                 ListRendering.RenderPerformCallback(this, writer);
