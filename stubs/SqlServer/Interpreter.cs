@@ -437,6 +437,13 @@ namespace SqlServerStandIn
                 this.Writer.Done(this.DoneToken(frame), 0, 0, 0);
                 return Flow.Normal;
             }
+            CreateFunctionStmt function = statement as CreateFunctionStmt;
+            if (function != null)
+            {
+                this.session.CreateFunction(function);
+                this.Writer.Done(this.DoneToken(frame), 0, 0, 0);
+                return Flow.Normal;
+            }
             DropProcedureStmt drop = statement as DropProcedureStmt;
             if (drop != null)
             {

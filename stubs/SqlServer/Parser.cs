@@ -1,5 +1,5 @@
 // Stands in for SQL Server: cuts a T-SQL batch into statements (T-SQL needs no semicolons) and builds the control-flow tree
-// (BEGIN...END, IF/ELSE, WHILE, TRY/CATCH, DECLARE, SET, EXEC, RETURN, transactions, CREATE PROCEDURE) that Interpreter runs.
+// (BEGIN...END, IF/ELSE, WHILE, TRY/CATCH, DECLARE, SET, EXEC, RETURN, transactions, CREATE PROCEDURE, CREATE FUNCTION) that Interpreter runs.
 using System;
 using System.Collections.Generic;
 
@@ -106,6 +106,16 @@ namespace SqlServerStandIn
         public string Name;
         public string Mode;
         public string Definition;
+    }
+
+    /// <summary>CREATE FUNCTION name(parameters) RETURNS TABLE AS RETURN select: an inline table-valued function.</summary>
+    public class CreateFunctionStmt : Stmt
+    {
+        public string Schema;
+        public string Name;
+        public string Mode;
+        public List<ProcedureParameter> Parameters = new List<ProcedureParameter>();
+        public List<Token> Select;
     }
 
     public class DropProcedureStmt : Stmt
@@ -444,6 +454,8 @@ namespace SqlServerStandIn
                     }
                     if (this.PeekAt(k).Is("PROC") || this.PeekAt(k).Is("PROCEDURE"))
                         return this.ParseCreateProcedure(mode, k);
+                    if (this.PeekAt(k).Is("FUNCTION"))
+                        return this.ParseCreateFunction(mode, k);
                     if (this.PeekAt(1).Is("DATABASE"))
                     {
                         this.pos += 2;
@@ -711,6 +723,47 @@ namespace SqlServerStandIn
             string definition = this.source.Substring(start);
             ParseProcedure(definition);
             return new CreateProcedureStmt { Mode = mode, Schema = name[0], Name = name[1], Definition = definition };
+        }
+
+        private Stmt ParseCreateFunction(string mode, int keywordOffset)
+        {
+            this.pos += keywordOffset + 1;
+            string[] name = this.ReadName();
+            CreateFunctionStmt s = new CreateFunctionStmt { Mode = mode, Schema = name[0], Name = name[1] };
+            this.ExpectOp("(");
+            while (this.Peek.Kind == TokenKind.Variable)
+            {
+                ProcedureParameter param = new ProcedureParameter { Name = this.Next().Text };
+                if (this.Peek.Is("AS"))
+                    this.pos++;
+                param.Type = SqlType.Parse(this.tokens, ref this.pos, 1);
+                s.Parameters.Add(param);
+                if (!this.Peek.IsOp(","))
+                    break;
+                this.pos++;
+            }
+            this.ExpectOp(")");
+            this.Expect("RETURNS");
+            // Only inline table-valued functions: RETURNS TABLE AS RETURN followed by one query.
+            this.Expect("TABLE");
+            while (!this.Peek.Is("AS") && this.Peek.Kind != TokenKind.End)
+                this.pos++;
+            this.Expect("AS");
+            this.Expect("RETURN");
+            // The function runs to the end of the batch, as in SQL Server.
+            int start = this.pos;
+            while (this.Peek.Kind != TokenKind.End)
+                this.pos++;
+            int end = this.pos;
+            while (end > start && this.tokens[end - 1].IsOp(";"))
+                end--;
+            if (this.tokens[start].IsOp("(") && this.tokens[end - 1].IsOp(")"))
+            {
+                start++;
+                end--;
+            }
+            s.Select = this.tokens.GetRange(start, end - start);
+            return s;
         }
 
         private List<List<Token>> ReadArguments()

@@ -131,7 +131,10 @@ CREATE OR REPLACE VIEW sys.objects AS
     WHERE c.relkind IN ('r', 'v', 'p')
     UNION ALL
     SELECT 1000000000 + p.object_id, p.name::varchar(128), s.schema_id, CAST('P' AS char(2)), CAST('SQL_STORED_PROCEDURE' AS varchar(60))
-    FROM standin.procedures p JOIN sys.schemas s ON s.name = p.schema_name;
+    FROM standin.procedures p JOIN sys.schemas s ON s.name = p.schema_name
+    UNION ALL
+    SELECT f.oid::integer, f.proname::varchar(128), f.pronamespace::integer, CAST('IF' AS char(2)), CAST('SQL_INLINE_TABLE_VALUED_FUNCTION' AS varchar(60))
+    FROM pg_proc f JOIN sys.schemas s ON s.schema_id = f.pronamespace::integer;
 CREATE OR REPLACE VIEW sys.tables AS SELECT * FROM sys.objects WHERE type = 'U';
 CREATE OR REPLACE VIEW sys.views AS SELECT * FROM sys.objects WHERE type = 'V';
 CREATE OR REPLACE VIEW sys.procedures AS SELECT * FROM sys.objects WHERE type = 'P';

@@ -18,6 +18,8 @@ namespace SqlServerStandIn
         public object Value = DBNull.Value;
         /// <summary>For a table variable: the PostgreSQL temporary table that holds its rows.</summary>
         public string TableName;
+        /// <summary>For a parameter of a function being created: the PostgreSQL text that stands for it.</summary>
+        public string Reference;
     }
 
     /// <summary>The variables of one batch or procedure call.</summary>
@@ -277,6 +279,53 @@ namespace SqlServerStandIn
             int n = this.RunAdmin(sql, schema, name, s.Definition);
             if (n == 0)
                 throw new SqlError(208, "Invalid object name '" + s.Name + "'.");
+        }
+
+        /// <summary>
+        /// An inline table-valued function becomes a PostgreSQL SQL function of its translated query; the columns it
+        /// returns and their types are those PostgreSQL gives the query with its parameters as typed NULLs.
+        /// </summary>
+        public void CreateFunction(CreateFunctionStmt s)
+        {
+            string schema = (s.Schema ?? "dbo").ToLowerInvariant();
+            string name = s.Name.ToLowerInvariant();
+            if (s.Mode == "CREATE" && this.ObjectExists(schema, name))
+                throw new SqlError(2714, "There is already an object named '" + s.Name + "' in the database.");
+            Frame probe = new Frame();
+            Frame body = new Frame();
+            List<string> parameters = new List<string>();
+            foreach (ProcedureParameter p in s.Parameters)
+            {
+                string pgName = "\"" + p.Name.ToLowerInvariant() + "\"";
+                probe.Variables[p.Name] = new Variable { Name = p.Name, Type = p.Type, Reference = "CAST(NULL AS " + p.Type.PgType + ")" };
+                body.Variables[p.Name] = new Variable { Name = p.Name, Type = p.Type, Reference = pgName };
+                parameters.Add(pgName + " " + p.Type.PgType);
+            }
+            string probeSql = new Translator(this, probe).Translate(s.Select).Sql;
+            Translation query = new Translator(this, body).Translate(s.Select);
+            List<string> columns = new List<string>();
+            try
+            {
+                using (NpgsqlCommand cmd = new NpgsqlCommand("CREATE TEMP VIEW \"#standin_function\" AS " + probeSql, this.Pg))
+                    cmd.ExecuteNonQuery();
+                using (NpgsqlCommand cmd = new NpgsqlCommand("SELECT quote_ident(attname) || ' ' || format_type(atttypid, atttypmod) FROM pg_attribute WHERE attrelid = '\"#standin_function\"'::regclass AND attnum > 0 ORDER BY attnum", this.Pg))
+                using (NpgsqlDataReader reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                        columns.Add(reader.GetString(0));
+                }
+                using (NpgsqlCommand cmd = new NpgsqlCommand("DROP VIEW \"#standin_function\"", this.Pg))
+                    cmd.ExecuteNonQuery();
+                string sql = string.Format(
+                    "CREATE {0} FUNCTION \"{1}\".\"{2}\"({3}) RETURNS TABLE ({4}) LANGUAGE sql STABLE AS $standin$ {5} $standin$",
+                    s.Mode == "CREATE" ? string.Empty : "OR REPLACE", schema, name, string.Join(", ", parameters), string.Join(", ", columns), query.Sql);
+                using (NpgsqlCommand cmd = new NpgsqlCommand(sql, this.Pg))
+                    cmd.ExecuteNonQuery();
+            }
+            catch (PostgresException e)
+            {
+                throw this.Translate(e);
+            }
         }
 
         private bool ObjectExists(string schema, string name)

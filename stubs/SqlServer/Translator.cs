@@ -809,7 +809,7 @@ namespace SqlServerStandIn
             string v = t.Value;
             if (v != v.ToLowerInvariant())
                 this.Names[v.ToLowerInvariant()] = v;
-            if (t.Kind == TokenKind.Word && !v.StartsWith("#", StringComparison.Ordinal) && !PgOnlyReserved.Contains(t.Upper))
+            if (t.Kind == TokenKind.Word && v.IndexOf('#') < 0 && !PgOnlyReserved.Contains(t.Upper))
             {
                 sb.Append(v);
                 return;
@@ -950,6 +950,11 @@ namespace SqlServerStandIn
             if (v.TableName != null)
             {
                 sb.Append('"').Append(v.TableName).Append('"');
+                return;
+            }
+            if (v.Reference != null)
+            {
+                sb.Append(v.Reference);
                 return;
             }
             this.EmitParameter(name, v.Type, v.Value, sb);
