@@ -301,9 +301,8 @@ namespace DevExpress.Web.ASPxEditors
             string script = AutoPostBackScript;
             // Client ValueChanged / SelectedIndexChanged handlers run on change, given the client object with
             // GetSelectedItem() ({text, value: the item's index}).
-            var eventsProperty = GetType().GetProperty("ClientSideEvents", typeof(ClientSideEvents));
-            var events = eventsProperty == null ? null : eventsProperty.GetValue(this, null) as ClientSideEvents;
-            if (events != null && (events.ValueChanged.Length > 0 || events.SelectedIndexChanged.Length > 0))
+            var events = ClientSideEvents;
+            if (events.ValueChanged.Length > 0 || events.SelectedIndexChanged.Length > 0)
             {
                 string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
                 string change = "var s=window['" + name + "'];s.GetSelectedItem=function(){var l=document.getElementById(s.id+'_I'),o=l&&l.options?l.options[l.selectedIndex]:null;return o?{text:o.text.trim(),value:o.value}:null;};"
@@ -1149,8 +1148,6 @@ namespace DevExpress.Web.ASPxEditors
         protected override void RenderEditor(HtmlTextWriter writer)
         {
             AddInputAttributes(writer);
-            if (ClientSideEvents.SelectedIndexChanged.Length > 0 && !AutoPostBack)
-                writer.AddAttribute(HtmlTextWriterAttribute.Onchange, "(" + ClientSideEvents.SelectedIndexChanged + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});");
             writer.RenderBeginTag(HtmlTextWriterTag.Select);
             if (SelectedIndex < 0)
             {
