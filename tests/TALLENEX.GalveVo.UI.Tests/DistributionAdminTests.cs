@@ -26,21 +26,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         public void UserAdminResetsThePasswordOfTheChosenUser()
         {
             var userName = "uireset" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Guid userId;
-            using (var connection = UiSiteFixture.OpenDatabase())
-            using (var create = new SqlCommand("dbo.aspnet_Membership_CreateUser", connection) { CommandType = CommandType.StoredProcedure })
-            {
-                create.Parameters.AddWithValue("@ApplicationName", "/");
-                create.Parameters.AddWithValue("@UserName", userName);
-                create.Parameters.AddWithValue("@Password", UiSiteFixture.Password);
-                create.Parameters.AddWithValue("@PasswordSalt", string.Empty);
-                create.Parameters.AddWithValue("@IsApproved", true);
-                create.Parameters.AddWithValue("@CurrentTimeUtc", DateTime.UtcNow);
-                create.Parameters.AddWithValue("@PasswordFormat", 0);
-                create.Parameters.Add("@UserId", SqlDbType.UniqueIdentifier).Direction = ParameterDirection.Output;
-                create.ExecuteNonQuery();
-                userId = (Guid)create.Parameters["@UserId"].Value;
-            }
+            var userId = UiSiteFixture.CreateUser(userName, UiSiteFixture.Password);
             try
             {
                 var browser = _site.SignIn();
@@ -65,15 +51,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
             finally
             {
-                using (var connection = UiSiteFixture.OpenDatabase())
-                using (var delete = new SqlCommand("dbo.aspnet_Users_DeleteUser", connection) { CommandType = CommandType.StoredProcedure })
-                {
-                    delete.Parameters.AddWithValue("@ApplicationName", "/");
-                    delete.Parameters.AddWithValue("@UserName", userName);
-                    delete.Parameters.AddWithValue("@TablesToDeleteFrom", 15);
-                    delete.Parameters.Add("@NumTablesDeletedFrom", SqlDbType.Int).Direction = ParameterDirection.Output;
-                    delete.ExecuteNonQuery();
-                }
+                UiSiteFixture.DeleteUser(userName);
             }
         }
 
@@ -291,12 +269,8 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// <summary>Runs sql with the given parameters (name, value, name, value ...) and returns its first value.</summary>
         private static object Scalar(SqlConnection connection, string sql, params object[] parameters)
         {
-            using (var command = new SqlCommand(sql, connection))
+            using (var command = UiSiteFixture.Command(connection, sql, parameters))
             {
-                for (var i = 0; i < parameters.Length; i += 2)
-                {
-                    command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
-                }
                 return command.ExecuteScalar();
             }
         }

@@ -307,7 +307,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static void Execute(SqlConnection connection, string sql, params object[] parameters)
         {
-            using (var command = Command(connection, sql, parameters))
+            using (var command = UiSiteFixture.Command(connection, sql, parameters))
             {
                 command.ExecuteNonQuery();
             }
@@ -315,7 +315,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static int Scalar(SqlConnection connection, string sql, params object[] parameters)
         {
-            using (var command = Command(connection, sql, parameters))
+            using (var command = UiSiteFixture.Command(connection, sql, parameters))
             {
                 return Convert.ToInt32(command.ExecuteScalar());
             }
@@ -331,14 +331,5 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>A command with its parameters given as name, value, name, value...</summary>
-        private static SqlCommand Command(SqlConnection connection, string sql, object[] parameters)
-        {
-            var command = new SqlCommand(sql, connection);
-            for (var i = 0; i < parameters.Length; i += 2)
-            {
-                command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
-            }
-            return command;
-        }
     }
 }

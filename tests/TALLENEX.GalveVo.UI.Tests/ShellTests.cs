@@ -52,7 +52,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
             finally
             {
-                DeleteUser(user);
+                UiSiteFixture.DeleteUser(user);
             }
         }
 
@@ -80,7 +80,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
             finally
             {
-                DeleteUser(user);
+                UiSiteFixture.DeleteUser(user);
             }
         }
 
@@ -270,33 +270,8 @@ namespace TALLENEX.GalveVo.UI.Tests
         private static string CreateUser(string password)
         {
             var user = "shell" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            using (var connection = UiSiteFixture.OpenDatabase())
-            using (var create = new SqlCommand("dbo.aspnet_Membership_CreateUser", connection) { CommandType = CommandType.StoredProcedure })
-            {
-                create.Parameters.AddWithValue("@ApplicationName", "/");
-                create.Parameters.AddWithValue("@UserName", user);
-                create.Parameters.AddWithValue("@Password", password);
-                create.Parameters.AddWithValue("@PasswordSalt", string.Empty);
-                create.Parameters.AddWithValue("@IsApproved", true);
-                create.Parameters.AddWithValue("@CurrentTimeUtc", DateTime.UtcNow);
-                create.Parameters.AddWithValue("@PasswordFormat", 0);
-                create.Parameters.Add("@UserId", SqlDbType.UniqueIdentifier).Direction = ParameterDirection.Output;
-                create.ExecuteNonQuery();
-            }
+            UiSiteFixture.CreateUser(user, password);
             return user;
-        }
-
-        private static void DeleteUser(string user)
-        {
-            using (var connection = UiSiteFixture.OpenDatabase())
-            using (var delete = new SqlCommand("dbo.aspnet_Users_DeleteUser", connection) { CommandType = CommandType.StoredProcedure })
-            {
-                delete.Parameters.AddWithValue("@ApplicationName", "/");
-                delete.Parameters.AddWithValue("@UserName", user);
-                delete.Parameters.AddWithValue("@TablesToDeleteFrom", 15);
-                delete.Parameters.Add("@NumTablesDeletedFrom", SqlDbType.Int).Direction = ParameterDirection.Output;
-                delete.ExecuteNonQuery();
-            }
         }
 
         private static void Execute(string sql, params object[] parameters)
@@ -307,12 +282,8 @@ namespace TALLENEX.GalveVo.UI.Tests
         private static object Scalar(string sql, params object[] parameters)
         {
             using (var connection = UiSiteFixture.OpenDatabase())
-            using (var command = new SqlCommand(sql, connection))
+            using (var command = UiSiteFixture.Command(connection, sql, parameters))
             {
-                for (var i = 0; i < parameters.Length; i += 2)
-                {
-                    command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
-                }
                 return command.ExecuteScalar();
             }
         }

@@ -84,7 +84,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         private static void Execute(string sql, object[] parameters)
         {
             using (var connection = UiSiteFixture.OpenDatabase())
-            using (var command = Command(connection, sql, parameters))
+            using (var command = UiSiteFixture.Command(connection, sql, parameters))
             {
                 command.ExecuteNonQuery();
             }
@@ -93,20 +93,11 @@ namespace TALLENEX.GalveVo.UI.Tests
         private static object Scalar(string sql, object[] parameters)
         {
             using (var connection = UiSiteFixture.OpenDatabase())
-            using (var command = Command(connection, sql, parameters))
+            using (var command = UiSiteFixture.Command(connection, sql, parameters))
             {
                 return command.ExecuteScalar();
             }
         }
 
-        private static SqlCommand Command(SqlConnection connection, string sql, object[] parameters)
-        {
-            var command = new SqlCommand(sql, connection);
-            for (var i = 0; i < parameters.Length; i += 2)
-            {
-                command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
-            }
-            return command;
-        }
     }
 }

@@ -35,7 +35,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            CreateUser();
+            UserName = "uitest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            CreateUser(UserName, Password);
             // The data model the tests work on is in the database before the site reads (and caches) the metadata.
             TestModel.LdmEntity();
             TestModel.SourceEntity();
@@ -72,6 +73,17 @@ namespace TALLENEX.GalveVo.UI.Tests
             return connection;
         }
 
+        /// <summary>A command of the given SQL on the connection, its parameters given as pairs of name and value.</summary>
+        public static SqlCommand Command(SqlConnection connection, string sql, params object[] parameters)
+        {
+            var command = new SqlCommand(sql, connection);
+            for (var i = 0; i < parameters.Length; i += 2)
+            {
+                command.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
+            }
+            return command;
+        }
+
         /// <summary>A browser signed in as the fixture's user, on the shell page.</summary>
         public Browser SignIn()
         {
@@ -83,38 +95,43 @@ namespace TALLENEX.GalveVo.UI.Tests
             return browser;
         }
 
-        // The user is made with the membership procedure the provider calls; its password is kept in clear
-        // (format 0), which the provider honours per user when it checks a sign-in.
-        private void CreateUser()
+        // A user is made with the membership procedure the provider calls; its password is kept in clear
+        // (format 0), which the provider honours per user when it checks a sign-in. Returns the user's id.
+        public static Guid CreateUser(string userName, string password)
         {
-            UserName = "uitest" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (var connection = OpenDatabase())
             using (var create = new SqlCommand("dbo.aspnet_Membership_CreateUser", connection) { CommandType = CommandType.StoredProcedure })
             {
                 create.Parameters.AddWithValue("@ApplicationName", "/");
-                create.Parameters.AddWithValue("@UserName", UserName);
-                create.Parameters.AddWithValue("@Password", Password);
+                create.Parameters.AddWithValue("@UserName", userName);
+                create.Parameters.AddWithValue("@Password", password);
                 create.Parameters.AddWithValue("@PasswordSalt", string.Empty);
                 create.Parameters.AddWithValue("@IsApproved", true);
                 create.Parameters.AddWithValue("@CurrentTimeUtc", DateTime.UtcNow);
                 create.Parameters.AddWithValue("@PasswordFormat", 0);
                 create.Parameters.Add("@UserId", SqlDbType.UniqueIdentifier).Direction = ParameterDirection.Output;
                 create.ExecuteNonQuery();
+                return (Guid)create.Parameters["@UserId"].Value;
+            }
+        }
+
+        public static void DeleteUser(string userName)
+        {
+            using (var connection = OpenDatabase())
+            using (var delete = new SqlCommand("dbo.aspnet_Users_DeleteUser", connection) { CommandType = CommandType.StoredProcedure })
+            {
+                delete.Parameters.AddWithValue("@ApplicationName", "/");
+                delete.Parameters.AddWithValue("@UserName", userName);
+                delete.Parameters.AddWithValue("@TablesToDeleteFrom", 15);
+                delete.Parameters.Add("@NumTablesDeletedFrom", SqlDbType.Int).Direction = ParameterDirection.Output;
+                delete.ExecuteNonQuery();
             }
         }
 
         public void Dispose()
         {
             Serve("stop " + Port);
-            using (var connection = OpenDatabase())
-            using (var delete = new SqlCommand("dbo.aspnet_Users_DeleteUser", connection) { CommandType = CommandType.StoredProcedure })
-            {
-                delete.Parameters.AddWithValue("@ApplicationName", "/");
-                delete.Parameters.AddWithValue("@UserName", UserName);
-                delete.Parameters.AddWithValue("@TablesToDeleteFrom", 15);
-                delete.Parameters.Add("@NumTablesDeletedFrom", SqlDbType.Int).Direction = ParameterDirection.Output;
-                delete.ExecuteNonQuery();
-            }
+            DeleteUser(UserName);
         }
 
         private void Serve(string arguments)
