@@ -2,7 +2,9 @@
 -- settings LDMRepositoryName/SourceRepositoryName/ApplicationRepositoryName name (the database itself) and its logical
 -- data model schema "ldm" (LDMSchemaName), still without entities, laid out as LogicalDataModelManager.AddSchema lays
 -- out a schema: the physical schema "ldm_pdm" that holds its tables (extended property physical_schema_id), and the
--- history schema "ldm_hdm" (history_schema_id) that HistoricDataModelManager keeps the history of its entities in.
+-- history schema "ldm_hdm" (history_schema_id) that HistoricDataModelManager keeps the history of its entities in,
+-- itself a logical schema of the type Historical over its physical schema "ldm_hdm_pdm", as DataModelManager.ImportSchema
+-- adds a missing history schema (LogicalDataModelManager.AddSchema with the History type).
 -- The entities are added through the Extensibility screen, which creates their tables in the database schemas
 -- below. Each row is added only when missing.
 IF SCHEMA_ID('ldm') IS NULL EXEC('CREATE SCHEMA ldm')
@@ -10,6 +12,8 @@ GO
 IF SCHEMA_ID('ldm_pdm') IS NULL EXEC('CREATE SCHEMA ldm_pdm')
 GO
 IF SCHEMA_ID('ldm_hdm') IS NULL EXEC('CREATE SCHEMA ldm_hdm')
+GO
+IF SCHEMA_ID('ldm_hdm_pdm') IS NULL EXEC('CREATE SCHEMA ldm_hdm_pdm')
 GO
 DECLARE @repository_id bigint, @property_id bigint
 IF NOT EXISTS (SELECT * FROM mdm.[_repository] WHERE repository_name = N'GalveVo')
@@ -34,11 +38,12 @@ DECLARE @repository_id bigint, @schema_id bigint, @id bigint, @name nvarchar(256
 DECLARE @schemas TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, schema_type_id bigint NOT NULL)
 INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (1, N'ldm_pdm', 1)
 INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (2, N'ldm_hdm', 4)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (3, N'ldm_hdm', 1)
+INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (3, N'ldm_hdm', 2)
 INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (4, N'ldm', 2)
+INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (5, N'ldm_hdm_pdm', 1)
 SELECT @repository_id = repository_id FROM mdm.[_repository] WHERE repository_name = N'GalveVo'
 SET @i = 1
-WHILE @i <= 4
+WHILE @i <= 5
 BEGIN
     SELECT @name = schema_name, @type = schema_type_id FROM @schemas WHERE n = @i
     SET @schema_id = NULL
@@ -57,22 +62,23 @@ BEGIN
     SET @i = @i + 1
 END
 GO
--- The ldm schema's links to its physical and history schemas.
-DECLARE @ldm_id bigint, @id bigint, @property_id bigint, @value nvarchar(20), @name nvarchar(256), @target nvarchar(256), @i int
-DECLARE @links TABLE (n int NOT NULL, property_name nvarchar(256) NOT NULL, schema_name nvarchar(256) NOT NULL)
-INSERT INTO @links (n, property_name, schema_name) VALUES (1, N'physical_schema_id', N'ldm_pdm')
-INSERT INTO @links (n, property_name, schema_name) VALUES (2, N'history_schema_id', N'ldm_hdm')
-SELECT @ldm_id = schema_id FROM mdm.[_schema] WHERE schema_name = N'ldm'
+-- The ldm schema's links to its physical and history schemas, and the history schema's link to its physical schema.
+DECLARE @source_id bigint, @id bigint, @property_id bigint, @value nvarchar(20), @name nvarchar(256), @target nvarchar(256), @i int
+DECLARE @links TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, property_name nvarchar(256) NOT NULL, target_name nvarchar(256) NOT NULL)
+INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (1, N'ldm', N'physical_schema_id', N'ldm_pdm')
+INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (2, N'ldm', N'history_schema_id', N'ldm_hdm')
+INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (3, N'ldm_hdm', N'physical_schema_id', N'ldm_hdm_pdm')
 SET @i = 1
-WHILE @i <= 2
+WHILE @i <= 3
 BEGIN
-    SELECT @name = property_name, @target = schema_name FROM @links WHERE n = @i
+    SELECT @source_id = s.schema_id, @name = l.property_name, @target = l.target_name
+    FROM @links l JOIN mdm.[_schema] s ON s.schema_name = l.schema_name WHERE l.n = @i
     SELECT @property_id = property_id FROM mdm.[_property] WHERE property_name = @name
     SELECT @value = CAST(schema_id AS nvarchar(20)) FROM mdm.[_schema] WHERE schema_name = @target
-    IF NOT EXISTS (SELECT * FROM mdm.[_object_property] WHERE object_id = @ldm_id AND property_id = @property_id)
+    IF NOT EXISTS (SELECT * FROM mdm.[_object_property] WHERE object_id = @source_id AND property_id = @property_id)
     BEGIN
         EXEC mdm.get_next_identifier NULL, @id OUTPUT
-        INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @ldm_id, @property_id, @value)
+        INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @source_id, @property_id, @value)
     END
     SET @i = @i + 1
 END
@@ -154,19 +160,20 @@ BEGIN
 END
 GO
 -- The history log entity of ldm_hdm, as HistoricDataModelManager.AddSchema adds it to a history schema
--- (AddHistoryLogEntity, CreateHistoryLogEntity): the physical entity history_log with the groups pk_history_log
+-- (AddHistoryLogEntity, CreateHistoryLogEntity): the entity history_log of the physical schema ldm_hdm_pdm with the groups pk_history_log
 -- (log_id, the key) and history_log_fact (log_date, user_id, mapping_process_id), named by the schema's extended
 -- property history_log_entity_id; the history entities of the ldm entities refer to it.
-IF OBJECT_ID('ldm_hdm.history_log') IS NULL
-    EXEC('CREATE TABLE ldm_hdm.history_log (log_id bigint NOT NULL PRIMARY KEY, log_date datetime NOT NULL, user_id nvarchar(max) NOT NULL, mapping_process_id bigint NULL)')
+IF OBJECT_ID('ldm_hdm_pdm.history_log') IS NULL
+    EXEC('CREATE TABLE ldm_hdm_pdm.history_log (log_id bigint NOT NULL PRIMARY KEY, log_date datetime NOT NULL, user_id nvarchar(max) NOT NULL, mapping_process_id bigint NULL)')
 GO
-DECLARE @hdm_id bigint, @entity_id bigint, @pk_id bigint, @fact_id bigint, @log_id bigint, @id bigint, @property_id bigint, @value nvarchar(20)
+DECLARE @hdm_id bigint, @pdm_id bigint, @entity_id bigint, @pk_id bigint, @fact_id bigint, @log_id bigint, @id bigint, @property_id bigint, @value nvarchar(20)
 SELECT @hdm_id = schema_id FROM mdm.[_schema] WHERE schema_name = N'ldm_hdm'
-IF NOT EXISTS (SELECT * FROM mdm.[_entity] WHERE schema_id = @hdm_id AND entity_name = N'history_log')
+SELECT @pdm_id = schema_id FROM mdm.[_schema] WHERE schema_name = N'ldm_hdm_pdm'
+IF NOT EXISTS (SELECT * FROM mdm.[_entity] WHERE schema_id = @pdm_id AND entity_name = N'history_log')
 BEGIN
     EXEC mdm.get_next_identifier NULL, @entity_id OUTPUT
     INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@entity_id, 2)
-    INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled) VALUES (@entity_id, N'history_log', N'history_log', NULL, @hdm_id, 1)
+    INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled) VALUES (@entity_id, N'history_log', N'history_log', NULL, @pdm_id, 1)
 
     EXEC mdm.get_next_identifier NULL, @pk_id OUTPUT
     INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@pk_id, 3)
