@@ -165,7 +165,65 @@ namespace SqlServerStandIn
                     tokens.RemoveRange(i, 2);
                 }
             }
+            RewriteForXmlRaw(tokens);
             return tokens;
+        }
+
+        /// <summary>
+        /// SELECT list FROM ... FOR XML RAW: the rows as one text of &lt;row column="value"/&gt; elements (a NULL gives no
+        /// attribute), built with PostgreSQL's xmlelement/xmlattributes; an item "expression alias" gets its AS.
+        /// </summary>
+        private static void RewriteForXmlRaw(List<Token> tokens)
+        {
+            for (int i = tokens.Count - 3; i >= 0; i--)
+            {
+                if (!(tokens[i].Is("FOR") && tokens[i + 1].Is("XML") && tokens[i + 2].Is("RAW")))
+                    continue;
+                tokens.RemoveRange(i, 3);
+                int select = 0, depth = 0;
+                for (int k = i - 1; k >= 0; k--)
+                {
+                    if (tokens[k].IsOp(")"))
+                        depth++;
+                    else if (tokens[k].IsOp("(") && depth-- == 0)
+                    {
+                        select = k + 1;
+                        break;
+                    }
+                }
+                int from = FindTop(tokens, select + 1, "FROM");
+                List<Token> list = new List<Token>();
+                int itemStart = select + 1;
+                depth = 0;
+                for (int k = select + 1; k <= from; k++)
+                {
+                    if (k < from && tokens[k].IsOp("("))
+                        depth++;
+                    else if (k < from && tokens[k].IsOp(")"))
+                        depth--;
+                    if (k < from && !(depth == 0 && tokens[k].IsOp(",")))
+                        continue;
+                    List<Token> item = tokens.GetRange(itemStart, k - itemStart);
+                    int n = item.Count;
+                    if (n > 1 && item[n - 1].IsName && !item[n - 2].IsOp(".") && !item[n - 2].Is("AS"))
+                        item.Insert(n - 1, Synthetic(TokenKind.Word, "AS"));
+                    if (list.Count > 0)
+                        list.Add(Synthetic(TokenKind.Operator, ","));
+                    list.AddRange(item);
+                    itemStart = k + 1;
+                }
+                List<Token> value = new List<Token>();
+                foreach (string w in new[] { "string_agg", "(", "CAST", "(", "xmlelement", "(", "name", "row", ",", "xmlattributes", "(" })
+                    value.Add(Synthetic(w == "(" || w == "," ? TokenKind.Operator : TokenKind.Word, w));
+                value.AddRange(list);
+                foreach (string w in new[] { ")", ")", "AS", "nvarchar", "(", "max", ")", ")", "," })
+                    value.Add(Synthetic(w == "(" || w == ")" || w == "," ? TokenKind.Operator : TokenKind.Word, w));
+                value.Add(new Token(TokenKind.String, "''", string.Empty));
+                value.Add(Synthetic(TokenKind.Operator, ")"));
+                tokens.RemoveRange(select + 1, from - select - 1);
+                tokens.InsertRange(select + 1, value);
+                i = select;
+            }
         }
 
         // ---------------------------------------------------------------- statements

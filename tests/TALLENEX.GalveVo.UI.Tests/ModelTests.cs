@@ -40,8 +40,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         /// <summary>
         /// The data model tree lists the ldm entities and field groups; focusing an entity loads its fields into the
-        /// grid. (Adding an entity is not tested: its history model creates table-valued functions, which the SQL Server
-        /// stand-in does not support.) The entity is written to the metadata repository as the DDL objects store one.
+        /// grid. The entity is written to the metadata repository as the DDL objects store one.
         /// </summary>
         [Fact]
         public void ExtensibilityShowsTheFieldsOfTheFocusedEntity()
@@ -68,6 +67,33 @@ namespace TALLENEX.GalveVo.UI.Tests
                 {
                     DeleteLdmEntity(connection, entity);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A new entity entered in the data model tree gets its tables in the physical schema, its view in the ldm schema
+        /// and its history model (tables, views, functions and save procedures) in the history schema.
+        /// </summary>
+        [Fact]
+        public void ExtensibilityCreatesAnEntityWithItsTablesAndHistory()
+        {
+            const string path = "pagACInvest.aspx?tabid=2000";
+            var label = "New entity " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var name = label.Replace(' ', '_');
+            var browser = _site.SignIn();
+            var page = browser.Get(path);
+            Assert.Null(page.Failure);
+            var schema = new Dictionary<string, string> { { Browser.FieldName(page, "cboSchema"), "ldm" } };
+            var editing = browser.Callback(path, page, "TlCbPnl", "newEntity~1", schema);
+            var saved = browser.Callback(path, page, "Tl", "UPDATE", editing, new Dictionary<string, string>(schema) { { "DXEditor0", label } });
+
+            Assert.Null(saved.Failure);
+            Assert.Contains(label, saved.Body);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                Assert.Equal(0, Scalar(connection, "SELECT COUNT(*) FROM [ldm].[" + name + "]"));
+                Assert.Equal(0, Scalar(connection, "SELECT COUNT(*) FROM [ldm_hdm].[" + name + "_#history_delta]"));
+                Assert.Equal(1, Scalar(connection, "SELECT COUNT(*) WHERE OBJECT_ID(@name) IS NOT NULL", "@name", "ldm_hdm." + name + "_save_history"));
             }
         }
 
