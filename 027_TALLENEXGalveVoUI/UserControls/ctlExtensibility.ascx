@@ -17,7 +17,8 @@
   <DeleteParameters><asp:Parameter Name="nodeType" /><asp:Parameter Name="id" Type="Int64" /></DeleteParameters>
 </asp:ObjectDataSource>
 <asp:ObjectDataSource ID="AtrObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.GuiAttribute" SelectMethod="Select" InsertMethod="Insert" UpdateMethod="Update" DeleteMethod="Delete" OnUpdated="AtrObjDs_Updated">
-  <UpdateParameters><asp:Parameter Name="ordinal" Type="Int32" DefaultValue="0" /></UpdateParameters>
+  <InsertParameters><asp:Parameter Name="attributeGroupId" Type="Int64" /><asp:Parameter Name="dataTypeId" Type="Int64" /><asp:Parameter Name="length" Type="Int64" /><asp:Parameter Name="scale" Type="Int64" /><asp:Parameter Name="precision" Type="Int64" /><asp:Parameter Name="attributeLookupId" Type="Int64" /><asp:Parameter Name="relatedEntityId" Type="Int64" /><asp:Parameter Name="enabled" Type="Boolean" /></InsertParameters>
+  <UpdateParameters><asp:Parameter Name="ordinal" Type="Int32" DefaultValue="0" /><asp:Parameter Name="attributeGroupId" Type="Int64" /><asp:Parameter Name="dataTypeId" Type="Int64" /><asp:Parameter Name="length" Type="Int64" /><asp:Parameter Name="scale" Type="Int64" /><asp:Parameter Name="precision" Type="Int64" /><asp:Parameter Name="attributeLookupId" Type="Int64" /><asp:Parameter Name="relatedEntityId" Type="Int64" /><asp:Parameter Name="enabled" Type="Boolean" /></UpdateParameters>
 </asp:ObjectDataSource>
 <asp:ObjectDataSource ID="GrpObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.GuiAttributeGroup" SelectMethod="Select" OnSelecting="GrpObjDs_Selecting">
   <SelectParameters><asp:Parameter Name="ddlObjectManager" Type="Object" /><asp:Parameter Name="entityId" Type="Int64" /></SelectParameters>
@@ -57,7 +58,7 @@
             <dxcp:ASPxCallbackPanel ID="GvCbPnl" runat="server" ClientInstanceName="extGvCbPnl" OnCallback="GvCbPnl_Callback">
               <PanelCollection>
                 <dxp:PanelContent runat="server">
-                  <dxwgv:ASPxGridView ID="Gv" runat="server" ClientInstanceName="extGv" DataSourceID="AtrObjDs" KeyFieldName="Id" Visible="false" OnCustomErrorText="Gv_CustomErrorText" OnInitNewRow="Gv_InitNewRow" OnCellEditorInitialize="Gv_CellEditorInitialize" OnCommandButtonInitialize="Gv_CommandButtonInitialize" OnHtmlDataCellPrepared="GV_HtmlDataCellPrepared" OnBeforePerformDataSelect="Gv_BeforePerformDataSelect">
+                  <dxwgv:ASPxGridView ID="Gv" runat="server" ClientInstanceName="extGv" DataSourceID="AtrObjDs" KeyFieldName="Id" OnCustomErrorText="Gv_CustomErrorText" OnInitNewRow="Gv_InitNewRow" OnCellEditorInitialize="Gv_CellEditorInitialize" OnCommandButtonInitialize="Gv_CommandButtonInitialize" OnHtmlDataCellPrepared="GV_HtmlDataCellPrepared" OnBeforePerformDataSelect="Gv_BeforePerformDataSelect">
                     <Columns>
                       <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" NewButton-Visible="true" EditButton-Visible="true" DeleteButton-Visible="true" />
                       <dxwgv:GridViewDataTextColumn FieldName="Label" />

@@ -228,7 +228,8 @@ namespace Microsoft.SqlServer.Management.Smo
     }
 
     /// <summary>
-    /// Views, procedures or functions of a database, looked up in sys.objects by name and schema.
+    /// Views, procedures or functions of a database, looked up in sys.objects by name and schema (in any case, as
+    /// SQL Server's default collation compares names).
     /// </summary>
     public class SchemaObjectCollection<T> where T : ScriptSchemaObjectBase
     {
@@ -252,7 +253,7 @@ namespace Microsoft.SqlServer.Management.Smo
             {
                 bool exists = false;
                 _database.Query(
-                    "SELECT 1 FROM sys.objects o JOIN sys.schemas s ON s.schema_id = o.schema_id WHERE o.name = @name AND s.name = @schema AND o.type IN ('" + _types + "')",
+                    "SELECT 1 FROM sys.objects o JOIN sys.schemas s ON s.schema_id = o.schema_id WHERE LOWER(o.name) = LOWER(@name) AND LOWER(s.name) = LOWER(@schema) AND o.type IN ('" + _types + "')",
                     r => exists = true,
                     Sql.Parameter("@name", name), Sql.Parameter("@schema", schema));
                 return exists ? _create(name, schema) : null;
@@ -292,7 +293,7 @@ namespace Microsoft.SqlServer.Management.Smo
             get
             {
                 bool exists = false;
-                _database.Query("SELECT 1 FROM sys.schemas WHERE name = @name", r => exists = true, Sql.Parameter("@name", name));
+                _database.Query("SELECT 1 FROM sys.schemas WHERE LOWER(name) = LOWER(@name)", r => exists = true, Sql.Parameter("@name", name));
                 return exists ? new Schema(_database, name, true) : null;
             }
         }

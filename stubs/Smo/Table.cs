@@ -172,7 +172,7 @@ namespace Microsoft.SqlServer.Management.Smo
                 ORDER BY c.column_id",
                 r =>
                 {
-                    Column column = new Column(this, r.GetString(0), DataType.FromCatalog(r.GetString(1), r.GetInt16(2), r.GetByte(3), r.GetByte(4)));
+                    Column column = new Column(this, r.GetString(0), DataType.FromCatalog(r.GetString(1), Convert.ToInt32(r.GetValue(2)), Convert.ToInt32(r.GetValue(3)), Convert.ToInt32(r.GetValue(4))));
                     column.Nullable = r.GetBoolean(5);
                     column.Identity = r.GetBoolean(6);
                     column.Exists = true;
@@ -206,7 +206,7 @@ namespace Microsoft.SqlServer.Management.Smo
                         {
                             IndexKeyType = r.GetBoolean(1) ? IndexKeyType.DriPrimaryKey : r.GetBoolean(2) ? IndexKeyType.DriUniqueKey : IndexKeyType.None,
                             IsUnique = r.GetBoolean(3),
-                            IsClustered = r.GetByte(4) == 1,
+                            IsClustered = Convert.ToInt32(r.GetValue(4)) == 1,
                             Exists = true
                         };
                         indexes.Add(index);

@@ -967,6 +967,11 @@ namespace SqlServerStandIn
                             case "ELSE":
                                 partOfThis = false;
                                 break;
+                            case "DROP":
+                            case "ALTER":
+                                // ALTER TABLE t DROP CONSTRAINT c / DROP COLUMN c / ALTER COLUMN c ...
+                                partOfThis = kind == "ALTER" && (this.PeekAt(1).Is("COLUMN") || (u == "DROP" && this.PeekAt(1).Is("CONSTRAINT")));
+                                break;
                         }
                         if (!partOfThis)
                             break;

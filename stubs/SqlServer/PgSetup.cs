@@ -1,5 +1,5 @@
 // Stands in for SQL Server: what each PostgreSQL database gets so that translated T-SQL runs on it — the dbo schema,
-// stored procedure storage, sys.objects/sys.schemas/sys.columns views, OBJECT_ID, GETDATE, SCOPE_IDENTITY, DATEDIFF,
+// stored procedure storage, the catalog views sys.objects/schemas/columns/types/indexes/foreign_keys and their kin, OBJECT_ID, GETDATE, SCOPE_IDENTITY, DATEDIFF,
 // string '+', nvarchar = int, sql_variant values that keep their base type, and bit columns that accept 0/1.
 namespace SqlServerStandIn
 {
@@ -138,11 +138,102 @@ CREATE OR REPLACE VIEW sys.objects AS
 CREATE OR REPLACE VIEW sys.tables AS SELECT * FROM sys.objects WHERE type = 'U';
 CREATE OR REPLACE VIEW sys.views AS SELECT * FROM sys.objects WHERE type = 'V';
 CREATE OR REPLACE VIEW sys.procedures AS SELECT * FROM sys.objects WHERE type = 'P';
+CREATE OR REPLACE VIEW sys.types AS
+    SELECT t.oid::integer AS user_type_id, t.oid::integer AS system_type_id,
+        CAST(CASE t.typname WHEN 'int8' THEN 'bigint' WHEN 'int4' THEN 'int' WHEN 'int2' THEN 'smallint' WHEN 'bool' THEN 'bit'
+            WHEN 'numeric' THEN 'decimal' WHEN 'float8' THEN 'float' WHEN 'float4' THEN 'real' WHEN 'timestamp' THEN 'datetime'
+            WHEN 'timestamptz' THEN 'datetimeoffset' WHEN 'varchar' THEN 'nvarchar' WHEN 'text' THEN 'nvarchar' WHEN 'bpchar' THEN 'nchar'
+            WHEN 'uuid' THEN 'uniqueidentifier' WHEN 'bytea' THEN 'varbinary' ELSE t.typname END AS varchar(128)) AS name
+    FROM pg_type t;
 CREATE OR REPLACE VIEW sys.columns AS
     SELECT a.attrelid::integer AS object_id, a.attname::varchar(128) AS name, a.attnum::integer AS column_id,
-        NOT a.attnotnull AS is_nullable, a.attidentity <> '' AS is_identity
+        NOT a.attnotnull AS is_nullable, a.attidentity <> '' AS is_identity, a.atttypid::integer AS user_type_id,
+        CAST(CASE WHEN a.atttypid IN ('text'::regtype, 'bytea'::regtype) OR a.atttypmod < 4 AND a.atttypid IN ('varchar'::regtype, 'bpchar'::regtype) THEN -1
+            WHEN a.atttypid IN ('varchar'::regtype, 'bpchar'::regtype) THEN 2 * (a.atttypmod - 4) ELSE a.attlen END AS smallint) AS max_length,
+        CAST(CASE WHEN a.atttypid = 'numeric'::regtype AND a.atttypmod >= 4 THEN ((a.atttypmod - 4) >> 16) & 65535 ELSE 0 END AS smallint) AS precision,
+        CAST(CASE WHEN a.atttypid = 'numeric'::regtype AND a.atttypmod >= 4 THEN (a.atttypmod - 4) & 65535 ELSE 0 END AS smallint) AS scale,
+        CAST(CASE WHEN d.oid IS NULL THEN 0 ELSE d.oid::integer END AS integer) AS default_object_id
     FROM pg_attribute a JOIN sys.objects o ON o.object_id = a.attrelid::integer
+    LEFT JOIN pg_attrdef d ON d.adrelid = a.attrelid AND d.adnum = a.attnum
     WHERE a.attnum > 0 AND NOT a.attisdropped;
+CREATE OR REPLACE VIEW sys.default_constraints AS
+    SELECT d.oid::integer AS object_id, ('df_' || c.relname || '_' || a.attname)::varchar(128) AS name, d.adrelid::integer AS parent_object_id,
+        a.attnum::integer AS parent_column_id, CAST(CASE pg_get_expr(d.adbin, d.adrelid) WHEN 'true' THEN '((1))' WHEN 'false' THEN '((0))'
+            ELSE '(' || pg_get_expr(d.adbin, d.adrelid) || ')' END AS text) AS definition
+    FROM pg_attrdef d JOIN pg_class c ON c.oid = d.adrelid JOIN pg_attribute a ON a.attrelid = d.adrelid AND a.attnum = d.adnum;
+CREATE OR REPLACE VIEW sys.indexes AS
+    SELECT i.indrelid::integer AS object_id, i.indexrelid::integer AS index_id, c.relname::varchar(128) AS name,
+        i.indisprimary AS is_primary_key, (con.contype = 'u') IS TRUE AS is_unique_constraint, i.indisunique AS is_unique,
+        CAST(CASE WHEN i.indisclustered OR i.indisprimary THEN 1 ELSE 2 END AS smallint) AS type
+    FROM pg_index i JOIN pg_class c ON c.oid = i.indexrelid LEFT JOIN pg_constraint con ON con.conindid = i.indexrelid AND con.contype IN ('p', 'u');
+CREATE OR REPLACE VIEW sys.index_columns AS
+    SELECT i.indrelid::integer AS object_id, i.indexrelid::integer AS index_id, k.n::integer AS key_ordinal, i.indkey[k.n - 1]::integer AS column_id
+    FROM pg_index i CROSS JOIN LATERAL generate_series(1, i.indnkeyatts) AS k(n);
+CREATE OR REPLACE VIEW sys.foreign_keys AS
+    SELECT con.oid::integer AS object_id, con.conname::varchar(128) AS name, con.conrelid::integer AS parent_object_id, con.confrelid::integer AS referenced_object_id
+    FROM pg_constraint con WHERE con.contype = 'f';
+CREATE OR REPLACE VIEW sys.foreign_key_columns AS
+    SELECT con.oid::integer AS constraint_object_id, k.n::integer AS constraint_column_id, con.conrelid::integer AS parent_object_id,
+        con.conkey[k.n]::integer AS parent_column_id, con.confrelid::integer AS referenced_object_id, con.confkey[k.n]::integer AS referenced_column_id
+    FROM pg_constraint con CROSS JOIN LATERAL generate_series(1, array_length(con.conkey, 1)) AS k(n) WHERE con.contype = 'f';
+
+CREATE OR REPLACE FUNCTION standin.drop_constraint(tbl text, cname text) RETURNS void LANGUAGE plpgsql AS $f$
+DECLARE
+    col text;
+BEGIN
+    IF EXISTS (SELECT 1 FROM pg_constraint WHERE conrelid = tbl::regclass AND lower(conname) = lower(cname)) THEN
+        EXECUTE format('ALTER TABLE %s DROP CONSTRAINT %I', tbl, lower(cname));
+        RETURN;
+    END IF;
+    SELECT a.attname INTO col FROM sys.default_constraints d
+    JOIN pg_attribute a ON a.attrelid = d.parent_object_id AND a.attnum = d.parent_column_id
+    WHERE d.parent_object_id = tbl::regclass::integer AND lower(d.name) = lower(cname);
+    IF col IS NULL THEN
+        RAISE EXCEPTION '''%'' is not a constraint.', cname;
+    END IF;
+    EXECUTE format('ALTER TABLE %s ALTER COLUMN %I DROP DEFAULT', tbl, col);
+END $f$;
+
+-- SQL Server binds a view to its columns when it runs: a column may be dropped under a view and added again. Here the
+-- views that read the column are kept in standin.pending_views and dropped with it, and made again once they can be.
+CREATE TABLE IF NOT EXISTS standin.pending_views (schema_name text NOT NULL, view_name text NOT NULL, definition text NOT NULL, level integer NOT NULL);
+CREATE OR REPLACE FUNCTION standin.restore_views() RETURNS void LANGUAGE plpgsql AS $f$
+DECLARE
+    v record;
+BEGIN
+    FOR v IN SELECT * FROM standin.pending_views ORDER BY level LOOP
+        BEGIN
+            EXECUTE format('CREATE VIEW %I.%I AS %s', v.schema_name, v.view_name, v.definition);
+            DELETE FROM standin.pending_views WHERE schema_name = v.schema_name AND view_name = v.view_name;
+        EXCEPTION WHEN others THEN
+            NULL;
+        END;
+    END LOOP;
+END $f$;
+CREATE OR REPLACE FUNCTION standin.keep_dependent_views(rel text, col text) RETURNS void LANGUAGE plpgsql AS $f$
+BEGIN
+    INSERT INTO standin.pending_views (schema_name, view_name, definition, level)
+    WITH RECURSIVE deps(oid, level) AS (
+        SELECT r.ev_class, 1 FROM pg_depend d JOIN pg_rewrite r ON r.oid = d.objid
+        LEFT JOIN pg_attribute a ON a.attrelid = d.refobjid AND a.attnum = d.refobjsubid
+        WHERE d.refobjid = rel::regclass AND (col IS NULL OR a.attname = lower(col)) AND r.ev_class <> rel::regclass
+        UNION
+        SELECT r.ev_class, deps.level + 1 FROM deps JOIN pg_depend d ON d.refobjid = deps.oid JOIN pg_rewrite r ON r.oid = d.objid
+        WHERE r.ev_class <> deps.oid)
+    SELECT n.nspname, c.relname, pg_get_viewdef(c.oid), max(deps.level)
+    FROM deps JOIN pg_class c ON c.oid = deps.oid JOIN pg_namespace n ON n.oid = c.relnamespace
+    GROUP BY n.nspname, c.relname, c.oid;
+END $f$;
+CREATE OR REPLACE FUNCTION standin.drop_column(tbl text, col text) RETURNS void LANGUAGE plpgsql AS $f$
+BEGIN
+    PERFORM standin.keep_dependent_views(tbl, col);
+    EXECUTE format('ALTER TABLE %s DROP COLUMN %I CASCADE', tbl, lower(col));
+END $f$;
+CREATE OR REPLACE FUNCTION standin.drop_view(name text) RETURNS void LANGUAGE plpgsql AS $f$
+BEGIN
+    PERFORM standin.keep_dependent_views(name, NULL);
+    EXECUTE format('DROP VIEW %s CASCADE', name);
+END $f$;
 
 CREATE OR REPLACE FUNCTION public.object_id(objname text, objtype text DEFAULT NULL) RETURNS integer LANGUAGE plpgsql STABLE AS $f$
 DECLARE

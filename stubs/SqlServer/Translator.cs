@@ -658,6 +658,7 @@ namespace SqlServerStandIn
                 this.RecordNames(tokens);
                 this.RewriteTop(tokens);
                 this.Emit(tokens, 0, tokens.Count, sb);
+                sb.Append("; SELECT standin.restore_views()");
                 return;
             }
             if (what == "FUNCTION" || what == "TRIGGER" || what == "TYPE")
@@ -689,6 +690,16 @@ namespace SqlServerStandIn
                 i += 2;
             string action = tokens[i].Upper;
             List<List<Token>> items = Parser.SplitArguments(tokens.GetRange(i + 1, tokens.Count - i - 1));
+            if (action == "DROP" && items.Count == 1 && items[0].Count == 2 && (items[0][0].Is("CONSTRAINT") || items[0][0].Is("COLUMN")))
+            {
+                // A default is no constraint in PostgreSQL: standin.drop_constraint drops the constraint, or the default
+                // sys.default_constraints names so. standin.drop_column keeps the views that read the column.
+                StringBuilder table = new StringBuilder();
+                this.Emit(tokens, 2, nameEnd, table);
+                sb.Clear().Append("SELECT standin.drop_").Append(items[0][0].Value.ToLowerInvariant()).Append("('")
+                    .Append(table.ToString().Trim().Replace("'", "''")).Append("', '").Append(items[0][1].Value.Replace("'", "''")).Append("')");
+                return;
+            }
             if (action == "ADD")
             {
                 for (int k = 0; k < items.Count; k++)
@@ -696,6 +707,7 @@ namespace SqlServerStandIn
                     sb.Append(k == 0 ? " ADD " : ", ADD ");
                     this.EmitTableItem(items[k], sb);
                 }
+                sb.Append("; SELECT standin.restore_views()");
             }
             else if (action == "DROP")
             {
@@ -751,6 +763,14 @@ namespace SqlServerStandIn
                     sb.Append('.');
                 }
                 this.Emit(tokens, 2, on, sb);
+                return;
+            }
+            if (tokens[1].Is("VIEW") && !tokens[2].Is("IF") && (tokens.Count == 3 || (tokens.Count == 5 && tokens[3].IsOp("."))))
+            {
+                // Views that read this one are kept (standin.pending_views) and made again with the next view.
+                StringBuilder view = new StringBuilder();
+                this.Emit(tokens, 2, tokens.Count, view);
+                sb.Append("SELECT standin.drop_view('").Append(view.ToString().Trim().Replace("'", "''")).Append("')");
                 return;
             }
             this.Emit(tokens, 0, tokens.Count, sb);

@@ -97,6 +97,19 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>A field added to an entity's grid and saved becomes a column of the entity's view, named as the label with underscores for blanks.</summary>
+        [Fact]
+        public void ExtensibilitySavesANewFieldIntoTheEntitysTables()
+        {
+            var label = "Field entity " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            TestModel.CreateLdmEntity(_site.SignIn(), label, "Issuer name");
+
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                Assert.Equal(0, Scalar(connection, "SELECT COUNT([Issuer_name]) FROM [ldm].[" + label.Replace(' ', '_') + "]"));
+            }
+        }
+
         /// <summary>
         /// On the extended attributes tab, choosing the ldm schema lists its entities, and choosing an entity lists its
         /// field groups (the entity's items came with a callback, so the entity box posts its value with its item).

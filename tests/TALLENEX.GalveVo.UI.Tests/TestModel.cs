@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
+using Xunit;
 
 namespace TALLENEX.GalveVo.UI.Tests
 {
@@ -79,6 +81,37 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
             Execute(sql, all);
             return Convert.ToInt64(Scalar(Find, parameters));
+        }
+
+        /// <summary>
+        /// Enters a new ldm entity with the given text fields on the Extensibility tab as a user does, so the metadata
+        /// managers make its tables, views and history model; its id. The label's blanks become underscores in its name.
+        /// </summary>
+        public static long CreateLdmEntity(Browser browser, string label, params string[] fields)
+        {
+            const string path = "pagACInvest.aspx?tabid=2000";
+            var page = browser.Get(path);
+            var schema = new Dictionary<string, string> { { Browser.FieldName(page, "cboSchema"), "ldm" } };
+            var editing = browser.Callback(path, page, "TlCbPnl", "newEntity~1", schema);
+            Assert.Null(browser.Callback(path, page, "Tl", "UPDATE", editing, new Dictionary<string, string>(schema) { { "DXEditor0", label } }).Failure);
+            const string Find = "SELECT e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'ldm' AND e.entity_label = @label";
+            var entity = Convert.ToInt64(Scalar(Find, new object[] { "@label", label }));
+            var focused = new Dictionary<string, string>(schema) { { Browser.FieldName(page, "Tl"), "{\"s\":[],\"f\":\"" + entity + "\"}" } };
+            var grid = browser.Callback(path, page, "TlCbPnl", "loadattributes~1", focused);
+            var gv = Browser.FieldName(grid, "Gv");
+            foreach (var field in fields)
+            {
+                // Gv's editors are its columns after the command column; a list posts the index of its item: the entity's
+                // only field group, the first data type (Text).
+                var form = browser.Callback(path, page, gv, "ADDNEW", grid, focused);
+                grid = browser.Callback(path, page, gv, "UPDATE", form, new Dictionary<string, string>(focused)
+                {
+                    { "DXEditor1", field }, { "DXEditor2", "0" }, { "DXEditor3", "0" }, { "DXEditor4", "100" }, { "DXEditor9", "on" }
+                });
+                Assert.Contains(field, grid.Body);
+            }
+            Assert.Equal("0|0", browser.Callback(path, page, "Cb", "Save", grid, focused).Body);
+            return entity;
         }
 
         private static void Execute(string sql, object[] parameters)

@@ -1076,6 +1076,10 @@ namespace DevExpress.Web.ASPxTreeList
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            // A tree added with its page's Load gets its posted state only after every control has loaded; it takes it
+            // now, so a control loading after it (a grid selecting its rows for the focused node) sees the focus.
+            if (Page != null && Page.IsPostBack)
+                LoadPostedState(Page.Request.Form[UniqueID]);
             if (Page != null && Page.IsPostBack && IsEditing)
                 EnsureDataHierarchy();
         }
@@ -1091,9 +1095,18 @@ namespace DevExpress.Web.ASPxTreeList
             EnsureChildControls();
         }
 
+        bool postedStateLoaded, postedStateChanged;
+
         bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
         {
-            string posted = postCollection[postDataKey];
+            return LoadPostedState(postCollection[postDataKey]);
+        }
+
+        bool LoadPostedState(string posted)
+        {
+            if (postedStateLoaded)
+                return postedStateChanged;
+            postedStateLoaded = true;
             if (string.IsNullOrEmpty(posted))
                 return false;
             var state = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(posted);
@@ -1127,6 +1140,7 @@ namespace DevExpress.Web.ASPxTreeList
                 ViewState["FocusedNodeChanged"] = true;
                 changed = true;
             }
+            postedStateChanged = changed;
             return changed;
         }
 
