@@ -24,16 +24,19 @@
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
                       <dxgl:ASPxGridLookup ID="glComposition" runat="server" KeyFieldName="CompositionId" TextFormatString="{0}; {1}">
+                        <ClientSideEvents ValueChanged="function(s, e) { cbpReloadVersions.PerformCallback('clear~1'); }" />
                         <Columns>
                           <dxwgv:GridViewDataTextColumn FieldName="CompositionId" Caption="Id" />
                           <dxwgv:GridViewDataTextColumn FieldName="CompositionName" Caption="Composition" />
                         </Columns>
                       </dxgl:ASPxGridLookup>
-                      <dxcp:ASPxCallbackPanel ID="cbpReloadVersions" runat="server" OnCallback="cbpReloadVersions_Callback">
+                      <dxcp:ASPxCallbackPanel ID="cbpReloadVersions" runat="server" ClientInstanceName="cbpReloadVersions" OnCallback="cbpReloadVersions_Callback">
                         <PanelCollection>
                           <dxp:PanelContent runat="server">
                             <dxwgv:ASPxGridView ID="grdCompositionVersions" runat="server">
+                              <ClientSideEvents SelectionChanged="function(s, e) { contentCBP.PerformCallback('load~1'); }" />
                               <Columns>
+                                <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
                                 <dxwgv:GridViewDataTextColumn FieldName="CompositionViewId" Caption="View" />
                                 <dxwgv:GridViewDataTextColumn FieldName="VersionedCompositionId" Caption="Version" />
                                 <dxwgv:GridViewDataDateColumn FieldName="ViewCreationDate" Caption="Run" />
@@ -56,14 +59,16 @@
           <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-                <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback">
+                <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" ClientInstanceName="contentCBP" OnCallback="contentCBP_Callback">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
                       <dxe:ASPxLabel ID="lblViewID" runat="server" />
                       <dxe:ASPxLabel ID="lblViewName" runat="server" />
                       <dxe:ASPxLabel ID="lblViewVersId" runat="server" />
                       <dxe:ASPxLabel ID="lblViewLabel" runat="server" />
-                      <dxe:ASPxButton ID="btnViewMode" runat="server" />
+                      <dxe:ASPxButton ID="btnViewMode" runat="server" AutoPostBack="false">
+                        <ClientSideEvents Click="function(s, e) { contentCBP.PerformCallback('view~' + document.getElementById(s.id).value); }" />
+                      </dxe:ASPxButton>
                       <asp:MultiView ID="mView" runat="server">
                         <asp:View ID="designView" runat="server">
                           <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server">
@@ -73,9 +78,13 @@
                                 <dxrp:ASPxRoundPanel ID="columnsGroupBox" runat="server" />
                                 <dxe:ASPxListBox ID="lbAvailable" runat="server" />
                                 <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
-                                <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
+                                <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" Text="&gt;&gt;" AutoPostBack="false">
+                                  <ClientSideEvents Click="function(s, e) { contentCBP.PerformCallback('moveall~available'); }" />
+                                </dxe:ASPxButton>
                                 <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
-                                <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" />
+                                <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" Text="&lt;&lt;" AutoPostBack="false">
+                                  <ClientSideEvents Click="function(s, e) { contentCBP.PerformCallback('moveall~chosen'); }" />
+                                </dxe:ASPxButton>
                                 <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
                                 <dxrp:ASPxRoundPanel ID="attributesRP" runat="server" />
                                 <dxe:ASPxListBox ID="lbChosen" runat="server" />
