@@ -8,8 +8,9 @@ GO
 
 -- Rules. A master rule is the lasting id (`insert ... default values`); every saved version is a row of adm.rules
 -- under it, the enabled one being current. rule_type, result_type: ContractModel RuleType, ResultType.
+-- Master ids start at 10: the logic engine's RulesCache holds its built-in rules under ids 1 to 9.
 CREATE TABLE adm.master_rules (
-    master_rule_id int IDENTITY(1,1) NOT NULL PRIMARY KEY
+    master_rule_id int IDENTITY(10,1) NOT NULL PRIMARY KEY
 )
 GO
 CREATE TABLE adm.rules (

@@ -53,6 +53,18 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
             Assert.Equal(expected, engine.Execute("PriceBand"));
         }
 
+        [Theory]
+        [InlineData(12, "HIGH")]
+        [InlineData(8, "LOW")]
+        public void ExpressionRuleEvaluatesItsIfThenElseScript(int price, string expected)
+        {
+            var band = new ExpressionRule("Band", ResultType.String);
+            band.Script = "IF %1 * 2 > 20 THEN RULE.Uppercase(\"high\") ELSE \"LOW\" ENDIF";
+            var engine = EngineFactory.Create(band.AsLogicRule(), EngineFactory.BuiltIn("Uppercase", ResultType.String));
+
+            Assert.Equal(expected, engine.Execute("Band", new List<object> { price }));
+        }
+
         [Fact]
         public void DateDiffGivesTheAbsoluteDifferenceInTheRequestedUnit()
         {

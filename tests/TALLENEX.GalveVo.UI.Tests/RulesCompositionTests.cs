@@ -20,7 +20,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         // The text an ASPxCallback sends back to its CallbackComplete handler: ASP.NET puts "n|" and n characters of
         // event validation before it.
-        private static string Result(Answer answer)
+        internal static string Result(Answer answer)
         {
             Assert.Null(answer.Failure);
             var bar = answer.Body.IndexOf('|');
@@ -105,7 +105,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         // A new function made in the function builder (cbkNewFunction); returns its master rule id.
-        private static int CreateFunction(Browser browser, string name)
+        internal static int CreateFunction(Browser browser, string name)
         {
             const string popup = "pop_function_builder.aspx?funcid=ALL";
             var page = browser.Get(popup);

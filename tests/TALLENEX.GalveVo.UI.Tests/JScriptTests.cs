@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>The function builder's test run, which evaluates the function's script (the logic engine's JScript eval).</summary>
+    [Collection("UI site")]
+    public class JScriptTests
+    {
+        private readonly UiSiteFixture _site;
+
+        public JScriptTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void FunctionBuilderTestRunEvaluatesTheSavedScript()
+        {
+            var browser = _site.SignIn();
+            var name = "uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var id = RulesCompositionTests.CreateFunction(browser, name);
+
+            // Opened with the function's id, the builder selects it in the function list.
+            var popup = "pop_function_builder.aspx?funcid=" + id;
+            var page = browser.Get(popup);
+            Assert.Null(page.Failure);
+            // Result type item 1 is Number.
+            Assert.Null(browser.Callback(popup, page, "cbpFunctionBuilderDetails", "savefunction~1", new Dictionary<string, string>
+            {
+                { "txtFunctionName", name }, { "cboResultType", "1" }, { "funcTextArea", "IF 6 * 7 > 40 THEN 6 * 7 ELSE 0 ENDIF" },
+            }).Failure);
+            Assert.Null(browser.Callback(popup, page, "cbpTest", "loadtestgrid~").Failure);
+
+            Assert.Equal("42", RulesCompositionTests.Result(browser.Callback(popup, page, "cbkExecute", "run~1")));
+        }
+    }
+}
