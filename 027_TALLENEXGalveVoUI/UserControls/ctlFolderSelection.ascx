@@ -6,6 +6,8 @@
 <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
 <dxcp:ASPxCallbackPanel ID="cbpFolder" runat="server" />
 <dxe:ASPxTextBox ID="txtSelectedFolder" runat="server" />
-<dxwtl:ASPxTreeList ID="treeList" runat="server" OnVirtualModeCreateChildren="treeList_VirtualModeCreateChildren" OnVirtualModeNodeCreating="treeList_VirtualModeNodeCreating" OnCustomJSProperties="treeList_CustomJSProperties" />
+<dxwtl:ASPxTreeList ID="treeList" runat="server" OnVirtualModeCreateChildren="treeList_VirtualModeCreateChildren" OnVirtualModeNodeCreating="treeList_VirtualModeNodeCreating" OnCustomJSProperties="treeList_CustomJSProperties">
+  <SettingsBehavior AllowFocusedNode="True" />
+</dxwtl:ASPxTreeList>
 <dxe:ASPxButton ID="btnUsePath" runat="server" />
 <dxe:ASPxButton ID="btnClose" runat="server" />

@@ -32,6 +32,8 @@
                               <Columns>
                                 <dxwtl:TreeListDataColumn FieldName="RuleSetName" Caption="Mapping sets" />
                               </Columns>
+                              <SettingsBehavior AllowFocusedNode="True" />
+                              <ClientSideEvents FocusedNodeChanged="function(s,e){ContentCbp.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
                             </dxwtl:ASPxTreeList>
                           </dxp:PanelContent>
                         </PanelCollection>

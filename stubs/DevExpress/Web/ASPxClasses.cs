@@ -156,6 +156,16 @@ namespace DevExpress.Web.ASPxClasses
                     "null", "function(m){alert(m);}", true);
         }
 
+        /// <summary>
+        /// Script of a callback result handler (given r, the rendered control) that puts r in place of the element with the
+        /// client id and runs the scripts r holds (client objects, their members, Init handlers), which the browser does not run.
+        /// </summary>
+        internal static string ReplaceElementScript(string clientId)
+        {
+            return "var d=document.getElementById('" + clientId + "');if(d){d.outerHTML=r;var t=document.createElement('template');t.innerHTML=r;"
+                + "var c=t.content.querySelectorAll('script');for(var i=0;i<c.length;i++){try{(0,eval)(c[i].text);}catch(x){}}}";
+        }
+
         protected string GetPostBackScript(string argument)
         {
             if (Page == null)
@@ -175,7 +185,11 @@ namespace DevExpress.Web.ASPxClasses
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
+            // The element carries the client id also when the control has no ID, as client script finds it by its client object's name.
+            bool automaticId = ID == null;
             base.AddAttributesToRender(writer);
+            if (automaticId)
+                writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
             if (!ClientVisible)
                 writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
             if (paddings != null)
@@ -203,11 +217,11 @@ namespace DevExpress.Web.ASPxClasses
             state["id"] = ClientID;
             var json = new JavaScriptSerializer().Serialize(state);
             writer.Write("<script type=\"text/javascript\">window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]=" + json + ";</script>");
-            // The client Init handler runs once the page has loaded, given the client object.
+            // The client Init handler runs once the page has loaded (at once when the control came with a callback), given the client object.
             var eventsProperty = GetType().GetProperty("ClientSideEvents", typeof(ClientSideEvents));
             var events = eventsProperty == null ? null : eventsProperty.GetValue(this, null) as ClientSideEvents;
             if (events != null && events.Init.Length > 0)
-                writer.Write("<script type=\"text/javascript\">window.addEventListener('load',function(){try{(" + events.Init + ")(window[\""
+                writer.Write("<script type=\"text/javascript\">(function(f){if(document.readyState=='complete')f();else window.addEventListener('load',f);})(function(){try{(" + events.Init + ")(window[\""
                     + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],{});}catch(x){}});</script>");
         }
 

@@ -1026,7 +1026,7 @@ namespace DevExpress.Web.ASPxEditors
             string endCallback = edit.ClientSideEvents.EndCallback;
             writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].PerformCallback=function(arg){"
                 + edit.GetCallbackScript("arg",
-                    "function(r){var d=document.getElementById('" + edit.ClientID + "');if(d){d.outerHTML=r;}"
+                    "function(r){" + ASPxWebControl.ReplaceElementScript(edit.ClientID)
                     + (endCallback.Length > 0 ? "(" + endCallback + ")(window['" + name + "'],{});" : string.Empty) + "}")
                 + ";};</script>");
         }

@@ -81,6 +81,8 @@ namespace DevExpress.Web.ASPxGridView
         string editFormContainerKey;
         Control editFormControl;
         readonly Dictionary<string, GridViewDataItemTemplateContainer> cellContainers = new Dictionary<string, GridViewDataItemTemplateContainer>();
+        /// <summary>Keys of the data rows shown, by visible index, for the client's SelectRowOnPage.</summary>
+        readonly Dictionary<string, string> pageRowKeys = new Dictionary<string, string>();
         readonly Dictionary<GridViewColumn, GridViewHeaderTemplateContainer> headerContainers = new Dictionary<GridViewColumn, GridViewHeaderTemplateContainer>();
         readonly Dictionary<int, GridViewDetailRowTemplateContainer> detailContainers = new Dictionary<int, GridViewDetailRowTemplateContainer>();
         readonly Dictionary<GridViewDataColumn, GridViewEditItemTemplateContainer> editItemContainers = new Dictionary<GridViewDataColumn, GridViewEditItemTemplateContainer>();
@@ -1350,7 +1352,7 @@ namespace DevExpress.Web.ASPxGridView
             get
             {
                 string end = clientSideEvents.EndCallback;
-                return "function(r){var d=document.getElementById('" + ClientID + "');if(d){d.outerHTML=r;}"
+                return "function(r){" + ReplaceElementScript(ClientID)
                     + (end.Length > 0 ? "(" + end + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});" : string.Empty) + "}";
             }
         }
@@ -1573,6 +1575,7 @@ namespace DevExpress.Web.ASPxGridView
             foreach (var control in keep)
                 Controls.Add(control);
             cellContainers.Clear();
+            pageRowKeys.Clear();
             headerContainers.Clear();
             detailContainers.Clear();
             editItemContainers.Clear();
@@ -1758,10 +1761,14 @@ namespace DevExpress.Web.ASPxGridView
                 row.ApplyStyle(styles.SelectedRow);
             if (visibleIndex == FocusedRowIndex && settingsBehavior.AllowFocusedRow)
                 row.ApplyStyle(styles.FocusedRow);
+            if (key != null)
+                pageRowKeys[visibleIndex.ToString(CultureInfo.InvariantCulture)] = key;
             if (settingsBehavior.AllowFocusedRow)
                 row.Attributes["onclick"] = StateScript("o.f=" + visibleIndex.ToString(CultureInfo.InvariantCulture) + ";")
                     + ClientEventScript(clientSideEvents.FocusedRowChanged)
                     + (settingsBehavior.ProcessFocusedRowChangedOnServer && Page != null ? Page.ClientScript.GetPostBackEventReference(this, "FOCUS|" + visibleIndex.ToString(CultureInfo.InvariantCulture)) + ";" : string.Empty);
+            if (settingsBehavior.AllowSelectByRowClick && key != null)
+                row.Attributes["onclick"] += "window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'].SelectRowOnPage(" + visibleIndex.ToString(CultureInfo.InvariantCulture) + ",true);";
             if (settingsDetail.ShowDetailRow)
             {
                 var toggle = new TableCell();
@@ -2128,7 +2135,13 @@ namespace DevExpress.Web.ASPxGridView
             string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
             writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].PerformCallback=function(arg){"
                 + GetCallbackScript("'CUSTOM|'+arg", ReplaceScript) + ";};window[\"" + name + "\"].SendCallback=function(arg){"
-                + GetCallbackScript("'CALLBACK|'+arg", ReplaceScript) + ";};</script>");
+                + GetCallbackScript("'CALLBACK|'+arg", ReplaceScript) + ";};window[\"" + name + "\"].UpdateEdit=function(){"
+                + GetCommandScript("UPDATE") + ";};window[\"" + name + "\"].CancelEdit=function(){" + GetCommandScript("CANCEL") + ";};"
+                // Selects (with false: unselects) the row of a visible index on the page in the posted selection.
+                + "window[\"" + name + "\"].SelectRowOnPage=function(i,v){var k=" + new JavaScriptSerializer().Serialize(pageRowKeys) + "[i];if(k==null)return;"
+                + StateScript("var b=JSON.stringify(o.s),j=o.s.indexOf(k);if(v===false){if(j>=0)o.s.splice(j,1);}else if(" + (settingsBehavior.AllowSelectSingleRowOnly ? "true" : "false") + "){o.s=[k];}else if(j<0)o.s.push(k);")
+                + (clientSideEvents.SelectionChanged.Length > 0 ? "if(JSON.stringify(o.s)!=b)" + ClientEventScript(clientSideEvents.SelectionChanged) : string.Empty)
+                + "};</script>");
         }
 
         #endregion

@@ -133,7 +133,7 @@ namespace DevExpress.Web.ASPxCallbackPanel
             string endCallback = ClientSideEvents.EndCallback;
             writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].PerformCallback=function(arg){"
                 + GetCallbackScript("arg",
-                    "function(r){var d=document.getElementById('" + ClientID + "');if(d){d.outerHTML=r;}"
+                    "function(r){" + ReplaceElementScript(ClientID)
                     + (endCallback.Length > 0 ? "(" + endCallback + ")(window['" + name + "'],{});" : string.Empty) + "}")
                 + ";};</script>");
         }

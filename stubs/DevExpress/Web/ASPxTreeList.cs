@@ -1170,7 +1170,7 @@ namespace DevExpress.Web.ASPxTreeList
 
         string ReplaceScript
         {
-            get { return "function(r){var d=document.getElementById('" + ClientID + "');if(d){d.outerHTML=r;}}"; }
+            get { return "function(r){" + ReplaceElementScript(ClientID) + "}"; }
         }
 
         /// <summary>Commands: CUSTOM|arg, DATA|arg, EXPAND|key, COLLAPSE|key, FOCUS|key, STARTEDIT|key, NEWNODE|parentKey, UPDATE, CANCEL, DELETE|key, DRAG|key|newParentKey, SORT|column.</summary>
@@ -1319,8 +1319,13 @@ namespace DevExpress.Web.ASPxTreeList
             if (node.Key == FocusedNodeKey && settingsBehavior.AllowFocusedNode)
                 row.ApplyStyle(styles.FocusedNode);
             if (settingsBehavior.AllowFocusedNode)
-                row.Attributes["onclick"] = StateScript("o.f='" + HttpUtility.JavaScriptStringEncode(node.Key) + "';")
+            {
+                // A click focuses the node; the client FocusedNodeChanged handler runs when the focus moved.
+                string key = HttpUtility.JavaScriptStringEncode(node.Key), focused = clientSideEvents.FocusedNodeChanged;
+                row.Attributes["onclick"] = StateScript("var c=o.f!='" + key + "';o.f='" + key + "';")
+                    + (focused.Length > 0 ? "if(c)(" + focused + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});" : string.Empty)
                     + (settingsBehavior.ProcessFocusedNodeChangedOnServer ? GetCommandScript("FOCUS|" + node.Key) + ";" : string.Empty);
+            }
             // As DevExpress lays a node out: one indent cell per level, the last holding the expand
             // button, so Cells[node.Level] is the first data cell; it spans the deeper levels' indents.
             for (int level = 1; level < node.Level; level++)
@@ -1472,6 +1477,8 @@ namespace DevExpress.Web.ASPxTreeList
                 + "t.StartEdit=function(k){" + GetCallbackScript("'STARTEDIT|'+k", ReplaceScript) + ";};"
                 + "t.UpdateEdit=function(){" + GetCallbackScript("'UPDATE'", ReplaceScript) + ";};"
                 + "t.CancelEdit=function(){" + GetCallbackScript("'CANCEL'", ReplaceScript) + ";};"
+                + "t.DeleteNode=function(k){" + GetCallbackScript("'DELETE|'+k", ReplaceScript) + ";};"
+                + "t.GetFocusedNodeKey=function(){var f=JSON.parse(document.getElementById('" + ClientID + "_State').value).f;return f==null?'':f;};"
                 + "})(window[\"" + name + "\"]);</script>");
         }
 
