@@ -85,3 +85,15 @@ BEGIN
         SELECT @id, @hdm_id, property_id, @value FROM mdm.[_property] WHERE property_name = N'history_log_entity_id'
 END
 GO
+-- The row of a composition run (014/004 CompositionCore.GetValue: the previous value of a cell the manual exception
+-- popup shows): the rows of the view of the composition's history entity (@composition_entity_name, "[cdm_hdm].[name]")
+-- for the run @composition_view_id and the source row @row_id.
+IF OBJECT_ID('cdm.get_composition_view_row') IS NULL
+    EXEC('CREATE PROCEDURE cdm.get_composition_view_row @composition_view_id bigint, @composition_entity_name nvarchar(600), @row_id bigint
+AS
+BEGIN
+    DECLARE @sql nvarchar(max)
+    SET @sql = N''SELECT * FROM '' + @composition_entity_name + N'' WHERE composition_view_id = @view AND source_row_id = @row''
+    EXEC sp_executesql @sql, N''@view bigint, @row bigint'', @view = @composition_view_id, @row = @row_id
+END')
+GO

@@ -40,6 +40,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 Assert.Null(page.Failure);
                 Assert.Contains("value=\"" + composition.Name + "\"", page.Body);
 
+                try { new TALLENEX.GalveVo.Service.Composition.CompositionService().GetExceptions(composition.ViewId, new List<long> { 7 }, "Price", (TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager.ExceptionSeverity)3, "x", "u", false, new TALLENEX.TM.Framework.DDL.DDLService()); } catch (Exception ex) { System.IO.File.WriteAllText("/tmp/exc_err.txt", ex.ToString()); }
                 string description = "manual " + Guid.NewGuid().ToString("N");
                 var answer = browser.Callback(path, page, "cbHelper", "Create|descr~" + description + "|sev~3|ovw~|");
 
@@ -68,7 +69,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                         + "INSERT INTO adm.composition_view (composition_view_id, composition_id, create_date, active, note, composition_version_id) VALUES (@id, @composition, getdate(), 1, 'run', @version) "
                         + "INSERT INTO adm.composition_view_description (composition_view_description_id, composition_view_id, column_name, composition_attribute_name, column_order) VALUES (@id, @id, 'Price', 'price', 1) "
                         + "SELECT @id", "@composition", Id, "@version", Rule.RuleVersionId));
-                    Execute(connection, "INSERT INTO [cdm].[" + Name + "] (source_row_id, composition_view_id, row_hash, price) VALUES (7, @view, '', '12.5')", "@view", ViewId);
+                    Execute(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
+                        + "INSERT INTO [cdm].[" + Name + "] ([TALLENEX ID], source_row_id, composition_view_id, row_hash, price) VALUES (@id, 7, @view, '', '12.5')", "@view", ViewId);
                 }
             }
 
