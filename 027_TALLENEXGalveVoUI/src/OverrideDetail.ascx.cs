@@ -937,7 +937,7 @@ namespace TALLENEX.GalveVo.UI
                         case "Action":
                             try
                             {
-                                if (_isReadOnly)
+                                if (!_isReadOnly)
                                 {
                                     var commandId = (long)-1;
                                     if (long.TryParse(parameters["cmd"], out commandId))

@@ -43,6 +43,55 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// An Active composition override opened in the work item popup shows its composition, the cell's current value
+        /// in the composition's table and the override context's transitions; Reject moves the work item on.
+        /// </summary>
+        [Fact]
+        public void OverrideDetailShowsTheCellAndRejectsTheOverride()
+        {
+            using (var composition = new Composition())
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var logicEngine = new LogicEngineAdmin(System.Configuration.ConfigurationManager.ConnectionStrings["DefaultConnectionString"].ConnectionString);
+                int rule = logicEngine.AddRule(new LogicRule("fixed " + composition.Name, ResultType.String, RuleType.Literal, "Delivery"), "uitest");
+                // The override of the cell (price of source row 7) with its row, and its Active work item (context 2).
+                long overrideId = Convert.ToInt64(Scalar(connection, "DECLARE @id bigint, @row bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT EXEC mdm.get_next_identifier NULL, @row OUTPUT "
+                    + "INSERT INTO adm.override (override_id, process_id, process_name, target_attribute_name, override_rule_id, description, active_date, original_value, active, source_rule_id, created_user, activity_id, exception_id) "
+                    + "VALUES (@id, @composition, @name, 'price', @rule, 'override of a price', getdate(), '11.0', 1, 1, 'uitest', 5, 0) "
+                    + "INSERT INTO adm.override_row (override_row_id, override_id, row_id, entity_id) VALUES (@row, @id, 7, 1) SELECT @id",
+                    "@composition", composition.Id, "@name", composition.Name, "@rule", rule));
+                long workItemId = Convert.ToInt64(Scalar(connection, "INSERT INTO adm.workitem (context_id, object_id, current_state_id, note, activity_id, date_created, message, last_updated_date, last_updated_user, identifier, error_message) "
+                    + "VALUES (2, @object, 1, '', 5, getdate(), 'Override', getdate(), @user, '', ''); SELECT SCOPE_IDENTITY()", "@object", overrideId, "@user", _site.UserName));
+                Execute(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
+                try
+                {
+                    var browser = _site.SignIn();
+                    string popup = string.Format("popProcessMgmtWorkItemDetail.aspx?itemId={0}&objectId={1}&contextId=2&activityId=5&defPopup=c_popWorkItem&endCb=endWorkItem", workItemId, overrideId);
+                    var page = browser.Get(popup);
+
+                    Assert.Null(page.Failure);
+                    Assert.Contains("value=\"" + composition.Name + "\"", page.Body);
+                    Assert.Matches("txtOvdVal_I\"[^>]*value=\"12.5\"", page.Body);
+                    Assert.Contains("Status: Active", page.Body);
+                    Assert.Contains("btnReject_202_", page.Body);
+
+                    var answer = browser.Callback(popup, page, "cbHelper", "Action|cmd~202|");
+
+                    Assert.Contains("Operation succeeded.", answer.Body);
+
+                    Assert.Equal(3, Convert.ToInt32(Scalar(connection, "SELECT current_state_id FROM adm.workitem WHERE workitem_id = @id", "@id", workItemId)));
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.ui_user_role WHERE username = @user", "@user", _site.UserName);
+                    Execute(connection, "DELETE FROM adm.workitem WHERE workitem_id = @id", "@id", workItemId);
+                    Execute(connection, "DELETE FROM adm.override_row WHERE override_id = @id DELETE FROM adm.override WHERE override_id = @id", "@id", overrideId);
+                    logicEngine.DeleteRule(rule);
+                }
+            }
+        }
+
         /// <summary>A composition saved with its data model, with an active view and one row (source row 7, price 12.5).</summary>
         private sealed class Composition : IDisposable
         {
