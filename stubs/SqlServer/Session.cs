@@ -471,7 +471,7 @@ namespace SqlServerStandIn
             throw new SqlError(137, "Must declare the scalar variable \"" + name + "\".", 15, 2);
         }
 
-        private NpgsqlCommand Command(Translation t)
+        public NpgsqlCommand Command(Translation t)
         {
             NpgsqlCommand cmd = new NpgsqlCommand(t.Sql, this.Pg);
             cmd.CommandTimeout = 0;

@@ -1,5 +1,5 @@
 // Stands in for SQL Server: one client's TDS conversation — pre-login (no encryption), LOGIN7 (any login is accepted),
-// SQL batches, RPC requests, transaction manager requests (BEGIN/COMMIT/ROLLBACK from SqlTransaction) and attention.
+// SQL batches, RPC requests, bulk loads (SqlBulkCopy, see BulkCopy.cs), transaction manager requests (BEGIN/COMMIT/ROLLBACK from SqlTransaction) and attention.
 // A client that asks for MARS (MultipleActiveResultSets=True) gets it: after login its TDS packets travel in SMP
 // (session multiplexing) packets, each SMP session a request stream of its own over the one database session.
 using System;
@@ -13,7 +13,7 @@ namespace SqlServerStandIn
 {
     public class TdsConnection
     {
-        private const byte SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, TransactionManager = 0x0E, Login7 = 0x10, PreLogin = 0x12;
+        private const byte SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, BulkLoad = 0x07, TransactionManager = 0x0E, Login7 = 0x10, PreLogin = 0x12;
         private const byte StatusResetConnection = 0x08, StatusResetConnectionSkipTran = 0x10;
 
         private static int spidCounter = 50;
@@ -24,6 +24,7 @@ namespace SqlServerStandIn
         private readonly Dictionary<ushort, MarsSession> marsSessions = new Dictionary<ushort, MarsSession>();
         private readonly Session session;
         private readonly Interpreter interpreter;
+        private readonly BulkCopy bulkCopy;
         private int packetSize = 4096;
 
         public TdsConnection(TcpClient client)
@@ -34,6 +35,7 @@ namespace SqlServerStandIn
             this.output = this.stream;
             this.session = new Session(Interlocked.Increment(ref spidCounter));
             this.interpreter = new Interpreter(this.session);
+            this.bulkCopy = new BulkCopy(this.session, this.interpreter);
         }
 
         public void Run()
@@ -134,11 +136,17 @@ namespace SqlServerStandIn
                 if ((status & (StatusResetConnection | StatusResetConnectionSkipTran)) != 0)
                     this.session.Reset();
                 BinaryReader r = new BinaryReader(new MemoryStream(message), Encoding.Unicode);
-                SkipAllHeaders(r);
+                if (type != BulkLoad)
+                    SkipAllHeaders(r);
                 switch (type)
                 {
                     case SqlBatch:
-                        this.interpreter.RunBatch(Encoding.Unicode.GetString(message, (int)r.BaseStream.Position, message.Length - (int)r.BaseStream.Position));
+                        string batch = Encoding.Unicode.GetString(message, (int)r.BaseStream.Position, message.Length - (int)r.BaseStream.Position);
+                        if (!this.bulkCopy.RunBatch(batch))
+                            this.interpreter.RunBatch(batch);
+                        break;
+                    case BulkLoad:
+                        this.bulkCopy.Load(r);
                         break;
                     case Rpc:
                         this.RunRpc(r);

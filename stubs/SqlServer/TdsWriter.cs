@@ -11,6 +11,8 @@ namespace SqlServerStandIn
     {
         public string Name;
         public TdsType Type;
+        /// <summary>COLMETADATA flags: nullable and updateable; 0x10 marks an identity column.</summary>
+        public ushort Flags = 0x0009;
     }
 
     public class TdsWriter
@@ -74,7 +76,7 @@ namespace SqlServerStandIn
             foreach (Column c in columns)
             {
                 this.w.Write(0u);
-                this.w.Write((ushort)0x0009);
+                this.w.Write(c.Flags);
                 c.Type.WriteInfo(this.w);
                 this.BVarChar(c.Name);
             }
