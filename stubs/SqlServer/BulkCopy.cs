@@ -1,7 +1,8 @@
 // Stands in for SQL Server's bulk load (what SqlBulkCopy sends): the batch asking for the destination table's columns
 // (SET FMTONLY ON select * from t ...; exec ..sp_tablecollations_100 N't'), the `insert bulk t (...)` batch naming
 // the destination, then the BulkLoad message (TDS type 0x07: COLMETADATA, ROW tokens, DONE) whose rows are inserted
-// into the table, one parameterised INSERT per row.
+// into the table, one parameterised INSERT per row. As in SQL Server, a NULL takes the column's default unless the
+// `insert bulk` asks WITH (KEEP_NULLS).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +20,7 @@ namespace SqlServerStandIn
         private readonly Session session;
         private readonly Interpreter interpreter;
         private string table;
+        private bool keepNulls;
 
         public BulkCopy(Session session, Interpreter interpreter)
         {
@@ -40,6 +42,7 @@ namespace SqlServerStandIn
             if (!m.Success)
                 return false;
             this.table = m.Groups[1].Value;
+            this.keepNulls = Regex.IsMatch(sql, @"\)\s*with\s*\([^)]*KEEP_NULLS", RegexOptions.IgnoreCase);
             this.session.Writer.Done(TdsWriter.TokenDone, 0, 0, 0);
             return true;
         }
@@ -106,8 +109,7 @@ namespace SqlServerStandIn
                 types.Add(TdsType.ReadInfo(r));
                 names.Add(System.Text.Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2)));
             }
-            string sql = "INSERT INTO " + this.table + " (" + string.Join(", ", names.Select(n => "[" + n.Replace("]", "]]") + "]"))
-                + ") VALUES (" + string.Join(", ", names.Select((n, i) => "@bulk" + i)) + ")";
+            string into = "INSERT INTO " + this.table + " (" + string.Join(", ", names.Select(n => "[" + n.Replace("]", "]]") + "]")) + ") VALUES (";
             Frame frame = new Frame();
             for (int i = 0; i < count; i++)
                 frame.Variables["@bulk" + i] = new Variable { Name = "@bulk" + i, Type = types[i].SqlType };
@@ -116,7 +118,8 @@ namespace SqlServerStandIn
             {
                 for (int i = 0; i < count; i++)
                     frame.Variables["@bulk" + i].Value = types[i].ReadValue(r);
-                this.session.Query(Translate(sql, frame), false);
+                string values = string.Join(", ", names.Select((n, i) => this.keepNulls || !(frame.Variables["@bulk" + i].Value is DBNull) ? "@bulk" + i : "DEFAULT"));
+                this.session.Query(Translate(into + values + ")", frame), false);
                 rows++;
             }
             this.table = null;
