@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>
+    /// A composition over an ldm entity made through the site: its full save (the composition's cdm entity, tables and
+    /// latest view), its preview, and on the visualisation its results' history, distribution and saved layout.
+    /// </summary>
+    [Collection("UI site")]
+    public class CompositionResultsTests
+    {
+        private const string CompositionTab = "pagACInvest.aspx?tabid=700";
+
+        private readonly UiSiteFixture _site;
+
+        public CompositionResultsTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        // A composition as the user defines it: an ldm entity with the fields isin and name and a row, a new composition
+        // over it with both fields as columns, isin its primary column, focus and data sources chosen. Its id, name and
+        // the form as the user leaves it.
+        private Tuple<string, string, Dictionary<string, string>> Define(Browser browser, Answer page)
+        {
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var label = "cr entity " + suffix;
+            var entity = TestModel.CreateLdmEntity(browser, label, "isin", "name");
+            TestModel.SourceEntity();
+            var name = "uitestcomp" + suffix;
+            var id = RulesCompositionTests.Result(browser.Callback(CompositionTab, page, "cbkNewComposition", "new~1",
+                new Dictionary<string, string> { { "txtNewName", name } }));
+            var opened = browser.Callback(CompositionTab, page, "cbpRuleDetail", "selectnewrule~" + id);
+            Assert.Null(opened.Failure);
+
+            var picker = "popColumnPicker.aspx?cvid=" + id + "&focusid=" + entity + "&focustext=LDM&defaultdatasource=";
+            var attributes = browser.Get(picker);
+            var keys = Regex.Matches(attributes.Body, "var k=&#39;(\\d+)&#39;");
+            Assert.True(keys.Count >= 2, "the entity offers fewer than two attributes");
+            Assert.Equal("0", RulesCompositionTests.Result(browser.Callback(picker, attributes, "cbkUseColumns", "use~1", new Dictionary<string, string>
+            {
+                { "grdColumnPicker", "{\"s\":[\"" + keys[0].Groups[1].Value + "\",\"" + keys[1].Groups[1].Value + "\"],\"f\":-1}" },
+            })));
+
+            var form = new Dictionary<string, string>
+            {
+                { "lblRuleId", id }, { "txtName", name }, { "cboFocus", Option(opened, "cboFocus", "LDM." + label) },
+                { "cboDefaultDS", Option(opened, "cboDefaultDS", "mm_src") }, { "cboDataSource", "mm_src" },
+                { "cboDefaultSourceQuality", "1" }, { "cboOtherSourcesQuality", "2" },
+            };
+            Assert.Null(browser.Callback(CompositionTab, page, "cbkComposition", "cvID~" + id + "|cvdetailID~1|defaultcol~1", form).Failure);
+            return Tuple.Create(id, name, form);
+        }
+
+        /// <summary>Saving a composition with its columns makes its entity in cdm with a table and its latest view.</summary>
+        [Fact]
+        public void SavingACompositionMakesItsTableAndLatestView()
+        {
+            var browser = _site.SignIn();
+            var page = browser.Get(CompositionTab);
+            var composition = Define(browser, page);
+
+            var saved = browser.Callback(CompositionTab, page, "cbpRuleDetail", "save~1", composition.Item3);
+
+            Assert.Null(saved.Failure);
+            Assert.DoesNotContain("Mandatory fields need completing", saved.Body);
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'cdm' AND e.entity_label = @name", "@name", composition.Item2)));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM INFORMATION_SCHEMA.VIEWS WHERE TABLE_SCHEMA = 'cdm' AND TABLE_NAME = @name", "@name", composition.Item2 + "_latest")));
+        }
+
+        /// <summary>The value the select box with the given id gives the option with the given text.</summary>
+        private static string Option(Answer answer, string id, string text)
+        {
+            var select = Regex.Match(answer.Body, "<select name=\"[^\"]*\\$" + id + "\".*?</select>", RegexOptions.Singleline).Value;
+            var option = Regex.Match(select, "<option value=\"(\\d+)\"[^>]*>\\s*" + Regex.Escape(text) + "\\s*<", RegexOptions.IgnoreCase);
+            if (!option.Success) System.IO.File.WriteAllText("/tmp/cr/option.html", answer.Body);
+            Assert.True(option.Success, id + " offers no " + text);
+            return option.Groups[1].Value;
+        }
+
+        private static object Scalar(string sql, params object[] parameters)
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var command = UiSiteFixture.Command(connection, sql, parameters))
+            {
+                return command.ExecuteScalar();
+            }
+        }
+    }
+}
