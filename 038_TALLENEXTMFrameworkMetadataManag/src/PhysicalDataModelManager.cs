@@ -1262,6 +1262,8 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
                 }
 
                 table.Alter();
+                // The table's procedures take every column, so they are made again with the new one.
+                CreateCommands(attribute.AttributeGroup.Entity);
             }
 
             return attribute;

@@ -22,14 +22,14 @@ namespace TALLENEX.GalveVo.UI.Tests
             _site = site;
         }
 
-        // A composition as the user defines it: an ldm entity with the fields isin and name and a row, a new composition
-        // over it with both fields as columns, isin its primary column, focus and data sources chosen. Its id, name and
+        // A composition as the user defines it: an ldm entity with the field isin, a new composition
+        // over it with its external reference and isin as columns, the first its primary column, focus and data sources chosen. Its id, name and
         // the form as the user leaves it.
         private Tuple<string, string, Dictionary<string, string>> Define(Browser browser, Answer page)
         {
             var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
             var label = "cr entity " + suffix;
-            var entity = TestModel.CreateLdmEntity(browser, label, "isin", "name");
+            var entity = TestModel.CreateLdmEntity(browser, label, "isin");
             TestModel.SourceEntity();
             var name = "uitestcomp" + suffix;
             var id = RulesCompositionTests.Result(browser.Callback(CompositionTab, page, "cbkNewComposition", "new~1",
@@ -77,7 +77,6 @@ namespace TALLENEX.GalveVo.UI.Tests
         {
             var select = Regex.Match(answer.Body, "<select name=\"[^\"]*\\$" + id + "\".*?</select>", RegexOptions.Singleline).Value;
             var option = Regex.Match(select, "<option value=\"(\\d+)\"[^>]*>\\s*" + Regex.Escape(text) + "\\s*<", RegexOptions.IgnoreCase);
-            if (!option.Success) System.IO.File.WriteAllText("/tmp/cr/option.html", answer.Body);
             Assert.True(option.Success, id + " offers no " + text);
             return option.Groups[1].Value;
         }
