@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -8,7 +7,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 {
     /// <summary>
     /// A composition over an ldm entity made through the site: its full save (the composition's cdm entity, tables and
-    /// latest view), its preview, and on the visualisation its results' history, distribution and saved layout.
+    /// latest view).
     /// </summary>
     [Collection("UI site")]
     public class CompositionResultsTests
@@ -25,19 +24,21 @@ namespace TALLENEX.GalveVo.UI.Tests
         // A composition as the user defines it: an ldm entity with the field isin, a new composition
         // over it with its external reference and isin as columns, the first its primary column, focus and data sources chosen. Its id, name and
         // the form as the user leaves it.
-        private Tuple<string, string, Dictionary<string, string>> Define(Browser browser, Answer page)
+        // The tab is opened after the entity is made, so that its focus list (kept in the page's view state) offers it.
+        private Tuple<string, string, Dictionary<string, string>, string> Define(Browser browser, out Answer page)
         {
             var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
             var label = "cr entity " + suffix;
             var entity = TestModel.CreateLdmEntity(browser, label, "isin");
             TestModel.SourceEntity();
+            page = browser.Get(CompositionTab);
             var name = "uitestcomp" + suffix;
             var id = RulesCompositionTests.Result(browser.Callback(CompositionTab, page, "cbkNewComposition", "new~1",
                 new Dictionary<string, string> { { "txtNewName", name } }));
             var opened = browser.Callback(CompositionTab, page, "cbpRuleDetail", "selectnewrule~" + id);
             Assert.Null(opened.Failure);
 
-            var picker = "popColumnPicker.aspx?cvid=" + id + "&focusid=" + entity + "&focustext=LDM&defaultdatasource=";
+            var picker = "popColumnPicker.aspx?cvid=" + id + "&focusid=" + entity + "&focustext=LDM&defaultdatasource=mm_src";
             var attributes = browser.Get(picker);
             var keys = Regex.Matches(attributes.Body, "var k=&#39;(\\d+)&#39;");
             Assert.True(keys.Count >= 2, "the entity offers fewer than two attributes");
@@ -53,7 +54,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 { "cboDefaultSourceQuality", "1" }, { "cboOtherSourcesQuality", "2" },
             };
             Assert.Null(browser.Callback(CompositionTab, page, "cbkComposition", "cvID~" + id + "|cvdetailID~1|defaultcol~1", form).Failure);
-            return Tuple.Create(id, name, form);
+            return Tuple.Create(id, name, form, suffix);
         }
 
         /// <summary>Saving a composition with its columns makes its entity in cdm with a table and its latest view.</summary>
@@ -61,14 +62,16 @@ namespace TALLENEX.GalveVo.UI.Tests
         public void SavingACompositionMakesItsTableAndLatestView()
         {
             var browser = _site.SignIn();
-            var page = browser.Get(CompositionTab);
-            var composition = Define(browser, page);
+            Answer page;
+            var composition = Define(browser, out page);
 
             var saved = browser.Callback(CompositionTab, page, "cbpRuleDetail", "save~1", composition.Item3);
 
             Assert.Null(saved.Failure);
             Assert.DoesNotContain("Mandatory fields need completing", saved.Body);
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'cdm' AND e.entity_label = @name", "@name", composition.Item2)));
+            Assert.Equal("cr_entity_" + composition.Item4, Scalar("SELECT entity_name FROM mdm.[_entity] WHERE entity_id = @id", "@id",
+                new TALLENEX.GalveVo.Service.Composition.LogicRules.CompositionRuleManager().GetCompositionRule(int.Parse(composition.Item1)).Focus));
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM INFORMATION_SCHEMA.VIEWS WHERE TABLE_SCHEMA = 'cdm' AND TABLE_NAME = @name", "@name", composition.Item2 + "_latest")));
         }
 
