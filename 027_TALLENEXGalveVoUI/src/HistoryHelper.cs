@@ -87,9 +87,9 @@ namespace TALLENEX.GalveVo.UI
 
 
         /// <summary>
-        /// Keeps three kinds of schema: Source only (named "src"), exactly Source plus Logical
-        /// ("ldm"), and the Physical-only schema named "adm" ("adm"). The Count checks exclude
-        /// schemas that carry any further type.
+        /// Keeps three kinds of schema: Source only (named "src"), Logical only ("ldm"), and the
+        /// Physical-only schema named "adm" ("adm"). The Count checks exclude schemas that carry
+        /// any further type.
         /// </summary>
         public static List<IdNameLabel> GetSchemasForHistory()
         {
@@ -100,9 +100,9 @@ namespace TALLENEX.GalveVo.UI
                 = from s in ddlService.Schemas
                   let source = s.SchemaTypes.Count == 1
                       && s.SchemaTypes.Contains(SchemaTypeEnum.Source)
-                  let logical = s.SchemaTypes.Count == 2
+                  let logical = s.SchemaTypes.Count == 1
                       && s.SchemaTypes.Contains(
-                          SchemaTypeEnum.Source)
+                          SchemaTypeEnum.Logical)
                       && s.SchemaTypes.Contains(
                           SchemaTypeEnum.Logical)
                   let physical = s.SchemaTypes.Count == 1

@@ -260,6 +260,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
 
             var physicalAttribute = attribute.PhysicalAttribute;
             CreateAttribute(physicalAttribute);
+            CreateCommands(physicalAttribute.AttributeGroup.Entity);
             return attribute;
         }
 
