@@ -125,6 +125,7 @@ namespace SqlServerStandIn
                     break;
                 }
                 case "SELECT":
+                    OrderByKey(tokens);
                     this.RewriteTop(tokens);
                     this.TranslateSelect(tokens, sb);
                     break;
@@ -533,6 +534,22 @@ namespace SqlServerStandIn
                 returning.Add(output[i]);
             }
             return returning;
+        }
+
+        /// <summary>
+        /// SQL Server gives the rows of a plain query of one table in the order of its clustered key; PostgreSQL in the
+        /// order they lie in. Linq to SQL loads a table's rows (an entity set, e.g. the attributes of an attribute group,
+        /// which the metadata code writes procedures' parameters from) as SELECT [t0].[key], ... FROM table AS [t0]
+        /// WHERE ..., the key first: such a query is ordered by its first column.
+        /// </summary>
+        private static void OrderByKey(List<Token> tokens)
+        {
+            if (tokens.Count < 5 || tokens[1].Kind != TokenKind.Quoted || tokens[1].Value != "t0" || !tokens[2].IsOp(".") || tokens[3].Kind != TokenKind.Quoted)
+                return;
+            if (FindTop(tokens, 1, "ORDER", "GROUP", "JOIN", "UNION", "TOP", "DISTINCT", "INTO", "FOR", "HAVING") < tokens.Count
+                || tokens.Exists(t => t.Kind == TokenKind.Quoted && t.Value == "t1") || tokens.Exists(t => t.IsOp(";")))
+                return;
+            tokens.AddRange(new[] { Synthetic(TokenKind.Word, "ORDER"), Synthetic(TokenKind.Word, "BY"), tokens[1], tokens[2], tokens[3] });
         }
 
         /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n at the end of the same query level.</summary>
