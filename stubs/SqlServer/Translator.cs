@@ -325,6 +325,28 @@ namespace SqlServerStandIn
                 else if (depth == 0 && (tokens[i].Is("EXEC") || tokens[i].Is("EXECUTE")))
                     throw new SqlError(50000, "The SQL Server stand-in does not support INSERT ... EXEC.");
             }
+            // INSERT t SELECT/VALUES ... without a column list: SQL Server leaves t's IDENTITY column out, PostgreSQL
+            // fills the columns in order; the other columns are named.
+            int end = 3;
+            while (end + 1 < tokens.Count && tokens[end].IsOp("."))
+                end += 2;
+            if (end < tokens.Count && (tokens[end].Is("SELECT") || tokens[end].Is("VALUES")) && this.session != null)
+            {
+                StringBuilder table = new StringBuilder();
+                this.Emit(tokens, 2, end, table);
+                using (NpgsqlCommand cmd = new NpgsqlCommand("SELECT CASE WHEN bool_or(attidentity <> '') THEN string_agg(quote_ident(attname), ', ' ORDER BY attnum) FILTER (WHERE attidentity = '') END FROM pg_attribute WHERE attrelid = to_regclass(@t) AND attnum > 0 AND NOT attisdropped", this.session.Pg))
+                {
+                    cmd.Parameters.AddWithValue("t", table.ToString().Trim());
+                    string columns = cmd.ExecuteScalar() as string;
+                    if (columns != null)
+                    {
+                        this.Emit(tokens, 0, end, sb);
+                        sb.Append(" (").Append(columns).Append(')');
+                        this.Emit(tokens, end, tokens.Count, sb);
+                        return;
+                    }
+                }
+            }
             this.Emit(tokens, 0, tokens.Count, sb);
         }
 
