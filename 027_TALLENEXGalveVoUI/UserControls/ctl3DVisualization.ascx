@@ -7,6 +7,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView.Export" TagPrefix="dxwgv2" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxMenu" TagPrefix="dxm" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
@@ -30,81 +31,93 @@
     <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
-          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback" />
-          <dxtc:ASPxPageControl ID="schemaTypeTabs" runat="server">
-            <TabPages>
-              <dxtc:TabPage Name="Tab1" Text="Tab1">
-                <ContentCollection>
-                  <dxw:ContentControl ID="sourcesContent" runat="server">
-                    <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" />
-                    <dxwtl:ASPxTreeList ID="srcTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
-                  </dxw:ContentControl>
-                </ContentCollection>
-              </dxtc:TabPage>
-              <dxtc:TabPage Name="Tab2" Text="Tab2">
-                <ContentCollection>
-                  <dxw:ContentControl ID="LDMContent" runat="server">
-                    <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-                    <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
-                  </dxw:ContentControl>
-                </ContentCollection>
-              </dxtc:TabPage>
-            </TabPages>
-          </dxtc:ASPxPageControl>
+          <%-- The visualisations per schema type (the trees); its callbacks add, remove and refresh them. --%>
+          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" ClientInstanceName="lhsCBP" OnCallback="lhsCBP_Callback">
+            <PanelCollection>
+              <dxp:PanelContent runat="server">
+                <dxtc:ASPxPageControl ID="schemaTypeTabs" runat="server">
+                  <TabPages>
+                    <dxtc:TabPage Name="Tab1" Text="Tab1">
+                      <ContentCollection>
+                        <dxw:ContentControl ID="sourcesContent" runat="server">
+                          <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" />
+                          <dxwtl:ASPxTreeList ID="srcTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
+                        </dxw:ContentControl>
+                      </ContentCollection>
+                    </dxtc:TabPage>
+                    <dxtc:TabPage Name="Tab2" Text="Tab2">
+                      <ContentCollection>
+                        <dxw:ContentControl ID="LDMContent" runat="server">
+                          <dxe:ASPxButton ID="btnAddEntity" runat="server" />
+                          <dxwtl:ASPxTreeList ID="ldmTree" runat="server" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" />
+                        </dxw:ContentControl>
+                      </ContentCollection>
+                    </dxtc:TabPage>
+                  </TabPages>
+                </dxtc:ASPxPageControl>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>
     <dxsp:SplitterPane Name="Pane2">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" OnCallback="contentCBP_Callback" />
-          <dxe:ASPxLabel ID="lblVisID" runat="server" />
-          <dxe:ASPxLabel ID="lblVisName" runat="server" />
-          <dxe:ASPxLabel ID="lblFocusEntity" runat="server" />
-          <dxe:ASPxButton ID="btnSave" runat="server" />
-          <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" />
-          <asp:MultiView ID="mView" runat="server">
-            <asp:View ID="browseView" runat="server">
-              <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server" />
-              <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" />
-              <dxwgv2:ASPxGridViewExporter ID="gvwFocusEntityGridExport" runat="server" />
-              <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
-              <dxrp:ASPxRoundPanel ID="relEntRP" runat="server" />
-              <dxe:ASPxListBox ID="lbxRelEntities" runat="server" />
-              <dxwgv2:ASPxGridViewExporter ID="gvwRelatedEntityGridExport" runat="server" />
-              <dxwgv:ASPxGridView ID="gvwRelatedEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
-            </asp:View>
-            <asp:View ID="designView" runat="server">
-              <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
-              <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
-              <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
-              <dxwgv:ASPxGridView ID="grdAttributes" runat="server" OnCallback="grdAttributes_Callback" />
-              <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
-              <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
-              <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
-              <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" />
-              <dxwgv:ASPxGridView ID="designGrid" runat="server" OnHtmlRowCreated="designGrid_HtmlRowCreated" />
-              <dxe:ASPxButton ID="ASPxButton6" runat="server" />
-              <dxe:ASPxButton ID="ASPxButton7" runat="server" />
-              <dxe:ASPxLabel ID="lblDesignRelatedEntity" runat="server" />
-              <dxcp:ASPxCallbackPanel ID="relatedDesignTransferCBP" runat="server" />
-              <dxwgv:ASPxGridView ID="grdRelatedEntities" runat="server" />
-              <dxwgv:ASPxGridView ID="grdRelatedAttributes" runat="server" />
-              <dxe:ASPxButton ID="btnRelatedMoveAllItemsToRight" runat="server" />
-              <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToRight" runat="server" />
-              <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToLeft" runat="server" />
-              <dxe:ASPxButton ID="btnRelatedMoveAllItemsToLeft" runat="server" />
-              <dxwgv:ASPxGridView ID="relatedDesignGrid" runat="server" />
-            </asp:View>
-            <asp:View ID="searchView" runat="server">
-              <dxrp:ASPxRoundPanel ID="searchRP" runat="server" />
-              <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" />
-              <dxwgv:ASPxGridView ID="searchGrid" runat="server" OnCustomButtonCallback="searchGrid_CustomButtonCallback" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="searchGrid_HtmlDataCellPrepared" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnCustomCallback="grid_CustomCallback" />
-              <dxe:ASPxButton ID="btnClear" runat="server" />
-              <dxe:ASPxButton ID="btnAddNewRow" runat="server" />
-              <dxe:ASPxButton ID="btnSearch" runat="server" />
-            </asp:View>
-          </asp:MultiView>
+          <%-- The active visualisation's header and views (browse, design, search); its callbacks switch views, load and search. --%>
+          <dxcp:ASPxCallbackPanel ID="contentCBP" runat="server" ClientInstanceName="contentCBP" OnCallback="contentCBP_Callback">
+            <PanelCollection>
+              <dxp:PanelContent runat="server">
+                <dxe:ASPxLabel ID="lblVisID" runat="server" />
+                <dxe:ASPxLabel ID="lblVisName" runat="server" />
+                <dxe:ASPxLabel ID="lblFocusEntity" runat="server" />
+                <dxe:ASPxButton ID="btnSave" runat="server" />
+                <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" />
+                <asp:MultiView ID="mView" runat="server">
+                  <asp:View ID="browseView" runat="server">
+                    <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server" />
+                    <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" />
+                    <dxwgv2:ASPxGridViewExporter ID="gvwFocusEntityGridExport" runat="server" />
+                    <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
+                    <dxrp:ASPxRoundPanel ID="relEntRP" runat="server" />
+                    <dxe:ASPxListBox ID="lbxRelEntities" runat="server" />
+                    <dxwgv2:ASPxGridViewExporter ID="gvwRelatedEntityGridExport" runat="server" />
+                    <dxwgv:ASPxGridView ID="gvwRelatedEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
+                  </asp:View>
+                  <asp:View ID="designView" runat="server">
+                    <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
+                    <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
+                    <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
+                    <dxwgv:ASPxGridView ID="grdAttributes" runat="server" OnCallback="grdAttributes_Callback" />
+                    <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" />
+                    <dxwgv:ASPxGridView ID="designGrid" runat="server" OnHtmlRowCreated="designGrid_HtmlRowCreated" />
+                    <dxe:ASPxButton ID="ASPxButton6" runat="server" />
+                    <dxe:ASPxButton ID="ASPxButton7" runat="server" />
+                    <dxe:ASPxLabel ID="lblDesignRelatedEntity" runat="server" />
+                    <dxcp:ASPxCallbackPanel ID="relatedDesignTransferCBP" runat="server" />
+                    <dxwgv:ASPxGridView ID="grdRelatedEntities" runat="server" />
+                    <dxwgv:ASPxGridView ID="grdRelatedAttributes" runat="server" />
+                    <dxe:ASPxButton ID="btnRelatedMoveAllItemsToRight" runat="server" />
+                    <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToRight" runat="server" />
+                    <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToLeft" runat="server" />
+                    <dxe:ASPxButton ID="btnRelatedMoveAllItemsToLeft" runat="server" />
+                    <dxwgv:ASPxGridView ID="relatedDesignGrid" runat="server" />
+                  </asp:View>
+                  <asp:View ID="searchView" runat="server">
+                    <dxrp:ASPxRoundPanel ID="searchRP" runat="server" />
+                    <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" />
+                    <dxwgv:ASPxGridView ID="searchGrid" runat="server" OnCustomButtonCallback="searchGrid_CustomButtonCallback" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="searchGrid_HtmlDataCellPrepared" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnCustomCallback="grid_CustomCallback" />
+                    <dxe:ASPxButton ID="btnClear" runat="server" />
+                    <dxe:ASPxButton ID="btnAddNewRow" runat="server" />
+                    <dxe:ASPxButton ID="btnSearch" runat="server" />
+                  </asp:View>
+                </asp:MultiView>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>

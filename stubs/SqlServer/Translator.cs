@@ -167,6 +167,17 @@ namespace SqlServerStandIn
                 }
             }
             RewriteForXmlRaw(tokens);
+            // OBJECT_ID(...) in a query over the catalog views: PostgreSQL would call it once per row it filters (e.g. of
+            // pg_attribute); as a subquery it is called once.
+            for (int i = tokens.Count - 2; i >= 0; i--)
+            {
+                if (tokens[i].Is("OBJECT_ID") && tokens[i + 1].IsOp("(") && (i == 0 || !tokens[i - 1].IsOp(".")) && tokens.Exists(t => t.Is("FROM")))
+                {
+                    int close = MatchParen(tokens, i + 1);
+                    tokens.Insert(close + 1, Synthetic(TokenKind.Operator, ")"));
+                    tokens.InsertRange(i, new[] { Synthetic(TokenKind.Operator, "("), Synthetic(TokenKind.Word, "SELECT") });
+                }
+            }
             return tokens;
         }
 
