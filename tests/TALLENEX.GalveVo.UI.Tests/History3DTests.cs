@@ -19,6 +19,8 @@ namespace TALLENEX.GalveVo.UI.Tests
     {
         private const string HistoryTab = "pagACInvest.aspx?tabid=977";
 
+        private const string VisualisationTab = "pagACInvest.aspx?tabid=7000";
+
         private readonly UiSiteFixture _site;
 
         public History3DTests(UiSiteFixture site)
@@ -58,6 +60,34 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// A new LDM visualisation of the entity: its design lists the entity's fields, and once they are chosen the
+        /// search view offers them as search columns.
+        /// </summary>
+        [Fact]
+        public void VisualisationDesignAndSearchOfferTheFocusEntityFields()
+        {
+            var browser = _site.SignIn();
+            string label = "Visual entity " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            TestModel.CreateLdmEntity(browser, label, "Coupon note");
+            string entity = label.Replace(' ', '_');
+
+            var page = browser.Get(VisualisationTab);
+            Assert.Null(page.Failure);
+            var tree = browser.Callback(VisualisationTab, page, "lhsCBP", "add~1|sch~LDM|ent~" + entity + "|name~View of " + entity);
+            Assert.Null(tree.Failure);
+            Assert.Contains("View of " + entity, tree.Body);
+
+            var design = browser.Callback(VisualisationTab, page, "contentCBP", "view~Design");
+            Assert.Null(design.Failure);
+            Assert.Contains("Coupon_note", design.Body);
+            Assert.Null(browser.Callback(VisualisationTab, page, "designTransferCBP", "addAll~1|ent~" + entity).Failure);
+
+            var search = browser.Callback(VisualisationTab, page, "contentCBP", "view~Search");
+            Assert.Null(search.Failure);
+            Assert.Matches(new Regex("searchGrid.*Coupon_note", RegexOptions.Singleline), search.Body);
+        }
+
+        /// <summary>
         /// Writes one row through the entity's insert procedure and saves its history as the program does (a history
         /// log record, then the history entity's save procedure).
         /// </summary>
@@ -73,12 +103,12 @@ namespace TALLENEX.GalveVo.UI.Tests
             new HistoryManager(entity).SaveHistory(logId, false);
         }
 
-        /// <summary>The index of the option of a rendered combo box whose text is the given one.</summary>
+        /// <summary>The index of the first option of a rendered combo box whose text is the given one.</summary>
         private static string OptionIndex(string body, string id, string text)
         {
             var select = Regex.Match(body, "<select[^>]*name=\"[^\"]*" + Regex.Escape(id) + "\"[^>]*>(.*?)</select>", RegexOptions.Singleline);
             Assert.True(select.Success, id + " is not on the page");
-            var options = Regex.Matches(select.Groups[1].Value, "<option value=\"(-?\\d+)\"[^>]*>([^<]*)</option>");
+            var options = Regex.Matches(select.Groups[1].Value, "<option value=\"(-?\\d+)\"[^>]*>\\s*([^<]*?)\\s*</option>");
             foreach (Match option in options)
             {
                 if (System.Net.WebUtility.HtmlDecode(option.Groups[2].Value) == text)

@@ -1169,6 +1169,10 @@ namespace DevExpress.Web.ASPxEditors
 
         protected override void Render(HtmlTextWriter writer)
         {
+            // A callback renders its panel without PreRender (Mono's page skips it): a list bound by DataSourceID binds
+            // here then, after the callback has set what its data source's Selecting reads.
+            if (data.RequiresDataBinding)
+                DataBind();
             base.Render(writer);
             if (Page != null)
                 writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "$VI\" id=\"" + ClientID + "_VI\" value=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(SelectedItem != null ? SelectedItem.Value : null, CultureInfo.InvariantCulture)) + "\" />"
