@@ -1129,6 +1129,9 @@ namespace DevExpress.Web.ASPxEditors
         {
             int index, previous = viewStateIndex ?? SelectedIndex;
             viewStateIndex = null;
+            // Items a callback bound are not in view state: the list binds again to find the posted one.
+            if (data.RequiresDataBinding && int.TryParse(postCollection[postDataKey], out index) && index >= Items.Count)
+                DataBind();
             if (int.TryParse(postCollection[postDataKey], out index) && index >= Items.Count && !string.IsNullOrEmpty(postCollection[UniqueID + "$VI"]))
                 postedValue = postCollection[UniqueID + "$VI"];
             if (!int.TryParse(postCollection[postDataKey], out index) || index == previous)
