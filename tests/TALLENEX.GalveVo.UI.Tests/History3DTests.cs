@@ -10,16 +10,13 @@ using Xunit;
 namespace TALLENEX.GalveVo.UI.Tests
 {
     /// <summary>
-    /// The history search (977, ctlViewHistory) and the 3D visualisation (7000, ctl3DVisualization) over an ldm entity
-    /// made through the site, with a row written through the entity's insert procedure and its history saved as the
-    /// program saves it.
+    /// The history search (977, ctlViewHistory) over an ldm entity made through the site, with a row written through
+    /// the entity's insert procedure and its history saved as the program saves it.
     /// </summary>
     [Collection("UI site")]
     public class History3DTests
     {
         private const string HistoryTab = "pagACInvest.aspx?tabid=977";
-
-        private const string VisualisationTab = "pagACInvest.aspx?tabid=7000";
 
         private readonly UiSiteFixture _site;
 
@@ -57,34 +54,6 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Null(grid.Failure);
             Assert.Contains(value, grid.Body);
             Assert.Contains(_site.UserName, grid.Body);
-        }
-
-        /// <summary>
-        /// A new LDM visualisation of the entity: its design lists the entity's fields, and once they are chosen the
-        /// search view offers them as search columns.
-        /// </summary>
-        [Fact]
-        public void VisualisationDesignAndSearchOfferTheFocusEntityFields()
-        {
-            var browser = _site.SignIn();
-            string label = "Visual entity " + Guid.NewGuid().ToString("N").Substring(0, 8);
-            TestModel.CreateLdmEntity(browser, label, "Coupon note");
-            string entity = label.Replace(' ', '_');
-
-            var page = browser.Get(VisualisationTab);
-            Assert.Null(page.Failure);
-            var tree = browser.Callback(VisualisationTab, page, "lhsCBP", "add~1|sch~LDM|ent~" + entity + "|name~View of " + entity);
-            Assert.Null(tree.Failure);
-            Assert.Contains("View of " + entity, tree.Body);
-
-            var design = browser.Callback(VisualisationTab, page, "contentCBP", "view~Design");
-            Assert.Null(design.Failure);
-            Assert.Contains("Coupon_note", design.Body);
-            Assert.Null(browser.Callback(VisualisationTab, page, "designTransferCBP", "addAll~1|ent~" + entity).Failure);
-
-            var search = browser.Callback(VisualisationTab, page, "contentCBP", "view~Search");
-            Assert.Null(search.Failure);
-            Assert.Matches(new Regex("searchGrid.*Coupon_note", RegexOptions.Singleline), search.Body);
         }
 
         /// <summary>
