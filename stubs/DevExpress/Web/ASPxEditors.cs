@@ -1129,6 +1129,9 @@ namespace DevExpress.Web.ASPxEditors
         {
             int index, previous = viewStateIndex ?? SelectedIndex;
             viewStateIndex = null;
+            // Items a callback bound are not in view state: the list binds again to find the posted one.
+            if (data.RequiresDataBinding && int.TryParse(postCollection[postDataKey], out index) && index >= Items.Count)
+                DataBind();
             if (int.TryParse(postCollection[postDataKey], out index) && index >= Items.Count && !string.IsNullOrEmpty(postCollection[UniqueID + "$VI"]))
                 postedValue = postCollection[UniqueID + "$VI"];
             if (!int.TryParse(postCollection[postDataKey], out index) || index == previous)
@@ -1169,6 +1172,10 @@ namespace DevExpress.Web.ASPxEditors
 
         protected override void Render(HtmlTextWriter writer)
         {
+            // A callback renders its panel without PreRender (Mono's page skips it): a list bound by DataSourceID binds
+            // here then, after the callback has set what its data source's Selecting reads.
+            if (data.RequiresDataBinding)
+                DataBind();
             base.Render(writer);
             if (Page != null)
                 writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "$VI\" id=\"" + ClientID + "_VI\" value=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(SelectedItem != null ? SelectedItem.Value : null, CultureInfo.InvariantCulture)) + "\" />"
