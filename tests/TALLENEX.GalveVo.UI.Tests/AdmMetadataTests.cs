@@ -35,7 +35,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             var name = "tag" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (var connection = UiSiteFixture.OpenDatabase())
             {
-                Execute(connection, "INSERT INTO adm.tag_type (tag_type_name, locked) VALUES (@name, 0) "
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.tag_type (tag_type_name, locked) VALUES (@name, 0) "
                                     + "INSERT INTO adm.tag (tag_type_id, tag_label, tag_data) SELECT tag_type_id, @name, 'x' FROM adm.tag_type WHERE tag_type_name = @name", "@name", name);
                 try
                 {
@@ -45,21 +45,21 @@ namespace TALLENEX.GalveVo.UI.Tests
                     var form = browser.Callback(path, page, "ASPxGridView1", "ADDNEW");
                     var saved = browser.Callback(path, page, "ASPxGridView1", "UPDATE", form, new Dictionary<string, string>
                     {
-                        { "cmbEntities", Option(form, "cmbEntities", entity) },
-                        { "cmbTags", Option(form, "cmbTags", name) },
+                        { "cmbEntities", Browser.Option(form, "cmbEntities", entity) },
+                        { "cmbTags", Browser.Option(form, "cmbTags", name) },
                         { "whereClause", "column_order = 1" },
                         { "activeCheckBox", "on" },
                     });
 
                     Assert.Contains(entity, saved.Body);
-                    Assert.Equal(1, Convert.ToInt32(Scalar(connection, "SELECT COUNT(*) FROM adm.tag_rule r INNER JOIN adm.tag t ON t.tag_id = r.tag_id "
+                    Assert.Equal(1, Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT COUNT(*) FROM adm.tag_rule r INNER JOIN adm.tag t ON t.tag_id = r.tag_id "
                                                                        + "WHERE r.entity_name = @entity AND t.tag_label = @name AND r.rule_type_id = 37",
                                                                        "@entity", entity, "@name", name)));
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.tag_rule WHERE tag_id IN (SELECT tag_id FROM adm.tag WHERE tag_label = @name)", "@name", name);
-                    Execute(connection, "DELETE FROM adm.tag WHERE tag_label = @name DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", name);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.tag_rule WHERE tag_id IN (SELECT tag_id FROM adm.tag WHERE tag_label = @name)", "@name", name);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.tag WHERE tag_label = @name DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", name);
                 }
             }
         }
@@ -103,14 +103,14 @@ namespace TALLENEX.GalveVo.UI.Tests
                     browser.Callback(VisualisationTab, tab, "contentCBP", ClickArgument(design, "btnMoveAllItemsToRight"), fields);
                     browser.Callback(VisualisationTab, tab, "contentCBP", "view~View Results", fields);
 
-                    Assert.Equal("Price", Scalar(connection, "SELECT StringValue FROM adm.ui_setting WHERE UserName = @user AND Name LIKE @name",
+                    Assert.Equal("Price", UiSiteFixture.Scalar(connection, "SELECT StringValue FROM adm.ui_setting WHERE UserName = @user AND Name LIKE @name",
                                                  "@user", _site.UserName, "@name", "%/gvwVisualisation/columns|" + compositionId + "|" + viewId));
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.ui_setting WHERE UserName = @user", "@user", _site.UserName);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.ui_setting WHERE UserName = @user", "@user", _site.UserName);
                     DeleteCompositionView(connection, viewId);
-                    Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @entity "
+                    UiSiteFixture.Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @entity "
                                         + "OR object_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
                                         + "OR object_id IN (SELECT a.attribute_id FROM mdm.[_attribute] a INNER JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @entity) "
                                         + "DELETE FROM mdm.[_attribute] WHERE attribute_group_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
@@ -140,7 +140,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 long viewId = AddCompositionView(connection, compositionId, rule.RuleVersionId);
                 string description = "override of " + name;
-                long overrideId = Convert.ToInt64(Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
+                long overrideId = Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
                     + "INSERT INTO adm.override (override_id, process_id, process_name, target_attribute_name, override_rule_id, description, active_date, original_value, active, source_rule_id, created_user, activity_id) "
                     + "VALUES (@id, @composition, @name, 'Price', @rule, @description, getdate(), '12.5', 1, 1, 'uitest', 5) "
                     + "INSERT INTO adm.override_applied (override_id, composition_view_id, composition_column_name, source_row_id) VALUES (@id, @view, 'Price', 7) "
@@ -156,7 +156,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.override_applied WHERE override_id = @id DELETE FROM adm.override WHERE override_id = @id", "@id", overrideId);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.override_applied WHERE override_id = @id DELETE FROM adm.override WHERE override_id = @id", "@id", overrideId);
                     DeleteCompositionView(connection, viewId);
                     logicEngine.DeleteRule(overrideRule);
                     manager.DeleteComposition(compositionId);
@@ -167,7 +167,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         // A run of the composition: its view and the view's column Price (attribute price).
         private static long AddCompositionView(SqlConnection connection, int compositionId, int ruleVersionId)
         {
-            return Convert.ToInt64(Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
+            return Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
                 + "INSERT INTO adm.composition_view (composition_view_id, composition_id, create_date, active, note, composition_version_id) VALUES (@id, @composition, getdate(), 1, 'run', @version) "
                 + "INSERT INTO adm.composition_view_description (composition_view_description_id, composition_view_id, column_name, composition_attribute_name, column_order) VALUES (@id, @id, 'Price', 'price', 1) "
                 + "SELECT @id", "@composition", compositionId, "@version", ruleVersionId));
@@ -175,7 +175,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static void DeleteCompositionView(SqlConnection connection, long viewId)
         {
-            Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", viewId);
+            UiSiteFixture.Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", viewId);
         }
 
         // The composition's entity in cdm, labelled with its name, with the view's key fields and its column price.
@@ -185,7 +185,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@attribute, 4) "
                 + "INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId) "
                 + "VALUES (@attribute, @a{0}, @a{0}, @t{0}, @group, 0, {0}, 1, NULL) ";
-            return Convert.ToInt64(Scalar(connection, "DECLARE @entity bigint, @group bigint, @attribute bigint "
+            return Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @entity bigint, @group bigint, @attribute bigint "
                 + "EXEC mdm.get_next_identifier NULL, @entity OUTPUT "
                 + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@entity, 2) "
                 + "INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled) "
@@ -205,31 +205,6 @@ namespace TALLENEX.GalveVo.UI.Tests
             var argument = Regex.Match(System.Net.WebUtility.HtmlDecode(click), "PerformCallback\\('([^']*)'\\)");
             Assert.True(argument.Success, id + " sends no callback");
             return argument.Groups[1].Value;
-        }
-
-        /// <summary>The value the select box with the given id gives the option with the given text.</summary>
-        private static string Option(Answer answer, string id, string text)
-        {
-            var select = Regex.Match(answer.Body, "<select name=\"[^\"]*\\$" + id + "\".*?</select>", RegexOptions.Singleline).Value;
-            var option = Regex.Match(select, "<option value=\"(\\d+)\"[^>]*>\\s*" + Regex.Escape(text) + "\\s*<");
-            Assert.True(option.Success, id + " offers no " + text);
-            return option.Groups[1].Value;
-        }
-
-        private static void Execute(SqlConnection connection, string sql, params object[] parameters)
-        {
-            using (var command = UiSiteFixture.Command(connection, sql, parameters))
-            {
-                command.ExecuteNonQuery();
-            }
-        }
-
-        private static object Scalar(SqlConnection connection, string sql, params object[] parameters)
-        {
-            using (var command = UiSiteFixture.Command(connection, sql, parameters))
-            {
-                return command.ExecuteScalar();
-            }
         }
     }
 }

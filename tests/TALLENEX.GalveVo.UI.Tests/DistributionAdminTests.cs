@@ -65,9 +65,9 @@ namespace TALLENEX.GalveVo.UI.Tests
             int roleId;
             using (var connection = UiSiteFixture.OpenDatabase())
             {
-                roleId = Convert.ToInt32(Scalar(connection, "SELECT COALESCE(MAX(roleid), 0) + 1 FROM adm.ui_role"));
-                Scalar(connection, "INSERT INTO adm.ui_role (roleid, rolesdesc, roleorder) VALUES (@roleid, 'UI test role', 99)", "@roleid", roleId);
-                Scalar(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @username)", "@username", _site.UserName);
+                roleId = Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT COALESCE(MAX(roleid), 0) + 1 FROM adm.ui_role"));
+                UiSiteFixture.Scalar(connection, "INSERT INTO adm.ui_role (roleid, rolesdesc, roleorder) VALUES (@roleid, 'UI test role', 99)", "@roleid", roleId);
+                UiSiteFixture.Scalar(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @username)", "@username", _site.UserName);
             }
             try
             {
@@ -82,16 +82,16 @@ namespace TALLENEX.GalveVo.UI.Tests
 
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Assert.Equal(1, Convert.ToInt32(Scalar(connection, "SELECT COUNT(*) FROM adm.ui_permission WHERE roleId = @roleid AND processId = 25", "@roleid", roleId)));
+                    Assert.Equal(1, Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT COUNT(*) FROM adm.ui_permission WHERE roleId = @roleid AND processId = 25", "@roleid", roleId)));
                 }
             }
             finally
             {
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Scalar(connection, "DELETE FROM adm.ui_permission WHERE roleId = @roleid", "@roleid", roleId);
-                    Scalar(connection, "DELETE FROM adm.ui_role WHERE roleid = @roleid", "@roleid", roleId);
-                    Scalar(connection, "DELETE FROM adm.ui_user_role WHERE username = @username", "@username", _site.UserName);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.ui_permission WHERE roleId = @roleid", "@roleid", roleId);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.ui_role WHERE roleid = @roleid", "@roleid", roleId);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.ui_user_role WHERE username = @username", "@username", _site.UserName);
                 }
             }
         }
@@ -106,15 +106,15 @@ namespace TALLENEX.GalveVo.UI.Tests
             int eventId, first, second, order;
             using (var connection = UiSiteFixture.OpenDatabase())
             {
-                eventId = Convert.ToInt32(Scalar(connection, "SELECT activity_event_id FROM adm.activity_event WHERE activity_id = 6 AND event_type_id = 2"));
-                order = Convert.ToInt32(Scalar(connection, "SELECT COALESCE(MAX(task_order), 0) FROM adm.activity_event_task WHERE activity_event_id = @event", "@event", eventId));
+                eventId = Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT activity_event_id FROM adm.activity_event WHERE activity_id = 6 AND event_type_id = 2"));
+                order = Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT COALESCE(MAX(task_order), 0) FROM adm.activity_event_task WHERE activity_event_id = @event", "@event", eventId));
                 const string task = "INSERT INTO adm.task (task_name, task_type_id, asynchronous, command, repository_id) VALUES (@name, 1, 0, 'SELECT 1', 1); "
                                   + "SELECT CAST(SCOPE_IDENTITY() AS int)";
                 const string link = "INSERT INTO adm.activity_event_task (activity_event_id, task_id, task_order) VALUES (@event, @task, @order)";
-                first = Convert.ToInt32(Scalar(connection, task, "@name", "UI test first task"));
-                second = Convert.ToInt32(Scalar(connection, task, "@name", "UI test second task"));
-                Scalar(connection, link, "@event", eventId, "@task", first, "@order", order + 1);
-                Scalar(connection, link, "@event", eventId, "@task", second, "@order", order + 2);
+                first = Convert.ToInt32(UiSiteFixture.Scalar(connection, task, "@name", "UI test first task"));
+                second = Convert.ToInt32(UiSiteFixture.Scalar(connection, task, "@name", "UI test second task"));
+                UiSiteFixture.Scalar(connection, link, "@event", eventId, "@task", first, "@order", order + 1);
+                UiSiteFixture.Scalar(connection, link, "@event", eventId, "@task", second, "@order", order + 2);
             }
             try
             {
@@ -133,16 +133,16 @@ namespace TALLENEX.GalveVo.UI.Tests
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
                     const string taskOrder = "SELECT task_order FROM adm.activity_event_task WHERE task_id = @task";
-                    Assert.Equal(order + 2, Convert.ToInt32(Scalar(connection, taskOrder, "@task", first)));
-                    Assert.Equal(order + 1, Convert.ToInt32(Scalar(connection, taskOrder, "@task", second)));
+                    Assert.Equal(order + 2, Convert.ToInt32(UiSiteFixture.Scalar(connection, taskOrder, "@task", first)));
+                    Assert.Equal(order + 1, Convert.ToInt32(UiSiteFixture.Scalar(connection, taskOrder, "@task", second)));
                 }
             }
             finally
             {
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Scalar(connection, "DELETE FROM adm.activity_event_task WHERE task_id IN (@first, @second)", "@first", first, "@second", second);
-                    Scalar(connection, "DELETE FROM adm.task WHERE task_id IN (@first, @second)", "@first", first, "@second", second);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.activity_event_task WHERE task_id IN (@first, @second)", "@first", first, "@second", second);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.task WHERE task_id IN (@first, @second)", "@first", first, "@second", second);
                 }
             }
         }
@@ -167,7 +167,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Assert.Equal("distribution", Scalar(connection, "SELECT schedule_plan_type FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", planName));
+                    Assert.Equal("distribution", UiSiteFixture.Scalar(connection, "SELECT schedule_plan_type FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", planName));
                 }
                 Assert.Contains(planName, browser.Get("pagACInvest.aspx?tabid=901").Body);
             }
@@ -175,7 +175,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Scalar(connection, "DELETE FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", planName);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", planName);
                 }
             }
         }
@@ -204,14 +204,14 @@ namespace TALLENEX.GalveVo.UI.Tests
 
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Assert.Equal(1, Convert.ToInt32(Scalar(connection, "SELECT COUNT(*) FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name)));
+                    Assert.Equal(1, Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT COUNT(*) FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name)));
                 }
             }
             finally
             {
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Scalar(connection, "DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name);
                 }
             }
         }
@@ -229,14 +229,14 @@ namespace TALLENEX.GalveVo.UI.Tests
             int firstGroup;
             using (var connection = UiSiteFixture.OpenDatabase())
             {
-                Scalar(connection, "INSERT INTO adm.ui_tab_control (tabid, control, tab_pos, control_order) VALUES (@tab, '~/UserControls/ctlUsersGroups.ascx', 'Main', 0)", "@tab", tabId);
-                firstGroup = Convert.ToInt32(Scalar(connection, "SELECT COALESCE(MAX(GroupID), 0) + 1 FROM Groups"));
-                Scalar(connection, "INSERT INTO Groups (GroupID, ParentGroupID, [Group]) VALUES (@id, NULL, @name)", "@id", firstGroup, "@name", "Group of " + first);
-                Scalar(connection, "INSERT INTO Groups (GroupID, ParentGroupID, [Group]) VALUES (@id, NULL, @name)", "@id", firstGroup + 1, "@name", "Group of " + second);
+                UiSiteFixture.Scalar(connection, "INSERT INTO adm.ui_tab_control (tabid, control, tab_pos, control_order) VALUES (@tab, '~/UserControls/ctlUsersGroups.ascx', 'Main', 0)", "@tab", tabId);
+                firstGroup = Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT COALESCE(MAX(GroupID), 0) + 1 FROM Groups"));
+                UiSiteFixture.Scalar(connection, "INSERT INTO Groups (GroupID, ParentGroupID, [Group]) VALUES (@id, NULL, @name)", "@id", firstGroup, "@name", "Group of " + first);
+                UiSiteFixture.Scalar(connection, "INSERT INTO Groups (GroupID, ParentGroupID, [Group]) VALUES (@id, NULL, @name)", "@id", firstGroup + 1, "@name", "Group of " + second);
                 foreach (var user in new[] { first, second })
                 {
-                    Scalar(connection, "INSERT INTO Users (userId, fullName) VALUES (@user, @user)", "@user", user);
-                    Scalar(connection, "INSERT INTO UserGroup (userId, GroupId, inGroup) VALUES (@user, @group, 1)", "@user", user, "@group", user == first ? firstGroup : firstGroup + 1);
+                    UiSiteFixture.Scalar(connection, "INSERT INTO Users (userId, fullName) VALUES (@user, @user)", "@user", user);
+                    UiSiteFixture.Scalar(connection, "INSERT INTO UserGroup (userId, GroupId, inGroup) VALUES (@user, @group, 1)", "@user", user, "@group", user == first ? firstGroup : firstGroup + 1);
                 }
             }
             try
@@ -258,20 +258,11 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Scalar(connection, "DELETE FROM adm.ui_tab_control WHERE tabid = @tab", "@tab", tabId);
-                    Scalar(connection, "DELETE FROM UserGroup WHERE userId IN (@first, @second)", "@first", first, "@second", second);
-                    Scalar(connection, "DELETE FROM Users WHERE userId IN (@first, @second)", "@first", first, "@second", second);
-                    Scalar(connection, "DELETE FROM Groups WHERE GroupID IN (@id, @next)", "@id", firstGroup, "@next", firstGroup + 1);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.ui_tab_control WHERE tabid = @tab", "@tab", tabId);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM UserGroup WHERE userId IN (@first, @second)", "@first", first, "@second", second);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM Users WHERE userId IN (@first, @second)", "@first", first, "@second", second);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM Groups WHERE GroupID IN (@id, @next)", "@id", firstGroup, "@next", firstGroup + 1);
                 }
-            }
-        }
-
-        /// <summary>Runs sql with the given parameters (name, value, name, value ...) and returns its first value.</summary>
-        private static object Scalar(SqlConnection connection, string sql, params object[] parameters)
-        {
-            using (var command = UiSiteFixture.Command(connection, sql, parameters))
-            {
-                return command.ExecuteScalar();
             }
         }
     }

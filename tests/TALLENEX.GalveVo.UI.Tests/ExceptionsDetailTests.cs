@@ -56,14 +56,14 @@ namespace TALLENEX.GalveVo.UI.Tests
                 var logicEngine = new LogicEngineAdmin(System.Configuration.ConfigurationManager.ConnectionStrings["DefaultConnectionString"].ConnectionString);
                 int rule = logicEngine.AddRule(new LogicRule("fixed " + composition.Name, ResultType.String, RuleType.Literal, "Delivery"), "uitest");
                 // The override of the cell (price of source row 7) with its row, and its Active work item (context 2).
-                long overrideId = Convert.ToInt64(Scalar(connection, "DECLARE @id bigint, @row bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT EXEC mdm.get_next_identifier NULL, @row OUTPUT "
+                long overrideId = Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint, @row bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT EXEC mdm.get_next_identifier NULL, @row OUTPUT "
                     + "INSERT INTO adm.override (override_id, process_id, process_name, target_attribute_name, override_rule_id, description, active_date, original_value, active, source_rule_id, created_user, activity_id, exception_id) "
                     + "VALUES (@id, @composition, @name, 'price', @rule, 'override of a price', getdate(), '11.0', 1, 1, 'uitest', 5, 0) "
                     + "INSERT INTO adm.override_row (override_row_id, override_id, row_id, entity_id) VALUES (@row, @id, 7, 1) SELECT @id",
                     "@composition", composition.Id, "@name", composition.Name, "@rule", rule));
-                long workItemId = Convert.ToInt64(Scalar(connection, "INSERT INTO adm.workitem (context_id, object_id, current_state_id, note, activity_id, date_created, message, last_updated_date, last_updated_user, identifier, error_message) "
+                long workItemId = Convert.ToInt64(UiSiteFixture.Scalar(connection, "INSERT INTO adm.workitem (context_id, object_id, current_state_id, note, activity_id, date_created, message, last_updated_date, last_updated_user, identifier, error_message) "
                     + "VALUES (2, @object, 1, '', 5, getdate(), 'Override', getdate(), @user, '', ''); SELECT SCOPE_IDENTITY()", "@object", overrideId, "@user", _site.UserName));
-                Execute(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
                 try
                 {
                     var browser = _site.SignIn();
@@ -80,13 +80,13 @@ namespace TALLENEX.GalveVo.UI.Tests
 
                     Assert.Contains("Operation succeeded.", answer.Body);
 
-                    Assert.Equal(3, Convert.ToInt32(Scalar(connection, "SELECT current_state_id FROM adm.workitem WHERE workitem_id = @id", "@id", workItemId)));
+                    Assert.Equal(3, Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT current_state_id FROM adm.workitem WHERE workitem_id = @id", "@id", workItemId)));
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.ui_user_role WHERE username = @user", "@user", _site.UserName);
-                    Execute(connection, "DELETE FROM adm.workitem WHERE workitem_id = @id", "@id", workItemId);
-                    Execute(connection, "DELETE FROM adm.override_row WHERE override_id = @id DELETE FROM adm.override WHERE override_id = @id", "@id", overrideId);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.ui_user_role WHERE username = @user", "@user", _site.UserName);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.workitem WHERE workitem_id = @id", "@id", workItemId);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.override_row WHERE override_id = @id DELETE FROM adm.override WHERE override_id = @id", "@id", overrideId);
                     logicEngine.DeleteRule(rule);
                 }
             }
@@ -106,11 +106,11 @@ namespace TALLENEX.GalveVo.UI.Tests
                 Id = _manager.SaveComposition(Rule, "uitest", false);
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    ViewId = Convert.ToInt64(Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
+                    ViewId = Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
                         + "INSERT INTO adm.composition_view (composition_view_id, composition_id, create_date, active, note, composition_version_id) VALUES (@id, @composition, getdate(), 1, 'run', @version) "
                         + "INSERT INTO adm.composition_view_description (composition_view_description_id, composition_view_id, column_name, composition_attribute_name, column_order) VALUES (@id, @id, 'Price', 'price', 1) "
                         + "SELECT @id", "@composition", Id, "@version", Rule.RuleVersionId));
-                    Execute(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
+                    UiSiteFixture.Execute(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
                         + "INSERT INTO [cdm].[" + Name + "] ([TALLENEX ID], source_row_id, composition_view_id, row_hash, price) VALUES (@id, 7, @view, '', '12.5')", "@view", ViewId);
                 }
             }
@@ -127,25 +127,9 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 using (var connection = UiSiteFixture.OpenDatabase())
                 {
-                    Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", ViewId);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", ViewId);
                 }
                 _manager.DeleteComposition(Id);
-            }
-        }
-
-        private static void Execute(SqlConnection connection, string sql, params object[] parameters)
-        {
-            using (var command = UiSiteFixture.Command(connection, sql, parameters))
-            {
-                command.ExecuteNonQuery();
-            }
-        }
-
-        private static object Scalar(SqlConnection connection, string sql, params object[] parameters)
-        {
-            using (var command = UiSiteFixture.Command(connection, sql, parameters))
-            {
-                return command.ExecuteScalar();
             }
         }
     }

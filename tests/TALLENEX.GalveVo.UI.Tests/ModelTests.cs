@@ -25,7 +25,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 try
                 {
-                    Execute(connection, "INSERT INTO adm.ui_tab_control (tabid, control, tab_pos, control_order) VALUES (@tab, '~/UserControls/ctlAttributeFinder.ascx', 'Main', 0)", "@tab", tab);
+                    UiSiteFixture.Execute(connection, "INSERT INTO adm.ui_tab_control (tabid, control, tab_pos, control_order) VALUES (@tab, '~/UserControls/ctlAttributeFinder.ascx', 'Main', 0)", "@tab", tab);
                     var page = _site.SignIn().Get("pagACInvest.aspx?tabid=" + tab);
 
                     Assert.Null(page.Failure);
@@ -33,7 +33,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.ui_tab_control WHERE tabid = @tab", "@tab", tab);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.ui_tab_control WHERE tabid = @tab", "@tab", tab);
                 }
             }
         }
@@ -122,13 +122,13 @@ namespace TALLENEX.GalveVo.UI.Tests
             var browser = _site.SignIn();
             var page = browser.Get(path);
             Assert.Null(page.Failure);
-            var schema = new Dictionary<string, string> { { Browser.FieldName(page, "SchemaCombo"), Option(page, "SchemaCombo", "ldm") } };
+            var schema = new Dictionary<string, string> { { Browser.FieldName(page, "SchemaCombo"), Browser.Option(page, "SchemaCombo", "ldm") } };
             var entities = browser.Callback(path, page, "cbkEntityRefresh", "ldm", schema);
 
-            var chosen = new Dictionary<string, string>(schema) { { Browser.FieldName(page, "EntityCombo"), Option(entities, "EntityCombo", entity.Item2) }, { Browser.FieldName(page, "EntityCombo$VI"), entity.Item1.ToString() } };
+            var chosen = new Dictionary<string, string>(schema) { { Browser.FieldName(page, "EntityCombo"), Browser.Option(entities, "EntityCombo", entity.Item2) }, { Browser.FieldName(page, "EntityCombo$VI"), entity.Item1.ToString() } };
             var groups = browser.Callback(path, page, "cbkAttrGroupRefresh", entity.Item1.ToString(), chosen);
 
-            Option(groups, "AttrGroupCombo", entity.Item3);
+            Browser.Option(groups, "AttrGroupCombo", entity.Item3);
         }
 
         [Fact]
@@ -141,7 +141,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 try
                 {
                     // "Lookup.Create" is granted to the administrators (role 1).
-                    Execute(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
+                    UiSiteFixture.Execute(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
                     var browser = _site.SignIn();
                     var page = browser.Get(path);
                     Assert.Null(page.Failure);
@@ -155,9 +155,9 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id IN (SELECT attributeLookupId FROM mdm.[_attribute_lookup] WHERE lookupName = @name)", "@name", name);
-                    Execute(connection, "DELETE FROM mdm.[_attribute_lookup] WHERE lookupName = @name", "@name", name);
-                    Execute(connection, "DELETE FROM adm.ui_user_role WHERE username = @user", "@user", _site.UserName);
+                    UiSiteFixture.Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id IN (SELECT attributeLookupId FROM mdm.[_attribute_lookup] WHERE lookupName = @name)", "@name", name);
+                    UiSiteFixture.Execute(connection, "DELETE FROM mdm.[_attribute_lookup] WHERE lookupName = @name", "@name", name);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.ui_user_role WHERE username = @user", "@user", _site.UserName);
                 }
             }
         }
@@ -192,8 +192,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.tag WHERE tag_label = @label", "@label", label);
-                    Execute(connection, "DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", typeName);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.tag WHERE tag_label = @label", "@label", label);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", typeName);
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     var browser = _site.SignIn();
                     var page = browser.Get(path);
                     Assert.Null(page.Failure);
-                    var schema = new Dictionary<string, string> { { Browser.FieldName(page, "SchCbo"), Option(page, "SchCbo", "ldm") } };
+                    var schema = new Dictionary<string, string> { { Browser.FieldName(page, "SchCbo"), Browser.Option(page, "SchCbo", "ldm") } };
                     var lookups = browser.Callback(path, page, "CbPnl", "SchemaSelected~" + Scalar(connection, "SELECT schema_id FROM mdm.[_schema] WHERE schema_name = @name", "@name", "ldm"), schema);
                     var row = Regex.Match(lookups.Body, "SHOWDETAIL\\|(\\d+)(?:(?!</tr>).)*>\\s*" + name + "v\\s*<", RegexOptions.Singleline).Groups[1].Value;
 
@@ -225,7 +225,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     browser.Callback(path, page, Browser.FieldName(expanded, "ValCbPnl"), "SysLookupSelected~" + system, expanded, schema);
                     var values = Browser.FieldName(expanded, "ValGv");
                     var form = browser.Callback(path, page, values, "STARTEDIT|0", expanded, schema);
-                    var fields = new Dictionary<string, string>(schema) { { Browser.FieldName(expanded, "Gv"), Input(expanded, "Gv") }, { "DXEditor3", Option(form, "DXEditor3", "DOL - Dollar") } };
+                    var fields = new Dictionary<string, string>(schema) { { Browser.FieldName(expanded, "Gv"), Input(expanded, "Gv") }, { "DXEditor3", Browser.Option(form, "DXEditor3", "DOL - Dollar") } };
                     var saved = browser.Callback(path, page, values, "UPDATE", form, fields);
 
                     Assert.Contains("DOL - Dollar", saved.Body);
@@ -236,7 +236,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id IN (SELECT LookupDomainId FROM mdm.[_lookup_domain] WHERE VendorLookupValueId IN (SELECT lookupValueId FROM mdm.[_lookup_value] WHERE attributeLookupId = @vendor)) "
+                    UiSiteFixture.Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id IN (SELECT LookupDomainId FROM mdm.[_lookup_domain] WHERE VendorLookupValueId IN (SELECT lookupValueId FROM mdm.[_lookup_value] WHERE attributeLookupId = @vendor)) "
                                         + "DELETE FROM mdm.[_lookup_domain] WHERE VendorLookupValueId IN (SELECT lookupValueId FROM mdm.[_lookup_value] WHERE attributeLookupId = @vendor)", "@vendor", vendor);
                     DeleteLookup(connection, vendor);
                     DeleteLookup(connection, system);
@@ -256,7 +256,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             using (var connection = UiSiteFixture.OpenDatabase())
             {
                 var entity = AddLdmEntity(connection, name);
-                Execute(connection, "INSERT INTO adm.tag_type (tag_type_name, locked) VALUES (@name, 0) "
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.tag_type (tag_type_name, locked) VALUES (@name, 0) "
                                     + "INSERT INTO adm.tag (tag_type_id, tag_label, tag_data) SELECT tag_type_id, @name, 'x' FROM adm.tag_type WHERE tag_type_name = @name", "@name", name);
                 try
                 {
@@ -266,8 +266,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                     var form = browser.Callback(path, page, "ASPxGridView1", "ADDNEW");
                     var saved = browser.Callback(path, page, "ASPxGridView1", "UPDATE", form, new Dictionary<string, string>
                     {
-                        { "cmbEntities", Option(form, "cmbEntities", "ldm." + name) },
-                        { "cmbTags", Option(form, "cmbTags", name) },
+                        { "cmbEntities", Browser.Option(form, "cmbEntities", "ldm." + name) },
+                        { "cmbTags", Browser.Option(form, "cmbTags", name) },
                         { "whereClause", "country_code = 'DE'" },
                         { "activeCheckBox", "on" },
                     });
@@ -279,8 +279,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.tag_rule WHERE entity_name = @entity", "@entity", "ldm." + name);
-                    Execute(connection, "DELETE FROM adm.tag WHERE tag_label = @name DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", name);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.tag_rule WHERE entity_name = @entity", "@entity", "ldm." + name);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.tag WHERE tag_label = @name DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", name);
                     DeleteLdmEntity(connection, entity);
                 }
             }
@@ -322,7 +322,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static void DeleteLookup(SqlConnection connection, long lookup)
         {
-            Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @lookup OR object_id IN (SELECT lookupValueId FROM mdm.[_lookup_value] WHERE attributeLookupId = @lookup) "
+            UiSiteFixture.Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @lookup OR object_id IN (SELECT lookupValueId FROM mdm.[_lookup_value] WHERE attributeLookupId = @lookup) "
                                 + "DELETE FROM mdm.[_lookup_value] WHERE attributeLookupId = @lookup "
                                 + "DELETE FROM mdm.[_attribute_lookup] WHERE attributeLookupId = @lookup", "@lookup", lookup);
         }
@@ -336,7 +336,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         private static void DeleteLdmEntity(SqlConnection connection, long entity)
         {
-            Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @entity "
+            UiSiteFixture.Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @entity "
                                 + "OR object_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
                                 + "OR object_id IN (SELECT a.attribute_id FROM mdm.[_attribute] a INNER JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @entity) "
                                 + "DELETE FROM mdm.[_attribute] WHERE attribute_group_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
@@ -344,29 +344,9 @@ namespace TALLENEX.GalveVo.UI.Tests
                                 + "DELETE FROM mdm.[_entity] WHERE entity_id = @entity", "@entity", entity);
         }
 
-        private static void Execute(SqlConnection connection, string sql, params object[] parameters)
-        {
-            using (var command = UiSiteFixture.Command(connection, sql, parameters))
-            {
-                command.ExecuteNonQuery();
-            }
-        }
-
         private static int Scalar(SqlConnection connection, string sql, params object[] parameters)
         {
-            using (var command = UiSiteFixture.Command(connection, sql, parameters))
-            {
-                return Convert.ToInt32(command.ExecuteScalar());
-            }
-        }
-
-        /// <summary>The value the select box with the given id gives the option with the given text.</summary>
-        private static string Option(Answer answer, string id, string text)
-        {
-            var select = Regex.Match(answer.Body, "<select name=\"[^\"]*\\$" + id + "\".*?</select>", RegexOptions.Singleline).Value;
-            var option = Regex.Match(select, "<option value=\"(\\d+)\"[^>]*>\\s*" + Regex.Escape(text) + "\\s*<");
-            Assert.True(option.Success, id + " offers no " + text);
-            return option.Groups[1].Value;
+            return Convert.ToInt32(UiSiteFixture.Scalar(connection, sql, parameters));
         }
 
         /// <summary>A command with its parameters given as name, value, name, value...</summary>

@@ -84,6 +84,24 @@ namespace TALLENEX.GalveVo.UI.Tests
             return command;
         }
 
+        /// <summary>Runs the SQL with its parameters (name, value, name, value ...) on the connection.</summary>
+        public static void Execute(SqlConnection connection, string sql, params object[] parameters)
+        {
+            using (var command = Command(connection, sql, parameters))
+            {
+                command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Runs the SQL with its parameters (name, value, name, value ...) and returns its first value.</summary>
+        public static object Scalar(SqlConnection connection, string sql, params object[] parameters)
+        {
+            using (var command = Command(connection, sql, parameters))
+            {
+                return command.ExecuteScalar();
+            }
+        }
+
         /// <summary>A browser signed in as the fixture's user, on the shell page.</summary>
         public Browser SignIn()
         {
@@ -245,6 +263,15 @@ namespace TALLENEX.GalveVo.UI.Tests
         {
             // WebUtility.UrlEncode, as Uri.EscapeDataString refuses texts over 32766 characters (a large view state).
             return string.Join("&", values.Select(v => WebUtility.UrlEncode(v.Key) + "=" + WebUtility.UrlEncode(v.Value)));
+        }
+
+        /// <summary>The value the select box with the given id gives the option with the given text.</summary>
+        public static string Option(Answer answer, string id, string text)
+        {
+            var select = Regex.Match(answer.Body, "<select name=\"[^\"]*\\$" + id + "\".*?</select>", RegexOptions.Singleline).Value;
+            var option = Regex.Match(select, "<option value=\"(\\d+)\"[^>]*>\\s*" + Regex.Escape(text) + "\\s*<");
+            Assert.True(option.Success, id + " offers no " + text);
+            return option.Groups[1].Value;
         }
 
         /// <summary>The name the form gives the control with the given id: its field's name, or for a control without a field
