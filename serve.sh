@@ -41,14 +41,28 @@ http {
   }
 }
 CONF
-export MONO_IOMAP=all
+export MONO_IOMAP=all MONO_THREADS_PER_CPU=25
 # Each site compiles its pages in its own temporary folder, so sites served side by side do not remove each other's.
 TMPDIR="$run" nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcgi_port > "$run/fastcgi.log" 2>&1 &
 echo $! > "$run/fastcgi.pid"
 nohup nginx -c "$run/nginx.conf" > "$run/nginx.out" 2>&1 &
 echo $! > "$run/nginx-master.pid"
+# Mono's WCF opens a service's host on its first request, and its request threads add to the host's Queue<T> without
+# the lock its dispatcher takes from it under: the first requests, which wait for the host and then come at once, can
+# lose one, which never gets an answer. So one request to each .svc (retried while nginx answers 502, before the
+# FastCGI server listens) opens them all before serve.sh returns. Each open service keeps two pool threads waiting and
+# each request holds one while WCF answers it: MONO_THREADS_PER_CPU (above) lets the pool grow that far at once (Mono
+# otherwise adds a thread every half second at most, and the second of two first callers waited 15 s).
+warm() {
+  local pids=""
+  for svc in "$site"/*.svc; do
+    [ -e "$svc" ] || continue
+    curl -s --retry 60 --retry-delay 1 "http://127.0.0.1:$port/${svc##*/}" > /dev/null & pids="$pids $!"
+  done
+  [ -z "$pids" ] || wait $pids
+}
 for i in $(seq 1 30); do
-  (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null && { echo "Serving $site on http://127.0.0.1:$port/ (logs in $run)"; exit 0; }
+  (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null && { warm; echo "Serving $site on http://127.0.0.1:$port/ (logs in $run)"; exit 0; }
   sleep 1
 done
 echo "The site did not start; see $run" >&2; exit 1

@@ -45,7 +45,17 @@ namespace TALLENEX.GalveVo.Framework.ClientFactory
 
             // The channel is created but not opened here; WCF opens it implicitly on the first
             // call.
-            this.Proxy = channelFactory.CreateChannel();
+            try
+            {
+                this.Proxy = channelFactory.CreateChannel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // Mono disposes a factory's transport when one of its channels is aborted (a timed-out
+                // call's): the factory is aborted so that the pool makes it anew.
+                channelFactory.Abort();
+                this.Proxy = ChannelFactoryPool.Instance.GetChannelFactory<T>().CreateChannel();
+            }
             // Every channel proxy from a ChannelFactory also implements ICommunicationObject, so
             // this cast holds for any contract T.
             this._channel = (ICommunicationObject)this.Proxy;

@@ -119,9 +119,9 @@ namespace TALLENEX.GalveVo.Framework.ClientFactory
                 {
                     var endpoint = typedEndpoint.Endpoint;
                     // The "as" cast yields null rather than throwing if the cached factory is not
-                    // a ChannelFactory<T>, and the method still returns true.
+                    // a ChannelFactory<T>. A factory no longer open is not handed out: it is made anew.
                     channelFactory = endpoint.ChannelFactory as ChannelFactory<T>;
-                    return true;
+                    return endpoint.ChannelFactory.State == CommunicationState.Opened;
                 }
 
                 channelFactory = null;
@@ -151,14 +151,16 @@ namespace TALLENEX.GalveVo.Framework.ClientFactory
                 TypedEndpoint typedEndpoint;
                 // Re-check after acquiring the lock: another thread may have cached this type
                 // between TryGetChannelFactory and this call.
-                if (this._typedEndpoints.TryGetValue(typeof(T), out typedEndpoint))
+                if (this._typedEndpoints.TryGetValue(typeof(T), out typedEndpoint)
+                    && typedEndpoint.Endpoint.ChannelFactory.State == CommunicationState.Opened)
                 {
                     var endpoint = typedEndpoint.Endpoint;
                     return endpoint.ChannelFactory as ChannelFactory<T>;
                 }
 
                 // Upgrading can briefly release the reader lock, so another writer may add the
-                // same type first; Add below then throws on the duplicate key.
+                // same type first; the assignment below then replaces it, as it replaces a factory
+                // no longer open.
                 this._readerWriterLock.UpgradeToWriterLock(1000);
 
                 try
@@ -167,7 +169,7 @@ namespace TALLENEX.GalveVo.Framework.ClientFactory
                     // readers of every contract wait for configuration parsing and Open.
                     typedEndpoint = this.GetTypedEndpoint<T>();
 
-                    this._typedEndpoints.Add(typeof(T), typedEndpoint);
+                    this._typedEndpoints[typeof(T)] = typedEndpoint;
 
                     var endpoint = typedEndpoint.Endpoint;
 

@@ -1,0 +1,34 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using TALLENEX.GalveVo.Framework.ContractModel.Tagger;
+using Xunit;
+
+namespace TALLENEX.GalveVo.Framework.ClientFactory.Tests
+{
+    // App.config's tagger endpoint is 127.0.0.1:8080 with a 5 s send timeout: a listener there that never answers
+    // makes each call time out, as a worker's call to a service that gives no answer does.
+    public class TimedOutCallTests
+    {
+        [Fact]
+        public void AClientMadeAfterATimedOutCallStillSendsItsCall()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 8080);
+            silent.Start();
+            try
+            {
+                for (var call = 1; call <= 2; call++)
+                {
+                    using (var client = new ClientFactory<ITaggerService>().GetClient())
+                    {
+                        Assert.Throws<TimeoutException>(() => client.ExecuteRulesByRuleType(new ExecuteRulesByRuleTypeRequest { RuleTypeId = 33 }));
+                    }
+                }
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+    }
+}
