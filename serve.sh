@@ -49,15 +49,17 @@ nohup nginx -c "$run/nginx.conf" > "$run/nginx.out" 2>&1 &
 echo $! > "$run/nginx-master.pid"
 # Mono's WCF opens a service's host on its first request, and its request threads add to the host's Queue<T> without
 # the lock its dispatcher takes from it under: the first requests, which wait for the host and then come at once, can
-# lose one, which never gets an answer. So one request to each .svc (retried while nginx answers 502, before the
+# lose one, which never gets an answer. So one request to each .svc (repeated while nginx answers 502, before the
 # FastCGI server listens) opens them all before serve.sh returns. Each open service keeps two pool threads waiting and
 # each request holds one while WCF answers it: MONO_THREADS_PER_CPU (above) lets the pool grow that far at once (Mono
-# otherwise adds a thread every half second at most, and the second of two first callers waited 15 s).
+# otherwise adds a thread every half second at most: the second of two first callers waited up to 4 s, eight 12 s).
 warm() {
   local pids=""
   for svc in "$site"/*.svc; do
     [ -e "$svc" ] || continue
-    curl -s --retry 60 --retry-delay 1 "http://127.0.0.1:$port/${svc##*/}" > /dev/null & pids="$pids $!"
+    (for i in $(seq 1 60); do
+      case $(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:$port/${svc##*/}") in 000|502) sleep 1 ;; *) break ;; esac
+    done) & pids="$pids $!"
   done
   [ -z "$pids" ] || wait $pids
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Threading;
 using TALLENEX.GalveVo.Framework.ClientFactory;
 using TALLENEX.GalveVo.Framework.ContractModel.Security;
 using TALLENEX.GalveVo.Framework.ContractModel.Tagger;
@@ -28,24 +26,8 @@ namespace GalveVo.Services.Tests
                 _root = Path.GetDirectoryName(_root);
             }
 
+            // serve.sh returns once each service answers.
             Serve("start services " + Port);
-
-            // nginx listens before the Mono FastCGI server answers: wait until a service page comes back.
-            using (var web = new WebClient())
-            {
-                for (var attempt = 1; ; attempt++)
-                {
-                    try
-                    {
-                        web.DownloadString("http://127.0.0.1:" + Port + "/TaggerService.svc");
-                        break;
-                    }
-                    catch (WebException) when (attempt < 60)
-                    {
-                        Thread.Sleep(1000);
-                    }
-                }
-            }
         }
 
         public void Dispose()
