@@ -47,6 +47,8 @@ namespace SqlServerStandIn
         private static readonly object SetupLock = new object();
         private static readonly HashSet<string> Prepared = new HashSet<string>();
         private static readonly ConcurrentDictionary<string, ConcurrentDictionary<string, string>> NameMaps = new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>();
+        // Per database: per table (its name without schema, lower case) its columns as its definition wrote them.
+        private static readonly ConcurrentDictionary<string, ConcurrentDictionary<string, ConcurrentDictionary<string, string>>> ColumnMaps = new ConcurrentDictionary<string, ConcurrentDictionary<string, ConcurrentDictionary<string, string>>>();
         private static readonly ConcurrentDictionary<string, ProcedureDefinition> ParsedProcedures = new ConcurrentDictionary<string, ProcedureDefinition>();
         private static long transactionCounter;
 
@@ -150,7 +152,11 @@ namespace SqlServerStandIn
                 using (NpgsqlDataReader r = cmd.ExecuteReader())
                 {
                     while (r.Read())
+                    {
                         names[r.GetString(0)] = r.GetString(1);
+                        if (r.GetString(0).Contains("."))
+                            AddColumn(pgDatabase, r.GetString(1));
+                    }
                 }
                 Prepared.Add(pgDatabase);
             }
@@ -179,7 +185,13 @@ namespace SqlServerStandIn
                 }
             }
             lock (SetupLock)
+            {
                 Prepared.Remove(PgName(name));
+                ConcurrentDictionary<string, string> names;
+                ConcurrentDictionary<string, ConcurrentDictionary<string, string>> columns;
+                NameMaps.TryRemove(PgName(name), out names);
+                ColumnMaps.TryRemove(PgName(name), out columns);
+            }
         }
 
         public void Use(string name)
@@ -223,6 +235,30 @@ namespace SqlServerStandIn
                 cmd.Parameters.AddWithValue("n", name);
                 cmd.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>Remembers a column as the definition of its table (named without schema) wrote it.</summary>
+        public void RememberColumn(string table, string column)
+        {
+            this.RememberName(table.ToLowerInvariant() + "." + column);
+            AddColumn(PgName(this.Database), table.ToLowerInvariant() + "." + column);
+        }
+
+        private static void AddColumn(string pgDatabase, string tableColumn)
+        {
+            int dot = tableColumn.LastIndexOf('.');
+            string column = tableColumn.Substring(dot + 1);
+            ColumnMaps.GetOrAdd(pgDatabase, k => new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>())
+                .GetOrAdd(tableColumn.Substring(0, dot), k => new ConcurrentDictionary<string, string>())[column.ToLowerInvariant()] = column;
+        }
+
+        /// <summary>The columns of the table (named without schema) as its definition wrote them, by their lower-case names; null for
+        /// a table not made through the stand-in.</summary>
+        public IDictionary<string, string> TableColumns(string table)
+        {
+            ConcurrentDictionary<string, ConcurrentDictionary<string, string>> tables;
+            ConcurrentDictionary<string, string> columns;
+            return ColumnMaps.TryGetValue(PgName(this.Database), out tables) && tables.TryGetValue(table.ToLowerInvariant(), out columns) ? columns : null;
         }
 
         /// <summary>A result column's name as the statement (or the table's definition) wrote it.</summary>

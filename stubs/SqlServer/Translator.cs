@@ -687,7 +687,14 @@ namespace SqlServerStandIn
                 sb.Append(temp ? "CREATE TEMP TABLE " : "CREATE TABLE ");
                 this.Emit(tokens, nameStart, open, sb);
                 this.RecordNames(tokens);
-                this.EmitTableBody(tokens.GetRange(open, MatchParen(tokens, open) - open + 1), sb);
+                List<Token> body = tokens.GetRange(open, MatchParen(tokens, open) - open + 1);
+                this.EmitTableBody(body, sb);
+                // As in SQL Server, the table's columns are named as its definition writes them (SELECT * gives them so).
+                foreach (List<Token> item in Parser.SplitArguments(body.GetRange(1, body.Count - 2)))
+                {
+                    if (this.session != null && item[0].IsName && !TableConstraints.Contains(item[0].Upper))
+                        this.session.RememberColumn(tokens[open - 1].Value, item[0].Value);
+                }
                 return;
             }
             if (what == "INDEX")
@@ -937,11 +944,22 @@ namespace SqlServerStandIn
 
         // ---------------------------------------------------------------- expressions
 
+        private static readonly HashSet<string> TableConstraints = new HashSet<string> { "CONSTRAINT", "PRIMARY", "UNIQUE", "FOREIGN", "CHECK", "INDEX" };
+
         private void EmitName(Token t, StringBuilder sb)
         {
             string v = t.Value;
             if (v != v.ToLowerInvariant())
                 this.Names[v.ToLowerInvariant()] = v;
+            IDictionary<string, string> columns = this.session != null ? this.session.TableColumns(v) : null;
+            if (columns != null)
+            {
+                foreach (KeyValuePair<string, string> column in columns)
+                {
+                    if (!this.Names.ContainsKey(column.Key))
+                        this.Names[column.Key] = column.Value;
+                }
+            }
             if (t.Kind == TokenKind.Word && v.IndexOf('#') < 0 && !PgOnlyReserved.Contains(t.Upper))
             {
                 sb.Append(v);
