@@ -25,7 +25,7 @@
                 <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxcp:ASPxCallbackPanel ID="cbpReloadFormTemplates" runat="server" OnCallback="cbpReloadFormTemplates_Callback">
+                      <dxcp:ASPxCallbackPanel ID="cbpReloadFormTemplates" runat="server" ClientInstanceName="cbpReloadFormTemplates" OnCallback="cbpReloadFormTemplates_Callback">
                         <PanelCollection>
                           <dxp:PanelContent runat="server">
                             <dxwgv:ASPxGridView ID="grdFormTemplates" runat="server" OnCustomCallback="grdFormTemplates_CustomCallback" OnProcessColumnAutoFilter="grdFormTemplates_ProcessColumnAutoFilter" OnPageIndexChanged="grdFormTemplates_PageIndexChanged" />
@@ -49,7 +49,7 @@
           <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-                <dxcp:ASPxCallbackPanel ID="cbpContent" runat="server" OnCallback="cbpContent_Callback" />
+                <dxcp:ASPxCallbackPanel ID="cbpContent" runat="server" OnCallback="cbpContent_Callback"><PanelCollection><dxp:PanelContent runat="server">
                 <dxp:ASPxPanel ID="pnlContentRHS" runat="server">
                   <PanelCollection>
                     <dxp:PanelContent ID="PanelContent9" runat="server">
@@ -86,13 +86,13 @@
                               <dxp:PanelContent ID="PanelContent7" runat="server">
                                 <dxwgv:ASPxGridView ID="grdRequestedItems" runat="server" OnInitNewRow="grdRequestedItems_InitNewRow" OnRowValidating="grdRequestedItems_RowValidating" OnProcessColumnAutoFilter="grdRequestedItems_ProcessColumnAutoFilter" OnCustomCallback="grdRequestedItems_CustomCallback" OnCancelRowEditing="grdRequestedItems_CancelRowEditing" OnCellEditorInitialize="grdRequestedItems_CellEditorInitialize" OnAutoFilterCellEditorInitialize="grdRequestedItems_AutoFilterCellEditorInitialize" OnHtmlRowCreated="grdRequestedItems_HtmlRowCreated" OnRowInserting="grdRequestedItems_RowInserting" OnRowUpdating="grdRequestedItems_RowUpdating" OnRowDeleting="grdRequestedItems_RowDeleting">
                                   <Columns>
+                                    <dxwgv:GridViewCommandColumn />
                                     <dxwgv:GridViewDataTextColumn FieldName="security_id" />
                                     <dxwgv:GridViewDataTextColumn FieldName="security" />
                                     <dxwgv:GridViewDataTextColumn FieldName="market_sector" />
+                                    <dxwgv:GridViewDataTextColumn FieldName="market_sector" Name="exchange" />
                                     <dxwgv:GridViewDataTextColumn FieldName="description" />
                                     <dxwgv:GridViewDataTextColumn FieldName="user_def_id" />
-                                    <dxwgv:GridViewDataTextColumn FieldName="Column5" />
-                                    <dxwgv:GridViewDataTextColumn FieldName="Column6" />
                                   </Columns>
                                   <Templates>
                                     <TitlePanel>
@@ -171,7 +171,7 @@
                                                                         <dxp:PanelContent ID="PanelContent10" runat="server">
                                                                           <dxe:ASPxComboBox ID="cboInputItemsList" runat="server" />
                                                                           <dxe:ASPxLabel ID="ASPxLabel16" runat="server" />
-                                                                          <dxe:ASPxComboBox ID="cboInputListAction" runat="server" />
+                                                                          <dxe:ASPxComboBox ID="cboInputListAction" runat="server"><Items><dxe:ListEditItem Text="Append" Value="Append" /><dxe:ListEditItem Text="Replace" Value="Replace" /></Items></dxe:ASPxComboBox>
                                                                           <dxe:ASPxLabel ID="ASPxLabel17" runat="server" />
                                                                           <dxcp:ASPxCallbackPanel ID="cbpReutersConnection" runat="server" OnCallback="cbReutersConnection_CallBack">
                                                                             <PanelCollection>
@@ -282,6 +282,7 @@
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxp:ASPxPanel>
+                </dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel>
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>

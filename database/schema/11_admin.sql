@@ -409,28 +409,6 @@ CREATE TABLE adm.security_request_log (
     [timestamp] datetime NULL
 )
 GO
--- The request forms and their security items ([ac id] from mdm.get_next_identifier; request_id set once requested).
-CREATE SCHEMA dreq
-GO
-CREATE TABLE dreq.security_data_request_form (
-    [ac id] bigint NOT NULL PRIMARY KEY,
-    [external reference id] nvarchar(256) NULL,
-    security_request_form_template_id int NOT NULL,
-    run_datetime datetime NULL
-)
-GO
-CREATE TABLE dreq.security_data_request_form_request_items (
-    [ac id] bigint NOT NULL PRIMARY KEY,
-    [external reference id] nvarchar(256) NULL,
-    security_data_request_form_ac_id bigint NOT NULL,
-    security_id nvarchar(256) NULL,
-    [security] nvarchar(256) NULL,
-    market_sector nvarchar(256) NULL,
-    description nvarchar(256) NULL,
-    user_def_id nvarchar(256) NULL,
-    request_id int NULL
-)
-GO
 
 -- The logic engine's processing tasks and schedule times (part 044): saving one disables the enabled row of the same
 -- name and adds a new one.
