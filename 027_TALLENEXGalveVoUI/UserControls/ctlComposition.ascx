@@ -176,13 +176,7 @@
                           <PanelCollection>
                           <dxp:PanelContent runat="server">
                           <dxwgv2:ASPxGridViewExporter ID="grdPreviewExp" runat="server" />
-                          <dxwgv:ASPxGridView ID="grdPreview" runat="server">
-                            <Columns>
-                              <dxwgv:GridViewDataTextColumn FieldName="composition_view_id" />
-                              <dxwgv:GridViewDataTextColumn FieldName="bucket_id" />
-                              <dxwgv:GridViewDataTextColumn FieldName="record_name" />
-                            </Columns>
-                          </dxwgv:ASPxGridView>
+                          <dxwgv:ASPxGridView ID="grdPreview" runat="server" />
                           </dxp:PanelContent>
                           </PanelCollection>
                           </dxcp:ASPxCallbackPanel>

@@ -515,8 +515,9 @@ namespace DevExpress.Web.ASPxTabControl
     public delegate void TabControlCancelEventHandler(object source, TabControlCancelEventArgs e);
 
     /// <summary>
-    /// Tabs over pages; a tab click posts back (TabClick, then ActiveTabChanging, then ActiveTabChanged; either of the
-    /// first two can cancel the change) and only the active page is shown.
+    /// Tabs over pages; only the active page is shown. With AutoPostBack or a server handler of the switch a tab click
+    /// posts back (TabClick, then ActiveTabChanging, then ActiveTabChanged; either of the first two can cancel the
+    /// change); otherwise, as in DevExpress, the tab switches on the client, and the page's next request posts it.
     /// </summary>
     [ParseChildren(true), PersistChildren(false)]
     public class ASPxPageControl : ASPxWebControl, INamingContainer, IPostBackEventHandler
@@ -551,8 +552,17 @@ namespace DevExpress.Web.ASPxTabControl
             set { ActiveTabIndex = value == null ? -1 : tabPages.IndexOf(value); }
         }
 
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            int index;
+            if (Page != null && int.TryParse(Page.Request.Form[UniqueID + "$ATI"], out index) && index >= 0 && index < tabPages.Count)
+                ActiveTabIndex = index;
+        }
+
         protected override void RenderContents(HtmlTextWriter writer)
         {
+            bool onServer = AutoPostBack || TabClick != null || ActiveTabChanging != null || ActiveTabChanged != null;
             writer.AddAttribute(HtmlTextWriterAttribute.Class, "dxtcTabs");
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
             for (int i = 0; i < tabPages.Count; i++)
@@ -560,11 +570,15 @@ namespace DevExpress.Web.ASPxTabControl
                 var tab = tabPages[i];
                 if (!tab.Visible)
                     continue;
-                if (tab.Enabled && i != ActiveTabIndex && Page != null)
+                if (tab.Enabled && (i != ActiveTabIndex || !onServer) && Page != null)
                 {
                     writer.AddAttribute(HtmlTextWriterAttribute.Href, "#");
-                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, Page.ClientScript.GetPostBackEventReference(this, i.ToString(CultureInfo.InvariantCulture)) + ";return false;");
+                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, onServer
+                        ? Page.ClientScript.GetPostBackEventReference(this, i.ToString(CultureInfo.InvariantCulture)) + ";return false;"
+                        : "var n='" + ClientID + "';for(var j=0;j<" + tabPages.Count + ";j++){var p=document.getElementById(n+'_C'+j),t=document.getElementById(n+'_T'+j);"
+                          + "if(p)p.style.display=j==" + i + "?'':'none';if(t)t.className=j==" + i + "?'dxtcActiveTab':'dxtcTab';}document.getElementById(n+'_ATI').value='" + i + "';return false;");
                 }
+                writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_T" + i);
                 writer.AddAttribute(HtmlTextWriterAttribute.Class, i == ActiveTabIndex ? "dxtcActiveTab" : "dxtcTab");
                 writer.RenderBeginTag(HtmlTextWriterTag.A);
                 writer.WriteEncodedText(tab.Text ?? tab.Name ?? string.Empty);
@@ -575,12 +589,14 @@ namespace DevExpress.Web.ASPxTabControl
             {
                 if (i != ActiveTabIndex)
                     writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
+                writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_C" + i);
                 writer.AddAttribute(HtmlTextWriterAttribute.Class, "dxtcPage");
                 writer.RenderBeginTag(HtmlTextWriterTag.Div);
                 foreach (var content in tabPages[i].ContentCollection)
                     content.RenderControl(writer);
                 writer.RenderEndTag();
             }
+            writer.Write("<input type=\"hidden\" id=\"" + ClientID + "_ATI\" name=\"" + UniqueID + "$ATI\" value=\"" + ActiveTabIndex + "\" />");
         }
 
         void IPostBackEventHandler.RaisePostBackEvent(string eventArgument)
