@@ -108,7 +108,10 @@ namespace SqlServerStandIn
         public string Definition;
     }
 
-    /// <summary>CREATE FUNCTION name(parameters) RETURNS TABLE AS RETURN select: an inline table-valued function.</summary>
+    /// <summary>
+    /// CREATE FUNCTION name(parameters) RETURNS TABLE AS RETURN select: an inline table-valued function; or RETURNS type
+    /// AS BEGIN RETURN (select) END: a scalar function of one query (ReturnType set).
+    /// </summary>
     public class CreateFunctionStmt : Stmt
     {
         public string Schema;
@@ -116,6 +119,7 @@ namespace SqlServerStandIn
         public string Mode;
         public List<ProcedureParameter> Parameters = new List<ProcedureParameter>();
         public List<Token> Select;
+        public SqlType ReturnType;
     }
 
     public class DropProcedureStmt : Stmt
@@ -744,17 +748,27 @@ namespace SqlServerStandIn
             }
             this.ExpectOp(")");
             this.Expect("RETURNS");
-            // Only inline table-valued functions: RETURNS TABLE AS RETURN followed by one query.
-            this.Expect("TABLE");
+            // Inline table-valued functions (RETURNS TABLE AS RETURN followed by one query) and scalar functions that
+            // return one query's value (RETURNS type AS BEGIN RETURN (query) END).
+            if (this.Peek.Is("TABLE"))
+                this.pos++;
+            else
+                s.ReturnType = SqlType.Parse(this.tokens, ref this.pos, 1);
             while (!this.Peek.Is("AS") && this.Peek.Kind != TokenKind.End)
                 this.pos++;
             this.Expect("AS");
+            if (s.ReturnType != null)
+                this.Expect("BEGIN");
             this.Expect("RETURN");
             // The function runs to the end of the batch, as in SQL Server.
             int start = this.pos;
             while (this.Peek.Kind != TokenKind.End)
                 this.pos++;
             int end = this.pos;
+            while (end > start && this.tokens[end - 1].IsOp(";"))
+                end--;
+            if (s.ReturnType != null && end > start && this.tokens[end - 1].Is("END"))
+                end--;
             while (end > start && this.tokens[end - 1].IsOp(";"))
                 end--;
             if (this.tokens[start].IsOp("(") && this.tokens[end - 1].IsOp(")"))

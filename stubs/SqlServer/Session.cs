@@ -283,7 +283,8 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// An inline table-valued function becomes a PostgreSQL SQL function of its translated query; the columns it
-        /// returns and their types are those PostgreSQL gives the query with its parameters as typed NULLs.
+        /// returns and their types are those PostgreSQL gives the query with its parameters as typed NULLs. A scalar
+        /// function becomes a PostgreSQL SQL function returning its query's value.
         /// </summary>
         public void CreateFunction(CreateFunctionStmt s)
         {
@@ -301,11 +302,18 @@ namespace SqlServerStandIn
                 body.Variables[p.Name] = new Variable { Name = p.Name, Type = p.Type, Reference = pgName };
                 parameters.Add(pgName + " " + p.Type.PgType);
             }
-            string probeSql = new Translator(this, probe).Translate(s.Select).Sql;
             Translation query = new Translator(this, body).Translate(s.Select);
             List<string> columns = new List<string>();
             try
             {
+                if (s.ReturnType != null)
+                {
+                    using (NpgsqlCommand cmd = new NpgsqlCommand(string.Format("CREATE {0} FUNCTION \"{1}\".\"{2}\"({3}) RETURNS {4} LANGUAGE sql STABLE AS $standin$ SELECT ({5}) $standin$",
+                        s.Mode == "CREATE" ? string.Empty : "OR REPLACE", schema, name, string.Join(", ", parameters), s.ReturnType.PgType, query.Sql), this.Pg))
+                        cmd.ExecuteNonQuery();
+                    return;
+                }
+                string probeSql = new Translator(this, probe).Translate(s.Select).Sql;
                 using (NpgsqlCommand cmd = new NpgsqlCommand("CREATE TEMP VIEW \"#standin_function\" AS " + probeSql, this.Pg))
                     cmd.ExecuteNonQuery();
                 using (NpgsqlCommand cmd = new NpgsqlCommand("SELECT quote_ident(attname) || ' ' || format_type(atttypid, atttypmod) FROM pg_attribute WHERE attrelid = '\"#standin_function\"'::regclass AND attnum > 0 ORDER BY attnum", this.Pg))

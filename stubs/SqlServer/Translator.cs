@@ -1029,6 +1029,10 @@ namespace SqlServerStandIn
                     case "CURRENT_TIMESTAMP":
                         sb.Append("getdate()");
                         continue;
+                    case "COLLATE":
+                        // PostgreSQL compares text as the case-sensitive SQL Server collations do; their names it lacks.
+                        i++;
+                        continue;
                     case "WITH":
                         if (i + 2 < end && tokens[i + 1].IsOp("(") && Hints.Contains(tokens[i + 2].Upper))
                         {

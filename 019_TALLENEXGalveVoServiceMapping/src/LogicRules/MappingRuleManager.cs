@@ -586,8 +586,8 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
                     results.AttributeNames.AddRange(params_.AttributeNames);
                     results.FunctionNames.AddRange(params_.FunctionNames);
                 }
-                // For a constant entry the text itself is recorded as an attribute name.
-                if (mappingRule.ComplexRule.Type == ParameterType.Static)
+                // A direct map's entry references the source attribute: its text is the attribute's four-part name.
+                if (mappingRule.ComplexRule.Type == ParameterType.Attribute)
                 {
                     results.AttributeNames.Add(mappingRule.ComplexRule.Text);
                 }

@@ -43,7 +43,10 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     Number = 27,
     Parameter = 28,
     Property = 29,
-    ReferenceAttribute = 30,
+    /// <summary>
+    /// A reference to an attribute (a direct map's source attribute): the engine reads it as an Attribute.
+    /// </summary>
+    ReferenceAttribute = Attribute,
     Result = 31,
     RuleException = 32,
     RuleName = 33,
