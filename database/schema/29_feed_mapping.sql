@@ -55,3 +55,17 @@ BEGIN
         SELECT @id, @fact_id, property_id, N'True' FROM mdm.[_property] WHERE property_name = N'is_fact'
 END
 GO
+-- The state machine of mapping exceptions (context 4, raised by 019 MappingExecutionManager.CommitExceptions when a
+-- mapped value does not fit its ldm attribute): its default transition without a from state raises the exception
+-- Active (adm.state 1, 17_visualisation_exceptions.sql), as context 1's does. The state machine applies it for a user
+-- with a role of its guard conditions: the activities' user Sys (036 FeedMappingActivity.GetUserName) is given the
+-- Administrator role (adm.ui_role 1), which the guard names.
+IF NOT EXISTS (SELECT * FROM adm.state_transition WHERE state_transition_id = 401)
+BEGIN
+    INSERT INTO adm.state_transition (state_transition_id, transition_name, transition_label, context_id, from_state_id, to_state_id, default_transition, transition_command, bulk_operation_id)
+        VALUES (401, 'Raise', 'Raise', 4, NULL, 1, 1, NULL, NULL)
+    INSERT INTO adm.guard_condition (guard_condition_id, guard_condition_type_id, guard_condition_value, state_transition_id) VALUES (401, 1, '1', 401)
+END
+IF NOT EXISTS (SELECT * FROM adm.ui_user_role WHERE username = N'Sys' AND roleid = 1)
+    INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, N'Sys')
+GO

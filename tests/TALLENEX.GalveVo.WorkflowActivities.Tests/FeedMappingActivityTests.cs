@@ -36,12 +36,14 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
 
         public void Dispose()
         {
-            Execute(@"delete from adm.child_rules where parent_rule_id in (select r.rule_id from adm.rules r join adm.rule_set_assigment a on a.rule_id = r.master_rule_id where a.ruleset_id = @set)
+            Execute(@"delete from adm.workitem where context_id = 4 and object_id in (select exception_entry_id from adm.exception_entry where source_entity_id = @id)
+                      delete from adm.exception_entry where source_entity_id = @id
+                      delete from adm.child_rules where parent_rule_id in (select r.rule_id from adm.rules r join adm.rule_set_assigment a on a.rule_id = r.master_rule_id where a.ruleset_id = @set)
                       delete from adm.rules where master_rule_id in (select rule_id from adm.rule_set_assigment where ruleset_id = @set)
                       delete from adm.rule_set_assigment where ruleset_id = @set delete from adm.rule_set where ruleset_id = @set
                       delete from adm.tag_data where entity_name = @entity delete from adm.tag_rule where entity_name = @entity
                       delete from adm.workers where worker_name = @entity",
-                new SqlParameter("@set", ruleSet == null ? 0 : ruleSet.RuleSetId), new SqlParameter("@entity", SourceSchema + "." + name));
+                new SqlParameter("@set", ruleSet == null ? 0 : ruleSet.RuleSetId), new SqlParameter("@entity", SourceSchema + "." + name), new SqlParameter("@id", feed == null ? 0 : feed.ID));
         }
 
         // A worker queued as a producer queues it, with the staged entity in its "2D table" metadata, is taken by the
@@ -49,7 +51,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
         [Fact]
         public void MappingWorkerMapsTheStagedRowsToTheLdmAndMovesOn()
         {
-            long[] rows = CreateModel(-1);
+            long[] rows = CreateModel(-1, "7");
             Workflow flow = new Workflow(new DBWorkflowQueue(connectionString), ActivityMap.CreateActivityMap(connectionString), null, new WorkerMetadataAdmin(connectionString));
             Worker worker = new Worker(feed.FullName, "Acquisition.Mapping");
             flow.AddNewWorker(worker, new WorkerMetadata("2D table", "", new List<WorkerAttribute> { new WorkerAttribute("entity", feed.ID) }));
@@ -68,7 +70,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
             }
 
             Assert.Contains(flow.GetWorkers("Acquisition.LDMTagging", WorkState.Waiting), w => w.Id == worker.Id);
-            Assert.Equal(new[] { "US0378331005|Apple Inc", "US5949181045|Microsoft Corp" }, LdmRows());
+            Assert.Equal(new[] { "US0378331005|Apple Inc|12", "US5949181045|Microsoft Corp|7" }, LdmRows());
             Assert.Equal(2L, Scalar("select count(*) from adm.mapping_link where source_entity_id = @id and source_row_id in (@row1, @row2) and destination_entity_id = @ldm",
                 new SqlParameter("@id", feed.ID), new SqlParameter("@row1", rows[0]), new SqlParameter("@row2", rows[1]), new SqlParameter("@ldm", security.ID)));
         }
@@ -79,7 +81,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
         {
             long tag = Scalar(@"insert into adm.tag_type (tag_type_name) values (@name) insert into adm.tag (tag_type_id, tag_label, tag_data) values (SCOPE_IDENTITY(), @name, @name)
                                 select cast(SCOPE_IDENTITY() as bigint)", new SqlParameter("@name", name));
-            long[] rows = CreateModel(tag);
+            long[] rows = CreateModel(tag, "7");
             Execute(@"insert into adm.tag_rule (entity_name, where_clause, tag_id, tag_rule_name) values (@entity, '', @tag, @entity)
                       insert into adm.tag_data (entity_name, ac_id, tag_rule_id, active) values (@entity, @row, SCOPE_IDENTITY(), 1)",
                 new SqlParameter("@entity", feed.FullName), new SqlParameter("@tag", tag), new SqlParameter("@row", rows[1]));
@@ -87,7 +89,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
             {
                 Assert.True(new MappingManager().Process(feed.FullName, "Sys", true));
 
-                Assert.Equal(new[] { "US5949181045|Microsoft Corp" }, LdmRows());
+                Assert.Equal(new[] { "US5949181045|Microsoft Corp|7" }, LdmRows());
             }
             finally
             {
@@ -95,11 +97,27 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
             }
         }
 
+        // A value that does not fit its ldm attribute's type is left out of the row and raised, by the activities' user,
+        // as a mapping exception: an Active work item of context 4.
+        [Fact]
+        public void ValueThatDoesNotFitItsLdmAttributeIsRaisedAsAMappingException()
+        {
+            long[] rows = CreateModel(-1, "seven");
+
+            Assert.True(new MappingManager().Process(feed.FullName, "Sys", true));
+
+            Assert.Equal(new[] { "US0378331005|Apple Inc|12", "US5949181045|Microsoft Corp|" }, LdmRows());
+            Assert.Equal(1L, Scalar(@"select count(*) from adm.exception_entry e join adm.workitem w on w.object_id = e.exception_entry_id and w.context_id = 4
+                                      where e.source_entity_id = @id and e.source_row_id = @row and e.target_attribute_id = @attribute and w.current_state_id = 1",
+                new SqlParameter("@id", feed.ID), new SqlParameter("@row", rows[1]), new SqlParameter("@attribute", security.Attributes["quantity"].ID)));
+        }
+
         /// <summary>
-        /// The source entity (isin_code, long_name) with two rows, the ldm entity <name>_security (isin, security_name) with its
-        /// history, and a set with the given scope (-1 none) mapping isin_code to isin and long_name to security_name: the rows' ids.
+        /// The source entity (text fields isin_code, long_name, qty) with two rows (the second's qty given), the ldm entity
+        /// <name>_security (isin, security_name, the number quantity) with its history, and a set with the given scope (-1
+        /// none) mapping each source field to the ldm field beside it: the rows' ids.
         /// </summary>
-        private long[] CreateModel(long scope)
+        private long[] CreateModel(long scope, string secondQuantity)
         {
             DDLObjectManager ddl = new DDLObjectManager();
             if (!ddl.Schemas.Contains(SourceSchema))
@@ -112,6 +130,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
             feed = source.AddEntity(name);
             source.AddAttribute(feed, "isin_code", false, false, DataTypeEnum.Text, 20, null, null);
             source.AddAttribute(feed, "long_name", false, false, DataTypeEnum.Text, 100, null, null);
+            source.AddAttribute(feed, "qty", false, false, DataTypeEnum.Text, 20, null, null);
             source.CreateEntity(feed);
             source.Commit();
 
@@ -119,6 +138,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
             security = ldm.AddEntity(name + "_security");
             ldm.AddAttribute(security, "isin", false, false, DataTypeEnum.Text, 20, null, null);
             ldm.AddAttribute(security, "security_name", false, false, DataTypeEnum.Text, 100, null, null);
+            ldm.AddAttribute(security, "quantity", false, false, DataTypeEnum.Number, null, null, null);
             ldm.CreateEntity(security);
             HistoricDataModelManager history = new HistoricDataModelManager(ldm.Schema.HistorySchema);
             history.CreateEntity(history.AddMasterEntity(security));
@@ -128,8 +148,8 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
             // The rows, as the import loads a source entity.
             DataTable table = feed.ToDataTable();
             long id = ddl.GetNextIdentifier(2);
-            table.Rows.Add(id, "R1", "US0378331005", "Apple Inc");
-            table.Rows.Add(id + 1, "R2", "US5949181045", "Microsoft Corp");
+            table.Rows.Add(id, "R1", "US0378331005", "Apple Inc", "12");
+            table.Rows.Add(id + 1, "R2", "US5949181045", "Microsoft Corp", secondQuantity);
             BulkInsertManager insert = new BulkInsertManager(feed);
             insert.QueueTable(table);
             insert.Commit();
@@ -137,7 +157,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
             // The set and its maps, as the mapping admin saves them (027 MappingHelper.CreateMapDirect, AddRuleToRuleSet).
             ruleSet = new MappingService().AddRuleSet(new AddRuleSetRequest { EntityId = feed.ID, MappingRuleSetName = name, TagId = scope, Enabled = true }).MappingRuleSet;
             MappingRuleManager rules = new MappingRuleManager(new LogicEngineAdmin(connectionString));
-            foreach (string[] map in new[] { new[] { "isin_code", "isin" }, new[] { "long_name", "security_name" } })
+            foreach (string[] map in new[] { new[] { "isin_code", "isin" }, new[] { "long_name", "security_name" }, new[] { "qty", "quantity" } })
             {
                 RuleEntry entry = new RuleEntry(ParameterType.ReferenceAttribute, string.Format("{0}.source.{1}.{2}", SourceSchema, name, map[0]));
                 MappingRule rule = rules.CreateMappingRule(ruleSet, MappingRule.MapDescription.Direct, Light(feed.Attributes[map[0]]), Light(security.Attributes[map[1]]), null, "", "tester", entry);
@@ -161,13 +181,13 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
         {
             List<string> rows = new List<string>();
             using (SqlConnection connection = new SqlConnection(connectionString))
-            using (SqlCommand command = new SqlCommand("select isin, security_name from " + security.FullyQualifiedDatabaseObjectName + " order by isin", connection))
+            using (SqlCommand command = new SqlCommand("select isin, security_name, quantity from " + security.FullyQualifiedDatabaseObjectName + " order by isin", connection))
             {
                 connection.Open();
                 using (SqlDataReader reader = command.ExecuteReader())
                 {
                     while (reader.Read())
-                        rows.Add(reader.GetString(0) + "|" + reader.GetString(1));
+                        rows.Add(reader.GetString(0) + "|" + reader.GetString(1) + "|" + reader[2]);
                 }
             }
             return rows.ToArray();
