@@ -467,17 +467,27 @@ namespace SqlServerStandIn
                 }
                 return;
             }
-            // UPDATE x SET ... FROM <joins> WHERE ...: the joined rows are picked by ctid in a subquery.
+            // UPDATE x SET ... FROM <joins> WHERE ...: the joined rows are picked by ctid in a subquery (a view's, which
+            // have none, by their whole row).
             List<Token> fromClause = tokens.GetRange(from + 1, (where > from ? where : tokens.Count) - from - 1);
             List<Token> table = FindAliasedTable(fromClause, target);
             // UPDATE t ... FROM t AS a JOIN ...: the rows updated are a's.
             List<Token> source = table == target ? FindTableAlias(fromClause, table) : target;
-            sb.Append("UPDATE ");
-            this.Emit(table, 0, table.Count, sb);
-            sb.Append(" AS standin_target SET ");
-            StringBuilder inner = new StringBuilder("SELECT ");
+            StringBuilder name = new StringBuilder();
+            this.Emit(table, 0, table.Count, name);
+            bool view = false;
+            if (this.session != null)
+            {
+                using (NpgsqlCommand cmd = new NpgsqlCommand("SELECT count(*) FROM pg_class WHERE oid = to_regclass(@t) AND relkind = 'v'", this.session.Pg))
+                {
+                    cmd.Parameters.AddWithValue("t", name.ToString().Trim());
+                    view = Convert.ToInt64(cmd.ExecuteScalar()) > 0;
+                }
+            }
+            sb.Append("UPDATE").Append(name).Append(" AS standin_target SET ");
+            StringBuilder inner = new StringBuilder(view ? "SELECT ROW(" : "SELECT ");
             this.Emit(source, 0, source.Count, inner);
-            inner.Append(".ctid AS standin_ctid");
+            inner.Append(view ? ".*) AS standin_row" : ".ctid AS standin_ctid");
             for (int i = 0; i < assignments.Count; i++)
             {
                 List<Token> a = StripQualifier(assignments[i]);
@@ -499,7 +509,8 @@ namespace SqlServerStandIn
                 inner.Append(' ');
                 this.Emit(tokens, where, tokens.Count, inner);
             }
-            sb.Append(" FROM (").Append(inner).Append(") AS standin_source WHERE standin_target.ctid = standin_source.standin_ctid");
+            sb.Append(" FROM (").Append(inner).Append(view ? ") AS standin_source WHERE ROW(standin_target.*) IS NOT DISTINCT FROM standin_source.standin_row"
+                : ") AS standin_source WHERE standin_target.ctid = standin_source.standin_ctid");
         }
 
         private static List<Token> StripQualifier(List<Token> assignment)

@@ -97,6 +97,23 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
             }
         }
 
+        // Mapped again after an import updated a source row, the rows update the ldm rows they were first mapped to.
+        [Fact]
+        public void SecondRunUpdatesTheLdmRowsTheFirstMade()
+        {
+            long[] rows = CreateModel(-1, "7");
+            Assert.True(new MappingManager().Process(feed.FullName, "Sys", true));
+            DataTable update = feed.ToDataTable();
+            update.Rows.Add(rows[0], "R1", "US0378331005", "Apple Incorporated", "13");
+            BulkUpdateManager import = new BulkUpdateManager(feed);
+            import.QueueTable(update);
+            import.Commit();
+
+            Assert.True(new MappingManager().Process(feed.FullName, "Sys", true));
+
+            Assert.Equal(new[] { "US0378331005|Apple Incorporated|13", "US5949181045|Microsoft Corp|7" }, LdmRows());
+        }
+
         // A value that does not fit its ldm attribute's type is left out of the row and raised, by the activities' user,
         // as a mapping exception: an Active work item of context 4.
         [Fact]
