@@ -484,7 +484,7 @@ namespace SqlServerStandIn
                     view = Convert.ToInt64(cmd.ExecuteScalar()) > 0;
                 }
             }
-            sb.Append("UPDATE").Append(name).Append(" AS standin_target SET ");
+            sb.Append("UPDATE ").Append(name.ToString().Trim()).Append(" AS standin_target SET ");
             StringBuilder inner = new StringBuilder(view ? "SELECT ROW(" : "SELECT ");
             this.Emit(source, 0, source.Count, inner);
             inner.Append(view ? ".*) AS standin_row" : ".ctid AS standin_ctid");
