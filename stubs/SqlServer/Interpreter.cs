@@ -388,6 +388,13 @@ namespace SqlServerStandIn
             {
                 if (option.Tokens.Count >= 2 && option.Tokens[0].Is("NOCOUNT"))
                     this.session.NoCount = option.Tokens[1].Is("ON");
+                // SET IDENTITY_INSERT t OFF: as in SQL Server, t's next identity follows the highest id inserted.
+                if (option.Tokens.Count >= 3 && option.Tokens[0].Is("IDENTITY_INSERT") && option.Tokens[option.Tokens.Count - 1].Is("OFF"))
+                {
+                    string table = string.Concat(option.Tokens.GetRange(1, option.Tokens.Count - 2).Select(t => t.Value)).ToLowerInvariant().Replace("'", "''");
+                    this.session.ExecuteRaw("DO $$DECLARE c text; BEGIN SELECT attname INTO c FROM pg_attribute WHERE attrelid = '" + table + "'::regclass AND attidentity <> ''; " +
+                        "EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), max(%I)) FROM %s', '" + table + "', c, c, '" + table + "'); END$$");
+                }
                 return Flow.Normal;
             }
             ExecStmt exec = statement as ExecStmt;
