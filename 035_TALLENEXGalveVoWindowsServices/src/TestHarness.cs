@@ -48,15 +48,18 @@ namespace TALLENEX.GalveVo.WindowsServices
                 {
                     // Only timestamped names such as "Test Distro_12345678T123456.txt" are
                     // compared. The sample name does not match, so the sample is never compared
-                    // with itself.
-                    if (Regex.IsMatch(e.Name, @"^Test Distro_\d{8}T\d{6}.txt$"))
+                    // with itself. Mono's polling watcher (its choice when no inotify instance can be
+                    // had) gives the full path as e.Name and so a wrong e.FullPath: the name is taken
+                    // from it, and paths are joined by Path.Combine, as Mono reads no backslash in a
+                    // path as a separator.
+                    if (Regex.IsMatch(Path.GetFileName(e.Name), @"^Test Distro_\d{8}T\d{6}.txt$"))
                     {
                         // {0} becomes PASSED or FAILED, and the resulting text is used as both
                         // subject and body.
                         string emailSubject = "Test Harness Results: File Comparison {0}";
                         string emailBody = string.Empty;
 
-                        if (FileCompare(e.FullPath, "C:\\Distribution\\Test Distro_Sample.txt"))
+                        if (FileCompare(Path.Combine("C:\\Distribution", Path.GetFileName(e.Name)), Path.Combine("C:\\Distribution", "Test Distro_Sample.txt")))
                         {
                             emailBody = String.Format(emailSubject, "PASSED");
                         }
