@@ -113,8 +113,9 @@ namespace TALLENEX.GalveVo.WindowsServices.TestHarness.Tests
             DateTime started = DateTime.Now;
             Process.Start(start).WaitForExit();
 
+            // 19 is moved after 18.
             object[] moved = null;
-            for (int i = 0; i < 60 && (moved = Execute("select start_time from adm.Task_Schedule where task_schedule_id in (18, 19) order by task_schedule_id"))[0] is DBNull; i++)
+            for (int i = 0; i < 60 && (moved = Execute("select start_time from adm.Task_Schedule where task_schedule_id in (18, 19) order by task_schedule_id"))[1] is DBNull; i++)
                 Thread.Sleep(500);
             CultureInfo us = CultureInfo.GetCultureInfo("en-US");
             Assert.Contains((string)moved[0], new[] { started.AddMinutes(2).ToString("t", us), DateTime.Now.AddMinutes(2).ToString("t", us) });
