@@ -34,8 +34,9 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
         public Entity AddEntity(string entityName)
         {
-            // The physical name is normalised while the label keeps the caller's text.
-            var entity = base.AddEntity(TALLENEX.TM.Utilities.DBUtils.ToDatabaseObjectName(entityName));
+            // The physical name is normalised while the label keeps the caller's text. The key is an identity: a run's
+            // rows are bulk inserted without it (CompositionEntityWriter).
+            var entity = base.AddEntity(TALLENEX.TM.Utilities.DBUtils.ToDatabaseObjectName(entityName), true, true, true);
             entity.EntityLabel = entityName;
             // The three standard columns go straight into the first group, without the 300-column
             // check that the Entity overload applies.

@@ -211,14 +211,15 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
         /// <returns></returns>
         public AttributeGroup AddLogicalAttributeGroup(AttributeGroup ag, Entity factEntity) {
             Entity newEntity = null;
-            // Without a fact entity the group becomes the fact table, with the row id as its key.
+            // Without a fact entity the group becomes the fact table, with the row id as its key (an identity when
+            // the logical key is one).
             // Otherwise the group gets its own table whose key is the foreign key to the fact
             // table.
             if (factEntity == null) {
                 Attribute primaryKey = ag.Attributes.FirstOrDefault(a => a.IsPrimary);
                 // Table names join the entity name and the group name, e.g. entity "customer" with
                 // group "address" gives "customer_address".
-                newEntity = AddFactEntity(string.Format("{0}_{1}", ag.Entity.Name, ag.Name), primaryKey);
+                newEntity = AddFactEntity(string.Format("{0}_{1}", ag.Entity.Name, ag.Name), null, primaryKey != null && primaryKey.IsIdentity, primaryKey);
             } else {
                 newEntity = AddEntity(string.Format("{0}_{1}", ag.Entity.Name, ag.Name));
                 
