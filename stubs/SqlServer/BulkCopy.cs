@@ -65,7 +65,7 @@ namespace SqlServerStandIn
                     {
                         columns.Add(new Column
                         {
-                            Name = this.session.ColumnName(reader.GetName(i), translator.Names),
+                            Name = this.session.TableColumnName(name, reader.GetName(i)),
                             Type = TdsType.ForColumn(reader.GetDataTypeName(i), reader.GetFieldType(i), new List<object[]>(), i),
                             Flags = (ushort)(identity.Contains(reader.GetName(i)) ? 0x0019 : 0x0009)
                         });

@@ -211,7 +211,30 @@ namespace SqlServerStandIn
 
         public void RememberName(string name)
         {
-            string lower = name.ToLowerInvariant();
+            this.RememberName(name, name.ToLowerInvariant());
+        }
+
+        /// <summary>A column as its table's CREATE TABLE spelled it, kept under "schema.table.column" (lower case): SQL Server
+        /// gives a table's columns in their own case (SqlBulkCopy matches its column mappings to them exactly).</summary>
+        public void RememberColumn(string table, string column)
+        {
+            string[] n = SplitProcedureName(table);
+            this.RememberName(column, n[0] + "." + n[1] + "." + column.ToLowerInvariant());
+        }
+
+        /// <summary>A column of the table as its CREATE TABLE spelled it, else as ColumnName gives it.</summary>
+        public string TableColumnName(string table, string pgName)
+        {
+            string[] n = SplitProcedureName(table);
+            ConcurrentDictionary<string, string> names;
+            string name;
+            if (NameMaps.TryGetValue(PgName(this.Database), out names) && names.TryGetValue(n[0] + "." + n[1] + "." + pgName, out name))
+                return name;
+            return this.ColumnName(pgName, null);
+        }
+
+        private void RememberName(string name, string lower)
+        {
             ConcurrentDictionary<string, string> names = NameMaps.GetOrAdd(PgName(this.Database), k => new ConcurrentDictionary<string, string>());
             string known;
             if (names.TryGetValue(lower, out known) && known == name)

@@ -687,6 +687,11 @@ namespace SqlServerStandIn
                 sb.Append(temp ? "CREATE TEMP TABLE " : "CREATE TABLE ");
                 this.Emit(tokens, nameStart, open, sb);
                 this.RecordNames(tokens);
+                foreach (List<Token> item in Parser.SplitArguments(tokens.GetRange(open + 1, MatchParen(tokens, open) - open - 1)))
+                {
+                    if (!temp && item.Count > 1 && item[0].IsName && !ColumnListStarts.Contains(item[0].Upper))
+                        this.session.RememberColumn(string.Concat(tokens.GetRange(nameStart, open - nameStart).Select(t => t.Text)), item[0].Value);
+                }
                 this.EmitTableBody(tokens.GetRange(open, MatchParen(tokens, open) - open + 1), sb);
                 return;
             }
@@ -1005,6 +1010,23 @@ namespace SqlServerStandIn
                         continue;
                 }
                 string u = t.Upper;
+                // column.value('xquery', 'type') of an xml column (kept as text): the first result of the path, cast to the type;
+                // XQuery's data(...) (the typed value) is XPath 1.0's string(...).
+                if (i + 4 < end && !(i > start && tokens[i - 1].IsOp(".")) && tokens[i + 1].IsOp(".") && tokens[i + 2].Is("value") && tokens[i + 3].IsOp("("))
+                {
+                    int close = MatchParen(tokens, i + 3);
+                    List<List<Token>> args = Parser.SplitArguments(tokens.GetRange(i + 4, close - i - 4));
+                    if (args.Count == 2 && args[0].Count == 1 && args[0][0].Kind == TokenKind.String && args[1].Count == 1 && args[1][0].Kind == TokenKind.String)
+                    {
+                        int j = 0;
+                        string path = args[0][0].Value.StartsWith("data(", StringComparison.Ordinal) ? "string(" + args[0][0].Value.Substring(5) : args[0][0].Value;
+                        sb.Append("CAST((xpath('").Append(path.Replace("'", "''")).Append("', CAST(");
+                        this.EmitName(t, sb);
+                        sb.Append(" AS xml)))[1]::text AS ").Append(SqlType.Parse(Lexer.Tokenize(args[1][0].Value), ref j, 30).PgType).Append(')');
+                        i = close;
+                        continue;
+                    }
+                }
                 bool qualified = (i > start && tokens[i - 1].IsOp(".")) || (i + 1 < end && tokens[i + 1].IsOp("."));
                 if (qualified || t.Value.StartsWith("#", StringComparison.Ordinal))
                 {
@@ -1045,6 +1067,9 @@ namespace SqlServerStandIn
                 this.EmitName(t, sb);
             }
         }
+
+        /// <summary>Words that start a table constraint rather than a column in CREATE TABLE's list.</summary>
+        private static readonly HashSet<string> ColumnListStarts = new HashSet<string> { "CONSTRAINT", "PRIMARY", "UNIQUE", "FOREIGN", "CHECK", "INDEX" };
 
         private static readonly HashSet<string> Keywords = new HashSet<string>
         {
