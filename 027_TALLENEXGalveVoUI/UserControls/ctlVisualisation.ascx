@@ -146,14 +146,7 @@
     <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
       <dxwgv2:ASPxGridViewExporter ID="ASPxGridViewExporter1" runat="server" />
       <dxcp:ASPxCallbackPanel ID="cbpVizHistoryLoad" runat="server" OnCallback="cbpVizHistoryLoad_Callback" />
-      <dxwgv:ASPxGridView ID="gvwVizHistItemGridView" runat="server" OnCustomCallback="gvwVizHistItemGridView_CustomCallback" OnPageIndexChanged="gvwVizHistItemGridView_PageIndexChanged">
-        <Columns>
-          <dxwgv:GridViewDataTextColumn FieldName="composition_id" />
-          <dxwgv:GridViewDataTextColumn FieldName="bucket_id" />
-          <dxwgv:GridViewDataTextColumn FieldName="master_rule_id" />
-          <dxwgv:GridViewDataTextColumn FieldName="record_name" />
-        </Columns>
-      </dxwgv:ASPxGridView>
+      <dxwgv:ASPxGridView ID="gvwVizHistItemGridView" runat="server" OnCustomCallback="gvwVizHistItemGridView_CustomCallback" OnPageIndexChanged="gvwVizHistItemGridView_PageIndexChanged" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
