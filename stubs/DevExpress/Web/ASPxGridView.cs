@@ -1666,9 +1666,13 @@ namespace DevExpress.Web.ASPxGridView
                     cell.Controls.Add(container);
                     headerContainers[column] = container;
                     container.DataBind();
+                    // Beside a caption template the header keeps its sort link, here just the sort glyph.
+                    var sort = template == column.HeaderTemplate || template == templates.Header ? null : CreateHeaderCaption(column, string.Empty) as LiteralControl;
+                    if (sort != null && sort.Text.StartsWith("<a", StringComparison.Ordinal))
+                        cell.Controls.Add(sort);
                 }
                 else
-                    cell.Controls.Add(CreateHeaderCaption(column));
+                    cell.Controls.Add(CreateHeaderCaption(column, HttpUtility.HtmlEncode(column.DisplayCaption)));
                 var dataColumn = column as GridViewDataColumn;
                 if (dataColumn != null && settings.ShowHeaderFilterButton && dataColumn.Settings.AllowHeaderFilter != DefaultBoolean.False)
                     cell.Controls.Add(CreateHeaderFilter(dataColumn));
@@ -1681,10 +1685,9 @@ namespace DevExpress.Web.ASPxGridView
             return row;
         }
 
-        Control CreateHeaderCaption(GridViewColumn column)
+        Control CreateHeaderCaption(GridViewColumn column, string caption)
         {
             var dataColumn = column as GridViewDataColumn;
-            string caption = HttpUtility.HtmlEncode(column.DisplayCaption);
             bool sortable = dataColumn != null && settingsBehavior.AllowSort && dataColumn.Settings.AllowSort != DefaultBoolean.False && !string.IsNullOrEmpty(dataColumn.FieldName);
             if (!sortable)
                 return new LiteralControl(caption);
