@@ -25,7 +25,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         // over it with its external reference and isin as columns, the first its primary column, focus and data sources chosen. Its id, name and
         // the form as the user leaves it.
         // The tab is opened after the entity is made, so that its focus list (kept in the page's view state) offers it.
-        private Tuple<string, string, Dictionary<string, string>, string> Define(Browser browser, out Answer page)
+        internal static Tuple<string, string, Dictionary<string, string>, string> Define(Browser browser, out Answer page)
         {
             var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
             var label = "cr entity " + suffix;

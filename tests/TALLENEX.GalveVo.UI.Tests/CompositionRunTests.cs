@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
+using TALLENEX.GalveVo.Framework.LogicEngine;
+using TALLENEX.GalveVo.Framework.WorkflowEngine;
+using TALLENEX.GalveVo.WorkflowActivities;
+using TALLENEX.TM.Framework.DDL;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>
+    /// A composition over an ldm entity with three rows (each in a bucket of a matching rule, mapped from a row of the
+    /// default data source), defined on the composition tab and Run there twice; the Composition activity (036) takes
+    /// each worker the site queued. The visualisation tab then works on the second run.
+    /// </summary>
+    [Collection("UI site")]
+    public class CompositionRunTests
+    {
+        private const string CompositionTab = "pagACInvest.aspx?tabid=700";
+        private const string VisualisationTab = "pagACInvest.aspx?tabid=860";
+
+        private static Runs runs;
+
+        private readonly UiSiteFixture _site;
+
+        public CompositionRunTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        private class Runs
+        {
+            public string Id, Name, Entity;
+            public readonly List<bool> Composed = new List<bool>();
+            public readonly List<long> Views = new List<long>();
+            public readonly List<long> Buckets = new List<long>();
+        }
+
+        // The composition and its two runs, made once for the tests of this class.
+        private Runs Composition()
+        {
+            if (runs != null)
+            {
+                return runs;
+            }
+            var made = new Runs();
+            var browser = _site.SignIn();
+            Answer page;
+            var composition = CompositionResultsTests.Define(browser, out page);
+            Assert.Null(browser.Callback(CompositionTab, page, "cbpRuleDetail", "save~1", composition.Item3).Failure);
+            made.Id = composition.Item1;
+            made.Name = composition.Item2;
+            made.Entity = "cr_entity_" + composition.Item4;
+            int matching = new LogicEngineAdmin(DDLService.GetDefaultConnectionString()).AddRule(new LogicRule("match " + made.Entity, ResultType.String, RuleType.Literal, "Matching"), "uitest");
+            for (int i = 1; i <= 3; i++)
+            {
+                // A row of the entity as a mapping run writes it, in a bucket of its own as a matching run leaves it.
+                made.Buckets.Add(Convert.ToInt64(Scalar("DECLARE @ac bigint, @bucket bigint, @version int, @id bigint EXEC mdm.get_next_identifier NULL, @ac OUTPUT "
+                    + "EXEC ldm.[" + made.Entity + "_insert] @ac, NULL, @isin "
+                    + "SELECT @id = e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'ldm' AND e.entity_name = @entity "
+                    + "SELECT @version = rule_id FROM adm.rules WHERE master_rule_id = @rule AND enabled = 1 "
+                    + "SELECT @bucket = COALESCE(MAX(bucket_id), 0) + 1 FROM adm.bucket_no_hash "
+                    + "INSERT INTO adm.bucket_no_hash (bucket_id, entity_id, matching_rule_id, garbage_bucket) VALUES (@bucket, @id, @rule, 0) "
+                    + "INSERT INTO adm.match_no_hash (bucket_id, ac_id, parent_rule_id, rule_id, status_id, actioned, bucket_is_active) VALUES (@bucket, @ac, @version, @version, 1, 0, 1) "
+                    + "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (@source, @i, @id, @ac) "
+                    + "SELECT @bucket", "@isin", "XS000000000" + i, "@rule", matching, "@entity", made.Entity, "@source", TestModel.SourceEntity(), "@i", i)));
+            }
+            var form = new Dictionary<string, string>(composition.Item3);
+            var workflow = Workflow.CreateWorkflow(DDLService.GetDefaultConnectionString(), null);
+            for (int run = 1; run <= 2; run++)
+            {
+                form["txtRunNote"] = "run " + run;
+                Assert.Equal("0", RulesCompositionTests.Result(browser.Callback(CompositionTab, page, "cbkRunComposition", "runcomp~" + made.Id, form)));
+                // The worker the site queued, as the Composition program's host takes it.
+                var worker = workflow.GetWorkers("Composition", WorkState.Waiting).Single(w => w.Name == made.Name);
+                bool composed = CompositionActivity.Instance.ProcessWorker(worker);
+                worker.Status = composed ? WorkState.ProcessingSucceeded : WorkState.ProcessingFailed;
+                workflow.UpdateWorkerStatus(worker, 0);
+                made.Composed.Add(composed);
+                made.Views.Add(Convert.ToInt64(Scalar("SELECT MAX(composition_view_id) FROM adm.composition_view WHERE composition_id = @id", "@id", made.Id)));
+            }
+            return runs = made;
+        }
+
+        /// <summary>
+        /// Run queues a worker that the Composition activity composes: each run writes a row per bucket, and the second
+        /// removes the first run's rows from the composition's table (its history keeps them).
+        /// </summary>
+        [Fact]
+        public void RunQueuesAWorkerThatTheCompositionActivityComposes()
+        {
+            var run = Composition();
+
+            Assert.Equal(new[] { true, true }, run.Composed);
+            Assert.Equal(run.Buckets.Select(b => b + "/" + run.Views[1]), Values("SELECT CAST(source_row_id AS nvarchar(20)) + '/' + CAST(composition_view_id AS nvarchar(20)) FROM cdm.[" + run.Name + "] ORDER BY source_row_id"));
+            Assert.Equal(6, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM cdm_hdm.[" + run.Name + "]")));
+        }
+
+        /// <summary>The visualisation tab shows the rows of the chosen run.</summary>
+        [Fact]
+        public void VisualisationShowsTheRowsOfTheRun()
+        {
+            var run = Composition();
+            var rows = Rows(Results(_site.SignIn(), run).Item3, "gvwVisualisation");
+
+            int row = Array.IndexOf(rows[0], "source_row_id"), view = Array.IndexOf(rows[0], "composition_view_id");
+            Assert.Equal(run.Buckets.Select(b => b + "/" + run.Views[1]), rows.Skip(1).Select(r => r[row] + "/" + r[view]).OrderBy(r => r));
+        }
+
+        /// <summary>The history of a result row lists the row of the earlier run.</summary>
+        [Fact]
+        public void HistoryOfAResultRowShowsItsEarlierRun()
+        {
+            var run = Composition();
+            var browser = _site.SignIn();
+            var results = Results(browser, run);
+            var fields = new Dictionary<string, string>(results.Item2) { { Browser.FieldName(results.Item3, "gvwVisualisation"), "{\"s\":[],\"f\":0}" } };
+
+            Assert.Null(browser.Callback(VisualisationTab, results.Item1, "cbpVizHistoryLoad", "load", fields).Failure);
+            var history = browser.Callback(VisualisationTab, results.Item1, "gvwVizHistItemGridView", "CUSTOM|refresh", fields);
+
+            var rows = Rows(history, "gvwVizHistItemGridView");
+            Assert.Equal(new[] { "source_row_id" }, rows[0].Take(1));
+            Assert.Equal(new[] { run.Buckets[0].ToString() }, rows.Skip(1).Select(r => r[0]));
+        }
+
+        /// <summary>
+        /// A filter and a sort of the results are kept for the user: the next visit (a new session) shows the results
+        /// filtered and sorted again.
+        /// </summary>
+        [Fact]
+        public void LayoutAndFilterOfTheResultsComeBack()
+        {
+            var run = Composition();
+            var browser = _site.SignIn();
+            var results = Results(browser, run);
+            var grid = Browser.FieldName(results.Item3, "gvwVisualisation");
+            try
+            {
+                var filtered = browser.Callback(VisualisationTab, results.Item1, grid, "FILTER|0|4.25", results.Item3, results.Item2);
+                Assert.Contains("No data to display", filtered.Body);
+                browser.Callback(VisualisationTab, results.Item1, grid, "SORT|" + Array.IndexOf(Rows(results.Item3, "gvwVisualisation")[0], "isin"), filtered, results.Item2);
+
+                var again = Results(_site.SignIn(), run).Item3;
+
+                Assert.Contains("No data to display", again.Body);
+                Assert.Matches(new Regex(">isin<input(?:(?!</th>).)*&#9650;</a></th>", RegexOptions.Singleline), again.Body);
+            }
+            finally
+            {
+                Execute("DELETE FROM adm.ui_setting WHERE UserName = @user AND (Name LIKE @layout OR Name LIKE @filter)", "@user", _site.UserName,
+                    "@layout", "%/layout|" + run.Id + "|%", "@filter", "%/filter/identifier|" + run.Id + "|%");
+            }
+        }
+
+        /// <summary>
+        /// A file distribution of the composition (made on the distribution tab, to a folder that exists) is started from
+        /// the results with Distribute now: its Distribution worker waits, on the chosen run.
+        /// </summary>
+        [Fact]
+        public void DistributeNowQueuesTheDistributionWorkerOfTheRun()
+        {
+            var run = Composition();
+            var name = "uitest distribution " + run.Id;
+            var folder = Path.Combine(Path.GetTempPath(), "galvevo-" + Guid.NewGuid().ToString("N")) + "/";
+            Directory.CreateDirectory(folder);
+            var format = Convert.ToInt64(Scalar("INSERT INTO adm.File_format (description, file_type_Id, file_format_visibility, body_delimiter) VALUES (@name, 5, 2, ',') SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@name", name));
+            var location = Convert.ToInt64(Scalar("INSERT INTO adm.File_location (location_name, enabled) VALUES (@name, 1) SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@name", folder));
+            try
+            {
+                var browser = _site.SignIn();
+                const string DistributionTab = "pagACInvest.aspx?tabid=400";
+                var page = browser.Get(DistributionTab);
+                var started = browser.Callback(DistributionTab, page, "cbpDistribution", "newfdd~1");
+                // The folder grid of the file system storage (its view shows once the storage type is chosen).
+                var storage = browser.Callback(DistributionTab, page, Browser.FieldName(started, "cbxStorageType").Replace("cbxStorageType", "cbpFileLocation"), "loadStorage~1", started,
+                    new Dictionary<string, string> { { "cbxStorageType", "0" } });
+                var saved = browser.Callback(DistributionTab, page, "cbpDistribution", "save~1", started, new Dictionary<string, string>
+                {
+                    { "txtDefinitionName", name }, { "cbxStorageType", "0" }, { "grdCompositions", "{\"s\":[\"" + run.Id + "\"],\"f\":-1}" },
+                    { "cboDFDFileFormats", Browser.Option(started, "cboDFDFileFormats", name) },
+                    { Browser.FieldName(storage, "grdFileLocs"), "{\"s\":[\"" + location + "\"],\"f\":-1}" },
+                });
+                Assert.Contains("File distribution definition saved successfully.", saved.Body);
+                var definition = Scalar("SELECT file_distribution_id FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name).ToString();
+
+                var results = Results(browser, run);
+                var fids = browser.Callback(VisualisationTab, results.Item1, "cbpDistributionFids", "load", results.Item2);
+                var distribute = browser.Callback(VisualisationTab, results.Item1, "cbkDistributeNow", "distribute", fids, new Dictionary<string, string>
+                {
+                    { "cboDistributionFids", Browser.Option(fids, "cboDistributionFids", name) }, { "cboDistributionFids$VI", definition }
+                });
+
+                Assert.Equal("0", RulesCompositionTests.Result(distribute));
+                var worker = Workflow.CreateWorkflow(DDLService.GetDefaultConnectionString(), null).GetWorkers("Distribution", WorkState.Waiting).Single(w => w.Name == name);
+                Assert.Equal(run.Views[1].ToString(), worker.GetMetadata("distribution_information", null).Attributes.Single(a => a.Name == "composition_view_id").Value.ToString());
+            }
+            finally
+            {
+                Execute("DELETE FROM adm.workers WHERE worker_name = @name DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name "
+                    + "DELETE FROM adm.File_format WHERE file_format_id = @format DELETE FROM adm.File_location WHERE location_id = @location",
+                    "@name", name, "@format", format, "@location", location);
+                Directory.Delete(folder);
+            }
+        }
+
+        /// <summary>Create on the manual exception popup of two result rows raises an exception and a work item for each.</summary>
+        [Fact]
+        public void ManualExceptionCreateMakesTheExceptionsAndTheirWorkItems()
+        {
+            var run = Composition();
+            var description = "check isin " + run.Id;
+            Execute("INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
+            try
+            {
+                var browser = _site.SignIn();
+                string popup = string.Format("popManualException.aspx?cvid={0}&rowIds={1}|{2}&colName=isin&val=&defPopupName=c_popManualException", run.Views[1], run.Buckets[0], run.Buckets[1]);
+                var page = browser.Get(popup);
+
+                var created = browser.Callback(popup, page, "cbHelper", "Create~1|descr~" + description + "|sev~3|ovw~");
+
+                Assert.Equal("Exception created successfully.", RulesCompositionTests.Result(created));
+                Assert.Equal(run.Buckets.Take(2).Select(b => b.ToString()), Values("SELECT CAST(e.source_row_id AS nvarchar(20)) FROM adm.exception_entry e "
+                    + "JOIN adm.workitem w ON w.object_id = e.exception_entry_id AND w.context_id = 1 WHERE e.exception_message = @text AND e.composition_view_id = @view ORDER BY e.source_row_id",
+                    "@text", description, "@view", run.Views[1]));
+            }
+            finally
+            {
+                Execute("DELETE FROM adm.ui_user_role WHERE username = @user", "@user", _site.UserName);
+            }
+        }
+
+        // The visualisation tab with the composition and its second run chosen, its columns all shown: the tab, the
+        // fields that name the composition and the run, and the results.
+        private static Tuple<Answer, Dictionary<string, string>, Answer> Results(Browser browser, Runs run)
+        {
+            var tab = browser.Get(VisualisationTab);
+            var lookup = "{\"s\":[\"" + run.Id + "\"],\"f\":-1}";
+            browser.Callback(VisualisationTab, tab, "cbpReloadVersions", "clear~1", new Dictionary<string, string> { { "glComposition$DDD_gv", lookup } });
+            // Full names, which later callbacks post whatever their previous answer holds.
+            var fields = new Dictionary<string, string>
+            {
+                { Browser.FieldName(tab, "glComposition$DDD_gv"), lookup }, { Browser.FieldName(tab, "grdCompositionVersions"), "{\"s\":[\"" + run.Views[1] + "\"],\"f\":-1}" }
+            };
+            var results = browser.Callback(VisualisationTab, tab, "contentCBP", "load~1", fields);
+            if (!results.Body.Contains("gvwVisualisation_DXMainTable"))
+            {
+                // The first visit: the user moves every column to the chosen ones and shows the results.
+                browser.Callback(VisualisationTab, tab, "contentCBP", "moveall~available", fields);
+                results = browser.Callback(VisualisationTab, tab, "contentCBP", "view~View Results", fields);
+            }
+            Assert.Null(results.Failure);
+            return Tuple.Create(tab, fields, results);
+        }
+
+        // The texts of the cells of each row of the grid, headers first.
+        private static List<string[]> Rows(Answer answer, string grid)
+        {
+            var table = Regex.Match(answer.Body, "_" + grid + "_DXMainTable\".*?</table>", RegexOptions.Singleline).Value;
+            table = Regex.Replace(table, "<script.*?</script>", string.Empty, RegexOptions.Singleline);
+            return Regex.Matches(table, "<tr[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
+                .Select(r => Regex.Matches(r.Groups[1].Value, "<t[dh][^>]*>(.*?)</t[dh]>", RegexOptions.Singleline).Cast<Match>()
+                    .Select(c => WebUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]+>", string.Empty)).Trim()).ToArray())
+                .ToList();
+        }
+
+        private static object Scalar(string sql, params object[] parameters)
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                return UiSiteFixture.Scalar(connection, sql, parameters);
+            }
+        }
+
+        private static List<string> Values(string sql, params object[] parameters)
+        {
+            var values = new List<string>();
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var command = UiSiteFixture.Command(connection, sql, parameters))
+            using (var reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    values.Add(reader.GetString(0));
+                }
+            }
+            return values;
+        }
+
+        private static void Execute(string sql, params object[] parameters)
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                UiSiteFixture.Execute(connection, sql, parameters);
+            }
+        }
+    }
+}
