@@ -154,8 +154,7 @@ namespace SqlServerStandIn
                     while (r.Read())
                     {
                         names[r.GetString(0)] = r.GetString(1);
-                        if (r.GetString(0).Contains("."))
-                            AddColumn(pgDatabase, r.GetString(1));
+                        AddColumn(pgDatabase, r.GetString(0), r.GetString(1));
                     }
                 }
                 Prepared.Add(pgDatabase);
@@ -223,7 +222,31 @@ namespace SqlServerStandIn
 
         public void RememberName(string name)
         {
-            string lower = name.ToLowerInvariant();
+            this.RememberName(name, name.ToLowerInvariant());
+        }
+
+        /// <summary>A column as its table's CREATE TABLE spelled it, kept under "schema.table.column" (lower case): SQL Server
+        /// gives a table's columns in their own case (SqlBulkCopy matches its column mappings to them exactly).</summary>
+        public void RememberColumn(string table, string column)
+        {
+            string[] n = SplitProcedureName(table);
+            this.RememberName(column, n[0] + "." + n[1] + "." + column.ToLowerInvariant());
+            AddColumn(PgName(this.Database), n[0] + "." + n[1] + "." + column.ToLowerInvariant(), column);
+        }
+
+        /// <summary>A column of the table as its CREATE TABLE spelled it, else as ColumnName gives it.</summary>
+        public string TableColumnName(string table, string pgName)
+        {
+            string[] n = SplitProcedureName(table);
+            ConcurrentDictionary<string, string> names;
+            string name;
+            if (NameMaps.TryGetValue(PgName(this.Database), out names) && names.TryGetValue(n[0] + "." + n[1] + "." + pgName, out name))
+                return name;
+            return this.ColumnName(pgName, null);
+        }
+
+        private void RememberName(string name, string lower)
+        {
             ConcurrentDictionary<string, string> names = NameMaps.GetOrAdd(PgName(this.Database), k => new ConcurrentDictionary<string, string>());
             string known;
             if (names.TryGetValue(lower, out known) && known == name)
@@ -237,19 +260,14 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>Remembers a column as the definition of its table (named without schema) wrote it.</summary>
-        public void RememberColumn(string table, string column)
+        // Indexes a column remembered under "schema.table.column" by its table's name (without schema).
+        private static void AddColumn(string pgDatabase, string key, string column)
         {
-            this.RememberName(table.ToLowerInvariant() + "." + column);
-            AddColumn(PgName(this.Database), table.ToLowerInvariant() + "." + column);
-        }
-
-        private static void AddColumn(string pgDatabase, string tableColumn)
-        {
-            int dot = tableColumn.LastIndexOf('.');
-            string column = tableColumn.Substring(dot + 1);
+            string[] parts = key.Split('.');
+            if (parts.Length != 3)
+                return;
             ColumnMaps.GetOrAdd(pgDatabase, k => new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>())
-                .GetOrAdd(tableColumn.Substring(0, dot), k => new ConcurrentDictionary<string, string>())[column.ToLowerInvariant()] = column;
+                .GetOrAdd(parts[1], k => new ConcurrentDictionary<string, string>())[parts[2]] = column;
         }
 
         /// <summary>The columns of the table (named without schema) as its definition wrote them, by their lower-case names; null for
@@ -319,7 +337,8 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// An inline table-valued function becomes a PostgreSQL SQL function of its translated query; the columns it
-        /// returns and their types are those PostgreSQL gives the query with its parameters as typed NULLs.
+        /// returns and their types are those PostgreSQL gives the query with its parameters as typed NULLs. A scalar
+        /// function becomes a PostgreSQL SQL function returning its query's value.
         /// </summary>
         public void CreateFunction(CreateFunctionStmt s)
         {
@@ -337,11 +356,18 @@ namespace SqlServerStandIn
                 body.Variables[p.Name] = new Variable { Name = p.Name, Type = p.Type, Reference = pgName };
                 parameters.Add(pgName + " " + p.Type.PgType);
             }
-            string probeSql = new Translator(this, probe).Translate(s.Select).Sql;
             Translation query = new Translator(this, body).Translate(s.Select);
             List<string> columns = new List<string>();
             try
             {
+                if (s.ReturnType != null)
+                {
+                    using (NpgsqlCommand cmd = new NpgsqlCommand(string.Format("CREATE {0} FUNCTION \"{1}\".\"{2}\"({3}) RETURNS {4} LANGUAGE sql STABLE AS $standin$ SELECT ({5}) $standin$",
+                        s.Mode == "CREATE" ? string.Empty : "OR REPLACE", schema, name, string.Join(", ", parameters), s.ReturnType.PgType, query.Sql), this.Pg))
+                        cmd.ExecuteNonQuery();
+                    return;
+                }
+                string probeSql = new Translator(this, probe).Translate(s.Select).Sql;
                 using (NpgsqlCommand cmd = new NpgsqlCommand("CREATE TEMP VIEW \"#standin_function\" AS " + probeSql, this.Pg))
                     cmd.ExecuteNonQuery();
                 using (NpgsqlCommand cmd = new NpgsqlCommand("SELECT quote_ident(attname) || ' ' || format_type(atttypid, atttypmod) FROM pg_attribute WHERE attrelid = '\"#standin_function\"'::regclass AND attnum > 0 ORDER BY attnum", this.Pg))

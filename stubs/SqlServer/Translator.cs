@@ -467,17 +467,27 @@ namespace SqlServerStandIn
                 }
                 return;
             }
-            // UPDATE x SET ... FROM <joins> WHERE ...: the joined rows are picked by ctid in a subquery.
+            // UPDATE x SET ... FROM <joins> WHERE ...: the joined rows are picked by ctid in a subquery (a view's, which
+            // have none, by their whole row).
             List<Token> fromClause = tokens.GetRange(from + 1, (where > from ? where : tokens.Count) - from - 1);
             List<Token> table = FindAliasedTable(fromClause, target);
             // UPDATE t ... FROM t AS a JOIN ...: the rows updated are a's.
             List<Token> source = table == target ? FindTableAlias(fromClause, table) : target;
-            sb.Append("UPDATE ");
-            this.Emit(table, 0, table.Count, sb);
-            sb.Append(" AS standin_target SET ");
-            StringBuilder inner = new StringBuilder("SELECT ");
+            StringBuilder name = new StringBuilder();
+            this.Emit(table, 0, table.Count, name);
+            bool view = false;
+            if (this.session != null)
+            {
+                using (NpgsqlCommand cmd = new NpgsqlCommand("SELECT count(*) FROM pg_class WHERE oid = to_regclass(@t) AND relkind = 'v'", this.session.Pg))
+                {
+                    cmd.Parameters.AddWithValue("t", name.ToString().Trim());
+                    view = Convert.ToInt64(cmd.ExecuteScalar()) > 0;
+                }
+            }
+            sb.Append("UPDATE ").Append(name.ToString().Trim()).Append(" AS standin_target SET ");
+            StringBuilder inner = new StringBuilder(view ? "SELECT ROW(" : "SELECT ");
             this.Emit(source, 0, source.Count, inner);
-            inner.Append(".ctid AS standin_ctid");
+            inner.Append(view ? ".*) AS standin_row" : ".ctid AS standin_ctid");
             for (int i = 0; i < assignments.Count; i++)
             {
                 List<Token> a = StripQualifier(assignments[i]);
@@ -499,7 +509,8 @@ namespace SqlServerStandIn
                 inner.Append(' ');
                 this.Emit(tokens, where, tokens.Count, inner);
             }
-            sb.Append(" FROM (").Append(inner).Append(") AS standin_source WHERE standin_target.ctid = standin_source.standin_ctid");
+            sb.Append(" FROM (").Append(inner).Append(view ? ") AS standin_source WHERE ROW(standin_target.*) IS NOT DISTINCT FROM standin_source.standin_row"
+                : ") AS standin_source WHERE standin_target.ctid = standin_source.standin_ctid");
         }
 
         private static List<Token> StripQualifier(List<Token> assignment)
@@ -687,14 +698,12 @@ namespace SqlServerStandIn
                 sb.Append(temp ? "CREATE TEMP TABLE " : "CREATE TABLE ");
                 this.Emit(tokens, nameStart, open, sb);
                 this.RecordNames(tokens);
-                List<Token> body = tokens.GetRange(open, MatchParen(tokens, open) - open + 1);
-                this.EmitTableBody(body, sb);
-                // As in SQL Server, the table's columns are named as its definition writes them (SELECT * gives them so).
-                foreach (List<Token> item in Parser.SplitArguments(body.GetRange(1, body.Count - 2)))
+                foreach (List<Token> item in Parser.SplitArguments(tokens.GetRange(open + 1, MatchParen(tokens, open) - open - 1)))
                 {
-                    if (this.session != null && item[0].IsName && !TableConstraints.Contains(item[0].Upper))
-                        this.session.RememberColumn(tokens[open - 1].Value, item[0].Value);
+                    if (!temp && item.Count > 1 && item[0].IsName && !ColumnListStarts.Contains(item[0].Upper))
+                        this.session.RememberColumn(string.Concat(tokens.GetRange(nameStart, open - nameStart).Select(t => t.Text)), item[0].Value);
                 }
+                this.EmitTableBody(tokens.GetRange(open, MatchParen(tokens, open) - open + 1), sb);
                 return;
             }
             if (what == "INDEX")
@@ -944,13 +953,12 @@ namespace SqlServerStandIn
 
         // ---------------------------------------------------------------- expressions
 
-        private static readonly HashSet<string> TableConstraints = new HashSet<string> { "CONSTRAINT", "PRIMARY", "UNIQUE", "FOREIGN", "CHECK", "INDEX" };
-
         private void EmitName(Token t, StringBuilder sb)
         {
             string v = t.Value;
             if (v != v.ToLowerInvariant())
                 this.Names[v.ToLowerInvariant()] = v;
+            // A table named in the statement gives its columns as its CREATE TABLE spelled them (SELECT * names them so).
             IDictionary<string, string> columns = this.session != null ? this.session.TableColumns(v) : null;
             if (columns != null)
             {
@@ -1023,6 +1031,23 @@ namespace SqlServerStandIn
                         continue;
                 }
                 string u = t.Upper;
+                // column.value('xquery', 'type') of an xml column (kept as text): the first result of the path, cast to the type;
+                // XQuery's data(...) (the typed value) is XPath 1.0's string(...).
+                if (i + 4 < end && !(i > start && tokens[i - 1].IsOp(".")) && tokens[i + 1].IsOp(".") && tokens[i + 2].Is("value") && tokens[i + 3].IsOp("("))
+                {
+                    int close = MatchParen(tokens, i + 3);
+                    List<List<Token>> args = Parser.SplitArguments(tokens.GetRange(i + 4, close - i - 4));
+                    if (args.Count == 2 && args[0].Count == 1 && args[0][0].Kind == TokenKind.String && args[1].Count == 1 && args[1][0].Kind == TokenKind.String)
+                    {
+                        int j = 0;
+                        string path = args[0][0].Value.StartsWith("data(", StringComparison.Ordinal) ? "string(" + args[0][0].Value.Substring(5) : args[0][0].Value;
+                        sb.Append("CAST((xpath('").Append(path.Replace("'", "''")).Append("', CAST(");
+                        this.EmitName(t, sb);
+                        sb.Append(" AS xml)))[1]::text AS ").Append(SqlType.Parse(Lexer.Tokenize(args[1][0].Value), ref j, 30).PgType).Append(')');
+                        i = close;
+                        continue;
+                    }
+                }
                 bool qualified = (i > start && tokens[i - 1].IsOp(".")) || (i + 1 < end && tokens[i + 1].IsOp("."));
                 if (qualified || t.Value.StartsWith("#", StringComparison.Ordinal))
                 {
@@ -1047,6 +1072,10 @@ namespace SqlServerStandIn
                     case "CURRENT_TIMESTAMP":
                         sb.Append("getdate()");
                         continue;
+                    case "COLLATE":
+                        // PostgreSQL compares text as the case-sensitive SQL Server collations do; their names it lacks.
+                        i++;
+                        continue;
                     case "WITH":
                         if (i + 2 < end && tokens[i + 1].IsOp("(") && Hints.Contains(tokens[i + 2].Upper))
                         {
@@ -1063,6 +1092,9 @@ namespace SqlServerStandIn
                 this.EmitName(t, sb);
             }
         }
+
+        /// <summary>Words that start a table constraint rather than a column in CREATE TABLE's list.</summary>
+        private static readonly HashSet<string> ColumnListStarts = new HashSet<string> { "CONSTRAINT", "PRIMARY", "UNIQUE", "FOREIGN", "CHECK", "INDEX" };
 
         private static readonly HashSet<string> Keywords = new HashSet<string>
         {
