@@ -41,7 +41,7 @@
                       <ContentCollection>
                         <dxw:ContentControl ID="sourcesContent" runat="server">
                           <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" />
-                          <dxwtl:ASPxTreeList ID="srcTree" runat="server" KeyFieldName="Id" ParentFieldName="ParentId" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
+                          <dxwtl:ASPxTreeList ID="srcTree" runat="server" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
@@ -51,7 +51,7 @@
                       <ContentCollection>
                         <dxw:ContentControl ID="LDMContent" runat="server">
                           <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-                          <dxwtl:ASPxTreeList ID="ldmTree" runat="server" KeyFieldName="Id" ParentFieldName="ParentId" OnVirtualModeCreateChildren="tree_VirtualModeCreateChildren" OnVirtualModeNodeCreating="tree_VirtualModeNodeCreating" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
+                          <dxwtl:ASPxTreeList ID="ldmTree" runat="server" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
@@ -80,7 +80,7 @@
                 <asp:MultiView ID="mView" runat="server">
                   <asp:View ID="browseView" runat="server">
                     <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server" />
-                    <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" />
+                    <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" ValueType="System.String" />
                     <dxwgv2:ASPxGridViewExporter ID="gvwFocusEntityGridExport" runat="server" />
                     <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
                     <dxrp:ASPxRoundPanel ID="relEntRP" runat="server" />
@@ -112,7 +112,7 @@
                   </asp:View>
                   <asp:View ID="searchView" runat="server">
                     <dxrp:ASPxRoundPanel ID="searchRP" runat="server" />
-                    <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" />
+                    <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" ValueType="System.String" />
                     <dxwgv:ASPxGridView ID="searchGrid" runat="server" OnCustomButtonCallback="searchGrid_CustomButtonCallback" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="searchGrid_HtmlDataCellPrepared" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnCustomCallback="grid_CustomCallback" />
                     <dxe:ASPxButton ID="btnClear" runat="server" />
                     <dxe:ASPxButton ID="btnAddNewRow" runat="server" />

@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>
+    /// The 3D visualisation (tab 7000, ctl3DVisualization) of an ldm entity made through the site.
+    /// </summary>
+    [Collection("UI site")]
+    public class Visualisation3DTests
+    {
+        private const string Tab = "pagACInvest.aspx?tabid=7000";
+
+        private readonly UiSiteFixture _site;
+
+        public Visualisation3DTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        /// <summary>
+        /// An ldm entity's row mapped from a row of the source mm_src, as a mapping run leaves it: a visualisation of the
+        /// entity added in the tree, given the entity's fields and saved, finds the row by its isin from that source and
+        /// browses it.
+        /// </summary>
+        [Fact]
+        public void AddedLdmVisualisationBrowsesTheRowMappedFromTheChosenSource()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var entity = TestModel.CreateLdmEntity(browser, "vis entity " + suffix, "isin");
+            var name = "vis_entity_" + suffix;
+            var isin = "XS" + new Random().Next(100000000, 999999999);
+            object source;
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var row = Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT SELECT @id"));
+                UiSiteFixture.Execute(connection, "EXEC ldm." + name + "_insert @row, NULL, @isin", "@row", row, "@isin", isin);
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (@source, 1, @entity, @row)",
+                    "@source", TestModel.SourceEntity(), "@entity", entity, "@row", row);
+                source = UiSiteFixture.Scalar(connection, "SELECT schema_id FROM mdm.[_schema] WHERE schema_name = 'mm_src'");
+            }
+
+            var page = browser.Get(Tab);
+            var added = browser.Callback(Tab, page, "lhsCBP", "add~1|sch~LDM|ent~" + name + "|name~Vis " + suffix);
+            var root = Regex.Match(added.Body, "_TC_(\\d+)_0\" style=\"cursor:pointer;\">LDM " + name + "<");
+            Assert.True(root.Success, "the tree does not show the entity's visualisations");
+            var expanded = browser.Callback(Tab, page, Browser.FieldName(added, "ldmTree"), "EXPAND|" + root.Groups[1].Value);
+            var node = Regex.Match(expanded.Body, "_TC_(\\d+)_0\" style=\"cursor:pointer;\">Vis " + suffix + "<");
+            Assert.True(node.Success, "the tree does not show the added visualisation");
+
+            var design = browser.Callback(Tab, page, "contentCBP", "load~" + node.Groups[1].Value);
+            Assert.Null(browser.Callback(Tab, page, Browser.FieldName(design, "designTransferCBP"), "addAll~1|ent~" + name).Failure);
+            Assert.EndsWith("saved successfully.", browser.Callback(Tab, page, "cbHelper", "Save").Body);
+            var search = browser.Callback(Tab, page, "contentCBP", "view~Search");
+            var field = Regex.Match(search.Body, "name=\"([^\"]*searchGrid\\$cell0_\\d+\\$isin)\"").Groups[1].Value;
+            var browsed = browser.Callback(Tab, page, "contentCBP", "search~1|ds~" + source, search, new Dictionary<string, string> { { field, isin } });
+
+            Assert.Null(browsed.Failure);
+            Assert.Matches(">\\s*" + isin + "\\s*<", browsed.Body);
+        }
+    }
+}
