@@ -13,8 +13,6 @@ IF SCHEMA_ID('ldm_pdm') IS NULL EXEC('CREATE SCHEMA ldm_pdm')
 GO
 IF SCHEMA_ID('ldm_hdm') IS NULL EXEC('CREATE SCHEMA ldm_hdm')
 GO
-IF SCHEMA_ID('ldm_hdm_pdm') IS NULL EXEC('CREATE SCHEMA ldm_hdm_pdm')
-GO
 DECLARE @repository_id bigint, @property_id bigint
 IF NOT EXISTS (SELECT * FROM mdm.[_repository] WHERE repository_name = N'GalveVo')
 BEGIN
@@ -38,12 +36,10 @@ DECLARE @repository_id bigint, @schema_id bigint, @id bigint, @name nvarchar(256
 DECLARE @schemas TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, schema_type_id bigint NOT NULL)
 INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (1, N'ldm_pdm', 1)
 INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (2, N'ldm_hdm', 4)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (3, N'ldm_hdm', 2)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (4, N'ldm', 2)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (5, N'ldm_hdm_pdm', 1)
+INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (3, N'ldm', 2)
 SELECT @repository_id = repository_id FROM mdm.[_repository] WHERE repository_name = N'GalveVo'
 SET @i = 1
-WHILE @i <= 5
+WHILE @i <= 3
 BEGIN
     SELECT @name = schema_name, @type = schema_type_id FROM @schemas WHERE n = @i
     SET @schema_id = NULL
@@ -62,14 +58,13 @@ BEGIN
     SET @i = @i + 1
 END
 GO
--- The ldm schema's links to its physical and history schemas, and the history schema's link to its physical schema.
+-- The ldm schema's links to its physical and history schemas (the history schema's layout: below).
 DECLARE @source_id bigint, @id bigint, @property_id bigint, @value nvarchar(20), @name nvarchar(256), @target nvarchar(256), @i int
 DECLARE @links TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, property_name nvarchar(256) NOT NULL, target_name nvarchar(256) NOT NULL)
 INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (1, N'ldm', N'physical_schema_id', N'ldm_pdm')
 INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (2, N'ldm', N'history_schema_id', N'ldm_hdm')
-INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (3, N'ldm_hdm', N'physical_schema_id', N'ldm_hdm_pdm')
 SET @i = 1
-WHILE @i <= 3
+WHILE @i <= 2
 BEGIN
     SELECT @source_id = s.schema_id, @name = l.property_name, @target = l.target_name
     FROM @links l JOIN mdm.[_schema] s ON s.schema_name = l.schema_name WHERE l.n = @i
@@ -159,66 +154,135 @@ BEGIN
     SET @i = @i + 1
 END
 GO
--- The history log entity of ldm_hdm, as HistoricDataModelManager.AddSchema adds it to a history schema
--- (AddHistoryLogEntity, CreateHistoryLogEntity): the entity history_log of the physical schema ldm_hdm_pdm with the groups pk_history_log
--- (log_id, the key) and history_log_fact (log_date, user_id, mapping_process_id), named by the schema's extended
--- property history_log_entity_id; the history entities of the ldm entities refer to it.
-IF OBJECT_ID('ldm_hdm_pdm.history_log') IS NULL
-    EXEC('CREATE TABLE ldm_hdm_pdm.history_log (log_id bigint NOT NULL PRIMARY KEY, log_date datetime NOT NULL, user_id nvarchar(max) NOT NULL, mapping_process_id bigint NULL)')
-GO
-DECLARE @hdm_id bigint, @pdm_id bigint, @entity_id bigint, @pk_id bigint, @fact_id bigint, @log_id bigint, @id bigint, @property_id bigint, @value nvarchar(20)
-SELECT @hdm_id = schema_id FROM mdm.[_schema] WHERE schema_name = N'ldm_hdm'
-SELECT @pdm_id = schema_id FROM mdm.[_schema] WHERE schema_name = N'ldm_hdm_pdm'
-IF NOT EXISTS (SELECT * FROM mdm.[_entity] WHERE schema_id = @pdm_id AND entity_name = N'history_log')
+-- mdm.add_physical_entity describes a table of the physical schema @schema_name in the metadata repository, laid out as
+-- HistoricDataModelManager.CreateHistoryLogEntity lays out a history log: the entity @entity_name with the group
+-- pk_<entity> holding its key @key_name (Number, is_primary) and the group <entity>_fact (is_fact) holding the columns
+-- the caller lists in a table #attributes (n, the column's ordinal from 0; attribute_name; data_type_id; mandatory).
+-- Data types: Text 1, Number 2, Date 3, Boolean 4. Added only when the entity is missing.
+CREATE PROCEDURE mdm.add_physical_entity
+    @schema_name nvarchar(256),
+    @entity_name nvarchar(256),
+    @key_name nvarchar(256)
+AS
 BEGIN
+    SET NOCOUNT ON
+    DECLARE @schema_id bigint, @entity_id bigint, @pk_id bigint, @fact_id bigint, @key_id bigint, @id bigint, @property_id bigint,
+            @group_name nvarchar(256), @i int, @count int
+    SELECT @schema_id = schema_id FROM mdm.[_schema] WHERE schema_name = @schema_name
+    IF @schema_id IS NULL OR EXISTS (SELECT * FROM mdm.[_entity] WHERE schema_id = @schema_id AND entity_name = @entity_name)
+        RETURN 0
+
     EXEC mdm.get_next_identifier NULL, @entity_id OUTPUT
     INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@entity_id, 2)
-    INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled) VALUES (@entity_id, N'history_log', N'history_log', NULL, @pdm_id, 1)
+    INSERT INTO mdm.[_entity] (entity_id, entity_name, entity_label, entity_class_id, schema_id, enabled)
+    VALUES (@entity_id, @entity_name, @entity_name, NULL, @schema_id, 1)
 
+    SET @group_name = N'pk_' + @entity_name
     EXEC mdm.get_next_identifier NULL, @pk_id OUTPUT
     INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@pk_id, 3)
     INSERT INTO mdm.[_attribute_group] (attribute_group_id, attribute_group_name, attribute_group_label, entity_id, ordinal, data_class_id, enabled)
-    VALUES (@pk_id, N'pk_history_log', N'pk_history_log', @entity_id, 0, NULL, 1)
+    VALUES (@pk_id, @group_name, @group_name, @entity_id, 0, NULL, 1)
+    SET @group_name = @entity_name + N'_fact'
     EXEC mdm.get_next_identifier NULL, @fact_id OUTPUT
     INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@fact_id, 3)
     INSERT INTO mdm.[_attribute_group] (attribute_group_id, attribute_group_name, attribute_group_label, entity_id, ordinal, data_class_id, enabled)
-    VALUES (@fact_id, N'history_log_fact', N'history_log_fact', @entity_id, 1, NULL, 1)
+    VALUES (@fact_id, @group_name, @group_name, @entity_id, 1, NULL, 1)
 
-    -- Data types: Text 1, Number 2, Date 3.
-    EXEC mdm.get_next_identifier NULL, @log_id OUTPUT
-    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@log_id, 4)
+    EXEC mdm.get_next_identifier NULL, @key_id OUTPUT
+    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@key_id, 4)
     INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId)
-    VALUES (@log_id, N'log_id', N'log_id', 2, @pk_id, 1, 0, 1, NULL)
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 4)
-    INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId)
-    VALUES (@id, N'log_date', N'log_date', 3, @fact_id, 1, 0, 1, NULL)
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 4)
-    INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId)
-    VALUES (@id, N'user_id', N'user_id', 1, @fact_id, 1, 1, 1, NULL)
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 4)
-    INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId)
-    VALUES (@id, N'mapping_process_id', N'mapping_process_id', 2, @fact_id, 0, 2, 1, NULL)
+    VALUES (@key_id, @key_name, @key_name, 2, @pk_id, 1, 0, 1, NULL)
+    SELECT @count = COUNT(*) FROM #attributes
+    SET @i = 0
+    WHILE @i < @count
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 4)
+        INSERT INTO mdm.[_attribute] (attribute_id, attribute_name, attribute_label, data_type_id, attribute_group_id, mandatory, ordinal, enabled, attributeLookupId)
+        SELECT @id, attribute_name, attribute_name, data_type_id, @fact_id, mandatory, n, 1, NULL FROM #attributes WHERE n = @i
+        SET @i = @i + 1
+    END
 
-    -- The key's and the groups' flags (AddAttributeGroup isFact/isPrimary) and the schema's link to the entity.
+    -- The key's and the groups' flags (AddAttributeGroup isFact/isPrimary).
     SELECT @property_id = property_id FROM mdm.[_property] WHERE property_name = N'is_primary'
     EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @log_id, @property_id, N'True')
+    INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @key_id, @property_id, N'True')
     EXEC mdm.get_next_identifier NULL, @id OUTPUT
     INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @pk_id, @property_id, N'True')
     EXEC mdm.get_next_identifier NULL, @id OUTPUT
     INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
         SELECT @id, @fact_id, property_id, N'True' FROM mdm.[_property] WHERE property_name = N'is_fact'
+    RETURN 0
+END
+GO
+-- mdm.add_history_schema lays out the history schema @schema_name (in the repository, of the type Historical) as
+-- DataModelManager.ImportSchema adds one (LogicalDataModelManager.AddSchema with the History type) and
+-- HistoricDataModelManager.AddSchema fills it: a logical schema (Logical, not Physical) over its physical schema
+-- @physical_schema_name (extended property physical_schema_id), whose entity history_log (AddHistoryLogEntity: the key
+-- log_id, and log_date, user_id, mapping_process_id) with its table the history schema names by history_log_entity_id;
+-- the history entities of the schema's entities refer to it. Each row is added only when missing.
+CREATE PROCEDURE mdm.add_history_schema
+    @schema_name nvarchar(256),
+    @physical_schema_name nvarchar(256)
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @schema_id bigint, @repository_id bigint, @pdm_id bigint, @entity_id bigint, @id bigint, @value nvarchar(20)
+    SELECT @schema_id = schema_id, @repository_id = repository_id FROM mdm.[_schema] WHERE schema_name = @schema_name
+    IF @schema_id IS NULL
+        RETURN 0
+    IF SCHEMA_ID(@physical_schema_name) IS NULL
+        EXEC('CREATE SCHEMA ' + @physical_schema_name)
+    IF OBJECT_ID(@physical_schema_name + N'.history_log') IS NULL
+        EXEC('CREATE TABLE ' + @physical_schema_name + '.history_log (log_id bigint NOT NULL PRIMARY KEY, log_date datetime NOT NULL, user_id nvarchar(max) NOT NULL, mapping_process_id bigint NULL)')
+
+    -- Schema types: Physical 1, Logical 2, Historical 4.
+    SELECT @pdm_id = schema_id FROM mdm.[_schema] WHERE schema_name = @physical_schema_name
+    IF @pdm_id IS NULL
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @pdm_id OUTPUT
+        INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@pdm_id, 1)
+        INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@pdm_id, @physical_schema_name, @physical_schema_name, @repository_id)
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @pdm_id, 1)
+    END
+    DELETE FROM mdm.[_schema_schema_type] WHERE schema_id = @schema_id AND schema_type_id = 1
+    IF NOT EXISTS (SELECT * FROM mdm.[_schema_schema_type] WHERE schema_id = @schema_id AND schema_type_id = 2)
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @schema_id, 2)
+    END
+    IF NOT EXISTS (SELECT * FROM mdm.[_object_property] op JOIN mdm.[_property] p ON p.property_id = op.property_id
+                   WHERE op.object_id = @schema_id AND p.property_name = N'physical_schema_id')
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        SET @value = CAST(@pdm_id AS nvarchar(20))
+        INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
+            SELECT @id, @schema_id, property_id, @value FROM mdm.[_property] WHERE property_name = N'physical_schema_id'
+    END
+
+    CREATE TABLE #attributes (n int NOT NULL, attribute_name nvarchar(256) NOT NULL, data_type_id bigint NOT NULL, mandatory bit NOT NULL)
+    INSERT INTO #attributes (n, attribute_name, data_type_id, mandatory) VALUES (0, N'log_date', 3, 1)
+    INSERT INTO #attributes (n, attribute_name, data_type_id, mandatory) VALUES (1, N'user_id', 1, 1)
+    INSERT INTO #attributes (n, attribute_name, data_type_id, mandatory) VALUES (2, N'mapping_process_id', 2, 0)
+    EXEC mdm.add_physical_entity @physical_schema_name, N'history_log', N'log_id'
+    DROP TABLE #attributes
     IF NOT EXISTS (SELECT * FROM mdm.[_property] WHERE property_name = N'history_log_entity_id')
     BEGIN
-        EXEC mdm.get_next_identifier NULL, @property_id OUTPUT
-        INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@property_id, N'history_log_entity_id', 2)
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@id, N'history_log_entity_id', 2)
     END
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    SET @value = CAST(@entity_id AS nvarchar(20))
-    INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
-        SELECT @id, @hdm_id, property_id, @value FROM mdm.[_property] WHERE property_name = N'history_log_entity_id'
+    IF NOT EXISTS (SELECT * FROM mdm.[_object_property] op JOIN mdm.[_property] p ON p.property_id = op.property_id
+                   WHERE op.object_id = @schema_id AND p.property_name = N'history_log_entity_id')
+    BEGIN
+        SELECT @entity_id = entity_id FROM mdm.[_entity] WHERE schema_id = @pdm_id AND entity_name = N'history_log'
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        SET @value = CAST(@entity_id AS nvarchar(20))
+        INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
+            SELECT @id, @schema_id, property_id, @value FROM mdm.[_property] WHERE property_name = N'history_log_entity_id'
+    END
+    RETURN 0
 END
+GO
+EXEC mdm.add_history_schema N'ldm_hdm', N'ldm_hdm_pdm'
 GO
