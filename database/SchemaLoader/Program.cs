@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Text;
@@ -9,8 +10,9 @@ namespace TALLENEX.GalveVo.Database
     /// <summary>
     /// Runs T-SQL against a SQL Server the way sqlcmd does: each script is cut into batches at lines that hold only
     /// GO, and the batches run in order; the first error stops the run (exit code 1).
-    ///   SchemaLoader [--server 127.0.0.1] [--database GalveVo] [--user sa] [--password x] [--sql text] [--scalar text] file.sql ...
-    /// --scalar prints the first value of the first row (nothing for no row or NULL).
+    ///   SchemaLoader [--server 127.0.0.1] [--database GalveVo] [--user sa] [--password x] [--param @name value] [--sql text] [--scalar text] file.sql ...
+    /// --scalar prints the first value of the first row (nothing for no row or NULL). --param gives the later --sql
+    /// batches a parameter; the value - reads it as one line from standard input.
     /// </summary>
     public static class Program
     {
@@ -19,6 +21,7 @@ namespace TALLENEX.GalveVo.Database
         public static int Main(string[] args)
         {
             string server = "127.0.0.1", database = "master", user = "sa", password = "sa";
+            Dictionary<string, string> parameters = new Dictionary<string, string>();
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
             try
             {
@@ -48,8 +51,12 @@ namespace TALLENEX.GalveVo.Database
                             case "--server": case "--database": case "--user": case "--password":
                                 i++;
                                 break;
+                            case "--param":
+                                parameters[args[i + 1]] = args[i + 2] == "-" ? Console.In.ReadLine() : args[i + 2];
+                                i += 2;
+                                break;
                             case "--sql":
-                                RunBatches(connection, args[++i], "--sql");
+                                RunBatches(connection, args[++i], "--sql", parameters);
                                 break;
                             case "--scalar":
                                 using (SqlCommand command = new SqlCommand(args[++i], connection))
@@ -61,7 +68,7 @@ namespace TALLENEX.GalveVo.Database
                                 break;
                             default:
                                 Console.WriteLine("Running " + args[i]);
-                                RunBatches(connection, File.ReadAllText(args[i], Encoding.UTF8), args[i]);
+                                RunBatches(connection, File.ReadAllText(args[i], Encoding.UTF8), args[i], new Dictionary<string, string>());
                                 break;
                         }
                     }
@@ -83,7 +90,7 @@ namespace TALLENEX.GalveVo.Database
             }
         }
 
-        private static void RunBatches(SqlConnection connection, string script, string source)
+        private static void RunBatches(SqlConnection connection, string script, string source, Dictionary<string, string> parameters)
         {
             string[] batches = GoLine.Split(script);
             int line = 1;
@@ -94,6 +101,8 @@ namespace TALLENEX.GalveVo.Database
                     using (SqlCommand command = new SqlCommand(batch, connection))
                     {
                         command.CommandTimeout = 0;
+                        foreach (KeyValuePair<string, string> parameter in parameters)
+                            command.Parameters.AddWithValue(parameter.Key, parameter.Value);
                         try
                         {
                             command.ExecuteNonQuery();
