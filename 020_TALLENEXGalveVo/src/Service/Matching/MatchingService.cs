@@ -18,6 +18,8 @@ namespace TALLENEX.GalveVo.Service.Matching
             // OnlyIssues and ExpandQualityDetails are passed through unchanged. The report wraps a
             // single summary.
             report.Master = MatchingManager.GetMatchingSummary(request.MatchingRuleId, request.OnlyIssues, request.ExpandQualityDetails);        
+            // A DataTable without a name cannot be serialized into the response.
+            report.Master.TableName = "MatchingSummary";
 
             response.Report = report;
             return response;

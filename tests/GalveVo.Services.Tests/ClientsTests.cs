@@ -1,10 +1,12 @@
 using System;
 using System.Configuration;
+using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using TALLENEX.GalveVo.Clients;
 using TALLENEX.GalveVo.Framework.ContractModel.CompositionExtract.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
+using TALLENEX.GalveVo.Framework.ContractModel.Matching;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Service.Composition.LogicRules;
 using Xunit;
@@ -18,8 +20,9 @@ namespace GalveVo.Services.Tests
     }
 
     // The SQL Server stand-in on 127.0.0.1:1433 with the GalveVo schema must be running (README, "The database").
+    /// <summary>The 001 clients (TALLENEX.GalveVo.Clients) calling their services on the services site.</summary>
     [Collection("Services site after the others")]
-    public class CompositionExtractServiceTests : IClassFixture<ServicesSiteFixture>
+    public class ClientsTests : IClassFixture<ServicesSiteFixture>
     {
         /// <summary>
         /// A composition with a run (its active view, the view's column Price of the attribute price): the 001 client asks
@@ -75,6 +78,15 @@ namespace GalveVo.Services.Tests
                     manager.DeleteComposition(compositionId);
                 }
             }
+        }
+
+        /// <summary>The matching summary of a rule comes back through the client (its table is named, so it can be sent).</summary>
+        [Fact]
+        public void GetMatchingReportMasterThroughTheClientSendsTheSummaryTable()
+        {
+            var response = new ClientMatchingService().GetMatchingReportMaster(new GetMatchingReportMasterRequest { MatchingRuleId = 1 });
+
+            Assert.Contains("bucket_id", response.Report.Master.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         }
 
         private static void Execute(SqlConnection connection, string sql, params object[] parameters)
