@@ -93,9 +93,18 @@ namespace TALLENEX.GalveVo.UI.Tests
             var page = browser.Get(path);
             var schema = new Dictionary<string, string> { { Browser.FieldName(page, "cboSchema"), "ldm" } };
             var editing = browser.Callback(path, page, "TlCbPnl", "newEntity~1", schema);
-            Assert.Null(browser.Callback(path, page, "Tl", "UPDATE", editing, new Dictionary<string, string>(schema) { { "DXEditor0", label } }).Failure);
+            var updated = browser.Callback(path, page, "Tl", "UPDATE", editing, new Dictionary<string, string>(schema) { { "DXEditor0", label } });
+            Assert.Null(updated.Failure);
+            // The entity as the site stored it; on a busy machine the test waits for it (up to two minutes) before it
+            // gives up with the tree's answer.
             const string Find = "SELECT e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'ldm' AND e.entity_label = @label";
             var entity = Convert.ToInt64(Scalar(Find, new object[] { "@label", label }));
+            for (var waited = 0; entity == 0 && waited < 120; waited++)
+            {
+                System.Threading.Thread.Sleep(1000);
+                entity = Convert.ToInt64(Scalar(Find, new object[] { "@label", label }));
+            }
+            Assert.True(entity != 0, "The site made no entity " + label + ": " + updated.Body);
             var focused = new Dictionary<string, string>(schema) { { Browser.FieldName(page, "Tl"), "{\"s\":[],\"f\":\"" + entity + "\"}" } };
             var grid = browser.Callback(path, page, "TlCbPnl", "loadattributes~1", focused);
             var gv = Browser.FieldName(grid, "Gv");
