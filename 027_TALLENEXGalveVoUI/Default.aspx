@@ -16,34 +16,42 @@
   <dxpc:ASPxPopupControl ID="popLogin" runat="server" ShowOnPageLoad="True" HeaderText="GalveVo sign-in">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
-        <asp:Panel ID="pnlLogin" runat="server" />
-        <dxe:ASPxLabel ID="lblUsername1" runat="server" Text="User name" />
-        <dxe:ASPxTextBox ID="tbLogin" runat="server">
-          <ValidationSettings ValidationGroup="Login"><RequiredField IsRequired="True" ErrorText="Enter your user name." /></ValidationSettings>
-        </dxe:ASPxTextBox>
-        <dxe:ASPxLabel ID="lblPass1" runat="server" Text="Password" />
-        <dxe:ASPxTextBox ID="tbPassword" runat="server" Password="True">
-          <ValidationSettings ValidationGroup="Login"><RequiredField IsRequired="True" ErrorText="Enter your password." /></ValidationSettings>
-        </dxe:ASPxTextBox>
-        <dxe:ASPxLabel ID="txtMessage" runat="server" />
-        <dxe:ASPxButton ID="btnLogin" runat="server" Text="Sign in" ValidationGroup="Login" OnClick="BtnLogin_Click" />
-        <asp:Panel ID="pnlChangePassword" runat="server" />
-        <dxlp:ASPxLoadingPanel ID="fakeLoadingPanel" runat="server" />
-        <dxp:ASPxPanel ID="pnlChangePasswordHeader" runat="server" />
-        <dxe:ASPxLabel ID="lblExpiredTitleTitle" runat="server" />
-        <dxe:ASPxLabel ID="lblExpiredMessage" runat="server" />
-        <dxe:ASPxTextBox ID="txtAciCurrentPassword" runat="server" Password="True">
-          <ValidationSettings ValidationGroup="ChangePassword" />
-        </dxe:ASPxTextBox>
-        <dxe:ASPxTextBox ID="txtAciNewPassword" runat="server" Password="True" OnValidation="PasswordValidation">
-          <ValidationSettings ValidationGroup="ChangePassword" />
-        </dxe:ASPxTextBox>
-        <dxe:ASPxTextBox ID="txtAciConfirmNewPassword" runat="server" Password="True" OnValidation="PasswordValidation">
-          <ValidationSettings ValidationGroup="ChangePassword" />
-        </dxe:ASPxTextBox>
-        <dxe:ASPxLabel ID="lblChangePasswordStatus" runat="server" />
-        <dxe:ASPxButton ID="btnApplyChangePwd" runat="server" Text="Change password" ValidationGroup="ChangePassword" OnClick="BtnApplyChangePwd_Click" />
-        <dxe:ASPxButton ID="btnCloseChangePwd" runat="server" Text="Close" CausesValidation="False" />
+        <asp:Panel ID="pnlLogin" runat="server">
+          <dxe:ASPxLabel ID="lblUsername1" runat="server" Text="User name" />
+          <dxe:ASPxTextBox ID="tbLogin" runat="server">
+            <ValidationSettings ValidationGroup="Login"><RequiredField IsRequired="True" ErrorText="Enter your user name." /></ValidationSettings>
+          </dxe:ASPxTextBox>
+          <dxe:ASPxLabel ID="lblPass1" runat="server" Text="Password" />
+          <dxe:ASPxTextBox ID="tbPassword" runat="server" Password="True">
+            <ValidationSettings ValidationGroup="Login"><RequiredField IsRequired="True" ErrorText="Enter your password." /></ValidationSettings>
+          </dxe:ASPxTextBox>
+          <dxe:ASPxLabel ID="txtMessage" runat="server" />
+          <dxe:ASPxButton ID="btnLogin" runat="server" Text="Sign in" ValidationGroup="Login" OnClick="BtnLogin_Click" />
+        </asp:Panel>
+        <%-- Shown instead of pnlLogin after a sign-in with an expired password (LoadChangePasswordData). --%>
+        <asp:Panel ID="pnlChangePassword" runat="server" Visible="False">
+          <dxlp:ASPxLoadingPanel ID="fakeLoadingPanel" runat="server" />
+          <dxp:ASPxPanel ID="pnlChangePasswordHeader" runat="server">
+            <PanelCollection>
+              <dxp:PanelContent runat="server">
+                <dxe:ASPxLabel ID="lblExpiredTitleTitle" runat="server" />
+                <dxe:ASPxLabel ID="lblExpiredMessage" runat="server" />
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxp:ASPxPanel>
+          <dxe:ASPxTextBox ID="txtAciCurrentPassword" runat="server" Password="True" Caption="Current password">
+            <ValidationSettings ValidationGroup="ChangePassword" />
+          </dxe:ASPxTextBox>
+          <dxe:ASPxTextBox ID="txtAciNewPassword" runat="server" Password="True" Caption="New password" OnValidation="PasswordValidation">
+            <ValidationSettings ValidationGroup="ChangePassword" />
+          </dxe:ASPxTextBox>
+          <dxe:ASPxTextBox ID="txtAciConfirmNewPassword" runat="server" Password="True" Caption="Confirm new password" OnValidation="PasswordValidation">
+            <ValidationSettings ValidationGroup="ChangePassword" />
+          </dxe:ASPxTextBox>
+          <dxe:ASPxLabel ID="lblChangePasswordStatus" runat="server" />
+          <dxe:ASPxButton ID="btnApplyChangePwd" runat="server" Text="Change password" ValidationGroup="ChangePassword" OnClick="BtnApplyChangePwd_Click" />
+          <dxe:ASPxButton ID="btnCloseChangePwd" runat="server" Text="Close" CausesValidation="False" />
+        </asp:Panel>
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>

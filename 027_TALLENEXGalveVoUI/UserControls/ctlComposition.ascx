@@ -98,12 +98,12 @@
                                 <ContentCollection>
                                   <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
                                     <dxe:ASPxLabel ID="lblId" runat="server" />
-                                    <dxe:ASPxTextBox ID="txtName" runat="server" />
+                                    <dxe:ASPxTextBox ID="txtName" runat="server" Caption="Composition name" />
                                     <dxe:ASPxLabel ID="lblMemo" runat="server" />
-                                    <dxe:ASPxMemo ID="txtMemo" runat="server" />
+                                    <dxe:ASPxMemo ID="txtMemo" runat="server" Caption="Notes" />
                                     <dxrp:ASPxRoundPanel ID="columnsGroupBox" runat="server" />
                                     <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboFocus" runat="server" DataSourceID="dsEntitiesAllList" TextField="ObjectFullLabel" ValueField="ObjectId">
+                                    <dxe:ASPxComboBox ID="cboFocus" runat="server" Caption="Focus" DataSourceID="dsEntitiesAllList" TextField="ObjectFullLabel" ValueField="ObjectId">
                                       <Columns>
                                         <dxe:ListBoxColumn FieldName="ObjectFullLabel" />
                                         <dxe:ListBoxColumn FieldName="ObjectType" Visible="false" />
@@ -111,22 +111,22 @@
                                       </Columns>
                                     </dxe:ASPxComboBox>
                                     <dxe:ASPxLabel ID="lblDataSource" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboDefaultDS" runat="server" DataSourceID="dsDataSourceGroups" TextField="SchemaName" ValueField="SchemaName" />
+                                    <dxe:ASPxComboBox ID="cboDefaultDS" runat="server" Caption="Default data source" DataSourceID="dsDataSourceGroups" TextField="SchemaName" ValueField="SchemaName" />
                                     <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
                                     <dxcp:ASPxCallbackPanel ID="cbpScopeRefresh" runat="server" OnCallback="cbpScopeRefresh_CallBack" />
-                                    <dxe:ASPxComboBox ID="cboScope" runat="server" DataSourceID="dsScope" TextField="Label" ValueField="TagId" />
+                                    <dxe:ASPxComboBox ID="cboScope" runat="server" Caption="Scope" DataSourceID="dsScope" TextField="Label" ValueField="TagId" />
                                     <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
-                                    <dxe:ASPxDropDownEdit ID="cboRefDataSource" runat="server">
+                                    <dxe:ASPxDropDownEdit ID="cboRefDataSource" runat="server" Caption="Reference data sources">
                                       <DropDownWindowTemplate>
                                         <dxe:ASPxListBox ID="lstRefDataSource" runat="server" DataSourceID="dsEntitiesLDMSourceList" SelectionMode="CheckColumn" TextField="ObjectFullLabel" ValueField="ObjectId" />
                                       </DropDownWindowTemplate>
                                     </dxe:ASPxDropDownEdit>
                                     <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboDefaultSourceQuality" runat="server" DataSourceID="dsQualities" TextField="Name" ValueField="Id" />
+                                    <dxe:ASPxComboBox ID="cboDefaultSourceQuality" runat="server" Caption="Default source matching quality" DataSourceID="dsQualities" TextField="Name" ValueField="Id" />
                                     <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
-                                    <dxe:ASPxDropDownEdit ID="cboDataSource" runat="server" />
+                                    <dxe:ASPxDropDownEdit ID="cboDataSource" runat="server" Caption="Data sources" />
                                     <dxe:ASPxLabel ID="lblMinQlty" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboOtherSourcesQuality" runat="server" DataSourceID="dsQualities" TextField="Name" ValueField="Id" />
+                                    <dxe:ASPxComboBox ID="cboOtherSourcesQuality" runat="server" Caption="Other sources matching quality" DataSourceID="dsQualities" TextField="Name" ValueField="Id" />
                                   </dxsp:SplitterContentControl>
                                 </ContentCollection>
                               </dxsp:SplitterPane>
@@ -225,7 +225,7 @@
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
       <dxe:ASPxLabel ID="lblCompositionName" runat="server" />
-      <dxe:ASPxTextBox ID="txtNewName" runat="server" />
+      <dxe:ASPxTextBox ID="txtNewName" runat="server" Caption="Composition name" />
       <dxe:ASPxLabel ID="lblNewRuleMessage" runat="server" />
       <input type="button" value="Create" onclick="cbkNewComposition.PerformCallback('new~1');" />
       <dxcb:ASPxCallback ID="cbkNewComposition" runat="server" ClientInstanceName="cbkNewComposition" OnCallback="cbkNewComposition_Callback">
@@ -238,7 +238,7 @@
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
       <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
-      <dxe:ASPxMemo ID="txtRunNote" runat="server" />
+      <dxe:ASPxMemo ID="txtRunNote" runat="server" Caption="Composition note" />
       <dxe:ASPxLabel ID="lblRunMessage" runat="server" />
       <input type="button" value="Run" onclick="cbkRunComposition.PerformCallback('runcomp~'+document.querySelector('[id$=_lblRuleId]').innerHTML);" />
       <dxcb:ASPxCallback ID="cbkRunComposition" runat="server" ClientInstanceName="cbkRunComposition" OnCallback="cbkRunComposition_Callback">

@@ -114,7 +114,9 @@ namespace DevExpress.Web.ASPxClasses
             if (page == null)
                 return;
             page.ClientScript.GetPostBackEventReference(page, string.Empty);
-            page.ClientScript.RegisterClientScriptResource(typeof(Page), "WebForms.js");
+            // Asking for a callback reference registers System.Web's own callback script, which Mono's System.Web
+            // holds as webform.js (WebForms.js, as .NET names it, is not there and answers 404).
+            page.ClientScript.GetCallbackEventReference(page.UniqueID, "null", "null", "null", "null", true);
         }
 
         void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)

@@ -256,6 +256,7 @@ namespace DevExpress.Web.ASPxEditors
         {
             if (!string.IsNullOrEmpty(Caption))
             {
+                writer.AddAttribute(HtmlTextWriterAttribute.For, ClientID + "_I");
                 writer.RenderBeginTag(HtmlTextWriterTag.Label);
                 writer.WriteEncodedText(Caption);
                 writer.RenderEndTag();
