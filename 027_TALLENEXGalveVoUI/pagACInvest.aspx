@@ -13,7 +13,7 @@
 <form id="form1" runat="server">
   <dxhf:ASPxHiddenField ID="hidPage" runat="server" />
   <%-- A menu item is named after the tab it opens (BuildMenu): the page reads the chosen tab from hidPage["selTab"] on postback. --%>
-  <dxm:ASPxMenu ID="menu1" runat="server">
+  <dxm:ASPxMenu ID="menu1" runat="server" ClientInstanceName="mainAppMenu">
     <ClientSideEvents ItemClick="function(s, e) { if (e.item.name) { hidPage.Set('selTab', e.item.name); e.processOnServer = true; } }" />
   </dxm:ASPxMenu>
   <%-- Change own password opens popChangePassword, whose Apply starts cbkMain's "changePassword"; sign out is cbkMain's "logout". --%>

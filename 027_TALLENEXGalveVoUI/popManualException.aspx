@@ -66,8 +66,8 @@
                   <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" OnCallback="cbpOvdDataHelper_Callback">
                     <PanelCollection>
                       <dxp:PanelContent ID="PanelContent1" runat="server">
-                        <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" />
-                        <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" />
+                        <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" ClientInstanceName="hBteOvdData" />
+                        <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" ClientInstanceName="bteOvdInfoData" />
                         <dxe:ASPxTextBox ID="txtOvdInfoDescr" runat="server" />
                         <dxe:ASPxLabel ID="lblActiveDate" runat="server" />
                         <dxe:ASPxTextBox ID="txtActiveDate" runat="server" />
@@ -106,7 +106,7 @@
           </asp:View>
           <asp:View ID="ovdBrowseView" runat="server">
             <dxwgv:ASPxGridView ID="gvwOverrides" runat="server" />
-            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
+            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu" />
           </asp:View>
         </asp:MultiView>
       </dxp:PanelContent>
@@ -119,14 +119,14 @@
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
-  <dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <dxpc:ASPxPopupControl ID="errpopup" runat="server" ClientInstanceName="errpopup">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-        <dxe:ASPxLabel ID="errmessage" runat="server" />
+        <dxe:ASPxLabel ID="errmessage" runat="server" ClientInstanceName="errmessage" />
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
-  <dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
+  <dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" ClientInstanceName="c_popRuleSelection" />
 </form>
 </body>
 </html>

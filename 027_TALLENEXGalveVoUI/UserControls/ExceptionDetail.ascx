@@ -8,10 +8,10 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Src="~/UserControls/StateToolbar.ascx" TagPrefix="uc" TagName="StateToolbar" %>
-<dxlp:ASPxLoadingPanel ID="SavingPanel" runat="server" />
-<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
+<dxlp:ASPxLoadingPanel ID="SavingPanel" runat="server" ClientInstanceName="c_SavingPanel" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" ClientInstanceName="cbHelper" OnCallback="cbHelper_Callback" />
 <dxcb:ASPxCallback ID="cbHelper2" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpExceptionDetail" runat="server">
+<dxcp:ASPxCallbackPanel ID="cbpExceptionDetail" runat="server" ClientInstanceName="cbpExceptionDetail">
   <PanelCollection>
     <dxp:PanelContent ID="cbpExceptionDetailContent" runat="server">
       <dxrp:ASPxRoundPanel ID="compositionInfoGroupBox" runat="server" />
@@ -47,7 +47,7 @@
       <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
       <dxe:ASPxTextBox ID="txtOutputValue" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
-      <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" OnValidation="OverwriteValidation" />
+      <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" ClientInstanceName="txtOverwriteValue" OnValidation="OverwriteValidation" />
       <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
       <dxe:ASPxTextBox ID="txtOverwriteUser" runat="server" />
       <dxrp:ASPxRoundPanel ID="dataMapInfoGroupBox" runat="server" />
@@ -75,7 +75,7 @@
         <PanelCollection>
           <dxp:PanelContent ID="savePanelContent" runat="server">
             <dxrp:ASPxRoundPanel ID="commentInfoGroupBox" runat="server" />
-            <dxe:ASPxMemo ID="txtExcComment" runat="server" />
+            <dxe:ASPxMemo ID="txtExcComment" runat="server" ClientInstanceName="txtExcComment" />
             <dxe:ASPxButton ID="btnSaveOvd" runat="server" />
           </dxp:PanelContent>
         </PanelCollection>
@@ -111,7 +111,7 @@
 <dxe:ASPxLabel ID="lblRuleDetails" runat="server" />
 <dxwgv:ASPxGridView ID="grdRuleDetails" runat="server" />
 <dxe:ASPxLabel ID="ruleErrorLabel" runat="server" />
-<dxpc:ASPxPopupControl ID="popOverride" runat="server" />
+<dxpc:ASPxPopupControl ID="popOverride" runat="server" ClientInstanceName="c_popOverride" />
 <dxpc:ASPxPopupControl ID="popupInsertValue" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
@@ -135,10 +135,10 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+<dxpc:ASPxPopupControl ID="errpopup" runat="server" ClientInstanceName="errpopup">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <dxe:ASPxLabel ID="errmessage" runat="server" />
+      <dxe:ASPxLabel ID="errmessage" runat="server" ClientInstanceName="errmessage" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>

@@ -9,7 +9,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Src="~/UserControls/StateToolbar.ascx" TagPrefix="uc" TagName="StateToolbar" %>
-<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" ClientInstanceName="cbHelper" OnCallback="cbHelper_Callback" />
 <dxcp:ASPxCallbackPanel ID="cbpOvdView" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="cbpOvdViewContent" runat="server">
@@ -27,8 +27,8 @@
       <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" OnCallback="cbpOvdDataHelper_Callback">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent1" runat="server">
-            <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" />
-            <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" />
+            <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" ClientInstanceName="hBteOvdData" />
+            <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" ClientInstanceName="bteOvdInfoData" />
             <dxe:ASPxTextBox ID="txtOvdInfoDescr" runat="server" />
             <dxe:ASPxLabel ID="lblActiveDate" runat="server" />
             <dxe:ASPxTextBox ID="txtActiveDate" runat="server" />
@@ -86,19 +86,19 @@
                 </TitlePanel>
               </Templates>
             </dxwgv:ASPxGridView>
-            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
+            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu" />
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
     </dxp:PanelContent>
   </PanelCollection>
 </dxcp:ASPxCallbackPanel>
-<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+<dxpc:ASPxPopupControl ID="errpopup" runat="server" ClientInstanceName="errpopup">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <dxe:ASPxLabel ID="errmessage" runat="server" />
+      <dxe:ASPxLabel ID="errmessage" runat="server" ClientInstanceName="errmessage" />
       <dxe:ASPxButton ID="btOKError" runat="server" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
+<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" ClientInstanceName="c_popRuleSelection" />

@@ -29,7 +29,7 @@
   <SelectParameters><asp:Parameter Name="entityname" /></SelectParameters>
 </asp:ObjectDataSource>
 <dxhf:ASPxHiddenField ID="hidPageStore" runat="server" />
-<dxhf:ASPxHiddenField ID="hidCV" runat="server" />
+<dxhf:ASPxHiddenField ID="hidCV" runat="server" ClientInstanceName="c_hidCV" />
 <dxrp:ASPxRoundPanel ID="ASPxRoundPanel1" runat="server" />
 <dxsp:ASPxSplitter ID="compositionSplitter" runat="server">
   <Panes>
@@ -90,7 +90,9 @@
                     <dxtc:TabPage Name="tabDesign" Text="Design">
                       <ContentCollection>
                         <dxw:ContentControl ID="ContentControl3" runat="server">
-                          <dxcp:ASPxCallbackPanel ID="cbkComposition" runat="server" OnCallback="cbkComposition_CallBack" />
+                          <dxcp:ASPxCallbackPanel ID="cbkComposition" runat="server" ClientInstanceName="c_cbkComposition" OnCallback="cbkComposition_CallBack">
+                            <PanelCollection>
+                              <dxp:PanelContent runat="server">
                           <dxe:ASPxLabel ID="lblMessage" runat="server" />
                           <dxsp:ASPxSplitter ID="RHSHorizSplitter" runat="server">
                             <Panes>
@@ -103,7 +105,7 @@
                                     <dxe:ASPxMemo ID="txtMemo" runat="server" Caption="Notes" />
                                     <dxrp:ASPxRoundPanel ID="columnsGroupBox" runat="server" />
                                     <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboFocus" runat="server" Caption="Focus" DataSourceID="dsEntitiesAllList" TextField="ObjectFullLabel" ValueField="ObjectId">
+                                    <dxe:ASPxComboBox ID="cboFocus" runat="server" ClientInstanceName="c_cboFocus" Caption="Focus" DataSourceID="dsEntitiesAllList" TextField="ObjectFullLabel" ValueField="ObjectId">
                                       <Columns>
                                         <dxe:ListBoxColumn FieldName="ObjectFullLabel" />
                                         <dxe:ListBoxColumn FieldName="ObjectType" Visible="false" />
@@ -111,10 +113,15 @@
                                       </Columns>
                                     </dxe:ASPxComboBox>
                                     <dxe:ASPxLabel ID="lblDataSource" runat="server" />
-                                    <dxe:ASPxComboBox ID="cboDefaultDS" runat="server" Caption="Default data source" DataSourceID="dsDataSourceGroups" TextField="SchemaName" ValueField="SchemaName" />
+                                    <dxe:ASPxComboBox ID="cboDefaultDS" runat="server" ClientInstanceName="c_cboDefaultDS" Caption="Default data source" DataSourceID="dsDataSourceGroups" TextField="SchemaName" ValueField="SchemaName" />
                                     <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
-                                    <dxcp:ASPxCallbackPanel ID="cbpScopeRefresh" runat="server" OnCallback="cbpScopeRefresh_CallBack" />
+                                    <dxcp:ASPxCallbackPanel ID="cbpScopeRefresh" runat="server" OnCallback="cbpScopeRefresh_CallBack">
+                                      <PanelCollection>
+                                        <dxp:PanelContent runat="server">
                                     <dxe:ASPxComboBox ID="cboScope" runat="server" Caption="Scope" DataSourceID="dsScope" TextField="Label" ValueField="TagId" />
+                                        </dxp:PanelContent>
+                                      </PanelCollection>
+                                    </dxcp:ASPxCallbackPanel>
                                     <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
                                     <dxe:ASPxDropDownEdit ID="cboRefDataSource" runat="server" Caption="Reference data sources">
                                       <DropDownWindowTemplate>
@@ -133,7 +140,10 @@
                               <dxsp:SplitterPane Name="Pane2">
                                 <ContentCollection>
                                   <dxsp:SplitterContentControl ID="SplitterContentControl4" runat="server">
-                                    <dxcp:ASPxCallbackPanel ID="cbpDesignView" runat="server" OnCallback="cbpDesignView_Callback" />
+                                    <input type="button" value="Add columns" onclick="if(c_cboFocus.GetValue()!=null)cbkSetColPickerPopupHeaderText.PerformCallback(c_cboFocus.GetText());" />
+                                    <dxcp:ASPxCallbackPanel ID="cbpDesignView" runat="server" OnCallback="cbpDesignView_Callback">
+                                      <PanelCollection>
+                                        <dxp:PanelContent runat="server">
                                     <dxt:ASPxTimer ID="CompTimer" runat="server" />
                                     <dxwgv:ASPxGridView ID="grdComposition" runat="server" OnPageIndexChanged="grdComposition_PageIndexChanged" OnHtmlDataCellPrepared="grdComposition_HtmlDataCellPrepared">
                                       <Columns>
@@ -160,11 +170,17 @@
                                         </TitlePanel>
                                       </Templates>
                                     </dxwgv:ASPxGridView>
+                                        </dxp:PanelContent>
+                                      </PanelCollection>
+                                    </dxcp:ASPxCallbackPanel>
                                   </dxsp:SplitterContentControl>
                                 </ContentCollection>
                               </dxsp:SplitterPane>
                             </Panes>
                           </dxsp:ASPxSplitter>
+                              </dxp:PanelContent>
+                            </PanelCollection>
+                          </dxcp:ASPxCallbackPanel>
                         </dxw:ContentControl>
                       </ContentCollection>
                     </dxtc:TabPage>
@@ -218,9 +234,17 @@
 </dxpc:ASPxPopupControl>
 <dxpc:ASPxPopupControl ID="popColumnSelection" runat="server" />
 <dxcb:ASPxCallback ID="cbkLoadColumnPicker" runat="server" />
-<dxpc:ASPxPopupControl ID="popColumnPicker" runat="server" />
+<dxpc:ASPxPopupControl ID="popColumnPicker" runat="server" ClientInstanceName="c_popColumnPicker" />
 <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
-<dxm:ASPxPopupMenu ID="popCompGridContextMenu" runat="server" />
+<%-- The column and rule menus the composition grid opens on a right click (grdComposition_HtmlDataCellPrepared), acting on the
+     column whose position c_hidCV holds through cbkComposition_CallBack. --%>
+<dxm:ASPxPopupMenu ID="popCompGridContextMenu" runat="server" ClientInstanceName="c_popCompGridContextMenu">
+  <Items>
+    <dxm:MenuItem Name="primary" Text="Primary column" />
+    <dxm:MenuItem Name="delete" Text="Delete column" />
+  </Items>
+  <ClientSideEvents ItemClick="function(s,e){s.Hide();var c=c_hidCV.Get('selectedcol');if(e.item.name=='delete')c_cbkComposition.PerformCallback('DirectDeleteCol~'+c);else c_cbkComposition.PerformCallback('cvID~'+document.querySelector('[id$=_lblRuleId]').textContent+'|cvdetailID~'+c+'|defaultcol~'+c);}" />
+</dxm:ASPxPopupMenu>
 <dxpc:ASPxPopupControl ID="popupNewComposition" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
@@ -229,7 +253,7 @@
       <dxe:ASPxLabel ID="lblNewRuleMessage" runat="server" />
       <input type="button" value="Create" onclick="cbkNewComposition.PerformCallback('new~1');" />
       <dxcb:ASPxCallback ID="cbkNewComposition" runat="server" ClientInstanceName="cbkNewComposition" OnCallback="cbkNewComposition_Callback">
-        <ClientSideEvents CallbackComplete="function(s,e){if(parseInt(e.result,10)>0){grdCompositionList.PerformCallback('newruleid~'+e.result);cbpCompDetail.PerformCallback('selectnewrule~'+e.result);}else{alert(e.result=='-1'?'A composition with this name exists already.':'The name is not valid.');}}" />
+        <ClientSideEvents CallbackComplete="function(s,e){if(parseInt(e.result,10)>0){document.querySelector('[id$=_popupNewComposition]').style.display='none';grdCompositionList.PerformCallback('newruleid~'+e.result);cbpCompDetail.PerformCallback('selectnewrule~'+e.result);}else{alert(e.result=='-1'?'A composition with this name exists already.':'The name is not valid.');}}" />
       </dxcb:ASPxCallback>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
@@ -240,7 +264,7 @@
       <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
       <dxe:ASPxMemo ID="txtRunNote" runat="server" Caption="Composition note" />
       <dxe:ASPxLabel ID="lblRunMessage" runat="server" />
-      <input type="button" value="Run" onclick="cbkRunComposition.PerformCallback('runcomp~'+document.querySelector('[id$=_lblRuleId]').innerHTML);" />
+      <input type="button" value="Run" onclick="cbkRunComposition.PerformCallback('runcomp~'+document.querySelector('[id$=_lblRuleId]').textContent);" />
       <dxcb:ASPxCallback ID="cbkRunComposition" runat="server" ClientInstanceName="cbkRunComposition" OnCallback="cbkRunComposition_Callback">
         <ClientSideEvents CallbackComplete="function(s,e){alert({'-1':'The composition is not complete.','-2':'A run is waiting already.','-3':'A run is in process.','0':'Composition job scheduled - view its status in the Dashboard.'}[e.result]);}" />
       </dxcb:ASPxCallback>
@@ -255,7 +279,12 @@
 <dxpc:ASPxPopupControl ID="popSelectSimpleRule" runat="server" />
 <dxpc:ASPxPopupControl ID="popRuleAttributeSelection" runat="server" />
 <dxpc:ASPxPopupControl ID="popRuleFixedValueEntry" runat="server" />
-<dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
+<dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu">
+  <Items>
+    <dxm:MenuItem Name="remove" Text="Remove rule" />
+  </Items>
+  <ClientSideEvents ItemClick="function(s,e){s.Hide();c_cbkComposition.PerformCallback('RemoveRule~'+c_hidCV.Get('selectedcolid')+'|cvID~'+document.querySelector('[id$=_lblRuleId]').textContent);}" />
+</dxm:ASPxPopupMenu>
 <dxpc:ASPxPopupControl ID="saveWarnpopup" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl7" runat="server">
@@ -271,4 +300,7 @@
 <dxcb:ASPxCallback ID="cbkSetAttributePopupHeaderText" runat="server" OnCallback="cbkSetAttributePopupHeaderText_Callback" />
 <dxcb:ASPxCallback ID="cbkSetFunctionPopupHeaderText" runat="server" OnCallback="cbkSetFunctionPopupHeaderText_Callback" />
 <dxcb:ASPxCallback ID="cbkSetRulePopupHeaderText" runat="server" OnCallback="cbkSetRulePopupHeaderText_Callback" />
-<dxcb:ASPxCallback ID="cbkSetColPickerPopupHeaderText" runat="server" OnCallback="cbkSetColPickerPopupHeaderText_Callback" />
+<%-- Add columns: the column picker opens in c_popColumnPicker under the header this callback gives, for the chosen focus. --%>
+<dxcb:ASPxCallback ID="cbkSetColPickerPopupHeaderText" runat="server" ClientInstanceName="cbkSetColPickerPopupHeaderText" OnCallback="cbkSetColPickerPopupHeaderText_Callback">
+  <ClientSideEvents CallbackComplete="function(s,e){var p=c_popColumnPicker;p.SetHeaderText(e.result);p.SetContentUrl('popColumnPicker.aspx?cvid='+document.querySelector('[id$=_lblRuleId]').textContent+'&focusid='+c_cboFocus.GetValue()+'&focustext='+encodeURIComponent(c_cboFocus.GetText())+'&defaultdatasource='+encodeURIComponent(c_cboDefaultDS.GetText()));p.SetSize(800,500);p.Show();p.UpdatePosition();}" />
+</dxcb:ASPxCallback>

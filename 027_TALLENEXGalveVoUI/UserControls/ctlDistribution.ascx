@@ -198,10 +198,10 @@
                 </dxsp:SplitterPane>
               </Panes>
             </dxsp:ASPxSplitter>
-            <dxpc:ASPxPopupControl ID="errpopup" runat="server">
+            <dxpc:ASPxPopupControl ID="errpopup" runat="server" ClientInstanceName="errpopup">
               <ContentCollection>
                 <dxpc:PopupControlContentControl ID="PopupControlContentControl7" runat="server">
-                  <dxe:ASPxLabel ID="errmessage" runat="server" />
+                  <dxe:ASPxLabel ID="errmessage" runat="server" ClientInstanceName="errmessage" />
                 </dxpc:PopupControlContentControl>
               </ContentCollection>
             </dxpc:ASPxPopupControl>

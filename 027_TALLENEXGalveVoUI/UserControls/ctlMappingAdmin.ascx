@@ -104,8 +104,8 @@
                                         <dxcp:ASPxCallbackPanel ID="cbpComplexRuleDataHelper" runat="server" OnCallback="cbpComplexRuleDataHelper_Callback">
                                           <PanelCollection>
                                             <dxp:PanelContent ID="PanelContent9" runat="server">
-                                              <dxhf:ASPxHiddenField ID="hbteRuleTaskData" runat="server" />
-                                              <dxe:ASPxButtonEdit ID="bteRuleTask" runat="server" />
+                                              <dxhf:ASPxHiddenField ID="hbteRuleTaskData" runat="server" ClientInstanceName="hbteRuleTaskData" />
+                                              <dxe:ASPxButtonEdit ID="bteRuleTask" runat="server" ClientInstanceName="bteRuleTask" />
                                               <dxe:ASPxCheckBox ID="cbRuleGroup" runat="server" />
                                               <dxcp:ASPxCallbackPanel ID="cpRuleGroups" runat="server" OnCallback="cpRuleGroups_CallBack">
                                                 <PanelCollection>
@@ -117,7 +117,7 @@
                                                         <dxp:PanelContent ID="PanelContent6" runat="server">
                                                           <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" ValueField="Id" TextField="Label" OnCallback="cboDestinationEntity_Callback" />
                                                           <uc:AttributePicker ID="ldmAttributePicker" runat="server" />
-                                                          <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
+                                                          <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu" />
                                                           <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" OnCallback="cbpMappingRulesGrid_Callback" />
                                                           <dxp:ASPxPanel ID="pnlGrid" runat="server" />
                                                           <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" KeyFieldName="VersionId" OnProcessColumnAutoFilter="MapDtlGv_OnProcessColumnAutoFilter" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" OnPageIndexChanged="MapDtlGv_OnPageIndexChanged" />
@@ -187,4 +187,4 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
+<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" ClientInstanceName="c_popRuleSelection" />

@@ -7,7 +7,7 @@
 <asp:ObjectDataSource ID="RoleObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.App_Classes.UiDataSetTableAdapters.RoleTableAdapter"
     SelectMethod="GetData" InsertMethod="Insert" UpdateMethod="Update" DeleteMethod="Delete" />
 <dxrp:ASPxRoundPanel ID="Rpnl" runat="server" />
-<dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="Callback" />
+<dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" ClientInstanceName="CbPnl" OnCallback="Callback" />
 <dxwtl:ASPxTreeList ID="Tl" runat="server" DataSourceID="ProcessObjDs" KeyFieldName="processId" OnHtmlDataCellPrepared="Tl_HtmlDataCellPrepared" OnCustomCallback="Tl_CustomCallback">
   <Columns>
     <dxwtl:TreeListDataColumn FieldName="processdesc" Caption="Process" />

@@ -117,6 +117,18 @@ namespace DevExpress.Web.ASPxClasses
             // Asking for a callback reference registers System.Web's own callback script, which Mono's System.Web
             // holds as webform.js (WebForms.js, as .NET names it, is not there and answers 404).
             page.ClientScript.GetCallbackEventReference(page.UniqueID, "null", "null", "null", "null", true);
+            // ASPxClientEdit.ValidateEditorsInContainerById(id[, group, invisibleToo]) checks the required and
+            // regular-expression settings of the editors inside the element (written on their inputs by ASPxEdit),
+            // shows or clears each one's error text, and tells whether all are valid.
+            page.ClientScript.RegisterClientScriptBlock(typeof(ASPxWebControl), "ASPxClientEdit",
+                "window.ASPxClientEdit={ValidateEditorsInContainerById:function(id,group,invisible){var c=document.getElementById(id),ok=true;if(!c)return true;"
+                + "var l=c.querySelectorAll('[data-required],[data-regex]');for(var i=0;i<l.length;i++){var e=l[i],v=e.value||'',m=null,r=e.getAttribute('data-regex');"
+                + "if(!invisible&&!e.offsetParent||group!=null&&(e.getAttribute('data-group')||'')!=group)continue;"
+                + "if(e.hasAttribute('data-required')&&v.length==0)m=e.getAttribute('data-required');else if(r&&v.length>0&&!new RegExp('^(?:'+r+')$').test(v))m=e.getAttribute('data-regex-error');"
+                + "var s=e.parentNode.querySelector('.dxeErrorCell');if(m!=null){ok=false;if(!s){s=document.createElement('span');s.className='dxeErrorCell';e.parentNode.appendChild(s);}s.textContent=m;}"
+                + "else if(s)s.parentNode.removeChild(s);}return ok;}};"
+                // Runs a script that came with a callback's result (046 ActionListButton writes its init script so).
+                + "window.__registerDynamicScript=function(f){f();};", true);
         }
 
         void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
@@ -145,17 +157,20 @@ namespace DevExpress.Web.ASPxClasses
 
         /// <summary>
         /// Client script that starts a callback to this control with the argument held in the script
-        /// expression argExpression; onResult is a function(r) given the callback result. The form's
-        /// current values are collected again first, so the server sees what the user typed.
+        /// expression argExpression; onResult is a function(r) given the callback result, onError script run
+        /// before a failed callback's message is shown. The form's current values are collected again first,
+        /// so the server sees what the user typed. onResult runs after Mono's webform.js has retired the
+        /// callback: a callback started from within its handler would otherwise have the finished one handled
+        /// again, over and over (its XMLHttpRequest's open runs the handler of every pending callback).
         /// </summary>
-        protected internal string GetCallbackScript(string argExpression, string onResult)
+        protected internal string GetCallbackScript(string argExpression, string onResult, string onError = "")
         {
             if (Page == null)
                 return string.Empty;
             return "__theFormPostData='';__theFormPostCollection=[];WebForm_InitCallback();"
                 + Page.ClientScript.GetCallbackEventReference(this, argExpression,
-                    "function(r){if(r.indexOf('" + CallbackRedirect + "')==0){window.location=r.substring(" + CallbackRedirect.Length + ");return;}(" + onResult + ")(r);}",
-                    "null", "function(m){alert(m);}", true);
+                    "function(r){if(r.indexOf('" + CallbackRedirect + "')==0){window.location=r.substring(" + CallbackRedirect.Length + ");return;}setTimeout(function(){(" + onResult + ")(r);},0);}",
+                    "null", "function(m){" + onError + "alert(m);}", true);
         }
 
         /// <summary>
@@ -215,7 +230,8 @@ namespace DevExpress.Web.ASPxClasses
             var state = new Dictionary<string, object>();
             foreach (var property in jsProperties)
                 state[property.Key] = ToClientValue(property.Value);
-            state["name"] = ClientObjectName;
+            // As DevExpress's client name, the element's id (ClientID) even when the object goes by its ClientInstanceName.
+            state["name"] = ClientID;
             state["id"] = ClientID;
             var json = new JavaScriptSerializer().Serialize(state);
             writer.Write("<script type=\"text/javascript\">window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]=" + json + ";</script>");

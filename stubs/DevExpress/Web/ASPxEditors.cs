@@ -297,18 +297,29 @@ namespace DevExpress.Web.ASPxEditors
                 writer.AddAttribute(HtmlTextWriterAttribute.ReadOnly, "readonly");
             if (TabIndex != 0)
                 writer.AddAttribute(HtmlTextWriterAttribute.Tabindex, TabIndex.ToString(CultureInfo.InvariantCulture));
+            // What the client's ASPxClientEdit.ValidateEditorsInContainerById checks (see ASPxWebControl.RegisterBaseScript).
+            if (ValidationSettings.RequiredField.IsRequired)
+                writer.AddAttribute("data-required", ValidationSettings.RequiredField.ErrorText ?? ValidationSettings.ErrorText);
+            if (!string.IsNullOrEmpty(ValidationSettings.RegularExpression.ValidationExpression))
+            {
+                writer.AddAttribute("data-regex", ValidationSettings.RegularExpression.ValidationExpression);
+                writer.AddAttribute("data-regex-error", ValidationSettings.RegularExpression.ErrorText ?? ValidationSettings.ErrorText);
+            }
+            if (!string.IsNullOrEmpty(ValidationSettings.ValidationGroup))
+                writer.AddAttribute("data-group", ValidationSettings.ValidationGroup);
             if (!Width.IsEmpty)
                 writer.AddStyleAttribute(HtmlTextWriterStyle.Width, "100%");
             string script = AutoPostBackScript;
             // Client ValueChanged / SelectedIndexChanged handlers run on change, given the client object with
             // GetSelectedItem() ({text, value: the item's index}).
             var events = ClientSideEvents;
-            if (events.ValueChanged.Length > 0 || events.SelectedIndexChanged.Length > 0)
+            if (events.ValueChanged.Length > 0 || events.SelectedIndexChanged.Length > 0 || events.CheckedChanged.Length > 0)
             {
                 string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
                 string change = "var s=window['" + name + "'];s.GetSelectedItem=function(){var l=document.getElementById(s.id+'_I'),o=l&&l.options?l.options[l.selectedIndex]:null;return o?{text:o.text.trim(),value:o.value}:null;};"
                     + (events.ValueChanged.Length > 0 ? "(" + events.ValueChanged + ")(s,{});" : string.Empty)
-                    + (events.SelectedIndexChanged.Length > 0 ? "(" + events.SelectedIndexChanged + ")(s,{});" : string.Empty);
+                    + (events.SelectedIndexChanged.Length > 0 ? "(" + events.SelectedIndexChanged + ")(s,{});" : string.Empty)
+                    + (events.CheckedChanged.Length > 0 ? "(" + events.CheckedChanged + ")(s,{});" : string.Empty);
                 script = change + (script ?? string.Empty);
             }
             if (script != null)
@@ -1416,6 +1427,15 @@ namespace DevExpress.Web.ASPxEditors
             return true;
         }
 
+        /// <summary>Adds the client member GetChecked to the client object.</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Page != null)
+                writer.Write("<script type=\"text/javascript\">(function(c,i){c.GetChecked=function(){var e=document.getElementById(i);return !!e&&e.checked;};})(window[\""
+                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "_I');</script>");
+        }
+
         protected override void OnValueChanged(EventArgs e)
         {
             base.OnValueChanged(e);
@@ -1488,6 +1508,16 @@ namespace DevExpress.Web.ASPxEditors
         {
             WriteText(writer, Text);
             writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "\" value=\"" + HttpUtility.HtmlAttributeEncode(Text) + "\" />");
+        }
+
+        /// <summary>Adds the client members GetText and SetText (the shown text and its hidden field).</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Page != null)
+                writer.Write("<script type=\"text/javascript\">(function(c,i){c.GetText=function(){var e=document.getElementById(i);return e?e.lastChild.value:'';};"
+                    + "c.SetText=function(t){var e=document.getElementById(i);if(!e)return;var h=e.lastChild;h.value=t;e.textContent=t;e.appendChild(h);};})(window[\""
+                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "');</script>");
         }
 
         bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
@@ -1628,6 +1658,15 @@ namespace DevExpress.Web.ASPxEditors
             if (onclick.Length > 0)
                 writer.AddAttribute(HtmlTextWriterAttribute.Onclick, onclick);
             base.AddAttributesToRender(writer);
+        }
+
+        /// <summary>Adds the client members GetText and GetMainElement to the client object.</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Page != null)
+                writer.Write("<script type=\"text/javascript\">(function(c,i){c.GetMainElement=function(){return document.getElementById(i);};c.GetText=function(){var e=c.GetMainElement();return e?e.value:'';};})(window[\""
+                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "');</script>");
         }
 
         void IPostBackEventHandler.RaisePostBackEvent(string eventArgument)

@@ -238,7 +238,7 @@ namespace DevExpress.Web.ASPxMenu
                 {
                     string script = string.Empty;
                     if (clientSideEvents.ItemClick.Length > 0)
-                        script = "var e={item:{name:'" + HttpUtility.JavaScriptStringEncode(item.Name ?? string.Empty) + "'},processOnServer:" + (AutoPostBack || ItemClick != null ? "true" : "false") + "};(" + clientSideEvents.ItemClick + ")(window['" + ClientObjectName + "'],e);if(!e.processOnServer)return false;";
+                        script = "var e={item:{name:'" + HttpUtility.JavaScriptStringEncode(item.Name ?? string.Empty) + "',GetText:function(){return '" + HttpUtility.JavaScriptStringEncode(item.Text ?? string.Empty) + "';}},processOnServer:" + (AutoPostBack || ItemClick != null ? "true" : "false") + "};(" + clientSideEvents.ItemClick + ")(window['" + ClientObjectName + "'],e);if(!e.processOnServer)return false;";
                     else if (!AutoPostBack && ItemClick == null)
                         script = "return false;";
                     writer.AddAttribute(HtmlTextWriterAttribute.Href, "#");
@@ -307,6 +307,21 @@ namespace DevExpress.Web.ASPxMenu
             base.AddAttributesToRender(writer);
             writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
             writer.AddStyleAttribute(HtmlTextWriterStyle.Position, "absolute");
+        }
+
+        /// <summary>
+        /// Adds the client members ShowAtPos (shows the menu at a point of the page, as a context menu; a click
+        /// elsewhere hides it) and Hide to the client object.
+        /// </summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Page != null)
+                writer.Write("<script type=\"text/javascript\">(function(c,i){var p=function(){return document.getElementById(i);};c.Hide=function(){var e=p();if(e)e.style.display='none';};"
+                    + "c.ShowAtPos=function(x,y){var e=p();e.style.display='';var q=e.offsetParent,o=q&&q!==document.body?q.getBoundingClientRect():{left:-window.pageXOffset,top:-window.pageYOffset};"
+                    + "e.style.left=(x-o.left-window.pageXOffset)+'px';e.style.top=(y-o.top-window.pageYOffset)+'px';"
+                    + "setTimeout(function(){document.addEventListener('click',function f(v){if(!p()||!p().contains(v.target))c.Hide();document.removeEventListener('click',f);});},0);};"
+                    + "})(window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "');</script>");
         }
     }
 }

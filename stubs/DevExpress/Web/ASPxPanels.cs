@@ -131,10 +131,12 @@ namespace DevExpress.Web.ASPxCallbackPanel
                 return;
             string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
             string endCallback = ClientSideEvents.EndCallback;
-            writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].PerformCallback=function(arg){"
+            // InCallback is true from PerformCallback until its result or error came back.
+            string done = "window['" + name + "'].inCallback=false;";
+            writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].InCallback=function(){return !!this.inCallback;};window[\"" + name + "\"].PerformCallback=function(arg){this.inCallback=true;"
                 + GetCallbackScript("arg",
-                    "function(r){" + ReplaceElementScript(ClientID)
-                    + (endCallback.Length > 0 ? "(" + endCallback + ")(window['" + name + "'],{});" : string.Empty) + "}")
+                    "function(r){" + done + ReplaceElementScript(ClientID)
+                    + (endCallback.Length > 0 ? "(" + endCallback + ")(window['" + name + "'],{});" : string.Empty) + "}", done)
                 + ";};</script>");
         }
     }
@@ -247,13 +249,23 @@ namespace DevExpress.Web.ASPxPopupControl
         public PopupVerticalAlign PopupVerticalAlign { get; set; }
         public string PopupElementID { get; set; }
 
-        /// <summary>Adds the client members Show and Hide to the client object.</summary>
+        /// <summary>
+        /// Adds the client members Show, Hide, SetHeaderText, SetSize (of the window; the content takes what the header
+        /// leaves), SetContentUrl (the page shown in the content, in an iframe) and UpdatePosition (centres the window
+        /// in the browser's view) to the client object.
+        /// </summary>
         protected override void Render(HtmlTextWriter writer)
         {
             base.Render(writer);
             if (Page != null)
-                writer.Write("<script type=\"text/javascript\">(function(c,i){c.Show=function(){document.getElementById(i).style.display='';};c.Hide=function(){document.getElementById(i).style.display='none';};})(window[\""
-                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "');</script>");
+                writer.Write("<script type=\"text/javascript\">(function(c,i){var p=function(){return document.getElementById(i);},h=function(){return p().querySelector(':scope>.dxpcHeader');},"
+                    + "b=function(){return p().querySelector(':scope>.dxpcContent');};"
+                    + "c.Show=function(){p().style.display='';};c.Hide=function(){p().style.display='none';};"
+                    + "c.SetHeaderText=function(t){var e=h();if(!e)return;if(e.firstChild&&e.firstChild.nodeType==3)e.firstChild.nodeValue=t;else e.insertBefore(document.createTextNode(t),e.firstChild);};"
+                    + "c.SetSize=function(w,v){var e=p(),d=b();e.style.width=w+'px';e.style.height=v+'px';d.style.height=Math.max(0,v-(h()?h().offsetHeight:0))+'px';};"
+                    + "c.SetContentUrl=function(u){var d=b(),f=d.querySelector(':scope>iframe');if(!f){f=document.createElement('iframe');f.style.width='100%';f.style.height='100%';d.insertBefore(f,d.firstChild);}f.src=u;};"
+                    + "c.UpdatePosition=function(){var e=p();e.style.left=Math.max(0,window.pageXOffset+(window.innerWidth-e.offsetWidth)/2)+'px';e.style.top=Math.max(0,window.pageYOffset+(window.innerHeight-e.offsetHeight)/2)+'px';};"
+                    + "})(window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "');</script>");
         }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
@@ -487,6 +499,15 @@ namespace DevExpress.Web.ASPxLoadingPanel
         protected override void RenderContents(HtmlTextWriter writer)
         {
             writer.Write(Text);
+        }
+
+        /// <summary>Adds the client members Show and Hide to the client object.</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (Page != null)
+                writer.Write("<script type=\"text/javascript\">(function(c,i){c.Show=function(){document.getElementById(i).style.display='';};c.Hide=function(){document.getElementById(i).style.display='none';};})(window[\""
+                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "');</script>");
         }
     }
 }
