@@ -32,7 +32,9 @@
                   <dxe:ASPxComboBox ID="cboSeverity" runat="server" OnCallback="Severity_Callback" OnCustomJSProperties="Severity_CustomJSProperties" />
                   <dxe:ASPxLabel ID="lblOverwriteValue" runat="server" />
                   <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" />
-                  <dxrp:ASPxRoundPanel ID="dataInfoGroupBox" runat="server" />
+                  <dxrp:ASPxRoundPanel ID="dataInfoGroupBox" runat="server">
+                    <PanelCollection>
+                      <dxp:PanelContent runat="server">
                   <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
                   <dxe:ASPxTextBox ID="txtExcRecordName" runat="server" />
                   <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
@@ -43,6 +45,9 @@
                   <dxe:ASPxTextBox ID="txtOutputValue" runat="server" />
                   <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
                   <dxe:ASPxTextBox ID="txtPrevPubValue" runat="server" />
+                      </dxp:PanelContent>
+                    </PanelCollection>
+                  </dxrp:ASPxRoundPanel>
                   <div id="liManualException" runat="server">
                   </div>
                   <dxe:ASPxButton ID="btnCreate" runat="server" />

@@ -11,7 +11,27 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <!DOCTYPE html>
 <html xmlns="http://www.w3.org/1999/xhtml">
-<head runat="server" id="Head1"><title>GalveVo</title></head>
+<head runat="server" id="Head1"><title>GalveVo</title>
+<script type="text/javascript">
+  // An entry of the chosen function (RuleEntryTemplate in grdRule), right-clicked: the function itself asks for its
+  // number of parameters, a parameter for its value ("" resets it). grdRule_Callback changes the entry kept in the
+  // session; the grid is then drawn again from it (grdRuleRefresh).
+  function ruleclick(proc, parentId, position, type, subRuleId, text, paramNo, elseDefault, entryPosition, evt) {
+    var arg;
+    if (proc == 'TOPLEVEL') {
+      var count = prompt('Number of parameters', '');
+      if (count == null) return;
+      arg = 'proc~TOPLEVEL|ruleType~R|subruleid~' + parentId + '|subrulevalue~' + text + '|paramCount~' + (parseInt(count, 10) || 0);
+    } else {
+      var value = prompt('Value', text || '');
+      if (value == null) return;
+      arg = 'proc~ENTRYLEVEL|ruleType~L|subruleid~0|subrulevalue~' + (value.length > 0 ? value : 'reset') + '|paramno~' + paramNo + '|ruleentryposition~' + entryPosition;
+    }
+    window.ruleEntryChanged = true;
+    grdRule.SendCallback(arg);
+  }
+</script>
+</head>
 <body>
 <form id="form1" runat="server">
   <asp:ObjectDataSource ID="dsAllRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetFunctions" />
@@ -67,7 +87,9 @@
         <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server">
           <PanelCollection>
             <dxp:PanelContent runat="server">
-              <dxwgv:ASPxGridView ID="grdRule" runat="server" ClientInstanceName="grdRule" OnCallback="grdRule_Callback" OnCustomCallback="grdRuleRefresh" />
+              <dxwgv:ASPxGridView ID="grdRule" runat="server" ClientInstanceName="grdRule" OnCallback="grdRule_Callback" OnCustomCallback="grdRuleRefresh">
+                <ClientSideEvents EndCallback="function(s,e){if(window.ruleEntryChanged){window.ruleEntryChanged=false;s.PerformCallback('');}}" />
+              </dxwgv:ASPxGridView>
             </dxp:PanelContent>
           </PanelCollection>
         </dxcp:ASPxCallbackPanel>

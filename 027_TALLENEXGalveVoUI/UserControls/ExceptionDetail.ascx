@@ -14,7 +14,9 @@
 <dxcp:ASPxCallbackPanel ID="cbpExceptionDetail" runat="server" ClientInstanceName="cbpExceptionDetail">
   <PanelCollection>
     <dxp:PanelContent ID="cbpExceptionDetailContent" runat="server">
-      <dxrp:ASPxRoundPanel ID="compositionInfoGroupBox" runat="server" />
+      <dxrp:ASPxRoundPanel ID="compositionInfoGroupBox" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="ASPxLabel13" runat="server" />
       <dxe:ASPxTextBox ID="txtCompSetName" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
@@ -25,19 +27,29 @@
       <dxe:ASPxTextBox ID="txtColumnID" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel9" runat="server" />
       <dxe:ASPxTextBox ID="txtCompViewId" runat="server" />
-      <dxrp:ASPxRoundPanel ID="mappingInfoGroupBox" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxrp:ASPxRoundPanel>
+      <dxrp:ASPxRoundPanel ID="mappingInfoGroupBox" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="lblLDMName" runat="server" />
       <dxe:ASPxTextBox ID="txtMappLdmName" runat="server" />
       <dxe:ASPxLabel ID="lblLdmAttr" runat="server" />
       <dxe:ASPxTextBox ID="txtMappLdmAttr" runat="server" />
       <dxe:ASPxLabel ID="lblLdmAttrGrp" runat="server" />
       <dxe:ASPxTextBox ID="txtLdmAttrGrp" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxrp:ASPxRoundPanel>
       <dxrp:ASPxRoundPanel ID="ruleInfoGroupBox" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel8" runat="server" />
       <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
       <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
-      <dxrp:ASPxRoundPanel ID="dataCompInfoGroupBox" runat="server" />
+      <dxrp:ASPxRoundPanel ID="dataCompInfoGroupBox" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
       <dxe:ASPxTextBox ID="txtExcRecordName" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
@@ -50,7 +62,12 @@
       <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" ClientInstanceName="txtOverwriteValue" OnValidation="OverwriteValidation" />
       <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
       <dxe:ASPxTextBox ID="txtOverwriteUser" runat="server" />
-      <dxrp:ASPxRoundPanel ID="dataMapInfoGroupBox" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxrp:ASPxRoundPanel>
+      <dxrp:ASPxRoundPanel ID="dataMapInfoGroupBox" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="lblMappDataSource" runat="server" />
       <dxe:ASPxTextBox ID="txtMappDataSource" runat="server" />
       <dxe:ASPxLabel ID="lblMappSrcEntity" runat="server" />
@@ -63,6 +80,9 @@
       <dxe:ASPxTextBox ID="txtMappAciRecID" runat="server" />
       <dxe:ASPxLabel ID="lblMappOutVal" runat="server" />
       <dxe:ASPxTextBox ID="txtMappOutVal" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxrp:ASPxRoundPanel>
       <dxrp:ASPxRoundPanel ID="causeInfoGroupBox" runat="server" />
       <dxe:ASPxMemo ID="txtExcMsg" runat="server" />
       <dxrp:ASPxRoundPanel ID="exceptionInfoGroupBox" runat="server" />

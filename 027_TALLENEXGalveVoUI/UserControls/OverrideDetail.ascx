@@ -48,7 +48,9 @@
             <dxe:ASPxTextBox ID="txtAttrOrigVal" runat="server" />
             <dxe:ASPxLabel ID="lblOvdVal" runat="server" />
             <dxe:ASPxTextBox ID="txtOvdVal" runat="server" />
-            <dxrp:ASPxRoundPanel ID="ovdCompInfoGroupBox" runat="server" />
+            <dxrp:ASPxRoundPanel ID="ovdCompInfoGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxe:ASPxTextBox ID="txtExceptionId" runat="server" />
             <dxe:ASPxTextBox ID="txtCompName" runat="server" />
             <dxe:ASPxTextBox ID="txtCompId" runat="server" />
@@ -56,15 +58,30 @@
             <dxe:ASPxTextBox ID="txtColName" runat="server" />
             <dxe:ASPxLabel ID="lblColId" runat="server" />
             <dxe:ASPxTextBox ID="txtColId" runat="server" />
-            <dxrp:ASPxRoundPanel ID="matchingRuleGroupBox" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <dxrp:ASPxRoundPanel ID="matchingRuleGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxe:ASPxTextBox ID="txtMatchingRuleName" runat="server" />
             <dxe:ASPxTextBox ID="txtMatchingRuleId" runat="server" />
             <dxe:ASPxTextBox ID="txtMatchRuleAttr" runat="server" />
             <dxe:ASPxTextBox ID="txtMatchRuleId" runat="server" />
-            <dxrp:ASPxRoundPanel ID="ovdRuleInfoGroupBox" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <dxrp:ASPxRoundPanel ID="ovdRuleInfoGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
             <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
-            <dxrp:ASPxRoundPanel ID="sourceRowGroupBox" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <dxrp:ASPxRoundPanel ID="sourceRowGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxwgv:ASPxGridView ID="gvwInstrumentDetailRow" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
               <Templates>
                 <TitlePanel>
@@ -75,7 +92,12 @@
                 </TitlePanel>
               </Templates>
             </dxwgv:ASPxGridView>
-            <dxrp:ASPxRoundPanel ID="targetRowGroupBox" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <dxrp:ASPxRoundPanel ID="targetRowGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxwgv:ASPxGridView ID="gvwTargetInstrumentDetailRow" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
               <Templates>
                 <TitlePanel>
@@ -86,6 +108,9 @@
                 </TitlePanel>
               </Templates>
             </dxwgv:ASPxGridView>
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
             <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu" />
           </dxp:PanelContent>
         </PanelCollection>

@@ -6,6 +6,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxEditors" TagPrefix="dxe" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxGridView" TagPrefix="dxwgv" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxHiddenField" TagPrefix="dxhf" %>
+<%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPanel" TagPrefix="dxp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
@@ -65,7 +66,9 @@
           <dxe:ASPxButton ID="btnOutput" runat="server" />
           <asp:MultiView ID="mView" runat="server">
             <asp:View ID="designView" runat="server">
-              <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
+              <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server">
+                <PanelCollection>
+                  <dxp:PanelContent runat="server">
               <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
               <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="DesignTransferCbpCallback" />
               <dxwgv:ASPxGridView ID="grdAttributes" runat="server" />
@@ -85,17 +88,30 @@
               <dxe:ASPxButton ID="btnRelatedMoveAllItemsToLeft" runat="server" />
               <dxwgv:ASPxGridView ID="relatedDesignGrid" runat="server" />
               <dxe:ASPxComboBox ID="cbxRelatedEntFid" runat="server" OnCallback="cbxRelatedEntFid_Callback" />
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxcp:ASPxCallbackPanel>
             </asp:View>
             <asp:View ID="dataEntryView" runat="server">
-              <dxrp:ASPxRoundPanel ID="dataEntryViewRP" runat="server" />
+              <dxrp:ASPxRoundPanel ID="dataEntryViewRP" runat="server">
+                <PanelCollection>
+                  <dxp:PanelContent runat="server">
               <dxwgv:ASPxGridView ID="focusInputGrid" runat="server" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" />
               <dxe:ASPxButton ID="btnClear" runat="server" />
               <dxe:ASPxButton ID="ASPxButton6" runat="server" />
-              <dxrp:ASPxRoundPanel ID="relEntRP" runat="server" />
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxrp:ASPxRoundPanel>
+              <dxrp:ASPxRoundPanel ID="relEntRP" runat="server">
+                <PanelCollection>
+                  <dxp:PanelContent runat="server">
               <dxe:ASPxListBox ID="lbxRelEntities" runat="server" />
               <dxwgv:ASPxGridView ID="relatedEntityGrid" runat="server" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" />
               <dxe:ASPxButton ID="ASPxButton4" runat="server" />
               <dxe:ASPxButton ID="ASPxButton7" runat="server" />
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxrp:ASPxRoundPanel>
             </asp:View>
           </asp:MultiView>
         </dxsp:SplitterContentControl>

@@ -61,7 +61,9 @@
           </dxe:ASPxButton>
           <asp:MultiView ID="mView" runat="server">
             <asp:View ID="designView" runat="server">
-              <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
+              <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server">
+                <PanelCollection>
+                  <dxp:PanelContent runat="server">
               <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
               <dxe:ASPxLabel ID="lblMessage" runat="server" />
               <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
@@ -93,17 +95,35 @@
                   </dxp:PanelContent>
                 </PanelCollection>
               </dxcp:ASPxCallbackPanel>
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxcp:ASPxCallbackPanel>
             </asp:View>
             <asp:View ID="SummaryView" runat="server">
-              <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
+              <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server">
+                <PanelCollection>
+                  <dxp:PanelContent runat="server">
               <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnCustomCallback="summaryGrid_CustomCallback" OnPageIndexChanged="summaryGrid_PageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" />
               <dxe:ASPxButton ID="ASPxButton3" runat="server" />
               <dxe:ASPxButton ID="btnClear" runat="server" />
               <dxe:ASPxButton ID="ASPxButton1" runat="server" />
-              <dxrp:ASPxRoundPanel ID="designViewRP" runat="server" />
-              <dxcp:ASPxCallbackPanel ID="detailViewCBP" runat="server" OnCallback="detailViewCBP_Callback" />
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxrp:ASPxRoundPanel>
+              <dxrp:ASPxRoundPanel ID="designViewRP" runat="server">
+                <PanelCollection>
+                  <dxp:PanelContent runat="server">
+              <dxcp:ASPxCallbackPanel ID="detailViewCBP" runat="server" OnCallback="detailViewCBP_Callback">
+                <PanelCollection>
+                  <dxp:PanelContent runat="server">
               <dxwgv:ASPxGridView ID="detailsGrid" runat="server" OnPageIndexChanged="detailsGrid_PageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" OnCustomCallback="grid_CustomCallback" />
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxcp:ASPxCallbackPanel>
               <dxcb:ASPxCallback ID="cbkAssignEntitySessionValue" runat="server" OnCallback="cbkAssignEntitySessionValue_Callback" />
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxrp:ASPxRoundPanel>
             </asp:View>
           </asp:MultiView>
               </dxp:PanelContent>

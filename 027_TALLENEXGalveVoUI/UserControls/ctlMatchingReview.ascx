@@ -82,7 +82,9 @@
           </div>
           <asp:MultiView ID="mView" runat="server">
             <asp:View ID="SummaryView" runat="server">
-              <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server" />
+              <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server">
+                <PanelCollection>
+                  <dxp:PanelContent runat="server">
               <dxe:ASPxRadioButtonList ID="rblMatchingIssues" runat="server" />
               <dxwgv:ASPxGridView ID="summaryGrid" runat="server" ClientInstanceName="summaryGrid" KeyFieldName="bucket_id" OnHtmlRowPrepared="GridHtmlRowPrepared" OnCustomCallback="SummaryGridCustomCallback" OnPageIndexChanged="SummaryGridPageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
                 <Templates>
@@ -91,6 +93,9 @@
                   </StatusBar>
                 </Templates>
               </dxwgv:ASPxGridView>
+                  </dxp:PanelContent>
+                </PanelCollection>
+              </dxrp:ASPxRoundPanel>
             </asp:View>
             <asp:View ID="detailView" runat="server">
               <dxrp:ASPxRoundPanel ID="detailViewRP" runat="server" />

@@ -23,11 +23,27 @@
 <dxpc:ASPxPopupControl ID="RulePopup" runat="server" ClientInstanceName="RulePopup">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-      <dxcp:ASPxCallbackPanel ID="popupCBP" runat="server" ClientInstanceName="popupCBP" OnCallback="popupCBP_Callback" />
+      <%-- popupCBP lists the mapping rules of the clicked value and shows the first in ruleDetailsCBP, which shows a rule by id. --%>
+      <dxcp:ASPxCallbackPanel ID="popupCBP" runat="server" ClientInstanceName="popupCBP" OnCallback="popupCBP_Callback">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxwgv:ASPxGridView ID="gvPopUpRules" runat="server" />
-      <dxcp:ASPxCallbackPanel ID="ruleDetailsCBP" runat="server" OnCallback="ruleDetailsCBP_Callback" />
+      <dxcp:ASPxCallbackPanel ID="ruleDetailsCBP" runat="server" OnCallback="ruleDetailsCBP_Callback">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxwgv:ASPxGridView ID="grdRule" runat="server" />
       <dxwgv:ASPxGridView ID="grdRuleEmpty" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+      <script type="text/javascript">
+        // The rule's entries (RuleEntryTemplate) call ruleclick on a right click; the history shows the rule read-only,
+        // so an entry's right click changes nothing (its full name is its tooltip).
+        function ruleclick(proc, parentId, position, type, subRuleId, text, paramNo, elseDefault, entryPosition, evt) { }
+      </script>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
