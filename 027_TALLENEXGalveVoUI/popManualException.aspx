@@ -72,7 +72,10 @@
                     <PanelCollection>
                       <dxp:PanelContent ID="PanelContent1" runat="server">
                         <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" ClientInstanceName="hBteOvdData" />
-                        <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" ClientInstanceName="bteOvdInfoData" />
+                        <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" ClientInstanceName="bteOvdInfoData">
+                          <Buttons><dxe:EditButton /></Buttons>
+                          <ClientSideEvents ButtonClick="function(s,e){var r=document.getElementById(s.name).querySelector('input[type=button]').getBoundingClientRect();c_popActionMenu.ShowAtPos(r.left+window.pageXOffset,r.bottom+window.pageYOffset);}" />
+                        </dxe:ASPxButtonEdit>
                         <dxe:ASPxTextBox ID="txtOvdInfoDescr" runat="server" />
                         <dxe:ASPxLabel ID="lblActiveDate" runat="server" />
                         <dxe:ASPxTextBox ID="txtActiveDate" runat="server" />
@@ -111,9 +114,18 @@
           </asp:View>
           <asp:View ID="ovdBrowseView" runat="server">
             <dxwgv:ASPxGridView ID="gvwOverrides" runat="server" />
-            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu" />
           </asp:View>
         </asp:MultiView>
+        <%-- What the action menu's item (ItemClick, set by the code-behind) opens in c_popRuleSelection for bteOvdInfoData (outside the views: the override view opens it). --%>
+        <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu">
+          <Items>
+            <dxm:MenuItem Name="ldm" Text="LDM attribute" />
+            <dxm:MenuItem Name="source" Text="Source attribute" />
+            <dxm:MenuItem Name="fixedvalue" Text="Fixed value" />
+            <dxm:MenuItem Name="function" Text="Function" />
+            <dxm:MenuItem Name="rule" Text="Rule" />
+          </Items>
+        </dxm:ASPxPopupMenu>
       </dxp:PanelContent>
     </PanelCollection>
   </dxcp:ASPxCallbackPanel>

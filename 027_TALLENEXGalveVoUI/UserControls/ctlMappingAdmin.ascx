@@ -105,7 +105,10 @@
                                           <PanelCollection>
                                             <dxp:PanelContent ID="PanelContent9" runat="server">
                                               <dxhf:ASPxHiddenField ID="hbteRuleTaskData" runat="server" ClientInstanceName="hbteRuleTaskData" />
-                                              <dxe:ASPxButtonEdit ID="bteRuleTask" runat="server" ClientInstanceName="bteRuleTask" />
+                                              <dxe:ASPxButtonEdit ID="bteRuleTask" runat="server" ClientInstanceName="bteRuleTask">
+                                                <Buttons><dxe:EditButton /></Buttons>
+                                                <ClientSideEvents ButtonClick="function(s,e){var r=document.getElementById(s.name).querySelector('input[type=button]').getBoundingClientRect();c_popActionMenu.ShowAtPos(r.left+window.pageXOffset,r.bottom+window.pageYOffset);}" />
+                                              </dxe:ASPxButtonEdit>
                                               <dxe:ASPxCheckBox ID="cbRuleGroup" runat="server" />
                                               <dxcp:ASPxCallbackPanel ID="cpRuleGroups" runat="server" OnCallback="cpRuleGroups_CallBack">
                                                 <PanelCollection>
@@ -117,7 +120,16 @@
                                                         <dxp:PanelContent ID="PanelContent6" runat="server">
                                                           <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" ValueField="Id" TextField="Label" OnCallback="cboDestinationEntity_Callback" />
                                                           <uc:AttributePicker ID="ldmAttributePicker" runat="server" />
-                                                          <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu" />
+                                                          <%-- What the action menu's item (ItemClick, set by the code-behind) opens in c_popRuleSelection for bteRuleTask. --%>
+                                                          <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu">
+                                                            <Items>
+                                                              <dxm:MenuItem Name="ldm" Text="LDM attribute" />
+                                                              <dxm:MenuItem Name="source" Text="Source attribute" />
+                                                              <dxm:MenuItem Name="fixedvalue" Text="Fixed value" />
+                                                              <dxm:MenuItem Name="function" Text="Function" />
+                                                              <dxm:MenuItem Name="rule" Text="Rule" />
+                                                            </Items>
+                                                          </dxm:ASPxPopupMenu>
                                                           <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" OnCallback="cbpMappingRulesGrid_Callback" />
                                                           <dxp:ASPxPanel ID="pnlGrid" runat="server" />
                                                           <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" KeyFieldName="VersionId" OnProcessColumnAutoFilter="MapDtlGv_OnProcessColumnAutoFilter" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" OnPageIndexChanged="MapDtlGv_OnPageIndexChanged" />

@@ -468,8 +468,15 @@ namespace DevExpress.Web.ASPxEditors
                     continue;
                 writer.AddAttribute(HtmlTextWriterAttribute.Type, "button");
                 writer.AddAttribute(HtmlTextWriterAttribute.Value, buttons[i].Text ?? "...");
+                string index = i.ToString(CultureInfo.InvariantCulture);
+                // The client ButtonClick handler runs first, given {buttonIndex, processOnServer}; the server's then unless it cleared processOnServer.
+                string click = ClientSideEvents.ButtonClick.Length == 0 ? string.Empty
+                    : "var e={buttonIndex:" + index + ",processOnServer:" + (ButtonClick != null ? "true" : "false") + "};(" + ClientSideEvents.ButtonClick + ")(window['"
+                        + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],e);if(!e.processOnServer)return;";
                 if (ButtonClick != null && Page != null)
-                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, Page.ClientScript.GetPostBackEventReference(this, i.ToString(CultureInfo.InvariantCulture)));
+                    click += Page.ClientScript.GetPostBackEventReference(this, index);
+                if (click.Length > 0)
+                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, click);
                 writer.RenderBeginTag(HtmlTextWriterTag.Input);
                 writer.RenderEndTag();
             }
