@@ -8,13 +8,15 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Src="~/UserControls/StateToolbar.ascx" TagPrefix="uc" TagName="StateToolbar" %>
-<dxlp:ASPxLoadingPanel ID="SavingPanel" runat="server" />
-<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
+<dxlp:ASPxLoadingPanel ID="SavingPanel" runat="server" ClientInstanceName="c_SavingPanel" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" ClientInstanceName="cbHelper" OnCallback="cbHelper_Callback" />
 <dxcb:ASPxCallback ID="cbHelper2" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpExceptionDetail" runat="server">
+<dxcp:ASPxCallbackPanel ID="cbpExceptionDetail" runat="server" ClientInstanceName="cbpExceptionDetail">
   <PanelCollection>
     <dxp:PanelContent ID="cbpExceptionDetailContent" runat="server">
-      <dxrp:ASPxRoundPanel ID="compositionInfoGroupBox" runat="server" />
+      <dxrp:ASPxRoundPanel ID="compositionInfoGroupBox" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="ASPxLabel13" runat="server" />
       <dxe:ASPxTextBox ID="txtCompSetName" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
@@ -25,19 +27,29 @@
       <dxe:ASPxTextBox ID="txtColumnID" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel9" runat="server" />
       <dxe:ASPxTextBox ID="txtCompViewId" runat="server" />
-      <dxrp:ASPxRoundPanel ID="mappingInfoGroupBox" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxrp:ASPxRoundPanel>
+      <dxrp:ASPxRoundPanel ID="mappingInfoGroupBox" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="lblLDMName" runat="server" />
       <dxe:ASPxTextBox ID="txtMappLdmName" runat="server" />
       <dxe:ASPxLabel ID="lblLdmAttr" runat="server" />
       <dxe:ASPxTextBox ID="txtMappLdmAttr" runat="server" />
       <dxe:ASPxLabel ID="lblLdmAttrGrp" runat="server" />
       <dxe:ASPxTextBox ID="txtLdmAttrGrp" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxrp:ASPxRoundPanel>
       <dxrp:ASPxRoundPanel ID="ruleInfoGroupBox" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel8" runat="server" />
       <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
       <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
-      <dxrp:ASPxRoundPanel ID="dataCompInfoGroupBox" runat="server" />
+      <dxrp:ASPxRoundPanel ID="dataCompInfoGroupBox" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
       <dxe:ASPxTextBox ID="txtExcRecordName" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
@@ -47,10 +59,15 @@
       <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
       <dxe:ASPxTextBox ID="txtOutputValue" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
-      <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" OnValidation="OverwriteValidation" />
+      <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" ClientInstanceName="txtOverwriteValue" OnValidation="OverwriteValidation" />
       <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
       <dxe:ASPxTextBox ID="txtOverwriteUser" runat="server" />
-      <dxrp:ASPxRoundPanel ID="dataMapInfoGroupBox" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxrp:ASPxRoundPanel>
+      <dxrp:ASPxRoundPanel ID="dataMapInfoGroupBox" runat="server">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="lblMappDataSource" runat="server" />
       <dxe:ASPxTextBox ID="txtMappDataSource" runat="server" />
       <dxe:ASPxLabel ID="lblMappSrcEntity" runat="server" />
@@ -63,6 +80,9 @@
       <dxe:ASPxTextBox ID="txtMappAciRecID" runat="server" />
       <dxe:ASPxLabel ID="lblMappOutVal" runat="server" />
       <dxe:ASPxTextBox ID="txtMappOutVal" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxrp:ASPxRoundPanel>
       <dxrp:ASPxRoundPanel ID="causeInfoGroupBox" runat="server" />
       <dxe:ASPxMemo ID="txtExcMsg" runat="server" />
       <dxrp:ASPxRoundPanel ID="exceptionInfoGroupBox" runat="server" />
@@ -75,7 +95,7 @@
         <PanelCollection>
           <dxp:PanelContent ID="savePanelContent" runat="server">
             <dxrp:ASPxRoundPanel ID="commentInfoGroupBox" runat="server" />
-            <dxe:ASPxMemo ID="txtExcComment" runat="server" />
+            <dxe:ASPxMemo ID="txtExcComment" runat="server" ClientInstanceName="txtExcComment" />
             <dxe:ASPxButton ID="btnSaveOvd" runat="server" />
           </dxp:PanelContent>
         </PanelCollection>
@@ -111,7 +131,7 @@
 <dxe:ASPxLabel ID="lblRuleDetails" runat="server" />
 <dxwgv:ASPxGridView ID="grdRuleDetails" runat="server" />
 <dxe:ASPxLabel ID="ruleErrorLabel" runat="server" />
-<dxpc:ASPxPopupControl ID="popOverride" runat="server" />
+<dxpc:ASPxPopupControl ID="popOverride" runat="server" ClientInstanceName="c_popOverride" />
 <dxpc:ASPxPopupControl ID="popupInsertValue" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
@@ -135,10 +155,10 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+<dxpc:ASPxPopupControl ID="errpopup" runat="server" ClientInstanceName="errpopup">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <dxe:ASPxLabel ID="errmessage" runat="server" />
+      <dxe:ASPxLabel ID="errmessage" runat="server" ClientInstanceName="errmessage" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>

@@ -9,7 +9,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Src="~/UserControls/StateToolbar.ascx" TagPrefix="uc" TagName="StateToolbar" %>
-<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" ClientInstanceName="cbHelper" OnCallback="cbHelper_Callback" />
 <dxcp:ASPxCallbackPanel ID="cbpOvdView" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="cbpOvdViewContent" runat="server">
@@ -27,8 +27,11 @@
       <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" OnCallback="cbpOvdDataHelper_Callback">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent1" runat="server">
-            <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" />
-            <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" />
+            <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" ClientInstanceName="hBteOvdData" />
+            <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" ClientInstanceName="bteOvdInfoData">
+              <Buttons><dxe:EditButton /></Buttons>
+              <ClientSideEvents ButtonClick="function(s,e){var r=document.getElementById(s.name).querySelector('input[type=button]').getBoundingClientRect();c_popActionMenu.ShowAtPos(r.left+window.pageXOffset,r.bottom+window.pageYOffset);}" />
+            </dxe:ASPxButtonEdit>
             <dxe:ASPxTextBox ID="txtOvdInfoDescr" runat="server" />
             <dxe:ASPxLabel ID="lblActiveDate" runat="server" />
             <dxe:ASPxTextBox ID="txtActiveDate" runat="server" />
@@ -48,7 +51,9 @@
             <dxe:ASPxTextBox ID="txtAttrOrigVal" runat="server" />
             <dxe:ASPxLabel ID="lblOvdVal" runat="server" />
             <dxe:ASPxTextBox ID="txtOvdVal" runat="server" />
-            <dxrp:ASPxRoundPanel ID="ovdCompInfoGroupBox" runat="server" />
+            <dxrp:ASPxRoundPanel ID="ovdCompInfoGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxe:ASPxTextBox ID="txtExceptionId" runat="server" />
             <dxe:ASPxTextBox ID="txtCompName" runat="server" />
             <dxe:ASPxTextBox ID="txtCompId" runat="server" />
@@ -56,15 +61,30 @@
             <dxe:ASPxTextBox ID="txtColName" runat="server" />
             <dxe:ASPxLabel ID="lblColId" runat="server" />
             <dxe:ASPxTextBox ID="txtColId" runat="server" />
-            <dxrp:ASPxRoundPanel ID="matchingRuleGroupBox" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <dxrp:ASPxRoundPanel ID="matchingRuleGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxe:ASPxTextBox ID="txtMatchingRuleName" runat="server" />
             <dxe:ASPxTextBox ID="txtMatchingRuleId" runat="server" />
             <dxe:ASPxTextBox ID="txtMatchRuleAttr" runat="server" />
             <dxe:ASPxTextBox ID="txtMatchRuleId" runat="server" />
-            <dxrp:ASPxRoundPanel ID="ovdRuleInfoGroupBox" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <dxrp:ASPxRoundPanel ID="ovdRuleInfoGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
             <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
-            <dxrp:ASPxRoundPanel ID="sourceRowGroupBox" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <dxrp:ASPxRoundPanel ID="sourceRowGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxwgv:ASPxGridView ID="gvwInstrumentDetailRow" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
               <Templates>
                 <TitlePanel>
@@ -75,7 +95,12 @@
                 </TitlePanel>
               </Templates>
             </dxwgv:ASPxGridView>
-            <dxrp:ASPxRoundPanel ID="targetRowGroupBox" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <dxrp:ASPxRoundPanel ID="targetRowGroupBox" runat="server">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxwgv:ASPxGridView ID="gvwTargetInstrumentDetailRow" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
               <Templates>
                 <TitlePanel>
@@ -86,19 +111,31 @@
                 </TitlePanel>
               </Templates>
             </dxwgv:ASPxGridView>
-            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxrp:ASPxRoundPanel>
+            <%-- What the action menu's item (ItemClick, set by the code-behind) opens in c_popRuleSelection for bteOvdInfoData. --%>
+            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu">
+              <Items>
+                <dxm:MenuItem Name="ldm" Text="LDM attribute" />
+                <dxm:MenuItem Name="source" Text="Source attribute" />
+                <dxm:MenuItem Name="fixedvalue" Text="Fixed value" />
+                <dxm:MenuItem Name="function" Text="Function" />
+                <dxm:MenuItem Name="rule" Text="Rule" />
+              </Items>
+            </dxm:ASPxPopupMenu>
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
     </dxp:PanelContent>
   </PanelCollection>
 </dxcp:ASPxCallbackPanel>
-<dxpc:ASPxPopupControl ID="errpopup" runat="server">
+<dxpc:ASPxPopupControl ID="errpopup" runat="server" ClientInstanceName="errpopup">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <dxe:ASPxLabel ID="errmessage" runat="server" />
+      <dxe:ASPxLabel ID="errmessage" runat="server" ClientInstanceName="errmessage" />
       <dxe:ASPxButton ID="btOKError" runat="server" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
+<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" ClientInstanceName="c_popRuleSelection" />
