@@ -1,32 +1,29 @@
 -- The data model of the security data requests (015 DataRequestForm, DataRequestFormRepository), laid out as
 -- 14_model.sql lays out ldm: the logical schema "dreq" over its physical schema "dreq_pdm" (physical_schema_id), with the
--- history schema "dreq_hdm" (history_schema_id), itself logical over "dreq_hdm_pdm" and naming its entity history_log
--- (history_log_entity_id). Its two entities are made as LogicalDataModelManager makes an entity, with the key [ac id] and
--- [external reference id] the repository reads: security_data_request_form (a form of a request template) and
--- security_data_request_form_request_items (the securities it requests). Each has one field group named after it, so
--- its table in dreq_pdm and the procedures the repository calls are named <entity>_<entity>, and a view of the logical
--- names in dreq; its history entity in dreq_hdm (history_entity_id, master_entity_id) has the save procedure
--- (save_history_command) that copies the rows changed since their latest version to its tables in dreq_hdm_pdm
--- (<entity>_history: key, version and log; <entity>_<entity>: the version's fields). Added only when missing.
+-- history schema "dreq_hdm" (history_schema_id), itself logical over "dreq_hdm_pdm" with its history log
+-- (mdm.add_history_schema, 14, and its insert procedure, mdm.add_history_log_insert, 25). Its two entities are made as
+-- LogicalDataModelManager makes an entity, with the key [ac id] and [external reference id] the repository reads:
+-- security_data_request_form (a form of a request template) and security_data_request_form_request_items (the
+-- securities it requests). Each has one field group named after it, so its table in dreq_pdm and the procedures the
+-- repository calls are named <entity>_<entity>, and a view of the logical names in dreq; its history entity in dreq_hdm
+-- (history_entity_id, master_entity_id) has the save procedure (save_history_command) that copies the rows changed
+-- since their latest version to its tables in dreq_hdm_pdm (<entity>_history: key, version and log; <entity>_<entity>:
+-- the version's fields). Added only when missing.
 IF SCHEMA_ID('dreq') IS NULL EXEC('CREATE SCHEMA dreq')
 GO
 IF SCHEMA_ID('dreq_pdm') IS NULL EXEC('CREATE SCHEMA dreq_pdm')
 GO
 IF SCHEMA_ID('dreq_hdm') IS NULL EXEC('CREATE SCHEMA dreq_hdm')
 GO
-IF SCHEMA_ID('dreq_hdm_pdm') IS NULL EXEC('CREATE SCHEMA dreq_hdm_pdm')
-GO
 -- The schemas (types: Physical 1, Logical 2, Historical 4) and their links.
 DECLARE @repository_id bigint, @schema_id bigint, @id bigint, @name nvarchar(256), @type bigint, @i int
 DECLARE @schemas TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, schema_type_id bigint NOT NULL)
 INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (1, N'dreq_pdm', 1)
 INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (2, N'dreq_hdm', 4)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (3, N'dreq_hdm', 2)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (4, N'dreq', 2)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (5, N'dreq_hdm_pdm', 1)
+INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (3, N'dreq', 2)
 SELECT @repository_id = repository_id FROM mdm.[_repository] WHERE repository_name = N'GalveVo'
 SET @i = 1
-WHILE @i <= 5
+WHILE @i <= 3
 BEGIN
     SELECT @name = schema_name, @type = schema_type_id FROM @schemas WHERE n = @i
     SET @schema_id = NULL
@@ -49,9 +46,8 @@ DECLARE @source_id bigint, @id bigint, @property_id bigint, @value nvarchar(20),
 DECLARE @links TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, property_name nvarchar(256) NOT NULL, target_name nvarchar(256) NOT NULL)
 INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (1, N'dreq', N'physical_schema_id', N'dreq_pdm')
 INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (2, N'dreq', N'history_schema_id', N'dreq_hdm')
-INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (3, N'dreq_hdm', N'physical_schema_id', N'dreq_hdm_pdm')
 SET @i = 1
-WHILE @i <= 3
+WHILE @i <= 2
 BEGIN
     SELECT @source_id = s.schema_id, @name = l.property_name FROM @links l JOIN mdm.[_schema] s ON s.schema_name = l.schema_name WHERE l.n = @i
     SELECT @property_id = property_id FROM mdm.[_property] WHERE property_name = @name
@@ -64,45 +60,29 @@ BEGIN
     SET @i = @i + 1
 END
 GO
--- The history log of dreq_hdm, as 14_model.sql and 25_history3d.sql make ldm_hdm's.
-IF OBJECT_ID('dreq_hdm_pdm.history_log') IS NULL
-    EXEC('CREATE TABLE dreq_hdm_pdm.history_log (log_id bigint NOT NULL PRIMARY KEY, log_date datetime NOT NULL, user_id nvarchar(max) NOT NULL, mapping_process_id bigint NULL)')
+EXEC mdm.add_history_schema N'dreq_hdm', N'dreq_hdm_pdm'
 GO
-IF OBJECT_ID('dreq_hdm_pdm.history_log_insert') IS NULL
-    EXEC('CREATE PROCEDURE [dreq_hdm_pdm].[history_log_insert]
-    @log_id bigint,
-    @log_date datetime,
-    @user_id nvarchar(max),
-    @mapping_process_id bigint
-AS
-begin
-insert [dreq_hdm_pdm].[history_log]([log_id], [log_date], [user_id], [mapping_process_id])
-values(@log_id, @log_date, @user_id, @mapping_process_id)
-end')
+EXEC mdm.add_history_log_insert N'dreq_hdm_pdm'
 GO
 -- The entities, their field groups and fields (data types: Text 1, Number 2, Date 3; flag: is_primary and is_unique for
 -- the key, is_external_reference for the reference) and their extended properties.
 DECLARE @fields TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, entity_name nvarchar(256) NOT NULL, attribute_name nvarchar(256) NOT NULL,
                        data_type_id bigint NOT NULL, mandatory bit NOT NULL, flag nvarchar(256) NULL)
-INSERT INTO @fields VALUES (1, N'dreq_hdm_pdm', N'history_log', N'log_id', 2, 1, N'is_primary')
-INSERT INTO @fields VALUES (2, N'dreq_hdm_pdm', N'history_log', N'log_date', 3, 1, NULL)
-INSERT INTO @fields VALUES (3, N'dreq_hdm_pdm', N'history_log', N'user_id', 1, 1, NULL)
-INSERT INTO @fields VALUES (4, N'dreq_hdm_pdm', N'history_log', N'mapping_process_id', 2, 0, NULL)
-INSERT INTO @fields VALUES (5, N'dreq', N'security_data_request_form', N'ac id', 2, 1, N'is_primary')
-INSERT INTO @fields VALUES (6, N'dreq', N'security_data_request_form', N'external reference id', 1, 0, N'is_external_reference')
-INSERT INTO @fields VALUES (7, N'dreq', N'security_data_request_form', N'security_request_form_template_id', 2, 0, NULL)
-INSERT INTO @fields VALUES (8, N'dreq', N'security_data_request_form', N'run_datetime', 3, 0, NULL)
-INSERT INTO @fields VALUES (9, N'dreq', N'security_data_request_form_request_items', N'ac id', 2, 1, N'is_primary')
-INSERT INTO @fields VALUES (10, N'dreq', N'security_data_request_form_request_items', N'external reference id', 1, 0, N'is_external_reference')
-INSERT INTO @fields VALUES (11, N'dreq', N'security_data_request_form_request_items', N'security_data_request_form_ac_id', 2, 0, NULL)
-INSERT INTO @fields VALUES (12, N'dreq', N'security_data_request_form_request_items', N'security_id', 1, 0, NULL)
-INSERT INTO @fields VALUES (13, N'dreq', N'security_data_request_form_request_items', N'security', 1, 0, NULL)
-INSERT INTO @fields VALUES (14, N'dreq', N'security_data_request_form_request_items', N'market_sector', 1, 0, NULL)
-INSERT INTO @fields VALUES (15, N'dreq', N'security_data_request_form_request_items', N'description', 1, 0, NULL)
-INSERT INTO @fields VALUES (16, N'dreq', N'security_data_request_form_request_items', N'user_def_id', 1, 0, NULL)
-INSERT INTO @fields VALUES (17, N'dreq', N'security_data_request_form_request_items', N'request_id', 2, 0, NULL)
-INSERT INTO @fields VALUES (18, N'dreq_hdm', N'security_data_request_form', N'ac id', 2, 1, N'is_primary')
-INSERT INTO @fields VALUES (19, N'dreq_hdm', N'security_data_request_form_request_items', N'ac id', 2, 1, N'is_primary')
+INSERT INTO @fields VALUES (1, N'dreq', N'security_data_request_form', N'ac id', 2, 1, N'is_primary')
+INSERT INTO @fields VALUES (2, N'dreq', N'security_data_request_form', N'external reference id', 1, 0, N'is_external_reference')
+INSERT INTO @fields VALUES (3, N'dreq', N'security_data_request_form', N'security_request_form_template_id', 2, 0, NULL)
+INSERT INTO @fields VALUES (4, N'dreq', N'security_data_request_form', N'run_datetime', 3, 0, NULL)
+INSERT INTO @fields VALUES (5, N'dreq', N'security_data_request_form_request_items', N'ac id', 2, 1, N'is_primary')
+INSERT INTO @fields VALUES (6, N'dreq', N'security_data_request_form_request_items', N'external reference id', 1, 0, N'is_external_reference')
+INSERT INTO @fields VALUES (7, N'dreq', N'security_data_request_form_request_items', N'security_data_request_form_ac_id', 2, 0, NULL)
+INSERT INTO @fields VALUES (8, N'dreq', N'security_data_request_form_request_items', N'security_id', 1, 0, NULL)
+INSERT INTO @fields VALUES (9, N'dreq', N'security_data_request_form_request_items', N'security', 1, 0, NULL)
+INSERT INTO @fields VALUES (10, N'dreq', N'security_data_request_form_request_items', N'market_sector', 1, 0, NULL)
+INSERT INTO @fields VALUES (11, N'dreq', N'security_data_request_form_request_items', N'description', 1, 0, NULL)
+INSERT INTO @fields VALUES (12, N'dreq', N'security_data_request_form_request_items', N'user_def_id', 1, 0, NULL)
+INSERT INTO @fields VALUES (13, N'dreq', N'security_data_request_form_request_items', N'request_id', 2, 0, NULL)
+INSERT INTO @fields VALUES (14, N'dreq_hdm', N'security_data_request_form', N'ac id', 2, 1, N'is_primary')
+INSERT INTO @fields VALUES (15, N'dreq_hdm', N'security_data_request_form_request_items', N'ac id', 2, 1, N'is_primary')
 DECLARE @schema nvarchar(256), @entity nvarchar(256), @attribute nvarchar(256), @type bigint, @mandatory bit, @flag nvarchar(256),
         @entity_id bigint, @group_id bigint, @attribute_id bigint, @id bigint, @i int, @count int
 SELECT @count = COUNT(*) FROM @fields
@@ -137,7 +117,7 @@ BEGIN
             INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
                 SELECT @id, @attribute_id, property_id, N'True' FROM mdm.[_property] WHERE property_name = @flag
         END
-        IF @flag = N'is_primary' AND @schema <> N'dreq_hdm_pdm'
+        IF @flag = N'is_primary'
         BEGIN
             EXEC mdm.get_next_identifier NULL, @id OUTPUT
             INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
@@ -147,27 +127,25 @@ BEGIN
     SET @i = @i + 1
 END
 GO
--- The extended properties linking them: the history schema's log, each entity's history entity and its master, the
--- history entity's save procedure, the log's insert procedure.
-DECLARE @properties TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, object_name nvarchar(256) NULL, property_name nvarchar(256) NOT NULL,
+-- The extended properties linking them: each entity's history entity and its master, the history entity's save
+-- procedure.
+DECLARE @properties TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, object_name nvarchar(256) NOT NULL, property_name nvarchar(256) NOT NULL,
                            target_schema nvarchar(256) NULL, target_name nvarchar(256) NULL)
-INSERT INTO @properties VALUES (1, N'dreq_hdm', NULL, N'history_log_entity_id', N'dreq_hdm_pdm', N'history_log')
-INSERT INTO @properties VALUES (2, N'dreq_hdm_pdm', N'history_log', N'insert_command', NULL, N'history_log_insert')
-INSERT INTO @properties VALUES (3, N'dreq', N'security_data_request_form', N'history_entity_id', N'dreq_hdm', N'security_data_request_form')
-INSERT INTO @properties VALUES (4, N'dreq_hdm', N'security_data_request_form', N'master_entity_id', N'dreq', N'security_data_request_form')
-INSERT INTO @properties VALUES (5, N'dreq_hdm', N'security_data_request_form', N'save_history_command', NULL, N'security_data_request_form_save_history')
-INSERT INTO @properties VALUES (6, N'dreq', N'security_data_request_form_request_items', N'history_entity_id', N'dreq_hdm', N'security_data_request_form_request_items')
-INSERT INTO @properties VALUES (7, N'dreq_hdm', N'security_data_request_form_request_items', N'master_entity_id', N'dreq', N'security_data_request_form_request_items')
-INSERT INTO @properties VALUES (8, N'dreq_hdm', N'security_data_request_form_request_items', N'save_history_command', NULL, N'security_data_request_form_request_items_save_history')
+INSERT INTO @properties VALUES (1, N'dreq', N'security_data_request_form', N'history_entity_id', N'dreq_hdm', N'security_data_request_form')
+INSERT INTO @properties VALUES (2, N'dreq_hdm', N'security_data_request_form', N'master_entity_id', N'dreq', N'security_data_request_form')
+INSERT INTO @properties VALUES (3, N'dreq_hdm', N'security_data_request_form', N'save_history_command', NULL, N'security_data_request_form_save_history')
+INSERT INTO @properties VALUES (4, N'dreq', N'security_data_request_form_request_items', N'history_entity_id', N'dreq_hdm', N'security_data_request_form_request_items')
+INSERT INTO @properties VALUES (5, N'dreq_hdm', N'security_data_request_form_request_items', N'master_entity_id', N'dreq', N'security_data_request_form_request_items')
+INSERT INTO @properties VALUES (6, N'dreq_hdm', N'security_data_request_form_request_items', N'save_history_command', NULL, N'security_data_request_form_request_items_save_history')
 DECLARE @object_id bigint, @property_id bigint, @value nvarchar(256), @id bigint, @i int
 SET @i = 1
-WHILE @i <= 8
+WHILE @i <= 6
 BEGIN
-    SELECT @object_id = COALESCE(e.entity_id, s.schema_id), @property_id = pr.property_id,
+    SELECT @object_id = e.entity_id, @property_id = pr.property_id,
            @value = COALESCE(CAST(t.entity_id AS nvarchar(20)), p.target_name)
     FROM @properties p
     JOIN mdm.[_schema] s ON s.schema_name = p.schema_name
-    LEFT JOIN mdm.[_entity] e ON e.schema_id = s.schema_id AND e.entity_name = p.object_name
+    JOIN mdm.[_entity] e ON e.schema_id = s.schema_id AND e.entity_name = p.object_name
     JOIN mdm.[_property] pr ON pr.property_name = p.property_name
     LEFT JOIN mdm.[_schema] ts ON ts.schema_name = p.target_schema
     LEFT JOIN mdm.[_entity] t ON t.schema_id = ts.schema_id AND t.entity_name = p.target_name
