@@ -126,7 +126,7 @@ namespace TALLENEX.GalveVo.Service.Matching
 
 	    private static bool ProcessEachParentMatchingRule(IEnumerable<LogicRule> matchingRules, DDLService ddlService, SimpleDataAccess dal, out DataCounts stats)
 		{
-            stats = null;
+            stats = DataCounts.Empty();
             bool isSucceeded = true;
 		    // The list is static and replaced on each run, so two matching runs at the same time
 		    // share it.
