@@ -183,7 +183,8 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// SELECT list FROM ... FOR XML RAW: the rows as one text of &lt;row column="value"/&gt; elements (a NULL gives no
-        /// attribute), built with PostgreSQL's xmlelement/xmlattributes; an item "expression alias" gets its AS.
+        /// attribute), built with PostgreSQL's xmlelement/xmlattributes in the select's order; an item "expression alias"
+        /// gets its AS.
         /// </summary>
         private static void RewriteForXmlRaw(List<Token> tokens)
         {
@@ -204,6 +205,10 @@ namespace SqlServerStandIn
                     }
                 }
                 int from = FindTop(tokens, select + 1, "FROM");
+                // The select's ORDER BY orders the elements: it goes into the aggregate.
+                int order = FindTop(tokens, from, "ORDER");
+                List<Token> orderBy = order < i ? tokens.GetRange(order, i - order) : new List<Token>();
+                tokens.RemoveRange(order, orderBy.Count);
                 List<Token> list = new List<Token>();
                 int itemStart = select + 1;
                 depth = 0;
@@ -231,6 +236,7 @@ namespace SqlServerStandIn
                 foreach (string w in new[] { ")", ")", "AS", "nvarchar", "(", "max", ")", ")", "," })
                     value.Add(Synthetic(w == "(" || w == ")" || w == "," ? TokenKind.Operator : TokenKind.Word, w));
                 value.Add(new Token(TokenKind.String, "''", string.Empty));
+                value.AddRange(orderBy);
                 value.Add(Synthetic(TokenKind.Operator, ")"));
                 tokens.RemoveRange(select + 1, from - select - 1);
                 tokens.InsertRange(select + 1, value);
@@ -1028,6 +1034,12 @@ namespace SqlServerStandIn
                         continue;
                     case "CURRENT_TIMESTAMP":
                         sb.Append("getdate()");
+                        continue;
+                    case "COLLATE":
+                        // A case-sensitive SQL Server collation (..._CS_...) compares and groups as PostgreSQL's "C".
+                        if (i + 1 < end && tokens[i + 1].Upper.Contains("_CS_"))
+                            sb.Append("COLLATE \"C\"");
+                        i++;
                         continue;
                     case "WITH":
                         if (i + 2 < end && tokens[i + 1].IsOp("(") && Hints.Contains(tokens[i + 2].Upper))
