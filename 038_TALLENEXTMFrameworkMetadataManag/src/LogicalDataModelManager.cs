@@ -33,7 +33,8 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 			_pdmManager = new PhysicalDataModelManager(_schema.PhysicalSchema);
 		}
 
-        public static readonly string ROW_ID_FIELD_NAME = "TALLENEX ID";
+        // The name before the product's rename (AC -> TALLENEX), which the given SQL reads a logical row by: [ac id].
+        public static readonly string ROW_ID_FIELD_NAME = "AC ID";
         public static readonly string ROW_REF_ID_FIELD_NAME = "EXTERNAL REFERENCE ID";
 
         protected PhysicalDataModelManager _pdmManager;

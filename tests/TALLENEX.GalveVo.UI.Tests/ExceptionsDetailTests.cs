@@ -111,7 +111,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                         + "INSERT INTO adm.composition_view_description (composition_view_description_id, composition_view_id, column_name, composition_attribute_name, column_order) VALUES (@id, @id, 'Price', 'price', 1) "
                         + "SELECT @id", "@composition", Id, "@version", Rule.RuleVersionId));
                     UiSiteFixture.Execute(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
-                        + "INSERT INTO [cdm].[" + Name + "] ([TALLENEX ID], source_row_id, composition_view_id, row_hash, price) VALUES (@id, 7, @view, '', '12.5')", "@view", ViewId);
+                        + "INSERT INTO [cdm].[" + Name + "] ([AC ID], source_row_id, composition_view_id, row_hash, price) VALUES (@id, 7, @view, '', '12.5')", "@view", ViewId);
                 }
             }
 

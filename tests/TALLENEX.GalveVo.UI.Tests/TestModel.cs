@@ -7,7 +7,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 {
     /// <summary>
     /// The data model the tests of the model, mapping, matching and composition screens work on, written to the metadata
-    /// repository as the DDL objects store it, once: the ldm entity mm_security (its key "TALLENEX ID", isin and
+    /// repository as the DDL objects store it, once: the ldm entity mm_security (its key "AC ID", isin and
     /// security_name in one field group) and, in the source schema mm_src, the entity mm_feed (isin_code, long_name).
     /// Adding an entity through the metadata managers would also create the functions of its history model, which the
     /// SQL Server stand-in does not support.
@@ -36,7 +36,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         public static Tuple<long, string, string> LdmEntity()
         {
             const string name = "mm_security";
-            return Tuple.Create(Entity("ldm", name, "TALLENEX ID", 2, true, "isin", 1, false, "security_name", 1, false), name, name);
+            return Tuple.Create(Entity("ldm", name, "AC ID", 2, true, "isin", 1, false, "security_name", 1, false), name, name);
         }
 
         /// <summary>The entity mm_feed of the source schema mm_src: its id.</summary>
