@@ -62,9 +62,6 @@ namespace TALLENEX.GalveVo.Service.Matching.Tests
             {
                 new ActionRow { Action = MatchActionType.Confirm, SourceRowId = 7, MatchRuleId = 3, SourceBucketId = 4, OverrideId = null }
             });
-
-            // A manual action is neither make nor break: no override is saved.
-            Assert.Equal(-1, MatchingManager.ApplyActionToRow(new ActionRow { Action = MatchActionType.Manual, SourceRowId = 7 }, null, 1));
         }
 
         [Fact]

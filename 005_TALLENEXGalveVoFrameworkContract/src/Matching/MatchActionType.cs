@@ -10,8 +10,8 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Matching
     Confirm = 3,
 		Disregard = 4,
     /// <summary>
-    /// Added for callers after the highest stored number, so stored values keep their meaning.
+    /// The matching review's name for Make (its action 1: the row joins the buckets of the row the user chose).
     /// </summary>
-    Manual = 5
+    Manual = Make
   }
 }
