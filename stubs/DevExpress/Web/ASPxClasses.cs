@@ -534,13 +534,13 @@ namespace DevExpress.Web.ASPxClasses
         }
     }
 
-    /// <summary>Client-side handlers (JavaScript function texts) by event name.</summary>
+    /// <summary>Client-side handlers (JavaScript function texts) by event name; a handler set to null is none.</summary>
     public class ClientSideEvents
     {
         readonly Dictionary<string, string> handlers = new Dictionary<string, string>();
 
         protected string Get(string name) { string s; return handlers.TryGetValue(name, out s) ? s : string.Empty; }
-        protected void Set(string name, string value) { handlers[name] = value; }
+        protected void Set(string name, string value) { handlers[name] = value ?? string.Empty; }
 
         public string Init { get { return Get("Init"); } set { Set("Init", value); } }
         public string Click { get { return Get("Click"); } set { Set("Click", value); } }
