@@ -214,7 +214,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// Makes a matching rule for the entity in the matching manager, adds a match key on its first attribute in the
         /// setup view's key grid (a good match) and saves the rule: master rule id, name and the last page.
         /// </summary>
-        private static Tuple<long, string, Answer> CreateMatchingRuleWithKey(Browser browser, Tuple<long, string, string> entity)
+        internal static Tuple<long, string, Answer> CreateMatchingRuleWithKey(Browser browser, Tuple<long, string, string> entity)
         {
             var schemaId = Scalar("SELECT schema_id FROM mdm.[_entity] WHERE entity_id = @id", entity.Item1);
             var attribute = (string)Scalar("SELECT TOP 1 a.attribute_label FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @id ORDER BY a.attribute_id DESC", entity.Item1);
@@ -312,7 +312,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         // The matching rules a test made go again, so an entity may take a new rule without a scope next time.
-        private static void DeleteRule(long masterRuleId)
+        internal static void DeleteRule(long masterRuleId)
         {
             // Its match keys are rules named after it ("<name> MatchRuleChild <n>").
             const string Rules = "SELECT rule_id FROM adm.rules WHERE master_rule_id = @id OR rule_name LIKE (SELECT TOP 1 rule_name FROM adm.rules WHERE master_rule_id = @id) + ' MatchRuleChild %'";
