@@ -168,7 +168,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 chromium.WaitFor(() => ((string)chromium.Run(Columns)).Contains("security_name"));
                 var columns = ((string)chromium.Run(Columns)).Split(',');
                 Assert.Contains("isin", columns);
-                Assert.Contains("TALLENEX ID", columns);
+                Assert.Contains("AC ID", columns);
 
                 chromium.Run("var c=document.querySelector('input[id*=_grdComposition_][id$=_I][type=text]'),r=c.getBoundingClientRect();"
                              + "c.dispatchEvent(new MouseEvent('contextmenu',{bubbles:true,cancelable:true,clientX:r.left+5,clientY:r.top+5}));");
