@@ -47,6 +47,8 @@ namespace SqlServerStandIn
         private static readonly object SetupLock = new object();
         private static readonly HashSet<string> Prepared = new HashSet<string>();
         private static readonly ConcurrentDictionary<string, ConcurrentDictionary<string, string>> NameMaps = new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>();
+        // Per database: per table (its name without schema, lower case) its columns as its definition wrote them.
+        private static readonly ConcurrentDictionary<string, ConcurrentDictionary<string, ConcurrentDictionary<string, string>>> ColumnMaps = new ConcurrentDictionary<string, ConcurrentDictionary<string, ConcurrentDictionary<string, string>>>();
         private static readonly ConcurrentDictionary<string, ProcedureDefinition> ParsedProcedures = new ConcurrentDictionary<string, ProcedureDefinition>();
         private static long transactionCounter;
 
@@ -150,7 +152,10 @@ namespace SqlServerStandIn
                 using (NpgsqlDataReader r = cmd.ExecuteReader())
                 {
                     while (r.Read())
+                    {
                         names[r.GetString(0)] = r.GetString(1);
+                        AddColumn(pgDatabase, r.GetString(0), r.GetString(1));
+                    }
                 }
                 Prepared.Add(pgDatabase);
             }
@@ -179,7 +184,13 @@ namespace SqlServerStandIn
                 }
             }
             lock (SetupLock)
+            {
                 Prepared.Remove(PgName(name));
+                ConcurrentDictionary<string, string> names;
+                ConcurrentDictionary<string, ConcurrentDictionary<string, string>> columns;
+                NameMaps.TryRemove(PgName(name), out names);
+                ColumnMaps.TryRemove(PgName(name), out columns);
+            }
         }
 
         public void Use(string name)
@@ -220,6 +231,7 @@ namespace SqlServerStandIn
         {
             string[] n = SplitProcedureName(table);
             this.RememberName(column, n[0] + "." + n[1] + "." + column.ToLowerInvariant());
+            AddColumn(PgName(this.Database), n[0] + "." + n[1] + "." + column.ToLowerInvariant(), column);
         }
 
         /// <summary>A column of the table as its CREATE TABLE spelled it, else as ColumnName gives it.</summary>
@@ -246,6 +258,25 @@ namespace SqlServerStandIn
                 cmd.Parameters.AddWithValue("n", name);
                 cmd.ExecuteNonQuery();
             }
+        }
+
+        // Indexes a column remembered under "schema.table.column" by its table's name (without schema).
+        private static void AddColumn(string pgDatabase, string key, string column)
+        {
+            string[] parts = key.Split('.');
+            if (parts.Length != 3)
+                return;
+            ColumnMaps.GetOrAdd(pgDatabase, k => new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>())
+                .GetOrAdd(parts[1], k => new ConcurrentDictionary<string, string>())[parts[2]] = column;
+        }
+
+        /// <summary>The columns of the table (named without schema) as its definition wrote them, by their lower-case names; null for
+        /// a table not made through the stand-in.</summary>
+        public IDictionary<string, string> TableColumns(string table)
+        {
+            ConcurrentDictionary<string, ConcurrentDictionary<string, string>> tables;
+            ConcurrentDictionary<string, string> columns;
+            return ColumnMaps.TryGetValue(PgName(this.Database), out tables) && tables.TryGetValue(table.ToLowerInvariant(), out columns) ? columns : null;
         }
 
         /// <summary>A result column's name as the statement (or the table's definition) wrote it.</summary>
