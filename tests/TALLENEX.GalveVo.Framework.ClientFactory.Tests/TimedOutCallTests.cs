@@ -6,8 +6,16 @@ using Xunit;
 
 namespace TALLENEX.GalveVo.Framework.ClientFactory.Tests
 {
+    // Alone: under Mono, a client of the pooled factory disposed unused (as ClientFactoryTests' are) aborts its channel,
+    // and with it the factory's transport under a call in flight.
+    [CollectionDefinition("Timed-out call, alone", DisableParallelization = true)]
+    public class TimedOutCallAlone
+    {
+    }
+
     // App.config's tagger endpoint is 127.0.0.1:8080 with a 5 s send timeout: a listener there that never answers
     // makes each call time out, as a worker's call to a service that gives no answer does.
+    [Collection("Timed-out call, alone")]
     public class TimedOutCallTests
     {
         [Fact]
