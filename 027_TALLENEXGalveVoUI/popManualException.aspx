@@ -14,6 +14,14 @@
 <head runat="server" id="Head1"><title>GalveVo</title></head>
 <body>
 <form id="form1" runat="server">
+<script type="text/javascript">
+  // The rule popups that the action menu opens (returnJSMethod=CloseDataSelection_OVD) hand back their choice: the data box
+  // shows it and cbpOvdDataHelper_Callback keeps the rule it makes (SetData: attribute, fixedvalue; a function is a rule).
+  function CloseDataSelection_OVD(kind, value, ruleId) {
+    bteOvdInfoData.SetText(value);
+    cbpOvdDataHelper.PerformCallback('SetData~' + (kind == 'function' ? 'rule' : kind) + '|subrulevalue~' + value + '|ruleId~' + (ruleId || 0) + '|ruleName~' + value);
+  }
+</script>
   <dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
   <dxlp:ASPxLoadingPanel ID="fakeSavingPanel" runat="server" />
   <dxcp:ASPxCallbackPanel ID="cbpOvwOvd" runat="server" OnCallback="cbpOvwOvd_Callback">
@@ -68,7 +76,7 @@
                   <dxe:ASPxButton ID="btnSaveOvd" runat="server" />
                   <dxe:ASPxButton ID="btnCompOvdClose" runat="server" />
                   <dxrp:ASPxRoundPanel ID="ovdInfoGroupBox" runat="server" />
-                  <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" OnCallback="cbpOvdDataHelper_Callback">
+                  <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" ClientInstanceName="cbpOvdDataHelper" OnCallback="cbpOvdDataHelper_Callback">
                     <PanelCollection>
                       <dxp:PanelContent ID="PanelContent1" runat="server">
                         <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" ClientInstanceName="hBteOvdData" />

@@ -11,16 +11,16 @@
 <html xmlns="http://www.w3.org/1999/xhtml">
 <head runat="server" id="Head1"><title>GalveVo</title>
 <script type="text/javascript">
-  // Returns the chosen attribute to the screen that opened the popup (cpParentReturnMethod, set by the page).
+  // Returns the chosen attribute to the screen that opened the popup: its function and popup are named by the query's
+  // returnJSMethod and parentPopup (hdnControl), on the window that holds the popup.
   function selectedText(name) { var o = window[name], s = o && document.getElementById(o.id + '_I'); return s && s.selectedIndex >= 0 ? s.options[s.selectedIndex].text.trim() : ''; }
   function returnAttribute(value) {
-    var m = window['cbpMain'] && cbpMain.cpParentReturnMethod, p = window['cbpMain'] && cbpMain.cpParentPopup;
-    if (typeof m == 'function') m(value);
+    var m = window.parent[hdnControl.Get('parentReturnJSMethod')], p = window.parent[hdnControl.Get('parentPopup')];
+    if (typeof m == 'function') m('attribute', value);
     if (p && p.Hide) p.Hide();
   }
   function CloseAndReturnLDMSchemaAttribute(schema, returnMethod, parentPopup) {
-    if (typeof returnMethod == 'function') returnMethod(selectedText('lstDestination'), schema);
-    if (parentPopup && parentPopup.Hide) parentPopup.Hide();
+    returnAttribute(schema + '.' + selectedText('lstDestination'));
   }
 </script>
 </head>

@@ -7,10 +7,11 @@
 <html xmlns="http://www.w3.org/1999/xhtml">
 <head runat="server" id="Head1"><title>GalveVo</title>
 <script type="text/javascript">
-  // Hands the value typed to the screen that opened the popup (cpParentReturnMethod, set by the page) and closes it.
+  // Hands the value typed to the screen that opened the popup and closes it: its function and popup are named by the
+  // query's returnJSMethod and parentPopup (hdnControl), on the window that holds the popup.
   function returnFixedValue() {
-    var v = document.getElementById('txtFixedValue').value, m = cbpMain.cpParentReturnMethod, p = cbpMain.cpParentPopup;
-    if (typeof m == 'function') m(v);
+    var v = document.getElementById('txtFixedValue').value, m = window.parent[hdnControl.Get('parentReturnJSMethod')], p = window.parent[hdnControl.Get('parentPopup')];
+    if (typeof m == 'function') m('fixedvalue', v);
     if (p && p.Hide) p.Hide();
   }
 </script>

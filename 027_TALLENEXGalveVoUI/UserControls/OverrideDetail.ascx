@@ -9,6 +9,14 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Src="~/UserControls/StateToolbar.ascx" TagPrefix="uc" TagName="StateToolbar" %>
+<script type="text/javascript">
+  // The rule popups that the action menu opens (returnJSMethod=CloseDataSelection_OVD) hand back their choice: the data box
+  // shows it and cbpOvdDataHelper_Callback keeps the rule it makes (SetData: attribute, fixedvalue; a function is a rule).
+  function CloseDataSelection_OVD(kind, value, ruleId) {
+    bteOvdInfoData.SetText(value);
+    cbpOvdDataHelper.PerformCallback('SetData~' + (kind == 'function' ? 'rule' : kind) + '|subrulevalue~' + value + '|ruleId~' + (ruleId || 0) + '|ruleName~' + value);
+  }
+</script>
 <dxcb:ASPxCallback ID="cbHelper" runat="server" ClientInstanceName="cbHelper" OnCallback="cbHelper_Callback" />
 <dxcp:ASPxCallbackPanel ID="cbpOvdView" runat="server">
   <PanelCollection>
@@ -24,7 +32,7 @@
       <dxe:ASPxButton ID="btnExpireOvd" runat="server" />
       <dxe:ASPxButton ID="btnCompOvdClose" runat="server" />
       <dxrp:ASPxRoundPanel ID="ovdInfoGroupBox" runat="server" />
-      <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" OnCallback="cbpOvdDataHelper_Callback">
+      <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" ClientInstanceName="cbpOvdDataHelper" OnCallback="cbpOvdDataHelper_Callback">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent1" runat="server">
             <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" ClientInstanceName="hBteOvdData" />

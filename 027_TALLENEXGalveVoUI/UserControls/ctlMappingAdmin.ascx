@@ -10,6 +10,14 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <%@ Register Src="~/UserControls/AttributePicker.ascx" TagPrefix="uc" TagName="AttributePicker" %>
+<script type="text/javascript">
+  // The rule popups that the action menu opens (returnJSMethod=CloseRuleSelection_MAP) hand back their choice: the task box
+  // shows it and cbpComplexRuleDataHelper_Callback keeps the rule (SetData: fixedvalue, function, rule; a rule is complex).
+  function CloseRuleSelection_MAP(kind, value, ruleId) {
+    bteRuleTask.SetText(value);
+    cbpComplexRuleDataHelper.PerformCallback('SetData~' + kind + '|subrulevalue~' + value + '|ruleId~' + (ruleId || 0) + '|rulescope~' + (kind == 'rule' ? 'complex' : 'simple') + '|ruleLabel~' + value);
+  }
+</script>
 <asp:ObjectDataSource ID="dsLDMSchema" runat="server" />
 <asp:ObjectDataSource ID="dsSourceSchemas" runat="server" />
 <dxrp:ASPxRoundPanel ID="rplHeader" runat="server">
@@ -101,7 +109,7 @@
                                   <dxcp:ASPxCallbackPanel ID="cbpComplex" runat="server" OnCallback="cbpComplex_CallBack">
                                     <PanelCollection>
                                       <dxp:PanelContent ID="PanelContent7" runat="server">
-                                        <dxcp:ASPxCallbackPanel ID="cbpComplexRuleDataHelper" runat="server" OnCallback="cbpComplexRuleDataHelper_Callback">
+                                        <dxcp:ASPxCallbackPanel ID="cbpComplexRuleDataHelper" runat="server" ClientInstanceName="cbpComplexRuleDataHelper" OnCallback="cbpComplexRuleDataHelper_Callback">
                                           <PanelCollection>
                                             <dxp:PanelContent ID="PanelContent9" runat="server">
                                               <dxhf:ASPxHiddenField ID="hbteRuleTaskData" runat="server" ClientInstanceName="hbteRuleTaskData" />
