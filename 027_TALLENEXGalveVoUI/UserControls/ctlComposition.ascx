@@ -14,6 +14,14 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTabControl" TagPrefix="dxtc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTimer" TagPrefix="dxt" %>
+<script type="text/javascript">
+  // The composition grid's column-name filter box (hdrCompositionHeaderTitleTemplate) restarts the timer at each key; when
+  // it ticks, cbpDesignView_Callback shows the columns whose name holds the box's text.
+  function StartTimer(s, e, timer) {
+    timer.SetEnabled(false);
+    timer.SetEnabled(true);
+  }
+</script>
 <asp:ObjectDataSource ID="dsRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRulesByType">
   <SelectParameters>
     <asp:Parameter Name="process" DefaultValue="Delivery" />
@@ -141,10 +149,12 @@
                                 <ContentCollection>
                                   <dxsp:SplitterContentControl ID="SplitterContentControl4" runat="server">
                                     <input type="button" value="Add columns" onclick="if(c_cboFocus.GetValue()!=null)cbkSetColPickerPopupHeaderText.PerformCallback(c_cboFocus.GetText());" />
-                                    <dxcp:ASPxCallbackPanel ID="cbpDesignView" runat="server" OnCallback="cbpDesignView_Callback">
+                                    <dxcp:ASPxCallbackPanel ID="cbpDesignView" runat="server" ClientInstanceName="cbpDesignView" OnCallback="cbpDesignView_Callback">
                                       <PanelCollection>
                                         <dxp:PanelContent runat="server">
-                                    <dxt:ASPxTimer ID="CompTimer" runat="server" />
+                                    <dxt:ASPxTimer ID="CompTimer" runat="server" ClientInstanceName="CompTimer" Interval="600">
+                                      <ClientSideEvents Tick="function(s,e){s.SetEnabled(false);cbpDesignView.PerformCallback('Filter');}" />
+                                    </dxt:ASPxTimer>
                                     <dxwgv:ASPxGridView ID="grdComposition" runat="server" OnPageIndexChanged="grdComposition_PageIndexChanged" OnHtmlDataCellPrepared="grdComposition_HtmlDataCellPrepared">
                                       <Columns>
                                         <dxwgv:GridViewDataTextColumn Name="tplColumnName">

@@ -590,6 +590,7 @@ namespace DevExpress.Web.ASPxClasses
         public string Closing { get { return Get("Closing"); } set { Set("Closing", value); } }
         public string ActiveTabChanged { get { return Get("ActiveTabChanged"); } set { Set("ActiveTabChanged", value); } }
         public string FileUploadComplete { get { return Get("FileUploadComplete"); } set { Set("FileUploadComplete", value); } }
+        public string Tick { get { return Get("Tick"); } set { Set("Tick", value); } }
 
         /// <summary>The handlers that are set, for the client object.</summary>
         public IDictionary<string, string> Handlers { get { return handlers; } }

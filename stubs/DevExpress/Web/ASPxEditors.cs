@@ -324,6 +324,14 @@ namespace DevExpress.Web.ASPxEditors
             }
             if (script != null)
                 writer.AddAttribute(HtmlTextWriterAttribute.Onchange, script);
+            // Client keyboard and focus handlers run on the input's events, given the client object and {htmlEvent}.
+            foreach (var pair in new[] { "KeyUp:onkeyup", "KeyPress:onkeypress", "KeyDown:onkeydown", "GotFocus:onfocus", "LostFocus:onblur" })
+            {
+                string[] names = pair.Split(':');
+                string handler;
+                if (events.Handlers.TryGetValue(names[0], out handler) && handler.Length > 0)
+                    writer.AddAttribute(names[1], "(" + handler + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{htmlEvent:event});");
+            }
         }
     }
 

@@ -522,15 +522,30 @@ namespace DevExpress.Web.ASPxTimer
             Interval = 60000;
         }
 
+        readonly ClientSideEvents clientSideEvents = new ClientSideEvents();
+
         public event EventHandler Tick;
 
         public int Interval { get; set; }
 
+        public ClientSideEvents ClientSideEvents { get { return clientSideEvents; } }
+
+        /// <summary>
+        /// Writes the client object, whose SetEnabled(true) (re)starts the interval after which its client Tick handler runs,
+        /// given the timer, and SetEnabled(false) stops it.
+        /// </summary>
         protected override void Render(HtmlTextWriter writer)
         {
             if (Enabled && Page != null && Tick != null)
                 writer.Write("<script type=\"text/javascript\">setTimeout(function(){" + Page.ClientScript.GetPostBackEventReference(this, string.Empty)
                     + ";}," + Interval.ToString(CultureInfo.InvariantCulture) + ");</script>");
+            if (Page == null)
+                return;
+            RenderClientObject(writer);
+            writer.Write("<script type=\"text/javascript\">(function(t){var h=null;t.SetEnabled=function(on){clearInterval(h);h=on?setInterval(function(){"
+                + (clientSideEvents.Handlers.ContainsKey("Tick") ? "(" + clientSideEvents.Handlers["Tick"] + ")(t,{});" : string.Empty) + "},"
+                + Interval.ToString(CultureInfo.InvariantCulture) + "):null;};t.GetEnabled=function(){return h!=null;};})(window[\""
+                + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]);</script>");
         }
 
         void IPostBackEventHandler.RaisePostBackEvent(string eventArgument)
