@@ -18,15 +18,15 @@
         <PanelCollection>
           <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="ASPxLabel13" runat="server" />
-      <dxe:ASPxTextBox ID="txtCompSetName" runat="server" />
+      <dxe:ASPxTextBox ID="txtCompSetName" runat="server" Caption="Composition name" />
       <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
-      <dxe:ASPxTextBox ID="txtCompId" runat="server" />
+      <dxe:ASPxTextBox ID="txtCompId" runat="server" Caption="Composition id" />
       <dxe:ASPxLabel ID="ASPxLabel11" runat="server" />
-      <dxe:ASPxTextBox ID="txtCompColName" runat="server" />
+      <dxe:ASPxTextBox ID="txtCompColName" runat="server" Caption="Column name" />
       <dxe:ASPxLabel ID="ASPxLabel10" runat="server" />
-      <dxe:ASPxTextBox ID="txtColumnID" runat="server" />
+      <dxe:ASPxTextBox ID="txtColumnID" runat="server" Caption="Column id" />
       <dxe:ASPxLabel ID="ASPxLabel9" runat="server" />
-      <dxe:ASPxTextBox ID="txtCompViewId" runat="server" />
+      <dxe:ASPxTextBox ID="txtCompViewId" runat="server" Caption="Composition view id" />
           </dxp:PanelContent>
         </PanelCollection>
       </dxrp:ASPxRoundPanel>
@@ -34,34 +34,34 @@
         <PanelCollection>
           <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="lblLDMName" runat="server" />
-      <dxe:ASPxTextBox ID="txtMappLdmName" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappLdmName" runat="server" Caption="LDM entity" />
       <dxe:ASPxLabel ID="lblLdmAttr" runat="server" />
-      <dxe:ASPxTextBox ID="txtMappLdmAttr" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappLdmAttr" runat="server" Caption="LDM attribute" />
       <dxe:ASPxLabel ID="lblLdmAttrGrp" runat="server" />
-      <dxe:ASPxTextBox ID="txtLdmAttrGrp" runat="server" />
+      <dxe:ASPxTextBox ID="txtLdmAttrGrp" runat="server" Caption="LDM attribute group" />
           </dxp:PanelContent>
         </PanelCollection>
       </dxrp:ASPxRoundPanel>
       <dxrp:ASPxRoundPanel ID="ruleInfoGroupBox" runat="server" />
       <dxe:ASPxLabel ID="ASPxLabel8" runat="server" />
-      <dxe:ASPxTextBox ID="txtRuleName" runat="server" />
+      <dxe:ASPxTextBox ID="txtRuleName" runat="server" Caption="Rule name" />
       <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
-      <dxe:ASPxTextBox ID="txtRuleId" runat="server" />
+      <dxe:ASPxTextBox ID="txtRuleId" runat="server" Caption="Rule id" />
       <dxrp:ASPxRoundPanel ID="dataCompInfoGroupBox" runat="server">
         <PanelCollection>
           <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
-      <dxe:ASPxTextBox ID="txtExcRecordName" runat="server" />
+      <dxe:ASPxTextBox ID="txtExcRecordName" runat="server" Caption="Record" />
       <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
-      <dxe:ASPxTextBox ID="txtRecordEntity" runat="server" />
+      <dxe:ASPxTextBox ID="txtRecordEntity" runat="server" Caption="Entity" />
       <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
-      <dxe:ASPxTextBox ID="txtRecordId" runat="server" />
+      <dxe:ASPxTextBox ID="txtRecordId" runat="server" Caption="Record id" />
       <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
-      <dxe:ASPxTextBox ID="txtOutputValue" runat="server" />
+      <dxe:ASPxTextBox ID="txtOutputValue" runat="server" Caption="Output value" />
       <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
-      <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" ClientInstanceName="txtOverwriteValue" OnValidation="OverwriteValidation" />
+      <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" Caption="Overwrite value" ClientInstanceName="txtOverwriteValue" OnValidation="OverwriteValidation" />
       <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
-      <dxe:ASPxTextBox ID="txtOverwriteUser" runat="server" />
+      <dxe:ASPxTextBox ID="txtOverwriteUser" runat="server" Caption="Overwritten by" />
           </dxp:PanelContent>
         </PanelCollection>
       </dxrp:ASPxRoundPanel>
@@ -69,33 +69,47 @@
         <PanelCollection>
           <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="lblMappDataSource" runat="server" />
-      <dxe:ASPxTextBox ID="txtMappDataSource" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappDataSource" runat="server" Caption="Data source" />
       <dxe:ASPxLabel ID="lblMappSrcEntity" runat="server" />
-      <dxe:ASPxTextBox ID="txtMappSrcEntity" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappSrcEntity" runat="server" Caption="Source entity" />
       <dxe:ASPxLabel ID="lblMappSrcAttr" runat="server" />
-      <dxe:ASPxTextBox ID="txtMappSrcAttr" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappSrcAttr" runat="server" Caption="Source attribute" />
       <dxe:ASPxLabel ID="lblMappSrcPK" runat="server" />
-      <dxe:ASPxTextBox ID="txtMappSrcPK" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappSrcPK" runat="server" Caption="Source primary key" />
       <dxe:ASPxLabel ID="lblMappAciRecID" runat="server" />
-      <dxe:ASPxTextBox ID="txtMappAciRecID" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappAciRecID" runat="server" Caption="Record id" />
       <dxe:ASPxLabel ID="lblMappOutVal" runat="server" />
-      <dxe:ASPxTextBox ID="txtMappOutVal" runat="server" />
+      <dxe:ASPxTextBox ID="txtMappOutVal" runat="server" Caption="Output value" />
           </dxp:PanelContent>
         </PanelCollection>
       </dxrp:ASPxRoundPanel>
       <dxrp:ASPxRoundPanel ID="causeInfoGroupBox" runat="server" />
-      <dxe:ASPxMemo ID="txtExcMsg" runat="server" />
+      <dxe:ASPxMemo ID="txtExcMsg" runat="server" Caption="Exception message" />
       <dxrp:ASPxRoundPanel ID="exceptionInfoGroupBox" runat="server" />
-      <dxe:ASPxTextBox ID="txtExceptionDate" runat="server" />
-      <dxe:ASPxTextBox ID="txtOriginalRaisedDate" runat="server" />
-      <dxe:ASPxTextBox ID="txtExcDetail" runat="server" />
-      <dxe:ASPxTextBox ID="txtSeverity" runat="server" />
-      <dxe:ASPxTextBox ID="txtExceptionID" runat="server" />
+      <dxe:ASPxTextBox ID="txtExceptionDate" runat="server" Caption="Date raised" />
+      <dxe:ASPxTextBox ID="txtOriginalRaisedDate" runat="server" Caption="Original date raised" />
+      <dxe:ASPxTextBox ID="txtExcDetail" runat="server" Caption="Description" />
+      <dxe:ASPxTextBox ID="txtSeverity" runat="server" Caption="Severity" />
+      <dxe:ASPxTextBox ID="txtExceptionID" runat="server" Caption="Exception id" />
+      <dxrp:ASPxRoundPanel ID="auditInfoGroupBox" runat="server" />
+      <dxe:ASPxTextBox ID="txtLastUpdate" runat="server" Caption="Last updated" />
+      <dxe:ASPxTextBox ID="txtLastUpdateUser" runat="server" Caption="Last updated by" />
+      <dxrp:ASPxRoundPanel ID="additionalInfoGroupBox" runat="server" />
+      <dxe:ASPxTextBox ID="txtPrevPubValue" runat="server" Caption="Previous published value" />
+      <div id="othDataBoxDynamicDiv" runat="server">
+      </div>
+      <dxrp:ASPxRoundPanel ID="stateInfoGroupBox" runat="server" />
+      <div id="stateMachineContainer" runat="server">
+      </div>
+      <uc:StateToolbar ID="stateToolbar" runat="server" />
+      <dxe:ASPxButton ID="btnNewOverride" runat="server" />
+      <dxe:ASPxButton ID="btnViewRule" runat="server" />
+      <dxe:ASPxButton ID="btnCompOvdClose" runat="server" />
       <dxcp:ASPxCallbackPanel ID="cpbSaveComment" runat="server">
         <PanelCollection>
           <dxp:PanelContent ID="savePanelContent" runat="server">
             <dxrp:ASPxRoundPanel ID="commentInfoGroupBox" runat="server" />
-            <dxe:ASPxMemo ID="txtExcComment" runat="server" ClientInstanceName="txtExcComment" />
+            <dxe:ASPxMemo ID="txtExcComment" runat="server" Caption="Comment" ClientInstanceName="txtExcComment" />
             <dxe:ASPxButton ID="btnSaveOvd" runat="server" />
           </dxp:PanelContent>
         </PanelCollection>
@@ -107,20 +121,6 @@
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
       <dxe:ASPxLabel ID="messagePopupContentText" runat="server" />
-      <dxrp:ASPxRoundPanel ID="auditInfoGroupBox" runat="server" />
-      <dxe:ASPxTextBox ID="txtLastUpdate" runat="server" />
-      <dxe:ASPxTextBox ID="txtLastUpdateUser" runat="server" />
-      <dxrp:ASPxRoundPanel ID="additionalInfoGroupBox" runat="server" />
-      <dxe:ASPxTextBox ID="txtPrevPubValue" runat="server" />
-      <div id="othDataBoxDynamicDiv" runat="server">
-      </div>
-      <dxrp:ASPxRoundPanel ID="stateInfoGroupBox" runat="server" />
-      <div id="stateMachineContainer" runat="server">
-      </div>
-      <uc:StateToolbar ID="stateToolbar" runat="server" />
-      <dxe:ASPxButton ID="btnNewOverride" runat="server" />
-      <dxe:ASPxButton ID="btnViewRule" runat="server" />
-      <dxe:ASPxButton ID="btnCompOvdClose" runat="server" />
       <dxcb:ASPxCallback ID="CallbackPreviousValue" runat="server" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
@@ -136,9 +136,9 @@
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
       <dxe:ASPxLabel ID="lblInsertValue" runat="server" />
-      <dxe:ASPxTextBox ID="txtInsertValue" runat="server" />
+      <dxe:ASPxTextBox ID="txtInsertValue" runat="server" Caption="Value" />
       <dxe:ASPxLabel ID="lblOverwriteComment" runat="server" />
-      <dxe:ASPxMemo ID="txtOverwriteComment" runat="server" />
+      <dxe:ASPxMemo ID="txtOverwriteComment" runat="server" Caption="Comment" />
       <dxe:ASPxButton ID="btnInsertPopupOk" runat="server" />
       <dxe:ASPxButton ID="btnInsertPopupCancel" runat="server" />
       <dxcb:ASPxCallback ID="CallbackInsertValue" runat="server" />
@@ -148,7 +148,7 @@
 <dxpc:ASPxPopupControl ID="exceptionDetailAddComment" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
-      <dxe:ASPxMemo ID="txtComment" runat="server" />
+      <dxe:ASPxMemo ID="txtComment" runat="server" Caption="Comment" />
       <dxe:ASPxButton ID="btnCommentPopupOk" runat="server" />
       <dxe:ASPxButton ID="btnCommentPopupCancel" runat="server" />
       <dxcb:ASPxCallback ID="SaveCommentCbp" runat="server" />

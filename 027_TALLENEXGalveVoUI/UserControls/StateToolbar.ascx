@@ -6,7 +6,7 @@
 <ph:Toolbar ID="stateMachineToolbar" runat="server" />
 <div id="noteContainer" runat="server">
 </div>
-<dxe:ASPxTextBox ID="txtNote" runat="server" />
+<dxe:ASPxTextBox ID="txtNote" runat="server" Caption="Transition note" />
 <div id="statusContainer" runat="server">
 </div>
 <dxe:ASPxLabel ID="lblCurrentStatus" runat="server" />

@@ -55,5 +55,45 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
             }
         }
+        /// <summary>
+        /// The exception detail of a work item shows its boxes captioned by the fields they hold, and its state toolbar with the
+        /// transitions of the user's role beside them (not in the hidden message popup).
+        /// </summary>
+        [Fact]
+        public void ExceptionDetailCaptionsItsBoxesAndShowsItsStateToolbar()
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var exception = Convert.ToInt64(UiSiteFixture.Scalar(connection, "INSERT INTO adm.exception_entry (activity_id, exception_type_id, exception_severity_id, exception_message, "
+                    + "composition_name, composition_column_name, output_value, date_raised, comment) VALUES (5, 1, 3, 'price out of range', 'Bonds', 'price', '12.5', getdate(), ''); SELECT SCOPE_IDENTITY()"));
+                var workItem = Convert.ToInt64(UiSiteFixture.Scalar(connection, "INSERT INTO adm.workitem (context_id, object_id, current_state_id, note, activity_id, date_created, message, "
+                    + "last_updated_date, last_updated_user, identifier, error_message) VALUES (1, @object, 1, '', 5, getdate(), 'Manual exception', getdate(), 'uitest', '', ''); SELECT SCOPE_IDENTITY()",
+                    "@object", exception));
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
+                try
+                {
+                    using (var chromium = new Chromium(_site))
+                    {
+                        chromium.SignIn();
+                        chromium.Go(string.Format("popProcessMgmtWorkItemDetail.aspx?itemId={0}&objectId={1}&contextId=1&activityId=5&defPopup=c_popWorkItem&endCb=endWorkItem&cEndCb=endOverride", workItem, exception));
+                        const string Shown = "return Array.prototype.filter.call(document.querySelectorAll('label'),function(l){var b=document.getElementById(l.htmlFor);return b&&b.offsetParent;})"
+                                             + ".map(function(l){return l.textContent+'='+document.getElementById(l.htmlFor).value;}).join('|');";
+                        chromium.WaitFor(() => ((string)chromium.Run(Shown)).Contains("Composition name=Bonds"));
+                        var boxes = ((string)chromium.Run(Shown)).Split('|');
+                        foreach (var box in new[] { "Column name=price", "Output value=12.5", "Overwrite value=12.5", "Exception message=price out of range", "Comment=" })
+                        {
+                            Assert.Contains(box, boxes);
+                        }
+                        Assert.True((bool)chromium.Run("var b=document.querySelector('[id*=_btnSubmit_102_]');return !!b&&b.offsetParent!=null;"), "The Submit transition is not shown.");
+                    }
+                }
+                finally
+                {
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.ui_user_role WHERE username = @user", "@user", _site.UserName);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.workitem WHERE workitem_id = @id", "@id", workItem);
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.exception_entry WHERE exception_entry_id = @id", "@id", exception);
+                }
+            }
+        }
     }
 }
