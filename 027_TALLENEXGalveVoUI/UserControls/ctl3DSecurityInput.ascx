@@ -20,10 +20,27 @@
         base.OnInit(e);
     }
 </script>
+<script type="text/javascript">
+  // The name box of a tree's new entry (TreeListImageTextEditCellTemplate): Enter keeps the name where the tree's
+  // NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
+  function editor_Init(s, e, tree) {
+    var i = document.getElementById(s.id + '_I');
+    if (i) { i.focus(); i.select(); }
+  }
+  function editor_KeyPress(s, e, tree) {
+    if (e.htmlEvent.keyCode != 13) return;
+    e.htmlEvent.preventDefault();
+    hParams.Set('txtNewVis', s.GetText());
+    tree.UpdateEdit();
+  }
+  function editor_LostFocus(s, e, tree) {
+    hParams.Set('txtNewVis', s.GetText());
+  }
+</script>
 <dxrp:ASPxRoundPanel ID="rpl3dVisualization" runat="server" />
 <dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
 <dxcb:ASPxCallback ID="cbError" runat="server" OnCallback="cbError_Callback" />
-<dxhf:ASPxHiddenField ID="hParams" runat="server" />
+<dxhf:ASPxHiddenField ID="hParams" runat="server" ClientInstanceName="hParams" />
 <dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
 <dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" OnCallback="cbpVisualization_Callback" />
 <dxsp:ASPxSplitter ID="securityInputSplitter" runat="server">
@@ -31,7 +48,9 @@
     <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
-          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" OnCallback="lhsCBP_Callback" />
+          <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" ClientInstanceName="lhsCBP" OnCallback="lhsCBP_Callback">
+            <PanelCollection>
+              <dxp:PanelContent runat="server">
           <dxtc:ASPxPageControl ID="schemaTypeTabs" runat="server">
             <TabPages>
               <dxtc:TabPage Name="Tab1" Text="Tab1">
@@ -48,6 +67,9 @@
               </dxtc:TabPage>
             </TabPages>
           </dxtc:ASPxPageControl>
+              </dxp:PanelContent>
+            </PanelCollection>
+          </dxcp:ASPxCallbackPanel>
         </dxsp:SplitterContentControl>
       </ContentCollection>
     </dxsp:SplitterPane>

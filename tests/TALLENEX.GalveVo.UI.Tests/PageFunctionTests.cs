@@ -95,5 +95,29 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
             }
         }
+        /// <summary>
+        /// A data input form named in the tree (ctl3DSecurityInput): the entity's add button opens the name box of a new
+        /// node, and Enter there (editor_KeyPress) adds the form under the entity, beside the one lhsCBP's add made.
+        /// </summary>
+        [Fact]
+        public void DataInputTreeAddsTheFormNamedInItsBox()
+        {
+            var entity = TestModel.LdmEntity();
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pagACInvest.aspx?tabid=8000");
+                chromium.Run("lhsCBP.PerformCallback('add~1|ent~' + arguments[0] + '|name~First form');", entity.Item3);
+                const string Tree = "return document.querySelector('[id$=_ldmTree]').innerText.replace(/\\s+/g,' ').trim();";
+                chromium.WaitFor(() => ((string)chromium.Run(Tree)).EndsWith("First form", StringComparison.Ordinal));
+
+                chromium.Run("document.querySelector('[id*=_ldmTree_] [id*=btnAddVis_]').click();");
+                const string Box = "document.querySelector('input[id*=txtVisName_EDT_][id$=_I]')";
+                chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + "&&document.activeElement==" + Box + ";"));
+                chromium.Run("var b=" + Box + ";b.value='Second form';b.dispatchEvent(new KeyboardEvent('keypress',{keyCode:13,bubbles:true,cancelable:true}));");
+                chromium.WaitFor(() => ((string)chromium.Run(Tree)).EndsWith("First form Second form", StringComparison.Ordinal));
+                Assert.False((bool)chromium.Run("return !!" + Box + ";"));
+            }
+        }
     }
 }

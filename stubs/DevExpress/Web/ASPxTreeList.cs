@@ -972,7 +972,7 @@ namespace DevExpress.Web.ASPxTreeList
                     NodeInserting(this, args);
                 if (args.Cancel)
                     return;
-                RequireSource(source).GetView(DataMember).Insert(newValues, (affected, ex) =>
+                Change(source, (view, done) => view.Insert(newValues, done), (affected, ex) =>
                 {
                     var done = new ASPxDataInsertedEventArgs(affected, ex, newValues);
                     if (NodeInserted != null) NodeInserted(this, done);
@@ -986,7 +986,7 @@ namespace DevExpress.Web.ASPxTreeList
                     NodeUpdating(this, args);
                 if (args.Cancel)
                     return;
-                RequireSource(source).GetView(DataMember).Update(keys, newValues, oldValues, (affected, ex) =>
+                Change(source, (view, done) => view.Update(keys, newValues, oldValues, done), (affected, ex) =>
                 {
                     var done = new ASPxDataUpdatedEventArgs(affected, ex, keys, oldValues, newValues);
                     if (NodeUpdated != null) NodeUpdated(this, done);
@@ -1009,7 +1009,7 @@ namespace DevExpress.Web.ASPxTreeList
                 NodeDeleting(this, args);
             if (args.Cancel)
                 return;
-            RequireSource(GetDataSourceControl()).GetView(DataMember).Delete(keys, values, (affected, ex) =>
+            Change(GetDataSourceControl(), (view, done) => view.Delete(keys, values, done), (affected, ex) =>
             {
                 var done = new ASPxDataDeletedEventArgs(affected, ex, keys, values);
                 if (NodeDeleted != null) NodeDeleted(this, done);
@@ -1017,18 +1017,27 @@ namespace DevExpress.Web.ASPxTreeList
             });
         }
 
-        IDataSource RequireSource(IDataSource source)
+        /// <summary>
+        /// Runs the change on the data source control's view. Without one the change fails as DevExpress's does: the
+        /// Node*ed handler is given the exception and may mark it handled (the nodes then come from the code's own lists).
+        /// </summary>
+        void Change(IDataSource source, Action<DataSourceView, DataSourceViewOperationCallback> operation, DataSourceViewOperationCallback done)
         {
-            if (source == null)
-                throw new NotSupportedException("The tree list '" + ID + "' has no data source control to change nodes; handle the event and set e.Cancel.");
-            return source;
+            if (source != null)
+            {
+                operation(source.GetView(DataMember), done);
+                return;
+            }
+            var exception = new NotSupportedException("The tree list '" + ID + "' has no data source control to change nodes; handle the event and set e.Cancel.");
+            if (!done(0, exception))
+                throw exception;
         }
 
         bool Finish(Exception exception, bool handled)
         {
             if (exception != null && !handled)
                 return false;
-            if (exception == null)
+            if (exception == null || handled)
                 CancelEdit();
             boundRows = null;
             root = null;
