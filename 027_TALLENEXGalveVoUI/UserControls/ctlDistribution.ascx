@@ -108,7 +108,9 @@
                                 <dxtc:TabPage Name="Tab2" Text="Tab2">
                                   <ContentCollection>
                                     <dxw:ContentControl ID="ContentControl2" runat="server">
-                                      <dxcp:ASPxCallbackPanel ID="cbpComposition" runat="server" OnCallback="CbpCompositionCallback" />
+                                      <dxcp:ASPxCallbackPanel ID="cbpComposition" runat="server" ClientInstanceName="cbpComposition" OnCallback="CbpCompositionCallback">
+                                        <PanelCollection>
+                                          <dxp:PanelContent runat="server">
                                       <dxp:ASPxPanel ID="pnlComposition" runat="server">
                                         <PanelCollection>
                                           <dxp:PanelContent ID="PanelContent1" runat="server">
@@ -117,13 +119,16 @@
                                                 <dxp:PanelContent ID="PanelContent2" runat="server">
                                                   <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
                                                   <dxe:ASPxTextBox ID="txtCurrentComposition" runat="server" />
-                                                  <dxe:ASPxButton ID="ASPxButton1" runat="server" />
+                                                  <dxe:ASPxButton ID="ASPxButton1" runat="server" Text="Clear" AutoPostBack="False">
+                                                    <ClientSideEvents Click="function(s,e){cbpComposition.PerformCallback('compclear~1');}" />
+                                                  </dxe:ASPxButton>
                                                   <dxwgv:ASPxGridView ID="grdCompositions" runat="server" DataSourceID="dsCompositionRules" KeyFieldName="RuleId">
   <Columns>
     <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
     <dxwgv:GridViewDataTextColumn FieldName="RuleName" Caption="Composition" />
   </Columns>
   <SettingsBehavior AllowSelectSingleRowOnly="true" />
+  <ClientSideEvents SelectionChanged="function(s,e){cbpComposition.PerformCallback('compselect~1');}" />
 </dxwgv:ASPxGridView>
                                                 </dxp:PanelContent>
                                               </PanelCollection>
@@ -131,6 +136,9 @@
                                           </dxp:PanelContent>
                                         </PanelCollection>
                                       </dxp:ASPxPanel>
+                                          </dxp:PanelContent>
+                                        </PanelCollection>
+                                      </dxcp:ASPxCallbackPanel>
                                     </dxw:ContentControl>
                                   </ContentCollection>
                                 </dxtc:TabPage>
@@ -173,10 +181,20 @@
                                                 </dxcp:ASPxCallbackPanel>
                                               </asp:View>
                                               <asp:View ID="ftpLocationView" runat="server">
-                                                <dxcp:ASPxCallbackPanel ID="cbpFtpLocation" runat="server" OnCallback="CbpFtpLocationCallback" />
+                                                <dxcp:ASPxCallbackPanel ID="cbpFtpLocation" runat="server" ClientInstanceName="cbpFtpLocation" OnCallback="CbpFtpLocationCallback">
+                                                  <PanelCollection>
+                                                    <dxp:PanelContent runat="server">
                                                 <dxe:ASPxTextBox ID="txtCurrentFTPLocation" runat="server" />
-                                                <dxe:ASPxButton ID="ASPxButton3" runat="server" />
-                                                <dxwgv:ASPxGridView ID="grdFtpLocs" runat="server" DataSourceID="dsFTPLocs" KeyFieldName="LocationId" OnHtmlEditFormCreated="GrdFtpLocsHtmlEditFormCreated" OnRowInserting="GrdFtpLocsRowInserting" OnRowUpdating="GrdFtpLocsRowUpdating" />
+                                                <dxe:ASPxButton ID="ASPxButton3" runat="server" Text="Clear" AutoPostBack="False">
+                                                  <ClientSideEvents Click="function(s,e){cbpFtpLocation.PerformCallback('ftplocclear~1');}" />
+                                                </dxe:ASPxButton>
+                                                <dxwgv:ASPxGridView ID="grdFtpLocs" runat="server" DataSourceID="dsFTPLocs" KeyFieldName="LocationId" OnHtmlEditFormCreated="GrdFtpLocsHtmlEditFormCreated" OnRowInserting="GrdFtpLocsRowInserting" OnRowUpdating="GrdFtpLocsRowUpdating">
+                                                  <SettingsBehavior AllowSelectSingleRowOnly="true" />
+                                                  <ClientSideEvents SelectionChanged="function(s,e){cbpFtpLocation.PerformCallback('ftplocselect~1');}" />
+                                                </dxwgv:ASPxGridView>
+                                                    </dxp:PanelContent>
+                                                  </PanelCollection>
+                                                </dxcp:ASPxCallbackPanel>
                                               </asp:View>
                                               <asp:View ID="databaseConnectionView" runat="server">
                                                 <uc:StorageDetail ID="storageDatabaseConnection" runat="server" />

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Xunit;
 
 namespace TALLENEX.GalveVo.UI.Tests
@@ -117,6 +118,31 @@ namespace TALLENEX.GalveVo.UI.Tests
                 chromium.Run("var b=" + Box + ";b.value='Second form';b.dispatchEvent(new KeyboardEvent('keypress',{keyCode:13,bubbles:true,cancelable:true}));");
                 chromium.WaitFor(() => ((string)chromium.Run(Tree)).EndsWith("First form Second form", StringComparison.Ordinal));
                 Assert.False((bool)chromium.Run("return !!" + Box + ";"));
+            }
+        }
+        /// <summary>
+        /// A new distribution's composition: ticking a composition in the list shows it as the chosen one (cbpComposition,
+        /// compselect), and Clear takes it away (compclear).
+        /// </summary>
+        [Fact]
+        public void DistributionShowsTheCompositionTickedInItsList()
+        {
+            var browser = _site.SignIn();
+            var page = browser.Get("pagACInvest.aspx?tabid=700");
+            RulesCompositionTests.Result(browser.Callback("pagACInvest.aspx?tabid=700", page, "cbkNewComposition", "new~1",
+                new Dictionary<string, string> { { "txtNewName", "uitestdist" + Guid.NewGuid().ToString("N").Substring(0, 8) } }));
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pagACInvest.aspx?tabid=400");
+                chromium.Run("cbpDistribution.PerformCallback('newfdd~1');");
+                const string Rows = "Array.prototype.filter.call(document.querySelectorAll('[id$=_grdCompositions] tr'),function(r){return !!r.querySelector('input[type=checkbox]');})";
+                chromium.WaitFor(() => Convert.ToInt32(chromium.Run("return " + Rows + ".length;")) > 0);
+                var chosen = (string)chromium.Run("var r=" + Rows + "[0];r.querySelector('input[type=checkbox]').click();return r.innerText.trim();");
+                const string Current = "return document.querySelector('[id$=_txtCurrentComposition_I]').value;";
+                chromium.WaitFor(() => (string)chromium.Run(Current) == chosen);
+                chromium.Run("document.querySelector('[id$=_cbpComposition] input[value=Clear]').click();");
+                chromium.WaitFor(() => (string)chromium.Run(Current) == string.Empty);
             }
         }
     }
