@@ -22,9 +22,31 @@
         base.OnInit(e);
     }
 </script>
+<script type="text/javascript">
+  // The name box of a tree's new entry (TreeListImageTextEditCellTemplate): Enter keeps the name where the tree's
+  // NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
+  function editor_Init(s, e, tree) {
+    var i = document.getElementById(s.id + '_I');
+    if (i) { i.focus(); i.select(); }
+  }
+  function editor_KeyPress(s, e, tree) {
+    if (e.htmlEvent.keyCode != 13) return;
+    e.htmlEvent.preventDefault();
+    hParams.Set('txtNewVis', s.GetText());
+    tree.UpdateEdit();
+  }
+  function editor_LostFocus(s, e, tree) {
+    hParams.Set('txtNewVis', s.GetText());
+  }
+  // The add popup's choice: a visualisation of the chosen schema's entity, named in its box (lhsCBP add).
+  function AddVisualization() {
+    lhsCBP.PerformCallback('add~1|sch~' + cbxPopSchema.GetText() + '|ent~' + lbPopEntity.GetText() + '|name~' + txtPopVisualizationName.GetText());
+    popAddSchemaEntity.Hide();
+  }
+</script>
 <dxrp:ASPxRoundPanel ID="rpl3dVisualization" runat="server" />
 <dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
-<dxhf:ASPxHiddenField ID="hParams" runat="server" />
+<dxhf:ASPxHiddenField ID="hParams" runat="server" ClientInstanceName="hParams" />
 <dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" OnCallback="cbpVisualization_Callback" />
 <dxsp:ASPxSplitter ID="VizSplitter" runat="server">
   <Panes>
@@ -40,8 +62,10 @@
                     <dxtc:TabPage Name="Tab1" Text="Tab1">
                       <ContentCollection>
                         <dxw:ContentControl ID="sourcesContent" runat="server">
-                          <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" />
-                          <dxwtl:ASPxTreeList ID="srcTree" runat="server" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
+                          <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" Text="Add visualisation" AutoPostBack="False">
+                            <ClientSideEvents Click="function(s,e){popAddSchemaEntity.Show();}" />
+                          </dxe:ASPxButton>
+                          <dxwtl:ASPxTreeList ID="srcTree" runat="server" ClientInstanceName="srcTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
@@ -50,8 +74,10 @@
                     <dxtc:TabPage Name="Tab2" Text="Tab2">
                       <ContentCollection>
                         <dxw:ContentControl ID="LDMContent" runat="server">
-                          <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-                          <dxwtl:ASPxTreeList ID="ldmTree" runat="server" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
+                          <dxe:ASPxButton ID="btnAddEntity" runat="server" Text="Add visualisation" AutoPostBack="False">
+                            <ClientSideEvents Click="function(s,e){popAddSchemaEntity.Show();}" />
+                          </dxe:ASPxButton>
+                          <dxwtl:ASPxTreeList ID="ldmTree" runat="server" ClientInstanceName="ldmTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
@@ -127,12 +153,17 @@
     </dxsp:SplitterPane>
   </Panes>
 </dxsp:ASPxSplitter>
-<dxpc:ASPxPopupControl ID="popAddSchemaEntity" runat="server">
+<dxpc:ASPxPopupControl ID="popAddSchemaEntity" runat="server" ClientInstanceName="popAddSchemaEntity" HeaderText="Add visualisation">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ValueField="Id" TextField="Name" />
-      <dxe:ASPxListBox ID="lbPopEntity" runat="server" OnCallback="lbPopEntity_Callback" />
-      <dxe:ASPxTextBox ID="txtPopVisualizationName" runat="server" />
+      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ClientInstanceName="cbxPopSchema" ValueField="Id" TextField="Name" Caption="Schema">
+        <ClientSideEvents SelectedIndexChanged="function(s,e){lbPopEntity.PerformCallback(s.GetText());}" />
+      </dxe:ASPxComboBox>
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" ClientInstanceName="lbPopEntity" ValueField="Id" TextField="Name" Caption="Entity" OnCallback="lbPopEntity_Callback" />
+      <dxe:ASPxTextBox ID="txtPopVisualizationName" runat="server" ClientInstanceName="txtPopVisualizationName" Caption="Visualisation name" />
+      <dxe:ASPxButton ID="btnPopAdd" runat="server" Text="Add" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){AddVisualization();}" />
+      </dxe:ASPxButton>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>

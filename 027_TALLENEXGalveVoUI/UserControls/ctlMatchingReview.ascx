@@ -12,8 +12,29 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxTreeList" TagPrefix="dxwtl" %>
 <asp:ObjectDataSource ID="dsMatchStatuses" runat="server" TypeName="TALLENEX.GalveVo.UI.MatchingHelper" SelectMethod="getCompositionQualities" />
+<script type="text/javascript">
+  // A detail row's Action link (GridCellLinkTemplate, cpmatch_id): the make/break view of that row.
+  function OpenMakeAndBreak(s, e) {
+    contentCBP.PerformCallback('view~makebreak|arg01~' + s.cpmatch_id);
+  }
+  // The name box of the rule tree's new entry (TreeListImageTextEditCellTemplate): Enter keeps the name where the
+  // tree's NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
+  function editor_Init(s, e, tree) {
+    var i = document.getElementById(s.id + '_I');
+    if (i) { i.focus(); i.select(); }
+  }
+  function editor_KeyPress(s, e, tree) {
+    if (e.htmlEvent.keyCode != 13) return;
+    e.htmlEvent.preventDefault();
+    hParams.Set('txtNewVis', s.GetText());
+    tree.UpdateEdit();
+  }
+  function editor_LostFocus(s, e, tree) {
+    hParams.Set('txtNewVis', s.GetText());
+  }
+</script>
 <dxrp:ASPxRoundPanel ID="matchingRpl" runat="server" />
-<dxhf:ASPxHiddenField ID="hParams" runat="server" />
+<dxhf:ASPxHiddenField ID="hParams" runat="server" ClientInstanceName="hParams" />
 <dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
 <dxcb:ASPxCallback ID="cbkUseAttributes" runat="server" OnCallback="cbkUseAttributes_Callback" />
 <dxcb:ASPxCallback ID="cbkAddMatchingRule" runat="server" ClientInstanceName="cbkAddMatchingRule" OnCallback="cbkAddMatchingRule_Callback">
@@ -33,7 +54,7 @@
             <Columns>
               <dxwtl:TreeListDataColumn FieldName="RuleName" Caption="Matching rules" />
             </Columns>
-            <SettingsBehavior AllowFocusedNode="True" />
+            <SettingsBehavior AllowFocusedNode="True" FocusNodeOnExpandButtonClick="False" />
             <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
           </dxwtl:ASPxTreeList>
               </dxp:PanelContent>

@@ -113,7 +113,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// isin, made on the site's tabs; with a source, also a data source of the entity's name with the entity
         /// "&lt;name&gt;_src" and a source row of each (Alpha One, Alpha Two, Beta One), to which the mapping links the rows.
         /// </summary>
-        private sealed class Feed : IDisposable
+        internal sealed class Feed : IDisposable
         {
             private static readonly string[][] Values = { new[] { "XS1", "Alpha One" }, new[] { "XS1", "Alpha Two" }, new[] { "XS2", "Beta One" } };
 

@@ -265,7 +265,7 @@ namespace DevExpress.Web.ASPxTreeList
 
     public class TreeListSettingsBehavior
     {
-        public TreeListSettingsBehavior() { ExpandCollapseAction = true; AllowSort = true; }
+        public TreeListSettingsBehavior() { ExpandCollapseAction = true; AllowSort = true; FocusNodeOnExpandButtonClick = true; }
         public bool AllowFocusedNode { get; set; }
         public bool AllowSort { get; set; }
         public bool AllowDragDrop { get; set; }
@@ -1343,9 +1343,9 @@ namespace DevExpress.Web.ASPxTreeList
                 row.ApplyStyle(styles.FocusedNode);
             if (settingsBehavior.AllowFocusedNode)
             {
-                // A click focuses the node; the client FocusedNodeChanged handler runs when the focus moved.
+                // A click focuses the node (not one on an editor or button in its cells); the client FocusedNodeChanged handler runs when the focus moved.
                 string key = HttpUtility.JavaScriptStringEncode(node.Key), focused = clientSideEvents.FocusedNodeChanged;
-                row.Attributes["onclick"] = StateScript("var c=o.f!='" + key + "';o.f='" + key + "';")
+                row.Attributes["onclick"] = "if(/^(INPUT|BUTTON|SELECT|TEXTAREA)$/.test(event.target.tagName))return;" + StateScript("var c=o.f!='" + key + "';o.f='" + key + "';")
                     + (focused.Length > 0 ? "if(c)(" + focused + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});" : string.Empty)
                     + (settingsBehavior.ProcessFocusedNodeChangedOnServer ? GetCommandScript("FOCUS|" + node.Key) + ";" : string.Empty);
             }
@@ -1375,7 +1375,7 @@ namespace DevExpress.Web.ASPxTreeList
                 {
                     var indentCell = row.Cells[row.Cells.Count - 2];
                     string toggle = node.HasChildren
-                        ? "<a href=\"#\" onclick=\"" + HttpUtility.HtmlAttributeEncode(GetCommandScript((node.Expanded ? "COLLAPSE|" : "EXPAND|") + node.Key) + ";return false;") + "\">" + (node.Expanded ? "&#9660;" : "&#9658;") + "</a> "
+                        ? "<a href=\"#\" onclick=\"" + HttpUtility.HtmlAttributeEncode(GetCommandScript((node.Expanded ? "COLLAPSE|" : "EXPAND|") + node.Key) + (settingsBehavior.FocusNodeOnExpandButtonClick ? string.Empty : ";event.stopPropagation()") + ";return false;") + "\">" + (node.Expanded ? "&#9660;" : "&#9658;") + "</a> "
                         : "<span style=\"display:inline-block;width:1em\"></span> ";
                     indentCell.Controls.Add(new LiteralControl(toggle));
                     if (settingsSelection.Enabled && node.AllowSelect)
