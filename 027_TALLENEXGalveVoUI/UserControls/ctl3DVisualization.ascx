@@ -67,6 +67,8 @@
                           </dxe:ASPxButton>
                           <dxwtl:ASPxTreeList ID="srcTree" runat="server" ClientInstanceName="srcTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
+                            <SettingsBehavior AllowFocusedNode="True" FocusNodeOnExpandButtonClick="False" />
+                            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
                       </ContentCollection>
@@ -79,6 +81,8 @@
                           </dxe:ASPxButton>
                           <dxwtl:ASPxTreeList ID="ldmTree" runat="server" ClientInstanceName="ldmTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
+                            <SettingsBehavior AllowFocusedNode="True" FocusNodeOnExpandButtonClick="False" />
+                            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
                       </ContentCollection>
@@ -102,7 +106,9 @@
                 <dxe:ASPxLabel ID="lblVisName" runat="server" />
                 <dxe:ASPxLabel ID="lblFocusEntity" runat="server" />
                 <dxe:ASPxButton ID="btnSave" runat="server" />
-                <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" />
+                <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" Caption="View">
+                  <ClientSideEvents SelectedIndexChanged="function(s,e){contentCBP.PerformCallback('view~'+s.GetText());}" />
+                </dxe:ASPxComboBox>
                 <asp:MultiView ID="mView" runat="server">
                   <asp:View ID="browseView" runat="server">
                     <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server" />
@@ -117,13 +123,31 @@
                   <asp:View ID="designView" runat="server">
                     <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
                     <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
-                    <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
-                    <dxwgv:ASPxGridView ID="grdAttributes" runat="server" OnCallback="grdAttributes_Callback" />
-                    <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" />
-                    <dxwgv:ASPxGridView ID="designGrid" runat="server" OnHtmlRowCreated="designGrid_HtmlRowCreated" />
+                    <%-- The focus entity's attributes not chosen yet (grdAttributes, cpEntityName) and the chosen columns (designGrid); the buttons move them. --%>
+                    <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" ClientInstanceName="designTransferCBP" OnCallback="designTransferCBP_Callback">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
+                    <dxwgv:ASPxGridView ID="grdAttributes" runat="server" ClientInstanceName="grdAttributes" KeyFieldName="ObjectId" OnCallback="grdAttributes_Callback">
+                      <SettingsBehavior AllowSelectByRowClick="True" />
+                    </dxwgv:ASPxGridView>
+                    <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" Text="&gt;&gt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){designTransferCBP.PerformCallback('addAll~1|ent~'+grdAttributes.cpEntityName);}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" Text="&gt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){designTransferCBP.PerformCallback('add~1|ent~'+grdAttributes.cpEntityName+'|selected~'+grdAttributes.GetSelectedKeysOnPage().join(','));}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" Text="&lt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){designTransferCBP.PerformCallback('rem~1|ent~'+grdAttributes.cpEntityName);}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" Text="&lt;&lt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){designTransferCBP.PerformCallback('remAll~1|ent~'+grdAttributes.cpEntityName);}" />
+                    </dxe:ASPxButton>
+                    <dxwgv:ASPxGridView ID="designGrid" runat="server" ClientInstanceName="designGrid" OnHtmlRowCreated="designGrid_HtmlRowCreated">
+                      <SettingsBehavior AllowSelectByRowClick="True" />
+                    </dxwgv:ASPxGridView>
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxcp:ASPxCallbackPanel>
                     <dxe:ASPxButton ID="ASPxButton6" runat="server" />
                     <dxe:ASPxButton ID="ASPxButton7" runat="server" />
                     <dxe:ASPxLabel ID="lblDesignRelatedEntity" runat="server" />

@@ -109,5 +109,33 @@ namespace TALLENEX.GalveVo.UI.Tests
                 chromium.WaitFor(() => ((string)chromium.Run(Tree)).Contains(" First view Second view"));
             }
         }
+
+        /// <summary>
+        /// A visualisation opened from the 3D visualisation's tree shows its design: the focus entity's attribute ticked and
+        /// moved right (&gt;) becomes a column of the design, and moved back (&lt;) an attribute again.
+        /// </summary>
+        [Fact]
+        public void VisualisationDesignMovesTheChosenAttribute()
+        {
+            var entity = TestModel.LdmEntity();
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pagACInvest.aspx?tabid=7000");
+                chromium.Run("lhsCBP.PerformCallback('add~1|sch~LDM|ent~' + arguments[0] + '|name~Design view');", entity.Item3);
+                const string Row = "var row=function(p,t){return Array.prototype.filter.call(document.querySelectorAll(p+' tr'),function(r){return (' '+r.innerText.replace(/\\s+/g,' ')+' ').indexOf(' '+t+' ')>=0;})[0];};";
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_ldmTree]','LDM '+arguments[0]);", entity.Item3));
+                chromium.Run(Row + "row('[id$=_ldmTree]','LDM '+arguments[0]).querySelector('a[onclick*=EXPAND]').click();", entity.Item3);
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_ldmTree]','Design view');"));
+                chromium.Run(Row + "row('[id$=_ldmTree]','Design view').lastElementChild.click();");
+
+                const string Attributes = "'#'+grdAttributes.id", Design = "'#'+designGrid.id";
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row(" + Attributes + ",'isin');}catch(x){return false;}"));
+                chromium.Run(Row + "row(" + Attributes + ",'isin').click();document.querySelector('input[value=\">\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row(" + Design + ",'isin')&&!row(" + Attributes + ",'isin');"));
+                chromium.Run(Row + "row(" + Design + ",'isin').click();document.querySelector('input[value=\"<\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !row(" + Design + ",'isin')&&!!row(" + Attributes + ",'isin');"));
+            }
+        }
     }
 }

@@ -2140,6 +2140,8 @@ namespace DevExpress.Web.ASPxGridView
                 + GetCallbackScript("'CUSTOM|'+arg", ReplaceScript) + ";};window[\"" + name + "\"].SendCallback=function(arg){"
                 + GetCallbackScript("'CALLBACK|'+arg", ReplaceScript) + ";};window[\"" + name + "\"].UpdateEdit=function(){"
                 + GetCommandScript("UPDATE") + ";};window[\"" + name + "\"].CancelEdit=function(){" + GetCommandScript("CANCEL") + ";};"
+                // The keys of the rows selected (the posted selection).
+                + "window[\"" + name + "\"].GetSelectedKeysOnPage=function(){return JSON.parse(document.getElementById('" + ClientID + "_State').value).s;};"
                 // Selects (with false: unselects) the row of a visible index on the page in the posted selection.
                 + "window[\"" + name + "\"].SelectRowOnPage=function(i,v){var k=" + new JavaScriptSerializer().Serialize(pageRowKeys) + "[i];if(k==null)return;"
                 + StateScript("var b=JSON.stringify(o.s),j=o.s.indexOf(k);if(v===false){if(j>=0)o.s.splice(j,1);}else if(" + (settingsBehavior.AllowSelectSingleRowOnly ? "true" : "false") + "){o.s=[k];}else if(j<0)o.s.push(k);")
