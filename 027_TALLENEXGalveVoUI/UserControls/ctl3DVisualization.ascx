@@ -111,17 +111,29 @@
                 </dxe:ASPxComboBox>
                 <asp:MultiView ID="mView" runat="server">
                   <asp:View ID="browseView" runat="server">
-                    <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server" />
+                    <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
                     <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" ValueType="System.String" />
                     <dxwgv2:ASPxGridViewExporter ID="gvwFocusEntityGridExport" runat="server" />
                     <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
-                    <dxrp:ASPxRoundPanel ID="relEntRP" runat="server" />
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxrp:ASPxRoundPanel>
+                    <dxrp:ASPxRoundPanel ID="relEntRP" runat="server">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
                     <dxe:ASPxListBox ID="lbxRelEntities" runat="server" />
                     <dxwgv2:ASPxGridViewExporter ID="gvwRelatedEntityGridExport" runat="server" />
                     <dxwgv:ASPxGridView ID="gvwRelatedEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxrp:ASPxRoundPanel>
                   </asp:View>
                   <asp:View ID="designView" runat="server">
-                    <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
+                    <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
                     <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
                     <%-- The focus entity's attributes not chosen yet (grdAttributes, cpEntityName) and the chosen columns (designGrid); the buttons move them. --%>
                     <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" ClientInstanceName="designTransferCBP" OnCallback="designTransferCBP_Callback">
@@ -159,14 +171,22 @@
                     <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToLeft" runat="server" />
                     <dxe:ASPxButton ID="btnRelatedMoveAllItemsToLeft" runat="server" />
                     <dxwgv:ASPxGridView ID="relatedDesignGrid" runat="server" />
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxcp:ASPxCallbackPanel>
                   </asp:View>
                   <asp:View ID="searchView" runat="server">
-                    <dxrp:ASPxRoundPanel ID="searchRP" runat="server" />
+                    <dxrp:ASPxRoundPanel ID="searchRP" runat="server">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
                     <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" ValueType="System.String" />
                     <dxwgv:ASPxGridView ID="searchGrid" runat="server" OnCustomButtonCallback="searchGrid_CustomButtonCallback" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="searchGrid_HtmlDataCellPrepared" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnCustomCallback="grid_CustomCallback" />
                     <dxe:ASPxButton ID="btnClear" runat="server" />
                     <dxe:ASPxButton ID="btnAddNewRow" runat="server" />
                     <dxe:ASPxButton ID="btnSearch" runat="server" />
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxrp:ASPxRoundPanel>
                   </asp:View>
                 </asp:MultiView>
               </dxp:PanelContent>
