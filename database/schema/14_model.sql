@@ -1,18 +1,9 @@
 -- The data model the metadata layer (037, 038) and the site's model screens start from: the repository the app
 -- settings LDMRepositoryName/SourceRepositoryName/ApplicationRepositoryName name (the database itself) and its logical
--- data model schema "ldm" (LDMSchemaName), still without entities, laid out as LogicalDataModelManager.AddSchema lays
--- out a schema: the physical schema "ldm_pdm" that holds its tables (extended property physical_schema_id), and the
--- history schema "ldm_hdm" (history_schema_id) that HistoricDataModelManager keeps the history of its entities in,
--- itself a logical schema of the type Historical over its physical schema "ldm_hdm_pdm", as DataModelManager.ImportSchema
--- adds a missing history schema (LogicalDataModelManager.AddSchema with the History type).
--- The entities are added through the Extensibility screen, which creates their tables in the database schemas
--- below. Each row is added only when missing.
-IF SCHEMA_ID('ldm') IS NULL EXEC('CREATE SCHEMA ldm')
-GO
-IF SCHEMA_ID('ldm_pdm') IS NULL EXEC('CREATE SCHEMA ldm_pdm')
-GO
-IF SCHEMA_ID('ldm_hdm') IS NULL EXEC('CREATE SCHEMA ldm_hdm')
-GO
+-- data model schema "ldm" (LDMSchemaName), still without entities, with its physical schema "ldm_pdm" and its history
+-- schema "ldm_hdm" over "ldm_hdm_pdm" (mdm.add_logical_schema, below).
+-- The entities are added through the Extensibility screen, which creates their tables in those database schemas.
+-- Each row is added only when missing.
 DECLARE @repository_id bigint, @property_id bigint
 IF NOT EXISTS (SELECT * FROM mdm.[_repository] WHERE repository_name = N'GalveVo')
 BEGIN
@@ -29,53 +20,6 @@ IF NOT EXISTS (SELECT * FROM mdm.[_property] WHERE property_name = N'history_sch
 BEGIN
     EXEC mdm.get_next_identifier NULL, @property_id OUTPUT
     INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@property_id, N'history_schema_id', 2)
-END
-GO
--- A schema is an object of type Schema (1); its types are Physical 1, Logical 2, Historical 4.
-DECLARE @repository_id bigint, @schema_id bigint, @id bigint, @name nvarchar(256), @type bigint, @i int
-DECLARE @schemas TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, schema_type_id bigint NOT NULL)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (1, N'ldm_pdm', 1)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (2, N'ldm_hdm', 4)
-INSERT INTO @schemas (n, schema_name, schema_type_id) VALUES (3, N'ldm', 2)
-SELECT @repository_id = repository_id FROM mdm.[_repository] WHERE repository_name = N'GalveVo'
-SET @i = 1
-WHILE @i <= 3
-BEGIN
-    SELECT @name = schema_name, @type = schema_type_id FROM @schemas WHERE n = @i
-    SET @schema_id = NULL
-    SELECT @schema_id = schema_id FROM mdm.[_schema] WHERE schema_name = @name
-    IF @schema_id IS NULL
-    BEGIN
-        EXEC mdm.get_next_identifier NULL, @schema_id OUTPUT
-        INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@schema_id, 1)
-        INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@schema_id, @name, @name, @repository_id)
-    END
-    IF NOT EXISTS (SELECT * FROM mdm.[_schema_schema_type] WHERE schema_id = @schema_id AND schema_type_id = @type)
-    BEGIN
-        EXEC mdm.get_next_identifier NULL, @id OUTPUT
-        INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @schema_id, @type)
-    END
-    SET @i = @i + 1
-END
-GO
--- The ldm schema's links to its physical and history schemas (the history schema's layout: below).
-DECLARE @source_id bigint, @id bigint, @property_id bigint, @value nvarchar(20), @name nvarchar(256), @target nvarchar(256), @i int
-DECLARE @links TABLE (n int NOT NULL, schema_name nvarchar(256) NOT NULL, property_name nvarchar(256) NOT NULL, target_name nvarchar(256) NOT NULL)
-INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (1, N'ldm', N'physical_schema_id', N'ldm_pdm')
-INSERT INTO @links (n, schema_name, property_name, target_name) VALUES (2, N'ldm', N'history_schema_id', N'ldm_hdm')
-SET @i = 1
-WHILE @i <= 2
-BEGIN
-    SELECT @source_id = s.schema_id, @name = l.property_name, @target = l.target_name
-    FROM @links l JOIN mdm.[_schema] s ON s.schema_name = l.schema_name WHERE l.n = @i
-    SELECT @property_id = property_id FROM mdm.[_property] WHERE property_name = @name
-    SELECT @value = CAST(schema_id AS nvarchar(20)) FROM mdm.[_schema] WHERE schema_name = @target
-    IF NOT EXISTS (SELECT * FROM mdm.[_object_property] WHERE object_id = @source_id AND property_id = @property_id)
-    BEGIN
-        EXEC mdm.get_next_identifier NULL, @id OUTPUT
-        INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @source_id, @property_id, @value)
-    END
-    SET @i = @i + 1
 END
 GO
 -- The extended properties the DDL objects (037 Entity, AttributeGroup, Attribute, Relationship) read and write, given to
@@ -215,51 +159,113 @@ BEGIN
     RETURN 0
 END
 GO
+-- mdm.add_schema adds the schema @schema_name, in the database and in the metadata repository (an object of the type
+-- Schema, 1), and gives it the schema type @schema_type_id (Physical 1, Logical 2, Historical 4, Composition 6). Each is
+-- added only when missing.
+CREATE PROCEDURE mdm.add_schema
+    @schema_name nvarchar(256),
+    @schema_type_id bigint
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @repository_id bigint, @schema_id bigint, @id bigint
+    IF SCHEMA_ID(@schema_name) IS NULL
+        EXEC('CREATE SCHEMA ' + @schema_name)
+    SELECT @repository_id = repository_id FROM mdm.[_repository] WHERE repository_name = N'GalveVo'
+    SELECT @schema_id = schema_id FROM mdm.[_schema] WHERE schema_name = @schema_name
+    IF @schema_id IS NULL
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @schema_id OUTPUT
+        INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@schema_id, 1)
+        INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@schema_id, @schema_name, @schema_name, @repository_id)
+    END
+    IF NOT EXISTS (SELECT * FROM mdm.[_schema_schema_type] WHERE schema_id = @schema_id AND schema_type_id = @schema_type_id)
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @schema_id, @schema_type_id)
+    END
+    RETURN 0
+END
+GO
+-- mdm.add_schema_link links the schema @schema_name to the schema @target_schema_name by the extended property
+-- @property_name (physical_schema_id, history_schema_id), when it has none.
+CREATE PROCEDURE mdm.add_schema_link
+    @schema_name nvarchar(256),
+    @property_name nvarchar(256),
+    @target_schema_name nvarchar(256)
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @schema_id bigint, @property_id bigint, @id bigint, @value nvarchar(20)
+    SELECT @schema_id = schema_id FROM mdm.[_schema] WHERE schema_name = @schema_name
+    SELECT @property_id = property_id FROM mdm.[_property] WHERE property_name = @property_name
+    SELECT @value = CAST(schema_id AS nvarchar(20)) FROM mdm.[_schema] WHERE schema_name = @target_schema_name
+    IF NOT EXISTS (SELECT * FROM mdm.[_object_property] WHERE object_id = @schema_id AND property_id = @property_id)
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value) VALUES (@id, @schema_id, @property_id, @value)
+    END
+    RETURN 0
+END
+GO
+-- mdm.add_history_log_insert makes the insert procedure of the history log entity of a history schema's physical
+-- schema @physical_schema_name (<physical>.history_log, made by mdm.add_history_schema), as
+-- PhysicalDataModelManager.CreateCommands makes it for a physical entity, and its extended property insert_command:
+-- 037 HistoryManager.CreateHistoryLogRecord writes the log record of a history save through it (InsertStatementExpression).
+-- Added only when missing.
+CREATE PROCEDURE mdm.add_history_log_insert
+    @physical_schema_name nvarchar(256)
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @entity_id bigint, @id bigint
+    IF OBJECT_ID(@physical_schema_name + N'.history_log_insert') IS NULL
+        EXEC('CREATE PROCEDURE [' + @physical_schema_name + '].[history_log_insert]
+    @log_id bigint,
+    @log_date datetime,
+    @user_id nvarchar(max),
+    @mapping_process_id bigint
+AS
+begin
+insert [' + @physical_schema_name + '].[history_log]([log_id], [log_date], [user_id], [mapping_process_id])
+values(@log_id, @log_date, @user_id, @mapping_process_id)
+end')
+    SELECT @entity_id = e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id
+    WHERE s.schema_name = @physical_schema_name AND e.entity_name = N'history_log'
+    IF @entity_id IS NOT NULL AND NOT EXISTS (SELECT * FROM mdm.[_object_property] o JOIN mdm.[_property] p ON p.property_id = o.property_id
+                                              WHERE o.object_id = @entity_id AND p.property_name = N'insert_command')
+    BEGIN
+        EXEC mdm.get_next_identifier NULL, @id OUTPUT
+        INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
+            SELECT @id, @entity_id, property_id, N'history_log_insert' FROM mdm.[_property] WHERE property_name = N'insert_command'
+    END
+    RETURN 0
+END
+GO
 -- mdm.add_history_schema lays out the history schema @schema_name (in the repository, of the type Historical) as
 -- DataModelManager.ImportSchema adds one (LogicalDataModelManager.AddSchema with the History type) and
 -- HistoricDataModelManager.AddSchema fills it: a logical schema (Logical, not Physical) over its physical schema
 -- @physical_schema_name (extended property physical_schema_id), whose entity history_log (AddHistoryLogEntity: the key
--- log_id, and log_date, user_id, mapping_process_id) with its table the history schema names by history_log_entity_id;
--- the history entities of the schema's entities refer to it. Each row is added only when missing.
+-- log_id, and log_date, user_id, mapping_process_id) with its table and insert procedure (mdm.add_history_log_insert) the
+-- history schema names by history_log_entity_id; the history entities of the schema's entities refer to it. Each row is
+-- added only when missing.
 CREATE PROCEDURE mdm.add_history_schema
     @schema_name nvarchar(256),
     @physical_schema_name nvarchar(256)
 AS
 BEGIN
     SET NOCOUNT ON
-    DECLARE @schema_id bigint, @repository_id bigint, @pdm_id bigint, @entity_id bigint, @id bigint, @value nvarchar(20)
-    SELECT @schema_id = schema_id, @repository_id = repository_id FROM mdm.[_schema] WHERE schema_name = @schema_name
+    DECLARE @schema_id bigint, @pdm_id bigint, @entity_id bigint, @id bigint, @value nvarchar(20)
+    SELECT @schema_id = schema_id FROM mdm.[_schema] WHERE schema_name = @schema_name
     IF @schema_id IS NULL
         RETURN 0
-    IF SCHEMA_ID(@physical_schema_name) IS NULL
-        EXEC('CREATE SCHEMA ' + @physical_schema_name)
+    -- Schema types: Physical 1, Logical 2, Historical 4.
+    EXEC mdm.add_schema @physical_schema_name, 1
     IF OBJECT_ID(@physical_schema_name + N'.history_log') IS NULL
         EXEC('CREATE TABLE ' + @physical_schema_name + '.history_log (log_id bigint NOT NULL PRIMARY KEY, log_date datetime NOT NULL, user_id nvarchar(max) NOT NULL, mapping_process_id bigint NULL)')
-
-    -- Schema types: Physical 1, Logical 2, Historical 4.
-    SELECT @pdm_id = schema_id FROM mdm.[_schema] WHERE schema_name = @physical_schema_name
-    IF @pdm_id IS NULL
-    BEGIN
-        EXEC mdm.get_next_identifier NULL, @pdm_id OUTPUT
-        INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@pdm_id, 1)
-        INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@pdm_id, @physical_schema_name, @physical_schema_name, @repository_id)
-        EXEC mdm.get_next_identifier NULL, @id OUTPUT
-        INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @pdm_id, 1)
-    END
     DELETE FROM mdm.[_schema_schema_type] WHERE schema_id = @schema_id AND schema_type_id = 1
-    IF NOT EXISTS (SELECT * FROM mdm.[_schema_schema_type] WHERE schema_id = @schema_id AND schema_type_id = 2)
-    BEGIN
-        EXEC mdm.get_next_identifier NULL, @id OUTPUT
-        INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @schema_id, 2)
-    END
-    IF NOT EXISTS (SELECT * FROM mdm.[_object_property] op JOIN mdm.[_property] p ON p.property_id = op.property_id
-                   WHERE op.object_id = @schema_id AND p.property_name = N'physical_schema_id')
-    BEGIN
-        EXEC mdm.get_next_identifier NULL, @id OUTPUT
-        SET @value = CAST(@pdm_id AS nvarchar(20))
-        INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
-            SELECT @id, @schema_id, property_id, @value FROM mdm.[_property] WHERE property_name = N'physical_schema_id'
-    END
+    EXEC mdm.add_schema @schema_name, 2
+    EXEC mdm.add_schema_link @schema_name, N'physical_schema_id', @physical_schema_name
 
     CREATE TABLE #attributes (n int NOT NULL, attribute_name nvarchar(256) NOT NULL, data_type_id bigint NOT NULL, mandatory bit NOT NULL)
     INSERT INTO #attributes (n, attribute_name, data_type_id, mandatory) VALUES (0, N'log_date', 3, 1)
@@ -275,14 +281,39 @@ BEGIN
     IF NOT EXISTS (SELECT * FROM mdm.[_object_property] op JOIN mdm.[_property] p ON p.property_id = op.property_id
                    WHERE op.object_id = @schema_id AND p.property_name = N'history_log_entity_id')
     BEGIN
+        SELECT @pdm_id = schema_id FROM mdm.[_schema] WHERE schema_name = @physical_schema_name
         SELECT @entity_id = entity_id FROM mdm.[_entity] WHERE schema_id = @pdm_id AND entity_name = N'history_log'
         EXEC mdm.get_next_identifier NULL, @id OUTPUT
         SET @value = CAST(@entity_id AS nvarchar(20))
         INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
             SELECT @id, @schema_id, property_id, @value FROM mdm.[_property] WHERE property_name = N'history_log_entity_id'
     END
+    EXEC mdm.add_history_log_insert @physical_schema_name
     RETURN 0
 END
 GO
-EXEC mdm.add_history_schema N'ldm_hdm', N'ldm_hdm_pdm'
+-- mdm.add_logical_schema lays out the logical data model schema @schema_name as LogicalDataModelManager.AddSchema lays
+-- out a schema: the logical schema (Logical) over its physical schema <name>_pdm (Physical) that holds its tables
+-- (extended property physical_schema_id), and the history schema <name>_hdm (Historical; history_schema_id) that
+-- HistoricDataModelManager keeps the history of its entities in, laid out over <name>_hdm_pdm by mdm.add_history_schema.
+-- Each row is added only when missing.
+CREATE PROCEDURE mdm.add_logical_schema
+    @schema_name nvarchar(256)
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @physical_schema_name nvarchar(256), @history_schema_name nvarchar(256), @history_physical_schema_name nvarchar(256)
+    SET @physical_schema_name = @schema_name + N'_pdm'
+    SET @history_schema_name = @schema_name + N'_hdm'
+    SET @history_physical_schema_name = @history_schema_name + N'_pdm'
+    EXEC mdm.add_schema @physical_schema_name, 1
+    EXEC mdm.add_schema @history_schema_name, 4
+    EXEC mdm.add_schema @schema_name, 2
+    EXEC mdm.add_schema_link @schema_name, N'physical_schema_id', @physical_schema_name
+    EXEC mdm.add_schema_link @schema_name, N'history_schema_id', @history_schema_name
+    EXEC mdm.add_history_schema @history_schema_name, @history_physical_schema_name
+    RETURN 0
+END
+GO
+EXEC mdm.add_logical_schema N'ldm'
 GO

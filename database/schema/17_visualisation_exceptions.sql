@@ -40,64 +40,11 @@ GO
 -- The composition schemas of the metadata repository (014 CompositionService.CompositionSchemaName "cdm" and its
 -- history schema "cdm_hdm"): saving a composition creates its table and latest view through the logical schema cdm
 -- (038 CompositionDataModelManager, a LogicalDataModelManager: tables in its physical schema cdm_pdm) and the history
--- in cdm_hdm (HistoricDataModelManager, a physical schema); the visualisation screens and the cell history read
--- them. In the repository of the app settings' ApplicationRepositoryName (GalveVo), laid out as
--- LogicalDataModelManager.AddSchema lays out a schema (logical + physical "<name>_pdm", extended property
--- physical_schema_id) with the extended property history_schema_id that names the history schema. Each row is added
--- only when missing, and the schemas only once the repository is there.
-IF SCHEMA_ID('cdm') IS NULL EXEC('CREATE SCHEMA cdm')
+-- in cdm_hdm (HistoricDataModelManager): its table in cdm_hdm_pdm, and over it the view and the functions that join the
+-- entity's view by its key [TALLENEX ID], which only a logical schema gives (014 CompositionRuleManager.SaveComposition,
+-- CreateHistoryStructure); the visualisation screens, the cell history, the manual exceptions and the override detail
+-- read them. Laid out as 14_model.sql lays out ldm (mdm.add_logical_schema), cdm also of the type Composition (6).
+EXEC mdm.add_logical_schema N'cdm'
 GO
-IF SCHEMA_ID('cdm_pdm') IS NULL EXEC('CREATE SCHEMA cdm_pdm')
-GO
-IF SCHEMA_ID('cdm_hdm') IS NULL EXEC('CREATE SCHEMA cdm_hdm')
-GO
-DECLARE @property_id bigint
-IF NOT EXISTS (SELECT * FROM mdm.[_property] WHERE property_name = N'physical_schema_id')
-BEGIN
-    EXEC mdm.get_next_identifier NULL, @property_id OUTPUT
-    INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@property_id, N'physical_schema_id', 2)
-END
-IF NOT EXISTS (SELECT * FROM mdm.[_property] WHERE property_name = N'history_schema_id')
-BEGIN
-    EXEC mdm.get_next_identifier NULL, @property_id OUTPUT
-    INSERT INTO mdm.[_property] (property_id, property_name, data_type_id) VALUES (@property_id, N'history_schema_id', 2)
-END
-GO
-IF NOT EXISTS (SELECT * FROM mdm.[_schema] WHERE schema_name = N'cdm')
-    AND EXISTS (SELECT * FROM mdm.[_repository] WHERE repository_name = N'GalveVo')
-BEGIN
-    DECLARE @repository_id bigint, @cdm_id bigint, @pdm_id bigint, @hdm_id bigint, @id bigint, @value nvarchar(20)
-    SELECT @repository_id = repository_id FROM mdm.[_repository] WHERE repository_name = N'GalveVo'
-
-    -- A schema is an object of type Schema (1); its types are Physical 1, Logical 2, Historical 4, Composition 6.
-    EXEC mdm.get_next_identifier NULL, @pdm_id OUTPUT
-    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@pdm_id, 1)
-    INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@pdm_id, N'cdm_pdm', N'cdm_pdm', @repository_id)
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @pdm_id, 1)
-
-    EXEC mdm.get_next_identifier NULL, @hdm_id OUTPUT
-    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@hdm_id, 1)
-    INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@hdm_id, N'cdm_hdm', N'cdm_hdm', @repository_id)
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @hdm_id, 4)
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @hdm_id, 1)
-
-    EXEC mdm.get_next_identifier NULL, @cdm_id OUTPUT
-    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@cdm_id, 1)
-    INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@cdm_id, N'cdm', N'cdm', @repository_id)
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @cdm_id, 2)
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @cdm_id, 6)
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    SET @value = CAST(@pdm_id AS nvarchar(20))
-    INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
-        SELECT @id, @cdm_id, property_id, @value FROM mdm.[_property] WHERE property_name = N'physical_schema_id'
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    SET @value = CAST(@hdm_id AS nvarchar(20))
-    INSERT INTO mdm.[_object_property] (object_property_id, object_id, property_id, property_value)
-        SELECT @id, @cdm_id, property_id, @value FROM mdm.[_property] WHERE property_name = N'history_schema_id'
-END
+EXEC mdm.add_schema N'cdm', 6
 GO

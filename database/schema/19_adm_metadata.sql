@@ -7,20 +7,7 @@
 -- with its key composition_view_description_id (is_primary, which a tag rule for distribution on an adm entity tags
 -- by); the tag rules for distribution (rule type 37) offer the entities of this schema. Each row is added only when
 -- missing.
-DECLARE @repository_id bigint, @schema_id bigint, @id bigint
-SELECT @repository_id = repository_id FROM mdm.[_repository] WHERE repository_name = N'GalveVo'
-SELECT @schema_id = schema_id FROM mdm.[_schema] WHERE schema_name = N'adm'
-IF @schema_id IS NULL
-BEGIN
-    EXEC mdm.get_next_identifier NULL, @schema_id OUTPUT
-    INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@schema_id, 1)
-    INSERT INTO mdm.[_schema] (schema_id, schema_name, schema_label, repository_id) VALUES (@schema_id, N'adm', N'adm', @repository_id)
-END
-IF NOT EXISTS (SELECT * FROM mdm.[_schema_schema_type] WHERE schema_id = @schema_id AND schema_type_id = 1)
-BEGIN
-    EXEC mdm.get_next_identifier NULL, @id OUTPUT
-    INSERT INTO mdm.[_schema_schema_type] (schema_schema_type_id, schema_id, schema_type_id) VALUES (@id, @schema_id, 1)
-END
+EXEC mdm.add_schema N'adm', 1
 GO
 -- The entity composition_view_description of adm (mdm.add_physical_entity, 14_model.sql): the key group
 -- pk_composition_view_description and the group composition_view_description_fact with the other columns.

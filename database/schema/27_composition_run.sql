@@ -1,9 +1,5 @@
 -- What a composition run (CompositionActivity, 036, through 014 CompositionProcess) needs beyond the composition's
 -- own entity, tables and history model, which its full save makes.
--- The insert procedure of the history log entity of cdm_hdm (cdm_hdm_pdm.history_log, 24_exceptions.sql), as 25 makes
--- ldm_hdm's: CompositionEntityWriter opens a run with a history log record.
-EXEC mdm.add_history_log_insert N'cdm_hdm_pdm'
-GO
 -- The entity override_applied of adm (the table of 10_rules_matching.sql; mdm.add_physical_entity, 14_model.sql):
 -- CompositionEntityWriter queues the overrides a run applied in a table shaped like it and bulk inserts them.
 CREATE TABLE #attributes (n int NOT NULL, attribute_name nvarchar(256) NOT NULL, data_type_id bigint NOT NULL, mandatory bit NOT NULL)
