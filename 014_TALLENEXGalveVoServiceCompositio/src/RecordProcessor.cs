@@ -128,7 +128,7 @@ namespace TALLENEX.GalveVo.Service.Composition
         {
             if (!column.ColumnRuleEntry.IsEmpty)
             {
-                if (column.ColumnRuleEntry.Type == ParameterType.Attribute)
+                if (column.ColumnRuleEntry.Type == ParameterType.Attribute || column.ColumnRuleEntry.Type == ParameterType.AttributeName)
                 { 
                     return GetAttributeValue(column.ColumnRuleEntry.Text, executionEngine);
                 }

@@ -52,7 +52,11 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     RuleName = 33,
     RuleReference = 34,
     RuleValue = 35,
-    SqlExpression = 36,
+    /// <summary>
+    /// A column that reads an attribute by its four-part name (the column picker's AttributeName entry): the
+    /// composition loads it and takes its ldm type.
+    /// </summary>
+    SqlExpression = AttributeName,
     StaticValue = 37,
     SubRule = 38
   }
