@@ -1033,9 +1033,9 @@ namespace DevExpress.Web.ASPxEditors
     }
 
     /// <summary>
-    /// A drop-down list: renders a select of its items, posts the selected index; its Text is the
-    /// selected item's text. The client's PerformCallback(arg) raises Callback and the re-rendered
-    /// box replaces the old one.
+    /// A drop-down list: renders a select of its items, posts the selected index with the item's
+    /// value ($VI) and text ($TI); its Text is the selected item's text. The client's
+    /// PerformCallback(arg) raises Callback and the re-rendered box replaces the old one.
     /// </summary>
     public class ASPxComboBox : ASPxDropDownEditBase
     {
@@ -1133,7 +1133,10 @@ namespace DevExpress.Web.ASPxEditors
             if (data.RequiresDataBinding && int.TryParse(postCollection[postDataKey], out index) && index >= Items.Count)
                 DataBind();
             if (int.TryParse(postCollection[postDataKey], out index) && index >= Items.Count && !string.IsNullOrEmpty(postCollection[UniqueID + "$VI"]))
+            {
                 postedValue = postCollection[UniqueID + "$VI"];
+                base.Text = postCollection[UniqueID + "$TI"] ?? string.Empty;
+            }
             if (!int.TryParse(postCollection[postDataKey], out index) || index == previous)
                 return false;
             SelectedIndex = index;
@@ -1179,8 +1182,10 @@ namespace DevExpress.Web.ASPxEditors
             base.Render(writer);
             if (Page != null)
                 writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "$VI\" id=\"" + ClientID + "_VI\" value=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(SelectedItem != null ? SelectedItem.Value : null, CultureInfo.InvariantCulture)) + "\" />"
+                    + "<input type=\"hidden\" name=\"" + UniqueID + "$TI\" id=\"" + ClientID + "_TI\" value=\"" + HttpUtility.HtmlAttributeEncode(SelectedItem != null ? SelectedItem.Text : string.Empty) + "\" />"
                     + "<script type=\"text/javascript\">(function(c,v){c.GetValue=function(){var e=document.getElementById('" + ClientID + "_I'),k=e?parseInt(e.value,10):-1;return k>=0?v[k]:null;};"
-                    + "var s=document.getElementById('" + ClientID + "_I'),h=document.getElementById('" + ClientID + "_VI');if(s&&h)s.addEventListener('change',function(){h.value=c.GetValue()||'';});})(window[\""
+                    + "var s=document.getElementById('" + ClientID + "_I'),h=document.getElementById('" + ClientID + "_VI'),t=document.getElementById('" + ClientID + "_TI');"
+                    + "if(s&&h)s.addEventListener('change',function(){h.value=c.GetValue()||'';t.value=parseInt(s.value,10)>=0?s.options[s.selectedIndex].text:'';});})(window[\""
                     + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]," + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(Items.Select(i => Convert.ToString(i.Value, CultureInfo.InvariantCulture)).ToArray()) + ");</script>");
             if (Callback != null)
                 ListRendering.RenderPerformCallback(this, writer);
