@@ -73,6 +73,11 @@ namespace DevExpress.Web.ASPxGridLookup
         {
             base.OnInit(e);
             EnsureChildControls();
+            // As in DevExpress, a click on a row of the drop-down chooses it and the lookup's value changes.
+            grid.SettingsBehavior.AllowSelectByRowClick = true;
+            grid.SettingsBehavior.AllowSelectSingleRowOnly = SelectionMode != GridLookupSelectionMode.Multiple;
+            if (ClientSideEvents.ValueChanged.Length > 0)
+                grid.ClientSideEvents.SelectionChanged = "function(s,e){(" + ClientSideEvents.ValueChanged + ")(window['" + System.Web.HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],e);}";
         }
 
         /// <summary>Key of the selected row (single selection) or the list of selected keys.</summary>
