@@ -11,6 +11,19 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<script type="text/javascript">
+  // A result cell's mouse down (gvwVisualisation_HtmlDataCellPrepared): a right click focuses the cell's row, whose
+  // history cbpVizHistoryLoad reads, and opens the cell's menu (popMenu) for that cell.
+  var vizCell = null;
+  function VIZOnCellClick(value, viewId, rowId, column, ruleId, versionId, grid) {
+    var e = window.event;
+    if (!e || e.button != 2) return;
+    e.target.oncontextmenu = function () { return false; };
+    e.target.closest('tr').click();
+    vizCell = { value: value, viewId: viewId, rowId: rowId, column: column };
+    popVizCellMenu.ShowAtPos(e.pageX, e.pageY);
+  }
+</script>
 <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
 <dxrp:ASPxRoundPanel ID="rplMain" runat="server">
   <PanelCollection>
@@ -100,17 +113,26 @@
                               <dxp:PanelContent runat="server">
                                 <dxwgv2:ASPxGridViewExporter ID="gridExporter" runat="server" />
                                 <dxcp:ASPxCallbackPanel ID="cbpReloadData" runat="server" OnCallback="cbpReloadData_Callback" />
-                                <dxwgv:ASPxGridView ID="gvwVisualisation" runat="server" OnCustomCallback="gvwVisualisation_CustomCallback" OnClientLayout="gvwVisualisation_ClientLayout" OnProcessColumnAutoFilter="gvwVisualisation_ProcessColumnAutoFilter" OnDataBound="gvwVisualisation_DataBound" OnFocusedRowChanged="gvwVisualisation_FocusedRowChanged" OnHtmlDataCellPrepared="gvwVisualisation_HtmlDataCellPrepared" OnHeaderFilterFillItems="gvwVisualisation_HeaderFilterFillItems">
+                                <dxwgv:ASPxGridView ID="gvwVisualisation" runat="server" ClientInstanceName="gvwVisualisation" Settings-ShowTitlePanel="true" SettingsBehavior-AllowFocusedRow="true" OnCustomCallback="gvwVisualisation_CustomCallback" OnClientLayout="gvwVisualisation_ClientLayout" OnProcessColumnAutoFilter="gvwVisualisation_ProcessColumnAutoFilter" OnDataBound="gvwVisualisation_DataBound" OnFocusedRowChanged="gvwVisualisation_FocusedRowChanged" OnHtmlDataCellPrepared="gvwVisualisation_HtmlDataCellPrepared" OnHeaderFilterFillItems="gvwVisualisation_HeaderFilterFillItems">
                                   <Columns>
                                     <dxwgv:GridViewDataTextColumn FieldName="record_name" />
                                   </Columns>
                                   <Templates>
                                     <TitlePanel>
-                                      <dxe:ASPxButton ID="btnDistributeNow" runat="server" />
+                                      <dxe:ASPxButton ID="btnDistributeNow" runat="server" Text="Distribute now" AutoPostBack="false">
+                                        <ClientSideEvents Click="function(s, e) { popupDistributeNow.Show(); cbpDistributionFids.PerformCallback('load'); }" />
+                                      </dxe:ASPxButton>
                                     </TitlePanel>
                                   </Templates>
                                 </dxwgv:ASPxGridView>
-                                <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
+                                <dxm:ASPxPopupMenu ID="popMenu" runat="server" ClientInstanceName="popVizCellMenu">
+                                  <Items>
+                                    <dxm:MenuItem Name="history" Text="Row history" />
+                                    <dxm:MenuItem Name="exception" Text="Raise an exception" />
+                                  </Items>
+                                  <ClientSideEvents ItemClick="function(s, e) { s.Hide(); if (e.item.name == 'history') { popupVizHistory.Show(); cbpVizHistoryLoad.PerformCallback('load'); }
+                                    else { c_popManualException.SetContentUrl('popManualException.aspx?cvid=' + vizCell.viewId + '&rowIds=' + vizCell.rowId + '&colName=' + encodeURIComponent(vizCell.column) + '&val=' + vizCell.value + '&defPopupName=c_popManualException'); c_popManualException.Show(); } }" />
+                                </dxm:ASPxPopupMenu>
                               </dxp:PanelContent>
                             </PanelCollection>
                           </dxrp:ASPxRoundPanel>
@@ -141,12 +163,14 @@
   </ContentCollection>
 </dxpc:ASPxPopupControl>
 <dxpc:ASPxPopupControl ID="popOverwriteHistory" runat="server" />
-<dxpc:ASPxPopupControl ID="popupVizHistory" runat="server">
+<dxpc:ASPxPopupControl ID="popupVizHistory" runat="server" ClientInstanceName="popupVizHistory">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
       <dxwgv2:ASPxGridViewExporter ID="ASPxGridViewExporter1" runat="server" />
-      <dxcp:ASPxCallbackPanel ID="cbpVizHistoryLoad" runat="server" OnCallback="cbpVizHistoryLoad_Callback" />
-      <dxwgv:ASPxGridView ID="gvwVizHistItemGridView" runat="server" OnCustomCallback="gvwVizHistItemGridView_CustomCallback" OnPageIndexChanged="gvwVizHistItemGridView_PageIndexChanged" />
+      <dxcp:ASPxCallbackPanel ID="cbpVizHistoryLoad" runat="server" ClientInstanceName="cbpVizHistoryLoad" OnCallback="cbpVizHistoryLoad_Callback">
+        <ClientSideEvents EndCallback="function(s, e) { gvwVizHistItemGridView.PerformCallback('refresh'); }" />
+      </dxcp:ASPxCallbackPanel>
+      <dxwgv:ASPxGridView ID="gvwVizHistItemGridView" runat="server" ClientInstanceName="gvwVizHistItemGridView" OnCustomCallback="gvwVizHistItemGridView_CustomCallback" OnPageIndexChanged="gvwVizHistItemGridView_PageIndexChanged" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -157,7 +181,7 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popManualException" runat="server" />
+<dxpc:ASPxPopupControl ID="popManualException" runat="server" ClientInstanceName="c_popManualException" />
 <dxm:ASPxPopupMenu ID="popHeaderMenu" runat="server" />
 <dxpc:ASPxPopupControl ID="popOverride" runat="server" />
 <dxpc:ASPxPopupControl ID="popupLabelCompView" runat="server">
@@ -174,16 +198,19 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popupDistributeNow" runat="server">
+<dxpc:ASPxPopupControl ID="popupDistributeNow" runat="server" ClientInstanceName="popupDistributeNow">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
       <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
-      <dxcp:ASPxCallbackPanel ID="cbpDistributionFids" runat="server" OnCallback="cbDistributionFids_CallBack">
+      <dxcp:ASPxCallbackPanel ID="cbpDistributionFids" runat="server" ClientInstanceName="cbpDistributionFids" OnCallback="cbDistributionFids_CallBack">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent1" runat="server">
             <dxe:ASPxComboBox ID="cboDistributionFids" runat="server" />
             <dxe:ASPxLabel ID="lblDistributeMessage" runat="server" />
-            <dxcb:ASPxCallback ID="cbkDistributeNow" runat="server" OnCallback="cbkDistributeNow_Callback" />
+            <input type="button" value="Distribute" onclick="cbkDistributeNow.PerformCallback('distribute');" />
+            <dxcb:ASPxCallback ID="cbkDistributeNow" runat="server" ClientInstanceName="cbkDistributeNow" OnCallback="cbkDistributeNow_Callback">
+              <ClientSideEvents CallbackComplete="function(s, e) { alert({ '0': 'The distribution is queued.', '-2': 'This distribution is waiting already.', '-3': 'This distribution is in process.' }[e.result]); }" />
+            </dxcb:ASPxCallback>
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
