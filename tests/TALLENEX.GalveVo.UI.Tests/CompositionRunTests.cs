@@ -112,6 +112,17 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Equal(run.Buckets.Select(b => b + "/" + run.Views[1]), rows.Skip(1).Select(r => r[row] + "/" + r[view]).OrderBy(r => r));
         }
 
+        /// <summary>Each result row holds the values of the picked columns of its focus entity row.</summary>
+        [Fact]
+        public void ResultRowsHoldTheFocusEntityValuesOfThePickedColumns()
+        {
+            var run = Composition();
+            var rows = Rows(Results(_site.SignIn(), run).Item3, "gvwVisualisation");
+
+            int row = Array.IndexOf(rows[0], "source_row_id"), isin = Array.IndexOf(rows[0], "isin");
+            Assert.Equal(run.Buckets.Select((b, i) => b + "/XS000000000" + (i + 1)), rows.Skip(1).Select(r => r[row] + "/" + r[isin]).OrderBy(r => r));
+        }
+
         /// <summary>The history of a result row lists the row of the earlier run.</summary>
         [Fact]
         public void HistoryOfAResultRowShowsItsEarlierRun()
@@ -160,7 +171,8 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         /// <summary>
         /// A file distribution of the composition (made on the distribution tab, to a folder that exists) is started from
-        /// the results with Distribute now: its Distribution worker waits, on the chosen run.
+        /// the results with Distribute now while another distribution waits: its Distribution worker waits, on the chosen
+        /// run, and a second Distribute now of it is refused.
         /// </summary>
         [Fact]
         public void DistributeNowQueuesTheDistributionWorkerOfTheRun()
@@ -171,8 +183,10 @@ namespace TALLENEX.GalveVo.UI.Tests
             Directory.CreateDirectory(folder);
             var format = Convert.ToInt64(Scalar("INSERT INTO adm.File_format (description, file_type_Id, file_format_visibility, body_delimiter) VALUES (@name, 5, 2, ',') SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@name", name));
             var location = Convert.ToInt64(Scalar("INSERT INTO adm.File_location (location_name, enabled) VALUES (@name, 1) SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@name", folder));
+            var other = "uitest waiting " + run.Id;
             try
             {
+                Workflow.CreateWorkflow(DDLService.GetDefaultConnectionString(), null).AddNewWorker(new Worker(other, "Distribution"));
                 var browser = _site.SignIn();
                 const string DistributionTab = "pagACInvest.aspx?tabid=400";
                 var page = browser.Get(DistributionTab);
@@ -191,20 +205,23 @@ namespace TALLENEX.GalveVo.UI.Tests
 
                 var results = Results(browser, run);
                 var fids = browser.Callback(VisualisationTab, results.Item1, "cbpDistributionFids", "load", results.Item2);
-                var distribute = browser.Callback(VisualisationTab, results.Item1, "cbkDistributeNow", "distribute", fids, new Dictionary<string, string>
+                // The chosen definition as the browser posts it: its item, value and text.
+                var chosen = new Dictionary<string, string>
                 {
-                    { "cboDistributionFids", Browser.Option(fids, "cboDistributionFids", name) }, { "cboDistributionFids$VI", definition }
-                });
+                    { "cboDistributionFids", Browser.Option(fids, "cboDistributionFids", name) }, { "cboDistributionFids$VI", definition }, { "cboDistributionFids$TI", name }
+                };
+                var distribute = browser.Callback(VisualisationTab, results.Item1, "cbkDistributeNow", "distribute", fids, chosen);
 
                 Assert.Equal("0", RulesCompositionTests.Result(distribute));
                 var worker = Workflow.CreateWorkflow(DDLService.GetDefaultConnectionString(), null).GetWorkers("Distribution", WorkState.Waiting).Single(w => w.Name == name);
                 Assert.Equal(run.Views[1].ToString(), worker.GetMetadata("distribution_information", null).Attributes.Single(a => a.Name == "composition_view_id").Value.ToString());
+                Assert.Equal("-2", RulesCompositionTests.Result(browser.Callback(VisualisationTab, results.Item1, "cbkDistributeNow", "distribute", fids, chosen)));
             }
             finally
             {
-                Execute("DELETE FROM adm.workers WHERE worker_name = @name DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name "
+                Execute("DELETE FROM adm.workers WHERE worker_name IN (@name, @other) DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name "
                     + "DELETE FROM adm.File_format WHERE file_format_id = @format DELETE FROM adm.File_location WHERE location_id = @location",
-                    "@name", name, "@format", format, "@location", location);
+                    "@name", name, "@other", other, "@format", format, "@location", location);
                 Directory.Delete(folder);
             }
         }
