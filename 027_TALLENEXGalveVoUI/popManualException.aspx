@@ -14,7 +14,9 @@
 <head runat="server" id="Head1"><title>GalveVo</title></head>
 <body>
 <form id="form1" runat="server">
-  <dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
+  <dxcb:ASPxCallback ID="cbHelper" runat="server" ClientInstanceName="cbHelper" OnCallback="cbHelper_Callback">
+    <ClientSideEvents CallbackComplete="function(s, e) { alert(e.result); }" />
+  </dxcb:ASPxCallback>
   <dxlp:ASPxLoadingPanel ID="fakeSavingPanel" runat="server" />
   <dxcp:ASPxCallbackPanel ID="cbpOvwOvd" runat="server" OnCallback="cbpOvwOvd_Callback">
     <PanelCollection>
@@ -27,9 +29,9 @@
                 <dxp:PanelContent ID="PanelContent2" runat="server">
                   <dxrp:ASPxRoundPanel ID="excInfoGroupBox" runat="server" />
                   <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
-                  <dxe:ASPxTextBox ID="txtDescription" runat="server" />
+                  <dxe:ASPxTextBox ID="txtDescription" runat="server" ClientInstanceName="txtDescription" />
                   <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
-                  <dxe:ASPxComboBox ID="cboSeverity" runat="server" OnCallback="Severity_Callback" OnCustomJSProperties="Severity_CustomJSProperties" />
+                  <dxe:ASPxComboBox ID="cboSeverity" runat="server" ClientInstanceName="cboSeverity" OnCallback="Severity_Callback" OnCustomJSProperties="Severity_CustomJSProperties" />
                   <dxe:ASPxLabel ID="lblOverwriteValue" runat="server" />
                   <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" />
                   <dxrp:ASPxRoundPanel ID="dataInfoGroupBox" runat="server" />
@@ -45,13 +47,18 @@
                   <dxe:ASPxTextBox ID="txtPrevPubValue" runat="server" />
                   <div id="liManualException" runat="server">
                   </div>
-                  <dxe:ASPxButton ID="btnCreate" runat="server" />
+                  <%-- Create raises the exception of the rows (cbHelper_Callback); Close hides the popup that shows this page (cpPopName). --%>
+                  <dxe:ASPxButton ID="btnCreate" runat="server" Text="Create" AutoPostBack="false">
+                    <ClientSideEvents Click="function(s, e) { cbHelper.PerformCallback('Create~1|descr~' + txtDescription.GetText() + '|sev~' + cboSeverity.GetValue() + '|ovw~' + (document.querySelector('[id$=txtOverwriteValue_I]') || { value: '' }).value); }" />
+                  </dxe:ASPxButton>
                   <div id="liOverride" runat="server">
                   </div>
                   <dxe:ASPxButton ID="btnOverride" runat="server" />
                   <div id="liClose" runat="server">
                   </div>
-                  <dxe:ASPxButton ID="btnClose" runat="server" />
+                  <dxe:ASPxButton ID="btnClose" runat="server" Text="Close" AutoPostBack="false">
+                    <ClientSideEvents Click="function(s, e) { window.parent[s.cpPopName].Hide(); }" />
+                  </dxe:ASPxButton>
                 </dxp:PanelContent>
               </PanelCollection>
             </dxcp:ASPxCallbackPanel>
