@@ -34,7 +34,9 @@
                   <dxe:ASPxComboBox ID="cboSeverity" runat="server" ClientInstanceName="cboSeverity" OnCallback="Severity_Callback" OnCustomJSProperties="Severity_CustomJSProperties" />
                   <dxe:ASPxLabel ID="lblOverwriteValue" runat="server" />
                   <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" />
-                  <dxrp:ASPxRoundPanel ID="dataInfoGroupBox" runat="server" />
+                  <dxrp:ASPxRoundPanel ID="dataInfoGroupBox" runat="server">
+                    <PanelCollection>
+                      <dxp:PanelContent runat="server">
                   <dxe:ASPxLabel ID="ASPxLabel3" runat="server" />
                   <dxe:ASPxTextBox ID="txtExcRecordName" runat="server" />
                   <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
@@ -45,6 +47,9 @@
                   <dxe:ASPxTextBox ID="txtOutputValue" runat="server" />
                   <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
                   <dxe:ASPxTextBox ID="txtPrevPubValue" runat="server" />
+                      </dxp:PanelContent>
+                    </PanelCollection>
+                  </dxrp:ASPxRoundPanel>
                   <div id="liManualException" runat="server">
                   </div>
                   <%-- Create raises the exception of the rows (cbHelper_Callback); Close hides the popup that shows this page (cpPopName). --%>
@@ -73,8 +78,11 @@
                   <dxcp:ASPxCallbackPanel ID="cbpOvdDataHelper" runat="server" OnCallback="cbpOvdDataHelper_Callback">
                     <PanelCollection>
                       <dxp:PanelContent ID="PanelContent1" runat="server">
-                        <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" />
-                        <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" />
+                        <dxhf:ASPxHiddenField ID="hBteOvdData" runat="server" ClientInstanceName="hBteOvdData" />
+                        <dxe:ASPxButtonEdit ID="bteOvdInfoData" runat="server" ClientInstanceName="bteOvdInfoData">
+                          <Buttons><dxe:EditButton /></Buttons>
+                          <ClientSideEvents ButtonClick="function(s,e){var r=document.getElementById(s.name).querySelector('input[type=button]').getBoundingClientRect();c_popActionMenu.ShowAtPos(r.left+window.pageXOffset,r.bottom+window.pageYOffset);}" />
+                        </dxe:ASPxButtonEdit>
                         <dxe:ASPxTextBox ID="txtOvdInfoDescr" runat="server" />
                         <dxe:ASPxLabel ID="lblActiveDate" runat="server" />
                         <dxe:ASPxTextBox ID="txtActiveDate" runat="server" />
@@ -113,9 +121,18 @@
           </asp:View>
           <asp:View ID="ovdBrowseView" runat="server">
             <dxwgv:ASPxGridView ID="gvwOverrides" runat="server" />
-            <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
           </asp:View>
         </asp:MultiView>
+        <%-- What the action menu's item (ItemClick, set by the code-behind) opens in c_popRuleSelection for bteOvdInfoData (outside the views: the override view opens it). --%>
+        <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu">
+          <Items>
+            <dxm:MenuItem Name="ldm" Text="LDM attribute" />
+            <dxm:MenuItem Name="source" Text="Source attribute" />
+            <dxm:MenuItem Name="fixedvalue" Text="Fixed value" />
+            <dxm:MenuItem Name="function" Text="Function" />
+            <dxm:MenuItem Name="rule" Text="Rule" />
+          </Items>
+        </dxm:ASPxPopupMenu>
       </dxp:PanelContent>
     </PanelCollection>
   </dxcp:ASPxCallbackPanel>
@@ -126,14 +143,14 @@
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
-  <dxpc:ASPxPopupControl ID="errpopup" runat="server">
+  <dxpc:ASPxPopupControl ID="errpopup" runat="server" ClientInstanceName="errpopup">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-        <dxe:ASPxLabel ID="errmessage" runat="server" />
+        <dxe:ASPxLabel ID="errmessage" runat="server" ClientInstanceName="errmessage" />
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
-  <dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
+  <dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" ClientInstanceName="c_popRuleSelection" />
 </form>
 </body>
 </html>

@@ -7,7 +7,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 {
     /// <summary>
     /// The data model the tests of the model, mapping, matching and composition screens work on, written to the metadata
-    /// repository as the DDL objects store it, once: the ldm entity mm_security (its key "TALLENEX ID", isin and
+    /// repository as the DDL objects store it, once: the ldm entity mm_security (its key "AC ID", isin and
     /// security_name in one field group) and, in the source schema mm_src, the entity mm_feed (isin_code, long_name).
     /// Adding an entity through the metadata managers would also create the functions of its history model, which the
     /// SQL Server stand-in does not support.
@@ -36,7 +36,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         public static Tuple<long, string, string> LdmEntity()
         {
             const string name = "mm_security";
-            return Tuple.Create(Entity("ldm", name, "TALLENEX ID", 2, true, "isin", 1, false, "security_name", 1, false), name, name);
+            return Tuple.Create(Entity("ldm", name, "AC ID", 2, true, "isin", 1, false, "security_name", 1, false), name, name);
         }
 
         /// <summary>The entity mm_feed of the source schema mm_src: its id.</summary>
@@ -93,9 +93,18 @@ namespace TALLENEX.GalveVo.UI.Tests
             var page = browser.Get(path);
             var schema = new Dictionary<string, string> { { Browser.FieldName(page, "cboSchema"), "ldm" } };
             var editing = browser.Callback(path, page, "TlCbPnl", "newEntity~1", schema);
-            Assert.Null(browser.Callback(path, page, "Tl", "UPDATE", editing, new Dictionary<string, string>(schema) { { "DXEditor0", label } }).Failure);
+            var updated = browser.Callback(path, page, "Tl", "UPDATE", editing, new Dictionary<string, string>(schema) { { "DXEditor0", label } });
+            Assert.Null(updated.Failure);
+            // The entity as the site stored it; on a busy machine the test waits for it (up to two minutes) before it
+            // gives up with the tree's answer.
             const string Find = "SELECT e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'ldm' AND e.entity_label = @label";
             var entity = Convert.ToInt64(Scalar(Find, new object[] { "@label", label }));
+            for (var waited = 0; entity == 0 && waited < 120; waited++)
+            {
+                System.Threading.Thread.Sleep(1000);
+                entity = Convert.ToInt64(Scalar(Find, new object[] { "@label", label }));
+            }
+            Assert.True(entity != 0, "The site made no entity " + label + ": " + updated.Body);
             var focused = new Dictionary<string, string>(schema) { { Browser.FieldName(page, "Tl"), "{\"s\":[],\"f\":\"" + entity + "\"}" } };
             var grid = browser.Callback(path, page, "TlCbPnl", "loadattributes~1", focused);
             var gv = Browser.FieldName(grid, "Gv");
