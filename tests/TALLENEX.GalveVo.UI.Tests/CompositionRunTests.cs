@@ -141,6 +141,47 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// In the browser: the composition is chosen in its lookup and its run ticked; a right click on a result cell opens
+        /// the cell menu, whose Row history shows the earlier run of that cell's row.
+        /// </summary>
+        [Fact]
+        public void CellMenuOpensTheHistoryOfTheClickedRowInTheBrowser()
+        {
+            var run = Composition();
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go(VisualisationTab);
+                // The cell of the table (arguments[0]) that shows the text arguments[1].
+                const string Cell = "var c=Array.prototype.filter.call(document.querySelectorAll(arguments[0]+' td'),function(t){return t.textContent.trim()==this;},arguments[1])[0];";
+                // The composition's row in the lookup, on whichever of its pages it is.
+                chromium.WaitFor(() => (bool)chromium.Run(Cell + "if(c){c.click();return true;}var g=document.querySelector(arguments[0]),b=g.querySelector('b'),n=b?parseInt(b.textContent.replace(/\\D/g,''),10):1;"
+                    + "if(window.page!==n){window.page=n;var a=Array.prototype.filter.call(g.querySelectorAll('a'),function(l){return l.textContent==String(n+1);})[0];if(a)a.click();}return false;",
+                    "[id$=_glComposition_DDD_gv_DXMainTable]", run.Name));
+                chromium.WaitFor(() => (bool)chromium.Run(Cell + "return !!c;", "[id$=_grdCompositionVersions]", run.Views[1].ToString()));
+                chromium.Run(Cell + "c.parentNode.querySelector('input[type=checkbox]').click();", "[id$=_grdCompositionVersions]", run.Views[1].ToString());
+                chromium.WaitFor(() => (bool)chromium.Run("return !contentCBP.InCallback();"));
+                if (!(bool)chromium.Run("return !!document.querySelector('[id$=_gvwVisualisation_DXMainTable]');"))
+                {
+                    chromium.Run("document.querySelector('input[value=\">>\"]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !contentCBP.InCallback();"));
+                    chromium.Run("document.querySelector('input[value=\"View Results\"]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('[id$=_gvwVisualisation_DXMainTable]');"));
+                }
+
+                chromium.Run(Cell + "var r=c.getBoundingClientRect();c.dispatchEvent(new MouseEvent('mousedown',{bubbles:true,button:2,clientX:r.left+2,clientY:r.top+2}));",
+                    "[id$=_gvwVisualisation_DXMainTable]", "XS0000000002");
+                Assert.Equal("", chromium.Run("return document.getElementById(popVizCellMenu.id).style.display;"));
+                chromium.Run("Array.prototype.filter.call(document.getElementById(popVizCellMenu.id).querySelectorAll('a'),function(a){return a.textContent=='Row history';})[0].click();");
+
+                const string History = "return Array.prototype.filter.call(document.querySelectorAll('[id$=_gvwVizHistItemGridView_DXMainTable] tr'),function(r){return r.cells.length>0;}).map(function(r){return r.cells[0].textContent.trim();}).join(',');";
+                chromium.WaitFor(() => ((string)chromium.Run(History)).Contains(","));
+                Assert.Equal("source_row_id," + run.Buckets[1], chromium.Run(History));
+                Assert.Equal("", chromium.Run("return document.getElementById(popupVizHistory.id).style.display;"));
+            }
+        }
+
+        /// <summary>
         /// A filter and a sort of the results are kept for the user: the next visit (a new session) shows the results
         /// filtered and sorted again.
         /// </summary>
