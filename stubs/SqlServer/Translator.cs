@@ -964,6 +964,16 @@ namespace SqlServerStandIn
             string v = t.Value;
             if (v != v.ToLowerInvariant())
                 this.Names[v.ToLowerInvariant()] = v;
+            // A table named in the statement gives its columns as its CREATE TABLE spelled them (SELECT * names them so).
+            IDictionary<string, string> columns = this.session != null ? this.session.TableColumns(v) : null;
+            if (columns != null)
+            {
+                foreach (KeyValuePair<string, string> column in columns)
+                {
+                    if (!this.Names.ContainsKey(column.Key))
+                        this.Names[column.Key] = column.Value;
+                }
+            }
             if (t.Kind == TokenKind.Word && v.IndexOf('#') < 0 && !PgOnlyReserved.Contains(t.Upper))
             {
                 sb.Append(v);
