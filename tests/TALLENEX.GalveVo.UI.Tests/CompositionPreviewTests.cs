@@ -54,10 +54,11 @@ namespace TALLENEX.GalveVo.UI.Tests
 
             var preview = browser.Callback(CompositionTab, page, "cbpLoadPreview", "load~1", composition.Item3);
 
-            // The record, under the composition's columns (their values are empty: see the README).
+            // The record, under the composition's columns, with the focus entity row's values of the picked ones.
             Assert.Null(preview.Failure);
             Assert.DoesNotContain("No data to display", preview.Body);
             Assert.Matches(">isin</a></th>\\s*</tr><tr>\\s*<td>", preview.Body);
+            Assert.Contains(">" + isin + "<", preview.Body);
         }
     }
 }
