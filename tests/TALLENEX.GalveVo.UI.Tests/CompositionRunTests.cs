@@ -112,6 +112,17 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Equal(run.Buckets.Select(b => b + "/" + run.Views[1]), rows.Skip(1).Select(r => r[row] + "/" + r[view]).OrderBy(r => r));
         }
 
+        /// <summary>Each result row holds the values of the picked columns of its focus entity row.</summary>
+        [Fact]
+        public void ResultRowsHoldTheFocusEntityValuesOfThePickedColumns()
+        {
+            var run = Composition();
+            var rows = Rows(Results(_site.SignIn(), run).Item3, "gvwVisualisation");
+
+            int row = Array.IndexOf(rows[0], "source_row_id"), isin = Array.IndexOf(rows[0], "isin");
+            Assert.Equal(run.Buckets.Select((b, i) => b + "/XS000000000" + (i + 1)), rows.Skip(1).Select(r => r[row] + "/" + r[isin]).OrderBy(r => r));
+        }
+
         /// <summary>The history of a result row lists the row of the earlier run.</summary>
         [Fact]
         public void HistoryOfAResultRowShowsItsEarlierRun()
@@ -127,6 +138,47 @@ namespace TALLENEX.GalveVo.UI.Tests
             var rows = Rows(history, "gvwVizHistItemGridView");
             Assert.Equal(new[] { "source_row_id" }, rows[0].Take(1));
             Assert.Equal(new[] { run.Buckets[0].ToString() }, rows.Skip(1).Select(r => r[0]));
+        }
+
+        /// <summary>
+        /// In the browser: the composition is chosen in its lookup and its run ticked; a right click on a result cell opens
+        /// the cell menu, whose Row history shows the earlier run of that cell's row.
+        /// </summary>
+        [Fact]
+        public void CellMenuOpensTheHistoryOfTheClickedRowInTheBrowser()
+        {
+            var run = Composition();
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go(VisualisationTab);
+                // The cell of the table (arguments[0]) that shows the text arguments[1].
+                const string Cell = "var c=Array.prototype.filter.call(document.querySelectorAll(arguments[0]+' td'),function(t){return t.textContent.trim()==this;},arguments[1])[0];";
+                // The composition's row in the lookup, on whichever of its pages it is.
+                chromium.WaitFor(() => (bool)chromium.Run(Cell + "if(c){c.click();return true;}var g=document.querySelector(arguments[0]),b=g.querySelector('b'),n=b?parseInt(b.textContent.replace(/\\D/g,''),10):1;"
+                    + "if(window.page!==n){window.page=n;var a=Array.prototype.filter.call(g.querySelectorAll('a'),function(l){return l.textContent==String(n+1);})[0];if(a)a.click();}return false;",
+                    "[id$=_glComposition_DDD_gv_DXMainTable]", run.Name));
+                chromium.WaitFor(() => (bool)chromium.Run(Cell + "return !!c;", "[id$=_grdCompositionVersions]", run.Views[1].ToString()));
+                chromium.Run(Cell + "c.parentNode.querySelector('input[type=checkbox]').click();", "[id$=_grdCompositionVersions]", run.Views[1].ToString());
+                chromium.WaitFor(() => (bool)chromium.Run("return !contentCBP.InCallback();"));
+                if (!(bool)chromium.Run("return !!document.querySelector('[id$=_gvwVisualisation_DXMainTable]');"))
+                {
+                    chromium.Run("document.querySelector('input[value=\">>\"]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !contentCBP.InCallback();"));
+                    chromium.Run("document.querySelector('input[value=\"View Results\"]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('[id$=_gvwVisualisation_DXMainTable]');"));
+                }
+
+                chromium.Run(Cell + "var r=c.getBoundingClientRect();c.dispatchEvent(new MouseEvent('mousedown',{bubbles:true,button:2,clientX:r.left+2,clientY:r.top+2}));",
+                    "[id$=_gvwVisualisation_DXMainTable]", "XS0000000002");
+                Assert.Equal("", chromium.Run("return document.getElementById(popVizCellMenu.id).style.display;"));
+                chromium.Run("Array.prototype.filter.call(document.getElementById(popVizCellMenu.id).querySelectorAll('a'),function(a){return a.textContent=='Row history';})[0].click();");
+
+                const string History = "return Array.prototype.filter.call(document.querySelectorAll('[id$=_gvwVizHistItemGridView_DXMainTable] tr'),function(r){return r.cells.length>0;}).map(function(r){return r.cells[0].textContent.trim();}).join(',');";
+                chromium.WaitFor(() => ((string)chromium.Run(History)).Contains(","));
+                Assert.Equal("source_row_id," + run.Buckets[1], chromium.Run(History));
+                Assert.Equal("", chromium.Run("return document.getElementById(popupVizHistory.id).style.display;"));
+            }
         }
 
         /// <summary>
@@ -160,7 +212,8 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         /// <summary>
         /// A file distribution of the composition (made on the distribution tab, to a folder that exists) is started from
-        /// the results with Distribute now: its Distribution worker waits, on the chosen run.
+        /// the results with Distribute now while another distribution waits: its Distribution worker waits, on the chosen
+        /// run, and a second Distribute now of it is refused.
         /// </summary>
         [Fact]
         public void DistributeNowQueuesTheDistributionWorkerOfTheRun()
@@ -171,8 +224,10 @@ namespace TALLENEX.GalveVo.UI.Tests
             Directory.CreateDirectory(folder);
             var format = Convert.ToInt64(Scalar("INSERT INTO adm.File_format (description, file_type_Id, file_format_visibility, body_delimiter) VALUES (@name, 5, 2, ',') SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@name", name));
             var location = Convert.ToInt64(Scalar("INSERT INTO adm.File_location (location_name, enabled) VALUES (@name, 1) SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@name", folder));
+            var other = "uitest waiting " + run.Id;
             try
             {
+                Workflow.CreateWorkflow(DDLService.GetDefaultConnectionString(), null).AddNewWorker(new Worker(other, "Distribution"));
                 var browser = _site.SignIn();
                 const string DistributionTab = "pagACInvest.aspx?tabid=400";
                 var page = browser.Get(DistributionTab);
@@ -191,20 +246,23 @@ namespace TALLENEX.GalveVo.UI.Tests
 
                 var results = Results(browser, run);
                 var fids = browser.Callback(VisualisationTab, results.Item1, "cbpDistributionFids", "load", results.Item2);
-                var distribute = browser.Callback(VisualisationTab, results.Item1, "cbkDistributeNow", "distribute", fids, new Dictionary<string, string>
+                // The chosen definition as the browser posts it: its item, value and text.
+                var chosen = new Dictionary<string, string>
                 {
-                    { "cboDistributionFids", Browser.Option(fids, "cboDistributionFids", name) }, { "cboDistributionFids$VI", definition }
-                });
+                    { "cboDistributionFids", Browser.Option(fids, "cboDistributionFids", name) }, { "cboDistributionFids$VI", definition }, { "cboDistributionFids$TI", name }
+                };
+                var distribute = browser.Callback(VisualisationTab, results.Item1, "cbkDistributeNow", "distribute", fids, chosen);
 
                 Assert.Equal("0", RulesCompositionTests.Result(distribute));
                 var worker = Workflow.CreateWorkflow(DDLService.GetDefaultConnectionString(), null).GetWorkers("Distribution", WorkState.Waiting).Single(w => w.Name == name);
                 Assert.Equal(run.Views[1].ToString(), worker.GetMetadata("distribution_information", null).Attributes.Single(a => a.Name == "composition_view_id").Value.ToString());
+                Assert.Equal("-2", RulesCompositionTests.Result(browser.Callback(VisualisationTab, results.Item1, "cbkDistributeNow", "distribute", fids, chosen)));
             }
             finally
             {
-                Execute("DELETE FROM adm.workers WHERE worker_name = @name DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name "
+                Execute("DELETE FROM adm.workers WHERE worker_name IN (@name, @other) DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name "
                     + "DELETE FROM adm.File_format WHERE file_format_id = @format DELETE FROM adm.File_location WHERE location_id = @location",
-                    "@name", name, "@format", format, "@location", location);
+                    "@name", name, "@other", other, "@format", format, "@location", location);
                 Directory.Delete(folder);
             }
         }
