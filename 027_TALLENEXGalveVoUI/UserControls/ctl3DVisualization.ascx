@@ -22,9 +22,31 @@
         base.OnInit(e);
     }
 </script>
+<script type="text/javascript">
+  // The name box of a tree's new entry (TreeListImageTextEditCellTemplate): Enter keeps the name where the tree's
+  // NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
+  function editor_Init(s, e, tree) {
+    var i = document.getElementById(s.id + '_I');
+    if (i) { i.focus(); i.select(); }
+  }
+  function editor_KeyPress(s, e, tree) {
+    if (e.htmlEvent.keyCode != 13) return;
+    e.htmlEvent.preventDefault();
+    hParams.Set('txtNewVis', s.GetText());
+    tree.UpdateEdit();
+  }
+  function editor_LostFocus(s, e, tree) {
+    hParams.Set('txtNewVis', s.GetText());
+  }
+  // The add popup's choice: a visualisation of the chosen schema's entity, named in its box (lhsCBP add).
+  function AddVisualization() {
+    lhsCBP.PerformCallback('add~1|sch~' + cbxPopSchema.GetText() + '|ent~' + lbPopEntity.GetText() + '|name~' + txtPopVisualizationName.GetText());
+    popAddSchemaEntity.Hide();
+  }
+</script>
 <dxrp:ASPxRoundPanel ID="rpl3dVisualization" runat="server" />
 <dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
-<dxhf:ASPxHiddenField ID="hParams" runat="server" />
+<dxhf:ASPxHiddenField ID="hParams" runat="server" ClientInstanceName="hParams" />
 <dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" OnCallback="cbpVisualization_Callback" />
 <dxsp:ASPxSplitter ID="VizSplitter" runat="server">
   <Panes>
@@ -40,9 +62,13 @@
                     <dxtc:TabPage Name="Tab1" Text="Tab1">
                       <ContentCollection>
                         <dxw:ContentControl ID="sourcesContent" runat="server">
-                          <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" />
-                          <dxwtl:ASPxTreeList ID="srcTree" runat="server" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
+                          <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" Text="Add visualisation" AutoPostBack="False">
+                            <ClientSideEvents Click="function(s,e){popAddSchemaEntity.Show();}" />
+                          </dxe:ASPxButton>
+                          <dxwtl:ASPxTreeList ID="srcTree" runat="server" ClientInstanceName="srcTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
+                            <SettingsBehavior AllowFocusedNode="True" FocusNodeOnExpandButtonClick="False" />
+                            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
                       </ContentCollection>
@@ -50,9 +76,13 @@
                     <dxtc:TabPage Name="Tab2" Text="Tab2">
                       <ContentCollection>
                         <dxw:ContentControl ID="LDMContent" runat="server">
-                          <dxe:ASPxButton ID="btnAddEntity" runat="server" />
-                          <dxwtl:ASPxTreeList ID="ldmTree" runat="server" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
+                          <dxe:ASPxButton ID="btnAddEntity" runat="server" Text="Add visualisation" AutoPostBack="False">
+                            <ClientSideEvents Click="function(s,e){popAddSchemaEntity.Show();}" />
+                          </dxe:ASPxButton>
+                          <dxwtl:ASPxTreeList ID="ldmTree" runat="server" ClientInstanceName="ldmTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
+                            <SettingsBehavior AllowFocusedNode="True" FocusNodeOnExpandButtonClick="False" />
+                            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
                       </ContentCollection>
@@ -76,28 +106,60 @@
                 <dxe:ASPxLabel ID="lblVisName" runat="server" />
                 <dxe:ASPxLabel ID="lblFocusEntity" runat="server" />
                 <dxe:ASPxButton ID="btnSave" runat="server" />
-                <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" />
+                <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" Caption="View">
+                  <ClientSideEvents SelectedIndexChanged="function(s,e){contentCBP.PerformCallback('view~'+s.GetText());}" />
+                </dxe:ASPxComboBox>
                 <asp:MultiView ID="mView" runat="server">
                   <asp:View ID="browseView" runat="server">
-                    <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server" />
+                    <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
                     <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" ValueType="System.String" />
                     <dxwgv2:ASPxGridViewExporter ID="gvwFocusEntityGridExport" runat="server" />
                     <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
-                    <dxrp:ASPxRoundPanel ID="relEntRP" runat="server" />
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxrp:ASPxRoundPanel>
+                    <dxrp:ASPxRoundPanel ID="relEntRP" runat="server">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
                     <dxe:ASPxListBox ID="lbxRelEntities" runat="server" />
                     <dxwgv2:ASPxGridViewExporter ID="gvwRelatedEntityGridExport" runat="server" />
                     <dxwgv:ASPxGridView ID="gvwRelatedEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxrp:ASPxRoundPanel>
                   </asp:View>
                   <asp:View ID="designView" runat="server">
-                    <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server" />
+                    <dxcp:ASPxCallbackPanel ID="designViewCBP" runat="server">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
                     <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
-                    <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
-                    <dxwgv:ASPxGridView ID="grdAttributes" runat="server" OnCallback="grdAttributes_Callback" />
-                    <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" />
-                    <dxwgv:ASPxGridView ID="designGrid" runat="server" OnHtmlRowCreated="designGrid_HtmlRowCreated" />
+                    <%-- The focus entity's attributes not chosen yet (grdAttributes, cpEntityName) and the chosen columns (designGrid); the buttons move them. --%>
+                    <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" ClientInstanceName="designTransferCBP" OnCallback="designTransferCBP_Callback">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
+                    <dxwgv:ASPxGridView ID="grdAttributes" runat="server" ClientInstanceName="grdAttributes" KeyFieldName="ObjectId" OnCallback="grdAttributes_Callback">
+                      <SettingsBehavior AllowSelectByRowClick="True" />
+                    </dxwgv:ASPxGridView>
+                    <dxe:ASPxButton ID="btnMoveAllItemsToRight" runat="server" Text="&gt;&gt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){designTransferCBP.PerformCallback('addAll~1|ent~'+grdAttributes.cpEntityName);}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnMoveSelectedItemsToRight" runat="server" Text="&gt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){designTransferCBP.PerformCallback('add~1|ent~'+grdAttributes.cpEntityName+'|selected~'+grdAttributes.GetSelectedKeysOnPage().join(','));}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnMoveSelectedItemsToLeft" runat="server" Text="&lt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){designTransferCBP.PerformCallback('rem~1|ent~'+grdAttributes.cpEntityName);}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" Text="&lt;&lt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){designTransferCBP.PerformCallback('remAll~1|ent~'+grdAttributes.cpEntityName);}" />
+                    </dxe:ASPxButton>
+                    <dxwgv:ASPxGridView ID="designGrid" runat="server" ClientInstanceName="designGrid" OnHtmlRowCreated="designGrid_HtmlRowCreated">
+                      <SettingsBehavior AllowSelectByRowClick="True" />
+                    </dxwgv:ASPxGridView>
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxcp:ASPxCallbackPanel>
                     <dxe:ASPxButton ID="ASPxButton6" runat="server" />
                     <dxe:ASPxButton ID="ASPxButton7" runat="server" />
                     <dxe:ASPxLabel ID="lblDesignRelatedEntity" runat="server" />
@@ -109,14 +171,22 @@
                     <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToLeft" runat="server" />
                     <dxe:ASPxButton ID="btnRelatedMoveAllItemsToLeft" runat="server" />
                     <dxwgv:ASPxGridView ID="relatedDesignGrid" runat="server" />
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxcp:ASPxCallbackPanel>
                   </asp:View>
                   <asp:View ID="searchView" runat="server">
-                    <dxrp:ASPxRoundPanel ID="searchRP" runat="server" />
+                    <dxrp:ASPxRoundPanel ID="searchRP" runat="server">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
                     <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" ValueType="System.String" />
                     <dxwgv:ASPxGridView ID="searchGrid" runat="server" OnCustomButtonCallback="searchGrid_CustomButtonCallback" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="searchGrid_HtmlDataCellPrepared" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnCustomCallback="grid_CustomCallback" />
                     <dxe:ASPxButton ID="btnClear" runat="server" />
                     <dxe:ASPxButton ID="btnAddNewRow" runat="server" />
                     <dxe:ASPxButton ID="btnSearch" runat="server" />
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxrp:ASPxRoundPanel>
                   </asp:View>
                 </asp:MultiView>
               </dxp:PanelContent>
@@ -127,12 +197,17 @@
     </dxsp:SplitterPane>
   </Panes>
 </dxsp:ASPxSplitter>
-<dxpc:ASPxPopupControl ID="popAddSchemaEntity" runat="server">
+<dxpc:ASPxPopupControl ID="popAddSchemaEntity" runat="server" ClientInstanceName="popAddSchemaEntity" HeaderText="Add visualisation">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ValueField="Id" TextField="Name" />
-      <dxe:ASPxListBox ID="lbPopEntity" runat="server" OnCallback="lbPopEntity_Callback" />
-      <dxe:ASPxTextBox ID="txtPopVisualizationName" runat="server" />
+      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ClientInstanceName="cbxPopSchema" ValueField="Id" TextField="Name" Caption="Schema">
+        <ClientSideEvents SelectedIndexChanged="function(s,e){lbPopEntity.PerformCallback(s.GetText());}" />
+      </dxe:ASPxComboBox>
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" ClientInstanceName="lbPopEntity" ValueField="Id" TextField="Name" Caption="Entity" OnCallback="lbPopEntity_Callback" />
+      <dxe:ASPxTextBox ID="txtPopVisualizationName" runat="server" ClientInstanceName="txtPopVisualizationName" Caption="Visualisation name" />
+      <dxe:ASPxButton ID="btnPopAdd" runat="server" Text="Add" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){AddVisualization();}" />
+      </dxe:ASPxButton>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
