@@ -195,6 +195,8 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                     // Expression entries always evaluate as ScriptletDecimal.
                     return this.ExecuteExpression(ruleEntry.Text, ResultType.ScriptletDecimal, parameters);
                 case ParameterType.Rule:
+                case ParameterType.Logic:
+                case ParameterType.RuleName:
                     LogicRule rule;
                     // A rule entry refers to its rule either by name or by id.
                     if (ruleEntry.ExecuteByRuleName)
@@ -208,8 +210,11 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
                     return this.ExecuteRule(rule, parameters);
                 case ParameterType.Static:
+                case ParameterType.Literal:
                     return ruleEntry.Text;
                 case ParameterType.Attribute:
+                case ParameterType.AttributeName:
+                case ParameterType.Input:
                     return this.GetEmptyWhenNullDataForAttribute(ruleEntry.Text);
 
                 case ParameterType.Variable:
@@ -235,9 +240,12 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 switch (entry.Type)
                 {
                     case ParameterType.Attribute:
+                    case ParameterType.AttributeName:
+                    case ParameterType.Input:
                         parameters.Add(this.GetEmptyWhenNullDataForAttribute(entry.Text));
                         break;
                     case ParameterType.Static:
+                    case ParameterType.Literal:
                     case ParameterType.Html:
                         parameters.Add(entry.Text);
                         break;
@@ -245,6 +253,8 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                         parameters.Add(this.GetEmptyWhenNullDataForAttribute(entry.Text));
                         break;
                     case ParameterType.Rule:
+                    case ParameterType.Logic:
+                    case ParameterType.RuleName:
                     case ParameterType.Expression:
                         parameters.Add(this.Execute(entry));
                         break;
@@ -259,10 +269,12 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             object ruleResult;
             switch (rule.RuleType)
             {
-                case RuleType.Conditional:
+                case RuleType.ConditionalRule:
                     ruleResult = this.ExecuteConditionalRule(rule, parameters);
                     break;
 
+                // The rule builder saves its conditional rules (ConditionalRule) as Conditional.
+                case RuleType.Conditional:
                 case RuleType.ConditionalChain:
                     ruleResult = this.ExecuteConditionalChainProcessingRule(rule, parameters);
                     break;

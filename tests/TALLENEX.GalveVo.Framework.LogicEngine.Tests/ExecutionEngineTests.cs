@@ -12,7 +12,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
         [InlineData("xyz", "Abc")]
         public void ConditionalRuleRunsTheBranchItsConditionChooses(string other, string expected)
         {
-            var conditional = new LogicRule(0, "UpperWhenSame", ResultType.String, RuleType.Conditional,
+            var conditional = new LogicRule(0, "UpperWhenSame", ResultType.String, RuleType.ConditionalRule,
                 new List<IRuleChild> { new RuleChild("CompareText"), new RuleChild("Uppercase"), new RuleChild("Capitalize") },
                 null, "Test", "", false, null, null, null, true, 0);
             var engine = EngineFactory.Create(

@@ -56,7 +56,10 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     /// Conditional, so it shares that value.
     /// </summary>
     Attribute = Conditional,
-    AttributeConditions = 39,
+    /// <summary>
+    /// The conditional rules the rule builder saves (ConditionalRule, as Conditional), whose conditions the analyser walks.
+    /// </summary>
+    AttributeConditions = Conditional,
     BusinessRule = 40,
     CompositionColumnRule = 41,
     CompositionTransformation = 42,
@@ -85,6 +88,10 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes
     TransformationRule = 65,
     UserDefinedRule = 66,
     Validate = 67,
-    Value = 68
+    Value = 68,
+    /// <summary>
+    /// A rule whose three children name its condition, true and false rules (the engine's ExecuteConditionalRule).
+    /// </summary>
+    ConditionalRule = 69
   }
 }
