@@ -38,7 +38,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
                 {
                     // A rule reference contributes both the referenced rule's contents and the
                     // entry's own contents.
-                    if (column.ColumnRuleEntry.Type == DataTypes.ParameterType.Rule)
+                    if (column.ColumnRuleEntry.Type == DataTypes.ParameterType.Rule || column.ColumnRuleEntry.Type == DataTypes.ParameterType.Logic)
                     {
                         LogicRule logicRule = _logicEngineAdmin.GetRuleByMasterId(column.ColumnRuleEntry.RuleId);
                         RuleContents columnContent = LogicRuleAnalyser.Analyse(_logicEngineAdmin, logicRule, ddlService);
@@ -49,7 +49,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
                         content.AttributeNames.AddRange(ruleEntryContent.AttributeNames);
                         content.FunctionNames.AddRange(ruleEntryContent.FunctionNames);
                     }
-                    if (column.ColumnRuleEntry.Type == DataTypes.ParameterType.SqlExpression)
+                    if (column.ColumnRuleEntry.Type == DataTypes.ParameterType.SqlExpression || column.ColumnRuleEntry.Type == DataTypes.ParameterType.Input)
                     {
                         // The SQL expression text itself is taken as the attribute name.
                         content.AttributeNames.Add(column.ColumnRuleEntry.Text);
