@@ -31,7 +31,8 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         /// <summary>
         /// The rule builder's rule "IF CompareText(isin, =, XS0000000002) THEN second ELSE other", given to the isin column
-        /// of a composition (rulescope conditional): the preview and a run give each row the rule's value.
+        /// of a composition (rulescope conditional), and isin as an attribute (rulescope simple) given to its other column:
+        /// the preview and a run give each row the rule's value and the attribute's.
         /// </summary>
         [Fact]
         public void ConditionalRuleColumnHoldsTheRuleValueInThePreviewAndTheRun()
@@ -76,6 +77,12 @@ namespace TALLENEX.GalveVo.UI.Tests
             // The second of the picked columns is isin.
             Assert.Null(browser.Callback(CompositionTab, page, "cbkComposition", "cvID~" + composition.Item1 + "|cvdetailID~2|rulescope~conditional|subruleid~" + rule,
                 composition.Item3).Failure);
+            // The first column reads isin through an Input entry, which the composition takes while the function popup keeps
+            // a function (its TOPLEVEL entry).
+            var selector = browser.Get("popSimpleRuleSelector.aspx");
+            Assert.Null(browser.Callback("popSimpleRuleSelector.aspx", selector, "grdRule", "proc~TOPLEVEL|ruleType~R|subruleid~" + compareId + "|subrulevalue~CompareText|paramCount~0").Failure);
+            Assert.Null(browser.Callback(CompositionTab, page, "cbkComposition", "cvID~" + composition.Item1 + "|cvdetailID~1|rulescope~simple|subruletype~Attribute|subruleid~0|subrulevalue~ldm.mm_src."
+                + entity + ".isin|ColDataSource~mm_src", composition.Item3).Failure);
             Assert.Null(browser.Callback(CompositionTab, page, "cbpRuleDetail", "save~1", composition.Item3).Failure);
 
             var matching = admin.AddRule(new LogicRule("match " + entity, ResultType.String, RuleType.Literal, "Matching"), "uitest");
@@ -100,6 +107,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Null(preview.Failure);
             Assert.Contains(">second<", preview.Body);
             Assert.Contains(">other<", preview.Body);
+            Assert.Contains(">XS0000000002<", preview.Body);
 
             var form = new Dictionary<string, string>(composition.Item3) { { "txtRunNote", "logic column" } };
             Assert.Equal("0", RulesCompositionTests.Result(browser.Callback(CompositionTab, page, "cbkRunComposition", "runcomp~" + composition.Item1, form)));
@@ -109,7 +117,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             worker.Status = WorkState.ProcessingSucceeded;
             workflow.UpdateWorkerStatus(worker, 0);
             using (var connection = UiSiteFixture.OpenDatabase())
-            using (var command = new SqlCommand("SELECT isin FROM cdm.[" + composition.Item2 + "] ORDER BY source_row_id", connection))
+            // The first column is EXTERNAL REFERENCE ID_1 in the composition's table, which has an EXTERNAL REFERENCE ID of its own.
+            using (var command = new SqlCommand("SELECT [EXTERNAL REFERENCE ID_1] + '/' + isin FROM cdm.[" + composition.Item2 + "] ORDER BY source_row_id", connection))
             using (var reader = command.ExecuteReader())
             {
                 var values = new List<string>();
@@ -117,7 +126,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 {
                     values.Add(Convert.ToString(reader[0]));
                 }
-                Assert.Equal(new[] { "other", "second" }, values);
+                Assert.Equal(new[] { "XS0000000001/other", "XS0000000002/second" }, values);
             }
         }
 
