@@ -29,6 +29,15 @@
     else if (name == 'save') cbkNewCondition.PerformCallback('saveNew~1');
     else if (name == 'saveas') popupShow('popupSaveAs', true);
     else if (name == 'remove') cbpMain.PerformCallback('remove~1');
+    else if (name == 'select') returnRule();
+  }
+  // Select: hands the rule shown (saved) to the screen that opened the popup and closes it: grdAllRules' cpParentReturnMethod
+  // and cpParentPopup (Page_Load) name its function and popup, on the window that holds the popup.
+  function returnRule() {
+    var id = document.querySelector('[id$=_txtRuleId_I]').value, m = window.parent[grdAllRules.cpParentReturnMethod], p = window.parent[String(grdAllRules.cpParentPopup).split('.').pop()];
+    if (!(parseInt(id, 10) > 0)) { alert('Save the rule first.'); return; }
+    if (typeof m == 'function') m('rule', document.querySelector('[id$=_txtRuleDetail_I]').value, id);
+    if (p && p.Hide) p.Hide();
   }
   function newConditionDone(arg, result) {
     if (arg.indexOf('setupNew') == 0) {
@@ -102,7 +111,7 @@
                                 <dxp:ASPxPanel ID="pnlResults" runat="server">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent3" runat="server">
-                                      <dxwgv:ASPxGridView ID="grdAllRules" runat="server" OnCustomCallback="grdAllRules_CustomCallback" OnPageIndexChanged="grid_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnProcessColumnAutoFilter="grd_ProcessColumnAutoFilter" KeyFieldName="RuleId">
+                                      <dxwgv:ASPxGridView ID="grdAllRules" runat="server" ClientInstanceName="grdAllRules" OnCustomCallback="grdAllRules_CustomCallback" OnPageIndexChanged="grid_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnProcessColumnAutoFilter="grd_ProcessColumnAutoFilter" KeyFieldName="RuleId">
                                         <Columns>
                                           <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
                                           <dxwgv:GridViewDataTextColumn FieldName="RuleId" Caption="Id" />
@@ -135,6 +144,7 @@
                       <dxm:MenuItem Name="save" Text="Save" />
                       <dxm:MenuItem Name="saveas" Text="Save as" />
                       <dxm:MenuItem Name="remove" Text="Delete" />
+                      <dxm:MenuItem Name="select" Text="Select" />
                     </Items>
                     <ClientSideEvents ItemClick="function(s,e){toolbarClick(e.item.name);}" />
                   </dxm:ASPxMenu>

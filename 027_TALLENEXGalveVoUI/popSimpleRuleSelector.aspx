@@ -30,6 +30,14 @@
     window.ruleEntryChanged = true;
     grdRule.SendCallback(arg);
   }
+  // OK (cbkSaveInSessionAndClose): hands the chosen function (its entry, with its parameters, stays in the session) to the
+  // screen that opened the popup and closes it: its function and popup are named by the query's returnJSMethod and
+  // parentPopup (hdnControl), on the window that holds the popup.
+  function returnFunction() {
+    var a = document.querySelector('[id*=_grdRule_] a'), m = window.parent[hdnControl.Get('parentReturnJSMethod')], p = window.parent[hdnControl.Get('parentPopup')];
+    if (typeof m == 'function' && a) m('function', a.textContent, window.chosenRuleId || hidControls.Get('subruleid'));
+    if (p && p.Hide) p.Hide();
+  }
 </script>
 </head>
 <body>
@@ -75,7 +83,7 @@
                   <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
                   <dxwgv:GridViewDataTextColumn FieldName="RuleLabel" Caption="Function">
                     <DataItemTemplate>
-                      <a href="javascript:void(0)" onclick="cbpFunctionFinder.PerformCallback('ruleid~<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>');"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleCleanName"))) %></a>
+                      <a href="javascript:void(0)" onclick="chosenRuleId=<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>;cbpFunctionFinder.PerformCallback('ruleid~'+chosenRuleId);"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleCleanName"))) %></a>
                     </DataItemTemplate>
                   </dxwgv:GridViewDataTextColumn>
                   <dxwgv:GridViewDataTextColumn FieldName="RuleDesc" Caption="Description" />
@@ -182,7 +190,10 @@
   </dxpc:ASPxPopupControl>
   <dxpc:ASPxPopupControl ID="popFunctionBuilder" runat="server" />
   <dxm:ASPxPopupMenu ID="popEntryMenu" runat="server" />
-  <dxcb:ASPxCallback ID="cbkSaveInSessionAndClose" runat="server" OnCallback="cbkSaveInSessionAndClose_Callback" />
+  <input type="button" value="OK" onclick="cbkSaveInSessionAndClose.PerformCallback('close~1');" />
+  <dxcb:ASPxCallback ID="cbkSaveInSessionAndClose" runat="server" ClientInstanceName="cbkSaveInSessionAndClose" OnCallback="cbkSaveInSessionAndClose_Callback">
+    <ClientSideEvents CallbackComplete="function(s,e){returnFunction();}" />
+  </dxcb:ASPxCallback>
   <dxwgv:ASPxGridView ID="grdParameterList" runat="server" OnHtmlDataCellPrepared="grdParameterList_HtmlDataCellPrepared" OnBeforePerformDataSelect="grdParameterList_BeforePerformDataSelect">
     <Columns>
       <dxwgv:GridViewDataTextColumn Name="tplhypFuncParam">

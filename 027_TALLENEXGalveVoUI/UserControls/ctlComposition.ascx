@@ -21,6 +21,19 @@
     timer.SetEnabled(false);
     timer.SetEnabled(true);
   }
+  // The rule menu's Function and Rule (popActionMenu) open the function and rule popups for the column c_hidCV holds, under
+  // the header cbkSetFunctionPopupHeaderText or cbkSetRulePopupHeaderText gives; they hand their choice back through
+  // CloseRuleSelection_COMP, which gives it to the column (cbkComposition_CallBack: rulescope simple or conditional).
+  function OpenRulePopup(popup, page, query, header) {
+    popup.SetHeaderText(header);
+    popup.SetContentUrl(page + '?CVID=' + document.querySelector('[id$=_lblRuleId]').textContent + '&colID=' + c_hidCV.Get('selectedcolid') + '&ruleid=' + c_hidCV.Get('selectedruleid') + query);
+    popup.SetSize(1200, 660);
+    popup.Show();
+  }
+  function CloseRuleSelection_COMP(kind, value, ruleId) {
+    c_cbkComposition.PerformCallback('cvID~' + document.querySelector('[id$=_lblRuleId]').textContent + '|cvdetailID~' + c_hidCV.Get('selectedcolid')
+      + '|rulescope~' + (kind == 'rule' ? 'conditional' : 'simple') + '|subruletype~R|subruleid~' + ruleId + '|subrulevalue~' + value);
+  }
 </script>
 <asp:ObjectDataSource ID="dsRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRulesByType">
   <SelectParameters>
@@ -279,15 +292,17 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" />
-<dxpc:ASPxPopupControl ID="popSelectSimpleRule" runat="server" />
+<dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" ClientInstanceName="c_popRuleSelection" />
+<dxpc:ASPxPopupControl ID="popSelectSimpleRule" runat="server" ClientInstanceName="c_popSelectSimpleRule" />
 <dxpc:ASPxPopupControl ID="popRuleAttributeSelection" runat="server" />
 <dxpc:ASPxPopupControl ID="popRuleFixedValueEntry" runat="server" />
 <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu">
   <Items>
+    <dxm:MenuItem Name="function" Text="Function" />
+    <dxm:MenuItem Name="rule" Text="Rule" />
     <dxm:MenuItem Name="remove" Text="Remove rule" />
   </Items>
-  <ClientSideEvents ItemClick="function(s,e){s.Hide();c_cbkComposition.PerformCallback('RemoveRule~'+c_hidCV.Get('selectedcolid')+'|cvID~'+document.querySelector('[id$=_lblRuleId]').textContent);}" />
+  <ClientSideEvents ItemClick="function(s,e){s.Hide();var c=c_hidCV.Get('selectedcolname');if(e.item.name=='function')cbkSetFunctionPopupHeaderText.PerformCallback(c);else if(e.item.name=='rule')cbkSetRulePopupHeaderText.PerformCallback(c);else c_cbkComposition.PerformCallback('RemoveRule~'+c_hidCV.Get('selectedcolid')+'|cvID~'+document.querySelector('[id$=_lblRuleId]').textContent);}" />
 </dxm:ASPxPopupMenu>
 <dxpc:ASPxPopupControl ID="saveWarnpopup" runat="server">
   <ContentCollection>
@@ -302,8 +317,12 @@
 <dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />
 <dxcb:ASPxCallback ID="cbkSetFixedValuePopupHeaderText" runat="server" OnCallback="cbkSetFixedValuePopupHeaderText_Callback" />
 <dxcb:ASPxCallback ID="cbkSetAttributePopupHeaderText" runat="server" OnCallback="cbkSetAttributePopupHeaderText_Callback" />
-<dxcb:ASPxCallback ID="cbkSetFunctionPopupHeaderText" runat="server" OnCallback="cbkSetFunctionPopupHeaderText_Callback" />
-<dxcb:ASPxCallback ID="cbkSetRulePopupHeaderText" runat="server" OnCallback="cbkSetRulePopupHeaderText_Callback" />
+<dxcb:ASPxCallback ID="cbkSetFunctionPopupHeaderText" runat="server" ClientInstanceName="cbkSetFunctionPopupHeaderText" OnCallback="cbkSetFunctionPopupHeaderText_Callback">
+  <ClientSideEvents CallbackComplete="function(s,e){OpenRulePopup(c_popSelectSimpleRule,'popSimpleRuleSelector.aspx','&rulescope=simple&proc=COMP&coltype=function&parentPopup=c_popSelectSimpleRule&returnJSMethod=CloseRuleSelection_COMP',e.result);}" />
+</dxcb:ASPxCallback>
+<dxcb:ASPxCallback ID="cbkSetRulePopupHeaderText" runat="server" ClientInstanceName="cbkSetRulePopupHeaderText" OnCallback="cbkSetRulePopupHeaderText_Callback">
+  <ClientSideEvents CallbackComplete="function(s,e){OpenRulePopup(c_popRuleSelection,'popRuleSelection.aspx','&rulescope=complex&proc=COMP&process=Delivery&subprocess=Composition&coltype=rule&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_COMP',e.result);}" />
+</dxcb:ASPxCallback>
 <%-- Add columns: the column picker opens in c_popColumnPicker under the header this callback gives, for the chosen focus. --%>
 <dxcb:ASPxCallback ID="cbkSetColPickerPopupHeaderText" runat="server" ClientInstanceName="cbkSetColPickerPopupHeaderText" OnCallback="cbkSetColPickerPopupHeaderText_Callback">
   <ClientSideEvents CallbackComplete="function(s,e){var p=c_popColumnPicker;p.SetHeaderText(e.result);p.SetContentUrl('popColumnPicker.aspx?cvid='+document.querySelector('[id$=_lblRuleId]').textContent+'&focusid='+c_cboFocus.GetValue()+'&focustext='+encodeURIComponent(c_cboFocus.GetText())+'&defaultdatasource='+encodeURIComponent(c_cboDefaultDS.GetText()));p.SetSize(800,500);p.Show();p.UpdatePosition();}" />
