@@ -197,6 +197,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 case ParameterType.Rule:
                 case ParameterType.Logic:
                 case ParameterType.RuleName:
+                case ParameterType.RuleReference:
                     LogicRule rule;
                     // A rule entry refers to its rule either by name or by id.
                     if (ruleEntry.ExecuteByRuleName)
@@ -255,6 +256,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                     case ParameterType.Rule:
                     case ParameterType.Logic:
                     case ParameterType.RuleName:
+                    case ParameterType.RuleReference:
                     case ParameterType.Expression:
                         parameters.Add(this.Execute(entry));
                         break;

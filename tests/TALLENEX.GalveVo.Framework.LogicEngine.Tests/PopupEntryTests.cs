@@ -5,13 +5,14 @@ using Xunit;
 namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
 {
     /// <summary>
-    /// The entries the composition's rule popups save: a column's Logic entry (a rule by its id) and Input entry (an
-    /// attribute), and the RuleName, Literal and AttributeName entries of the rule builder's conditional rules.
+    /// The entries the composition's rule popups save: a column's Logic entry (a rule by its id), RuleReference entry (the
+    /// function popup's function) and Input entry (an attribute), and the RuleName, Literal and AttributeName entries of
+    /// the rule builder's conditional rules.
     /// </summary>
     public class PopupEntryTests
     {
         [Fact]
-        public void LogicEntryRunsItsRuleOverInputLiteralRuleNameAndAttributeNameEntries()
+        public void LogicAndRuleReferenceEntriesRunTheirRulesOverInputLiteralRuleNameAndAttributeNameEntries()
         {
             var cache = new RulesCache();
             cache.AddRule("CompareText", EngineFactory.BuiltIn("CompareText", ResultType.Logical), 100);
@@ -20,10 +21,13 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
             engine.LocalMemory.SetElement("ldm.src.sec", ResultType.Data, new Dictionary<string, string> { { "isin", "XS1" }, { "code", "xs1" } });
             var upper = new RuleEntry(ParameterType.RuleName, "Uppercase") { RuleId = 101 };
             upper.Parameters.Add(new RuleEntry(ParameterType.AttributeName, "ldm.src.sec.code"));
-            var column = new RuleEntry(ParameterType.Logic, "Same code") { RuleId = 100 };
-            column.Parameters.AddRange(new[] { new RuleEntry(ParameterType.Input, "ldm.src.sec.isin"), new RuleEntry(ParameterType.Literal, "="), upper });
+            var function = new RuleEntry(ParameterType.RuleReference, "CompareText") { RuleId = 100 };
+            function.Parameters.AddRange(new[] { new RuleEntry(ParameterType.Input, "ldm.src.sec.isin"), new RuleEntry(ParameterType.Literal, "="), upper });
+            var logic = new RuleEntry(ParameterType.Logic, "Upper code") { RuleId = 101 };
+            logic.Parameters.Add(new RuleEntry(ParameterType.Literal, "xs2"));
 
-            Assert.Equal(true, engine.Execute(column));
+            Assert.Equal(true, engine.Execute(function));
+            Assert.Equal("XS2", engine.Execute(logic));
             Assert.Equal("XS1", engine.Execute(new RuleEntry(ParameterType.Input, "ldm.src.sec.isin")));
         }
 

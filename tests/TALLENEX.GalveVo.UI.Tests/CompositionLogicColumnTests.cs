@@ -131,11 +131,11 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
-        /// The attributes a run reads for a composition: those that a Logic column's conditional rule names and that an
-        /// Input column names.
+        /// The attributes a run reads for a composition: those that a Logic column's conditional rule names, that an Input
+        /// column names and that a function column (RuleReference) gives its function.
         /// </summary>
         [Fact]
-        public void AnalyseListsTheAttributesOfLogicAndInputColumns()
+        public void AnalyseListsTheAttributesOfLogicInputAndFunctionColumns()
         {
             var band = new ConditionalRule(Guid.NewGuid().ToString());
             band.Process = "Delivery";
@@ -149,10 +149,13 @@ namespace TALLENEX.GalveVo.UI.Tests
             var composition = new CompositionRule("uitest analyse");
             composition.Columns.Add(new CompositionRuleColumn { Name = "band", ColumnOrder = 1, ColumnRuleEntry = new RuleEntry(ParameterType.Logic, "band") { RuleId = rule } });
             composition.Columns.Add(new CompositionRuleColumn { Name = "px", ColumnOrder = 2, ColumnRuleEntry = new RuleEntry(ParameterType.Input, "ldm.mm_src.sec.px") });
+            var function = new RuleEntry(ParameterType.RuleReference, "band") { RuleId = rule };
+            function.Parameters.Add(new RuleEntry(ParameterType.Attribute, "ldm.mm_src.sec.cusip"));
+            composition.Columns.Add(new CompositionRuleColumn { Name = "fn", ColumnOrder = 3, ColumnRuleEntry = function });
 
             var contents = new CompositionRuleManager().Analyse(composition, new DDLService());
 
-            Assert.Equal(new[] { "ldm.mm_src.sec.isin", "ldm.mm_src.sec.px" }, contents.AttributeNames.OrderBy(a => a));
+            Assert.Equal(new[] { "ldm.mm_src.sec.cusip", "ldm.mm_src.sec.isin", "ldm.mm_src.sec.px" }, contents.AttributeNames.OrderBy(a => a));
         }
     }
 }

@@ -38,7 +38,8 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
                 {
                     // A rule reference contributes both the referenced rule's contents and the
                     // entry's own contents.
-                    if (column.ColumnRuleEntry.Type == DataTypes.ParameterType.Rule || column.ColumnRuleEntry.Type == DataTypes.ParameterType.Logic)
+                    if (column.ColumnRuleEntry.Type == DataTypes.ParameterType.Rule || column.ColumnRuleEntry.Type == DataTypes.ParameterType.Logic
+                        || column.ColumnRuleEntry.Type == DataTypes.ParameterType.RuleReference)
                     {
                         LogicRule logicRule = _logicEngineAdmin.GetRuleByMasterId(column.ColumnRuleEntry.RuleId);
                         RuleContents columnContent = LogicRuleAnalyser.Analyse(_logicEngineAdmin, logicRule, ddlService);
