@@ -38,7 +38,7 @@
 <dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
 <dxcb:ASPxCallback ID="cbkUseAttributes" runat="server" OnCallback="cbkUseAttributes_Callback" />
 <dxcb:ASPxCallback ID="cbkAddMatchingRule" runat="server" ClientInstanceName="cbkAddMatchingRule" OnCallback="cbkAddMatchingRule_Callback">
-  <ClientSideEvents CallbackComplete="function(s,e){lhsCBP.PerformCallback('refresh~1');contentCBP.PerformCallback('view~setup');}" />
+  <ClientSideEvents CallbackComplete="function(s,e){if(e.result.indexOf('New Rule Id:|')!=0){alert(e.result);return;}popAddSchemaEntity.Hide();lhsCBP.PerformCallback('refresh~1');contentCBP.PerformCallback('view~setup');}" />
 </dxcb:ASPxCallback>
 <dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" OnCallback="MatchingCallBack" />
 <dxsp:ASPxSplitter ID="matchingSplitter" runat="server">
@@ -49,7 +49,9 @@
           <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" ClientInstanceName="lhsCBP" OnCallback="LhsCbpCallback">
             <PanelCollection>
               <dxp:PanelContent ID="PanelContentLhs" runat="server">
-          <dxe:ASPxButton ID="btnAddEntity" runat="server" />
+          <dxe:ASPxButton ID="btnAddEntity" runat="server" Text="Add matching rule" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){popAddSchemaEntity.Show();}" />
+          </dxe:ASPxButton>
           <dxwtl:ASPxTreeList ID="ruleTree" runat="server" ClientInstanceName="ruleTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomJSProperties="tree_CustomJSProperties">
             <Columns>
               <dxwtl:TreeListDataColumn FieldName="RuleName" Caption="Matching rules" />
@@ -223,13 +225,23 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popAddSchemaEntity" runat="server">
+<%-- Add matching rule: the ldm schema (the code lists its enabled entities, whatever the schema sent), an entity, one of
+     its scopes and the rule's name; Add sends them to cbkAddMatchingRule. --%>
+<dxpc:ASPxPopupControl ID="popAddSchemaEntity" runat="server" ClientInstanceName="popAddSchemaEntity" HeaderText="Add matching rule">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" />
-      <dxe:ASPxListBox ID="lbPopEntity" runat="server" OnCallback="LbPopEntityCallback" />
-      <dxe:ASPxComboBox ID="cbxNewScope" runat="server" OnCallback="cbxNewScope_Callback" />
-      <dxe:ASPxTextBox ID="txtPopMatchRuleName" runat="server" />
+      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ClientInstanceName="cbxPopSchema" Caption="Schema">
+        <Items><dxe:ListEditItem Text="LDM" Value="ldm" /></Items>
+        <ClientSideEvents SelectedIndexChanged="function(s,e){lbPopEntity.PerformCallback(s.GetValue());}" />
+      </dxe:ASPxComboBox>
+      <dxe:ASPxListBox ID="lbPopEntity" runat="server" ClientInstanceName="lbPopEntity" ValueField="Id" TextField="Label" Caption="Entity" OnCallback="LbPopEntityCallback">
+        <ClientSideEvents SelectedIndexChanged="function(s,e){cbxNewScope.PerformCallback('load~'+s.GetValue());}" />
+      </dxe:ASPxListBox>
+      <dxe:ASPxComboBox ID="cbxNewScope" runat="server" ClientInstanceName="cbxNewScope" Caption="Scope" OnCallback="cbxNewScope_Callback" />
+      <dxe:ASPxTextBox ID="txtPopMatchRuleName" runat="server" ClientInstanceName="txtPopMatchRuleName" Caption="Rule name" />
+      <dxe:ASPxButton ID="btnPopAdd" runat="server" Text="Add" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){cbkAddMatchingRule.PerformCallback('sch~'+cbxPopSchema.GetValue()+'|ent~'+lbPopEntity.GetValue()+'|scope~'+cbxNewScope.GetValue()+'|name~'+txtPopMatchRuleName.GetText());}" />
+      </dxe:ASPxButton>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>

@@ -982,6 +982,10 @@ namespace DevExpress.Web.ASPxEditors
         protected override void Render(HtmlTextWriter writer)
         {
             base.Render(writer);
+            // As DevExpress's list, the client's GetValue is the selected item's value (its text is GetText).
+            if (Page != null)
+                writer.Write("<script type=\"text/javascript\">(function(c,v){c.GetValue=function(){var e=document.getElementById('" + ClientID + "_I'),k=e?parseInt(e.value,10):-1;return k>=0?v[k]:null;};})(window[\""
+                    + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]," + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(Items.Select(i => Convert.ToString(i.Value, CultureInfo.InvariantCulture)).ToArray()) + ");</script>");
             if (Callback != null)
                 ListRendering.RenderPerformCallback(this, writer);
         }
