@@ -57,7 +57,8 @@
               <dxwtl:TreeListDataColumn FieldName="RuleName" Caption="Matching rules" />
             </Columns>
             <SettingsBehavior AllowFocusedNode="True" FocusNodeOnExpandButtonClick="False" />
-            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
+            <%-- A rule's row (level 2 in the tree's cpData) loads the rule; an entity's row has no rule to load. --%>
+            <ClientSideEvents FocusedNodeChanged="function(s,e){var k=s.GetFocusedNodeKey();if(s.cpData[k]==2)contentCBP.PerformCallback('load~'+k);}" />
           </dxwtl:ASPxTreeList>
               </dxp:PanelContent>
             </PanelCollection>

@@ -1453,8 +1453,6 @@ namespace DevExpress.Web.ASPxTreeList
         {
             base.OnPreRender(e);
             EnsureDataHierarchy();
-            if (CustomJSProperties != null)
-                CustomJSProperties(this, new TreeListCustomJSPropertiesEventArgs(JSProperties));
         }
 
         protected override void RenderContents(HtmlTextWriter writer)
@@ -1490,6 +1488,9 @@ namespace DevExpress.Web.ASPxTreeList
 
         protected override void Render(HtmlTextWriter writer)
         {
+            // The cp* properties are given whenever the tree renders, also in a callback (which renders without PreRender).
+            if (CustomJSProperties != null)
+                CustomJSProperties(this, new TreeListCustomJSPropertiesEventArgs(JSProperties));
             base.Render(writer);
             if (Page == null)
                 return;
