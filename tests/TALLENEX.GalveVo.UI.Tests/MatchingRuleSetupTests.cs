@@ -1,0 +1,91 @@
+using System;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>
+    /// The matching manager's setup in headless Chromium: the first matching rule of an ldm entity, which its tree does
+    /// not list before it has one.
+    /// </summary>
+    [Collection("UI site")]
+    public class MatchingRuleSetupTests
+    {
+        private const string Tree = "var row=function(t,rule){return Array.prototype.filter.call(document.querySelectorAll('[id$=_ruleTree] tr'),function(r){"
+                                    + "return r.innerText.trim().endsWith(t)&&!!r.querySelector('[vItem]')==rule;})[0];};";
+        private const string Choose = "var choose=function(f,t){for(var i=0;i<f.options.length;i++)if(f.options[i].text.trim()==t)f.selectedIndex=i;f.dispatchEvent(new Event('change'));};";
+        private const string Link = "var link=function(t){return Array.prototype.filter.call(document.querySelectorAll('[id$=_grdMatchRules] a'),function(a){return a.textContent.trim()==t;})[0];};";
+        private const string Content = "return document.querySelector('[id$=_contentCBP]').innerText;";
+
+        private readonly UiSiteFixture _site;
+
+        public MatchingRuleSetupTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        /// <summary>
+        /// Add matching rule asks for the schema, the entity, its scope and a name, and the rule shows in the setup view and
+        /// under its entity in the tree. On the tab opened again, a click on the entity's row (no rule active yet) loads
+        /// nothing and fails nothing; its rule opens, takes a match key on isin with a quality, and is saved with it.
+        /// </summary>
+        [Fact]
+        public void FirstMatchingRuleOfAnEntityIsAddedOpenedAndTakesAMatchKey()
+        {
+            var label = "mr" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var name = label + " rule";
+            TestModel.CreateLdmEntity(_site.SignIn(), label, "isin");
+            long rule = 0;
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=782");
+                    chromium.Run(Choose + "window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('input[value=\"Add matching rule\"]').click();choose(document.getElementById(cbxPopSchema.id+'_I'),'LDM');");
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lbPopEntity.id).innerText.indexOf(arguments[0])>=0;", label));
+                    chromium.Run(Choose + "choose(document.getElementById(lbPopEntity.id+'_I'),arguments[0]);", label);
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(cbxNewScope.id).innerText.indexOf('None')>=0;"));
+                    chromium.Run(Choose + "choose(document.getElementById(cbxNewScope.id+'_I'),'None');document.getElementById(txtPopMatchRuleName.id+'_I').value=arguments[0];"
+                                 + "document.getElementById(popAddSchemaEntity.id).querySelector('input[value=Add]').click();", name);
+                    chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name + " Scope: None"));
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],false);", label));
+                    rule = Convert.ToInt64(Scalar("SELECT master_rule_id FROM adm.rules WHERE rule_name = @name AND enabled = 1", "@name", name));
+
+                    chromium.Go("pagACInvest.aspx?tabid=782");
+                    chromium.Run(Tree + "window.alerts=[];window.alert=function(m){alerts.push(m);};window.loads=0;var p=contentCBP.PerformCallback;contentCBP.PerformCallback=function(){loads++;return p.apply(this,arguments);};"
+                                 + "row(arguments[0],false).click();", label);
+                    chromium.WaitFor(() => (string)chromium.Run("return String(ruleTree.GetFocusedNodeKey());") != "");
+                    chromium.Run(Tree + "row(arguments[0],false).querySelector('a').click();", label);
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],true);", name));
+                    Assert.Equal(0L, Convert.ToInt64(chromium.Run("return loads;")));
+                    chromium.Run(Tree + "row(arguments[0],true).click();", name);
+                    chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name));
+
+                    chromium.Run(Link + "link('New').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('input[id$=_btnDisplayAttributes_I]');"));
+                    chromium.Run(Choose + Link + "document.querySelector('input[id$=_btnDisplayAttributes_I]').value='isin';choose(document.querySelector('[id$=_DXEditFormTable] select'),'Good Match');link('Update').click();");
+                    chromium.WaitFor(() => !(bool)chromium.Run("return !!document.querySelector('input[id$=_btnDisplayAttributes_I]');"));
+                    Assert.Matches("1\\s+isin\\s+Good Match", (string)chromium.Run("return document.querySelector('[id$=_grdMatchRules]').innerText;"));
+                    chromium.Run("document.querySelector('input[value=Save]').click();");
+                    chromium.WaitFor(() => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rules r JOIN adm.child_rules c ON c.parent_rule_id = r.rule_id WHERE r.master_rule_id = @id AND r.enabled = 1 AND c.child_rule = @name", "@id", rule, "@name", name + " MatchRuleChild 1")) == 1);
+                    Assert.Empty((object[])chromium.Run("return alerts;"));
+                }
+                finally
+                {
+                    if (rule != 0)
+                    {
+                        MappingMatchingTests.DeleteRule(rule);
+                    }
+                }
+            }
+        }
+
+        private static object Scalar(string sql, params object[] parameters)
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                return UiSiteFixture.Scalar(connection, sql, parameters);
+            }
+        }
+    }
+}
