@@ -152,6 +152,8 @@ namespace TALLENEX.GalveVo.UI
                             RuleId = ruleId,
                             RuleName = ruleName,
                             RuleLabel = ruleName,
+                            EntityId = entityId,
+                            EntityLabel = parentNode.GetValue("EntityLabel") as string,
                             EntityName = entityName,
                             SchemaName = schemaName,
                             RuleType = 15
@@ -178,7 +180,7 @@ namespace TALLENEX.GalveVo.UI
                         LoadLhsTreeContent(this.ruleTree);
                         var newRules = this.ruleTree.GetVisibleNodes();
                         var ruleTreeNode =
-                            newRules.Where(w => w.Level==1 && (long)w.GetValue("EntityId") == _activeMatchingRule.EntityId);
+                            newRules.Where(w => w.Level==1 && (long)w.GetValue("EntityId") == entityId);
                         ruleTreeNode.FirstOrDefault().Expanded = true;
                     }
                     else

@@ -80,6 +80,56 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// The tree's name box (an entity's add button, Enter) adds a rule of no scope where the entity has no rule left:
+        /// here its saved rule is deleted after the save (as by another user), while the tree still lists the entity. The
+        /// new rule is listed under the entity's row.
+        /// </summary>
+        [Fact]
+        public void RuleNamedInTheTreesBoxIsListedUnderItsEntityWhenTheEntityHasNoRuleLeft()
+        {
+            var label = "mr" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            TestModel.CreateLdmEntity(_site.SignIn(), label, "isin");
+            long rule = 0;
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=782");
+                    chromium.Run(Choose + "window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('input[value=\"Add matching rule\"]').click();choose(document.getElementById(cbxPopSchema.id+'_I'),'LDM');");
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lbPopEntity.id).innerText.indexOf(arguments[0])>=0;", label));
+                    chromium.Run(Choose + "choose(document.getElementById(lbPopEntity.id+'_I'),arguments[0]);", label);
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(cbxNewScope.id).innerText.indexOf('None')>=0;"));
+                    chromium.Run(Choose + "choose(document.getElementById(cbxNewScope.id+'_I'),'None');document.getElementById(txtPopMatchRuleName.id+'_I').value=arguments[0]+' saved';"
+                                 + "document.getElementById(popAddSchemaEntity.id).querySelector('input[value=Add]').click();", label);
+                    chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + label + " saved"));
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],false);", label));
+                    rule = Convert.ToInt64(Scalar("SELECT master_rule_id FROM adm.rules WHERE rule_name = @name AND enabled = 1", "@name", label + " saved"));
+                    chromium.Run("document.querySelector('[id$=_ruleTree]').setAttribute('data-old','1');document.querySelector('input[value=Save]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("var t=document.querySelector('[id$=_ruleTree]');return !!t&&!t.hasAttribute('data-old');"));
+                    MappingMatchingTests.DeleteRule(rule);
+
+                    chromium.Run(Tree + "row(arguments[0],false).querySelector('[id*=btnAddVis_]').click();", label);
+                    const string Box = "document.querySelector('input[id*=txtVisName_EDT_][id$=_I]')";
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + ";"));
+                    chromium.Run("var b=" + Box + ";b.value=arguments[0];b.dispatchEvent(new KeyboardEvent('keypress',{keyCode:13,bubbles:true,cancelable:true}));", label + " boxed");
+                    const string Error = "document.querySelector('[id$=_ruleTree] .dxtlError')";
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],true)||alerts.length>0||!!" + Error + ";", label + " boxed"));
+                    Assert.Equal("", chromium.Run("var e=" + Error + ";return e?e.textContent:'';"));
+                    Assert.Empty((object[])chromium.Run("return alerts;"));
+                    Assert.Matches(label + "\\s+" + label + " boxed", (string)chromium.Run("return document.querySelector('[id$=_ruleTree]').innerText;"));
+                }
+                finally
+                {
+                    if (rule != 0)
+                    {
+                        MappingMatchingTests.DeleteRule(rule);
+                    }
+                }
+            }
+        }
+
         private static object Scalar(string sql, params object[] parameters)
         {
             using (var connection = UiSiteFixture.OpenDatabase())
