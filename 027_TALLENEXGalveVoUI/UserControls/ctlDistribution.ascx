@@ -14,7 +14,7 @@
 <%@ Register Src="~/UserControls/ctlFolderSelection.ascx" TagPrefix="uc" TagName="ctlFolderSelection" %>
 <asp:ObjectDataSource ID="dsDFD" runat="server" TypeName="TALLENEX.GalveVo.Distribution.Helpers.DistributionFileDefinitionHelper" SelectMethod="GetDistributionFileDefinitions" />
 <asp:ObjectDataSource ID="dsFileFormats" runat="server" TypeName="TALLENEX.GalveVo.Service.Import.ImportHelpers.ImportDataFileFormatAdmin" SelectMethod="GetFileFormatsForDistribution" />
-<asp:ObjectDataSource ID="dsFileFormatTypes" runat="server" />
+<asp:ObjectDataSource ID="dsFileFormatTypes" runat="server" TypeName="TALLENEX.GalveVo.Service.Import.ImportHelpers.ImportDataFileFormatTypeAdmin" SelectMethod="GetFileFormatTypesForDistribution" />
 <asp:ObjectDataSource ID="dsFileLocs" runat="server" TypeName="TALLENEX.GalveVo.Service.Import.ImportHelpers.ImportDataFileLocationAdmin" SelectMethod="GetFileLocations" />
 <asp:ObjectDataSource ID="dsFTPLocs" runat="server" TypeName="TALLENEX.GalveVo.Service.Import.ImportHelpers.ImportDataFileFtpLocationAdmin" SelectMethod="GetFileFtpLocations" />
 <asp:ObjectDataSource ID="dsDataSubTypes" runat="server" />
@@ -49,6 +49,7 @@
                           <dxwgv:GridViewDataTextColumn FieldName="FileDistributionName" Caption="Distribution" />
                         </Columns>
                         <SettingsBehavior AllowSelectSingleRowOnly="true" AllowSelectByRowClick="true" />
+                        <ClientSideEvents SelectionChanged="function(s,e){cbpDistributionTab.PerformCallback('fddselected~1');}" />
                       </dxwgv:ASPxGridView>
                     </dxsp:SplitterContentControl>
                   </ContentCollection>
@@ -64,7 +65,7 @@
                         <ClientSideEvents ItemClick="function(s,e){e.processOnServer=false;cbpDistribution.PerformCallback(e.item.name=='new'?'newfdd~1':'save~1');}" />
                       </dxm:ASPxMenu>
                       <dxe:ASPxLabel ID="lblMessage" runat="server" />
-                      <dxcp:ASPxCallbackPanel ID="cbpDistributionTab" runat="server" OnCallback="CbpDistributionTabCallback">
+                      <dxcp:ASPxCallbackPanel ID="cbpDistributionTab" runat="server" ClientInstanceName="cbpDistributionTab" OnCallback="CbpDistributionTabCallback">
                         <PanelCollection>
                           <dxp:PanelContent ID="PanelContentDistributionTab" runat="server">
                             <dxtc:ASPxPageControl ID="pgcMain" runat="server">
@@ -81,12 +82,19 @@
                                             <dxe:ASPxTextBox ID="txtFileShortDesc" runat="server" />
                                             <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
                                             <dxe:ASPxComboBox ID="cboDFDFileFormats" runat="server" DataSourceID="dsFileFormats" ValueField="FileFormaId" TextField="Description" />
-                                            <dxe:ASPxButton ID="btnFDDCustom" runat="server" />
+                                            <dxe:ASPxButton ID="btnFDDCustom" runat="server" Text="Formats..." AutoPostBack="False">
+                                              <ClientSideEvents Click="function(s,e){popFileFormats.Show();cbpFileFormat.PerformCallback('initialise~1');}" />
+                                            </dxe:ASPxButton>
                                             <dxe:ASPxLabel ID="ASPxLabel20" runat="server" />
-                                            <dxe:ASPxComboBox ID="cboTagTypes" runat="server" DataSourceID="TagTypesObjDS" ValueField="TagTypeId" TextField="TagTypeName" />
+                                            <dxe:ASPxComboBox ID="cboTagTypes" runat="server" DataSourceID="TagTypesObjDS" ValueField="TagTypeId" TextField="TagTypeName">
+                                              <ClientSideEvents SelectedIndexChanged="function(s,e){cbpRefreshTags.PerformCallback('Id~'+s.GetValue());}" />
+                                            </dxe:ASPxComboBox>
                                             <dxe:ASPxLabel ID="ASPxLabel11" runat="server" />
-                                            <dxcp:ASPxCallbackPanel ID="cbpRefreshTags" runat="server" OnCallback="CbpRefreshTagsCallback" />
+                                            <dxcp:ASPxCallbackPanel ID="cbpRefreshTags" runat="server" ClientInstanceName="cbpRefreshTags" OnCallback="CbpRefreshTagsCallback">
+                                              <PanelCollection><dxp:PanelContent runat="server">
                                             <dxe:ASPxComboBox ID="cboTags" runat="server" DataSourceID="TagsObjDS" ValueField="LookUpId" TextField="LookUpValue" />
+                                              </dxp:PanelContent></PanelCollection>
+                                            </dxcp:ASPxCallbackPanel>
                                             <dxrp:ASPxRoundPanel ID="rpException" runat="server" />
                                             <dxe:ASPxDropDownEdit ID="cboSeverity" runat="server">
                                               <DropDownWindowTemplate>
@@ -154,31 +162,32 @@
     <dxe:ListEditItem Text="FTP" Value="1" />
     <dxe:ListEditItem Text="Database" Value="2" />
   </Items>
+  <ClientSideEvents SelectedIndexChanged="function(s,e){cbpFileLocation.PerformCallback('loadStorage~1');}" />
 </dxe:ASPxComboBox>
-                                            <asp:MultiView ID="locationView" runat="server">
-                                              <asp:View ID="fileLocationView" runat="server">
-                                                <dxcp:ASPxCallbackPanel ID="cbpFileLocation" runat="server" OnCallback="CbpFileLocationCallback">
+                                                <dxcp:ASPxCallbackPanel ID="cbpFileLocation" runat="server" ClientInstanceName="cbpFileLocation" OnCallback="CbpFileLocationCallback">
                                                   <PanelCollection>
                                                     <dxp:PanelContent ID="PanelContent4" runat="server">
-                                                      <dxe:ASPxTextBox ID="txtCurrentFileLocation" runat="server" />
-                                                      <dxe:ASPxButton ID="cmdClear" runat="server" />
-                                                      <dxwgv:ASPxGridView ID="grdFileLocs" runat="server" DataSourceID="dsFileLocs" KeyFieldName="LocationId" OnHtmlEditFormCreated="GrdFileLocsHtmlEditFormCreated" OnRowInserting="GrdFileLocsRowInserting" OnRowUpdating="GrdFileLocsRowUpdating">
+                                            <asp:MultiView ID="locationView" runat="server">
+                                              <asp:View ID="fileLocationView" runat="server">
+                                                      <dxe:ASPxTextBox ID="txtCurrentFileLocation" runat="server" ReadOnly="True" />
+                                                      <dxe:ASPxButton ID="cmdClear" runat="server" Text="Clear" AutoPostBack="False">
+                                                        <ClientSideEvents Click="function(s,e){cbpFileLocation.PerformCallback('filelocclear~1');}" />
+                                                      </dxe:ASPxButton>
+                                                      <dxwgv:ASPxGridView ID="grdFileLocs" runat="server" DataSourceID="dsFileLocs" KeyFieldName="LocationId" EnableCallBacks="False" OnHtmlEditFormCreated="GrdFileLocsHtmlEditFormCreated" OnRowInserting="GrdFileLocsRowInserting" OnRowUpdating="GrdFileLocsRowUpdating">
                                                         <Columns>
-                                                          <dxwgv:GridViewDataTextColumn FieldName="LocationName">
-                                                            <EditItemTemplate>
-                                                              <dxe:ASPxButtonEdit ID="btnFileLocPopup" runat="server" />
-                                                            </EditItemTemplate>
-                                                          </dxwgv:GridViewDataTextColumn>
+                                                          <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" NewButton-Visible="True" EditButton-Visible="True" />
+                                                          <dxwgv:GridViewDataTextColumn FieldName="LocationName" Caption="Folder" />
                                                         </Columns>
+                                                        <SettingsBehavior AllowSelectSingleRowOnly="true" />
+                                                        <ClientSideEvents SelectionChanged="function(s,e){cbpFileLocation.PerformCallback('filelocselect~1');}" />
                                                         <Templates>
                                                           <EditForm>
-                                                            <uc:StorageDetail ID="storageFileSysDetail" runat="server" />
+                                                            <uc:StorageDetail ID="storageFileSysDetail" runat="server" StorageLocationType="FileSystem" />
+                                                            <dxwgv:ASPxGridViewTemplateReplacement runat="server" ReplacementType="EditFormUpdateButton" />
+                                                            <dxwgv:ASPxGridViewTemplateReplacement runat="server" ReplacementType="EditFormCancelButton" />
                                                           </EditForm>
                                                         </Templates>
                                                       </dxwgv:ASPxGridView>
-                                                    </dxp:PanelContent>
-                                                  </PanelCollection>
-                                                </dxcp:ASPxCallbackPanel>
                                               </asp:View>
                                               <asp:View ID="ftpLocationView" runat="server">
                                                 <dxcp:ASPxCallbackPanel ID="cbpFtpLocation" runat="server" ClientInstanceName="cbpFtpLocation" OnCallback="CbpFtpLocationCallback">
@@ -197,9 +206,12 @@
                                                 </dxcp:ASPxCallbackPanel>
                                               </asp:View>
                                               <asp:View ID="databaseConnectionView" runat="server">
-                                                <uc:StorageDetail ID="storageDatabaseConnection" runat="server" />
+                                                <uc:StorageDetail ID="storageDatabaseConnection" runat="server" StorageLocationType="Database" />
                                               </asp:View>
                                             </asp:MultiView>
+                                                    </dxp:PanelContent>
+                                                  </PanelCollection>
+                                                </dxcp:ASPxCallbackPanel>
                                           </dxp:PanelContent>
                                         </PanelCollection>
                                       </dxcp:ASPxCallbackPanel>
@@ -229,22 +241,42 @@
     </dxp:PanelContent>
   </PanelCollection>
 </dxrp:ASPxRoundPanel>
-<dxpc:ASPxPopupControl ID="popFileFormats" runat="server">
+<dxpc:ASPxPopupControl ID="popFileFormats" runat="server" ClientInstanceName="popFileFormats" HeaderText="File Formats">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-      <dxm:ASPxMenu ID="ASPxMenu1" runat="server" />
-      <dxcp:ASPxCallbackPanel ID="cbpFileFormat" runat="server" OnCallback="CbpFileFormatCallBack" />
-      <dxwgv:ASPxGridView ID="grdFileFormats" runat="server" DataSourceID="dsFileFormats" KeyFieldName="FileFormaId" />
-      <dxcp:ASPxCallbackPanel ID="cbpResetFileFormatFields" runat="server" OnCallback="CbpResetFileFormatFieldsCallBack" />
+      <dxm:ASPxMenu ID="ASPxMenu1" runat="server">
+        <Items>
+          <dxm:MenuItem Name="New" Text="New" />
+          <dxm:MenuItem Name="Save" Text="Save" />
+        </Items>
+        <ClientSideEvents ItemClick="function(s,e){cbpFileFormat.PerformCallback(e.item.name=='New'?'formatnew~1':'update~1');}" />
+      </dxm:ASPxMenu>
+      <dxcp:ASPxCallbackPanel ID="cbpFileFormat" runat="server" ClientInstanceName="cbpFileFormat" OnCallback="CbpFileFormatCallBack">
+        <ClientSideEvents EndCallback="function(s,e){cbpDistributionTab.PerformCallback('refreshformatlist~1');}" />
+        <PanelCollection><dxp:PanelContent runat="server">
+      <dxwgv:ASPxGridView ID="grdFileFormats" runat="server" DataSourceID="dsFileFormats" KeyFieldName="FileFormaId">
+        <Columns>
+          <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
+          <dxwgv:GridViewDataTextColumn FieldName="Description" Caption="File Format" />
+        </Columns>
+        <SettingsBehavior AllowSelectSingleRowOnly="true" />
+        <ClientSideEvents SelectionChanged="function(s,e){cbpFileFormat.PerformCallback('formatselect~1');}" />
+      </dxwgv:ASPxGridView>
+      <dxcp:ASPxCallbackPanel ID="cbpResetFileFormatFields" runat="server" ClientInstanceName="cbpResetFileFormatFields" OnCallback="CbpResetFileFormatFieldsCallBack">
+        <PanelCollection><dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="ASPxLabel18" runat="server" />
       <dxe:ASPxTextBox ID="txtFileFormatName" runat="server" />
       <dxe:ASPxLabel ID="lblFileType" runat="server" />
-      <dxe:ASPxComboBox ID="cboFileType" runat="server" />
+      <dxe:ASPxComboBox ID="cboFileType" runat="server" DataSourceID="dsFileFormatTypes" TextField="TypeName" ValueField="FileTypeId" ValueType="System.Int32">
+        <ClientSideEvents SelectedIndexChanged="function(s,e){cbpResetFileFormatFields.PerformCallback('changetype~'+s.GetValue());}" />
+      </dxe:ASPxComboBox>
       <dxp:ASPxPanel ID="pnlXSD" runat="server">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent5" runat="server">
             <dxe:ASPxLabel ID="ASPxLabel52" runat="server" />
-            <dxe:ASPxButtonEdit ID="btnXSD" runat="server" />
+            <dxe:ASPxButtonEdit ID="btnXSD" runat="server" ClientInstanceName="btnXSD">
+              <ClientSideEvents ButtonClick="function(s,e){popSelectFileLocation.Show();}" />
+            </dxe:ASPxButtonEdit>
             <dxp:ASPxPanel ID="pnlSubTypes" runat="server">
               <PanelCollection>
                 <dxp:PanelContent ID="PanelContent6" runat="server">
@@ -262,9 +294,23 @@
                         <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
                         <dxe:ASPxTextBox ID="txtIgnoreTrailerRow" runat="server" />
                         <dxe:ASPxLabel ID="ASPxLabel8" runat="server" />
-                        <dxe:ASPxComboBox ID="cboHeadDelimiters" runat="server" />
+                        <dxe:ASPxComboBox ID="cboHeadDelimiters" runat="server">
+                          <Items>
+                            <dxe:ListEditItem Text="," Value="," />
+                            <dxe:ListEditItem Text=";" Value=";" />
+                            <dxe:ListEditItem Text="|" Value="|" />
+                            <dxe:ListEditItem Text="tab" Value="/t" />
+                          </Items>
+                        </dxe:ASPxComboBox>
                         <dxe:ASPxLabel ID="ASPxLabel9" runat="server" />
-                        <dxe:ASPxComboBox ID="cboBodyDelimiters" runat="server" />
+                        <dxe:ASPxComboBox ID="cboBodyDelimiters" runat="server">
+                          <Items>
+                            <dxe:ListEditItem Text="," Value="," />
+                            <dxe:ListEditItem Text=";" Value=";" />
+                            <dxe:ListEditItem Text="|" Value="|" />
+                            <dxe:ListEditItem Text="tab" Value="/t" />
+                          </Items>
+                        </dxe:ASPxComboBox>
                         <dxe:ASPxLabel ID="ASPxLabel10" runat="server" />
                         <dxe:ASPxTextBox ID="txtHeaderRow" runat="server" />
                         <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
@@ -287,13 +333,17 @@
           </dxp:PanelContent>
         </PanelCollection>
       </dxp:ASPxPanel>
+        </dxp:PanelContent></PanelCollection>
+      </dxcp:ASPxCallbackPanel>
+        </dxp:PanelContent></PanelCollection>
+      </dxcp:ASPxCallbackPanel>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popSelectFileLocation" runat="server">
+<dxpc:ASPxPopupControl ID="popSelectFileLocation" runat="server" ClientInstanceName="popSelectFileLocation" HeaderText="XSD File">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
-      <uc:ctlFolderSelection ID="FolderSelection1" runat="server" />
+      <uc:ctlFolderSelection ID="FolderSelection1" runat="server" DisplayFiles="True" FileExtentionFilter=".xsd" ParentButtonEditClientId="btnXSD" ParentPopupClientInstanceName="popSelectFileLocation" SelectedFolderClientInstanceName="txtSelectedXsd" UsePathButtonClientInstanceName="btnUseXsdPath" CloseButtonClientInstanceName="btnCloseXsd" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>

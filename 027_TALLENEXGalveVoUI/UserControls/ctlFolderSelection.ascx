@@ -7,6 +7,7 @@
 <dxcp:ASPxCallbackPanel ID="cbpFolder" runat="server" />
 <dxe:ASPxTextBox ID="txtSelectedFolder" runat="server" />
 <dxwtl:ASPxTreeList ID="treeList" runat="server" OnVirtualModeCreateChildren="treeList_VirtualModeCreateChildren" OnVirtualModeNodeCreating="treeList_VirtualModeNodeCreating" OnCustomJSProperties="treeList_CustomJSProperties">
+  <Columns><dxwtl:TreeListDataColumn FieldName="name" Caption="Folder" /></Columns>
   <SettingsBehavior AllowFocusedNode="True" />
 </dxwtl:ASPxTreeList>
 <dxe:ASPxButton ID="btnUsePath" runat="server" />

@@ -757,7 +757,18 @@ namespace DevExpress.Web.ASPxEditors
         /// been bound and holds no items yet (none kept in view state) binds itself.</summary>
         public bool RequiresDataBinding
         {
-            get { return !Bound && !string.IsNullOrEmpty(DataSourceID) && Items.Count == 0; }
+            get { return changed || !Bound && !string.IsNullOrEmpty(DataSourceID) && Items.Count == 0; }
+        }
+
+        bool changed;
+
+        /// <summary>As a data-bound control does on load: a later change of the data source (its select parameters)
+        /// binds the list again before it renders.</summary>
+        public void Watch(Control owner)
+        {
+            var source = string.IsNullOrEmpty(DataSourceID) ? null : DataHelper.FindDataSource(owner, DataSourceID);
+            if (source != null)
+                source.GetView(DataMember ?? string.Empty).DataSourceViewChanged += (s, e) => changed = true;
         }
 
         public void DataBind(Control owner)
@@ -765,6 +776,7 @@ namespace DevExpress.Web.ASPxEditors
             if (DataSource == null && string.IsNullOrEmpty(DataSourceID))
                 return;
             Bound = true;
+            changed = false;
             Items.Clear();
             foreach (object row in DataHelper.Select(owner, DataSource, DataSourceID, DataMember))
                 Items.Add(CreateItem(row));
@@ -898,6 +910,12 @@ namespace DevExpress.Web.ASPxEditors
             data.DataBind(this);
             if (value != null)
                 SelectedIndex = Items.IndexOfValue(value);
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            data.Watch(this);
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -1133,6 +1151,12 @@ namespace DevExpress.Web.ASPxEditors
         {
             OnDataBinding(EventArgs.Empty);
             DataBindItems();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            data.Watch(this);
         }
 
         protected override void OnPreRender(EventArgs e)

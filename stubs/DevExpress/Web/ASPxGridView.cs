@@ -493,6 +493,9 @@ namespace DevExpress.Web.ASPxGridView
                 selectedKeys.Add(key);
             else
                 selectedKeys.Remove(key);
+            // The rows' check boxes are made with the rows: rows made before the selection changed are made again.
+            if (!IsEditing)
+                ChildControlsCreated = false;
         }
 
         internal void SelectAllRows()
@@ -861,7 +864,12 @@ namespace DevExpress.Web.ASPxGridView
                 if (RowInserting != null)
                     RowInserting(this, args);
                 if (args.Cancel)
+                {
+                    // The handler may have written the row itself: the grid reads its data again.
+                    dataRows = null;
+                    InvalidateRows();
                     return;
+                }
                 if (GetDataSourceControl() == null)
                 {
                     // Rows bound from a DataSource object cannot be inserted by the grid: RowInserted gets the exception to handle.
@@ -887,7 +895,12 @@ namespace DevExpress.Web.ASPxGridView
                 if (RowUpdating != null)
                     RowUpdating(this, args);
                 if (args.Cancel)
+                {
+                    // The handler may have written the row itself: the grid reads its data again.
+                    dataRows = null;
+                    InvalidateRows();
                     return;
+                }
                 if (GetDataSourceControl() == null)
                 {
                     // Rows bound from a DataSource object cannot be updated by the grid: RowUpdated gets the exception to handle.

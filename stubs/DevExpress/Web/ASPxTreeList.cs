@@ -1453,13 +1453,14 @@ namespace DevExpress.Web.ASPxTreeList
         {
             base.OnPreRender(e);
             EnsureDataHierarchy();
-            if (CustomJSProperties != null)
-                CustomJSProperties(this, new TreeListCustomJSPropertiesEventArgs(JSProperties));
         }
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
             EnsureChildControls();
+            // Raised as the tree renders, so a callback (which skips PreRender) sends the cp* properties too.
+            if (CustomJSProperties != null)
+                CustomJSProperties(this, new TreeListCustomJSPropertiesEventArgs(JSProperties));
             foreach (TableRow tableRow in table.Rows)
             {
                 var row = tableRow as NodeRow;
