@@ -9,6 +9,7 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxPopupControl" TagPrefix="dxpc" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxRoundPanel" TagPrefix="dxrp" %>
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
+<asp:ObjectDataSource ID="dsTimeZones" runat="server" TypeName="TALLENEX.GalveVo.UI.SourceData" SelectMethod="getSystemTimeZoneList" />
 <asp:ObjectDataSource ID="dsPlans" runat="server" TypeName="TALLENEX.GalveVo.Schedule.Helpers.SchedulePlanAdmin" SelectMethod="GetSchedulePlansByPlanType">
   <SelectParameters><asp:Parameter Name="schedulePlanType" DefaultValue="distribution" /></SelectParameters>
 </asp:ObjectDataSource>
@@ -21,7 +22,7 @@
 <dxrp:ASPxRoundPanel ID="rpnlHeader" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent3" runat="server">
-      <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
+      <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" ClientInstanceName="cbpMain" OnCallback="cbpMain_CallBack">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent6" runat="server">
             <dxsp:ASPxSplitter ID="distributionScheduleSplitter" runat="server">
@@ -29,12 +30,13 @@
                 <dxsp:SplitterPane Name="Pane1">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="LHSPane" runat="server">
-                      <dxwgv:ASPxGridView ID="grdPlanList" runat="server" DataSourceID="dsPlans" KeyFieldName="SchedulePlanId" OnProcessColumnAutoFilter="grdPlanList_ProcessColumnAutoFilter" OnCustomCallback="grdPlanList_CustomCallback">
+                      <dxwgv:ASPxGridView ID="grdPlanList" runat="server" ClientInstanceName="grdPlanList" DataSourceID="dsPlans" KeyFieldName="SchedulePlanId" OnProcessColumnAutoFilter="grdPlanList_ProcessColumnAutoFilter" OnCustomCallback="grdPlanList_CustomCallback">
                         <Columns>
                           <dxwgv:GridViewDataTextColumn FieldName="SchedulePlanId" Caption="Id" />
                           <dxwgv:GridViewDataTextColumn FieldName="SchedulePlanDesc" Caption="Schedule plan" />
                         </Columns>
                         <SettingsBehavior AllowSelectSingleRowOnly="true" AllowSelectByRowClick="true" />
+                        <ClientSideEvents SelectionChanged="function(s,e){cbpPlanDetails.PerformCallback('selectedplan~1');}" />
                       </dxwgv:ASPxGridView>
                     </dxsp:SplitterContentControl>
                   </ContentCollection>
@@ -42,19 +44,23 @@
                 <dxsp:SplitterPane Name="Pane2">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-                      <dxcp:ASPxCallbackPanel ID="cbpPlanDetails" runat="server" OnCallback="cbpPlanDetails_CallBack" />
+                      <dxcp:ASPxCallbackPanel ID="cbpPlanDetails" runat="server" ClientInstanceName="cbpPlanDetails" OnCallback="cbpPlanDetails_CallBack">
+                        <PanelCollection>
+                          <dxp:PanelContent runat="server">
                       <div id="headerBox" runat="server">
                       </div>
                       <dxe:ASPxLabel ID="lblPlanId" runat="server" />
                       <dxe:ASPxLabel ID="lblPlanName" runat="server" />
-                      <dxwgv:ASPxGridView ID="grdTasks" runat="server" DataSourceID="dsPlanTasks" KeyFieldName="PlanTaskId" OnInitNewRow="grdTasks_InitNewRow" OnCustomCallback="grdTasks_Callback" OnStartRowEditing="grdTasks_StartRowEditing" OnHtmlEditFormCreated="grdTasks_HtmlEditFormCreated" OnRowInserting="grdTasks_RowInserting" OnRowUpdating="grdTasks_RowUpdating" OnRowDeleting="grdTasks_OnRowDeleting" OnRowValidating="grdTasks_RowValidating">
+                      <dxwgv:ASPxGridView ID="grdTasks" runat="server" DataSourceID="dsPlanTasks" KeyFieldName="PlanTaskId" EnableCallBacks="False" OnInitNewRow="grdTasks_InitNewRow" OnCustomCallback="grdTasks_Callback" OnStartRowEditing="grdTasks_StartRowEditing" OnHtmlEditFormCreated="grdTasks_HtmlEditFormCreated" OnRowInserting="grdTasks_RowInserting" OnRowUpdating="grdTasks_RowUpdating" OnRowDeleting="grdTasks_OnRowDeleting" OnRowValidating="grdTasks_RowValidating">
                         <Columns>
+                          <dxwgv:GridViewCommandColumn NewButton-Visible="True" EditButton-Visible="True" DeleteButton-Visible="True" />
                           <dxwgv:GridViewDataTextColumn FieldName="Sequence" Caption="Sequence" />
                           <dxwgv:GridViewDataTextColumn FieldName="FileDistributionName" Caption="Distribution" />
                           <dxwgv:GridViewDataTextColumn FieldName="StartTime" Caption="Start" />
                           <dxwgv:GridViewDataTextColumn FieldName="Timezone" Caption="Time zone" />
                           <dxwgv:GridViewDataCheckColumn FieldName="Enabled" Caption="Active" />
                         </Columns>
+                        <Settings ShowTitlePanel="True" />
                         <Templates>
                           <TitlePanel>
                             <dxe:ASPxCheckBox ID="chkInactive" runat="server" />
@@ -63,22 +69,37 @@
                             <dxp:ASPxPanel ID="pnlTaskSchedule" runat="server">
                               <PanelCollection>
                                 <dxp:PanelContent runat="server">
-                                  <dxcp:ASPxCallbackPanel ID="cbpToggleTaskSchedule" runat="server" OnCallback="cbpToggleTaskSchedule_CallBack">
+                                  <dxcp:ASPxCallbackPanel ID="cbpToggleTaskSchedule" runat="server" ClientInstanceName="cbpToggleTaskSchedule" OnCallback="cbpToggleTaskSchedule_CallBack">
                                     <PanelCollection>
                                       <dxp:PanelContent runat="server">
-                                        <dxe:ASPxTimeEdit ID="timeEditStartDist" runat="server" />
+                                        <dxe:ASPxTimeEdit ID="timeEditStartDist" runat="server">
+                                          <ClientSideEvents ValueChanged="function(s,e){cbpGMTStart.PerformCallback('gmt~1');}" />
+                                        </dxe:ASPxTimeEdit>
                                         <dxe:ASPxTimeEdit ID="timeEditStartComp" runat="server" />
-                                        <dxe:ASPxComboBox ID="cboTimeZones" runat="server" />
-                                        <dxcp:ASPxCallbackPanel ID="cbpGMTStart" runat="server" OnCallback="cbpGMTStart_CallBack">
+                                        <dxe:ASPxComboBox ID="cboTimeZones" runat="server" DataSourceID="dsTimeZones" TextField="DisplayName" ValueField="StandardName">
+                                          <ClientSideEvents SelectedIndexChanged="function(s,e){cbpGMTStart.PerformCallback('gmt~1');}" />
+                                        </dxe:ASPxComboBox>
+                                        <dxcp:ASPxCallbackPanel ID="cbpGMTStart" runat="server" ClientInstanceName="cbpGMTStart" OnCallback="cbpGMTStart_CallBack">
                                           <PanelCollection>
                                             <dxp:PanelContent runat="server">
                                               <dxe:ASPxTimeEdit ID="timeEditGMT" runat="server" />
                                             </dxp:PanelContent>
                                           </PanelCollection>
                                         </dxcp:ASPxCallbackPanel>
-                                        <dxe:ASPxDropDownEdit ID="ddeDaysofWeek" runat="server">
+                                        <dxe:ASPxDropDownEdit ID="ddeDaysofWeek" runat="server" ClientInstanceName="ddeDaysofWeek">
                                           <DropDownWindowTemplate>
-                                            <dxe:ASPxListBox ID="lstDaysofWeek" runat="server" />
+                                            <dxe:ASPxListBox ID="lstDaysofWeek" runat="server" SelectionMode="CheckColumn">
+                                              <Items>
+                                                <dxe:ListEditItem Text="Monday" Value="1" />
+                                                <dxe:ListEditItem Text="Tuesday" Value="2" />
+                                                <dxe:ListEditItem Text="Wednesday" Value="3" />
+                                                <dxe:ListEditItem Text="Thursday" Value="4" />
+                                                <dxe:ListEditItem Text="Friday" Value="5" />
+                                                <dxe:ListEditItem Text="Saturday" Value="6" />
+                                                <dxe:ListEditItem Text="Sunday" Value="7" />
+                                              </Items>
+                                              <ClientSideEvents SelectedIndexChanged="function(s,e){ddeDaysofWeek.SetText(s.GetSelectedItems().map(function(i){return i.text;}).join(';'));}" />
+                                            </dxe:ASPxListBox>
                                           </DropDownWindowTemplate>
                                         </dxe:ASPxDropDownEdit>
                                         <dxe:ASPxTextBox ID="txtTaskScheduleId" runat="server" />
@@ -88,7 +109,9 @@
                                 </dxp:PanelContent>
                               </PanelCollection>
                             </dxp:ASPxPanel>
-                            <dxe:ASPxCheckBox ID="chkImmediate" runat="server" />
+                            <dxe:ASPxCheckBox ID="chkImmediate" runat="server" Text="Immediate">
+                              <ClientSideEvents CheckedChanged="function(s,e){cbpToggleTaskSchedule.PerformCallback('toggle~1');}" />
+                            </dxe:ASPxCheckBox>
                             <dxe:ASPxCheckBox ID="chkActive" runat="server" />
                             <dxe:ASPxTextBox ID="txtInterval" runat="server" />
                             <dxe:ASPxTextBox ID="txtRetry" runat="server" />
@@ -96,9 +119,14 @@
                             <dxe:ASPxTextBox ID="txtTaskId" runat="server" />
                             <dxe:ASPxTextBox ID="txtSequence" runat="server" />
                             <dxe:ASPxComboBox ID="cboDistFID" runat="server" DataSourceID="dsFIDs" ValueField="FileDistributionId" TextField="FileDistributionName" />
+                            <dxwgv:ASPxGridViewTemplateReplacement runat="server" ReplacementType="EditFormUpdateButton" />
+                            <dxwgv:ASPxGridViewTemplateReplacement runat="server" ReplacementType="EditFormCancelButton" />
                           </EditForm>
                         </Templates>
                       </dxwgv:ASPxGridView>
+                          </dxp:PanelContent>
+                        </PanelCollection>
+                      </dxcp:ASPxCallbackPanel>
                       <dxwgv2:ASPxGridViewExporter ID="gridExporter" runat="server" />
                     </dxsp:SplitterContentControl>
                   </ContentCollection>
@@ -111,12 +139,23 @@
     </dxp:PanelContent>
   </PanelCollection>
 </dxrp:ASPxRoundPanel>
-<dxpc:ASPxPopupControl ID="popupNewSchedulePlan" runat="server">
+<dxpc:ASPxPopupControl ID="popupNewSchedulePlan" runat="server" ClientInstanceName="popupNewSchedulePlan" HeaderText="New Schedule Plan">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-      <dxcp:ASPxCallbackPanel ID="cbkNewSchedulePlan" runat="server" OnCallback="cbkNewSchedulePlan_Callback" />
-      <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
-      <dxe:ASPxTextBox ID="txtNewPlanName" runat="server" OnValidation="OnNewValidation" />
+      <dxcp:ASPxCallbackPanel ID="cbkNewSchedulePlan" runat="server" ClientInstanceName="cbkNewSchedulePlan" OnCallback="cbkNewSchedulePlan_Callback">
+        <ClientSideEvents EndCallback="function(s,e){var p=window['cbkNewSchedulePlan'];if(p.cpNewPlanId>0){popupNewSchedulePlan.Hide();grdPlanList.PerformCallback('newplanid~'+p.cpNewPlanId);cbpPlanDetails.PerformCallback('newplanid~'+p.cpNewPlanId);}}" />
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
+      <dxe:ASPxLabel ID="ASPxLabel6" runat="server" Text="Name" />
+      <dxe:ASPxTextBox ID="txtNewPlanName" runat="server" OnValidation="OnNewValidation">
+        <ValidationSettings><RequiredField IsRequired="True" /></ValidationSettings>
+      </dxe:ASPxTextBox>
+      <dxe:ASPxButton ID="btnNewPlanOk" runat="server" Text="OK" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){cbkNewSchedulePlan.PerformCallback('new~1');}" />
+      </dxe:ASPxButton>
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -129,4 +168,9 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />
+<dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick">
+  <Items>
+    <dxm:MenuItem Name="New" Text="New Plan" />
+  </Items>
+  <ClientSideEvents ItemClick="function(s,e){popupNewSchedulePlan.Show();e.processOnServer=false;}" />
+</dxm:ASPxMenu>

@@ -541,6 +541,9 @@ namespace DevExpress.Web.ASPxEditors
         {
             base.RenderEditor(writer);
             EnsureChildControls();
+            // The drop-down button shows or hides the window.
+            if (DropDownButton.Visible)
+                writer.Write("<input type=\"button\" id=\"" + ClientID + "_B\" value=\"&#9660;\" onclick=\"var d=document.getElementById('" + ClientID + "_DDD');d.style.display=d.style.display=='none'?'':'none';\" />");
             writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_DDD");
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
@@ -1000,6 +1003,9 @@ namespace DevExpress.Web.ASPxEditors
         protected override void Render(HtmlTextWriter writer)
         {
             base.Render(writer);
+            // The client's GetSelectedItems: the chosen items' {text, value (index)}.
+            writer.Write("<script type=\"text/javascript\">window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"].GetSelectedItems=function(){var l=document.getElementById('" + ClientID
+                + "_I');return l?Array.prototype.filter.call(l.options,function(o){return o.selected;}).map(function(o){return {text:o.text.trim(),value:o.value};}):[];};</script>");
             if (Callback != null)
                 ListRendering.RenderPerformCallback(this, writer);
         }

@@ -1266,6 +1266,14 @@ namespace DevExpress.Web.ASPxGridView
             // their controls receive the posted values.
             if (Page != null && Page.IsPostBack && (IsEditing || HasDataSource))
                 EnsureDataHierarchy();
+            // As a data-bound control does: a change of the data source (its select parameters) reads the rows again.
+            var source = GetDataSourceControl();
+            if (source != null)
+                source.GetView(DataMember ?? string.Empty).DataSourceViewChanged += (s, a) =>
+                {
+                    dataRows = null;
+                    InvalidateRows();
+                };
         }
 
         /// <summary>Builds the rows again when they were built before the data source was available.</summary>
