@@ -1458,9 +1458,6 @@ namespace DevExpress.Web.ASPxTreeList
         protected override void RenderContents(HtmlTextWriter writer)
         {
             EnsureChildControls();
-            // Raised as the tree renders, so a callback (which skips PreRender) sends the cp* properties too.
-            if (CustomJSProperties != null)
-                CustomJSProperties(this, new TreeListCustomJSPropertiesEventArgs(JSProperties));
             foreach (TableRow tableRow in table.Rows)
             {
                 var row = tableRow as NodeRow;
@@ -1491,6 +1488,9 @@ namespace DevExpress.Web.ASPxTreeList
 
         protected override void Render(HtmlTextWriter writer)
         {
+            // The cp* properties are given whenever the tree renders, also in a callback (which renders without PreRender).
+            if (CustomJSProperties != null)
+                CustomJSProperties(this, new TreeListCustomJSPropertiesEventArgs(JSProperties));
             base.Render(writer);
             if (Page == null)
                 return;
