@@ -541,6 +541,9 @@ namespace DevExpress.Web.ASPxEditors
         {
             base.RenderEditor(writer);
             EnsureChildControls();
+            // The drop-down button shows or hides the window.
+            if (DropDownButton.Visible)
+                writer.Write("<input type=\"button\" id=\"" + ClientID + "_B\" value=\"&#9660;\" onclick=\"var d=document.getElementById('" + ClientID + "_DDD');d.style.display=d.style.display=='none'?'':'none';\" />");
             writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_DDD");
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
@@ -757,7 +760,18 @@ namespace DevExpress.Web.ASPxEditors
         /// been bound and holds no items yet (none kept in view state) binds itself.</summary>
         public bool RequiresDataBinding
         {
-            get { return !Bound && !string.IsNullOrEmpty(DataSourceID) && Items.Count == 0; }
+            get { return changed || !Bound && !string.IsNullOrEmpty(DataSourceID) && Items.Count == 0; }
+        }
+
+        bool changed;
+
+        /// <summary>As a data-bound control does on load: a later change of the data source (its select parameters)
+        /// binds the list again before it renders.</summary>
+        public void Watch(Control owner)
+        {
+            var source = string.IsNullOrEmpty(DataSourceID) ? null : DataHelper.FindDataSource(owner, DataSourceID);
+            if (source != null)
+                source.GetView(DataMember ?? string.Empty).DataSourceViewChanged += (s, e) => changed = true;
         }
 
         public void DataBind(Control owner)
@@ -765,6 +779,7 @@ namespace DevExpress.Web.ASPxEditors
             if (DataSource == null && string.IsNullOrEmpty(DataSourceID))
                 return;
             Bound = true;
+            changed = false;
             Items.Clear();
             foreach (object row in DataHelper.Select(owner, DataSource, DataSourceID, DataMember))
                 Items.Add(CreateItem(row));
@@ -900,6 +915,12 @@ namespace DevExpress.Web.ASPxEditors
                 SelectedIndex = Items.IndexOfValue(value);
         }
 
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            data.Watch(this);
+        }
+
         protected override void OnPreRender(EventArgs e)
         {
             if (data.RequiresDataBinding)
@@ -982,6 +1003,9 @@ namespace DevExpress.Web.ASPxEditors
         protected override void Render(HtmlTextWriter writer)
         {
             base.Render(writer);
+            // The client's GetSelectedItems: the chosen items' {text, value (index)}.
+            writer.Write("<script type=\"text/javascript\">window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"].GetSelectedItems=function(){var l=document.getElementById('" + ClientID
+                + "_I');return l?Array.prototype.filter.call(l.options,function(o){return o.selected;}).map(function(o){return {text:o.text.trim(),value:o.value};}):[];};</script>");
             // As DevExpress's list, the client's GetValue is the selected item's value (its text is GetText).
             if (Page != null)
                 writer.Write("<script type=\"text/javascript\">(function(c,v){c.GetValue=function(){var e=document.getElementById('" + ClientID + "_I'),k=e?parseInt(e.value,10):-1;return k>=0?v[k]:null;};})(window[\""
@@ -1137,6 +1161,12 @@ namespace DevExpress.Web.ASPxEditors
         {
             OnDataBinding(EventArgs.Empty);
             DataBindItems();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            data.Watch(this);
         }
 
         protected override void OnPreRender(EventArgs e)
