@@ -32,10 +32,12 @@
                 <dxsp:SplitterPane Name="Pane1">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-                      <dxcp:ASPxCallbackPanel ID="cbpMappingSets" runat="server" OnCallback="cbpMappingSets_CallBack">
+                      <dxcp:ASPxCallbackPanel ID="cbpMappingSets" runat="server" ClientInstanceName="cbpMappingSets" OnCallback="cbpMappingSets_CallBack">
                         <PanelCollection>
                           <dxp:PanelContent ID="PanelContent4" runat="server">
-                            <dxe:ASPxButton ID="btnAddMappingSet" runat="server" />
+                            <dxe:ASPxButton ID="btnAddMappingSet" runat="server" Text="Add mapping set" AutoPostBack="False">
+                              <ClientSideEvents Click="function(s,e){popAddMappingSet.Show();cbpNewMappingRuleSet.PerformCallback('reload~1');}" />
+                            </dxe:ASPxButton>
                             <dxwtl:ASPxTreeList ID="tree" runat="server" ClientInstanceName="tree" KeyFieldName="RuleSetId" ParentFieldName="ParentId" OnCustomJSProperties="tree_CustomJSProperties" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomCallback="tree_CustomCallback">
                               <Columns>
                                 <dxwtl:TreeListDataColumn FieldName="RuleSetName" Caption="Mapping sets" />
@@ -57,14 +59,19 @@
                           <dxp:PanelContent ID="InnerContentCbp" runat="server">
                             <div id="dataContentDiv" runat="server">
                             </div>
-                            <dxcp:ASPxCallbackPanel ID="cbpRuleMapSetTopBar" runat="server" OnCallback="cbpRuleMapSetTopBar_Callback" />
+                            <dxcp:ASPxCallbackPanel ID="cbpRuleMapSetTopBar" runat="server" OnCallback="cbpRuleMapSetTopBar_Callback">
+                              <PanelCollection>
+                                <dxp:PanelContent ID="PanelContent8" runat="server">
+                                  <dxe:ASPxLabel ID="lblMappingId" runat="server" />
+                                  <dxe:ASPxLabel ID="lblSchema" runat="server" />
+                                  <dxe:ASPxLabel ID="lblSchemaEntity" runat="server" />
+                                  <dxe:ASPxLabel ID="lblMappingRule" runat="server" />
+                                  <dxe:ASPxLabel ID="lblScope" runat="server" />
+                                </dxp:PanelContent>
+                              </PanelCollection>
+                            </dxcp:ASPxCallbackPanel>
                             <div id="headerBox" runat="server">
                             </div>
-                            <dxe:ASPxLabel ID="lblMappingId" runat="server" />
-                            <dxe:ASPxLabel ID="lblSchema" runat="server" />
-                            <dxe:ASPxLabel ID="lblSchemaEntity" runat="server" />
-                            <dxe:ASPxLabel ID="lblMappingRule" runat="server" />
-                            <dxe:ASPxLabel ID="lblScope" runat="server" />
                             <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server" ClientInstanceName="MapDtlCbPnl" OnCallback="MapDtlCbPnl_Callback">
                               <PanelCollection>
                                 <dxp:PanelContent ID="PanelContent3" runat="server">
@@ -123,10 +130,12 @@
                                                   <dxp:PanelContent ID="PanelContent5" runat="server">
                                                     <dxe:ASPxComboBox ID="cboRuleGroups" runat="server" ValueField="RuleGroupId" TextField="RuleGroupName" />
                                                     <dxrp:ASPxRoundPanel ID="ASPxRoundPanel2" runat="server" />
-                                                    <dxcp:ASPxCallbackPanel ID="cbpEntity" runat="server" OnCallback="cbpEntity_CallBack">
+                                                    <dxcp:ASPxCallbackPanel ID="cbpEntity" runat="server" ClientInstanceName="cbpEntity" OnCallback="cbpEntity_CallBack">
                                                       <PanelCollection>
                                                         <dxp:PanelContent ID="PanelContent6" runat="server">
-                                                          <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" ValueField="Id" TextField="Label" OnCallback="cboDestinationEntity_Callback" />
+                                                          <dxe:ASPxComboBox ID="cboDestinationEntity" runat="server" ValueField="Id" TextField="Label" OnCallback="cboDestinationEntity_Callback">
+                                                            <ClientSideEvents SelectedIndexChanged="function(s,e){cbpEntity.PerformCallback('load~'+s.GetValue());}" />
+                                                          </dxe:ASPxComboBox>
                                                           <uc:AttributePicker ID="ldmAttributePicker" runat="server" />
                                                           <%-- What the action menu's item (ItemClick, set by the code-behind) opens in c_popRuleSelection for bteRuleTask. --%>
                                                           <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu">
@@ -138,9 +147,17 @@
                                                               <dxm:MenuItem Name="rule" Text="Rule" />
                                                             </Items>
                                                           </dxm:ASPxPopupMenu>
-                                                          <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" OnCallback="cbpMappingRulesGrid_Callback" />
-                                                          <dxp:ASPxPanel ID="pnlGrid" runat="server" />
-                                                          <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" KeyFieldName="VersionId" OnProcessColumnAutoFilter="MapDtlGv_OnProcessColumnAutoFilter" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" OnPageIndexChanged="MapDtlGv_OnPageIndexChanged" />
+                                                          <dxcp:ASPxCallbackPanel ID="cbpMappingRulesGrid" runat="server" OnCallback="cbpMappingRulesGrid_Callback">
+                                                            <PanelCollection>
+                                                              <dxp:PanelContent ID="PanelContent10" runat="server">
+                                                                <dxp:ASPxPanel ID="pnlGrid" runat="server" />
+                                                                <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" KeyFieldName="VersionId" OnProcessColumnAutoFilter="MapDtlGv_OnProcessColumnAutoFilter" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" OnPageIndexChanged="MapDtlGv_OnPageIndexChanged">
+                                                                  <SettingsBehavior AllowSelectByRowClick="True" AllowSelectSingleRowOnly="True" />
+                                                                  <ClientSideEvents SelectionChanged="function(s,e){MapDtlCbPnl.PerformCallback('selectedRowChanged~1');}" />
+                                                                </dxwgv:ASPxGridView>
+                                                              </dxp:PanelContent>
+                                                            </PanelCollection>
+                                                          </dxcp:ASPxCallbackPanel>
                                                           <div id="noDataContentDiv" runat="server">
                                                           </div>
                                                         </dxp:PanelContent>
@@ -190,17 +207,26 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popAddMappingSet" runat="server">
+<dxpc:ASPxPopupControl ID="popAddMappingSet" runat="server" ClientInstanceName="popAddMappingSet">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-      <dxcp:ASPxCallbackPanel ID="cbpNewMappingRuleSet" runat="server" OnCallback="cbpNewMappingRuleSet_Callback" />
-      <dxe:ASPxTextBox ID="txtMappingSetName" runat="server" />
-      <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ValueField="Id" TextField="Name" />
-      <dxe:ASPxListBox ID="lbPopEntity" runat="server" ValueField="Id" TextField="Name" OnCallback="lbPopEntity_Callback" />
-      <dxe:ASPxComboBox ID="cboMSScope" runat="server" ValueField="TagId" TextField="Label" OnCallback="cboMSScope_Callback" />
-      <dxe:ASPxCheckBox ID="chkActivePopupNewSet" runat="server" />
-      <dxe:ASPxButton ID="btnAddNewSet" runat="server" />
-      <dxe:ASPxButton ID="btnEditSet" runat="server" />
+      <dxcp:ASPxCallbackPanel ID="cbpNewMappingRuleSet" runat="server" ClientInstanceName="cbpNewMappingRuleSet" OnCallback="cbpNewMappingRuleSet_Callback">
+        <PanelCollection>
+          <dxp:PanelContent ID="PanelContent11" runat="server">
+            <dxe:ASPxTextBox ID="txtMappingSetName" runat="server" ClientInstanceName="txtMappingSetName" />
+            <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ClientInstanceName="cbxPopSchema" ValueField="Id" TextField="Name">
+              <ClientSideEvents SelectedIndexChanged="function(s,e){lbPopEntity.PerformCallback(s.GetText());}" />
+            </dxe:ASPxComboBox>
+            <dxe:ASPxListBox ID="lbPopEntity" runat="server" ClientInstanceName="lbPopEntity" ValueField="Id" TextField="Name" OnCallback="lbPopEntity_Callback" />
+            <dxe:ASPxComboBox ID="cboMSScope" runat="server" ValueField="TagId" TextField="Label" OnCallback="cboMSScope_Callback" />
+            <dxe:ASPxCheckBox ID="chkActivePopupNewSet" runat="server" />
+            <dxe:ASPxButton ID="btnAddNewSet" runat="server" Text="Add" AutoPostBack="False">
+              <ClientSideEvents Click="function(s,e){popAddMappingSet.Hide();cbpMappingSets.PerformCallback('add~1|name~'+txtMappingSetName.GetText()+'|entity~'+lbPopEntity.GetValue()+'|scope~-1|active~true');}" />
+            </dxe:ASPxButton>
+            <dxe:ASPxButton ID="btnEditSet" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
       <dxe:ASPxButton ID="ASPxButton4" runat="server" />
       <dxm:ASPxPopupMenu ID="popMenuNavigationTree" runat="server" />
       <dxm:ASPxPopupMenu ID="popMenuMappingRules" runat="server" />
