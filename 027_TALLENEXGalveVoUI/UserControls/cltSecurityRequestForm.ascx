@@ -14,7 +14,7 @@
 <dxrp:ASPxRoundPanel ID="rplMain" runat="server" />
 <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
 <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
+<dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" ClientInstanceName="cbpMain" OnCallback="cbpMain_CallBack">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent6" runat="server">
       <dxsp:ASPxSplitter ID="securityinputformSplitter" runat="server">
@@ -49,7 +49,7 @@
           <dxsp:SplitterPane Name="Pane2">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-                <dxcp:ASPxCallbackPanel ID="cbpContent" runat="server" OnCallback="cbpContent_Callback"><PanelCollection><dxp:PanelContent runat="server">
+                <dxcp:ASPxCallbackPanel ID="cbpContent" runat="server" ClientInstanceName="cbpContent" OnCallback="cbpContent_Callback"><PanelCollection><dxp:PanelContent runat="server">
                 <dxp:ASPxPanel ID="pnlContentRHS" runat="server">
                   <PanelCollection>
                     <dxp:PanelContent ID="PanelContent9" runat="server">
@@ -61,18 +61,19 @@
                       <dxe:ASPxTextBox ID="txtName" runat="server" />
                       <dxm:ASPxMenu ID="mnuToolbarActions" runat="server">
                         <Items>
-                          <dxm:MenuItem Name="Item1" Text="Item1" />
-                          <dxm:MenuItem Name="Item2" Text="Item2" />
-                          <dxm:MenuItem Name="Item3" Text="Item3" />
-                          <dxm:MenuItem Name="Item4" Text="Item4" />
-                          <dxm:MenuItem Name="Item5" Text="Item5" />
+                          <dxm:MenuItem Name="Item1" Text="New" />
+                          <dxm:MenuItem Name="Item2" Text="Save" />
+                          <dxm:MenuItem Name="Item3" Text="Clear" />
+                          <dxm:MenuItem Name="Item4" Text="Request" />
+                          <dxm:MenuItem Name="Item5" Text="Import" />
                         </Items>
+                        <ClientSideEvents ItemClick="function(s,e){var n=e.item.name;if(n=='Item1')cbpContent.PerformCallback('newtemplate~1');else if(n=='Item2')cbkSave.PerformCallback('save~1');else if(n=='Item3')cbpContent.PerformCallback('clear~1');else cbkRequest.PerformCallback((n=='Item4'?'requestdata':'importdata')+'~1');}" />
                       </dxm:ASPxMenu>
-                      <dxe:ASPxHyperLink ID="hypViewMode" runat="server" />
+                      <dxe:ASPxHyperLink ID="hypViewMode" runat="server"><ClientSideEvents Click="function(s,e){cbpContent.PerformCallback('view~'+document.getElementById(s.id).textContent);}" /></dxe:ASPxHyperLink>
                       <dxe:ASPxLabel ID="lblMessage" runat="server" />
                       <asp:MultiView ID="mView" runat="server">
                         <asp:View ID="RequestView" runat="server">
-                          <dxcp:ASPxCallbackPanel ID="cbpRequestData" runat="server" OnCallback="cbpRequestData_Callback" />
+                          <dxcp:ASPxCallbackPanel ID="cbpRequestData" runat="server" OnCallback="cbpRequestData_Callback"><PanelCollection><dxp:PanelContent runat="server">
                           <dxe:ASPxLabel ID="lblRequestLabeltext1" runat="server" />
                           <dxe:ASPxLabel ID="lblRequestLabeltext2" runat="server" />
                           <dxe:ASPxCheckBox ID="chkImmediate" runat="server" />
@@ -86,7 +87,7 @@
                               <dxp:PanelContent ID="PanelContent7" runat="server">
                                 <dxwgv:ASPxGridView ID="grdRequestedItems" runat="server" OnInitNewRow="grdRequestedItems_InitNewRow" OnRowValidating="grdRequestedItems_RowValidating" OnProcessColumnAutoFilter="grdRequestedItems_ProcessColumnAutoFilter" OnCustomCallback="grdRequestedItems_CustomCallback" OnCancelRowEditing="grdRequestedItems_CancelRowEditing" OnCellEditorInitialize="grdRequestedItems_CellEditorInitialize" OnAutoFilterCellEditorInitialize="grdRequestedItems_AutoFilterCellEditorInitialize" OnHtmlRowCreated="grdRequestedItems_HtmlRowCreated" OnRowInserting="grdRequestedItems_RowInserting" OnRowUpdating="grdRequestedItems_RowUpdating" OnRowDeleting="grdRequestedItems_RowDeleting">
                                   <Columns>
-                                    <dxwgv:GridViewCommandColumn />
+                                    <dxwgv:GridViewCommandColumn NewButton-Visible="True" />
                                     <dxwgv:GridViewDataTextColumn FieldName="security_id" />
                                     <dxwgv:GridViewDataTextColumn FieldName="security" />
                                     <dxwgv:GridViewDataTextColumn FieldName="market_sector" />
@@ -103,10 +104,11 @@
                               </dxp:PanelContent>
                             </PanelCollection>
                           </dxcp:ASPxCallbackPanel>
+                        </dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel>
                         </asp:View>
                         <asp:View ID="designView" runat="server">
-                          <dxcp:ASPxCallbackPanel ID="cbpFormDesign" runat="server" />
-                          <dxcp:ASPxCallbackPanel ID="cbpBloomberg" runat="server" />
+                          <dxcp:ASPxCallbackPanel ID="cbpFormDesign" runat="server"><PanelCollection><dxp:PanelContent runat="server">
+                          <dxcp:ASPxCallbackPanel ID="cbpBloomberg" runat="server"><PanelCollection><dxp:PanelContent runat="server">
                           <dxe:ASPxLabel ID="lblProgram" runat="server" />
                           <dxcp:ASPxCallbackPanel ID="cbpProgram" runat="server" OnCallback="cbProgram_CallBack">
                             <PanelCollection>
@@ -164,7 +166,8 @@
                                                                     <dxe:ASPxMemo ID="txtHeaderOptions" runat="server" />
                                                                     <dxrp:ASPxRoundPanel ID="ASPxRoundPanel2" runat="server" />
                                                                     <dxe:ASPxMemo ID="txtFields" runat="server" />
-                                                                    <dxcp:ASPxCallbackPanel ID="cbpReuters" runat="server" />
+                                                                    </dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel>
+                                                                    <dxcp:ASPxCallbackPanel ID="cbpReuters" runat="server"><PanelCollection><dxp:PanelContent runat="server">
                                                                     <dxe:ASPxLabel ID="ASPxLabel15" runat="server" />
                                                                     <dxcp:ASPxCallbackPanel ID="cbpInputItemsList" runat="server" OnCallback="cbInputItemsList_CallBack">
                                                                       <PanelCollection>
@@ -262,21 +265,6 @@
                                                             </dxp:PanelContent>
                                                           </PanelCollection>
                                                         </dxcp:ASPxCallbackPanel>
-                                                      </dxp:PanelContent>
-                                                    </PanelCollection>
-                                                  </dxcp:ASPxCallbackPanel>
-                                                </dxp:PanelContent>
-                                              </PanelCollection>
-                                            </dxcp:ASPxCallbackPanel>
-                                          </dxp:PanelContent>
-                                        </PanelCollection>
-                                      </dxcp:ASPxCallbackPanel>
-                                    </dxp:PanelContent>
-                                  </PanelCollection>
-                                </dxcp:ASPxCallbackPanel>
-                              </dxp:PanelContent>
-                            </PanelCollection>
-                          </dxcp:ASPxCallbackPanel>
                         </asp:View>
                       </asp:MultiView>
                     </dxp:PanelContent>
@@ -349,8 +337,8 @@
       <dxe:ASPxTextBox ID="txtSaveAsName" runat="server" />
       <dxe:ASPxLabel ID="lblSaveAsRuleMessage" runat="server" />
       <dxcb:ASPxCallback ID="cbkSaveAs" runat="server" OnCallback="cbkSaveAs_Callback" />
-      <dxcb:ASPxCallback ID="cbkSave" runat="server" OnCallback="cbkSave_Callback" />
-      <dxcb:ASPxCallback ID="cbkRequest" runat="server" OnCallback="cbkRequest_Callback" />
+      <dxcb:ASPxCallback ID="cbkSave" runat="server" ClientInstanceName="cbkSave" OnCallback="cbkSave_Callback"><ClientSideEvents CallbackComplete="function(s,e){if(+e.result>0)cbpMain.PerformCallback('select~'+e.result+'|load~1');}" /></dxcb:ASPxCallback>
+      <dxcb:ASPxCallback ID="cbkRequest" runat="server" ClientInstanceName="cbkRequest" OnCallback="cbkRequest_Callback" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
