@@ -28,7 +28,8 @@
                       <dxcp:ASPxCallbackPanel ID="cbpReloadFormTemplates" runat="server" ClientInstanceName="cbpReloadFormTemplates" OnCallback="cbpReloadFormTemplates_Callback">
                         <PanelCollection>
                           <dxp:PanelContent runat="server">
-                            <dxwgv:ASPxGridView ID="grdFormTemplates" runat="server" OnCustomCallback="grdFormTemplates_CustomCallback" OnProcessColumnAutoFilter="grdFormTemplates_ProcessColumnAutoFilter" OnPageIndexChanged="grdFormTemplates_PageIndexChanged" />
+                            <dxwgv:ASPxGridView ID="grdFormTemplates" runat="server" OnCustomCallback="grdFormTemplates_CustomCallback" OnProcessColumnAutoFilter="grdFormTemplates_ProcessColumnAutoFilter" OnPageIndexChanged="grdFormTemplates_PageIndexChanged"><SettingsBehavior AllowSelectByRowClick="True" AllowSelectSingleRowOnly="True" />
+                              <ClientSideEvents SelectionChanged="function(s,e){cbpMain.PerformCallback('select~'+s.GetSelectedKeysOnPage()[0]+'|load~1');}" /></dxwgv:ASPxGridView>
                           </dxp:PanelContent>
                         </PanelCollection>
                       </dxcp:ASPxCallbackPanel>
