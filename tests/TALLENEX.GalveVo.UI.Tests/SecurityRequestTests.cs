@@ -27,14 +27,14 @@ namespace TALLENEX.GalveVo.UI.Tests
             var browser = _site.SignIn();
             var name = "bbg" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string connection = Connection(browser, name);
-            Answer page;
-            var vendor = Vendor(browser, "Bloomberg", out page);
+            Answer page, designed;
+            var vendor = Vendor(browser, "Bloomberg", out page, out designed);
 
-            Assert.Null(browser.Callback(Tab, page, "cbpReplyFile", "addreplyfile~" + name, vendor).Failure);
-            var design = browser.Callback(Tab, page, "cbpProgram", "addprogram~" + name, vendor);
-            var template = Save(browser, page, new Dictionary<string, string>(vendor)
+            Assert.Null(browser.Callback(Tab, page, Browser.FieldName(designed, "cbpReplyFile"), "addreplyfile~" + name, designed, vendor).Failure);
+            var design = browser.Callback(Tab, page, Browser.FieldName(designed, "cbpProgram"), "addprogram~" + name, designed, vendor);
+            var template = Save(browser, page, design, new Dictionary<string, string>(vendor)
             {
-                { "txtName", name }, { "txtBloombergSecId", "Sec id" }, { "txtBloombergSecurity", "Security" }, { "txtBloombergYellowKey", "Yellow key" },
+                { Browser.FieldName(page, "txtName"), name }, { "txtBloombergSecId", "Sec id" }, { "txtBloombergSecurity", "Security" }, { "txtBloombergYellowKey", "Yellow key" },
                 { "cboProgram", Browser.Option(design, "cboProgram", name) }, { "cboProgram$VI", Id("adm.security_request_form_program", "name", name) },
                 { "cboReplyFile", Browser.Option(design, "cboReplyFile", name) }, { "cboReplyFile$VI", Id("adm.security_request_form_replyfile", "name", name) },
                 { "cboConnection", Browser.Option(design, "cboConnection", name) }, { "cboConnection$VI", connection },
@@ -52,15 +52,15 @@ namespace TALLENEX.GalveVo.UI.Tests
             var browser = _site.SignIn();
             var name = "rtr" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string connection = Connection(browser, name);
-            Answer page;
-            var vendor = Vendor(browser, "Reuters", out page);
+            Answer page, designed;
+            var vendor = Vendor(browser, "Reuters", out page, out designed);
 
-            var lists = browser.Callback(Tab, page, "cbpInputItemsList", "addinputitem~" + name, vendor);
+            var lists = browser.Callback(Tab, page, Browser.FieldName(designed, "cbpInputItemsList"), "addinputitem~" + name, designed, vendor);
             Assert.Null(browser.Callback(Tab, page, "cbSchedule", "addSchedule~" + name, vendor).Failure);
-            var reports = browser.Callback(Tab, page, "cbpReportTemplate", "addreport~" + name, vendor);
-            var template = Save(browser, page, new Dictionary<string, string>(vendor)
+            var reports = browser.Callback(Tab, page, Browser.FieldName(designed, "cbpReportTemplate"), "addreport~" + name, designed, vendor);
+            var template = Save(browser, page, lists, new Dictionary<string, string>(vendor)
             {
-                { "txtName", name }, { "txtReutersIdType", "Id type" }, { "txtReutersIdentifier", "Identifier" }, { "txtReutersExchange", "Exchange" },
+                { Browser.FieldName(page, "txtName"), name }, { "txtReutersIdType", "Id type" }, { "txtReutersIdentifier", "Identifier" }, { "txtReutersExchange", "Exchange" },
                 { "txtReutersDescription", "Description" }, { "txtReutersUDI", "User id" },
                 { "chkReutersShowId", "on" }, { "chkReutersShowSecurity", "on" }, { "chkReutersShowExchange", "on" }, { "chkReutersShowDescription", "on" }, { "chkReutersUDI", "on" },
                 { "cboInputListAction", Browser.Option(lists, "cboInputListAction", "Append") },
@@ -90,21 +90,23 @@ namespace TALLENEX.GalveVo.UI.Tests
             return id;
         }
 
-        // Opens the tab, chooses the vendor (its box calls back the template list) and starts a new template.
-        private static Dictionary<string, string> Vendor(Browser browser, string vendor, out Answer page)
+        // Opens the tab, chooses the vendor (its box calls back the template list) and starts a new template: the answer
+        // that shows the vendor's design panel.
+        private static Dictionary<string, string> Vendor(Browser browser, string vendor, out Answer page, out Answer designed)
         {
             page = browser.Get(Tab);
             // named in full, so that callbacks continuing from an answer without the box post it too
             var fields = new Dictionary<string, string> { { Browser.FieldName(page, "cbxSchema"), Browser.Option(page, "cbxSchema", vendor) } };
             Assert.Null(browser.Callback(Tab, page, "cbpReloadFormTemplates", "clear~1", fields).Failure);
-            Assert.Null(browser.Callback(Tab, page, "cbpContent", "newtemplate~1", fields).Failure);
+            designed = browser.Callback(Tab, page, "cbpContent", "newtemplate~1", fields);
+            Assert.Null(designed.Failure);
             return fields;
         }
 
-        // Saves the template as designed: its id.
-        private static string Save(Browser browser, Answer page, Dictionary<string, string> design)
+        // Saves the template as designed in the vendor panel's last answer: its id.
+        private static string Save(Browser browser, Answer page, Answer panel, Dictionary<string, string> design)
         {
-            var saved = browser.Callback(Tab, page, "cbkSave", "save~1", design);
+            var saved = browser.Callback(Tab, page, "cbkSave", "save~1", panel, design);
             var id = Regex.Match(saved.Body, "^\\d+\\|(\\d+)$").Groups[1].Value;
             Assert.True(id.Length > 0, saved.Body);
             return id;
