@@ -36,7 +36,9 @@
 <dxrp:ASPxRoundPanel ID="matchingRpl" runat="server" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" ClientInstanceName="hParams" />
 <dxdl:LinqServerModeDataSource ID="ds1" runat="server" />
-<dxcb:ASPxCallback ID="cbkUseAttributes" runat="server" OnCallback="cbkUseAttributes_Callback" />
+<dxcb:ASPxCallback ID="cbkUseAttributes" runat="server" ClientInstanceName="cbkUseAttributes" OnCallback="cbkUseAttributes_Callback">
+  <ClientSideEvents CallbackComplete="function(s,e){popSelectAttributes.Hide();cbpRefreshAttributeText.PerformCallback(e.result);}" />
+</dxcb:ASPxCallback>
 <dxcb:ASPxCallback ID="cbkAddMatchingRule" runat="server" ClientInstanceName="cbkAddMatchingRule" OnCallback="cbkAddMatchingRule_Callback">
   <ClientSideEvents CallbackComplete="function(s,e){if(e.result.indexOf('New Rule Id:|')!=0){alert(e.result);return;}popAddSchemaEntity.Hide();lhsCBP.PerformCallback('refresh~1');contentCBP.PerformCallback('view~setup');}" />
 </dxcb:ASPxCallback>
@@ -60,6 +62,13 @@
             <%-- A rule's row (level 2 in the tree's cpData) loads the rule; an entity's row has no rule to load. --%>
             <ClientSideEvents FocusedNodeChanged="function(s,e){var k=s.GetFocusedNodeKey();if(s.cpData[k]==2)contentCBP.PerformCallback('load~'+k);}" />
           </dxwtl:ASPxTreeList>
+          <dxpc:ASPxPopupControl ID="popTreeMessage" runat="server">
+            <ContentCollection>
+              <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
+                <dxe:ASPxLabel ID="treeMessage" runat="server" />
+              </dxpc:PopupControlContentControl>
+            </ContentCollection>
+          </dxpc:ASPxPopupControl>
               </dxp:PanelContent>
             </PanelCollection>
           </dxcp:ASPxCallbackPanel>
@@ -157,7 +166,7 @@
               <dxcp:ASPxCallbackPanel ID="setupViewCbp" runat="server" />
               <dxe:ASPxLabel ID="lblDesignFocusEntity" runat="server" />
               <dxcb:ASPxCallback ID="cbkCheckEntityUsed" runat="server" OnCallback="cbkCheckEntityUsed_Callback" />
-              <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" OnCallback="cbpRefreshAttributeText_CallBack">
+              <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" ClientInstanceName="cbpRefreshAttributeText" OnCallback="cbpRefreshAttributeText_CallBack">
                 <PanelCollection>
                   <dxp:PanelContent ID="PanelContent11" runat="server">
                     <div id="liKeywords" runat="server">
@@ -172,7 +181,11 @@
                         <dxwgv:GridViewDataTextColumn FieldName="Priority" ReadOnly="True" />
                         <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText" Caption="Attributes">
                           <EditItemTemplate>
-                            <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" />
+                            <%-- Its button opens popSelectAttributes with the key's attribute labels checked. --%>
+                            <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server">
+                              <Buttons><dxe:EditButton /></Buttons>
+                              <ClientSideEvents ButtonClick="function(s,e){popSelectAttributes.Show();cbpAttributes.PerformCallback('loadSelections~'+s.GetText());}" />
+                            </dxe:ASPxButtonEdit>
                           </EditItemTemplate>
                         </dxwgv:GridViewDataTextColumn>
                         <dxwgv:GridViewDataComboBoxColumn FieldName="Action" Caption="Quality">
@@ -194,13 +207,6 @@
     </dxsp:SplitterPane>
   </Panes>
 </dxsp:ASPxSplitter>
-<dxpc:ASPxPopupControl ID="popTreeMessage" runat="server">
-  <ContentCollection>
-    <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
-      <dxe:ASPxLabel ID="treeMessage" runat="server" />
-    </dxpc:PopupControlContentControl>
-  </ContentCollection>
-</dxpc:ASPxPopupControl>
 <dxpc:ASPxPopupControl ID="popMakeAndBreakResult" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
@@ -212,17 +218,26 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popSelectAttributes" runat="server">
+<%-- The attributes checked in the picker go back (cbkUseAttributes, labels with ';' after each) to the key's box. --%>
+<dxpc:ASPxPopupControl ID="popSelectAttributes" runat="server" ClientInstanceName="popSelectAttributes" HeaderText="Attributes">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
-      <dxcp:ASPxCallbackPanel ID="cbpAttributes" runat="server" OnCallback="cbpAttributes_Callback">
+      <dxcp:ASPxCallbackPanel ID="cbpAttributes" runat="server" ClientInstanceName="cbpAttributes" OnCallback="cbpAttributes_Callback">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent1" runat="server">
             <dxlp:ASPxLoadingPanel ID="fakeLoadingPanel" runat="server" />
-            <dxwgv:ASPxGridView ID="grdAttributesPicker" runat="server" />
+            <dxwgv:ASPxGridView ID="grdAttributesPicker" runat="server" KeyFieldName="Id">
+              <Columns>
+                <dxwgv:GridViewCommandColumn ShowSelectCheckbox="True" />
+                <dxwgv:GridViewDataTextColumn FieldName="Label" Caption="Attribute" />
+              </Columns>
+            </dxwgv:ASPxGridView>
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
+      <dxe:ASPxButton ID="btnUseAttributes" runat="server" Text="OK" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){cbkUseAttributes.PerformCallback('useattributes');}" />
+      </dxe:ASPxButton>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
