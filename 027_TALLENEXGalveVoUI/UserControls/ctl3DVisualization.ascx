@@ -45,7 +45,9 @@
   }
 </script>
 <dxrp:ASPxRoundPanel ID="rpl3dVisualization" runat="server" />
-<dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
+<dxcb:ASPxCallback ID="cbHelper" runat="server" ClientInstanceName="cbHelper" OnCallback="cbHelper_Callback">
+  <ClientSideEvents CallbackComplete="function(s,e){alert(e.result);}" />
+</dxcb:ASPxCallback>
 <dxhf:ASPxHiddenField ID="hParams" runat="server" ClientInstanceName="hParams" />
 <dxcp:ASPxCallbackPanel ID="cbpVisualization" runat="server" OnCallback="cbpVisualization_Callback" />
 <dxsp:ASPxSplitter ID="VizSplitter" runat="server">
@@ -105,7 +107,9 @@
                 <dxe:ASPxLabel ID="lblVisID" runat="server" />
                 <dxe:ASPxLabel ID="lblVisName" runat="server" />
                 <dxe:ASPxLabel ID="lblFocusEntity" runat="server" />
-                <dxe:ASPxButton ID="btnSave" runat="server" />
+                <dxe:ASPxButton ID="btnSave" runat="server" Text="Save" AutoPostBack="False">
+                  <ClientSideEvents Click="function(s,e){cbHelper.PerformCallback('Save');}" />
+                </dxe:ASPxButton>
                 <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" Caption="View">
                   <ClientSideEvents SelectedIndexChanged="function(s,e){contentCBP.PerformCallback('view~'+s.GetText());}" />
                 </dxe:ASPxComboBox>
@@ -163,14 +167,35 @@
                     <dxe:ASPxButton ID="ASPxButton6" runat="server" />
                     <dxe:ASPxButton ID="ASPxButton7" runat="server" />
                     <dxe:ASPxLabel ID="lblDesignRelatedEntity" runat="server" />
-                    <dxcp:ASPxCallbackPanel ID="relatedDesignTransferCBP" runat="server" />
-                    <dxwgv:ASPxGridView ID="grdRelatedEntities" runat="server" />
-                    <dxwgv:ASPxGridView ID="grdRelatedAttributes" runat="server" />
-                    <dxe:ASPxButton ID="btnRelatedMoveAllItemsToRight" runat="server" />
-                    <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToRight" runat="server" />
-                    <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToLeft" runat="server" />
-                    <dxe:ASPxButton ID="btnRelatedMoveAllItemsToLeft" runat="server" />
-                    <dxwgv:ASPxGridView ID="relatedDesignGrid" runat="server" />
+                    <%-- A related entity chosen (grdRelatedEntities) shows its attributes and chosen columns; the buttons move them as the focus entity's do. --%>
+                    <dxwgv:ASPxGridView ID="grdRelatedEntities" runat="server" ClientInstanceName="grdRelatedEntities" KeyFieldName="ObjectName">
+                      <SettingsBehavior AllowSelectByRowClick="True" AllowSelectSingleRowOnly="True" />
+                      <ClientSideEvents SelectionChanged="function(s,e){relatedDesignTransferCBP.PerformCallback('loadRelatedEntities~1|ent~'+s.GetSelectedKeysOnPage()[0]);}" />
+                    </dxwgv:ASPxGridView>
+                    <dxcp:ASPxCallbackPanel ID="relatedDesignTransferCBP" runat="server" ClientInstanceName="relatedDesignTransferCBP" OnCallback="designTransferCBP_Callback">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
+                    <dxwgv:ASPxGridView ID="grdRelatedAttributes" runat="server" ClientInstanceName="grdRelatedAttributes" KeyFieldName="ObjectId">
+                      <SettingsBehavior AllowSelectByRowClick="True" />
+                    </dxwgv:ASPxGridView>
+                    <dxe:ASPxButton ID="btnRelatedMoveAllItemsToRight" runat="server" Text="&gt;&gt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){relatedDesignTransferCBP.PerformCallback('addAll~1|ent~'+grdRelatedAttributes.cpEntityName);}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToRight" runat="server" Text="&gt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){relatedDesignTransferCBP.PerformCallback('add~1|ent~'+grdRelatedAttributes.cpEntityName+'|selected~'+grdRelatedAttributes.GetSelectedKeysOnPage().join(','));}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnRelatedMoveSelectedItemsToLeft" runat="server" Text="&lt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){relatedDesignTransferCBP.PerformCallback('rem~1|ent~'+grdRelatedAttributes.cpEntityName);}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnRelatedMoveAllItemsToLeft" runat="server" Text="&lt;&lt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){relatedDesignTransferCBP.PerformCallback('remAll~1|ent~'+grdRelatedAttributes.cpEntityName);}" />
+                    </dxe:ASPxButton>
+                    <dxwgv:ASPxGridView ID="relatedDesignGrid" runat="server" ClientInstanceName="relatedDesignGrid">
+                      <SettingsBehavior AllowSelectByRowClick="True" />
+                    </dxwgv:ASPxGridView>
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxcp:ASPxCallbackPanel>
                         </dxp:PanelContent>
                       </PanelCollection>
                     </dxcp:ASPxCallbackPanel>
@@ -179,11 +204,18 @@
                     <dxrp:ASPxRoundPanel ID="searchRP" runat="server">
                       <PanelCollection>
                         <dxp:PanelContent runat="server">
-                    <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" ValueType="System.String" />
-                    <dxwgv:ASPxGridView ID="searchGrid" runat="server" OnCustomButtonCallback="searchGrid_CustomButtonCallback" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="searchGrid_HtmlDataCellPrepared" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnCustomCallback="grid_CustomCallback" />
-                    <dxe:ASPxButton ID="btnClear" runat="server" />
-                    <dxe:ASPxButton ID="btnAddNewRow" runat="server" />
-                    <dxe:ASPxButton ID="btnSearch" runat="server" />
+                    <dxe:ASPxComboBox ID="ddeDefaultSrc" runat="server" ClientInstanceName="ddeDefaultSrc" ValueType="System.String" />
+                    <dxwgv:ASPxGridView ID="searchGrid" runat="server" ClientInstanceName="searchGrid" OnCustomButtonCallback="searchGrid_CustomButtonCallback" OnHtmlRowCreated="searchGrid_HtmlRowCreated" OnHtmlDataCellPrepared="searchGrid_HtmlDataCellPrepared" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnCustomCallback="grid_CustomCallback" />
+                    <%-- The search rows' values are posted with the callbacks; Search takes the LDM visualisation's source (ds). --%>
+                    <dxe:ASPxButton ID="btnClear" runat="server" Text="Clear" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){searchGrid.PerformCallback('clear~1');}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnAddNewRow" runat="server" Text="Add row" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){searchGrid.PerformCallback('addNew~1');}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnSearch" runat="server" Text="Search" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('search~1|ds~'+(window.ddeDefaultSrc?ddeDefaultSrc.GetValue():''));}" />
+                    </dxe:ASPxButton>
                         </dxp:PanelContent>
                       </PanelCollection>
                     </dxrp:ASPxRoundPanel>

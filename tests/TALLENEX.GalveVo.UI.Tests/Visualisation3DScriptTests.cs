@@ -1,0 +1,98 @@
+using System;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>
+    /// The 3D visualisation's Save and the related entities' transfer buttons, clicked in headless Chromium.
+    /// </summary>
+    [Collection("UI site")]
+    public class Visualisation3DScriptTests
+    {
+        private const string Row = "var row=function(p,t){return Array.prototype.filter.call(document.querySelectorAll(p+' tr'),function(r){return (' '+r.innerText.replace(/\\s+/g,' ')+' ').indexOf(' '+t+' ')>=0;})[0];};";
+
+        private readonly UiSiteFixture _site;
+
+        public Visualisation3DScriptTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        /// <summary>
+        /// A visualisation given the focus entity's attribute and saved with Save says so, and opened again on a fresh
+        /// page it shows that attribute among its columns.
+        /// </summary>
+        [Fact]
+        public void SavedVisualisationReopensWithItsColumn()
+        {
+            var entity = TestModel.LdmEntity();
+            var name = "Saved " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                Open(chromium, entity.Item3, name, true);
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+grdAttributes.id,'isin');}catch(x){return false;}"));
+                chromium.Run(Row + "row('#'+grdAttributes.id,'isin').click();document.querySelector('input[value=\">\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('#'+designGrid.id,'isin');"));
+                chromium.Run("window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('input[value=Save]').click();");
+                chromium.WaitFor(() => ((object[])chromium.Run("return alerts;")).Length > 0);
+                Assert.Equal("The current visualization was saved successfully.", ((object[])chromium.Run("return alerts;"))[0]);
+
+                Open(chromium, entity.Item3, name, false);
+                chromium.WaitFor(() => (bool)chromium.Run("var g=document.querySelector('[id$=_searchGrid]');return !!g&&g.innerText.indexOf('isin')>=0;"));
+                chromium.Run("contentCBP.PerformCallback('view~Design');");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+designGrid.id,'isin');}catch(x){return false;}"));
+            }
+        }
+
+        /// <summary>
+        /// A related entity (an entity whose attribute refers to the focus entity) chosen in the design shows its
+        /// attributes; one ticked and moved right (&gt;) becomes a column of the related design, and moved back (&lt;) an
+        /// attribute again.
+        /// </summary>
+        [Fact]
+        public void RelatedEntitysAttributeMovesIntoTheDesignAndBack()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            TestModel.CreateLdmEntity(browser, "rel parent " + suffix, "isin");
+            var child = TestModel.CreateLdmEntity(_site.SignIn(), "rel child " + suffix, "parent_code");
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                UiSiteFixture.Execute(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
+                    + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 5) "
+                    + "INSERT INTO mdm.[_relationship] (relationship_id, relationship_name, relationship_label, parent_entity_id, child_attribute_id) "
+                    + "SELECT @id, 'rel_' + @suffix, 'rel_' + @suffix, e.entity_id, a.attribute_id FROM mdm.[_entity] e, mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id "
+                    + "WHERE e.entity_name = 'rel_parent_' + @suffix AND g.entity_id = @child AND a.attribute_name = 'parent_code'", "@suffix", suffix, "@child", child);
+            }
+
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                Open(chromium, "rel_parent_" + suffix, "Related view", true);
+                var related = "rel_child_" + suffix;
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+grdRelatedEntities.id,arguments[0]);}catch(x){return false;}", related));
+                chromium.Run(Row + "row('#'+grdRelatedEntities.id,arguments[0]).click();", related);
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+grdRelatedAttributes.id,'parent_code');}catch(x){return false;}"));
+                chromium.Run(Row + "row('#'+grdRelatedAttributes.id,'parent_code').click();document.getElementById(relatedDesignTransferCBP.id).querySelector('input[value=\">\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('#'+relatedDesignGrid.id,'parent_code')&&!row('#'+grdRelatedAttributes.id,'parent_code');"));
+                chromium.Run(Row + "row('#'+relatedDesignGrid.id,'parent_code').click();document.getElementById(relatedDesignTransferCBP.id).querySelector('input[value=\"<\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !row('#'+relatedDesignGrid.id,'parent_code')&&!!row('#'+grdRelatedAttributes.id,'parent_code');"));
+            }
+        }
+
+        // Opens the 3D visualisation tab and the entity's visualisation of that name from its tree (added first when add).
+        private static void Open(Chromium chromium, string entity, string name, bool add)
+        {
+            chromium.Go("pagACInvest.aspx?tabid=7000");
+            if (add)
+            {
+                chromium.Run("lhsCBP.PerformCallback('add~1|sch~LDM|ent~' + arguments[0] + '|name~' + arguments[1]);", entity, name);
+            }
+            chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_ldmTree]','LDM '+arguments[0]);", entity));
+            chromium.Run(Row + "row('[id$=_ldmTree]','LDM '+arguments[0]).querySelector('a[onclick*=EXPAND]').click();", entity);
+            chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_ldmTree]',arguments[0]);", name));
+            chromium.Run(Row + "row('[id$=_ldmTree]',arguments[0]).lastElementChild.click();", name);
+        }
+    }
+}
