@@ -55,15 +55,15 @@ namespace TALLENEX.GalveVo.UI.Tests
         {
             var browser = _site.SignIn();
             var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
-            TestModel.CreateLdmEntity(browser, "rel parent " + suffix, "isin");
+            var parent = TestModel.CreateLdmEntity(browser, "rel parent " + suffix, "isin");
             var child = TestModel.CreateLdmEntity(_site.SignIn(), "rel child " + suffix, "parent_code");
             using (var connection = UiSiteFixture.OpenDatabase())
             {
                 UiSiteFixture.Execute(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
                     + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 5) "
                     + "INSERT INTO mdm.[_relationship] (relationship_id, relationship_name, relationship_label, parent_entity_id, child_attribute_id) "
-                    + "SELECT @id, 'rel_' + @suffix, 'rel_' + @suffix, e.entity_id, a.attribute_id FROM mdm.[_entity] e, mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id "
-                    + "WHERE e.entity_name = 'rel_parent_' + @suffix AND g.entity_id = @child AND a.attribute_name = 'parent_code'", "@suffix", suffix, "@child", child);
+                    + "SELECT @id, 'rel_' + @suffix, 'rel_' + @suffix, @parent, a.attribute_id FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id "
+                    + "WHERE g.entity_id = @child AND a.attribute_name = 'parent_code'", "@suffix", suffix, "@parent", parent, "@child", child);
             }
 
             using (var chromium = new Chromium(_site))
