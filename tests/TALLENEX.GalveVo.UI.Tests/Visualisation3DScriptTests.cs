@@ -4,7 +4,7 @@ using Xunit;
 namespace TALLENEX.GalveVo.UI.Tests
 {
     /// <summary>
-    /// The 3D visualisation's Save and the related entities' transfer buttons, clicked in headless Chromium.
+    /// The 3D visualisation's Save, the related entities' transfer buttons and the search view's buttons, clicked in headless Chromium.
     /// </summary>
     [Collection("UI site")]
     public class Visualisation3DScriptTests
@@ -78,6 +78,42 @@ namespace TALLENEX.GalveVo.UI.Tests
                 chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('#'+relatedDesignGrid.id,'parent_code')&&!row('#'+grdRelatedAttributes.id,'parent_code');"));
                 chromium.Run(Row + "row('#'+relatedDesignGrid.id,'parent_code').click();document.getElementById(relatedDesignTransferCBP.id).querySelector('input[value=\"<\"]').click();");
                 chromium.WaitFor(() => (bool)chromium.Run(Row + "return !row('#'+relatedDesignGrid.id,'parent_code')&&!!row('#'+grdRelatedAttributes.id,'parent_code');"));
+            }
+        }
+
+        /// <summary>
+        /// An ldm entity's row mapped from a row of the source mm_src: in the search view of its visualisation, given its
+        /// fields, Add row gives a row for the isin, and Search browses the row.
+        /// </summary>
+        [Fact]
+        public void SearchViewsButtonsBrowseTheMappedRow()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var entity = TestModel.CreateLdmEntity(browser, "search entity " + suffix, "isin");
+            var isin = "XS" + new Random().Next(100000000, 999999999);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var row = Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT SELECT @id"));
+                UiSiteFixture.Execute(connection, "EXEC ldm.search_entity_" + suffix + "_insert @row, NULL, @isin", "@row", row, "@isin", isin);
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (@source, 1, @entity, @row)",
+                    "@source", TestModel.SourceEntity(), "@entity", entity, "@row", row);
+            }
+
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                Open(chromium, "search_entity_" + suffix, "Search view", true);
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+grdAttributes.id,'isin');}catch(x){return false;}"));
+                chromium.Run("document.querySelector('input[value=\">>\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('#'+designGrid.id,'isin');"));
+                chromium.Run("contentCBP.PerformCallback('view~Search');");
+                const string Boxes = "document.querySelectorAll('[id$=_searchGrid] input[name$=isin]')";
+                chromium.WaitFor(() => (bool)chromium.Run("return " + Boxes + ".length==1;"));
+                chromium.Run("document.querySelector('[id$=_searchRP] input[value=\"Add row\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run("return " + Boxes + ".length==2;"));
+                chromium.Run("var b=" + Boxes + ";b[1].value=arguments[0];document.querySelector('[id$=_searchRP] input[value=Search]').click();", isin);
+                chromium.WaitFor(() => (bool)chromium.Run("var g=document.querySelector('[id$=_gvwFocusEntityGrid]');return !!g&&g.innerText.indexOf(arguments[0])>=0;", isin));
             }
         }
 
