@@ -83,7 +83,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         /// <summary>
         /// An ldm entity's row mapped from a row of the source mm_src: in the search view of its visualisation, given its
-        /// fields, Add row gives a row for the isin, and Search browses the row.
+        /// fields, Add row gives a row for the isin, and Search from mm_src browses the row.
         /// </summary>
         [Fact]
         public void SearchViewsButtonsBrowseTheMappedRow()
@@ -112,7 +112,9 @@ namespace TALLENEX.GalveVo.UI.Tests
                 chromium.WaitFor(() => (bool)chromium.Run("return " + Boxes + ".length==1;"));
                 chromium.Run("document.querySelector('[id$=_searchRP] input[value=\"Add row\"]').click();");
                 chromium.WaitFor(() => (bool)chromium.Run("return " + Boxes + ".length==2;"));
-                chromium.Run("var b=" + Boxes + ";b[1].value=arguments[0];document.querySelector('[id$=_searchRP] input[value=Search]').click();", isin);
+                chromium.Run("var b=" + Boxes + ",f=document.getElementById(ddeDefaultSrc.id+'_I');b[1].value=arguments[0];"
+                             + "for(var i=0;i<f.options.length;i++)if(f.options[i].text.trim()=='mm_src')f.selectedIndex=i;f.dispatchEvent(new Event('change'));"
+                             + "document.querySelector('[id$=_searchRP] input[value=Search]').click();", isin);
                 chromium.WaitFor(() => (bool)chromium.Run("var g=document.querySelector('[id$=_gvwFocusEntityGrid]');return !!g&&g.innerText.indexOf(arguments[0])>=0;", isin));
             }
         }
