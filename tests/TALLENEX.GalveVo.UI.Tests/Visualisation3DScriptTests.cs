@@ -1,0 +1,136 @@
+using System;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>
+    /// The 3D visualisation's Save, the related entities' transfer buttons and the search view's buttons, clicked in headless Chromium.
+    /// </summary>
+    [Collection("UI site")]
+    public class Visualisation3DScriptTests
+    {
+        private const string Row = "var row=function(p,t){return Array.prototype.filter.call(document.querySelectorAll(p+' tr'),function(r){return (' '+r.innerText.replace(/\\s+/g,' ')+' ').indexOf(' '+t+' ')>=0;})[0];};";
+
+        private readonly UiSiteFixture _site;
+
+        public Visualisation3DScriptTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        /// <summary>
+        /// A visualisation given the focus entity's attribute and saved with Save says so, and opened again on a fresh
+        /// page it shows that attribute among its columns.
+        /// </summary>
+        [Fact]
+        public void SavedVisualisationReopensWithItsColumn()
+        {
+            var entity = TestModel.LdmEntity();
+            var name = "Saved " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                Open(chromium, entity.Item3, name, true);
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+grdAttributes.id,'isin');}catch(x){return false;}"));
+                chromium.Run(Row + "row('#'+grdAttributes.id,'isin').click();document.querySelector('input[value=\">\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('#'+designGrid.id,'isin');"));
+                chromium.Run("window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('input[value=Save]').click();");
+                chromium.WaitFor(() => ((object[])chromium.Run("return alerts;")).Length > 0);
+                Assert.Equal("The current visualization was saved successfully.", ((object[])chromium.Run("return alerts;"))[0]);
+
+                Open(chromium, entity.Item3, name, false);
+                chromium.WaitFor(() => (bool)chromium.Run("var g=document.querySelector('[id$=_searchGrid]');return !!g&&g.innerText.indexOf('isin')>=0;"));
+                chromium.Run("contentCBP.PerformCallback('view~Design');");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+designGrid.id,'isin');}catch(x){return false;}"));
+            }
+        }
+
+        /// <summary>
+        /// A related entity (an entity whose attribute refers to the focus entity) chosen in the design shows its
+        /// attributes; one ticked and moved right (&gt;) becomes a column of the related design, and moved back (&lt;) an
+        /// attribute again.
+        /// </summary>
+        [Fact]
+        public void RelatedEntitysAttributeMovesIntoTheDesignAndBack()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var parent = TestModel.CreateLdmEntity(browser, "rel parent " + suffix, "isin");
+            var child = TestModel.CreateLdmEntity(_site.SignIn(), "rel child " + suffix, "parent_code");
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                UiSiteFixture.Execute(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
+                    + "INSERT INTO mdm.[_object] (object_id, object_type_id) VALUES (@id, 5) "
+                    + "INSERT INTO mdm.[_relationship] (relationship_id, relationship_name, relationship_label, parent_entity_id, child_attribute_id) "
+                    + "SELECT @id, 'rel_' + @suffix, 'rel_' + @suffix, @parent, a.attribute_id FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id "
+                    + "WHERE g.entity_id = @child AND a.attribute_name = 'parent_code'", "@suffix", suffix, "@parent", parent, "@child", child);
+            }
+
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                Open(chromium, "rel_parent_" + suffix, "Related view", true);
+                var related = "rel_child_" + suffix;
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+grdRelatedEntities.id,arguments[0]);}catch(x){return false;}", related));
+                chromium.Run(Row + "row('#'+grdRelatedEntities.id,arguments[0]).click();", related);
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+grdRelatedAttributes.id,'parent_code');}catch(x){return false;}"));
+                chromium.Run(Row + "row('#'+grdRelatedAttributes.id,'parent_code').click();document.getElementById(relatedDesignTransferCBP.id).querySelector('input[value=\">\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('#'+relatedDesignGrid.id,'parent_code')&&!row('#'+grdRelatedAttributes.id,'parent_code');"));
+                chromium.Run(Row + "row('#'+relatedDesignGrid.id,'parent_code').click();document.getElementById(relatedDesignTransferCBP.id).querySelector('input[value=\"<\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !row('#'+relatedDesignGrid.id,'parent_code')&&!!row('#'+grdRelatedAttributes.id,'parent_code');"));
+            }
+        }
+
+        /// <summary>
+        /// An ldm entity's row mapped from a row of the source mm_src: in the search view of its visualisation, given its
+        /// fields, Add row gives a row for the isin, and Search from mm_src browses the row.
+        /// </summary>
+        [Fact]
+        public void SearchViewsButtonsBrowseTheMappedRow()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var entity = TestModel.CreateLdmEntity(browser, "search entity " + suffix, "isin");
+            var isin = "XS" + new Random().Next(100000000, 999999999);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var row = Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT SELECT @id"));
+                UiSiteFixture.Execute(connection, "EXEC ldm.search_entity_" + suffix + "_insert @row, NULL, @isin", "@row", row, "@isin", isin);
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (@source, 1, @entity, @row)",
+                    "@source", TestModel.SourceEntity(), "@entity", entity, "@row", row);
+            }
+
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                Open(chromium, "search_entity_" + suffix, "Search view", true);
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "try{return !!row('#'+grdAttributes.id,'isin');}catch(x){return false;}"));
+                chromium.Run("document.querySelector('input[value=\">>\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('#'+designGrid.id,'isin');"));
+                chromium.Run("contentCBP.PerformCallback('view~Search');");
+                const string Boxes = "document.querySelectorAll('[id$=_searchGrid] input[name$=isin]')";
+                chromium.WaitFor(() => (bool)chromium.Run("return " + Boxes + ".length==1;"));
+                chromium.Run("document.querySelector('[id$=_searchRP] input[value=\"Add row\"]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run("return " + Boxes + ".length==2;"));
+                chromium.Run("var b=" + Boxes + ",f=document.getElementById(ddeDefaultSrc.id+'_I');b[1].value=arguments[0];"
+                             + "for(var i=0;i<f.options.length;i++)if(f.options[i].text.trim()=='mm_src')f.selectedIndex=i;f.dispatchEvent(new Event('change'));"
+                             + "document.querySelector('[id$=_searchRP] input[value=Search]').click();", isin);
+                chromium.WaitFor(() => (bool)chromium.Run("var g=document.querySelector('[id$=_gvwFocusEntityGrid]');return !!g&&g.innerText.indexOf(arguments[0])>=0;", isin));
+            }
+        }
+
+        // Opens the 3D visualisation tab and the entity's visualisation of that name from its tree (added first when add).
+        private static void Open(Chromium chromium, string entity, string name, bool add)
+        {
+            chromium.Go("pagACInvest.aspx?tabid=7000");
+            if (add)
+            {
+                chromium.Run("lhsCBP.PerformCallback('add~1|sch~LDM|ent~' + arguments[0] + '|name~' + arguments[1]);", entity, name);
+            }
+            chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_ldmTree]','LDM '+arguments[0]);", entity));
+            chromium.Run(Row + "row('[id$=_ldmTree]','LDM '+arguments[0]).querySelector('a[onclick*=EXPAND]').click();", entity);
+            chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_ldmTree]',arguments[0]);", name));
+            chromium.Run(Row + "row('[id$=_ldmTree]',arguments[0]).lastElementChild.click();", name);
+        }
+    }
+}
