@@ -38,14 +38,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 {
                     chromium.SignIn();
                     chromium.Go("pagACInvest.aspx?tabid=782");
-                    chromium.Run(Choose + "window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('input[value=\"Add matching rule\"]').click();choose(document.getElementById(cbxPopSchema.id+'_I'),'LDM');");
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lbPopEntity.id).innerText.indexOf(arguments[0])>=0;", label));
-                    chromium.Run(Choose + "choose(document.getElementById(lbPopEntity.id+'_I'),arguments[0]);", label);
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(cbxNewScope.id).innerText.indexOf('None')>=0;"));
-                    chromium.Run(Choose + "choose(document.getElementById(cbxNewScope.id+'_I'),'None');document.getElementById(txtPopMatchRuleName.id+'_I').value=arguments[0];"
-                                 + "document.getElementById(popAddSchemaEntity.id).querySelector('input[value=Add]').click();", name);
-                    chromium.WaitFor(() => ((string)chromium.Run("return document.querySelector('[id$=_contentCBP]').innerText;")).Contains("Name: " + name + " Scope: None"));
-                    rule = Convert.ToInt64(Scalar("SELECT master_rule_id FROM adm.rules WHERE rule_name = @name AND enabled = 1", "@name", name));
+                    rule = MatchingRuleSetupTests.AddRule(chromium, label, name);
 
                     chromium.Run(Link + "link('New').click();");
                     chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + ";"));

@@ -41,15 +41,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                 {
                     chromium.SignIn();
                     chromium.Go("pagACInvest.aspx?tabid=782");
-                    chromium.Run(Choose + "window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('input[value=\"Add matching rule\"]').click();choose(document.getElementById(cbxPopSchema.id+'_I'),'LDM');");
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lbPopEntity.id).innerText.indexOf(arguments[0])>=0;", label));
-                    chromium.Run(Choose + "choose(document.getElementById(lbPopEntity.id+'_I'),arguments[0]);", label);
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(cbxNewScope.id).innerText.indexOf('None')>=0;"));
-                    chromium.Run(Choose + "choose(document.getElementById(cbxNewScope.id+'_I'),'None');document.getElementById(txtPopMatchRuleName.id+'_I').value=arguments[0];"
-                                 + "document.getElementById(popAddSchemaEntity.id).querySelector('input[value=Add]').click();", name);
-                    chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name + " Scope: None"));
+                    rule = AddRule(chromium, label, name);
                     chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],false);", label));
-                    rule = Convert.ToInt64(Scalar("SELECT master_rule_id FROM adm.rules WHERE rule_name = @name AND enabled = 1", "@name", name));
 
                     chromium.Go("pagACInvest.aspx?tabid=782");
                     chromium.Run(Tree + "window.alerts=[];window.alert=function(m){alerts.push(m);};window.loads=0;var p=contentCBP.PerformCallback;contentCBP.PerformCallback=function(){loads++;return p.apply(this,arguments);};"
@@ -97,15 +90,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                 {
                     chromium.SignIn();
                     chromium.Go("pagACInvest.aspx?tabid=782");
-                    chromium.Run(Choose + "window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('input[value=\"Add matching rule\"]').click();choose(document.getElementById(cbxPopSchema.id+'_I'),'LDM');");
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lbPopEntity.id).innerText.indexOf(arguments[0])>=0;", label));
-                    chromium.Run(Choose + "choose(document.getElementById(lbPopEntity.id+'_I'),arguments[0]);", label);
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(cbxNewScope.id).innerText.indexOf('None')>=0;"));
-                    chromium.Run(Choose + "choose(document.getElementById(cbxNewScope.id+'_I'),'None');document.getElementById(txtPopMatchRuleName.id+'_I').value=arguments[0]+' saved';"
-                                 + "document.getElementById(popAddSchemaEntity.id).querySelector('input[value=Add]').click();", label);
-                    chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + label + " saved"));
+                    rule = AddRule(chromium, label, label + " saved");
                     chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],false);", label));
-                    rule = Convert.ToInt64(Scalar("SELECT master_rule_id FROM adm.rules WHERE rule_name = @name AND enabled = 1", "@name", label + " saved"));
                     chromium.Run("document.querySelector('[id$=_ruleTree]').setAttribute('data-old','1');document.querySelector('input[value=Save]').click();");
                     chromium.WaitFor(() => (bool)chromium.Run("var t=document.querySelector('[id$=_ruleTree]');return !!t&&!t.hasAttribute('data-old');"));
                     MappingMatchingTests.DeleteRule(rule);
@@ -128,6 +114,22 @@ namespace TALLENEX.GalveVo.UI.Tests
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Adds a rule of no scope named <paramref name="name"/> to the entity <paramref name="label"/> through Add matching
+        /// rule (schema LDM), with the page's alerts collected in window.alerts; its master rule id once the setup view shows it.
+        /// </summary>
+        internal static long AddRule(Chromium chromium, string label, string name)
+        {
+            chromium.Run(Choose + "window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('input[value=\"Add matching rule\"]').click();choose(document.getElementById(cbxPopSchema.id+'_I'),'LDM');");
+            chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lbPopEntity.id).innerText.indexOf(arguments[0])>=0;", label));
+            chromium.Run(Choose + "choose(document.getElementById(lbPopEntity.id+'_I'),arguments[0]);", label);
+            chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(cbxNewScope.id).innerText.indexOf('None')>=0;"));
+            chromium.Run(Choose + "choose(document.getElementById(cbxNewScope.id+'_I'),'None');document.getElementById(txtPopMatchRuleName.id+'_I').value=arguments[0];"
+                         + "document.getElementById(popAddSchemaEntity.id).querySelector('input[value=Add]').click();", name);
+            chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name + " Scope: None"));
+            return Convert.ToInt64(Scalar("SELECT master_rule_id FROM adm.rules WHERE rule_name = @name AND enabled = 1", "@name", name));
         }
 
         private static object Scalar(string sql, params object[] parameters)
