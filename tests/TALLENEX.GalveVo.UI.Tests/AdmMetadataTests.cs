@@ -71,17 +71,15 @@ namespace TALLENEX.GalveVo.UI.Tests
         [Fact]
         public void VisualisationOffersTheColumnsOfTheViewAndStoresTheChosenOnes()
         {
-            string name = "Bonds" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var rule = new CompositionRule(name) { Focus = 1, Store = "vendorA" };
-            rule.DataSources.Add("vendorA");
-            rule.Columns.Add(new CompositionRuleColumn { Name = "Price", CompositionAttributeName = "price", AttributeLabel = "price", ColumnOrder = 1, ColumnRuleEntry = new RuleEntry(ParameterType.Static, "12.5") });
             var manager = new CompositionRuleManager();
-            int compositionId = manager.SaveComposition(rule, "uitest", true);
+            CompositionRule rule;
+            int compositionId = VisualisationExceptionsTests.SaveBonds(manager, "price", new RuleEntry(ParameterType.Static, "12.5"), out rule);
+            string name = rule.CompositionName;
             using (var connection = UiSiteFixture.OpenDatabase())
             {
                 // The composition's entity of cdm as rows only (its tables can't be made here, README).
                 long entity = AddCompositionEntity(connection, name);
-                long viewId = AddCompositionView(connection, compositionId, rule.RuleVersionId);
+                long viewId = VisualisationExceptionsTests.InsertCompositionView(connection, compositionId, rule.RuleVersionId, "run");
                 try
                 {
                     var browser = _site.SignIn();
@@ -109,7 +107,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 finally
                 {
                     UiSiteFixture.Execute(connection, "DELETE FROM adm.ui_setting WHERE UserName = @user", "@user", _site.UserName);
-                    DeleteCompositionView(connection, viewId);
+                    VisualisationExceptionsTests.DeleteCompositionView(connection, viewId);
                     UiSiteFixture.Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @entity "
                                         + "OR object_id IN (SELECT attribute_group_id FROM mdm.[_attribute_group] WHERE entity_id = @entity) "
                                         + "OR object_id IN (SELECT a.attribute_id FROM mdm.[_attribute] a INNER JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id WHERE g.entity_id = @entity) "
@@ -128,17 +126,15 @@ namespace TALLENEX.GalveVo.UI.Tests
         [Fact]
         public void OverwriteHistoryOfAnOverriddenCellShowsTheOverrideAndItsFixedValue()
         {
-            string name = "Bonds" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var rule = new CompositionRule(name) { Focus = 1, Store = "vendorA" };
-            rule.DataSources.Add("vendorA");
-            rule.Columns.Add(new CompositionRuleColumn { Name = "Price", CompositionAttributeName = "price", AttributeLabel = "price", ColumnOrder = 1, ColumnRuleEntry = new RuleEntry(ParameterType.Attribute, "ldm.vendorA.bond.price") });
             var manager = new CompositionRuleManager();
-            int compositionId = manager.SaveComposition(rule, "uitest", true);
+            CompositionRule rule;
+            int compositionId = VisualisationExceptionsTests.SaveBonds(manager, "price", new RuleEntry(ParameterType.Attribute, "ldm.vendorA.bond.price"), out rule);
+            string name = rule.CompositionName;
             var logicEngine = new LogicEngineAdmin(ConfigurationManager.ConnectionStrings["DefaultConnectionString"].ConnectionString);
             int overrideRule = logicEngine.AddRule(new LogicRule("fixed " + name, ResultType.String, RuleType.Literal, "Delivery"), "uitest");
             using (var connection = UiSiteFixture.OpenDatabase())
             {
-                long viewId = AddCompositionView(connection, compositionId, rule.RuleVersionId);
+                long viewId = VisualisationExceptionsTests.InsertCompositionView(connection, compositionId, rule.RuleVersionId, "run");
                 string description = "override of " + name;
                 long overrideId = Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
                     + "INSERT INTO adm.override (override_id, process_id, process_name, target_attribute_name, override_rule_id, description, active_date, original_value, active, source_rule_id, created_user, activity_id) "
@@ -157,25 +153,11 @@ namespace TALLENEX.GalveVo.UI.Tests
                 finally
                 {
                     UiSiteFixture.Execute(connection, "DELETE FROM adm.override_applied WHERE override_id = @id DELETE FROM adm.override WHERE override_id = @id", "@id", overrideId);
-                    DeleteCompositionView(connection, viewId);
+                    VisualisationExceptionsTests.DeleteCompositionView(connection, viewId);
                     logicEngine.DeleteRule(overrideRule);
                     manager.DeleteComposition(compositionId);
                 }
             }
-        }
-
-        // A run of the composition: its view and the view's column Price (attribute price).
-        private static long AddCompositionView(SqlConnection connection, int compositionId, int ruleVersionId)
-        {
-            return Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT "
-                + "INSERT INTO adm.composition_view (composition_view_id, composition_id, create_date, active, note, composition_version_id) VALUES (@id, @composition, getdate(), 1, 'run', @version) "
-                + "INSERT INTO adm.composition_view_description (composition_view_description_id, composition_view_id, column_name, composition_attribute_name, column_order) VALUES (@id, @id, 'Price', 'price', 1) "
-                + "SELECT @id", "@composition", compositionId, "@version", ruleVersionId));
-        }
-
-        private static void DeleteCompositionView(SqlConnection connection, long viewId)
-        {
-            UiSiteFixture.Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", viewId);
         }
 
         // The composition's entity in cdm, labelled with its name, with the view's key fields and its column price.

@@ -146,24 +146,11 @@ namespace TALLENEX.GalveVo.UI.Tests
             var entity = TestModel.LdmEntity();
             using (var chromium = new Chromium(_site))
             {
-                chromium.SignIn();
-                chromium.Go("pagACInvest.aspx?tabid=700");
-                chromium.Run("document.querySelector('input[value=\"New composition\"]').click();"
-                             + "document.getElementById(document.querySelector('label[for$=_txtNewName_I]').htmlFor).value=arguments[0];"
-                             + "document.querySelector('input[value=Create]').click();", "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8));
-                chromium.WaitFor(() => (bool)chromium.Run("var l=document.querySelector('[id$=_lblRuleId]');return !!l&&/^\\d+$/.test(l.textContent);"));
+                NewComposition(chromium, entity.Item2);
+                Assert.Equal("Select Attributes from: LDM." + entity.Item2, chromium.Run("return document.getElementById(c_popColumnPicker.id).querySelector('.dxpcHeader').firstChild.nodeValue;"));
+                Assert.Equal("800px 500px", chromium.Run("var p=document.getElementById(c_popColumnPicker.id);return p.style.width+' '+p.style.height;"));
 
-                chromium.Run("var f=document.getElementById(document.querySelector('label[for$=_cboFocus_I]').htmlFor);"
-                             + "for(var i=0;i<f.options.length;i++)if(f.options[i].text=='LDM.'+arguments[0])f.selectedIndex=i;f.dispatchEvent(new Event('change'));"
-                             + "document.querySelector('input[value=\"Add columns\"]').click();", entity.Item2);
-                const string Picker = "document.getElementById(c_popColumnPicker.id)";
-                chromium.WaitFor(() => (bool)chromium.Run("var f=" + Picker + ".querySelector('iframe');return !!f&&!!f.contentWindow.cbkUseColumns;"));
-                Assert.Equal("Select Attributes from: LDM." + entity.Item2, chromium.Run("return " + Picker + ".querySelector('.dxpcHeader').firstChild.nodeValue;"));
-                Assert.Equal("800px 500px", chromium.Run("var p=" + Picker + ";return p.style.width+' '+p.style.height;"));
-
-                chromium.Run("var w=" + Picker + ".querySelector('iframe').contentWindow;w.cbpMain.PerformCallback('selectall~1');");
-                chromium.WaitFor(() => (bool)chromium.Run("return !" + Picker + ".querySelector('iframe').contentWindow.cbpMain.InCallback();"));
-                chromium.Run(Picker + ".querySelector('iframe').contentWindow.document.querySelector('input[value=\"Use the ticked columns\"]').click();");
+                UseAllColumns(chromium);
                 const string Columns = "return Array.prototype.map.call(document.querySelectorAll('input[id*=_grdComposition_][id$=_I][type=text]'),function(c){return c.value;}).join(',');";
                 chromium.WaitFor(() => ((string)chromium.Run(Columns)).Contains("security_name"));
                 var columns = ((string)chromium.Run(Columns)).Split(',');
@@ -177,6 +164,34 @@ namespace TALLENEX.GalveVo.UI.Tests
                 chromium.WaitFor(() => (string)chromium.Run(Columns) == string.Join(",", columns, 1, columns.Length - 1));
             }
         }
+
+        /// <summary>
+        /// Signs in, makes a new composition on the composition tab, chooses the ldm entity as its focus and opens the column
+        /// picker with Add columns (returns once the picker's page is loaded).
+        /// </summary>
+        internal static void NewComposition(Chromium chromium, string focus)
+        {
+            chromium.SignIn();
+            chromium.Go("pagACInvest.aspx?tabid=700");
+            chromium.Run("document.querySelector('input[value=\"New composition\"]').click();"
+                         + "document.getElementById(document.querySelector('label[for$=_txtNewName_I]').htmlFor).value=arguments[0];"
+                         + "document.querySelector('input[value=Create]').click();", "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            chromium.WaitFor(() => (bool)chromium.Run("var l=document.querySelector('[id$=_lblRuleId]');return !!l&&/^\\d+$/.test(l.textContent);"));
+            chromium.Run("var f=document.getElementById(document.querySelector('label[for$=_cboFocus_I]').htmlFor);"
+                         + "for(var i=0;i<f.options.length;i++)if(f.options[i].text=='LDM.'+arguments[0])f.selectedIndex=i;f.dispatchEvent(new Event('change'));"
+                         + "document.querySelector('input[value=\"Add columns\"]').click();", focus);
+            chromium.WaitFor(() => (bool)chromium.Run("try{return !!" + Picker + ".cbkUseColumns;}catch(x){return false;}"));
+        }
+
+        /// <summary>Ticks every attribute in the open column picker and uses them as the composition's columns.</summary>
+        internal static void UseAllColumns(Chromium chromium)
+        {
+            chromium.Run(Picker + ".cbpMain.PerformCallback('selectall~1');");
+            chromium.WaitFor(() => (bool)chromium.Run("return !" + Picker + ".cbpMain.InCallback();"));
+            chromium.Run(Picker + ".document.querySelector('input[value=\"Use the ticked columns\"]').click();");
+        }
+
+        private const string Picker = "document.getElementById(c_popColumnPicker.id).querySelector('iframe').contentWindow";
 
         /// <summary>The simple rule selector's chosen function takes the number of parameters given on its entry's context menu.</summary>
         [Fact]

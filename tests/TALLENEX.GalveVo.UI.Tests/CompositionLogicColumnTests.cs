@@ -85,23 +85,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 + entity + ".isin|ColDataSource~mm_src", composition.Item3).Failure);
             Assert.Null(browser.Callback(CompositionTab, page, "cbpRuleDetail", "save~1", composition.Item3).Failure);
 
-            var matching = admin.AddRule(new LogicRule("match " + entity, ResultType.String, RuleType.Literal, "Matching"), "uitest");
-            var buckets = new List<long>();
-            using (var connection = UiSiteFixture.OpenDatabase())
-            {
-                for (int i = 1; i <= 2; i++)
-                {
-                    buckets.Add(Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @ac bigint, @bucket bigint, @version int, @id bigint EXEC mdm.get_next_identifier NULL, @ac OUTPUT "
-                        + "EXEC ldm.[" + entity + "_insert] @ac, NULL, @isin "
-                        + "SELECT @id = e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'ldm' AND e.entity_name = @entity "
-                        + "SELECT @version = rule_id FROM adm.rules WHERE master_rule_id = @rule AND enabled = 1 "
-                        + "SELECT @bucket = COALESCE(MAX(bucket_id), 0) + 1 FROM adm.bucket_no_hash "
-                        + "INSERT INTO adm.bucket_no_hash (bucket_id, entity_id, matching_rule_id, garbage_bucket) VALUES (@bucket, @id, @rule, 0) "
-                        + "INSERT INTO adm.match_no_hash (bucket_id, ac_id, parent_rule_id, rule_id, status_id, actioned, bucket_is_active) VALUES (@bucket, @ac, @version, @version, 1, 0, 1) "
-                        + "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (@source, @i, @id, @ac) "
-                        + "SELECT @bucket", "@isin", "XS000000000" + i, "@rule", matching, "@entity", entity, "@source", TestModel.SourceEntity(), "@i", i)));
-                }
-            }
+            CompositionResultsTests.AddRows(composition, 2);
 
             var preview = browser.Callback(CompositionTab, page, "cbpLoadPreview", "load~1", composition.Item3);
             Assert.Null(preview.Failure);
@@ -109,13 +93,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Contains(">other<", preview.Body);
             Assert.Contains(">XS0000000002<", preview.Body);
 
-            var form = new Dictionary<string, string>(composition.Item3) { { "txtRunNote", "logic column" } };
-            Assert.Equal("0", RulesCompositionTests.Result(browser.Callback(CompositionTab, page, "cbkRunComposition", "runcomp~" + composition.Item1, form)));
-            var workflow = Workflow.CreateWorkflow(DDLService.GetDefaultConnectionString(), null);
-            var worker = workflow.GetWorkers("Composition", WorkState.Waiting).Single(w => w.Name == composition.Item2);
-            Assert.True(CompositionActivity.Instance.ProcessWorker(worker));
-            worker.Status = WorkState.ProcessingSucceeded;
-            workflow.UpdateWorkerStatus(worker, 0);
+            Assert.True(CompositionResultsTests.Run(browser, page, composition, "logic column"));
             using (var connection = UiSiteFixture.OpenDatabase())
             // The first column is EXTERNAL REFERENCE ID_1 in the composition's table, which has an EXTERNAL REFERENCE ID of its own.
             using (var command = new SqlCommand("SELECT [EXTERNAL REFERENCE ID_1] + '/' + isin FROM cdm.[" + composition.Item2 + "] ORDER BY source_row_id", connection))

@@ -1,6 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
+using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
+using TALLENEX.GalveVo.Framework.LogicEngine;
+using TALLENEX.GalveVo.Framework.WorkflowEngine;
+using TALLENEX.GalveVo.WorkflowActivities;
+using TALLENEX.TM.Framework.DDL;
 using Xunit;
 
 namespace TALLENEX.GalveVo.UI.Tests
@@ -55,6 +61,43 @@ namespace TALLENEX.GalveVo.UI.Tests
             };
             Assert.Null(browser.Callback(CompositionTab, page, "cbkComposition", "cvID~" + id + "|cvdetailID~1|defaultcol~1", form).Failure);
             return Tuple.Create(id, name, form, suffix);
+        }
+
+        // Rows XS0000000001.. of the composition's ldm entity, as a mapping run writes them (each mapped from a row of the
+        // default data source), each in a bucket of its own of a matching rule of the entity, as a matching run leaves it;
+        // the buckets.
+        internal static List<long> AddRows(Tuple<string, string, Dictionary<string, string>, string> composition, int count)
+        {
+            var entity = "cr_entity_" + composition.Item4;
+            int matching = new LogicEngineAdmin(DDLService.GetDefaultConnectionString()).AddRule(new LogicRule("match " + entity, ResultType.String, RuleType.Literal, "Matching"), "uitest");
+            var buckets = new List<long>();
+            for (int i = 1; i <= count; i++)
+            {
+                buckets.Add(Convert.ToInt64(Scalar("DECLARE @ac bigint, @bucket bigint, @version int, @id bigint EXEC mdm.get_next_identifier NULL, @ac OUTPUT "
+                    + "EXEC ldm.[" + entity + "_insert] @ac, NULL, @isin "
+                    + "SELECT @id = e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'ldm' AND e.entity_name = @entity "
+                    + "SELECT @version = rule_id FROM adm.rules WHERE master_rule_id = @rule AND enabled = 1 "
+                    + "SELECT @bucket = COALESCE(MAX(bucket_id), 0) + 1 FROM adm.bucket_no_hash "
+                    + "INSERT INTO adm.bucket_no_hash (bucket_id, entity_id, matching_rule_id, garbage_bucket) VALUES (@bucket, @id, @rule, 0) "
+                    + "INSERT INTO adm.match_no_hash (bucket_id, ac_id, parent_rule_id, rule_id, status_id, actioned, bucket_is_active) VALUES (@bucket, @ac, @version, @version, 1, 0, 1) "
+                    + "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (@source, @i, @id, @ac) "
+                    + "SELECT @bucket", "@isin", "XS000000000" + i, "@rule", matching, "@entity", entity, "@source", TestModel.SourceEntity(), "@i", i)));
+            }
+            return buckets;
+        }
+
+        // Run on the composition tab with the given note, and the worker the site queued taken as the Composition program's
+        // host takes it: whether the Composition activity composed it.
+        internal static bool Run(Browser browser, Answer page, Tuple<string, string, Dictionary<string, string>, string> composition, string note)
+        {
+            var form = new Dictionary<string, string>(composition.Item3) { { "txtRunNote", note } };
+            Assert.Equal("0", RulesCompositionTests.Result(browser.Callback(CompositionTab, page, "cbkRunComposition", "runcomp~" + composition.Item1, form)));
+            var workflow = Workflow.CreateWorkflow(DDLService.GetDefaultConnectionString(), null);
+            var worker = workflow.GetWorkers("Composition", WorkState.Waiting).Single(w => w.Name == composition.Item2);
+            bool composed = CompositionActivity.Instance.ProcessWorker(worker);
+            worker.Status = composed ? WorkState.ProcessingSucceeded : WorkState.ProcessingFailed;
+            workflow.UpdateWorkerStatus(worker, 0);
+            return composed;
         }
 
         /// <summary>Saving a composition with its columns makes its entity in cdm with a table and its latest view.</summary>

@@ -56,32 +56,10 @@ namespace TALLENEX.GalveVo.UI.Tests
             made.Id = composition.Item1;
             made.Name = composition.Item2;
             made.Entity = "cr_entity_" + composition.Item4;
-            int matching = new LogicEngineAdmin(DDLService.GetDefaultConnectionString()).AddRule(new LogicRule("match " + made.Entity, ResultType.String, RuleType.Literal, "Matching"), "uitest");
-            for (int i = 1; i <= 3; i++)
-            {
-                // A row of the entity as a mapping run writes it, in a bucket of its own as a matching run leaves it.
-                made.Buckets.Add(Convert.ToInt64(Scalar("DECLARE @ac bigint, @bucket bigint, @version int, @id bigint EXEC mdm.get_next_identifier NULL, @ac OUTPUT "
-                    + "EXEC ldm.[" + made.Entity + "_insert] @ac, NULL, @isin "
-                    + "SELECT @id = e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'ldm' AND e.entity_name = @entity "
-                    + "SELECT @version = rule_id FROM adm.rules WHERE master_rule_id = @rule AND enabled = 1 "
-                    + "SELECT @bucket = COALESCE(MAX(bucket_id), 0) + 1 FROM adm.bucket_no_hash "
-                    + "INSERT INTO adm.bucket_no_hash (bucket_id, entity_id, matching_rule_id, garbage_bucket) VALUES (@bucket, @id, @rule, 0) "
-                    + "INSERT INTO adm.match_no_hash (bucket_id, ac_id, parent_rule_id, rule_id, status_id, actioned, bucket_is_active) VALUES (@bucket, @ac, @version, @version, 1, 0, 1) "
-                    + "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (@source, @i, @id, @ac) "
-                    + "SELECT @bucket", "@isin", "XS000000000" + i, "@rule", matching, "@entity", made.Entity, "@source", TestModel.SourceEntity(), "@i", i)));
-            }
-            var form = new Dictionary<string, string>(composition.Item3);
-            var workflow = Workflow.CreateWorkflow(DDLService.GetDefaultConnectionString(), null);
+            made.Buckets.AddRange(CompositionResultsTests.AddRows(composition, 3));
             for (int run = 1; run <= 2; run++)
             {
-                form["txtRunNote"] = "run " + run;
-                Assert.Equal("0", RulesCompositionTests.Result(browser.Callback(CompositionTab, page, "cbkRunComposition", "runcomp~" + made.Id, form)));
-                // The worker the site queued, as the Composition program's host takes it.
-                var worker = workflow.GetWorkers("Composition", WorkState.Waiting).Single(w => w.Name == made.Name);
-                bool composed = CompositionActivity.Instance.ProcessWorker(worker);
-                worker.Status = composed ? WorkState.ProcessingSucceeded : WorkState.ProcessingFailed;
-                workflow.UpdateWorkerStatus(worker, 0);
-                made.Composed.Add(composed);
+                made.Composed.Add(CompositionResultsTests.Run(browser, page, composition, "run " + run));
                 made.Views.Add(Convert.ToInt64(Scalar("SELECT MAX(composition_view_id) FROM adm.composition_view WHERE composition_id = @id", "@id", made.Id)));
             }
             return runs = made;

@@ -10,8 +10,6 @@ namespace TALLENEX.GalveVo.UI.Tests
     [Collection("UI site")]
     public class MatchKeyAttributePickerTests
     {
-        private const string Choose = "var choose=function(f,t){for(var i=0;i<f.options.length;i++)if(f.options[i].text.trim()==t)f.selectedIndex=i;f.dispatchEvent(new Event('change'));};";
-        private const string Link = "var link=function(t){return Array.prototype.filter.call(document.querySelectorAll('[id$=_grdMatchRules] a'),function(a){return a.textContent.trim()==t;})[0];};";
         private const string Box = "document.querySelector('input[id$=_btnDisplayAttributes_I]')";
 
         private readonly UiSiteFixture _site;
@@ -40,7 +38,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     chromium.Go("pagACInvest.aspx?tabid=782");
                     rule = MatchingRuleSetupTests.AddRule(chromium, label, name);
 
-                    chromium.Run(Link + "link('New').click();");
+                    chromium.Run(MatchingRuleSetupTests.Link + "link('New').click();");
                     chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + ";"));
                     chromium.Run(Box + ".parentNode.querySelector('input[type=button]').click();");
                     const string Row = "Array.prototype.filter.call(document.querySelectorAll('[id$=_grdAttributesPicker] tr'),function(r){return r.innerText.trim()=='isin';})[0]";
@@ -48,7 +46,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     chromium.Run(Row + ".querySelector('input[type=checkbox]').click();document.getElementById(popSelectAttributes.id).querySelector('input[value=OK]').click();");
                     chromium.WaitFor(() => (bool)chromium.Run("var b=" + Box + ";return !!b&&b.value=='isin;';"));
                     Assert.Equal("none", chromium.Run("return document.getElementById(popSelectAttributes.id).style.display;"));
-                    chromium.Run(Choose + Link + "choose(document.querySelector('[id$=_DXEditFormTable] select'),'Good Match');link('Update').click();");
+                    chromium.Run(MatchingRuleSetupTests.Choose + MatchingRuleSetupTests.Link + "choose(document.querySelector('[id$=_DXEditFormTable] select'),'Good Match');link('Update').click();");
                     chromium.WaitFor(() => !(bool)chromium.Run("return !!" + Box + ";"));
                     Assert.Matches("1\\s+isin\\s+Good Match", (string)chromium.Run("return document.querySelector('[id$=_grdMatchRules]').innerText;"));
 

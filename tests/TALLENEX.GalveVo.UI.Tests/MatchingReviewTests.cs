@@ -125,9 +125,9 @@ namespace TALLENEX.GalveVo.UI.Tests
                 {
                     var acquisition = browser.Get("pagACInvest.aspx?tabid=800");
                     Assert.Null(browser.Callback("pagACInvest.aspx?tabid=800", acquisition, "cbpCreateNewSchema", "create~1", new Dictionary<string, string> { { "txtNewSchemaName", Name } }).Failure);
-                    sourceId = CreateEntity(browser, Name, Name + "_src", "sec_name", "isin");
+                    sourceId = TestModel.CreateEntity(browser, Name, Name + "_src", "sec_name", "isin");
                 }
-                EntityId = CreateEntity(browser, "ldm", Name, "sec_name", "isin");
+                EntityId = TestModel.CreateEntity(browser, "ldm", Name, "sec_name", "isin");
                 for (var i = 0; i < Values.Length; i++)
                 {
                     Rows.Add(Convert.ToInt64(Scalar("DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT EXEC [ldm].[" + Name + "_insert] @id, NULL, @name, @isin SELECT @id", "@name", Values[i][1], "@isin", Values[i][0])));
@@ -174,35 +174,6 @@ namespace TALLENEX.GalveVo.UI.Tests
                         + "DELETE FROM adm.mapping_link WHERE destination_entity_id = @entity", "@rule", Rule.Item1, "@entity", EntityId);
                 }
                 MappingMatchingTests.DeleteRule(Rule.Item1);
-            }
-
-            /// <summary>
-            /// Enters an entity with the given text fields in the schema chosen on the Extensibility tab, as
-            /// TestModel.CreateLdmEntity does in ldm (the tab keeps the schema chosen last); its id.
-            /// </summary>
-            private static long CreateEntity(Browser browser, string schema, string label, params string[] fields)
-            {
-                const string path = "pagACInvest.aspx?tabid=2000";
-                var page = browser.Get(path);
-                var chosen = new Dictionary<string, string> { { Browser.FieldName(page, "cboSchema"), Browser.Option(page, "cboSchema", schema) } };
-                Assert.Null(browser.Callback(path, page, "TlCbPnl", "reload~1", chosen).Failure);
-                var editing = browser.Callback(path, page, "TlCbPnl", "newEntity~1", chosen);
-                Assert.Null(browser.Callback(path, page, "Tl", "UPDATE", editing, new Dictionary<string, string>(chosen) { { "DXEditor0", label } }).Failure);
-                var entity = Convert.ToInt64(Scalar("SELECT e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = @schema AND e.entity_label = @label", "@schema", schema, "@label", label));
-                var focused = new Dictionary<string, string>(chosen) { { Browser.FieldName(page, "Tl"), "{\"s\":[],\"f\":\"" + entity + "\"}" } };
-                var grid = browser.Callback(path, page, "TlCbPnl", "loadattributes~1", focused);
-                var gv = Browser.FieldName(grid, "Gv");
-                foreach (var field in fields)
-                {
-                    var form = browser.Callback(path, page, gv, "ADDNEW", grid, focused);
-                    grid = browser.Callback(path, page, gv, "UPDATE", form, new Dictionary<string, string>(focused)
-                    {
-                        { "DXEditor1", field }, { "DXEditor2", "0" }, { "DXEditor3", "0" }, { "DXEditor4", "100" }, { "DXEditor9", "on" }
-                    });
-                    Assert.Contains(field, grid.Body);
-                }
-                Assert.Equal("0|0", browser.Callback(path, page, "Cb", "Save", grid, focused).Body);
-                return entity;
             }
         }
     }

@@ -77,21 +77,9 @@ namespace TALLENEX.GalveVo.UI.Tests
         // click on its Rule cell) and its item.
         private static void OpenColumnRuleMenu(Chromium chromium, string item)
         {
-            var entity = TestModel.LdmEntity();
-            chromium.SignIn();
-            chromium.Go("pagACInvest.aspx?tabid=700");
-            chromium.Run("document.querySelector('input[value=\"New composition\"]').click();"
-                         + "document.getElementById(document.querySelector('label[for$=_txtNewName_I]').htmlFor).value=arguments[0];"
-                         + "document.querySelector('input[value=Create]').click();", "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            chromium.WaitFor(() => (bool)chromium.Run("var l=document.querySelector('[id$=_lblRuleId]');return !!l&&/^\\d+$/.test(l.textContent);"));
-            chromium.Run("var f=document.getElementById(document.querySelector('label[for$=_cboFocus_I]').htmlFor);"
-                         + "for(var i=0;i<f.options.length;i++)if(f.options[i].text=='LDM.'+arguments[0])f.selectedIndex=i;f.dispatchEvent(new Event('change'));"
-                         + "document.querySelector('input[value=\"Add columns\"]').click();", entity.Item2);
-            const string Picker = "document.getElementById(c_popColumnPicker.id).querySelector('iframe').contentWindow";
-            chromium.WaitFor(() => (bool)chromium.Run("try{return !!" + Picker + ".cbkUseColumns;}catch(x){return false;}"));
-            chromium.Run(Picker + ".cbpMain.PerformCallback('selectall~1');");
-            chromium.WaitFor(() => (bool)chromium.Run("return !" + Picker + ".cbpMain.InCallback();"));
-            chromium.Run(Picker + ".document.querySelector('input[value=\"Use the ticked columns\"]').click();c_popColumnPicker.Hide();");
+            ClientScriptTests.NewComposition(chromium, TestModel.LdmEntity().Item2);
+            ClientScriptTests.UseAllColumns(chromium);
+            chromium.Run("c_popColumnPicker.Hide();");
             chromium.WaitFor(() => ((string)chromium.Run(Rules)).Split('|').Length > 1);
 
             chromium.Run(RightClickRule);

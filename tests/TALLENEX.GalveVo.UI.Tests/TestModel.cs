@@ -89,20 +89,31 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// </summary>
         public static long CreateLdmEntity(Browser browser, string label, params string[] fields)
         {
+            return CreateEntity(browser, "ldm", label, fields);
+        }
+
+        /// <summary>
+        /// Enters a new entity with the given text fields in the schema chosen on the Extensibility tab (the tab keeps the
+        /// schema chosen last, so the list is reloaded for it), as CreateLdmEntity does in ldm; its id.
+        /// </summary>
+        public static long CreateEntity(Browser browser, string schemaName, string label, params string[] fields)
+        {
             const string path = "pagACInvest.aspx?tabid=2000";
             var page = browser.Get(path);
-            var schema = new Dictionary<string, string> { { Browser.FieldName(page, "cboSchema"), "ldm" } };
+            var schema = new Dictionary<string, string> { { Browser.FieldName(page, "cboSchema"), Browser.Option(page, "cboSchema", schemaName) } };
+            Assert.Null(browser.Callback(path, page, "TlCbPnl", "reload~1", schema).Failure);
             var editing = browser.Callback(path, page, "TlCbPnl", "newEntity~1", schema);
             var updated = browser.Callback(path, page, "Tl", "UPDATE", editing, new Dictionary<string, string>(schema) { { "DXEditor0", label } });
             Assert.Null(updated.Failure);
             // The entity as the site stored it; on a busy machine the test waits for it (up to two minutes) before it
             // gives up with the tree's answer.
-            const string Find = "SELECT e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = 'ldm' AND e.entity_label = @label";
-            var entity = Convert.ToInt64(Scalar(Find, new object[] { "@label", label }));
+            const string Find = "SELECT e.entity_id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id WHERE s.schema_name = @schema AND e.entity_label = @label";
+            var found = new object[] { "@schema", schemaName, "@label", label };
+            var entity = Convert.ToInt64(Scalar(Find, found));
             for (var waited = 0; entity == 0 && waited < 120; waited++)
             {
                 System.Threading.Thread.Sleep(1000);
-                entity = Convert.ToInt64(Scalar(Find, new object[] { "@label", label }));
+                entity = Convert.ToInt64(Scalar(Find, found));
             }
             Assert.True(entity != 0, "The site made no entity " + label + ": " + updated.Body);
             var focused = new Dictionary<string, string>(schema) { { Browser.FieldName(page, "Tl"), "{\"s\":[],\"f\":\"" + entity + "\"}" } };

@@ -35,14 +35,12 @@ namespace TALLENEX.GalveVo.UI.Tests
         [Fact]
         public void VisualisationTabListsTheCompositionsAndTheViewsOfTheChosenOne()
         {
-            string name = "Bonds" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var rule = new CompositionRule(name) { Focus = 1, Store = "vendorA" };
-            rule.DataSources.Add("vendorA");
-            rule.Columns.Add(new CompositionRuleColumn { Name = "Price", CompositionAttributeName = "price", AttributeLabel = "price", ColumnOrder = 1, ColumnRuleEntry = new RuleEntry(ParameterType.Static, "12.5") });
             var manager = new CompositionRuleManager();
             // Only the rule: the composition's table is made through the metadata repository, which does not yet give
             // logical entities and attributes their extended properties (is_primary, ...).
-            int compositionId = manager.SaveComposition(rule, "uitest", true);
+            CompositionRule rule;
+            int compositionId = SaveBonds(manager, "price", new RuleEntry(ParameterType.Static, "12.5"), out rule);
+            string name = rule.CompositionName;
             using (var connection = UiSiteFixture.OpenDatabase())
             {
                 string note = "run of " + name;
@@ -64,8 +62,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id", "@id", viewId);
-                    Execute(connection, "DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", viewId);
+                    DeleteCompositionView(connection, viewId);
                     manager.DeleteComposition(compositionId);
                 }
             }
@@ -78,12 +75,10 @@ namespace TALLENEX.GalveVo.UI.Tests
         [Fact]
         public void OverwriteHistoryOfACellShowsTheColumnAndItsAttribute()
         {
-            string name = "Bonds" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var rule = new CompositionRule(name) { Focus = 1, Store = "vendorA" };
-            rule.DataSources.Add("vendorA");
-            rule.Columns.Add(new CompositionRuleColumn { Name = "Price", CompositionAttributeName = "price", AttributeLabel = "clean price", ColumnOrder = 1, ColumnRuleEntry = new RuleEntry(ParameterType.Attribute, "ldm.vendorA.bond.price") });
             var manager = new CompositionRuleManager();
-            int compositionId = manager.SaveComposition(rule, "uitest", true);
+            CompositionRule rule;
+            int compositionId = SaveBonds(manager, "clean price", new RuleEntry(ParameterType.Attribute, "ldm.vendorA.bond.price"), out rule);
+            string name = rule.CompositionName;
             using (var connection = UiSiteFixture.OpenDatabase())
             {
                 long viewId = InsertCompositionView(connection, compositionId, rule.RuleVersionId, "run of " + name);
@@ -100,8 +95,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id", "@id", viewId);
-                    Execute(connection, "DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", viewId);
+                    DeleteCompositionView(connection, viewId);
                     manager.DeleteComposition(compositionId);
                 }
             }
@@ -214,8 +208,17 @@ namespace TALLENEX.GalveVo.UI.Tests
             return browser.Callback(path, page, id, argument, changed);
         }
 
+        // A composition of vendorA's bonds with the one column Price, labelled and given by the entry; saved, its id.
+        internal static int SaveBonds(CompositionRuleManager manager, string label, RuleEntry price, out CompositionRule rule)
+        {
+            rule = new CompositionRule("Bonds" + Guid.NewGuid().ToString("N").Substring(0, 8)) { Focus = 1, Store = "vendorA" };
+            rule.DataSources.Add("vendorA");
+            rule.Columns.Add(new CompositionRuleColumn { Name = "Price", CompositionAttributeName = "price", AttributeLabel = label, ColumnOrder = 1, ColumnRuleEntry = price });
+            return manager.SaveComposition(rule, "uitest", true);
+        }
+
         // The rows a run of the composition writes for its view: the view, active, and the view's column.
-        private static long InsertCompositionView(SqlConnection connection, int compositionId, int ruleVersionId, string note)
+        internal static long InsertCompositionView(SqlConnection connection, int compositionId, int ruleVersionId, string note)
         {
             long id = NextIdentifier(connection);
             using (var command = new SqlCommand(
@@ -229,6 +232,11 @@ namespace TALLENEX.GalveVo.UI.Tests
                 command.ExecuteNonQuery();
             }
             return id;
+        }
+
+        internal static void DeleteCompositionView(SqlConnection connection, long viewId)
+        {
+            Execute(connection, "DELETE FROM adm.composition_view_description WHERE composition_view_id = @id DELETE FROM adm.composition_view WHERE composition_view_id = @id", "@id", viewId);
         }
 
         // A composition override of the Composition activity (5), as OverrideService.SaveOverride writes it.
