@@ -48,7 +48,7 @@
                     <PanelCollection>
                       <dxp:PanelContent ID="PanelContent9" runat="server">
                         <dxe:ASPxLabel ID="ASPxLabel8" runat="server" Text="Id" />
-                        <dxe:ASPxLabel ID="lblPopConnID" runat="server" />
+                        <dxe:ASPxLabel ID="lblPopConnID" runat="server" ClientInstanceName="lblPopConnID" />
                         <dxe:ASPxLabel ID="lblPopConnName" runat="server" Text="Name" />
                         <dxe:ASPxTextBox ID="txtPopConnName" runat="server" ClientInstanceName="txtPopConnName">
                           <ValidationSettings><RequiredField IsRequired="True" /></ValidationSettings>
@@ -63,7 +63,7 @@
                           <ClientSideEvents Click="function(s,e){popupSaveAs.Show();}" />
                         </dxe:ASPxButton>
                         <dxe:ASPxButton ID="btnUse" runat="server" Text="Use" AutoPostBack="False">
-                          <ClientSideEvents Click="function(s,e){if(cbpMain.cpParentReturnMethod){cbpMain.cpParentReturnMethod(txtPopConnName.GetText());cbpMain.cpParentPopup.Hide();}}" />
+                          <ClientSideEvents Click="function(s,e){if(cbpMain.cpParentReturnMethod){cbpMain.cpParentReturnMethod(lblPopConnID.GetText());cbpMain.cpParentPopup.Hide();}}" />
                         </dxe:ASPxButton>
                         <dxe:ASPxLabel ID="lblAccount" runat="server" Text="Account" />
                         <dxe:ASPxTextBox ID="txtPopAccount" runat="server">

@@ -83,7 +83,7 @@
                           <dxe:ASPxLabel ID="lblRunTime" runat="server" />
                           <dxe:ASPxTimeEdit ID="timeRun" runat="server" />
                           <dxrp:ASPxRoundPanel ID="requestedItemsRP" runat="server" />
-                          <dxcp:ASPxCallbackPanel ID="cbpRequested" runat="server" OnCallback="cbpRequested_CallBack">
+                          <dxcp:ASPxCallbackPanel ID="cbpRequested" runat="server" ClientInstanceName="cbpRequested" OnCallback="cbpRequested_CallBack">
                             <PanelCollection>
                               <dxp:PanelContent ID="PanelContent7" runat="server">
                                 <dxwgv:ASPxGridView ID="grdRequestedItems" runat="server" OnInitNewRow="grdRequestedItems_InitNewRow" OnRowValidating="grdRequestedItems_RowValidating" OnProcessColumnAutoFilter="grdRequestedItems_ProcessColumnAutoFilter" OnCustomCallback="grdRequestedItems_CustomCallback" OnCancelRowEditing="grdRequestedItems_CancelRowEditing" OnCellEditorInitialize="grdRequestedItems_CellEditorInitialize" OnAutoFilterCellEditorInitialize="grdRequestedItems_AutoFilterCellEditorInitialize" OnHtmlRowCreated="grdRequestedItems_HtmlRowCreated" OnRowInserting="grdRequestedItems_RowInserting" OnRowUpdating="grdRequestedItems_RowUpdating" OnRowDeleting="grdRequestedItems_RowDeleting">
@@ -111,44 +111,61 @@
                           <dxcp:ASPxCallbackPanel ID="cbpFormDesign" runat="server"><PanelCollection><dxp:PanelContent runat="server">
                           <dxcp:ASPxCallbackPanel ID="cbpBloomberg" runat="server"><PanelCollection><dxp:PanelContent runat="server">
                           <dxe:ASPxLabel ID="lblProgram" runat="server" />
-                          <dxcp:ASPxCallbackPanel ID="cbpProgram" runat="server" OnCallback="cbProgram_CallBack">
+                          <dxcp:ASPxCallbackPanel ID="cbpProgram" runat="server" ClientInstanceName="cbpProgram" OnCallback="cbProgram_CallBack">
                             <PanelCollection>
                               <dxp:PanelContent ID="PanelContent2" runat="server">
                                 <dxe:ASPxComboBox ID="cboProgram" runat="server" />
+                                <dxe:ASPxButton ID="btnNewProgram" runat="server" Text="New" AutoPostBack="False">
+                                  <ClientSideEvents Click="function(s,e){popNewProgram.Show();}" />
+                                </dxe:ASPxButton>
                                 <dxe:ASPxLabel ID="lblReplyFile" runat="server" />
-                                <dxcp:ASPxCallbackPanel ID="cbpReplyFile" runat="server" OnCallback="cbReplyFile_CallBack">
+                                <dxcp:ASPxCallbackPanel ID="cbpReplyFile" runat="server" ClientInstanceName="cbpReplyFile" OnCallback="cbReplyFile_CallBack">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent1" runat="server">
                                       <dxe:ASPxComboBox ID="cboReplyFile" runat="server" />
+                                      <dxe:ASPxButton ID="btnNewReplyFile" runat="server" Text="New" AutoPostBack="False">
+                                        <ClientSideEvents Click="function(s,e){popNewReplyFile.Show();}" />
+                                      </dxe:ASPxButton>
                                       <dxe:ASPxLabel ID="lblConnection" runat="server" />
-                                      <dxcp:ASPxCallbackPanel ID="cbpConnection" runat="server" OnCallback="cbConnection_CallBack">
+                                      <dxcp:ASPxCallbackPanel ID="cbpConnection" runat="server" ClientInstanceName="cbpConnection" OnCallback="cbConnection_CallBack">
                                         <PanelCollection>
                                           <dxp:PanelContent ID="PanelContent5" runat="server">
-                                            <dxe:ASPxComboBox ID="cboConnection" runat="server" />
+                                            <dxe:ASPxComboBox ID="cboConnection" runat="server" ClientInstanceName="cboConnection" />
+                                            <dxe:ASPxButton ID="btnConnections" runat="server" Text="Connections" AutoPostBack="False">
+                                              <ClientSideEvents Click="function(s,e){var p=popMaintainConnections;p.cpUse=function(id){cbpConnection.PerformCallback('refresh~'+id);};p.SetContentUrl('popMaintainConnections.aspx?selConnText='+encodeURIComponent(cboConnection.GetText())+'&parentPopup=popMaintainConnections&returnJSMethod=parent.popMaintainConnections.cpUse');p.SetSize(900,500);p.Show();}" />
+                                            </dxe:ASPxButton>
                                             <dxrp:ASPxRoundPanel ID="rplSec" runat="server" />
-                                            <dxcp:ASPxCallbackPanel ID="cbpRefreshValues" runat="server" OnCallback="cbpRefreshValues_CallBack">
+                                            <dxcp:ASPxCallbackPanel ID="cbpRefreshValues" runat="server" ClientInstanceName="cbpRefreshValues" OnCallback="cbpRefreshValues_CallBack">
                                               <PanelCollection>
                                                 <dxp:PanelContent ID="PanelContent14" runat="server">
                                                   <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
-                                                  <dxe:ASPxComboBox ID="cboSecIdLUV" runat="server" />
+                                                  <dxe:ASPxComboBox ID="cboSecIdLUV" runat="server"><ClientSideEvents SelectedIndexChanged="function(s,e){cbpSecurity.PerformCallback('refresh~1');}" /></dxe:ASPxComboBox>
+                                                  <dxe:ASPxButton ID="btnSecIdLUVLookups" runat="server" Text="Lookups" AutoPostBack="False">
+                                                    <ClientSideEvents Click="function(s,e){var p=popSelectLookup;p.cpPick=function(id){cbpRefreshValues.PerformCallback('refreshSecIdFields~1|Id~'+id);};p.cpLists=function(){cbpRefreshValues.PerformCallback('refreshLists~1');};p.Show();cbpPopSelectLookup.PerformCallback('load~1');}" />
+                                                  </dxe:ASPxButton>
                                                   <dxe:ASPxCheckBox ID="chkSecId" runat="server" />
-                                                  <dxcp:ASPxCallbackPanel ID="cbpSecurity" runat="server" OnCallback="cbSecurity_CallBack">
+                                                  <dxcp:ASPxCallbackPanel ID="cbpSecurity" runat="server" ClientInstanceName="cbpSecurity" OnCallback="cbSecurity_CallBack">
                                                     <PanelCollection>
                                                       <dxp:PanelContent ID="PanelContent3" runat="server">
-                                                        <dxe:ASPxDropDownEdit ID="ddeSecurity" runat="server">
+                                                        <dxe:ASPxDropDownEdit ID="ddeSecurity" runat="server" ClientInstanceName="ddeSecurity">
+                                                          <ClientSideEvents CloseUp="function(s,e){cbpRefreshValues.PerformCallback('refreshGridSecLists~1');}" />
                                                           <DropDownWindowTemplate>
-                                                            <dxe:ASPxListBox ID="lstSecurity" runat="server" />
+                                                            <dxe:ASPxListBox ID="lstSecurity" runat="server" SelectionMode="CheckColumn"><ClientSideEvents SelectedIndexChanged="function(s,e){ddeSecurity.SetText(s.GetSelectedItems().map(function(i){return i.text;}).join(';'));}" /></dxe:ASPxListBox>
                                                           </DropDownWindowTemplate>
                                                         </dxe:ASPxDropDownEdit>
                                                         <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
-                                                        <dxe:ASPxComboBox ID="cboYellowLUV" runat="server" />
+                                                        <dxe:ASPxComboBox ID="cboYellowLUV" runat="server"><ClientSideEvents SelectedIndexChanged="function(s,e){cbpYellow.PerformCallback('refresh~1');}" /></dxe:ASPxComboBox>
+                                                        <dxe:ASPxButton ID="btnYellowLUVLookups" runat="server" Text="Lookups" AutoPostBack="False">
+                                                          <ClientSideEvents Click="function(s,e){var p=popSelectLookup;p.cpPick=function(id){cbpRefreshValues.PerformCallback('refreshYellowKeyFields~1|Id~'+id);};p.cpLists=function(){cbpRefreshValues.PerformCallback('refreshLists~1');};p.Show();cbpPopSelectLookup.PerformCallback('load~1');}" />
+                                                        </dxe:ASPxButton>
                                                         <dxe:ASPxCheckBox ID="chkYellowKey" runat="server" />
-                                                        <dxcp:ASPxCallbackPanel ID="cbpYellow" runat="server" OnCallback="cbYellow_CallBack">
+                                                        <dxcp:ASPxCallbackPanel ID="cbpYellow" runat="server" ClientInstanceName="cbpYellow" OnCallback="cbYellow_CallBack">
                                                           <PanelCollection>
                                                             <dxp:PanelContent ID="PanelContent4" runat="server">
-                                                              <dxe:ASPxDropDownEdit ID="ddeYellow" runat="server">
+                                                              <dxe:ASPxDropDownEdit ID="ddeYellow" runat="server" ClientInstanceName="ddeYellow">
+                                                                <ClientSideEvents CloseUp="function(s,e){cbpRefreshValues.PerformCallback('refreshGridYKeyLists~1');}" />
                                                                 <DropDownWindowTemplate>
-                                                                  <dxe:ASPxListBox ID="lstYellow" runat="server" />
+                                                                  <dxe:ASPxListBox ID="lstYellow" runat="server" SelectionMode="CheckColumn"><ClientSideEvents SelectedIndexChanged="function(s,e){ddeYellow.SetText(s.GetSelectedItems().map(function(i){return i.text;}).join(';'));}" /></dxe:ASPxListBox>
                                                                 </DropDownWindowTemplate>
                                                               </dxe:ASPxDropDownEdit>
                                                               <dxrp:ASPxRoundPanel ID="rplAttributes" runat="server" />
@@ -170,39 +187,55 @@
                                                                     </dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel></dxp:PanelContent></PanelCollection></dxcp:ASPxCallbackPanel>
                                                                     <dxcp:ASPxCallbackPanel ID="cbpReuters" runat="server"><PanelCollection><dxp:PanelContent runat="server">
                                                                     <dxe:ASPxLabel ID="ASPxLabel15" runat="server" />
-                                                                    <dxcp:ASPxCallbackPanel ID="cbpInputItemsList" runat="server" OnCallback="cbInputItemsList_CallBack">
+                                                                    <dxcp:ASPxCallbackPanel ID="cbpInputItemsList" runat="server" ClientInstanceName="cbpInputItemsList" OnCallback="cbInputItemsList_CallBack">
                                                                       <PanelCollection>
                                                                         <dxp:PanelContent ID="PanelContent10" runat="server">
                                                                           <dxe:ASPxComboBox ID="cboInputItemsList" runat="server" />
+                                                                          <dxe:ASPxButton ID="btnNewInputItem" runat="server" Text="New" AutoPostBack="False">
+                                                                            <ClientSideEvents Click="function(s,e){popAddInputItem.Show();}" />
+                                                                          </dxe:ASPxButton>
                                                                           <dxe:ASPxLabel ID="ASPxLabel16" runat="server" />
                                                                           <dxe:ASPxComboBox ID="cboInputListAction" runat="server"><Items><dxe:ListEditItem Text="Append" Value="Append" /><dxe:ListEditItem Text="Replace" Value="Replace" /></Items></dxe:ASPxComboBox>
                                                                           <dxe:ASPxLabel ID="ASPxLabel17" runat="server" />
-                                                                          <dxcp:ASPxCallbackPanel ID="cbpReutersConnection" runat="server" OnCallback="cbReutersConnection_CallBack">
+                                                                          <dxcp:ASPxCallbackPanel ID="cbpReutersConnection" runat="server" ClientInstanceName="cbpReutersConnection" OnCallback="cbReutersConnection_CallBack">
                                                                             <PanelCollection>
                                                                               <dxp:PanelContent ID="PanelContent12" runat="server">
-                                                                                <dxe:ASPxComboBox ID="cboReutersConnection" runat="server" />
+                                                                                <dxe:ASPxComboBox ID="cboReutersConnection" runat="server" ClientInstanceName="cboReutersConnection" />
+                                                                                <dxe:ASPxButton ID="btnReutersConnections" runat="server" Text="Connections" AutoPostBack="False">
+                                                                                  <ClientSideEvents Click="function(s,e){var p=popMaintainConnections;p.cpUse=function(id){cbpReutersConnection.PerformCallback('refresh~'+id);};p.SetContentUrl('popMaintainConnections.aspx?selConnText='+encodeURIComponent(cboReutersConnection.GetText())+'&parentPopup=popMaintainConnections&returnJSMethod=parent.popMaintainConnections.cpUse');p.SetSize(900,500);p.Show();}" />
+                                                                                </dxe:ASPxButton>
                                                                                 <dxe:ASPxLabel ID="ASPxLabel19" runat="server" />
-                                                                                <dxcp:ASPxCallbackPanel ID="cbpReportTemplate" runat="server" OnCallback="cbReportTemplate_CallBack">
+                                                                                <dxcp:ASPxCallbackPanel ID="cbpReportTemplate" runat="server" ClientInstanceName="cbpReportTemplate" OnCallback="cbReportTemplate_CallBack">
                                                                                   <PanelCollection>
                                                                                     <dxp:PanelContent ID="PanelContent11" runat="server">
                                                                                       <dxe:ASPxComboBox ID="cboReportTemplates" runat="server" />
+                                                                                      <dxe:ASPxButton ID="btnNewReportTemplate" runat="server" Text="New" AutoPostBack="False">
+                                                                                        <ClientSideEvents Click="function(s,e){popAddReportTemplate.Show();}" />
+                                                                                      </dxe:ASPxButton>
                                                                                       <dxe:ASPxLabel ID="ASPxLabel13" runat="server" />
-                                                                                      <dxcp:ASPxCallbackPanel ID="cbpScheduleList" runat="server">
+                                                                                      <dxcp:ASPxCallbackPanel ID="cbpScheduleList" runat="server" ClientInstanceName="cbpScheduleList" OnCallback="cbSchedule_CallBack">
                                                                                         <PanelCollection>
                                                                                           <dxp:PanelContent ID="PanelContent19" runat="server">
                                                                                             <dxe:ASPxComboBox ID="cboScheduleList" runat="server" />
-                                                                                            <dxcp:ASPxCallbackPanel ID="cbpRefreshIdTypeValues" runat="server" OnCallback="cbpRefreshIdTypeValues_CallBack">
+                                                                                            <dxe:ASPxButton ID="btnNewSchedule" runat="server" Text="New" AutoPostBack="False">
+                                                                                              <ClientSideEvents Click="function(s,e){popAddSchedule.Show();}" />
+                                                                                            </dxe:ASPxButton>
+                                                                                            <dxcp:ASPxCallbackPanel ID="cbpRefreshIdTypeValues" runat="server" ClientInstanceName="cbpRefreshIdTypeValues" OnCallback="cbpRefreshIdTypeValues_CallBack">
                                                                                               <PanelCollection>
                                                                                                 <dxp:PanelContent ID="PanelContent17" runat="server">
                                                                                                   <dxe:ASPxLabel ID="ASPxLabel25" runat="server" />
-                                                                                                  <dxe:ASPxComboBox ID="cboIdType" runat="server" />
+                                                                                                  <dxe:ASPxComboBox ID="cboIdType" runat="server" TextField="Name" ValueField="ID" ValueType="System.Int64"><ClientSideEvents SelectedIndexChanged="function(s,e){cbpIdTypes.PerformCallback('refresh~1');}" /></dxe:ASPxComboBox>
+                                                                                                  <dxe:ASPxButton ID="btnIdTypeLookups" runat="server" Text="Lookups" AutoPostBack="False">
+                                                                                                    <ClientSideEvents Click="function(s,e){var p=popSelectLookup;p.cpPick=function(id){cbpRefreshIdTypeValues.PerformCallback('refreshIdTypeFields~1|Id~'+id);};p.cpLists=null;p.Show();cbpPopSelectLookup.PerformCallback('load~1');}" />
+                                                                                                  </dxe:ASPxButton>
                                                                                                   <dxe:ASPxCheckBox ID="chkIdType" runat="server" />
-                                                                                                  <dxcp:ASPxCallbackPanel ID="cbpIdTypes" runat="server" OnCallback="cbIdTypes_CallBack">
+                                                                                                  <dxcp:ASPxCallbackPanel ID="cbpIdTypes" runat="server" ClientInstanceName="cbpIdTypes" OnCallback="cbIdTypes_CallBack">
                                                                                                     <PanelCollection>
                                                                                                       <dxp:PanelContent ID="PanelContent13" runat="server">
-                                                                                                        <dxe:ASPxDropDownEdit ID="ddeIdTypes" runat="server">
+                                                                                                        <dxe:ASPxDropDownEdit ID="ddeIdTypes" runat="server" ClientInstanceName="ddeIdTypes">
+                                                                                                          <ClientSideEvents CloseUp="function(s,e){cbpRefreshIdTypeValues.PerformCallback('refreshGridSecLists~1');}" />
                                                                                                           <DropDownWindowTemplate>
-                                                                                                            <dxe:ASPxListBox ID="lstIdTypes" runat="server" />
+                                                                                                            <dxe:ASPxListBox ID="lstIdTypes" runat="server" SelectionMode="CheckColumn"><ClientSideEvents SelectedIndexChanged="function(s,e){ddeIdTypes.SetText(s.GetSelectedItems().map(function(i){return i.text;}).join(';'));}" /></dxe:ASPxListBox>
                                                                                                           </DropDownWindowTemplate>
                                                                                                         </dxe:ASPxDropDownEdit>
                                                                                                         <dxrp:ASPxRoundPanel ID="ASPxRoundPanel5" runat="server" />
@@ -229,10 +262,6 @@
                                                                                                               <dxe:ASPxCheckBox ID="chkReutersUDI" runat="server" />
                                                                                                               <dxlp:ASPxLoadingPanel ID="lpfakePanel" runat="server" />
                                                                                                               <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
-                                                                                                              <asp:ObjectDataSource ID="LupObjDs" runat="server" OnInserting="LupObjDs_Inserting">
-                                                                                                                <UpdateParameters><asp:Parameter Name="id" /><asp:Parameter Name="name" /></UpdateParameters>
-                                                                                                                <InsertParameters><asp:Parameter Name="name" /></InsertParameters>
-                                                                                                              </asp:ObjectDataSource>
                                                                                                               <asp:ObjectDataSource ID="LupValObjDs" runat="server">
                                                                                                                 <InsertParameters><asp:Parameter Name="attributeLookupId" /><asp:Parameter Name="code" /><asp:Parameter Name="text" /></InsertParameters>
                                                                                                                 <DeleteParameters><asp:Parameter Name="id" /></DeleteParameters>
@@ -280,54 +309,80 @@
     </dxp:PanelContent>
   </PanelCollection>
 </dxcp:ASPxCallbackPanel>
-<dxpc:ASPxPopupControl ID="popSelectLookup" runat="server">
+<asp:ObjectDataSource ID="LupObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.GuiAttributeLookup" SelectMethod="SelectFromdreq" InsertMethod="Insert" OnInserting="LupObjDs_Inserting">
+  <UpdateParameters><asp:Parameter Name="id" /><asp:Parameter Name="name" /></UpdateParameters>
+  <InsertParameters><asp:Parameter Name="schemaId" Type="Int64" /><asp:Parameter Name="name" /></InsertParameters>
+</asp:ObjectDataSource>
+<dxpc:ASPxPopupControl ID="popSelectLookup" runat="server" ClientInstanceName="popSelectLookup">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
       <div id="divwrapper" runat="server">
       </div>
-      <dxcp:ASPxCallbackPanel ID="cbpPopSelectLookup" runat="server" OnCallback="cbpPopSelectLookup_Callback">
+      <dxcp:ASPxCallbackPanel ID="cbpPopSelectLookup" runat="server" ClientInstanceName="cbpPopSelectLookup" OnCallback="cbpPopSelectLookup_Callback">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent16" runat="server">
-            <dxwgv:ASPxGridView ID="Gv" runat="server" OnPageIndexChanged="GV_PageIndexChanged" OnStartRowEditing="Gv_StartRowEditing" OnInitNewRow="Gv_InitNewRow" OnRowInserting="Gv_RowInserting" OnRowUpdating="Gv_RowUpdating" OnRowInserted="Gv_RowInserted" OnRowDeleted="Gv_RowDeleted" OnRowUpdated="Gv_RowUpdated" />
+            <dxwgv:ASPxGridView ID="Gv" runat="server" DataSourceID="LupObjDs" KeyFieldName="ID" OnPageIndexChanged="GV_PageIndexChanged" OnStartRowEditing="Gv_StartRowEditing" OnInitNewRow="Gv_InitNewRow" OnRowInserting="Gv_RowInserting" OnRowUpdating="Gv_RowUpdating" OnRowInserted="Gv_RowInserted" OnRowDeleted="Gv_RowDeleted" OnRowUpdated="Gv_RowUpdated">
+              <Columns>
+                <dxwgv:GridViewCommandColumn NewButton-Visible="True" />
+                <dxwgv:GridViewDataTextColumn FieldName="Name" />
+              </Columns>
+              <SettingsBehavior AllowSelectByRowClick="True" AllowSelectSingleRowOnly="True" />
+              <ClientSideEvents SelectionChanged="function(s,e){popSelectLookup.Hide();popSelectLookup.cpPick(s.GetSelectedKeysOnPage()[0]);}" EndCallback="function(s,e){if(popSelectLookup.cpLists)popSelectLookup.cpLists();}" />
+            </dxwgv:ASPxGridView>
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popNewProgram" runat="server">
+<dxpc:ASPxPopupControl ID="popNewProgram" runat="server" ClientInstanceName="popNewProgram">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-      <dxe:ASPxTextBox ID="txtPopProgName" runat="server" />
+      <dxe:ASPxTextBox ID="txtPopProgName" runat="server" ClientInstanceName="txtPopProgName" />
+      <dxe:ASPxButton ID="btnNewProgramOK" runat="server" Text="OK" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){popNewProgram.Hide();cbpProgram.PerformCallback('addprogram~'+txtPopProgName.GetText());}" />
+      </dxe:ASPxButton>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popNewReplyFile" runat="server">
+<dxpc:ASPxPopupControl ID="popNewReplyFile" runat="server" ClientInstanceName="popNewReplyFile">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl2" runat="server">
-      <dxe:ASPxTextBox ID="txtPopReplyFile" runat="server" />
+      <dxe:ASPxTextBox ID="txtPopReplyFile" runat="server" ClientInstanceName="txtPopReplyFile" />
+      <dxe:ASPxButton ID="btnNewReplyFileOK" runat="server" Text="OK" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){popNewReplyFile.Hide();cbpReplyFile.PerformCallback('addreplyfile~'+txtPopReplyFile.GetText());}" />
+      </dxe:ASPxButton>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popMaintainConnections" runat="server" />
-<dxpc:ASPxPopupControl ID="popAddInputItem" runat="server">
+<dxpc:ASPxPopupControl ID="popMaintainConnections" runat="server" ClientInstanceName="popMaintainConnections" />
+<dxpc:ASPxPopupControl ID="popAddInputItem" runat="server" ClientInstanceName="popAddInputItem">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl6" runat="server">
-      <dxe:ASPxTextBox ID="txtPopInputDesc" runat="server" />
+      <dxe:ASPxTextBox ID="txtPopInputDesc" runat="server" ClientInstanceName="txtPopInputDesc" />
+      <dxe:ASPxButton ID="btnAddInputItemOK" runat="server" Text="OK" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){popAddInputItem.Hide();cbpInputItemsList.PerformCallback('addinputitem~'+txtPopInputDesc.GetText());}" />
+      </dxe:ASPxButton>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popAddReportTemplate" runat="server">
+<dxpc:ASPxPopupControl ID="popAddReportTemplate" runat="server" ClientInstanceName="popAddReportTemplate">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl8" runat="server">
-      <dxe:ASPxTextBox ID="txtPopRepTempDesc" runat="server" />
+      <dxe:ASPxTextBox ID="txtPopRepTempDesc" runat="server" ClientInstanceName="txtPopRepTempDesc" />
+      <dxe:ASPxButton ID="btnAddReportTemplateOK" runat="server" Text="OK" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){popAddReportTemplate.Hide();cbpReportTemplate.PerformCallback('addreport~'+txtPopRepTempDesc.GetText());}" />
+      </dxe:ASPxButton>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popAddSchedule" runat="server">
+<dxpc:ASPxPopupControl ID="popAddSchedule" runat="server" ClientInstanceName="popAddSchedule">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl9" runat="server">
-      <dxe:ASPxTextBox ID="txtPopScheduleDesc" runat="server" />
+      <dxe:ASPxTextBox ID="txtPopScheduleDesc" runat="server" ClientInstanceName="txtPopScheduleDesc" />
+      <dxe:ASPxButton ID="btnAddScheduleOK" runat="server" Text="OK" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){popAddSchedule.Hide();cbpScheduleList.PerformCallback('addSchedule~'+txtPopScheduleDesc.GetText());}" />
+      </dxe:ASPxButton>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -339,7 +394,7 @@
       <dxe:ASPxLabel ID="lblSaveAsRuleMessage" runat="server" />
       <dxcb:ASPxCallback ID="cbkSaveAs" runat="server" OnCallback="cbkSaveAs_Callback" />
       <dxcb:ASPxCallback ID="cbkSave" runat="server" ClientInstanceName="cbkSave" OnCallback="cbkSave_Callback"><ClientSideEvents CallbackComplete="function(s,e){if(+e.result>0)cbpMain.PerformCallback('select~'+e.result+'|load~1');}" /></dxcb:ASPxCallback>
-      <dxcb:ASPxCallback ID="cbkRequest" runat="server" ClientInstanceName="cbkRequest" OnCallback="cbkRequest_Callback" />
+      <dxcb:ASPxCallback ID="cbkRequest" runat="server" ClientInstanceName="cbkRequest" OnCallback="cbkRequest_Callback"><ClientSideEvents CallbackComplete="function(s,e){if(e.result=='2')cbpRequested.PerformCallback('refresh~1');}" /></dxcb:ASPxCallback>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -367,7 +422,6 @@
   </ContentCollection>
 </dxpc:ASPxPopupControl>
 <dxcp:ASPxCallbackPanel ID="cbpLHS" runat="server" OnCallback="cbpLHS_Callback" />
-<dxcp:ASPxCallbackPanel ID="cbSchedule" runat="server" OnCallback="cbSchedule_CallBack" />
 <dxcp:ASPxCallbackPanel ID="CbPnl" runat="server" OnCallback="CbPnl_Callback" />
 <dxwgv:ASPxGridView ID="ValGv" runat="server" OnCustomErrorText="CustomErrorText" OnRowValidating="ValGv_RowValidating" OnRowInserting="ValGv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback" />
 <dxuc:ASPxUploadControl ID="Upload" runat="server" OnFileUploadComplete="Upload_FileUploadComplete" />

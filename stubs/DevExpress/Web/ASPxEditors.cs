@@ -541,9 +541,11 @@ namespace DevExpress.Web.ASPxEditors
         {
             base.RenderEditor(writer);
             EnsureChildControls();
-            // The drop-down button shows or hides the window.
+            // The drop-down button shows or hides the window; hiding it runs the client CloseUp handler.
+            string closeUp = ClientSideEvents.CloseUp.Length == 0 ? string.Empty
+                : "if(d.style.display=='none')(" + ClientSideEvents.CloseUp + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});";
             if (DropDownButton.Visible)
-                writer.Write("<input type=\"button\" id=\"" + ClientID + "_B\" value=\"&#9660;\" onclick=\"var d=document.getElementById('" + ClientID + "_DDD');d.style.display=d.style.display=='none'?'':'none';\" />");
+                writer.Write("<input type=\"button\" id=\"" + ClientID + "_B\" value=\"&#9660;\" onclick=\"var d=document.getElementById('" + ClientID + "_DDD');d.style.display=d.style.display=='none'?'':'none';" + HttpUtility.HtmlAttributeEncode(closeUp) + "\" />");
             writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_DDD");
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
