@@ -20,7 +20,8 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
-        /// Bloomberg chosen, the toolbar's New shows its design panel alone; Save stores the template and lists it; the Data
+        /// Bloomberg chosen, the toolbar's New shows its design panel alone, whose popups add its program and reply file and
+        /// whose connections popup gives it a connection; Save stores the template and lists it; the Data
         /// Request link opens its request, whose securities the grid's New and Update enter and Save stores; the template's
         /// row, chosen again on a new page, lists them.
         /// </summary>
@@ -31,25 +32,28 @@ namespace TALLENEX.GalveVo.UI.Tests
             using (var chromium = new Chromium(_site))
             {
                 chromium.SignIn();
-                chromium.Go("popMaintainConnections.aspx");
-                chromium.Run("var v={txtPopConnName:arguments[0],txtPopAccount:'feed',txtPopPwd:'secret',txtPopHost:'ftp.example.org',txtPopHostPort:'21',txtPopDir:'/out'};"
-                             + "for(var k in v)document.querySelector('input[name$=\"$'+k+'\"]').value=v[k];"
-                             + "document.querySelector('input[name$=\"$chkPopActive\"]').checked=true;document.querySelector('[id$=_btnPopConnSave]').click();", name);
-                chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(grdConnections.id).innerText.indexOf(arguments[0])>=0;", name));
-
                 OpenVendor(chromium);
                 Toolbar(chromium, "New");
                 chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('[id$=_cbpBloomberg] [id$=_cboProgram]');"));
                 Assert.Equal(false, chromium.Run("return !!document.querySelector('[id$=_cbpReuters]');"));
-                foreach (var panel in new[] { "cbpReplyFile|addreplyfile", "cbpProgram|addprogram" })
+                // a list's New opens its popup, whose OK adds the name typed to the list and selects it
+                foreach (var add in new[] { "NewReplyFile|txtPopReplyFile|cboReplyFile", "NewProgram|txtPopProgName|cboProgram" })
                 {
-                    var parts = panel.Split('|');
-                    chromium.Run("var p=window[document.querySelector('[id$=_" + parts[0] + "]').id];p.PerformCallback(arguments[0]);", parts[1] + "~" + name);
-                    chromium.WaitFor(() => (bool)chromium.Run("return !window[document.querySelector('[id$=_" + parts[0] + "]').id].InCallback();"));
+                    var parts = add.Split('|');
+                    chromium.Run("document.querySelector('[id$=_btn" + parts[0] + "]').click();document.querySelector('input[id$=_" + parts[1] + "_I]').value=arguments[0];"
+                                 + "document.querySelector('[id$=_btn" + parts[0] + "OK]').click();", name);
+                    chromium.WaitFor(() => Selected(chromium, parts[2]) == name);
                 }
-                chromium.Run("var t=arguments[0];['cboProgram','cboReplyFile','cboConnection'].forEach(function(b){var f=document.querySelector('select[id$=_'+b+'_I]');"
-                             + "for(var i=0;i<f.options.length;i++)if(f.options[i].text==t)f.selectedIndex=i;f.dispatchEvent(new Event('change'));});"
-                             + "var v={txtName:arguments[0],txtBloombergSecId:'Sec id',txtBloombergSecurity:'Security',txtBloombergYellowKey:'Yellow key'};"
+                // Connections opens the connections popup: a connection saved there and used is selected
+                const string Popup = "document.querySelector('[id$=_popMaintainConnections] iframe').contentWindow";
+                chromium.Run("document.querySelector('[id$=_btnConnections]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run("var f=document.querySelector('[id$=_popMaintainConnections] iframe');return !!f&&!!f.contentWindow.grdConnections;"));
+                chromium.Run("var d=" + Popup + ".document,v={txtPopConnName:arguments[0],txtPopAccount:'feed',txtPopPwd:'secret',txtPopHost:'ftp.example.org',txtPopHostPort:'21',txtPopDir:'/out'};"
+                             + "for(var k in v)d.querySelector('input[name$=\"$'+k+'\"]').value=v[k];d.querySelector('input[name$=\"$chkPopActive\"]').checked=true;d.querySelector('[id$=_btnPopConnSave]').click();", name);
+                chromium.WaitFor(() => (bool)chromium.Run("var w=" + Popup + ";return /^\\d+$/.test(w.lblPopConnID.GetText())&&!w.cbpMain.InCallback();"));
+                chromium.Run(Popup + ".document.querySelector('[id$=_btnUse]').click();");
+                chromium.WaitFor(() => Selected(chromium, "cboConnection") == name);
+                chromium.Run("var v={txtName:arguments[0],txtBloombergSecId:'Sec id',txtBloombergSecurity:'Security',txtBloombergYellowKey:'Yellow key'};"
                              + "for(var k in v)document.querySelector('input[name$=\"$'+k+'\"]').value=v[k];", name);
                 Toolbar(chromium, "Save");
                 chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('[id$=_grdFormTemplates]').innerText.indexOf(arguments[0])>=0"
@@ -86,6 +90,12 @@ namespace TALLENEX.GalveVo.UI.Tests
             chromium.Run("var f=document.querySelector('select[id$=_cbxSchema_I]');for(var i=0;i<f.options.length;i++)if(f.options[i].text=='Bloomberg')f.selectedIndex=i;"
                          + "f.dispatchEvent(new Event('change'));");
             chromium.WaitFor(() => (bool)chromium.Run("return !cbpReloadFormTemplates.InCallback();"));
+        }
+
+        // The text of the item chosen in the list box.
+        private static string Selected(Chromium chromium, string list)
+        {
+            return (string)chromium.Run("var f=document.querySelector('select[id$=_'+arguments[0]+'_I]');return f&&f.selectedIndex>=0?f.options[f.selectedIndex].text.trim():'';", list);
         }
 
         private static void Toolbar(Chromium chromium, string item)

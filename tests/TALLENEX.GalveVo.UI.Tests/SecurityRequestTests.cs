@@ -56,7 +56,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             var vendor = Vendor(browser, "Reuters", out page, out designed);
 
             var lists = browser.Callback(Tab, page, Browser.FieldName(designed, "cbpInputItemsList"), "addinputitem~" + name, designed, vendor);
-            Assert.Null(browser.Callback(Tab, page, "cbSchedule", "addSchedule~" + name, vendor).Failure);
+            Assert.Null(browser.Callback(Tab, page, Browser.FieldName(designed, "cbpScheduleList"), "addSchedule~" + name, designed, vendor).Failure);
             var reports = browser.Callback(Tab, page, Browser.FieldName(designed, "cbpReportTemplate"), "addreport~" + name, designed, vendor);
             var template = Save(browser, page, lists, new Dictionary<string, string>(vendor)
             {
