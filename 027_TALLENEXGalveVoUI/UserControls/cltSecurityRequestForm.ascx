@@ -394,7 +394,7 @@
       <dxe:ASPxLabel ID="lblSaveAsRuleMessage" runat="server" />
       <dxcb:ASPxCallback ID="cbkSaveAs" runat="server" OnCallback="cbkSaveAs_Callback" />
       <dxcb:ASPxCallback ID="cbkSave" runat="server" ClientInstanceName="cbkSave" OnCallback="cbkSave_Callback"><ClientSideEvents CallbackComplete="function(s,e){if(+e.result>0)cbpMain.PerformCallback('select~'+e.result+'|load~1');}" /></dxcb:ASPxCallback>
-      <dxcb:ASPxCallback ID="cbkRequest" runat="server" ClientInstanceName="cbkRequest" OnCallback="cbkRequest_Callback"><ClientSideEvents CallbackComplete="function(s,e){if(e.result=='2')cbpRequested.PerformCallback('refresh~1');}" /></dxcb:ASPxCallback>
+      <dxcb:ASPxCallback ID="cbkRequest" runat="server" ClientInstanceName="cbkRequest" OnCallback="cbkRequest_Callback"><ClientSideEvents CallbackComplete="function(s,e){if(e.result=='2'||e.result=='3')cbpRequested.PerformCallback('refresh~1');}" /></dxcb:ASPxCallback>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
