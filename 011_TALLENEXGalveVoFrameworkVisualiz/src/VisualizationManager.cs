@@ -76,7 +76,9 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
                 visualization.VisualizationFileImportDefinitions.Add(new VisualizationFileImportDefinition(vfid.entity_name, vfid.file_import_definition_id)
                 {
                     VisualizationFileImportDefinitionId = vfid.visualization_fid_id,
-                    VisualizationId = vfid.visualization_id
+                    VisualizationId = vfid.visualization_id,
+                    FileLocation = vfid.File_Import_Definition.File_location.location_name,
+                    FileNameFilter = vfid.File_Import_Definition.file_name_filter
                 });
             }
 

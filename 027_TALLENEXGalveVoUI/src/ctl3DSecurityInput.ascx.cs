@@ -792,9 +792,8 @@ namespace TALLENEX.GalveVo.UI
             {
                 var vals = vis.VisualizationValues;
                 // The new RowId is one past the highest existing one, or 1 when there are none.
-                // For example, stored rows 1 and 3 give 4. The value is stored under the form's
-                // focus entity whatever entityName is.
-                vals.Add(new VisualizationValue((vals.Any() ? vals.Max(m => m.RowId) + 1 : 1), vis.EntityName, tbl.Columns[1].ColumnName, null));
+                // For example, stored rows 1 and 3 give 4. The value is stored under entityName.
+                vals.Add(new VisualizationValue((vals.Any() ? vals.Max(m => m.RowId) + 1 : 1), entityName, tbl.Columns[1].ColumnName, null));
                 vis.VisualizationValues = vals;
                 Session[ActiveDataInputKey] = vis;
                 // The table is rebuilt so that the seeded row appears in it.
@@ -1447,29 +1446,26 @@ namespace TALLENEX.GalveVo.UI
                                 else
                                 {
                                     var entityFileDef = _activeDataInput.VisualizationFileImportDefinitions.Where(f => f.EntityName == selectedEntityName).FirstOrDefault();
-                                    // An existing mapping is updated with the definition's id,
-                                    // location and file name filter from the store. A new mapping
-                                    // is created from the entity and id only.
-                                    if (entityFileDef != null)
-                                    {
-                                        #region GetDbItem
-                                        string fileLoc = null;
-                                        string fileNameFilter = null;
-                                        var compManager = new VisualizationViewManager(DDLService.GetDefaultConnectionString());
-                                        compManager.GetFileImportDefinitionById(fileDefId, out fileLoc,
-                                                                            out fileNameFilter);
-                                        #endregion
-
-                                        entityFileDef.FileImportDefinitionId = fileDefId;
-                                        entityFileDef.FileLocation = fileLoc;
-                                        entityFileDef.FileNameFilter = fileNameFilter;
-                                    }
-                                    else
+                                    // A new mapping is created from the entity and id. The mapping
+                                    // is updated with the definition's id, location and file name
+                                    // filter from the store.
+                                    if (entityFileDef == null)
                                     {
                                         entityFileDef = new VisualizationFileImportDefinition(selectedEntityName,
                                                                                               fileDefId);
                                         _activeDataInput.VisualizationFileImportDefinitions.Add(entityFileDef);
                                     }
+                                    #region GetDbItem
+                                    string fileLoc = null;
+                                    string fileNameFilter = null;
+                                    var compManager = new VisualizationViewManager(DDLService.GetDefaultConnectionString());
+                                    compManager.GetFileImportDefinitionById(fileDefId, out fileLoc,
+                                                                        out fileNameFilter);
+                                    #endregion
+
+                                    entityFileDef.FileImportDefinitionId = fileDefId;
+                                    entityFileDef.FileLocation = fileLoc;
+                                    entityFileDef.FileNameFilter = fileNameFilter;
                                 }
                                 Session[ActiveDataInputKey] = _activeDataInput;
                             }
@@ -1491,6 +1487,7 @@ namespace TALLENEX.GalveVo.UI
                             if (_activeDataInput == null)
                                 _activeDataInput = Session[ActiveDataInputKey] as Visualization;
 
+                            LoadAttributes(grdRelatedAttributes, _activeDataInput, passedValDict["ent"]);
                             LoadVisualizationDesign(_activeDataInput, relatedDesignGrid, passedValDict["ent"]);
                             break;
                         case "fidSet":
