@@ -118,18 +118,26 @@
                     <dxrp:ASPxRoundPanel ID="browseFocusEntRP" runat="server">
                       <PanelCollection>
                         <dxp:PanelContent runat="server">
-                    <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" ValueType="System.String" />
+                    <%-- The source chosen gives the focus entity's rows mapped from it (loadFocusEntity); a row clicked is the one whose related rows show. --%>
+                    <dxe:ASPxComboBox ID="ddeSwitchSrc" runat="server" ValueType="System.String">
+                      <ClientSideEvents SelectedIndexChanged="function(s,e){gvwFocusEntityGrid.PerformCallback('loadFocusEntity~'+s.GetValue());}" />
+                    </dxe:ASPxComboBox>
                     <dxwgv2:ASPxGridViewExporter ID="gvwFocusEntityGridExport" runat="server" />
-                    <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
+                    <dxwgv:ASPxGridView ID="gvwFocusEntityGrid" runat="server" ClientInstanceName="gvwFocusEntityGrid" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" OnCustomCallback="grid_CustomCallback">
+                      <SettingsBehavior AllowFocusedRow="True" />
+                    </dxwgv:ASPxGridView>
                         </dxp:PanelContent>
                       </PanelCollection>
                     </dxrp:ASPxRoundPanel>
                     <dxrp:ASPxRoundPanel ID="relEntRP" runat="server">
                       <PanelCollection>
                         <dxp:PanelContent runat="server">
-                    <dxe:ASPxListBox ID="lbxRelEntities" runat="server" />
+                    <%-- A related entity chosen shows its rows that refer to the focused row (loadRelatedEntity with the row's key). --%>
+                    <dxe:ASPxListBox ID="lbxRelEntities" runat="server" ValueField="Id" TextField="Name">
+                      <ClientSideEvents SelectedIndexChanged="function(s,e){gvwRelatedEntityGrid.PerformCallback('loadRelatedEntity~'+s.GetText()+'|rowid~'+gvwFocusEntityGrid.GetRowKey(gvwFocusEntityGrid.GetFocusedRowIndex()));}" />
+                    </dxe:ASPxListBox>
                     <dxwgv2:ASPxGridViewExporter ID="gvwRelatedEntityGridExport" runat="server" />
-                    <dxwgv:ASPxGridView ID="gvwRelatedEntityGrid" runat="server" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" />
+                    <dxwgv:ASPxGridView ID="gvwRelatedEntityGrid" runat="server" ClientInstanceName="gvwRelatedEntityGrid" OnHtmlRowCreated="grid_HtmlRowCreated" OnHtmlDataCellPrepared="grid_HtmlDataCellPrepared" OnCustomCallback="grid_CustomCallback" />
                         </dxp:PanelContent>
                       </PanelCollection>
                     </dxrp:ASPxRoundPanel>

@@ -2163,6 +2163,9 @@ namespace DevExpress.Web.ASPxGridView
                 + GetCommandScript("UPDATE") + ";};window[\"" + name + "\"].CancelEdit=function(){" + GetCommandScript("CANCEL") + ";};"
                 // The keys of the rows selected (the posted selection).
                 + "window[\"" + name + "\"].GetSelectedKeysOnPage=function(){return JSON.parse(document.getElementById('" + ClientID + "_State').value).s;};"
+                // The visible index of the focused row (-1: none) and the key of a row on the page by its visible index.
+                + "window[\"" + name + "\"].GetFocusedRowIndex=function(){return JSON.parse(document.getElementById('" + ClientID + "_State').value).f;};"
+                + "window[\"" + name + "\"].GetRowKey=function(i){return " + new JavaScriptSerializer().Serialize(pageRowKeys) + "[i];};"
                 // Selects (with false: unselects) the row of a visible index on the page in the posted selection.
                 + "window[\"" + name + "\"].SelectRowOnPage=function(i,v){var k=" + new JavaScriptSerializer().Serialize(pageRowKeys) + "[i];if(k==null)return;"
                 + StateScript("var b=JSON.stringify(o.s),j=o.s.indexOf(k);if(v===false){if(j>=0)o.s.splice(j,1);}else if(" + (settingsBehavior.AllowSelectSingleRowOnly ? "true" : "false") + "){o.s=[k];}else if(j<0)o.s.push(k);")
