@@ -383,6 +383,45 @@ namespace DevExpress.Web.ASPxClasses
             return owner.Page != null ? owner.Page.FindControl(id) as IDataSource : null;
         }
 
+        /// <summary>
+        /// The values of the select parameters of the data source control named by dataSourceID (JSON, or null), which a
+        /// control bound to it posts with its state: a callback that set them renders the control again, not the page's
+        /// view state, so the next postback or callback reads the rows the control showed.
+        /// </summary>
+        internal static string SelectParametersState(Control owner, string dataSourceID)
+        {
+            var parameters = SelectParameters(owner, dataSourceID);
+            if (parameters == null || parameters.Count == 0)
+                return null;
+            var values = new Dictionary<string, string>();
+            foreach (Parameter parameter in parameters)
+                values[parameter.Name] = parameter.DefaultValue;
+            return new JavaScriptSerializer().Serialize(values);
+        }
+
+        /// <summary>Gives the data source the select parameters' values posted with a control's state; true when one changed.</summary>
+        internal static bool LoadSelectParametersState(Control owner, string dataSourceID, string posted)
+        {
+            var parameters = string.IsNullOrEmpty(posted) ? null : SelectParameters(owner, dataSourceID);
+            bool changed = false;
+            if (parameters != null)
+                foreach (var entry in new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(posted))
+                    if (parameters[entry.Key] != null && parameters[entry.Key].DefaultValue != entry.Value)
+                    {
+                        parameters[entry.Key].DefaultValue = entry.Value;
+                        changed = true;
+                    }
+            return changed;
+        }
+
+        static ParameterCollection SelectParameters(Control owner, string dataSourceID)
+        {
+            var source = string.IsNullOrEmpty(dataSourceID) ? null : FindDataSource(owner, dataSourceID);
+            if (source is ObjectDataSource)
+                return ((ObjectDataSource)source).SelectParameters;
+            return source is SqlDataSource ? ((SqlDataSource)source).SelectParameters : null;
+        }
+
         /// <summary>Value of a field (or a dotted path) of a data row; a null or empty name gives the row itself.</summary>
         public static object GetValue(object row, string fieldName)
         {

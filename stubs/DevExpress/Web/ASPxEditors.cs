@@ -1244,6 +1244,7 @@ namespace DevExpress.Web.ASPxEditors
             if (Page != null)
                 writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "$VI\" id=\"" + ClientID + "_VI\" value=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(SelectedItem != null ? SelectedItem.Value : null, CultureInfo.InvariantCulture)) + "\" />"
                     + "<input type=\"hidden\" name=\"" + UniqueID + "$TI\" id=\"" + ClientID + "_TI\" value=\"" + HttpUtility.HtmlAttributeEncode(SelectedItem != null ? SelectedItem.Text : string.Empty) + "\" />"
+                    + "<input type=\"hidden\" name=\"" + UniqueID + "$P\" value=\"" + HttpUtility.HtmlAttributeEncode(DataHelper.SelectParametersState(this, DataSourceID)) + "\" />"
                     + "<script type=\"text/javascript\">(function(c,v){c.GetValue=function(){var e=document.getElementById('" + ClientID + "_I'),k=e?parseInt(e.value,10):-1;return k>=0?v[k]:null;};"
                     + "var s=document.getElementById('" + ClientID + "_I'),h=document.getElementById('" + ClientID + "_VI'),t=document.getElementById('" + ClientID + "_TI');"
                     + "if(s&&h)s.addEventListener('change',function(){h.value=c.GetValue()||'';t.value=parseInt(s.value,10)>=0?s.options[s.selectedIndex].text:'';});})(window[\""
@@ -1266,6 +1267,9 @@ namespace DevExpress.Web.ASPxEditors
             base.LoadViewState(pair.First);
             if (pair.Second != null)
                 Items.LoadState(pair.Second);
+            // The list keeps the items it showed, which a callback may have listed: its data source reads them again.
+            if (Page != null && Page.IsPostBack && DataHelper.LoadSelectParametersState(this, DataSourceID, Page.Request.Form[UniqueID + "$P"]))
+                data.DataBind(this);
             // The posted item is taken with the view state, as the grid takes its client state, so that in a control loaded
             // late the data sources read during Load (a grid binds then) see the user's choice; LoadPostData still reports it.
             int index;

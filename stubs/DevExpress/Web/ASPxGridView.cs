@@ -1217,6 +1217,8 @@ namespace DevExpress.Web.ASPxGridView
             }
         }
 
+        /// <summary>With the view state: the client's state, and the select parameters its rows were read with (as the
+        /// grid keeps the rows it showed, which a callback may have listed).</summary>
         void ApplyClientState()
         {
             string posted = Page == null || !Page.IsPostBack ? null : Page.Request.Form[UniqueID];
@@ -1224,7 +1226,11 @@ namespace DevExpress.Web.ASPxGridView
                 return;
             try
             {
-                ApplyClientState(new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(posted), true);
+                var state = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(posted);
+                ApplyClientState(state, true);
+                object parameters;
+                if (state.TryGetValue("p", out parameters))
+                    DataHelper.LoadSelectParametersState(this, DataSourceID, parameters as string);
             }
             catch (ArgumentException)
             {
@@ -2142,7 +2148,7 @@ namespace DevExpress.Web.ASPxGridView
             writer.RenderEndTag();
             if (settings.ShowStatusBar && statusBarContainer != null)
                 statusBarContainer.RenderControl(writer);
-            var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedRowIndex }, { "n", IsNewRowEditing }, { "e", EditingKey }, { "d", expandedDetailKeys.ToArray() } };
+            var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedRowIndex }, { "n", IsNewRowEditing }, { "e", EditingKey }, { "d", expandedDetailKeys.ToArray() }, { "p", DataHelper.SelectParametersState(this, DataSourceID) } };
             writer.AddAttribute(HtmlTextWriterAttribute.Type, "hidden");
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_State");
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
