@@ -25,14 +25,16 @@
     <dxe:ASPxCheckBox ID="chbActivate" runat="server" />
   </asp:View>
   <asp:View ID="databaseView" runat="server">
-    <dxcp:ASPxCallbackPanel ID="cbpDBview" runat="server" OnCallback="cbpDBview_Callback">
+    <dxcp:ASPxCallbackPanel ID="cbpDBview" runat="server" ClientInstanceName="cbpDBview" OnCallback="cbpDBview_Callback">
       <PanelCollection>
         <dxp:PanelContent ID="PanelContent4" runat="server">
           <dxe:ASPxComboBox ID="cbxDatabaseServerType" runat="server" />
           <dxe:ASPxTextBox ID="txtDatabaseServer" runat="server" />
           <dxe:ASPxTextBox ID="txtDatabaseName" runat="server" />
           <dxe:ASPxTextBox ID="txtTableName" runat="server" />
-          <dxe:ASPxCheckBox ID="chkUseIntegrated" runat="server" />
+          <dxe:ASPxCheckBox ID="chkUseIntegrated" runat="server">
+            <ClientSideEvents CheckedChanged="function(s,e){cbpDBview.PerformCallback('');}" />
+          </dxe:ASPxCheckBox>
           <dxe:ASPxLabel ID="lblLogin" runat="server" />
           <dxe:ASPxTextBox ID="txtDatabaseUserName" runat="server" />
           <dxe:ASPxLabel ID="lblPwd" runat="server" />

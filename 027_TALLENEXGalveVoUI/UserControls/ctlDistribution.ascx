@@ -198,7 +198,7 @@
                                                   <ClientSideEvents Click="function(s,e){cbpFtpLocation.PerformCallback('ftplocclear~1');}" />
                                                 </dxe:ASPxButton>
                                                 <dxwgv:ASPxGridView ID="grdFtpLocs" runat="server" DataSourceID="dsFTPLocs" KeyFieldName="LocationId" OnHtmlEditFormCreated="GrdFtpLocsHtmlEditFormCreated" OnRowInserting="GrdFtpLocsRowInserting" OnRowUpdating="GrdFtpLocsRowUpdating">
-                                                  <SettingsBehavior AllowSelectSingleRowOnly="true" />
+                                                  <SettingsBehavior AllowSelectSingleRowOnly="true" AllowSelectByRowClick="true" />
                                                   <ClientSideEvents SelectionChanged="function(s,e){cbpFtpLocation.PerformCallback('ftplocselect~1');}" />
                                                 </dxwgv:ASPxGridView>
                                                     </dxp:PanelContent>

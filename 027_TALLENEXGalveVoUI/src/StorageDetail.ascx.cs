@@ -245,7 +245,7 @@ namespace TALLENEX.GalveVo.UI
             {
                 return;
             }
-            cbxDatabaseServerType.SelectedItem = cbxDatabaseServerType.Items.FindByValue(((int)(databaseConn.ServerType)).ToString());
+            cbxDatabaseServerType.SelectedItem = cbxDatabaseServerType.Items.FindByValue(databaseConn.ServerType);
             txtDatabaseServer.Text = databaseConn.ServerName;
             txtDatabaseName.Text = databaseConn.DatabaseName;
             txtTableName.Text = databaseConn.TableName;

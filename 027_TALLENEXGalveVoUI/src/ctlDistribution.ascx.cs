@@ -408,8 +408,8 @@ namespace TALLENEX.GalveVo.UI
                         Visibility = (int)ImportDataFileFormatTypeAdmin.FileFormatVisibility.Hidden
                     };
                     // The new format is hidden so it stays out of the format lists staff pick
-                    // from; its id is read from this object after Add.
-                    formatAdmin.Add(objFileFormat);
+                    // from; the id Add returns is kept on this object, which the caller reads.
+                    objFileFormat.FileFormaId = formatAdmin.Add(objFileFormat);
                 }
                 return objFileFormat;
             }
