@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -36,9 +37,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                 new Dictionary<string, string> { { "txtNewName", name } }));
             using (var connection = UiSiteFixture.OpenDatabase())
             {
-                UiSiteFixture.Scalar(connection, "INSERT INTO adm.File_format (description, file_type_Id, file_format_visibility, body_delimiter) VALUES (@name, 5, 2, ',')", "@name", name);
-                var tagType = UiSiteFixture.Scalar(connection, "INSERT INTO adm.tag_type (tag_type_name, locked) VALUES (@name, 0) SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@name", name).ToString();
-                var tag = UiSiteFixture.Scalar(connection, "INSERT INTO adm.tag_lookup (tag_type_id, tag_lookup_value) VALUES (@type, @name) SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@type", tagType, "@name", name + " tag").ToString();
+                var tagType = FormatAndTag(connection, name);
+                var tag = UiSiteFixture.Scalar(connection, "SELECT tag_lookup_id FROM adm.tag_lookup WHERE tag_type_id = @type", "@type", tagType).ToString();
                 try
                 {
                     var page = browser.Get(Distribution);
@@ -79,9 +79,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name DELETE FROM adm.File_location WHERE location_name = @folder "
-                        + "DELETE FROM adm.File_format WHERE description = @name DELETE FROM adm.tag_lookup WHERE tag_type_id = @type DELETE FROM adm.tag_type WHERE tag_type_id = @type",
-                        "@name", name, "@folder", folder, "@type", tagType);
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.File_location WHERE location_name = @folder", "@folder", folder);
+                    DeleteDistribution(connection, name, tagType);
                 }
             }
         }
@@ -144,12 +143,171 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.task_days WHERE plan_task_id IN (SELECT plan_task_id FROM adm.Plan_Tasks WHERE schedule_plan_id IN (SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name)) "
-                        + "DELETE FROM adm.task_schedule WHERE plan_task_id IN (SELECT plan_task_id FROM adm.Plan_Tasks WHERE schedule_plan_id IN (SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name)) "
-                        + "DELETE FROM adm.Plan_Tasks WHERE schedule_plan_id IN (SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name) "
-                        + "DELETE FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @file", "@name", name, "@file", file);
+                    DeletePlan(connection, name, file);
                 }
             }
+        }
+
+        /// <summary>
+        /// In the browser a click on a plan lists its task; the task's Edit opens it with its days, and Update stores its
+        /// composition start time and days as changed in the edit form.
+        /// </summary>
+        [Fact]
+        public void EditOfAListedScheduleTaskOpensItAndUpdateStoresItsChange()
+        {
+            var name = "uieplan" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var file = name + " file";
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var chromium = new Chromium(_site))
+            {
+                var task = UiSiteFixture.Scalar(connection, "DECLARE @plan bigint, @task bigint "
+                    + "INSERT INTO adm.File_distribution_definition (file_distribution_name, composition_id, file_format_id, subscription_id, post_processing_rule_id, scope_rule_id) VALUES (@file, 0, 0, 0, 0, 0) "
+                    + "INSERT INTO adm.Schedule_Plan (schedule_plan_desc, schedule_plan_type) VALUES (@name, 'distribution') SET @plan = SCOPE_IDENTITY() "
+                    + "INSERT INTO adm.Plan_Tasks (schedule_plan_id, sequence, file_distribution_id) SELECT @plan, 1, file_distribution_id FROM adm.File_distribution_definition WHERE file_distribution_name = @file "
+                    + "SET @task = SCOPE_IDENTITY() "
+                    + "INSERT INTO adm.Task_Schedule (plan_task_id, start_time, timezone, task_schedule_type) VALUES (@task, '10:00', 'GMT Standard Time', 0), (@task, '11:30', 'GMT Standard Time', 1) "
+                    + "INSERT INTO adm.Task_Days (plan_task_id, day_id) VALUES (@task, 5) SELECT @task", "@name", name, "@file", file);
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go(Schedule);
+                    chromium.Run(MappingAdminBrowserTests.Row + "row('[id$=_grdPlanList]',arguments[0]).click();", name);
+                    chromium.WaitFor(() => (bool)chromium.Run(MappingAdminBrowserTests.Row + "return !!row('[id$=_grdTasks]',arguments[0]);", file));
+                    chromium.Run(MappingAdminBrowserTests.Row + "Array.prototype.filter.call(row('[id$=_grdTasks]',arguments[0]).querySelectorAll('a'),function(a){return a.textContent=='Edit';})[0].click();", file);
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('input[id*=_timeEditStartComp][id$=_I]');"));
+                    Assert.Equal("Friday", chromium.Run("return document.querySelector('input[id*=_ddeDaysofWeek][id$=_I]').value;"));
+
+                    chromium.Run("document.querySelector('input[id*=_timeEditStartComp][id$=_I]').value='09:45';document.querySelector('[id*=_ddeDaysofWeek][id$=_B]').click();"
+                        + "var l=document.querySelector('select[id*=_lstDaysofWeek]');l.options[0].selected=true;l.options[4].selected=true;l.dispatchEvent(new Event('change'));"
+                        + "Array.prototype.filter.call(document.querySelectorAll('a'),function(a){return a.textContent=='Update';})[0].click();");
+                    chromium.WaitFor(() => Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT COUNT(*) FROM adm.task_days WHERE plan_task_id = @task", "@task", task)) == 2);
+                    Assert.Equal("09:45", ((string)UiSiteFixture.Scalar(connection, "SELECT start_time FROM adm.task_schedule WHERE plan_task_id = @task AND task_schedule_type = 0", "@task", task)).Substring(0, 5));
+                }
+                finally
+                {
+                    DeletePlan(connection, name, file);
+                }
+            }
+        }
+
+        /// <summary>
+        /// In the browser a tag chosen before the folder grid's New (a postback) is still chosen after it; an FTP location
+        /// chosen by a click on its row is saved with the distribution, which shows it, with the tag, when chosen again.
+        /// </summary>
+        [Fact]
+        public void ATagStaysChosenOverAPostbackAndAnFtpStorageIsSavedAndComesBack()
+        {
+            var name = "uiftp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var chromium = new Chromium(_site))
+            {
+                var tagType = FormatAndTag(connection, name);
+                var ftp = UiSiteFixture.Scalar(connection, "INSERT INTO adm.Ftp_location (name, host_name, ftp_folder_name) VALUES (@name, 'ftp.example', '/out') SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@name", name).ToString();
+                try
+                {
+                    const string Tag = "var s=document.querySelector('select[id$=_cboTags_I]');return s.selectedIndex<0?'':s.options[s.selectedIndex].text.trim();";
+                    Start(chromium, name, "File system");
+                    chromium.Run(MappingAdminBrowserTests.Choose + "choose(document.querySelector('select[id$=_cboDFDFileFormats_I]'),arguments[0]);"
+                        + "choose(document.querySelector('select[id$=_cboTagTypes_I]'),arguments[0]);", name);
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('select[id$=_cboTags_I]').innerText.indexOf(arguments[0])>=0;", name + " tag"));
+                    chromium.Run(MappingAdminBrowserTests.Choose + "choose(document.querySelector('select[id$=_cboTags_I]'),arguments[0]);", name + " tag");
+                    chromium.Run("Array.prototype.filter.call(document.querySelectorAll('[id$=_grdFileLocs] a'),function(a){return a.textContent=='New';})[0].click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('[id*=_storageFileSysDetail_]');"));
+                    Assert.Equal(name + " tag", chromium.Run(Tag));
+
+                    chromium.Run(MappingAdminBrowserTests.Choose + "choose(document.querySelector('select[id$=_cbxStorageType_I]'),'FTP');");
+                    chromium.WaitFor(() => (bool)chromium.Run(MappingAdminBrowserTests.Row + "var r=row('[id$=_grdFtpLocs]',arguments[0]);if(r)r.click();return !!r;", name));
+                    chromium.WaitFor(() => name.Equals(chromium.Run("return document.querySelector('input[id$=_txtCurrentFTPLocation_I]').value;")));
+                    SaveAndOpenAgain(chromium, name);
+                    Assert.Equal(ftp, UiSiteFixture.Scalar(connection, "SELECT ftp_location_id FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name).ToString());
+                    Assert.Equal(name + " tag", chromium.Run(Tag));
+                    Assert.Equal(name, chromium.Run("return document.querySelector('input[id$=_txtCurrentFTPLocation_I]').value;"));
+                }
+                finally
+                {
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.Ftp_location WHERE location_id = @ftp", "@ftp", ftp);
+                    DeleteDistribution(connection, name, tagType);
+                }
+            }
+        }
+
+        /// <summary>
+        /// In the browser the database storage's Integrated security box hides the login and password (StorageDetail's
+        /// cbpDBview); the distribution is saved with the database's server type, server, database and table, which it
+        /// shows when chosen again.
+        /// </summary>
+        [Fact]
+        public void ADatabaseStorageIsSavedAndComesBack()
+        {
+            var name = "uidb" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            const string Fields = "return ['cbxDatabaseServerType','txtDatabaseServer','txtDatabaseName','txtTableName'].map(function(n){var f=document.querySelector('[id$=_'+n+'_I]');"
+                                + "return f.tagName=='SELECT'?f.options[f.selectedIndex].text.trim():f.value;}).join(',');";
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    Start(chromium, name, "Database");
+                    chromium.Run(MappingAdminBrowserTests.Choose + "choose(document.querySelector('select[id$=_cbxDatabaseServerType_I]'),'Sql Server 2008');"
+                        + "document.querySelector('input[id$=_txtDatabaseServer_I]').value='dbhost';document.querySelector('input[id$=_txtDatabaseName_I]').value='warehouse';"
+                        + "document.querySelector('input[id$=_txtTableName_I]').value=arguments[0];document.querySelector('input[type=checkbox][id*=_chkUseIntegrated]').click();", name);
+                    chromium.WaitFor(() => (bool)chromium.Run("return !document.querySelector('input[id$=_txtDatabaseUserName_I]')&&!!document.querySelector('input[id$=_txtTableName_I]');"));
+                    SaveAndOpenAgain(chromium, name);
+                    Assert.Equal("Sql Server 2008,dbhost,warehouse," + name, chromium.Run(Fields));
+                }
+                finally
+                {
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        UiSiteFixture.Scalar(connection, "DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name);
+                    }
+                }
+            }
+        }
+
+        /// <summary>Signs in, starts a distribution named name on the distribution tab and chooses its storage.</summary>
+        private static void Start(Chromium chromium, string name, string storage)
+        {
+            chromium.SignIn();
+            chromium.Go(Distribution);
+            chromium.Run("Array.prototype.filter.call(document.querySelectorAll('a'),function(a){return a.textContent=='New';})[0].click();");
+            chromium.WaitFor(() => (bool)chromium.Run("return !cbpDistribution.InCallback();"));
+            chromium.Run(MappingAdminBrowserTests.Choose + "document.querySelector('input[id$=_txtDefinitionName_I]').value=arguments[0];"
+                + "Array.prototype.filter.call(document.querySelectorAll('a'),function(a){return a.textContent=='Tab3';})[0].click();"
+                + "choose(document.querySelector('select[id$=_cbxStorageType_I]'),arguments[1]);", name, storage);
+            chromium.WaitFor(() => (bool)chromium.Run("return !cbpFileLocation.InCallback();"));
+        }
+
+        /// <summary>Saves the distribution (its message shows) and chooses it again in the list of the tab opened again.</summary>
+        private static void SaveAndOpenAgain(Chromium chromium, string name)
+        {
+            chromium.Run("Array.prototype.filter.call(document.querySelectorAll('a'),function(a){return a.textContent=='Save';})[0].click();");
+            chromium.WaitFor(() => ((string)chromium.Run("return document.getElementById(errpopup.id).innerText;")).Contains("File distribution definition saved successfully."));
+            chromium.Go(Distribution);
+            chromium.Run(MappingAdminBrowserTests.Row + "row('[id$=_grdDistributions]',arguments[0]).click();", name);
+            chromium.WaitFor(() => name.Equals(chromium.Run("return document.querySelector('input[id$=_txtDefinitionName_I]').value;")));
+        }
+
+        /// <summary>A delimited file format, a tag type and its tag "name tag", named after name; gives the tag type's id.</summary>
+        private static string FormatAndTag(SqlConnection connection, string name)
+        {
+            UiSiteFixture.Scalar(connection, "INSERT INTO adm.File_format (description, file_type_Id, file_format_visibility, body_delimiter) VALUES (@name, 5, 2, ',')", "@name", name);
+            var tagType = UiSiteFixture.Scalar(connection, "INSERT INTO adm.tag_type (tag_type_name, locked) VALUES (@name, 0) SELECT CAST(SCOPE_IDENTITY() AS bigint)", "@name", name).ToString();
+            UiSiteFixture.Scalar(connection, "INSERT INTO adm.tag_lookup (tag_type_id, tag_lookup_value) VALUES (@type, @name)", "@type", tagType, "@name", name + " tag");
+            return tagType;
+        }
+
+        private static void DeleteDistribution(SqlConnection connection, string name, string tagType)
+        {
+            UiSiteFixture.Scalar(connection, "DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name DELETE FROM adm.File_format WHERE description = @name "
+                + "DELETE FROM adm.tag_lookup WHERE tag_type_id = @type DELETE FROM adm.tag_type WHERE tag_type_id = @type", "@name", name, "@type", tagType);
+        }
+
+        private static void DeletePlan(SqlConnection connection, string name, string file)
+        {
+            UiSiteFixture.Scalar(connection, "DELETE FROM adm.task_days WHERE plan_task_id IN (SELECT plan_task_id FROM adm.Plan_Tasks WHERE schedule_plan_id IN (SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name)) "
+                + "DELETE FROM adm.task_schedule WHERE plan_task_id IN (SELECT plan_task_id FROM adm.Plan_Tasks WHERE schedule_plan_id IN (SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name)) "
+                + "DELETE FROM adm.Plan_Tasks WHERE schedule_plan_id IN (SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name) "
+                + "DELETE FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @file", "@name", name, "@file", file);
         }
     }
 }
