@@ -12,9 +12,10 @@
 <body>
 <form id="form1" runat="server">
   <dxhf:ASPxHiddenField ID="hidPage" runat="server" />
-  <%-- A menu item is named after the tab it opens (BuildMenu): the page reads the chosen tab from hidPage["selTab"] on postback. --%>
+  <%-- A menu item is named after the tab it opens (BuildMenu): the page reads the chosen tab from hidPage["selTab"] on postback.
+       A tab that has marked the menu dirty (cpIsDirty: ctlComposition's column rename) saves first through its cbkIsDirtySave. --%>
   <dxm:ASPxMenu ID="menu1" runat="server" ClientInstanceName="mainAppMenu">
-    <ClientSideEvents ItemClick="function(s, e) { if (e.item.name) { hidPage.Set('selTab', e.item.name); e.processOnServer = true; } }" />
+    <ClientSideEvents ItemClick="function(s, e) { if (e.item.name) { hidPage.Set('selTab', e.item.name); e.processOnServer = !(s.cpIsDirty && window.cbkIsDirtySave); if (!e.processOnServer) cbkIsDirtySave.PerformCallback(e.item.name); } }" />
   </dxm:ASPxMenu>
   <%-- Change own password opens popChangePassword, whose Apply starts cbkMain's "changePassword"; sign out is cbkMain's "logout". --%>
   <dxm:ASPxMenu ID="logoutMenu" runat="server">

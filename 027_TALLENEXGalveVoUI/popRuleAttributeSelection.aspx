@@ -19,8 +19,9 @@
     if (typeof m == 'function') m('attribute', value);
     if (p && p.Hide) p.Hide();
   }
+  // An ldm attribute (ldm.entity.attribute) comes back with the source schema chosen for it after its store.
   function CloseAndReturnLDMSchemaAttribute(schema, returnMethod, parentPopup) {
-    returnAttribute(schema + '.' + selectedText('lstDestination'));
+    returnAttribute(selectedText('lstDestination').replace('.', '.' + schema + '.'));
   }
 </script>
 </head>

@@ -21,9 +21,16 @@
     timer.SetEnabled(false);
     timer.SetEnabled(true);
   }
-  // The rule menu's Function and Rule (popActionMenu) open the function and rule popups for the column c_hidCV holds, under
-  // the header cbkSetFunctionPopupHeaderText or cbkSetRulePopupHeaderText gives; they hand their choice back through
-  // CloseRuleSelection_COMP, which gives it to the column (cbkComposition_CallBack: rulescope simple or conditional).
+  // A sample-data cell (grdComposition_HtmlDataCellPrepared) of a data source's column, ldm.<source>.<entity> or
+  // <source>.source.<entity>, makes that source the column's (cbkComposition_CallBack: ColDataSource, ColDataStore).
+  function COMPOnCellClick(cell, cvId, position, dataSource, entity, field) {
+    var source = dataSource == 'ldm' ? entity : dataSource;
+    c_cbkComposition.PerformCallback('cvID~' + cvId + '|cvdetailID~' + position + '|ColDataSource~' + source + '|ColDataStore~' + source + '|subrulevalue~' + field);
+  }
+  // The rule menu's Fixed value, Attribute, Function and Rule (popActionMenu) open the fixed-value, attribute, function and
+  // rule popups for the column c_hidCV holds, under the header their cbkSet...PopupHeaderText gives; they hand their choice
+  // back through CloseRuleSelection_COMP, which gives it to the column (cbkComposition_CallBack: rulescope simple, a Static,
+  // Attribute (its data source the ldm attribute's second part) or function entry, or conditional).
   function OpenRulePopup(popup, page, query, header) {
     popup.SetHeaderText(header);
     popup.SetContentUrl(page + '?CVID=' + document.querySelector('[id$=_lblRuleId]').textContent + '&colID=' + c_hidCV.Get('selectedcolid') + '&ruleid=' + c_hidCV.Get('selectedruleid') + query);
@@ -32,7 +39,8 @@
   }
   function CloseRuleSelection_COMP(kind, value, ruleId) {
     c_cbkComposition.PerformCallback('cvID~' + document.querySelector('[id$=_lblRuleId]').textContent + '|cvdetailID~' + c_hidCV.Get('selectedcolid')
-      + '|rulescope~' + (kind == 'rule' ? 'conditional' : 'simple') + '|subruletype~R|subruleid~' + ruleId + '|subrulevalue~' + value);
+      + '|rulescope~' + (kind == 'rule' ? 'conditional' : 'simple') + '|subruletype~' + ({ fixedvalue: 'Static', attribute: 'Attribute' }[kind] || 'R')
+      + '|subruleid~' + (ruleId || 0) + '|subrulevalue~' + value + (kind == 'attribute' ? '|ColDataSource~' + value.split('.')[1] : ''));
   }
 </script>
 <asp:ObjectDataSource ID="dsRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetRulesByType">
@@ -127,6 +135,7 @@
                                     <dxrp:ASPxRoundPanel ID="columnsGroupBox" runat="server" />
                                     <dxe:ASPxLabel ID="ASPxLabel6" runat="server" />
                                     <dxe:ASPxComboBox ID="cboFocus" runat="server" ClientInstanceName="c_cboFocus" Caption="Focus" DataSourceID="dsEntitiesAllList" TextField="ObjectFullLabel" ValueField="ObjectId">
+                                      <ClientSideEvents SelectedIndexChanged="function(s,e){c_cboDefaultDS.SetEnabled(s.GetText().indexOf('LDM')>=0);cbpScopeRefresh.PerformCallback(s.GetText());}" />
                                       <Columns>
                                         <dxe:ListBoxColumn FieldName="ObjectFullLabel" />
                                         <dxe:ListBoxColumn FieldName="ObjectType" Visible="false" />
@@ -136,7 +145,7 @@
                                     <dxe:ASPxLabel ID="lblDataSource" runat="server" />
                                     <dxe:ASPxComboBox ID="cboDefaultDS" runat="server" ClientInstanceName="c_cboDefaultDS" Caption="Default data source" DataSourceID="dsDataSourceGroups" TextField="SchemaName" ValueField="SchemaName" />
                                     <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
-                                    <dxcp:ASPxCallbackPanel ID="cbpScopeRefresh" runat="server" OnCallback="cbpScopeRefresh_CallBack">
+                                    <dxcp:ASPxCallbackPanel ID="cbpScopeRefresh" runat="server" ClientInstanceName="cbpScopeRefresh" OnCallback="cbpScopeRefresh_CallBack">
                                       <PanelCollection>
                                         <dxp:PanelContent runat="server">
                                     <dxe:ASPxComboBox ID="cboScope" runat="server" Caption="Scope" DataSourceID="dsScope" TextField="Label" ValueField="TagId" />
@@ -168,28 +177,18 @@
                                     <dxt:ASPxTimer ID="CompTimer" runat="server" ClientInstanceName="CompTimer" Interval="600">
                                       <ClientSideEvents Tick="function(s,e){s.SetEnabled(false);cbpDesignView.PerformCallback('Filter');}" />
                                     </dxt:ASPxTimer>
-                                    <dxwgv:ASPxGridView ID="grdComposition" runat="server" OnPageIndexChanged="grdComposition_PageIndexChanged" OnHtmlDataCellPrepared="grdComposition_HtmlDataCellPrepared">
-                                      <Columns>
-                                        <dxwgv:GridViewDataTextColumn Name="tplColumnName">
-                                          <DataItemTemplate>
-                                            <dxe:ASPxTextBox ID="ColumnName" runat="server" />
-                                          </DataItemTemplate>
-                                        </dxwgv:GridViewDataTextColumn>
-                                        <dxwgv:GridViewDataTextColumn FieldName="ColumnName" />
-                                        <dxwgv:GridViewDataTextColumn FieldName="DataStore" />
-                                        <dxwgv:GridViewDataTextColumn FieldName="DataSource" />
-                                        <dxwgv:GridViewDataTextColumn FieldName="Entity" />
-                                        <dxwgv:GridViewDataTextColumn Name="tplRule">
-                                          <DataItemTemplate>
-                                            <dxe:ASPxHyperLink ID="Rule" runat="server" />
-                                          </DataItemTemplate>
-                                        </dxwgv:GridViewDataTextColumn>
-                                      </Columns>
+                                    <dxwgv:ASPxGridView ID="grdComposition" runat="server" Settings-ShowTitlePanel="true" OnPageIndexChanged="grdComposition_PageIndexChanged" OnHtmlDataCellPrepared="grdComposition_HtmlDataCellPrepared">
                                       <Templates>
                                         <TitlePanel>
-                                          <dxe:ASPxButton ID="btnShowSampleData" runat="server" />
-                                          <dxe:ASPxButton ID="btnHideSampleData" runat="server" />
-                                          <dxe:ASPxButton ID="btnRefreshSampleData" runat="server" />
+                                          <dxe:ASPxButton ID="btnShowSampleData" runat="server" Text="Show sample data" AutoPostBack="false">
+                                            <ClientSideEvents Click="function(s,e){c_cbkComposition.PerformCallback('SampleData~1|Show~1');}" />
+                                          </dxe:ASPxButton>
+                                          <dxe:ASPxButton ID="btnHideSampleData" runat="server" Visible="false" Text="Hide sample data" AutoPostBack="false">
+                                            <ClientSideEvents Click="function(s,e){c_cbkComposition.PerformCallback('SampleData~1|Hide~1');}" />
+                                          </dxe:ASPxButton>
+                                          <dxe:ASPxButton ID="btnRefreshSampleData" runat="server" Visible="false" Text="Refresh sample data" AutoPostBack="false">
+                                            <ClientSideEvents Click="function(s,e){c_cbkComposition.PerformCallback('SampleData~1|Refresh~1');}" />
+                                          </dxe:ASPxButton>
                                         </TitlePanel>
                                       </Templates>
                                     </dxwgv:ASPxGridView>
@@ -294,29 +293,38 @@
 </dxpc:ASPxPopupControl>
 <dxpc:ASPxPopupControl ID="popRuleSelection" runat="server" ClientInstanceName="c_popRuleSelection" />
 <dxpc:ASPxPopupControl ID="popSelectSimpleRule" runat="server" ClientInstanceName="c_popSelectSimpleRule" />
-<dxpc:ASPxPopupControl ID="popRuleAttributeSelection" runat="server" />
-<dxpc:ASPxPopupControl ID="popRuleFixedValueEntry" runat="server" />
+<dxpc:ASPxPopupControl ID="popRuleAttributeSelection" runat="server" ClientInstanceName="c_popRuleAttributeSelection" />
+<dxpc:ASPxPopupControl ID="popRuleFixedValueEntry" runat="server" ClientInstanceName="c_popRuleFixedValueEntry" />
 <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" ClientInstanceName="c_popActionMenu">
   <Items>
+    <dxm:MenuItem Name="fixedvalue" Text="Fixed value" />
+    <dxm:MenuItem Name="attribute" Text="Attribute" />
     <dxm:MenuItem Name="function" Text="Function" />
     <dxm:MenuItem Name="rule" Text="Rule" />
     <dxm:MenuItem Name="remove" Text="Remove rule" />
   </Items>
-  <ClientSideEvents ItemClick="function(s,e){s.Hide();var c=c_hidCV.Get('selectedcolname');if(e.item.name=='function')cbkSetFunctionPopupHeaderText.PerformCallback(c);else if(e.item.name=='rule')cbkSetRulePopupHeaderText.PerformCallback(c);else c_cbkComposition.PerformCallback('RemoveRule~'+c_hidCV.Get('selectedcolid')+'|cvID~'+document.querySelector('[id$=_lblRuleId]').textContent);}" />
+  <ClientSideEvents ItemClick="function(s,e){s.Hide();var c=c_hidCV.Get('selectedcolname');if(e.item.name=='fixedvalue')cbkSetFixedValuePopupHeaderText.PerformCallback(c);else if(e.item.name=='attribute')cbkSetAttributePopupHeaderText.PerformCallback(c);else if(e.item.name=='function')cbkSetFunctionPopupHeaderText.PerformCallback(c);else if(e.item.name=='rule')cbkSetRulePopupHeaderText.PerformCallback(c);else c_cbkComposition.PerformCallback('RemoveRule~'+c_hidCV.Get('selectedcolid')+'|cvID~'+document.querySelector('[id$=_lblRuleId]').textContent);}" />
 </dxm:ASPxPopupMenu>
 <dxpc:ASPxPopupControl ID="saveWarnpopup" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl7" runat="server">
       <dxlp:ASPxLoadingPanel ID="lpWarnMessage" runat="server" />
       <dxe:ASPxLabel ID="lblWarnMessage" runat="server" />
-      <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" OnCallback="cbkIsDirtySave_Callback" />
+      <%-- Leaving the tab with a renamed column (the shell's menu, mainAppMenu.cpIsDirty) saves the composition, then opens the chosen tab. --%>
+      <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" ClientInstanceName="cbkIsDirtySave" OnCallback="cbkIsDirtySave_Callback">
+        <ClientSideEvents CallbackComplete="function(s,e){mainAppMenu.cpIsDirty=false;document.forms[0].submit();}" />
+      </dxcb:ASPxCallback>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
 <dxm:ASPxMenu ID="popContextMenu" runat="server" OnItemClick="popContextMenu_ItemClick" />
 <dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />
-<dxcb:ASPxCallback ID="cbkSetFixedValuePopupHeaderText" runat="server" OnCallback="cbkSetFixedValuePopupHeaderText_Callback" />
-<dxcb:ASPxCallback ID="cbkSetAttributePopupHeaderText" runat="server" OnCallback="cbkSetAttributePopupHeaderText_Callback" />
+<dxcb:ASPxCallback ID="cbkSetFixedValuePopupHeaderText" runat="server" ClientInstanceName="cbkSetFixedValuePopupHeaderText" OnCallback="cbkSetFixedValuePopupHeaderText_Callback">
+  <ClientSideEvents CallbackComplete="function(s,e){OpenRulePopup(c_popRuleFixedValueEntry,'popRuleFixedValueEntry.aspx','&rulescope=simple&proc=COMP&coltype=fixedvalue&parentPopup=c_popRuleFixedValueEntry&returnJSMethod=CloseRuleSelection_COMP',e.result);}" />
+</dxcb:ASPxCallback>
+<dxcb:ASPxCallback ID="cbkSetAttributePopupHeaderText" runat="server" ClientInstanceName="cbkSetAttributePopupHeaderText" OnCallback="cbkSetAttributePopupHeaderText_Callback">
+  <ClientSideEvents CallbackComplete="function(s,e){OpenRulePopup(c_popRuleAttributeSelection,'popRuleAttributeSelection.aspx','&rulescope=attribute&proc=COMP&coltype=ldm&parentPopup=c_popRuleAttributeSelection&returnJSMethod=CloseRuleSelection_COMP',e.result);}" />
+</dxcb:ASPxCallback>
 <dxcb:ASPxCallback ID="cbkSetFunctionPopupHeaderText" runat="server" ClientInstanceName="cbkSetFunctionPopupHeaderText" OnCallback="cbkSetFunctionPopupHeaderText_Callback">
   <ClientSideEvents CallbackComplete="function(s,e){OpenRulePopup(c_popSelectSimpleRule,'popSimpleRuleSelector.aspx','&rulescope=simple&proc=COMP&coltype=function&parentPopup=c_popSelectSimpleRule&returnJSMethod=CloseRuleSelection_COMP',e.result);}" />
 </dxcb:ASPxCallback>

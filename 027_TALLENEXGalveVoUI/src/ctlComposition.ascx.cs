@@ -1797,14 +1797,12 @@ namespace TALLENEX.GalveVo.UI
                 grdComposition.Columns["Entity"].Visible = false;
             }
 
-           ASPxButton btnRefreshSample = (ASPxButton)grdComposition.FindTitleTemplateControl("btnRefreshSampleData");
-
-            if (btnRefreshSample.Visible == true)
+            if (SessionCommon.CompositionShowSampleData)
             {
                 // Columns were added in DataTable ordinal order, so index 3 is Position, 4 is
                 // ColumnName, 5 is Rule and 6 is SelectedData. Indexes 0-2 are the hidden columns
-                // and are skipped. The widths are applied only while the refresh button is
-                // visible, which means sample-data mode.
+                // and are skipped. The widths are applied only in sample-data mode (the refresh
+                // button is set visible for it only after the grid is bound).
                 for (int i = 3; i < grdComposition.Columns.Count; i++)
                 {
                     GridViewDataTextColumn dataCol = grdComposition.Columns[i] as GridViewDataTextColumn;

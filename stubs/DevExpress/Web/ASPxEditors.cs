@@ -284,7 +284,9 @@ namespace DevExpress.Web.ASPxEditors
             if (Page == null)
                 return;
             writer.Write("<script type=\"text/javascript\">(function(c,i){c.GetText=function(){var e=document.getElementById(i);return !e?'':e.tagName=='SELECT'?(e.selectedIndex<0?'':e.options[e.selectedIndex].text.trim()):e.value;};"
-                + "c.SetText=function(t){var e=document.getElementById(i);if(e)e.value=t;};c.GetValue=c.GetText;})(window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "_I');</script>");
+                + "c.SetText=function(t){var e=document.getElementById(i);if(e)e.value=t;};c.GetValue=c.GetText;"
+                // SetEnabled(on) enables or disables the input, as ClientEnabled renders it.
+                + "c.SetEnabled=function(on){var e=document.getElementById(i);if(e)e.disabled=!on;};})(window[\"" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"],'" + ClientID + "_I');</script>");
         }
 
         protected void AddInputAttributes(HtmlTextWriter writer)
@@ -310,16 +312,17 @@ namespace DevExpress.Web.ASPxEditors
             if (!Width.IsEmpty)
                 writer.AddStyleAttribute(HtmlTextWriterStyle.Width, "100%");
             string script = AutoPostBackScript;
-            // Client ValueChanged / SelectedIndexChanged handlers run on change, given the client object with
+            // Client ValueChanged / SelectedIndexChanged / TextChanged handlers run on change, given the client object with
             // GetSelectedItem() ({text, value: the item's index}).
             var events = ClientSideEvents;
-            if (events.ValueChanged.Length > 0 || events.SelectedIndexChanged.Length > 0 || events.CheckedChanged.Length > 0)
+            if (events.ValueChanged.Length > 0 || events.SelectedIndexChanged.Length > 0 || events.CheckedChanged.Length > 0 || events.TextChanged.Length > 0)
             {
                 string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
                 string change = "var s=window['" + name + "'];s.GetSelectedItem=function(){var l=document.getElementById(s.id+'_I'),o=l&&l.options?l.options[l.selectedIndex]:null;return o?{text:o.text.trim(),value:o.value}:null;};"
                     + (events.ValueChanged.Length > 0 ? "(" + events.ValueChanged + ")(s,{});" : string.Empty)
                     + (events.SelectedIndexChanged.Length > 0 ? "(" + events.SelectedIndexChanged + ")(s,{});" : string.Empty)
-                    + (events.CheckedChanged.Length > 0 ? "(" + events.CheckedChanged + ")(s,{});" : string.Empty);
+                    + (events.CheckedChanged.Length > 0 ? "(" + events.CheckedChanged + ")(s,{});" : string.Empty)
+                    + (events.TextChanged.Length > 0 ? "(" + events.TextChanged + ")(s,{});" : string.Empty);
                 script = change + (script ?? string.Empty);
             }
             if (script != null)

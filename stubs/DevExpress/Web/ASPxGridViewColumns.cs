@@ -278,8 +278,15 @@ namespace DevExpress.Web.ASPxGridView
         public AppearanceStyle CellStyle { get { return cellStyle; } }
         public AppearanceStyle FooterCellStyle { get { return footerCellStyle; } }
 
+        ITemplate headerTemplate;
+
+        /// <summary>A header template given after the grid was bound shows as well: the grid builds its rows again.</summary>
         [TemplateContainer(typeof(GridViewHeaderTemplateContainer))]
-        public ITemplate HeaderTemplate { get; set; }
+        public ITemplate HeaderTemplate
+        {
+            get { return headerTemplate; }
+            set { headerTemplate = value; if (Grid != null) Grid.OnColumnsChanged(); }
+        }
         [TemplateContainer(typeof(GridViewHeaderTemplateContainer))]
         public ITemplate HeaderCaptionTemplate { get; set; }
         [TemplateContainer(typeof(GridViewFooterCellTemplateContainer))]
