@@ -65,7 +65,10 @@
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxLabel ID="ASPxLabel7" runat="server" />
                 <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
-                <dxe:ASPxButton ID="btnAddLabel" runat="server" />
+                <%-- Label a run: the popup shows the label of the run ticked in grdCompositionVersions (cbpCompViewLoadLabel). --%>
+                <dxe:ASPxButton ID="btnAddLabel" runat="server" Text="Label" AutoPostBack="false">
+                  <ClientSideEvents Click="function(s, e) { popupLabelCompView.Show(); cbpCompViewLoadLabel.PerformCallback('loadlabel~1'); }" />
+                </dxe:ASPxButton>
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>
@@ -98,11 +101,16 @@
                                 <dxe:ASPxButton ID="btnMoveAllItemsToLeft" runat="server" Text="&lt;&lt;" AutoPostBack="false">
                                   <ClientSideEvents Click="function(s, e) { contentCBP.PerformCallback('moveall~chosen'); }" />
                                 </dxe:ASPxButton>
-                                <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback" />
+                                <dxcp:ASPxCallbackPanel ID="designTransferCBP" runat="server" OnCallback="designTransferCBP_Callback">
+                                  <PanelCollection>
+                                    <dxp:PanelContent runat="server">
                                 <dxrp:ASPxRoundPanel ID="attributesRP" runat="server" />
                                 <dxe:ASPxListBox ID="lbChosen" runat="server" />
                                 <dxe:ASPxButton ID="btnUp" runat="server" />
                                 <dxe:ASPxButton ID="btnDown" runat="server" />
+                                    </dxp:PanelContent>
+                                  </PanelCollection>
+                                </dxcp:ASPxCallbackPanel>
                               </dxp:PanelContent>
                             </PanelCollection>
                           </dxcp:ASPxCallbackPanel>
@@ -121,6 +129,10 @@
                                     <TitlePanel>
                                       <dxe:ASPxButton ID="btnDistributeNow" runat="server" Text="Distribute now" AutoPostBack="false">
                                         <ClientSideEvents Click="function(s, e) { popupDistributeNow.Show(); cbpDistributionFids.PerformCallback('load'); }" />
+                                      </dxe:ASPxButton>
+                                      <%-- The user's layout of the results goes back to the one stored when the run was loaded (ClearGridSettings). --%>
+                                      <dxe:ASPxButton ID="btnClearPreferences" runat="server" Text="Clear preferences" AutoPostBack="false">
+                                        <ClientSideEvents Click="function(s, e) { gvwVisualisation.PerformCallback('ClearPreferences~1'); }" />
                                       </dxe:ASPxButton>
                                     </TitlePanel>
                                   </Templates>
@@ -184,17 +196,31 @@
 <dxpc:ASPxPopupControl ID="popManualException" runat="server" ClientInstanceName="c_popManualException" />
 <dxm:ASPxPopupMenu ID="popHeaderMenu" runat="server" />
 <dxpc:ASPxPopupControl ID="popOverride" runat="server" />
-<dxpc:ASPxPopupControl ID="popupLabelCompView" runat="server">
+<%-- Save gives the run its label (cbkLabelCompView labeltext), Remove an empty one; the versions grid then shows it. --%>
+<dxpc:ASPxPopupControl ID="popupLabelCompView" runat="server" ClientInstanceName="popupLabelCompView">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
-      <dxcp:ASPxCallbackPanel ID="cbpCompViewLoadLabel" runat="server" OnCallback="cbpCompViewLoadLabel_Callback" />
+      <dxcp:ASPxCallbackPanel ID="cbpCompViewLoadLabel" runat="server" ClientInstanceName="cbpCompViewLoadLabel" OnCallback="cbpCompViewLoadLabel_Callback">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
       <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
-      <dxe:ASPxMemo ID="txtCompViewLabel" runat="server" />
+      <dxe:ASPxMemo ID="txtCompViewLabel" runat="server" ClientInstanceName="txtCompViewLabel" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
       <dxe:ASPxLabel ID="lblCompLabelMessage" runat="server" />
-      <dxe:ASPxButton ID="btnSaveLabel" runat="server" />
-      <dxe:ASPxButton ID="btnRemoveLabel" runat="server" />
-      <dxe:ASPxButton ID="btnCancelLabel" runat="server" />
-      <dxcb:ASPxCallback ID="cbkLabelCompView" runat="server" OnCallback="cbkLabelCompView_Callback" />
+      <dxe:ASPxButton ID="btnSaveLabel" runat="server" Text="Save" AutoPostBack="false">
+        <ClientSideEvents Click="function(s, e) { cbkLabelCompView.PerformCallback('labeltext~' + txtCompViewLabel.GetText()); }" />
+      </dxe:ASPxButton>
+      <dxe:ASPxButton ID="btnRemoveLabel" runat="server" Text="Remove" AutoPostBack="false">
+        <ClientSideEvents Click="function(s, e) { cbkLabelCompView.PerformCallback('labeltext~'); }" />
+      </dxe:ASPxButton>
+      <dxe:ASPxButton ID="btnCancelLabel" runat="server" Text="Cancel" AutoPostBack="false">
+        <ClientSideEvents Click="function(s, e) { popupLabelCompView.Hide(); }" />
+      </dxe:ASPxButton>
+      <dxcb:ASPxCallback ID="cbkLabelCompView" runat="server" ClientInstanceName="cbkLabelCompView" OnCallback="cbkLabelCompView_Callback">
+        <ClientSideEvents CallbackComplete="function(s, e) { if (e.result == '0') { popupLabelCompView.Hide(); cbpReloadVersions.PerformCallback(''); } }" />
+      </dxcb:ASPxCallback>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>

@@ -206,10 +206,10 @@ namespace TALLENEX.GalveVo.UI
 
 		#endregion
 
-        public static void AddCompositionViewLabel(long compVersionId, long compViewId, string labeltext)
+        public static void AddCompositionViewLabel(long compositionId, long compViewId, string labeltext)
         {
             CompositionDDLInterface ddl = new CompositionDDLInterface();
-            ddl.SaveCompositionViewLabel(compVersionId, compViewId, labeltext);
+            ddl.SaveCompositionViewLabel(compositionId, compViewId, labeltext);
         }
 
 	}

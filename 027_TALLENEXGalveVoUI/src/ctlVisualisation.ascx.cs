@@ -1414,7 +1414,7 @@ namespace TALLENEX.GalveVo.UI
                 string label = parameters["labeltext"];
 
                 //update complabel into schema
-                CompositionHelper.AddCompositionViewLabel(this.__activeVisualization.VersionedCompositionId, this.__activeVisualization.CompositionViewId, label);
+                CompositionHelper.AddCompositionViewLabel(this.__activeVisualization.CompositionId, this.__activeVisualization.CompositionViewId, label);
                 e.Result = "0";
             }
             catch (Exception er)

@@ -23,6 +23,8 @@ namespace TALLENEX.GalveVo.UI.Tests
     {
         private const string CompositionTab = "pagACInvest.aspx?tabid=700";
         private const string VisualisationTab = "pagACInvest.aspx?tabid=860";
+        // The cell of the table (arguments[0]) that shows the text arguments[1].
+        private const string Cell = "var c=Array.prototype.filter.call(document.querySelectorAll(arguments[0]+' td'),function(t){return t.textContent.trim()==this;},arguments[1])[0];";
 
         private static Runs runs;
 
@@ -150,17 +152,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             var run = Composition();
             using (var chromium = new Chromium(_site))
             {
-                chromium.SignIn();
-                chromium.Go(VisualisationTab);
-                // The cell of the table (arguments[0]) that shows the text arguments[1].
-                const string Cell = "var c=Array.prototype.filter.call(document.querySelectorAll(arguments[0]+' td'),function(t){return t.textContent.trim()==this;},arguments[1])[0];";
-                // The composition's row in the lookup, on whichever of its pages it is.
-                chromium.WaitFor(() => (bool)chromium.Run(Cell + "if(c){c.click();return true;}var g=document.querySelector(arguments[0]),b=g.querySelector('b'),n=b?parseInt(b.textContent.replace(/\\D/g,''),10):1;"
-                    + "if(window.page!==n){window.page=n;var a=Array.prototype.filter.call(g.querySelectorAll('a'),function(l){return l.textContent==String(n+1);})[0];if(a)a.click();}return false;",
-                    "[id$=_glComposition_DDD_gv_DXMainTable]", run.Name));
-                chromium.WaitFor(() => (bool)chromium.Run(Cell + "return !!c;", "[id$=_grdCompositionVersions]", run.Views[1].ToString()));
-                chromium.Run(Cell + "c.parentNode.querySelector('input[type=checkbox]').click();", "[id$=_grdCompositionVersions]", run.Views[1].ToString());
-                chromium.WaitFor(() => (bool)chromium.Run("return !contentCBP.InCallback();"));
+                TickTheSecondRun(chromium, run);
                 if (!(bool)chromium.Run("return !!document.querySelector('[id$=_gvwVisualisation_DXMainTable]');"))
                 {
                     chromium.Run("document.querySelector('input[value=\">>\"]').click();");
@@ -179,6 +171,42 @@ namespace TALLENEX.GalveVo.UI.Tests
                 Assert.Equal("source_row_id," + run.Buckets[1], chromium.Run(History));
                 Assert.Equal("", chromium.Run("return document.getElementById(popupVizHistory.id).style.display;"));
             }
+        }
+
+        /// <summary>
+        /// In the browser: the ticked run's Label button opens the label popup, whose Save gives the run the label typed;
+        /// the versions grid then shows it.
+        /// </summary>
+        [Fact]
+        public void LabelGivesTheTickedRunItsLabelInTheBrowser()
+        {
+            var run = Composition();
+            var label = "month end " + run.Id;
+            using (var chromium = new Chromium(_site))
+            {
+                TickTheSecondRun(chromium, run);
+                chromium.Run("Array.prototype.filter.call(document.querySelectorAll('input'),function(b){return b.value=='Label';})[0].click();");
+                chromium.WaitFor(() => (bool)chromium.Run("return !cbpCompViewLoadLabel.InCallback();"));
+                chromium.Run("document.getElementById(txtCompViewLabel.id+'_I').value=arguments[0];"
+                             + "document.getElementById(popupLabelCompView.id).querySelector('input[value=Save]').click();", label);
+
+                chromium.WaitFor(() => ((string)chromium.Run("return document.querySelector('[id$=_grdCompositionVersions_DXMainTable]').textContent;")).Contains(label));
+                Assert.Equal(label, Scalar("SELECT label FROM adm.composition_view WHERE composition_view_id = @id", "@id", run.Views[1]));
+            }
+        }
+
+        // The visualisation tab in Chromium with the composition chosen in its lookup and its second run ticked.
+        private static void TickTheSecondRun(Chromium chromium, Runs run)
+        {
+            chromium.SignIn();
+            chromium.Go(VisualisationTab);
+            // The composition's row in the lookup, on whichever of its pages it is.
+            chromium.WaitFor(() => (bool)chromium.Run(Cell + "if(c){c.click();return true;}var g=document.querySelector(arguments[0]),b=g.querySelector('b'),n=b?parseInt(b.textContent.replace(/\\D/g,''),10):1;"
+                + "if(window.page!==n){window.page=n;var a=Array.prototype.filter.call(g.querySelectorAll('a'),function(l){return l.textContent==String(n+1);})[0];if(a)a.click();}return false;",
+                "[id$=_glComposition_DDD_gv_DXMainTable]", run.Name));
+            chromium.WaitFor(() => (bool)chromium.Run(Cell + "return !!c;", "[id$=_grdCompositionVersions]", run.Views[1].ToString()));
+            chromium.Run(Cell + "c.parentNode.querySelector('input[type=checkbox]').click();", "[id$=_grdCompositionVersions]", run.Views[1].ToString());
+            chromium.WaitFor(() => (bool)chromium.Run("return !contentCBP.InCallback();"));
         }
 
         /// <summary>
