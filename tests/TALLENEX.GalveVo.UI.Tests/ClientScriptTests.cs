@@ -146,7 +146,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             var entity = TestModel.LdmEntity();
             using (var chromium = new Chromium(_site))
             {
-                NewComposition(chromium, entity.Item2);
+                OpenColumnPicker(chromium, entity.Item2);
                 Assert.Equal("Select Attributes from: LDM." + entity.Item2, chromium.Run("return document.getElementById(c_popColumnPicker.id).querySelector('.dxpcHeader').firstChild.nodeValue;"));
                 Assert.Equal("800px 500px", chromium.Run("var p=document.getElementById(c_popColumnPicker.id);return p.style.width+' '+p.style.height;"));
 
@@ -165,11 +165,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
-        /// <summary>
-        /// Signs in, makes a new composition on the composition tab, chooses the ldm entity as its focus and opens the column
-        /// picker with Add columns (returns once the picker's page is loaded).
-        /// </summary>
-        internal static void NewComposition(Chromium chromium, string focus)
+        /// <summary>Signs in and makes a new composition on the composition tab (returns once the tab shows its id).</summary>
+        internal static void NewComposition(Chromium chromium)
         {
             chromium.SignIn();
             chromium.Go("pagACInvest.aspx?tabid=700");
@@ -177,9 +174,24 @@ namespace TALLENEX.GalveVo.UI.Tests
                          + "document.getElementById(document.querySelector('label[for$=_txtNewName_I]').htmlFor).value=arguments[0];"
                          + "document.querySelector('input[value=Create]').click();", "uitestcomp" + Guid.NewGuid().ToString("N").Substring(0, 8));
             chromium.WaitFor(() => (bool)chromium.Run("var l=document.querySelector('[id$=_lblRuleId]');return !!l&&/^\\d+$/.test(l.textContent);"));
+        }
+
+        /// <summary>Chooses the ldm entity as the composition's focus in its list, as a user does.</summary>
+        internal static void ChooseFocus(Chromium chromium, string focus)
+        {
             chromium.Run("var f=document.getElementById(document.querySelector('label[for$=_cboFocus_I]').htmlFor);"
-                         + "for(var i=0;i<f.options.length;i++)if(f.options[i].text=='LDM.'+arguments[0])f.selectedIndex=i;f.dispatchEvent(new Event('change'));"
-                         + "document.querySelector('input[value=\"Add columns\"]').click();", focus);
+                         + "for(var i=0;i<f.options.length;i++)if(f.options[i].text=='LDM.'+arguments[0])f.selectedIndex=i;f.dispatchEvent(new Event('change'));", focus);
+        }
+
+        /// <summary>
+        /// A new composition over the ldm entity (NewComposition, ChooseFocus) whose Add columns opens the column picker
+        /// (returns once the picker's page is loaded).
+        /// </summary>
+        internal static void OpenColumnPicker(Chromium chromium, string focus)
+        {
+            NewComposition(chromium);
+            ChooseFocus(chromium, focus);
+            chromium.Run("document.querySelector('input[value=\"Add columns\"]').click();");
             chromium.WaitFor(() => (bool)chromium.Run("try{return !!" + Picker + ".cbkUseColumns;}catch(x){return false;}"));
         }
 

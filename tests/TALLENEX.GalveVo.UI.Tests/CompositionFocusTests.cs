@@ -34,17 +34,11 @@ namespace TALLENEX.GalveVo.UI.Tests
                 {
                     using (var chromium = new Chromium(_site))
                     {
-                        chromium.SignIn();
-                        chromium.Go("pagACInvest.aspx?tabid=700");
-                        chromium.Run("document.querySelector('input[value=\"New composition\"]').click();"
-                                     + "document.getElementById(document.querySelector('label[for$=_txtNewName_I]').htmlFor).value=arguments[0];"
-                                     + "document.querySelector('input[value=Create]').click();", "uitestcomp" + name);
-                        chromium.WaitFor(() => (bool)chromium.Run("var l=document.querySelector('[id$=_lblRuleId]');return !!l&&/^\\d+$/.test(l.textContent);"));
+                        ClientScriptTests.NewComposition(chromium);
                         Assert.Equal(true, chromium.Run("return document.getElementById(c_cboDefaultDS.id+'_I').disabled;"));
                         Assert.Equal("", chromium.Run(Scopes));
 
-                        chromium.Run("var f=document.getElementById(document.querySelector('label[for$=_cboFocus_I]').htmlFor);"
-                                     + "for(var i=0;i<f.options.length;i++)if(f.options[i].text=='LDM.'+arguments[0])f.selectedIndex=i;f.dispatchEvent(new Event('change'));", entity.Item2);
+                        ClientScriptTests.ChooseFocus(chromium, entity.Item2);
 
                         Assert.Equal(false, chromium.Run("return document.getElementById(c_cboDefaultDS.id+'_I').disabled;"));
                         chromium.WaitFor(() => ((string)chromium.Run(Scopes)).Contains("|" + name));

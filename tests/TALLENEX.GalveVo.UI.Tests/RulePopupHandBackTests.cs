@@ -77,7 +77,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         // click on its Rule cell) and its item.
         private static void OpenColumnRuleMenu(Chromium chromium, string item)
         {
-            ClientScriptTests.NewComposition(chromium, TestModel.LdmEntity().Item2);
+            ClientScriptTests.OpenColumnPicker(chromium, TestModel.LdmEntity().Item2);
             ClientScriptTests.UseAllColumns(chromium);
             chromium.Run("c_popColumnPicker.Hide();");
             chromium.WaitFor(() => ((string)chromium.Run(Rules)).Split('|').Length > 1);
