@@ -632,7 +632,7 @@ namespace TALLENEX.GalveVo.Service.ExceptionManager
                 CompositionMasterId = GetLong(rdr, "composition_master_id"),
                 OutputValue = GetString(rdr, "output_value"),
                 AssignedTo = GetString(rdr, "assigned_to"),
-                Comment = GetString(rdr, "comment"),
+                Comment = GetString(rdr, "comment") ?? string.Empty,
                 OverwriteValue = GetString(rdr, "overwrite_value"),
                 OverwriteUser = GetString(rdr, "overwrite_user"),
                 User = GetString(rdr, "last_updated_user")

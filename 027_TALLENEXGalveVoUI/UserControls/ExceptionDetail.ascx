@@ -103,34 +103,56 @@
       </div>
       <uc:StateToolbar ID="stateToolbar" runat="server" />
       <dxe:ASPxButton ID="btnNewOverride" runat="server" />
-      <dxe:ASPxButton ID="btnViewRule" runat="server" />
+      <%-- Shows the rule of the exception's column in popRuleDetails (ruleDetailsCBP exceptionId~id). --%>
+      <dxe:ASPxButton ID="btnViewRule" runat="server" Text="View rule" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){popRuleDetails.Show();ruleDetailsCBP.PerformCallback('exceptionId~'+document.querySelector('[id$=_txtExceptionID_I]').value);}" />
+      </dxe:ASPxButton>
       <dxe:ASPxButton ID="btnCompOvdClose" runat="server" />
       <dxcp:ASPxCallbackPanel ID="cpbSaveComment" runat="server">
         <PanelCollection>
           <dxp:PanelContent ID="savePanelContent" runat="server">
+            <%-- Save stores the comment (LoadExceptionDetail Save~text), which shows the comments and messagePopup's message. --%>
+            <dxcp:ASPxCallbackPanel ID="LoadExceptionDetail" runat="server" ClientInstanceName="LoadExceptionDetail" OnCallback="LoadExceptionDetail_Callback">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxrp:ASPxRoundPanel ID="commentInfoGroupBox" runat="server" />
             <dxe:ASPxMemo ID="txtExcComment" runat="server" Caption="Comment" ClientInstanceName="txtExcComment" />
-            <dxe:ASPxButton ID="btnSaveOvd" runat="server" />
+            <dxe:ASPxButton ID="btnSaveOvd" runat="server" Text="Save" AutoPostBack="False">
+              <ClientSideEvents Click="function(s,e){LoadExceptionDetail.PerformCallback('Save~'+txtExcComment.GetText());}" />
+            </dxe:ASPxButton>
+            <dxpc:ASPxPopupControl ID="messagePopup" runat="server">
+              <ContentCollection>
+                <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+                  <dxe:ASPxLabel ID="messagePopupContentText" runat="server" />
+                  <dxcb:ASPxCallback ID="CallbackPreviousValue" runat="server" />
+                </dxpc:PopupControlContentControl>
+              </ContentCollection>
+            </dxpc:ASPxPopupControl>
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxcp:ASPxCallbackPanel>
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
     </dxp:PanelContent>
   </PanelCollection>
 </dxcp:ASPxCallbackPanel>
-<dxpc:ASPxPopupControl ID="messagePopup" runat="server">
+<dxpc:ASPxPopupControl ID="popRuleDetails" runat="server" ClientInstanceName="popRuleDetails" HeaderText="Rule">
   <ContentCollection>
-    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-      <dxe:ASPxLabel ID="messagePopupContentText" runat="server" />
-      <dxcb:ASPxCallback ID="CallbackPreviousValue" runat="server" />
+    <dxpc:PopupControlContentControl runat="server">
+      <dxcp:ASPxCallbackPanel ID="ruleDetailsCBP" runat="server" ClientInstanceName="ruleDetailsCBP" OnCallback="ruleDetailsCBP_Callback">
+        <PanelCollection>
+          <dxp:PanelContent runat="server">
+            <dxe:ASPxLabel ID="lblRuleType" runat="server" />
+            <dxe:ASPxLabel ID="lblRuleDetails" runat="server" />
+            <dxwgv:ASPxGridView ID="grdRuleDetails" runat="server" />
+            <dxe:ASPxLabel ID="ruleErrorLabel" runat="server" />
+          </dxp:PanelContent>
+        </PanelCollection>
+      </dxcp:ASPxCallbackPanel>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popRuleDetails" runat="server" />
-<dxcp:ASPxCallbackPanel ID="ruleDetailsCBP" runat="server" OnCallback="ruleDetailsCBP_Callback" />
-<dxe:ASPxLabel ID="lblRuleType" runat="server" />
-<dxe:ASPxLabel ID="lblRuleDetails" runat="server" />
-<dxwgv:ASPxGridView ID="grdRuleDetails" runat="server" />
-<dxe:ASPxLabel ID="ruleErrorLabel" runat="server" />
 <dxpc:ASPxPopupControl ID="popOverride" runat="server" ClientInstanceName="c_popOverride" />
 <dxpc:ASPxPopupControl ID="popupInsertValue" runat="server">
   <ContentCollection>
@@ -162,6 +184,5 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxcp:ASPxCallbackPanel ID="LoadExceptionDetail" runat="server" OnCallback="LoadExceptionDetail_Callback" />
 <dxcp:ASPxCallbackPanel ID="compExcDetailsCBP" runat="server" OnCallback="compExcDetailsCBP_Callback" />
 <dxcb:ASPxCallback ID="cbkUpdateException" runat="server" OnCallback="cbkUpdateException_Callback" />
