@@ -26,7 +26,8 @@
     <ClientSideEvents CallbackComplete="function(s, e) { alert(e.result); }" />
   </dxcb:ASPxCallback>
   <dxlp:ASPxLoadingPanel ID="fakeSavingPanel" runat="server" />
-  <dxcp:ASPxCallbackPanel ID="cbpOvwOvd" runat="server" OnCallback="cbpOvwOvd_Callback">
+  <%-- Override raises the exception of the row and shows its override view (cbpOvwOvd_Callback), with errpopup's message. --%>
+  <dxcp:ASPxCallbackPanel ID="cbpOvwOvd" runat="server" ClientInstanceName="cbpOvwOvd" OnCallback="cbpOvwOvd_Callback">
     <PanelCollection>
       <dxp:PanelContent ID="cbpParamsContent" runat="server">
         <dxhf:ASPxHiddenField ID="hParams" runat="server" />
@@ -39,7 +40,10 @@
                   <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
                   <dxe:ASPxTextBox ID="txtDescription" runat="server" ClientInstanceName="txtDescription" />
                   <dxe:ASPxLabel ID="ASPxLabel2" runat="server" />
-                  <dxe:ASPxComboBox ID="cboSeverity" runat="server" ClientInstanceName="cboSeverity" OnCallback="Severity_Callback" OnCustomJSProperties="Severity_CustomJSProperties" />
+                  <%-- A chosen severity is kept only when it is actionable while an overwrite value is given (Severity_Callback). --%>
+                  <dxe:ASPxComboBox ID="cboSeverity" runat="server" ClientInstanceName="cboSeverity" OnCallback="Severity_Callback" OnCustomJSProperties="Severity_CustomJSProperties">
+                    <ClientSideEvents SelectedIndexChanged="function(s, e) { cboSeverity.PerformCallback('severity~' + s.GetValue()); }" />
+                  </dxe:ASPxComboBox>
                   <dxe:ASPxLabel ID="lblOverwriteValue" runat="server" />
                   <dxe:ASPxTextBox ID="txtOverwriteValue" runat="server" />
                   <dxrp:ASPxRoundPanel ID="dataInfoGroupBox" runat="server">
@@ -66,7 +70,9 @@
                   </dxe:ASPxButton>
                   <div id="liOverride" runat="server">
                   </div>
-                  <dxe:ASPxButton ID="btnOverride" runat="server" />
+                  <dxe:ASPxButton ID="btnOverride" runat="server" Text="Override" AutoPostBack="false">
+                    <ClientSideEvents Click="function(s, e) { cbpOvwOvd.PerformCallback('Override~1|descr~' + txtDescription.GetText() + '|sev~' + cboSeverity.GetValue()); }" />
+                  </dxe:ASPxButton>
                   <div id="liClose" runat="server">
                   </div>
                   <dxe:ASPxButton ID="btnClose" runat="server" Text="Close" AutoPostBack="false">
@@ -141,6 +147,13 @@
             <dxm:MenuItem Name="rule" Text="Rule" />
           </Items>
         </dxm:ASPxPopupMenu>
+        <dxpc:ASPxPopupControl ID="errpopup" runat="server" ClientInstanceName="errpopup">
+          <ContentCollection>
+            <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
+              <dxe:ASPxLabel ID="errmessage" runat="server" ClientInstanceName="errmessage" />
+            </dxpc:PopupControlContentControl>
+          </ContentCollection>
+        </dxpc:ASPxPopupControl>
       </dxp:PanelContent>
     </PanelCollection>
   </dxcp:ASPxCallbackPanel>
@@ -148,13 +161,6 @@
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
         <dxe:ASPxLabel ID="lblUserActionMessage" runat="server" />
-      </dxpc:PopupControlContentControl>
-    </ContentCollection>
-  </dxpc:ASPxPopupControl>
-  <dxpc:ASPxPopupControl ID="errpopup" runat="server" ClientInstanceName="errpopup">
-    <ContentCollection>
-      <dxpc:PopupControlContentControl ID="PopupControlContentControl3" runat="server">
-        <dxe:ASPxLabel ID="errmessage" runat="server" ClientInstanceName="errmessage" />
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
