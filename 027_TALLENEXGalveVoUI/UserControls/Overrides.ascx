@@ -17,7 +17,10 @@
 <dxrp:ASPxRoundPanel ID="rplOverrides" runat="server" />
 <dxcb:ASPxCallback ID="cbHelper" runat="server" OnCallback="cbHelper_Callback" />
 <dxhf:ASPxHiddenField ID="hParams" runat="server" />
-<dxcp:ASPxCallbackPanel ID="cbpOverrides" runat="server" OnCallback="cbpOverrides_Callback" />
+<%-- Show all binds the list to all the overrides again (cbpOverrides_Callback, after Related overrides). --%>
+<dxcp:ASPxCallbackPanel ID="cbpOverrides" runat="server" ClientInstanceName="cbpOverrides" OnCallback="cbpOverrides_Callback">
+  <PanelCollection>
+    <dxp:PanelContent runat="server">
 <dxtc:ASPxPageControl ID="pgcEditForm" runat="server">
   <TabPages>
     <dxtc:TabPage Name="Tab1" Text="Tab1">
@@ -38,8 +41,19 @@
           <dxdl:LinqServerModeDataSource ID="dsOverrides" runat="server" />
           <dxwgv2:ASPxGridViewExporter ID="gridExportOverrides" runat="server" />
           <dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />
-          <dxm:ASPxMenu ID="topMenuActions" runat="server" />
-          <dxe:ASPxCheckBox ID="chkIncExpired" runat="server" />
+          <%-- The actions on the chosen override: Expire (compExcDetailsCBP), the overrides of its composition column (SummaryCBP,
+               from the detail's composition id and column) and all the overrides again (cbpOverrides). --%>
+          <dxm:ASPxMenu ID="topMenuActions" runat="server">
+            <Items>
+              <dxm:MenuItem Name="expire" Text="Expire" />
+              <dxm:MenuItem Name="related" Text="Related overrides" />
+              <dxm:MenuItem Name="all" Text="Show all" />
+            </Items>
+            <ClientSideEvents ItemClick="function(s,e){var k=gvwCompositionOverrides.GetSelectedKeysOnPage()[0];if(e.item.name=='all')cbpOverrides.PerformCallback('all~1');else if(k==null)return;else if(e.item.name=='expire')compExcDetailsCBP.PerformCallback('expire~'+k);else SummaryCBP.PerformCallback('RelatedOverrides~'+k+'|procId~'+document.querySelector('[id$=_txtCompId_I]').value+'|attrName~'+document.querySelector('[id$=_txtColName_I]').value);}" />
+          </dxm:ASPxMenu>
+          <dxe:ASPxCheckBox ID="chkIncExpired" runat="server" Text="Include expired">
+            <ClientSideEvents CheckedChanged="function(s,e){gvwCompositionOverrides.PerformCallback('DefaultFilter~1');}" />
+          </dxe:ASPxCheckBox>
           <dxe:ASPxLabel ID="ASPxLabel33" runat="server" />
           <dxsp:ASPxSplitter ID="exceptionSplitter" runat="server">
             <Panes>
@@ -47,7 +61,11 @@
                 <ContentCollection>
                   <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
                     <dxcp:ASPxCallbackPanel ID="compExcSummaryCBP" runat="server" />
-                    <dxwgv:ASPxGridView ID="gvwCompositionOverrides" runat="server" DataSourceID="dsOverrides" KeyFieldName="OverrideId" OnPageIndexChanged="gvwCompositionOverrides_PageIndexChanged" OnProcessColumnAutoFilter="gvwCompositionOverrides_ProcessColumnAutoFilter" OnCustomCallback="Exceptions_CustomCallback" OnHeaderFilterFillItems="Exceptions_HeaderFilterFillItems" OnHtmlRowCreated="Exceptions_HtmlRowCreated" OnHtmlDataCellPrepared="Exceptions_HtmlDataCellPrepared">
+                    <dxcp:ASPxCallbackPanel ID="SummaryCBP" runat="server" ClientInstanceName="SummaryCBP" OnCallback="SummaryCBP_Callback">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
+                    <%-- A click on an override's row shows its detail (compExcDetailsCBP d~id); the page size list sends ChangePageSize. --%>
+                    <dxwgv:ASPxGridView ID="gvwCompositionOverrides" runat="server" ClientInstanceName="gvwCompositionOverrides" Settings-ShowStatusBar="true" DataSourceID="dsOverrides" KeyFieldName="OverrideId" OnPageIndexChanged="gvwCompositionOverrides_PageIndexChanged" OnProcessColumnAutoFilter="gvwCompositionOverrides_ProcessColumnAutoFilter" OnCustomCallback="Exceptions_CustomCallback" OnHeaderFilterFillItems="Exceptions_HeaderFilterFillItems" OnHtmlRowCreated="Exceptions_HtmlRowCreated" OnHtmlDataCellPrepared="Exceptions_HtmlDataCellPrepared">
                       <Columns>
                         <dxwgv:GridViewDataTextColumn FieldName="OverrideId" Caption="Id" />
                         <dxwgv:GridViewDataTextColumn FieldName="ActivityName" Caption="Activity" />
@@ -59,15 +77,35 @@
                         <dxwgv:GridViewDataDateColumn FieldName="ExpireDate" Caption="Expires" />
                         <dxwgv:GridViewDataTextColumn FieldName="UserId" Caption="Created by" />
                       </Columns>
+                      <SettingsBehavior AllowSelectByRowClick="True" AllowSelectSingleRowOnly="True" />
+                      <ClientSideEvents SelectionChanged="function(s,e){compExcDetailsCBP.PerformCallback('d~'+s.GetSelectedKeysOnPage()[0]);}" />
+                      <Templates>
+                        <StatusBar>
+                          <select onchange="gvwCompositionOverrides.PerformCallback('ChangePageSize~'+this.value);">
+                            <option value="10" <%= WriteSelectedIndex(10) %>>10</option>
+                            <option value="20" <%= WriteSelectedIndex(20) %>>20</option>
+                            <option value="50" <%= WriteSelectedIndex(50) %>>50</option>
+                            <option value="100" <%= WriteSelectedIndex(100) %>>100</option>
+                          </select>
+                        </StatusBar>
+                      </Templates>
                     </dxwgv:ASPxGridView>
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxcp:ASPxCallbackPanel>
                   </dxsp:SplitterContentControl>
                 </ContentCollection>
               </dxsp:SplitterPane>
               <dxsp:SplitterPane Name="Pane2">
                 <ContentCollection>
                   <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-                    <dxcp:ASPxCallbackPanel ID="compExcDetailsCBP" runat="server" OnCallback="compExcDetailsCBP_Callback" />
+                    <dxcp:ASPxCallbackPanel ID="compExcDetailsCBP" runat="server" ClientInstanceName="compExcDetailsCBP" OnCallback="compExcDetailsCBP_Callback">
+                      <PanelCollection>
+                        <dxp:PanelContent runat="server">
                     <uc:OverrideDetail ID="overrideDetail" runat="server" />
+                        </dxp:PanelContent>
+                      </PanelCollection>
+                    </dxcp:ASPxCallbackPanel>
                     <dxm:ASPxPopupMenu ID="popMenuComposition" runat="server" />
                   </dxsp:SplitterContentControl>
                 </ContentCollection>
@@ -79,6 +117,9 @@
     </dxtc:TabPage>
   </TabPages>
 </dxtc:ASPxPageControl>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxcp:ASPxCallbackPanel>
 <dxpc:ASPxPopupControl ID="popup" runat="server">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
@@ -102,7 +143,6 @@
 <dxpc:ASPxPopupControl ID="popOverride" runat="server" />
 <dxm:ASPxPopupMenu ID="popActionMenu" runat="server" />
 <dxdl:LinqServerModeDataSource ID="Overrides" runat="server" OnSelecting="Overrides_Selecting" />
-<dxcp:ASPxCallbackPanel ID="SummaryCBP" runat="server" OnCallback="SummaryCBP_Callback" />
 <dxcb:ASPxCallback ID="cbkFormatAllComments" runat="server" OnCallback="cbkFormatAllComments_Callback" />
 <dxcb:ASPxCallback ID="cbkFormatAllExpValues" runat="server" OnCallback="cbkFormatAllExpValues_Callback" />
 <dxcp:ASPxCallbackPanel ID="cbpParams" runat="server" OnCallback="cbpParams_Callback" />
