@@ -93,13 +93,22 @@
             <dxrp:ASPxRoundPanel ID="sourceRowGroupBox" runat="server">
               <PanelCollection>
                 <dxp:PanelContent runat="server">
-            <dxwgv:ASPxGridView ID="gvwInstrumentDetailRow" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
+            <dxwgv:ASPxGridView ID="gvwInstrumentDetailRow" runat="server" ClientInstanceName="gvwInstrumentDetailRow" Settings-ShowTitlePanel="true" OnCustomCallback="MakeBreakGridCustomCallback">
               <Templates>
                 <TitlePanel>
-                  <dxe:ASPxButton ID="btnMoveFirst" runat="server" />
-                  <dxe:ASPxButton ID="btnMovePrevious" runat="server" />
-                  <dxe:ASPxButton ID="btnMoveNext" runat="server" />
-                  <dxe:ASPxButton ID="btnMoveLast" runat="server" />
+                  <%-- The buttons move the columns shown past the fixed ones (navigateColumn); Next by the columns still to come (cpAvailableScrollableColumns). --%>
+                  <dxe:ASPxButton ID="btnMoveFirst" runat="server" Text="&lt;&lt;" AutoPostBack="False">
+                    <ClientSideEvents Click="function(s,e){gvwInstrumentDetailRow.PerformCallback('navigateColumn~first');}" />
+                  </dxe:ASPxButton>
+                  <dxe:ASPxButton ID="btnMovePrevious" runat="server" Text="&lt;" AutoPostBack="False">
+                    <ClientSideEvents Click="function(s,e){gvwInstrumentDetailRow.PerformCallback('navigateColumn~previous');}" />
+                  </dxe:ASPxButton>
+                  <dxe:ASPxButton ID="btnMoveNext" runat="server" Text="&gt;" AutoPostBack="False">
+                    <ClientSideEvents Click="function(s,e){gvwInstrumentDetailRow.PerformCallback('navigateColumn~next|available~'+s.cpAvailableScrollableColumns);}" />
+                  </dxe:ASPxButton>
+                  <dxe:ASPxButton ID="btnMoveLast" runat="server" Text="&gt;&gt;" AutoPostBack="False">
+                    <ClientSideEvents Click="function(s,e){gvwInstrumentDetailRow.PerformCallback('navigateColumn~last');}" />
+                  </dxe:ASPxButton>
                 </TitlePanel>
               </Templates>
             </dxwgv:ASPxGridView>
@@ -109,13 +118,22 @@
             <dxrp:ASPxRoundPanel ID="targetRowGroupBox" runat="server">
               <PanelCollection>
                 <dxp:PanelContent runat="server">
-            <dxwgv:ASPxGridView ID="gvwTargetInstrumentDetailRow" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
+            <dxwgv:ASPxGridView ID="gvwTargetInstrumentDetailRow" runat="server" ClientInstanceName="gvwTargetInstrumentDetailRow" Settings-ShowTitlePanel="true" OnCustomCallback="MakeBreakGridCustomCallback">
               <Templates>
                 <TitlePanel>
-                  <dxe:ASPxButton ID="btnMoveFirst" runat="server" />
-                  <dxe:ASPxButton ID="btnMovePrevious" runat="server" />
-                  <dxe:ASPxButton ID="btnMoveNext" runat="server" />
-                  <dxe:ASPxButton ID="btnMoveLast" runat="server" />
+                  <%-- The buttons move the columns shown past the fixed ones (navigateColumn); Next by the columns still to come (cpAvailableScrollableColumns). --%>
+                  <dxe:ASPxButton ID="btnMoveFirst" runat="server" Text="&lt;&lt;" AutoPostBack="False">
+                    <ClientSideEvents Click="function(s,e){gvwTargetInstrumentDetailRow.PerformCallback('navigateColumn~first');}" />
+                  </dxe:ASPxButton>
+                  <dxe:ASPxButton ID="btnMovePrevious" runat="server" Text="&lt;" AutoPostBack="False">
+                    <ClientSideEvents Click="function(s,e){gvwTargetInstrumentDetailRow.PerformCallback('navigateColumn~previous');}" />
+                  </dxe:ASPxButton>
+                  <dxe:ASPxButton ID="btnMoveNext" runat="server" Text="&gt;" AutoPostBack="False">
+                    <ClientSideEvents Click="function(s,e){gvwTargetInstrumentDetailRow.PerformCallback('navigateColumn~next|available~'+s.cpAvailableScrollableColumns);}" />
+                  </dxe:ASPxButton>
+                  <dxe:ASPxButton ID="btnMoveLast" runat="server" Text="&gt;&gt;" AutoPostBack="False">
+                    <ClientSideEvents Click="function(s,e){gvwTargetInstrumentDetailRow.PerformCallback('navigateColumn~last');}" />
+                  </dxe:ASPxButton>
                 </TitlePanel>
               </Templates>
             </dxwgv:ASPxGridView>

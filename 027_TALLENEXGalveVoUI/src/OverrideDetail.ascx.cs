@@ -668,6 +668,8 @@ namespace TALLENEX.GalveVo.UI
 
                 //cleanup existing columns
                 grid.Columns.Clear();
+                // the columns not shown are removed below: from a copy, so a later call (a navigation callback after the load) has them all
+                dt = dt.Copy();
 
                 //do the computations per call and pass the computations by starting pos and number of columns to be returned
                 var available = 0;
