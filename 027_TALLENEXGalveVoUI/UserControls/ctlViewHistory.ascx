@@ -27,8 +27,12 @@
       <dxcp:ASPxCallbackPanel ID="popupCBP" runat="server" ClientInstanceName="popupCBP" OnCallback="popupCBP_Callback">
         <PanelCollection>
           <dxp:PanelContent runat="server">
-      <dxwgv:ASPxGridView ID="gvPopUpRules" runat="server" />
-      <dxcp:ASPxCallbackPanel ID="ruleDetailsCBP" runat="server" OnCallback="ruleDetailsCBP_Callback">
+      <%-- A click on a rule's row shows that rule (ruleDetailsCBP ruleId~id, from the rules popupCBP cached). --%>
+      <dxwgv:ASPxGridView ID="gvPopUpRules" runat="server">
+        <SettingsBehavior AllowSelectByRowClick="True" AllowSelectSingleRowOnly="True" />
+        <ClientSideEvents SelectionChanged="function(s,e){ruleDetailsCBP.PerformCallback('ruleId~'+s.GetSelectedKeysOnPage()[0]);}" />
+      </dxwgv:ASPxGridView>
+      <dxcp:ASPxCallbackPanel ID="ruleDetailsCBP" runat="server" ClientInstanceName="ruleDetailsCBP" OnCallback="ruleDetailsCBP_Callback">
         <PanelCollection>
           <dxp:PanelContent runat="server">
       <dxwgv:ASPxGridView ID="grdRule" runat="server" />
@@ -102,7 +106,14 @@
                   <PanelCollection>
                     <dxp:PanelContent ID="PanelContent1" runat="server">
                       <dxwgv2:ASPxGridViewExporter ID="GvExp" runat="server" GridViewID="Gv" FileName="History" />
-                      <dxwgv:ASPxGridView ID="Gv" runat="server" OnCustomCallback="Gv_CustomCallback" OnHtmlDataCellPrepared="gv_HtmlDataCellPrepared" />
+                      <dxwgv:ASPxGridView ID="Gv" runat="server" ClientInstanceName="Gv" OnCustomCallback="Gv_CustomCallback" OnHtmlDataCellPrepared="gv_HtmlDataCellPrepared" />
+                      <%-- The number of history rows a page of the grid shows (Gv_CustomCallback noRecords). --%>
+                      <select onchange="Gv.PerformCallback('noRecords~'+this.value);">
+                        <option value="10">10</option>
+                        <option value="20">20</option>
+                        <option value="50">50</option>
+                        <option value="100">100</option>
+                      </select>
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>

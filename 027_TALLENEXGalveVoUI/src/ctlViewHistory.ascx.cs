@@ -126,9 +126,8 @@ namespace TALLENEX.GalveVo.UI
                     return;
 
                 int pageSize;
-                // The whole parameter string must parse as an integer; when it does not, the page
-                // size stays unchanged.
-                if (!Int32.TryParse(e.Parameters, out pageSize))
+                // A page size that does not parse as an integer leaves the page size unchanged.
+                if (!Int32.TryParse(cmdParams["noRecords"], out pageSize))
                     return;
 
                 grid.SettingsPager.PageSize = pageSize;
