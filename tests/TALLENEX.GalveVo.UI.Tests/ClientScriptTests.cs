@@ -178,6 +178,27 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// A callback that fails shows its error alone: OK of Acquisition's New Data Source with no name fails in its SQL,
+        /// and the one alert holds that error without the panel's markup after it.
+        /// </summary>
+        [Fact]
+        public void AFailedCallbackAlertsItsErrorAlone()
+        {
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pagACInvest.aspx?tabid=800");
+                chromium.Run("window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('input[value=\"New Data Source\"]').click();"
+                             + "document.getElementById(popupNewSchema.id).querySelector('input[value=OK]').click();");
+                chromium.WaitFor(() => ((object[])chromium.Run("return alerts;")).Length > 0 && !(bool)chromium.Run("return cbpCreateNewSchema.InCallback();"));
+
+                var alerts = (object[])chromium.Run("return alerts;");
+                Assert.Single(alerts);
+                Assert.DoesNotContain("<div", (string)alerts[0]);
+            }
+        }
+
         /// <summary>The simple rule selector's chosen function takes the number of parameters given on its entry's context menu.</summary>
         [Fact]
         public void SimpleRuleSelectorEntryTakesTheFunctionsParameterCount()

@@ -131,13 +131,26 @@ namespace DevExpress.Web.ASPxClasses
                 + "window.__registerDynamicScript=function(f){f();};", true);
         }
 
+        // A callback's error is its whole answer: Mono's page writes the error and then the control's result after it,
+        // so the error is kept here and thrown again when the result is asked for (the page then answers the error alone).
+        Exception callbackError;
+
         void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
         {
-            RaiseCallbackEvent(eventArgument);
+            try
+            {
+                RaiseCallbackEvent(eventArgument);
+            }
+            catch (Exception ex)
+            {
+                callbackError = ex;
+            }
         }
 
         string ICallbackEventHandler.GetCallbackResult()
         {
+            if (callbackError != null)
+                throw callbackError;
             OnBeforeGetCallbackResult(EventArgs.Empty);
             return GetCallbackResult();
         }
