@@ -293,6 +293,38 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// In the browser: Override on the manual exception popup of a result row raises the row's exception and shows its
+        /// override view, with the message that the exception was created.
+        /// </summary>
+        [Fact]
+        public void OverrideOnTheManualExceptionPopupShowsTheOverrideOfTheRaisedExceptionInTheBrowser()
+        {
+            var run = Composition();
+            var description = "override isin " + run.Id;
+            Execute("INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
+            try
+            {
+                using (var chromium = new Chromium(_site))
+                {
+                    chromium.SignIn();
+                    chromium.Go(string.Format("popManualException.aspx?cvid={0}&rowIds={1}&colName=isin&val=&defPopupName=c_popManualException", run.Views[1], run.Buckets[2]));
+                    chromium.Run("var s=document.querySelector('select');for(var i=0;i<s.options.length;i++)if(s.options[i].text=='Action_Required')s.selectedIndex=i;"
+                                 + "txtDescription.SetText(arguments[0]);document.querySelector('input[value=Override]').click();", description);
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(errpopup.id).style.display=='';"));
+
+                    Assert.StartsWith("Exception was created successfully.", (string)chromium.Run("return errmessage.GetText();"));
+                    Assert.Equal(run.Name + "|" + description, chromium.Run("return document.querySelector('[id$=_txtCompName_I]').value+'|'+document.querySelector('[id$=_txtOvdInfoDescr_I]').value;"));
+                }
+            }
+            finally
+            {
+                Execute("DELETE FROM adm.ui_user_role WHERE username = @user", "@user", _site.UserName);
+                Execute("DELETE FROM adm.workitem WHERE context_id = 1 AND object_id IN (SELECT exception_entry_id FROM adm.exception_entry WHERE exception_message = @text) "
+                    + "DELETE FROM adm.exception_entry WHERE exception_message = @text", "@text", description);
+            }
+        }
+
         // The visualisation tab with the composition and its second run chosen, its columns all shown: the tab, the
         // fields that name the composition and the run, and the results.
         private static Tuple<Answer, Dictionary<string, string>, Answer> Results(Browser browser, Runs run)

@@ -55,12 +55,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 var logicEngine = new LogicEngineAdmin(System.Configuration.ConfigurationManager.ConnectionStrings["DefaultConnectionString"].ConnectionString);
                 int rule = logicEngine.AddRule(new LogicRule("fixed " + composition.Name, ResultType.String, RuleType.Literal, "Delivery"), "uitest");
-                // The override of the cell (price of source row 7) with its row, and its Active work item (context 2).
-                long overrideId = Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint, @row bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT EXEC mdm.get_next_identifier NULL, @row OUTPUT "
-                    + "INSERT INTO adm.override (override_id, process_id, process_name, target_attribute_name, override_rule_id, description, active_date, original_value, active, source_rule_id, created_user, activity_id, exception_id) "
-                    + "VALUES (@id, @composition, @name, 'price', @rule, 'override of a price', getdate(), '11.0', 1, 1, 'uitest', 5, 0) "
-                    + "INSERT INTO adm.override_row (override_row_id, override_id, row_id, entity_id) VALUES (@row, @id, 7, 1) SELECT @id",
-                    "@composition", composition.Id, "@name", composition.Name, "@rule", rule));
+                // The override of the cell with its row, and its Active work item (context 2).
+                long overrideId = InsertOverride(connection, composition, rule);
                 long workItemId = Convert.ToInt64(UiSiteFixture.Scalar(connection, "INSERT INTO adm.workitem (context_id, object_id, current_state_id, note, activity_id, date_created, message, last_updated_date, last_updated_user, identifier, error_message) "
                     + "VALUES (2, @object, 1, '', 5, getdate(), 'Override', getdate(), @user, '', ''); SELECT SCOPE_IDENTITY()", "@object", overrideId, "@user", _site.UserName));
                 UiSiteFixture.Execute(connection, "INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
@@ -90,6 +86,85 @@ namespace TALLENEX.GalveVo.UI.Tests
                     logicEngine.DeleteRule(rule);
                 }
             }
+        }
+
+        /// <summary>
+        /// In the browser: Save in the work item popup of an exception raised by hand (no comment yet) stores the comment
+        /// typed, stamped with the user, and says so.
+        /// </summary>
+        [Fact]
+        public void SaveInTheExceptionDetailStoresTheCommentInTheBrowser()
+        {
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                long exceptionId = Convert.ToInt64(UiSiteFixture.Scalar(connection, "INSERT INTO adm.exception_entry (activity_id, exception_type_id, exception_severity_id, exception_message, composition_name, "
+                    + "composition_column_name, output_value, date_raised) VALUES (5, 1, 3, 'price to check', 'Bonds', 'price', '12.5', getdate()); SELECT SCOPE_IDENTITY()"));
+                try
+                {
+                    using (var chromium = new Chromium(_site))
+                    {
+                        chromium.SignIn();
+                        chromium.Go("popProcessMgmtWorkItemDetail.aspx?itemId=0&contextId=1&activityId=5&defPopup=c_popWorkItem&objectId=" + exceptionId);
+                        chromium.Run("txtExcComment.SetText('checked the price');document.querySelector('input[value=Save]').click();");
+                        const string Message = "var m=document.querySelector('[id$=_messagePopup]');return m&&m.style.display==''?m.innerText:'';";
+                        chromium.WaitFor(() => ((string)chromium.Run(Message)).Contains("Save operation succeeded."));
+
+                        Assert.Matches("^\\[" + _site.UserName + ": [^\\]]+\\] checked the price$",
+                            (string)UiSiteFixture.Scalar(connection, "SELECT comment FROM adm.exception_entry WHERE exception_entry_id = @id", "@id", exceptionId));
+                    }
+                }
+                finally
+                {
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.exception_entry WHERE exception_entry_id = @id", "@id", exceptionId);
+                }
+            }
+        }
+
+        /// <summary>
+        /// In the browser, on the Overrides tab: a click on an override's row shows its detail, and Expire of the actions
+        /// menu expires it.
+        /// </summary>
+        [Fact]
+        public void RowClickShowsTheOverrideAndTheActionsMenuExpiresItInTheBrowser()
+        {
+            using (var composition = new Composition())
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                var logicEngine = new LogicEngineAdmin(System.Configuration.ConfigurationManager.ConnectionStrings["DefaultConnectionString"].ConnectionString);
+                int rule = logicEngine.AddRule(new LogicRule("fixed " + composition.Name, ResultType.String, RuleType.Literal, "Delivery"), "uitest");
+                long overrideId = InsertOverride(connection, composition, rule);
+                try
+                {
+                    using (var chromium = new Chromium(_site))
+                    {
+                        chromium.SignIn();
+                        chromium.Go("pagACInvest.aspx?tabid=610");
+                        chromium.Run("var t=arguments[0];Array.prototype.filter.call(document.getElementById(gvwCompositionOverrides.id).querySelectorAll('tr'),"
+                                     + "function(r){return r.innerText.indexOf(t)==0;})[0].click();", overrideId.ToString());
+                        const string Detail = "var d=document.querySelector('[id$=_txtCompName_I]');return d?d.value+'|'+document.querySelector('[id$=_txtOvdInfoDescr_I]').value:'';";
+                        chromium.WaitFor(() => (string)chromium.Run(Detail) == composition.Name + "|override of a price");
+
+                        chromium.Run("Array.prototype.filter.call(document.querySelectorAll('a'),function(a){return a.textContent=='Expire';})[0].click();");
+                        chromium.WaitFor(() => !(bool)UiSiteFixture.Scalar(connection, "SELECT active FROM adm.override WHERE override_id = @id", "@id", overrideId));
+                        Assert.Equal(_site.UserName, UiSiteFixture.Scalar(connection, "SELECT expire_user FROM adm.override WHERE override_id = @id", "@id", overrideId));
+                    }
+                }
+                finally
+                {
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.override_row WHERE override_id = @id DELETE FROM adm.override WHERE override_id = @id", "@id", overrideId);
+                    logicEngine.DeleteRule(rule);
+                }
+            }
+        }
+
+        // The Active override of the composition's cell (price of source row 7) by the rule, with its row: its id.
+        private static long InsertOverride(SqlConnection connection, Composition composition, int rule)
+        {
+            return Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint, @row bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT EXEC mdm.get_next_identifier NULL, @row OUTPUT "
+                + "INSERT INTO adm.override (override_id, process_id, process_name, target_attribute_name, override_rule_id, description, active_date, original_value, active, source_rule_id, created_user, activity_id, exception_id) "
+                + "VALUES (@id, @composition, @name, 'price', @rule, 'override of a price', getdate(), '11.0', 1, 1, 'uitest', 5, 0) "
+                + "INSERT INTO adm.override_row (override_row_id, override_id, row_id, entity_id) VALUES (@row, @id, 7, 1) SELECT @id",
+                "@composition", composition.Id, "@name", composition.Name, "@rule", rule));
         }
 
         /// <summary>A composition saved with its data model, with an active view and one row (source row 7, price 12.5).</summary>

@@ -57,6 +57,38 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// In the browser: the search of an entity with eleven saved rows shows ten, and 20 in the page size list all.
+        /// </summary>
+        [Fact]
+        public void PageSizeListShowsMoreHistoryRowsInTheBrowser()
+        {
+            string label = "Paged entity " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            TestModel.CreateLdmEntity(_site.SignIn(), label, "Issuer note");
+            string value = "paged " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            for (int i = 0; i < 11; i++)
+            {
+                WriteRowWithHistory(label.Replace(' ', '_'), "Issuer_note", value);
+            }
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go(HistoryTab);
+                const string Choose = "var choose=function(s,t){s=document.querySelector('[id$=_'+s+'_I]');for(var i=s.options.length-1;i>=0;i--)if(s.options[i].text.trim()==t)s.selectedIndex=i;s.dispatchEvent(new Event('change'));};";
+                chromium.Run(Choose + "choose('cboSchema','ldm');");
+                chromium.WaitFor(() => (bool)chromium.Run("var t=arguments[0];return Array.prototype.some.call(document.querySelector('[id$=_EntCbo_I]').options,function(o){return o.text.trim()==t;});", label));
+                chromium.Run(Choose + "choose('EntCbo',arguments[0]);", label);
+                chromium.WaitFor(() => !(bool)chromium.Run("return !!SrchCbPnl.inCallback;"));
+                chromium.Run("document.querySelector('[id$=_FromDtEdit_I]').value=document.querySelector('[id$=_ToDtEdit_I]').value=arguments[0];document.querySelector('input[value=Apply]').click();",
+                    DateTime.Today.ToString("yyyy-MM-dd"));
+                string rows = "var t=arguments[0];return Array.prototype.filter.call(document.getElementById(Gv.id).querySelectorAll('tr'),function(r){return r.innerText.indexOf(t)>=0;}).length;";
+                chromium.WaitFor(() => Convert.ToInt32(chromium.Run(rows, value)) == 10);
+
+                chromium.Run("var s=document.getElementById(GvCbPnl.id).querySelector('select');s.value='20';s.dispatchEvent(new Event('change'));");
+                chromium.WaitFor(() => Convert.ToInt32(chromium.Run(rows, value)) == 11);
+            }
+        }
+
+        /// <summary>
         /// Writes one row through the entity's insert procedure and saves its history as the program does (a history
         /// log record, then the history entity's save procedure).
         /// </summary>
