@@ -374,7 +374,7 @@ GO
 INSERT INTO adm.exception_severity (exception_severity_id, severity_name) VALUES (0, 'None')
 INSERT INTO adm.exception_severity (exception_severity_id, severity_name) VALUES (1, 'Info_Only')
 INSERT INTO adm.exception_severity (exception_severity_id, severity_name) VALUES (2, 'Warning')
-INSERT INTO adm.exception_severity (exception_severity_id, severity_name) VALUES (3, 'Action_Required')
+INSERT INTO adm.exception_severity (exception_severity_id, severity_name) VALUES (3, 'Action Required')
 INSERT INTO adm.exception_severity (exception_severity_id, severity_name) VALUES (4, 'Critical')
 INSERT INTO adm.exception_severity (exception_severity_id, severity_name) VALUES (5, 'Error')
 GO

@@ -315,7 +315,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 {
                     chromium.SignIn();
                     chromium.Go(string.Format("popManualException.aspx?cvid={0}&rowIds={1}&colName=isin&val=&defPopupName=c_popManualException", run.Views[1], run.Buckets[2]));
-                    chromium.Run("var s=document.querySelector('select');for(var i=0;i<s.options.length;i++)if(s.options[i].text=='Action_Required')s.selectedIndex=i;"
+                    chromium.Run("var s=document.querySelector('select');for(var i=0;i<s.options.length;i++)if(s.options[i].text=='Action Required')s.selectedIndex=i;"
                                  + "txtDescription.SetText(arguments[0]);document.querySelector('input[value=Override]').click();", description);
                     chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(errpopup.id).style.display=='';"));
 

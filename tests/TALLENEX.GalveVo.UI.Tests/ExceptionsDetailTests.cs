@@ -89,8 +89,8 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
-        /// In the browser: Save in the work item popup of an exception raised by hand (no comment yet) stores the comment
-        /// typed, stamped with the user, and says so.
+        /// In the browser: the work item popup of an exception raised by hand with the severity Action Required offers New
+        /// override; its Save (no comment yet) stores the comment typed, stamped with the user, and says so.
         /// </summary>
         [Fact]
         public void SaveInTheExceptionDetailStoresTheCommentInTheBrowser()
@@ -105,6 +105,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     {
                         chromium.SignIn();
                         chromium.Go("popProcessMgmtWorkItemDetail.aspx?itemId=0&contextId=1&activityId=5&defPopup=c_popWorkItem&objectId=" + exceptionId);
+                        Assert.True((bool)chromium.Run("return !!document.querySelector('[id$=_btnNewOverride]');"));
                         chromium.Run("txtExcComment.SetText('checked the price');document.querySelector('input[value=Save]').click();");
                         const string Message = "var m=document.querySelector('[id$=_messagePopup]');return m&&m.style.display==''?m.innerText:'';";
                         chromium.WaitFor(() => ((string)chromium.Run(Message)).Contains("Save operation succeeded."));
