@@ -14,8 +14,8 @@
 <head runat="server" id="Head1"><title>GalveVo</title>
 <script type="text/javascript">
   // An entry of the chosen function (RuleEntryTemplate in grdRule), right-clicked: the function itself asks for its
-  // number of parameters, a parameter for its value ("" resets it). grdRule_Callback changes the entry kept in the
-  // session; the grid is then drawn again from it (grdRuleRefresh).
+  // number of parameters; a parameter opens the entry menu (popEntryMenu), whose options give its value (setEntry).
+  // grdRule_Callback changes the entry kept in the session; the grid is then drawn again from it (grdRuleRefresh).
   function ruleclick(proc, parentId, position, type, subRuleId, text, paramNo, elseDefault, entryPosition, evt) {
     var arg;
     if (proc == 'TOPLEVEL') {
@@ -23,19 +23,38 @@
       if (count == null) return;
       arg = 'proc~TOPLEVEL|ruleType~R|subruleid~' + parentId + '|subrulevalue~' + text + '|paramCount~' + (parseInt(count, 10) || 0);
     } else {
-      var value = prompt('Value', text || '');
-      if (value == null) return;
-      arg = 'proc~ENTRYLEVEL|ruleType~L|subruleid~0|subrulevalue~' + (value.length > 0 ? value : 'reset') + '|paramno~' + paramNo + '|ruleentryposition~' + entryPosition;
+      window.entry = { paramNo: paramNo, position: entryPosition };
+      hidControls.Set('subruletype', type);
+      hidControls.Set('subrulevalue', text);
+      popEntryMenu.ShowAtPos(evt.pageX, evt.pageY);
+      return;
     }
     window.ruleEntryChanged = true;
     grdRule.SendCallback(arg);
   }
+  // The entry menu's option: the entry options popup shows its group (cbpEntryOptions), whose tree (and recently used
+  // functions) its panels then load.
+  function entryOption(name) {
+    window.entryOptionName = name;
+    popRuleEntryOptions.Show();
+    cbpEntryOptions.PerformCallback(name);
+  }
+  // The parameter's value chosen in the entry options: a fixed value (ruleType L; "" resets it) or an attribute (A, an LDM
+  // entry), which is also added to the recently used.
+  function setEntry(ruleType, value) {
+    popRuleEntryOptions.Hide();
+    window.ruleEntryChanged = true;
+    grdRule.SendCallback('proc~ENTRYLEVEL|ruleType~' + ruleType + '|subruleid~0|subrulevalue~' + (value.length > 0 ? value : 'reset') + '|paramno~' + entry.paramNo
+      + '|ruleentryposition~' + entry.position);
+    if (ruleType == 'A') cbkAddToRecentUsed.PerformCallback('ruletype~A|rulevalue~' + value);
+  }
   // OK (cbkSaveInSessionAndClose): hands the chosen function (its entry, with its parameters, stays in the session) to the
-  // screen that opened the popup and closes it: its function and popup are named by the query's returnJSMethod and
-  // parentPopup (hdnControl), on the window that holds the popup.
+  // screen that opened the popup, adds it to the recently used and closes it: its function and popup are named by the
+  // query's returnJSMethod and parentPopup (hdnControl), on the window that holds the popup.
   function returnFunction() {
-    var a = document.querySelector('[id*=_grdRule_] a'), m = window.parent[hdnControl.Get('parentReturnJSMethod')], p = window.parent[hdnControl.Get('parentPopup')];
-    if (typeof m == 'function' && a) m('function', a.textContent, window.chosenRuleId || hidControls.Get('subruleid'));
+    var a = document.querySelector('[id*=_grdRule_] a'), m = window.parent[hdnControl.Get('parentReturnJSMethod')], p = window.parent[hdnControl.Get('parentPopup')], id = window.chosenRuleId || hidControls.Get('subruleid');
+    if (typeof m == 'function' && a) m('function', a.textContent, id);
+    if (a) cbkAddToRecentUsed.PerformCallback('ruletype~R|rulevalue~' + id);
     if (p && p.Hide) p.Hide();
   }
 </script>
@@ -51,12 +70,13 @@
     <SelectParameters><asp:Parameter Name="excludePrimary" Type="Boolean" DefaultValue="false" /></SelectParameters>
   </asp:ObjectDataSource>
   <asp:ObjectDataSource ID="dsSchema" runat="server" />
+  <asp:ObjectDataSource ID="dsRecentRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetAllRecentUsedRules" />
   <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
   <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
   <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" OnCallback="cbpMain_CallBack">
     <PanelCollection>
       <dxp:PanelContent ID="PanelContent6" runat="server">
-        <dxcp:ASPxCallbackPanel ID="cbpMenu" runat="server" OnCallback="cbpMenu_CallBack">
+        <dxcp:ASPxCallbackPanel ID="cbpMenu" runat="server" ClientInstanceName="cbpMenu" OnCallback="cbpMenu_CallBack">
           <PanelCollection>
             <dxp:PanelContent runat="server">
               <dxm:ASPxMenu ID="mnuToolbar" runat="server">
@@ -83,7 +103,7 @@
                   <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
                   <dxwgv:GridViewDataTextColumn FieldName="RuleLabel" Caption="Function">
                     <DataItemTemplate>
-                      <a href="javascript:void(0)" onclick="chosenRuleId=<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>;cbpFunctionFinder.PerformCallback('ruleid~'+chosenRuleId);"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleCleanName"))) %></a>
+                      <a href="javascript:void(0)" onclick="chosenRuleId=<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>;cbpFunctionFinder.PerformCallback('ruleid~'+chosenRuleId);cbpMenu.PerformCallback('type~<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleType") %>');"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleCleanName"))) %></a>
                     </DataItemTemplate>
                   </dxwgv:GridViewDataTextColumn>
                   <dxwgv:GridViewDataTextColumn FieldName="RuleDesc" Caption="Description" />
@@ -101,7 +121,7 @@
             </dxp:PanelContent>
           </PanelCollection>
         </dxcp:ASPxCallbackPanel>
-        <dxcb:ASPxCallback ID="cbkAddToRecentUsed" runat="server" OnCallback="c_cbkAddToRecentUsed_Callback" />
+        <dxcb:ASPxCallback ID="cbkAddToRecentUsed" runat="server" ClientInstanceName="cbkAddToRecentUsed" OnCallback="c_cbkAddToRecentUsed_Callback" />
       </dxp:PanelContent>
     </PanelCollection>
   </dxcp:ASPxCallbackPanel>
@@ -138,40 +158,53 @@
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
-  <dxpc:ASPxPopupControl ID="popRuleEntryOptions" runat="server">
+  <dxpc:ASPxPopupControl ID="popRuleEntryOptions" runat="server" ClientInstanceName="popRuleEntryOptions">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
-        <dxcp:ASPxCallbackPanel ID="cbpEntryOptions" runat="server" OnCallback="cbpEntryOptions_CallBack" />
+        <dxcp:ASPxCallbackPanel ID="cbpEntryOptions" runat="server" ClientInstanceName="cbpEntryOptions" OnCallback="cbpEntryOptions_CallBack">
+          <ClientSideEvents EndCallback="function(s,e){if(entryOptionName=='ldm')cbpLDM.PerformCallback('');else if(entryOptionName=='source'){cbpSource.PerformCallback('');cbpRecentList.PerformCallback('');}}" />
+          <PanelCollection>
+            <dxp:PanelContent runat="server">
         <dxnb:ASPxNavBar ID="navbarColValueSelectOptions" runat="server">
           <Groups>
             <dxnb:NavBarGroup Name="Group1" Text="Group1">
               <ContentTemplate>
-                <dxcp:ASPxCallbackPanel ID="cbpLDM" runat="server" OnCallback="cbpLDM_CallBack">
+                <dxcp:ASPxCallbackPanel ID="cbpLDM" runat="server" ClientInstanceName="cbpLDM" OnCallback="cbpLDM_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxwtl:ASPxTreeList ID="treLDM" runat="server" OnDataBound="tree_DataBound" />
+                      <dxwtl:ASPxTreeList ID="treLDM" runat="server" DataSourceID="dsLDMSchema" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
+                        <Columns><dxwtl:TreeListDataColumn FieldName="FieldLabel" /></Columns>
+                      </dxwtl:ASPxTreeList>
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedDestination" runat="server" />
-                <dxe:ASPxListBox ID="lstDestination" runat="server" OnCallback="lstDestination_Callback" />
+                <input type="button" value="Search" onclick="lstDestination.PerformCallback('desttxt~'+document.querySelector('[id$=_bedDestination_I]').value);" />
+                <dxe:ASPxListBox ID="lstDestination" runat="server" ClientInstanceName="lstDestination" TextField="ObjectFullName" ValueField="ObjectFullName" OnCallback="lstDestination_Callback">
+                  <ClientSideEvents ValueChanged="function(s,e){setEntry('A',s.GetValue());}" />
+                </dxe:ASPxListBox>
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group2" Text="Group2">
               <ContentTemplate>
-                <dxcp:ASPxCallbackPanel ID="cbpSource" runat="server" OnCallback="cbpSource_CallBack">
+                <dxcp:ASPxCallbackPanel ID="cbpSource" runat="server" ClientInstanceName="cbpSource" OnCallback="cbpSource_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxwtl:ASPxTreeList ID="treSource" runat="server" OnDataBound="tree_DataBound" />
+                      <dxwtl:ASPxTreeList ID="treSource" runat="server" DataSourceID="dsSourceSchemas" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
+                        <Columns><dxwtl:TreeListDataColumn FieldName="FieldLabel" /></Columns>
+                      </dxwtl:ASPxTreeList>
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedSource" runat="server" />
-                <dxe:ASPxListBox ID="lstSource" runat="server" OnCallback="lstSource_Callback" />
-                <dxcp:ASPxCallbackPanel ID="cbpRecentList" runat="server" OnCallback="cbpRecentList_CallBack">
+                <input type="button" value="Search" onclick="lstSource.PerformCallback('srctxt~'+document.querySelector('[id$=_bedSource_I]').value);" />
+                <dxe:ASPxListBox ID="lstSource" runat="server" ClientInstanceName="lstSource" TextField="ObjectFullName" ValueField="ObjectFullName" OnCallback="lstSource_Callback">
+                  <ClientSideEvents ValueChanged="function(s,e){setEntry('A',s.GetValue());}" />
+                </dxe:ASPxListBox>
+                <dxcp:ASPxCallbackPanel ID="cbpRecentList" runat="server" ClientInstanceName="cbpRecentList" OnCallback="cbpRecentList_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxe:ASPxListBox ID="lstRecentFunctions" runat="server" />
+                      <dxe:ASPxListBox ID="lstRecentFunctions" runat="server" DataSourceID="dsRecentRules" TextField="RuleCleanName" ValueField="RuleId" />
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
@@ -179,17 +212,29 @@
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group3" Text="Group3">
               <ContentTemplate>
-                <dxe:ASPxTextBox ID="txtLiteralEntry" runat="server" />
+                <dxe:ASPxTextBox ID="txtLiteralEntry" runat="server">
+                  <ClientSideEvents KeyPress="function(s,e){if(e.htmlEvent.keyCode==13)setEntry('L',s.GetText());}" />
+                </dxe:ASPxTextBox>
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group4" Text="Group4" />
           </Groups>
         </dxnb:ASPxNavBar>
+            </dxp:PanelContent>
+          </PanelCollection>
+        </dxcp:ASPxCallbackPanel>
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
   <dxpc:ASPxPopupControl ID="popFunctionBuilder" runat="server" />
-  <dxm:ASPxPopupMenu ID="popEntryMenu" runat="server" />
+  <dxm:ASPxPopupMenu ID="popEntryMenu" runat="server" ClientInstanceName="popEntryMenu">
+    <Items>
+      <dxm:MenuItem Name="ldm" Text="LDM attribute" />
+      <dxm:MenuItem Name="source" Text="Source attribute" />
+      <dxm:MenuItem Name="fixedvalue" Text="Fixed value" />
+    </Items>
+    <ClientSideEvents ItemClick="function(s,e){s.Hide();entryOption(e.item.name);}" />
+  </dxm:ASPxPopupMenu>
   <input type="button" value="OK" onclick="cbkSaveInSessionAndClose.PerformCallback('close~1');" />
   <dxcb:ASPxCallback ID="cbkSaveInSessionAndClose" runat="server" ClientInstanceName="cbkSaveInSessionAndClose" OnCallback="cbkSaveInSessionAndClose_Callback">
     <ClientSideEvents CallbackComplete="function(s,e){returnFunction();}" />
