@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
+using TALLENEX.GalveVo.Framework.LogicEngine;
+using TALLENEX.TM.Framework.DDL;
 using Xunit;
 
 namespace TALLENEX.GalveVo.UI.Tests
@@ -34,6 +37,26 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Null(browser.Callback(popup, page, "cbpTest", "loadtestgrid~").Failure);
 
             Assert.Equal("42", RulesCompositionTests.Result(browser.Callback(popup, page, "cbkExecute", "run~1")));
+        }
+
+        /// <summary>In the browser: the builder's Test lists the function's parameters and Run shows the function's result.</summary>
+        [Fact]
+        public void FunctionBuilderTestAndRunButtonsListTheParametersAndShowTheResult()
+        {
+            var name = "uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var function = new ExpressionRule(name, ResultType.Number) { Script = "6 * 7", Process = "Global", SubProcess = "Function" };
+            function.BaseRule.Label = name;
+            function.SetExpectedParameters(new List<IExpectedParameter> { new ExpectedParameter("unused", 1, ResultType.Number, false) });
+            var id = new LogicEngineAdmin(DDLService.GetDefaultConnectionString()).AddRule(function.AsLogicRule(), "uitest");
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pop_function_builder.aspx?funcid=" + id);
+                chromium.Run("document.querySelector('[id$=_btnTest]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('[id$=_grdTest]').innerText.indexOf('unused')>=0;"));
+                chromium.Run("Array.prototype.filter.call(document.getElementById('popupTestFunction').querySelectorAll('input,button'),function(b){return (b.value||b.textContent)=='Run';})[0].click();");
+                chromium.WaitFor(() => (string)chromium.Run("return document.querySelector('[id$=_txtTestResult_I]').value;") == "42");
+            }
         }
     }
 }
