@@ -19,8 +19,10 @@
   // Client side of the rule builder: the toolbar, the new/save/save-as callbacks and the entries of the rule grid
   // (RuleBuilderTemplate) post their choices back through cbpDetails and the callbacks below.
   function popupShow(id, show) { var d = document.getElementById(id); if (d) d.style.display = show ? '' : 'none'; }
+  // A rule changed in cbpDetails and not saved (ruleDirty) asks first whether to save it (saveWarnpopup, cbkIsDirtySave).
   function openRule(id) {
     if (!(parseInt(id, 10) > 0)) return;
+    if (window.ruleDirty) { window.pendingRuleId = id; popupShow('saveWarnpopup', true); return; }
     var q = location.search.replace(/([?&])ruleid=[^&]*&?/, '$1').replace(/[?&]$/, '');
     location.search = (q.length > 0 ? q + '&' : '?') + 'ruleid=' + id;
   }
@@ -31,12 +33,14 @@
     else if (name == 'remove') cbpMain.PerformCallback('remove~1');
     else if (name == 'select') returnRule();
   }
-  // Select: hands the rule shown (saved) to the screen that opened the popup and closes it: grdAllRules' cpParentReturnMethod
-  // and cpParentPopup (Page_Load) name its function and popup, on the window that holds the popup.
+  // Select: hands the rule shown (saved) to the screen that opened the popup, adds it to the recently used and closes it:
+  // grdAllRules' cpParentReturnMethod and cpParentPopup (Page_Load) name its function and popup, on the window that holds
+  // the popup.
   function returnRule() {
     var id = document.querySelector('[id$=_txtRuleId_I]').value, m = window.parent[grdAllRules.cpParentReturnMethod], p = window.parent[String(grdAllRules.cpParentPopup).split('.').pop()];
     if (!(parseInt(id, 10) > 0)) { alert('Save the rule first.'); return; }
     if (typeof m == 'function') m('rule', document.querySelector('[id$=_txtRuleDetail_I]').value, id);
+    cbkAddToRecentUsed.PerformCallback('ruletype~R|rulevalue~' + id);
     if (p && p.Hide) p.Hide();
   }
   function newConditionDone(arg, result) {
@@ -46,6 +50,7 @@
       cbpDetails.PerformCallback('selectnewrule~1');
     } else {
       if (result == '-1') { alert('The rule is not complete.'); return; }
+      window.ruleDirty = false;
       openRule(result);
     }
   }
@@ -53,12 +58,36 @@
   function AddNewRuleAfter(parentId, position) { cbpDetails.PerformCallback('addafter~' + position); }
   function DeleteRule(parentId, position) { cbpDetails.PerformCallback('deletenewrule~' + position); }
   function ChangeRuleOperator(parentId, position, value) { cbpDetails.PerformCallback('changeopnewrule~1|ruleid~' + position + '|opvalue~' + value); }
-  // An entry of the rule (IF, THEN, ELSE, a parameter or an action): asks for a fixed value and sets it.
+  // An entry of the rule (IF, THEN, ELSE or an action): asks for a fixed value and sets it. A parameter of a function entry
+  // opens the entry menu (popEntryMenu), whose options give its value (setEntry).
   function ruleclick(proc, parentId, position, type, subRuleId, text, paramNo, elseDefault, entryPosition, evt) {
+    if (/PARAM$/.test(proc)) {
+      window.entry = { proc: proc, position: position, elseDefault: elseDefault, paramNo: paramNo, entryPosition: entryPosition };
+      hidControls.Set('subruletype', type);
+      hidControls.Set('subrulevalue', text);
+      popEntryMenu.ShowAtPos(evt.pageX, evt.pageY);
+      return;
+    }
     var value = prompt('Value', text || '');
     if (value == null) return;
     cbpDetails.PerformCallback('reloadnewrule~1|proc~' + proc + '|ruleid~' + position + '|subruleid~0|subrulevalue~' + (value.length > 0 ? value : 'reset')
       + '|elseDefault~' + elseDefault + '|ruleType~L|paramno~' + (paramNo || 0) + '|ruleentryposition~' + (entryPosition || 0));
+  }
+  // The entry menu's option: the entry options popup shows its group (cbpEntryOptions), whose tree and the recently used
+  // its panels then load.
+  function entryOption(name) {
+    window.entryOptionName = name;
+    popupShow('popRuleEntryOptions', true);
+    cbpEntryOptions.PerformCallback(name);
+  }
+  // The parameter's value chosen in the entry options: a fixed value (ruleType L; "" resets it) or an attribute (A, its
+  // name), which is also added to the recently used.
+  function setEntry(ruleType, value) {
+    popupShow('popRuleEntryOptions', false);
+    cbpDetails.PerformCallback('reloadnewrule~1|proc~' + entry.proc + '|ruleid~' + entry.position + '|subruleid~0|subrulevalue~' + (value.length > 0 ? value : 'reset')
+      + '|elseDefault~' + entry.elseDefault + '|ruleType~' + ruleType + (ruleType == 'A' ? '|subruletype~AttributeName' : '') + '|paramno~' + entry.paramNo
+      + '|ruleentryposition~' + entry.entryPosition);
+    if (ruleType == 'A') cbkAddToRecentUsed.PerformCallback('ruletype~A|rulevalue~' + value);
   }
 </script>
 </head>
@@ -74,6 +103,7 @@
   </asp:ObjectDataSource>
   <asp:ObjectDataSource ID="dsContextList" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetContextList" />
   <asp:ObjectDataSource ID="dsKeywordList" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetKeywordList" />
+  <asp:ObjectDataSource ID="dsRecentRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetAllRecentUsedRules" />
   <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
   <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
   <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" ClientInstanceName="cbpMain" OnCallback="cbpMain_CallBack">
@@ -111,6 +141,12 @@
                                 <dxp:ASPxPanel ID="pnlResults" runat="server">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent3" runat="server">
+                                      <dxe:ASPxButton ID="btnShowFilter" runat="server" Text="Show filter" AutoPostBack="False">
+                                        <ClientSideEvents Click="function(s,e){grdAllRules.PerformCallback('showFilterRow');}" />
+                                      </dxe:ASPxButton>
+                                      <dxe:ASPxButton ID="btnHideFilter" runat="server" Text="Hide filter" AutoPostBack="False">
+                                        <ClientSideEvents Click="function(s,e){grdAllRules.PerformCallback('hideFilterRow');}" />
+                                      </dxe:ASPxButton>
                                       <dxwgv:ASPxGridView ID="grdAllRules" runat="server" ClientInstanceName="grdAllRules" OnCustomCallback="grdAllRules_CustomCallback" OnPageIndexChanged="grid_PageIndexChanged" OnAutoFilterCellEditorInitialize="grid_AutoFilterCellEditorInitialize" OnProcessColumnAutoFilter="grd_ProcessColumnAutoFilter" KeyFieldName="RuleId">
                                         <Columns>
                                           <dxwgv:GridViewCommandColumn ShowSelectCheckbox="true" />
@@ -150,6 +186,7 @@
                   </dxm:ASPxMenu>
                   <dxe:ASPxLabel ID="lblMessage" runat="server" />
                   <dxcp:ASPxCallbackPanel ID="cbpDetails" runat="server" ClientInstanceName="cbpDetails" OnCallback="cbpDetails_CallBack">
+                  <ClientSideEvents EndCallback="function(s,e){window.ruleDirty=true;}" />
                   <PanelCollection>
                   <dxp:PanelContent runat="server">
                   <dxcp:ASPxCallbackPanel ID="cbpRuleDetail" runat="server" />
@@ -168,7 +205,7 @@
                   </dxp:PanelContent>
                   </PanelCollection>
                   </dxcp:ASPxCallbackPanel>
-                  <dxcb:ASPxCallback ID="cbkAddToRecentUsed" runat="server" OnCallback="c_cbkAddToRecentUsed_Callback" />
+                  <dxcb:ASPxCallback ID="cbkAddToRecentUsed" runat="server" ClientInstanceName="cbkAddToRecentUsed" OnCallback="c_cbkAddToRecentUsed_Callback" />
                   <dxcb:ASPxCallback ID="cbkNewCondition" runat="server" ClientInstanceName="cbkNewCondition" OnCallback="cbkNewCondition_Callback">
                     <ClientSideEvents CallbackComplete="function(s,e){newConditionDone(e.parameter,e.result);}" />
                   </dxcb:ASPxCallback>
@@ -208,47 +245,62 @@
   <dxpc:ASPxPopupControl ID="popRuleEntryOptions" runat="server">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
-        <dxcp:ASPxCallbackPanel ID="cbpEntryOptions" runat="server" OnCallback="cbpEntryOptions_CallBack" />
+        <dxcp:ASPxCallbackPanel ID="cbpEntryOptions" runat="server" ClientInstanceName="cbpEntryOptions" OnCallback="cbpEntryOptions_CallBack">
+          <ClientSideEvents EndCallback="function(s,e){if(entryOptionName=='ldm')cbpLDM.PerformCallback('');else if(entryOptionName=='source')cbpSource.PerformCallback('');cbpRecentList.PerformCallback('');}" />
+          <PanelCollection>
+            <dxp:PanelContent runat="server">
         <dxnb:ASPxNavBar ID="navbarColValueSelectOptions" runat="server">
           <Groups>
             <dxnb:NavBarGroup Name="Group1" Text="Group1">
               <ContentTemplate>
-                <dxcp:ASPxCallbackPanel ID="cbpLDM" runat="server" OnCallback="cbpLDM_CallBack">
+                <dxcp:ASPxCallbackPanel ID="cbpLDM" runat="server" ClientInstanceName="cbpLDM" OnCallback="cbpLDM_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxwtl:ASPxTreeList ID="treLDM" runat="server" OnDataBound="tree_DataBound" />
+                      <dxwtl:ASPxTreeList ID="treLDM" runat="server" DataSourceID="dsLDMSchema" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
+                        <Columns><dxwtl:TreeListDataColumn FieldName="FieldLabel" /></Columns>
+                      </dxwtl:ASPxTreeList>
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedDestination" runat="server" />
-                <dxe:ASPxListBox ID="lstDestination" runat="server" OnCallback="lstDestination_Callback" />
+                <input type="button" value="Search" onclick="lstDestination.PerformCallback('desttxt~'+document.querySelector('[id$=_bedDestination_I]').value);" />
+                <dxe:ASPxListBox ID="lstDestination" runat="server" ClientInstanceName="lstDestination" TextField="ObjectFullName" ValueField="ObjectFullName" OnCallback="lstDestination_Callback">
+                  <ClientSideEvents ValueChanged="function(s,e){setEntry('A',s.GetValue());}" />
+                </dxe:ASPxListBox>
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group2" Text="Group2">
               <ContentTemplate>
-                <dxcp:ASPxCallbackPanel ID="cbpSource" runat="server" OnCallback="cbpSource_CallBack">
+                <dxcp:ASPxCallbackPanel ID="cbpSource" runat="server" ClientInstanceName="cbpSource" OnCallback="cbpSource_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxwtl:ASPxTreeList ID="treSource" runat="server" OnDataBound="tree_DataBound" />
+                      <dxwtl:ASPxTreeList ID="treSource" runat="server" DataSourceID="dsSourceSchemas" KeyFieldName="Field" ParentFieldName="ParentID" OnDataBound="tree_DataBound">
+                        <Columns><dxwtl:TreeListDataColumn FieldName="FieldLabel" /></Columns>
+                      </dxwtl:ASPxTreeList>
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
                 <dxe:ASPxButtonEdit ID="bedSource" runat="server" />
-                <dxe:ASPxListBox ID="lstSource" runat="server" OnCallback="lstSource_Callback" />
+                <input type="button" value="Search" onclick="lstSource.PerformCallback('srctxt~'+document.querySelector('[id$=_bedSource_I]').value);" />
+                <dxe:ASPxListBox ID="lstSource" runat="server" ClientInstanceName="lstSource" TextField="ObjectFullName" ValueField="ObjectFullName" OnCallback="lstSource_Callback">
+                  <ClientSideEvents ValueChanged="function(s,e){setEntry('A',s.GetValue());}" />
+                </dxe:ASPxListBox>
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group3" Text="Group3">
               <ContentTemplate>
-                <dxe:ASPxTextBox ID="txtLiteralEntry" runat="server" />
+                <dxe:ASPxTextBox ID="txtLiteralEntry" runat="server">
+                  <ClientSideEvents KeyPress="function(s,e){if(e.htmlEvent.keyCode==13)setEntry('L',s.GetText());}" />
+                </dxe:ASPxTextBox>
               </ContentTemplate>
             </dxnb:NavBarGroup>
             <dxnb:NavBarGroup Name="Group4" Text="Group4" />
             <dxnb:NavBarGroup Name="Group5" Text="Group5">
               <ContentTemplate>
-                <dxcp:ASPxCallbackPanel ID="cbpRecentList" runat="server" OnCallback="cbpRecentList_CallBack">
+                <dxcp:ASPxCallbackPanel ID="cbpRecentList" runat="server" ClientInstanceName="cbpRecentList" OnCallback="cbpRecentList_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxe:ASPxListBox ID="lstRecentFunctions" runat="server" />
+                      <dxe:ASPxListBox ID="lstRecentFunctions" runat="server" DataSourceID="dsRecentRules" TextField="RuleCleanName" ValueField="RuleId" />
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
@@ -256,10 +308,21 @@
             </dxnb:NavBarGroup>
           </Groups>
         </dxnb:ASPxNavBar>
+            </dxp:PanelContent>
+          </PanelCollection>
+        </dxcp:ASPxCallbackPanel>
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
   <dxpc:ASPxPopupControl ID="popExceptionSelection" runat="server" />
+  <dxm:ASPxPopupMenu ID="popEntryMenu" runat="server" ClientInstanceName="popEntryMenu">
+    <Items>
+      <dxm:MenuItem Name="ldm" Text="LDM attribute" />
+      <dxm:MenuItem Name="source" Text="Source attribute" />
+      <dxm:MenuItem Name="fixedvalue" Text="Fixed value" />
+    </Items>
+    <ClientSideEvents ItemClick="function(s,e){s.Hide();entryOption(e.item.name);}" />
+  </dxm:ASPxPopupMenu>
   <dxpc:ASPxPopupControl ID="popupNewCondition" runat="server" HeaderText="New conditional rule">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl5" runat="server">
@@ -285,7 +348,6 @@
         <input type="button" value="Save as" onclick="popupShow('popupSaveAs', false);cbkSaveAs.PerformCallback('saveas~1');" />
         <dxcb:ASPxCallback ID="cbkSaveAsCondition" runat="server" />
         <dxm:ASPxPopupMenu ID="popMenu" runat="server" />
-        <dxm:ASPxPopupMenu ID="popEntryMenu" runat="server" />
         <dxm:ASPxPopupMenu ID="popActionsMenu" runat="server" />
       </dxpc:PopupControlContentControl>
     </ContentCollection>
@@ -294,16 +356,22 @@
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl8" runat="server">
         <dxlp:ASPxLoadingPanel ID="lpWarnMessage" runat="server" />
-        <dxe:ASPxLabel ID="lblWarnMessage" runat="server" />
-        <dxe:ASPxButton ID="btnYes" runat="server" />
-        <dxe:ASPxButton ID="c_btnNo" runat="server" />
-        <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" OnCallback="cbkIsDirtySave_Callback" />
+        <dxe:ASPxLabel ID="lblWarnMessage" runat="server" Text="Save the changes to this rule?" />
+        <dxe:ASPxButton ID="btnYes" runat="server" Text="Yes" AutoPostBack="false">
+          <ClientSideEvents Click="function(s,e){cbkIsDirtySave.PerformCallback('save~1');}" />
+        </dxe:ASPxButton>
+        <dxe:ASPxButton ID="c_btnNo" runat="server" Text="No" AutoPostBack="false">
+          <ClientSideEvents Click="function(s,e){window.ruleDirty=false;openRule(pendingRuleId);}" />
+        </dxe:ASPxButton>
+        <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" ClientInstanceName="cbkIsDirtySave" OnCallback="cbkIsDirtySave_Callback">
+          <ClientSideEvents CallbackComplete="function(s,e){if(e.result=='-1'){alert('The rule is not complete.');return;}window.ruleDirty=false;openRule(pendingRuleId);}" />
+        </dxcb:ASPxCallback>
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
   <dxpc:ASPxPopupControl ID="popFunctionBuilder" runat="server" />
   <dxcb:ASPxCallback ID="cbkSaveAs" runat="server" ClientInstanceName="cbkSaveAs" OnCallback="cbkSaveAs_Callback">
-    <ClientSideEvents CallbackComplete="function(s,e){openRule(e.result);}" />
+    <ClientSideEvents CallbackComplete="function(s,e){window.ruleDirty=false;openRule(e.result);}" />
   </dxcb:ASPxCallback>
   <dxwgv:ASPxGridView ID="grdParameterList" runat="server" OnHtmlDataCellPrepared="grdParameterList_HtmlDataCellPrepared" OnBeforePerformDataSelect="grdParameterList_BeforePerformDataSelect">
     <Columns>
