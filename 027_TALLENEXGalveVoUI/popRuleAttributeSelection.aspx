@@ -11,12 +11,13 @@
 <html xmlns="http://www.w3.org/1999/xhtml">
 <head runat="server" id="Head1"><title>GalveVo</title>
 <script type="text/javascript">
-  // Returns the chosen attribute to the screen that opened the popup: its function and popup are named by the query's
-  // returnJSMethod and parentPopup (hdnControl), on the window that holds the popup.
+  // Returns the chosen attribute to the screen that opened the popup, adds it to the recently used and closes the popup: its
+  // function and popup are named by the query's returnJSMethod and parentPopup (hdnControl), on the window that holds it.
   function selectedText(name) { var o = window[name], s = o && document.getElementById(o.id + '_I'); return s && s.selectedIndex >= 0 ? s.options[s.selectedIndex].text.trim() : ''; }
   function returnAttribute(value) {
     var m = window.parent[hdnControl.Get('parentReturnJSMethod')], p = window.parent[hdnControl.Get('parentPopup')];
     if (typeof m == 'function') m('attribute', value);
+    cbkAddToRecentUsed.PerformCallback('ruletype~A|rulevalue~' + value);
     if (p && p.Hide) p.Hide();
   }
   function CloseAndReturnLDMSchemaAttribute(schema, returnMethod, parentPopup) {
@@ -31,6 +32,7 @@
   </asp:ObjectDataSource>
   <asp:ObjectDataSource ID="dsLDMSchema" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetLdmEntityTreeview" />
   <asp:ObjectDataSource ID="dsSchema" runat="server" TypeName="TALLENEX.GalveVo.UI.SourceData" SelectMethod="GetSourceSchemasOnly" />
+  <asp:ObjectDataSource ID="dsRecentRules" runat="server" TypeName="TALLENEX.GalveVo.UI.Rules" SelectMethod="GetAllRecentUsedRules" />
   <dxhf:ASPxHiddenField ID="hdnControl" runat="server" />
   <dxhf:ASPxHiddenField ID="hidControls" runat="server" />
   <dxcp:ASPxCallbackPanel ID="cbpMain" runat="server" ClientInstanceName="cbpMain" OnCallback="cbpMain_CallBack">
@@ -72,10 +74,10 @@
             <dxnb:NavBarGroup Name="Group4" Text="Group4" />
             <dxnb:NavBarGroup Name="Group5" Text="Group5">
               <ContentTemplate>
-                <dxcp:ASPxCallbackPanel ID="cbpRecentList" runat="server" OnCallback="cbpRecentList_CallBack">
+                <dxcp:ASPxCallbackPanel ID="cbpRecentList" runat="server" ClientInstanceName="cbpRecentList" OnCallback="cbpRecentList_CallBack">
                   <PanelCollection>
                     <dxp:PanelContent runat="server">
-                      <dxe:ASPxListBox ID="lstRecentFunctions" runat="server" />
+                      <dxe:ASPxListBox ID="lstRecentFunctions" runat="server" DataSourceID="dsRecentRules" TextField="RuleCleanName" ValueField="RuleId" />
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxcp:ASPxCallbackPanel>
@@ -83,7 +85,9 @@
             </dxnb:NavBarGroup>
           </Groups>
         </dxnb:ASPxNavBar>
-        <dxcb:ASPxCallback ID="cbkAddToRecentUsed" runat="server" OnCallback="c_cbkAddToRecentUsed_Callback" />
+        <dxcb:ASPxCallback ID="cbkAddToRecentUsed" runat="server" ClientInstanceName="cbkAddToRecentUsed" OnCallback="c_cbkAddToRecentUsed_Callback">
+          <ClientSideEvents CallbackComplete="function(s,e){cbpRecentList.PerformCallback('');}" />
+        </dxcb:ASPxCallback>
       </dxp:PanelContent>
     </PanelCollection>
   </dxcp:ASPxCallbackPanel>
