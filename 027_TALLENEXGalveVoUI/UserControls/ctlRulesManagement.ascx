@@ -52,7 +52,7 @@
                                       <dxwgv:GridViewDataTextColumn FieldName="RuleId" Caption="Id" />
                                       <dxwgv:GridViewDataTextColumn FieldName="RuleLabel" Caption="Rule">
                                         <DataItemTemplate>
-                                          <a href="javascript:void(0)" onclick="grdRule.SendCallback('SelectByMasterId~<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>');cbpRuleTabs.PerformCallback('tabs~1');"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleLabel"))) %></a>
+                                          <a href="javascript:void(0)" onclick="grdRule.SendCallback('SelectByMasterId~<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>');cbpRuleTabs.PerformCallback('tabs~1');c_cbkAddToRecentUsed.PerformCallback('ruletype~R|rulevalue~<%# DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleId") %>');"><%# Server.HtmlEncode(Convert.ToString(DataBinder.Eval(((IDataItemContainer)Container).DataItem, "RuleLabel"))) %></a>
                                         </DataItemTemplate>
                                       </dxwgv:GridViewDataTextColumn>
                                       <dxwgv:GridViewDataTextColumn FieldName="Process" />
@@ -120,4 +120,4 @@
     </dxp:PanelContent>
   </PanelCollection>
 </dxcp:ASPxCallbackPanel>
-<dxcb:ASPxCallback ID="c_cbkAddToRecentUsed" runat="server" OnCallback="c_cbkAddToRecentUsed_Callback" />
+<dxcb:ASPxCallback ID="c_cbkAddToRecentUsed" runat="server" ClientInstanceName="c_cbkAddToRecentUsed" OnCallback="c_cbkAddToRecentUsed_Callback" />

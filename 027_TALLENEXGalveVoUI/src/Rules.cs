@@ -702,7 +702,7 @@ namespace TALLENEX.GalveVo.UI
             List<RuleList> rules = SessionCommon.RecentUsedRules;
             if (rules.Count > 0)
             {
-                rules.Sort(delegate(RuleList a, RuleList b) { return a.RuleLabel.CompareTo(b.RuleLabel); });
+                rules.Sort(delegate(RuleList a, RuleList b) { return a.RuleCleanName.CompareTo(b.RuleCleanName); });
             }
             return rules;
         }
