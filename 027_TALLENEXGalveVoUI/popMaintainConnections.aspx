@@ -11,7 +11,16 @@
 <%@ Register Assembly="DevExpress" Namespace="DevExpress.Web.ASPxSplitter" TagPrefix="dxsp" %>
 <!DOCTYPE html>
 <html xmlns="http://www.w3.org/1999/xhtml">
-<head runat="server" id="Head1"><title>GalveVo</title></head>
+<head runat="server" id="Head1"><title>GalveVo</title>
+<script type="text/javascript">
+  // Use: hands the connection's name to the screen that opened the popup and closes it (cbpMain's cpParentReturnMethod and
+  // cpParentPopup); a connection changed and not saved (connectionDirty) is saved first (saveWarnpopup, cbkIsDirtySave).
+  function useConnection() {
+    if (cbpMain.cpParentReturnMethod) { cbpMain.cpParentReturnMethod(txtPopConnName.GetText()); cbpMain.cpParentPopup.Hide(); }
+  }
+  document.addEventListener('change', function (e) { if (e.target.closest('[id$=_cbpConnectionFields]')) window.connectionDirty = true; });
+</script>
+</head>
 <body>
 <form id="form1" runat="server">
   <asp:ObjectDataSource ID="dsFTPLocs" runat="server" TypeName="TALLENEX.GalveVo.Service.Import.ImportHelpers.ImportDataFileFtpLocationAdmin" SelectMethod="GetAllFileFtpLocations" />
@@ -42,6 +51,7 @@
               <ContentCollection>
                 <dxsp:SplitterContentControl ID="RHSpane" runat="server">
                   <dxcp:ASPxCallbackPanel ID="cbpConnectionFields" runat="server" ClientInstanceName="cbpConnectionFields" OnCallback="cbpConnectionFields_CallBack">
+                    <ClientSideEvents EndCallback="function(s,e){window.connectionDirty=false;}" />
                     <PanelCollection>
                       <dxp:PanelContent runat="server">
                   <dxp:ASPxPanel ID="pnlConnectionDetails" runat="server">
@@ -63,7 +73,7 @@
                           <ClientSideEvents Click="function(s,e){popupSaveAs.Show();}" />
                         </dxe:ASPxButton>
                         <dxe:ASPxButton ID="btnUse" runat="server" Text="Use" AutoPostBack="False">
-                          <ClientSideEvents Click="function(s,e){if(cbpMain.cpParentReturnMethod){cbpMain.cpParentReturnMethod(txtPopConnName.GetText());cbpMain.cpParentPopup.Hide();}}" />
+                          <ClientSideEvents Click="function(s,e){if(window.connectionDirty){saveWarnpopup.Show();cbkIsDirtySave.PerformCallback('save~1');}else useConnection();}" />
                         </dxe:ASPxButton>
                         <dxe:ASPxLabel ID="lblAccount" runat="server" Text="Account" />
                         <dxe:ASPxTextBox ID="txtPopAccount" runat="server">
@@ -101,7 +111,7 @@
                         <dxe:ASPxCheckBox ID="chkPopUnZipFirst" runat="server" Text="Unzip first" />
                         <dxe:ASPxCheckBox ID="chkPopActive" runat="server" Text="Active" />
                         <dxcb:ASPxCallback ID="cbkSave" runat="server" ClientInstanceName="cbkSave" OnCallback="cbkSave_Callback">
-                          <ClientSideEvents CallbackComplete="function(s,e){if(parseInt(e.result)>0){cbpMain.PerformCallback('select~'+e.result+'|load~1');}else{alert('Fill in the connection fields.');}}" />
+                          <ClientSideEvents CallbackComplete="function(s,e){if(parseInt(e.result)>0){window.connectionDirty=false;cbpMain.PerformCallback('select~'+e.result+'|load~1');}else{alert('Fill in the connection fields.');}}" />
                         </dxcb:ASPxCallback>
                         <dxm:ASPxPopupMenu ID="popConnMenu" runat="server">
                           <Items>
@@ -142,12 +152,14 @@
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
-  <dxpc:ASPxPopupControl ID="saveWarnpopup" runat="server">
+  <dxpc:ASPxPopupControl ID="saveWarnpopup" runat="server" ClientInstanceName="saveWarnpopup">
     <ContentCollection>
       <dxpc:PopupControlContentControl ID="PopupControlContentControl7" runat="server">
         <dxlp:ASPxLoadingPanel ID="lpWarnMessage" runat="server" />
-        <dxe:ASPxLabel ID="lblWarnMessage" runat="server" />
-        <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" OnCallback="cbkIsDirtySave_Callback" />
+        <dxe:ASPxLabel ID="lblWarnMessage" runat="server" Text="Saving the changes to the connection" />
+        <dxcb:ASPxCallback ID="cbkIsDirtySave" runat="server" ClientInstanceName="cbkIsDirtySave" OnCallback="cbkIsDirtySave_Callback">
+          <ClientSideEvents CallbackComplete="function(s,e){saveWarnpopup.Hide();if(parseInt(e.result)>0){window.connectionDirty=false;useConnection();}else{alert('Fill in the connection fields.');}}" />
+        </dxcb:ASPxCallback>
       </dxpc:PopupControlContentControl>
     </ContentCollection>
   </dxpc:ASPxPopupControl>
