@@ -43,11 +43,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         [Fact]
         public void FunctionBuilderTestAndRunButtonsListTheParametersAndShowTheResult()
         {
-            var name = "uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var function = new ExpressionRule(name, ResultType.Number) { Script = "6 * 7", Process = "Global", SubProcess = "Function" };
-            function.BaseRule.Label = name;
-            function.SetExpectedParameters(new List<IExpectedParameter> { new ExpectedParameter("unused", 1, ResultType.Number, false) });
-            var id = new LogicEngineAdmin(DDLService.GetDefaultConnectionString()).AddRule(function.AsLogicRule(), "uitest");
+            var id = AddFunction("uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8), "6 * 7", "unused");
             using (var chromium = new Chromium(_site))
             {
                 chromium.SignIn();
@@ -57,6 +53,15 @@ namespace TALLENEX.GalveVo.UI.Tests
                 chromium.Run("Array.prototype.filter.call(document.getElementById('popupTestFunction').querySelectorAll('input,button'),function(b){return (b.value||b.textContent)=='Run';})[0].click();");
                 chromium.WaitFor(() => (string)chromium.Run("return document.querySelector('[id$=_txtTestResult_I]').value;") == "42");
             }
+        }
+
+        // A function of the function list with its script and one Number parameter; its id.
+        internal static int AddFunction(string name, string script, string parameter)
+        {
+            var function = new ExpressionRule(name, ResultType.Number) { Script = script, Process = "Global", SubProcess = "Function" };
+            function.BaseRule.Label = name;
+            function.SetExpectedParameters(new List<IExpectedParameter> { new ExpectedParameter(parameter, 1, ResultType.Number, false) });
+            return new LogicEngineAdmin(DDLService.GetDefaultConnectionString()).AddRule(function.AsLogicRule(), "uitest");
         }
     }
 }

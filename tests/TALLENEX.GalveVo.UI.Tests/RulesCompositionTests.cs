@@ -240,6 +240,79 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Contains(">" + name + "</a>", chosen.Body);
         }
 
+        /// <summary>
+        /// In the browser: a parameter of the function chosen in the simple rule selector takes an LDM attribute from the entry
+        /// options (its right click, LDM attribute, a search in the attribute list).
+        /// </summary>
+        [Fact]
+        public void SimpleRuleSelectorParameterTakesAnLdmAttributeFromTheEntryOptions()
+        {
+            TestModel.LdmEntity();
+            // The name sorts first, so that the function is on the first page of the function list.
+            var name = "a_uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            JScriptTests.AddFunction(name, "%1", "value");
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("popSimpleRuleSelector.aspx?colID=1&CVID=0&rulescope=simple&proc=MAP&coltype=function&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP");
+                chromium.Run("var n=arguments[0];Array.prototype.filter.call(document.querySelectorAll('[id$=_grdFunctions] a'),function(a){return a.textContent==n;})[0].click();", name);
+                const string Parameter = "document.querySelectorAll('[id*=_grdRule_] a')[1]";
+                chromium.WaitFor(() => (bool)chromium.Run("return !!" + Parameter + ";"));
+                chromium.Run(Parameter + ".dispatchEvent(new MouseEvent('contextmenu',{bubbles:true,cancelable:true}));"
+                             + "Array.prototype.filter.call(document.querySelectorAll('a'),function(a){return a.textContent=='LDM attribute';})[0].click();");
+                const string Options = "document.getElementById('popRuleEntryOptions')";
+                chromium.WaitFor(() => (bool)chromium.Run("var o=" + Options + ";return o.style.display==''&&o.innerText.indexOf('ldm')>=0;"));
+                chromium.Run("var o=" + Options + ";o.querySelector('[id$=_bedDestination_I]').value='isin';o.querySelector('input[value=Search]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run("var l=document.querySelector('select[id$=_lstDestination_I]');for(var i=0;i<l.options.length;i++)if(l.options[i].text=='ldm.mm_security.isin'){l.selectedIndex=i;l.dispatchEvent(new Event('change'));return true;}return false;"));
+                chromium.WaitFor(() => (string)chromium.Run("var a=" + Parameter + ";return a?a.title:'';") == "ldm.mm_security.isin");
+            }
+        }
+
+        /// <summary>
+        /// In the browser: a rule changed in the rule builder is saved (Save the changes: Yes) before a rule of the list opens.
+        /// </summary>
+        [Fact]
+        public void RuleBuilderSavesTheChangedRuleBeforeARuleOfTheListOpens()
+        {
+            var id = BuildRule(_site.SignIn(), "uitest rule " + Guid.NewGuid().ToString("N").Substring(0, 8));
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go(RulePopup + "&ruleid=" + id);
+                const string Rule = "document.querySelector('[id$=_grdRule]').innerText";
+                chromium.Run("window.prompt=function(){return '2 = 2';};Array.prototype.filter.call(document.querySelectorAll('[id*=_grdRule_] a'),function(a){return a.textContent=='1 = 1';})[0]"
+                             + ".dispatchEvent(new MouseEvent('contextmenu',{bubbles:true,cancelable:true}));");
+                chromium.WaitFor(() => (bool)chromium.Run("return " + Rule + ".indexOf('2 = 2')>=0;"));
+                chromium.Run("window.shown=true;document.querySelector('[id$=_grdAllRules] a[onclick=\"openRule(" + id + ");\"]').click();");
+                chromium.Run("Array.prototype.filter.call(document.getElementById('saveWarnpopup').querySelectorAll('input,button'),function(b){return (b.value||b.textContent)=='Yes';})[0].click();");
+                chromium.WaitFor(() => (bool)chromium.Run("return !window.shown&&!!document.querySelector('[id$=_grdRule]')&&" + Rule + ".indexOf('2 = 2')>=0;"));
+            }
+        }
+
+        /// <summary>
+        /// In the browser: the rules opened on rules management are added to the recently used, which the rule builder lists.
+        /// </summary>
+        [Fact]
+        public void RulesOpenedOnRulesManagementAreListedAsRecentlyUsed()
+        {
+            var browser = _site.SignIn();
+            BuildRule(browser, "uitest rule " + Guid.NewGuid().ToString("N").Substring(0, 8));
+            BuildRule(browser, "uitest rule " + Guid.NewGuid().ToString("N").Substring(0, 8));
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pagACInvest.aspx?tabid=980");
+                chromium.Run("document.querySelector('input[value=Search]').click();");
+                const string Links = "document.querySelectorAll('[id$=_grdAllRules] a[onclick*=SelectByMasterId]')";
+                chromium.WaitFor(() => Convert.ToInt32(chromium.Run("return " + Links + ".length;")) > 1);
+                chromium.Run(Links + "[0].click();" + Links + "[1].click();");
+                // The rule builder as the user's session opens it next, read without leaving the page.
+                const string Recent = "var x=new XMLHttpRequest();x.open('GET','" + RulePopup + "',false);x.send();"
+                                      + "var l=new DOMParser().parseFromString(x.responseText,'text/html').querySelector('select[id$=_lstRecentFunctions_I]');return l?l.options.length:-1;";
+                chromium.WaitFor(() => Convert.ToInt32(chromium.Run(Recent)) == 2);
+            }
+        }
+
         [Fact]
         public void RunCompositionQueuesACompositionWorker()
         {
