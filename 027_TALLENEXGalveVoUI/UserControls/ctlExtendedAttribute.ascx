@@ -38,6 +38,7 @@
           <dxwgv:GridViewDataTextColumn FieldName="AttributeLabel" Caption="Label" />
           <dxwgv:GridViewDataComboBoxColumn Name="DataType" FieldName="DataType" Caption="Data type" />
         </Columns>
+        <ClientSideEvents RowDblClick="function(s, e) { extAttrPreviewPopup.Show(); extAttrPreviewPanel.PerformCallback('PreviewIndex=' + e.visibleIndex); }" />
         <Templates>
           <EditForm>
             <dxrp:ASPxRoundPanel ID="rdpEditDetails" runat="server">
@@ -91,10 +92,10 @@
 <asp:SqlDataSource ID="ReferenceAttributeDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
 <asp:SqlDataSource ID="DataTypeDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
 <asp:SqlDataSource ID="ReferenceTypeDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient" />
-<dxpc:ASPxPopupControl ID="AttributePreviewPopupControl" runat="server">
+<dxpc:ASPxPopupControl ID="AttributePreviewPopupControl" runat="server" ClientInstanceName="extAttrPreviewPopup">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-      <dxcp:ASPxCallbackPanel ID="AttributePreviewCallbackPanel" runat="server" OnCallback="AttributePreviewCallbackPanel_Callback">
+      <dxcp:ASPxCallbackPanel ID="AttributePreviewCallbackPanel" runat="server" ClientInstanceName="extAttrPreviewPanel" OnCallback="AttributePreviewCallbackPanel_Callback">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent1" runat="server">
             <dxe:ASPxLabel ID="IDLabel" runat="server" />

@@ -50,9 +50,9 @@ namespace TALLENEX.GalveVo.UI
         {
             base.InitControl();
 
-            // Returning to the Extensibility tab keeps the cached selections and lists; any other
-            // tab clears them so the control starts empty.
-            if (((pagACInvest)Page).LastLoadedTabControl == BasePage.ControlTabType.Extensibility)
+            // Returning to this control's tab (its callbacks too) keeps the cached selections and
+            // lists; any other tab clears them so the control starts empty.
+            if (((pagACInvest)Page).LastLoadedTabControl == ((pagACInvest)Page).CurrentLoadedTabControl)
                 return;
 
             // These keys hold the cached lists shown by the combos and grid; a null entry is what
@@ -299,8 +299,8 @@ namespace TALLENEX.GalveVo.UI
                 CollectionHelper.ConvertTo<Attribute>(oList1);
 
 
-                // The converted table is what the grid's columns attribute_id, attribute_label and
-                // attribute_name are read from in the preview callback.
+                // The converted table is what the grid's columns AttributeID, AttributeLabel and
+                // AttributeName are read from in the preview callback.
                 Session["Attributes"] = CollectionHelper.ConvertTo<Attribute>(oList1);
             }
 
@@ -662,10 +662,10 @@ namespace TALLENEX.GalveVo.UI
                 System.Data.DataRow row = AttributeGridView.GetDataRow(Convert.ToInt32(eparam[1]));
                 if (row != null)
                 {
-                    IDLabel.Text = row["attribute_id"].ToString();
-                    NameLabel.Text = row["attribute_label"].ToString();
+                    IDLabel.Text = row["AttributeID"].ToString();
+                    NameLabel.Text = row["AttributeLabel"].ToString();
                     // The type label shows the attribute name, not its data type.
-                    TypeLabel.Text = row["attribute_name"].ToString();
+                    TypeLabel.Text = row["AttributeName"].ToString();
                 }
             }
         }

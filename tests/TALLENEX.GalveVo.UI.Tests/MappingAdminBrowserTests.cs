@@ -11,8 +11,8 @@ namespace TALLENEX.GalveVo.UI.Tests
     [Collection("UI site")]
     public class MappingAdminBrowserTests
     {
-        private const string Choose = "var choose=function(f,t){for(var i=0;i<f.options.length;i++)if(f.options[i].text.trim()==t)f.selectedIndex=i;f.dispatchEvent(new Event('change'));};";
-        private const string Row = "var row=function(sel,t){return Array.prototype.filter.call(document.querySelectorAll(sel+' tr'),function(r){return !r.querySelector('tr')&&r.innerText.indexOf(t)>=0;})[0];};";
+        internal const string Choose = "var choose=function(f,t){for(var i=0;i<f.options.length;i++)if(f.options[i].text.trim()==t)f.selectedIndex=i;f.dispatchEvent(new Event('change'));};";
+        internal const string Row = "var row=function(sel,t){return Array.prototype.filter.call(document.querySelectorAll(sel+' tr'),function(r){return !r.querySelector('tr')&&r.innerText.indexOf(t)>=0;})[0];};";
 
         private readonly UiSiteFixture _site;
 

@@ -1245,8 +1245,9 @@ namespace DevExpress.Web.ASPxEditors
                 writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "$VI\" id=\"" + ClientID + "_VI\" value=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(SelectedItem != null ? SelectedItem.Value : null, CultureInfo.InvariantCulture)) + "\" />"
                     + "<input type=\"hidden\" name=\"" + UniqueID + "$TI\" id=\"" + ClientID + "_TI\" value=\"" + HttpUtility.HtmlAttributeEncode(SelectedItem != null ? SelectedItem.Text : string.Empty) + "\" />"
                     + "<script type=\"text/javascript\">(function(c,v){c.GetValue=function(){var e=document.getElementById('" + ClientID + "_I'),k=e?parseInt(e.value,10):-1;return k>=0?v[k]:null;};"
+                    // The posted value and text are set first (a capturing listener), so the box's change handlers post them.
                     + "var s=document.getElementById('" + ClientID + "_I'),h=document.getElementById('" + ClientID + "_VI'),t=document.getElementById('" + ClientID + "_TI');"
-                    + "if(s&&h)s.addEventListener('change',function(){h.value=c.GetValue()||'';t.value=parseInt(s.value,10)>=0?s.options[s.selectedIndex].text:'';});})(window[\""
+                    + "if(s&&h)s.addEventListener('change',function(){h.value=c.GetValue()||'';t.value=parseInt(s.value,10)>=0?s.options[s.selectedIndex].text:'';},true);})(window[\""
                     + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "\"]," + new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(Items.Select(i => Convert.ToString(i.Value, CultureInfo.InvariantCulture)).ToArray()) + ");</script>");
             if (Callback != null)
                 ListRendering.RenderPerformCallback(this, writer);

@@ -1793,6 +1793,9 @@ namespace DevExpress.Web.ASPxGridView
                     + (settingsBehavior.ProcessFocusedRowChangedOnServer && Page != null ? Page.ClientScript.GetPostBackEventReference(this, "FOCUS|" + visibleIndex.ToString(CultureInfo.InvariantCulture)) + ";" : string.Empty);
             if (settingsBehavior.AllowSelectByRowClick && key != null)
                 row.Attributes["onclick"] += "window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'].SelectRowOnPage(" + visibleIndex.ToString(CultureInfo.InvariantCulture) + ",true);";
+            // The client RowDblClick handler is given the row's visible index.
+            if (clientSideEvents.RowDblClick.Length > 0)
+                row.Attributes["ondblclick"] = "(" + clientSideEvents.RowDblClick + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{visibleIndex:" + visibleIndex.ToString(CultureInfo.InvariantCulture) + "});";
             if (settingsDetail.ShowDetailRow)
             {
                 var toggle = new TableCell();

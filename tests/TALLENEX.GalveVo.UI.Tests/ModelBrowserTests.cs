@@ -1,0 +1,48 @@
+using System;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>The acquisition and model screens in headless Chromium: what their clicks send.</summary>
+    [Collection("UI site")]
+    public class ModelBrowserTests
+    {
+        private const string Choose = MappingAdminBrowserTests.Choose;
+        private const string Row = MappingAdminBrowserTests.Row;
+
+        private readonly UiSiteFixture _site;
+
+        public ModelBrowserTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        /// <summary>Extended attributes (tab 2001): a double click on a field's row previews its id, label and name.</summary>
+        [Fact]
+        public void ExtendedAttributeRowPreviewsTheField()
+        {
+            var entity = TestModel.LdmEntity();
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pagACInvest.aspx?tabid=2001");
+                chromium.Run(Choose + "choose(document.querySelector('select[id$=_SchemaCombo_I]'),'ldm');");
+                chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(extAttrEntityPanel.id).innerText.indexOf(arguments[0])>=0;", entity.Item2));
+                chromium.Run(Choose + "choose(document.querySelector('select[id$=_EntityCombo_I]'),arguments[0]);", entity.Item2);
+                chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(extAttrGroupPanel.id).innerText.indexOf(arguments[0])>=0;", entity.Item3));
+                chromium.Run(Choose + "choose(document.querySelector('select[id$=_AttrGroupCombo_I]'),arguments[0]);", entity.Item3);
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_AttributeGridView]','security_name');"));
+
+                chromium.Run(Row + "row('[id$=_AttributeGridView]','security_name').dispatchEvent(new MouseEvent('dblclick',{bubbles:true}));");
+                string field;
+                using (var connection = UiSiteFixture.OpenDatabase())
+                {
+                    field = (string)UiSiteFixture.Scalar(connection, "SELECT CAST(a.attribute_id AS nvarchar(20)) + ' ' + a.attribute_label FROM mdm.[_attribute] a JOIN mdm.[_attribute_group] g ON g.attribute_group_id = a.attribute_group_id "
+                        + "WHERE g.entity_id = @entity AND a.attribute_name = 'security_name'", "@entity", entity.Item1);
+                }
+                chromium.WaitFor(() => ((string)chromium.Run("return document.getElementById(extAttrPreviewPanel.id).innerText;")).Replace("\n", " ").Trim() == field + " security_name");
+                Assert.NotEqual("none", chromium.Run("return document.getElementById(extAttrPreviewPopup.id).style.display;"));
+            }
+        }
+    }
+}
