@@ -37,14 +37,16 @@
               </Columns>
               <Templates>
                 <DetailRow>
-                  <dxwgv:ASPxGridView ID="ValGv" runat="server" DataSourceID="LupValObjDs" KeyFieldName="Id" OnRowValidating="ValGv_RowValidating" OnRowInserting="ValGv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnCustomErrorText="CustomErrorText" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback">
+                  <dxwgv:ASPxGridView ID="ValGv" runat="server" ClientInstanceName="lkpValGv" DataSourceID="LupValObjDs" KeyFieldName="Id" OnRowValidating="ValGv_RowValidating" OnRowInserting="ValGv_RowInserting" OnRowDeleting="ValGv_RowDeleting" OnBeforePerformDataSelect="ValGv_BeforePerformDataSelect" OnCustomErrorText="CustomErrorText" OnRowUpdating="ValGv_RowUpdating" OnCustomCallback="ValGv_CustomCallback">
                     <Columns>
                       <dxwgv:GridViewCommandColumn NewButton-Visible="true" EditButton-Visible="true" DeleteButton-Visible="true" />
                       <dxwgv:GridViewDataTextColumn FieldName="Code" />
                       <dxwgv:GridViewDataTextColumn FieldName="Text" />
                     </Columns>
                   </dxwgv:ASPxGridView>
-                  <dxuc:ASPxUploadControl ID="Upload" runat="server" OnFileUploadComplete="Upload_FileUploadComplete" />
+                  <dxuc:ASPxUploadControl ID="Upload" runat="server" ShowUploadButton="true" OnFileUploadComplete="Upload_FileUploadComplete">
+                    <ClientSideEvents FileUploadComplete="function(s, e) { lkpValGv.PerformCallback('refresh~1'); }" />
+                  </dxuc:ASPxUploadControl>
                 </DetailRow>
               </Templates>
             </dxwgv:ASPxGridView>

@@ -210,6 +210,8 @@ namespace TALLENEX.GalveVo.UI
                     }
 
                     ddl.Commit();
+                    // The import adds through the shared service, whose lookups still hold the deleted values.
+                    SessionCommon.DdlService = null;
                 }
                 catch (Exception)
                 {

@@ -307,7 +307,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>Writes an ldm lookup with one value as the DDL objects store one; its id.</summary>
-        private static long AddLdmLookup(SqlConnection connection, string name, string code, string text)
+        internal static long AddLdmLookup(SqlConnection connection, string name, string code, string text)
         {
             return Scalar(connection,
                 "DECLARE @lookup bigint, @value bigint "
@@ -320,7 +320,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 + "SELECT @lookup", "@name", name, "@code", code, "@text", text);
         }
 
-        private static void DeleteLookup(SqlConnection connection, long lookup)
+        internal static void DeleteLookup(SqlConnection connection, long lookup)
         {
             UiSiteFixture.Execute(connection, "DELETE FROM mdm.[_object] WHERE object_id = @lookup OR object_id IN (SELECT lookupValueId FROM mdm.[_lookup_value] WHERE attributeLookupId = @lookup) "
                                 + "DELETE FROM mdm.[_lookup_value] WHERE attributeLookupId = @lookup "

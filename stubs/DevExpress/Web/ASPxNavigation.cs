@@ -985,8 +985,40 @@ namespace DevExpress.Web.ASPxUploadControl
 
         void IPostBackDataHandler.RaisePostDataChangedEvent()
         {
+            var args = new FileUploadCompleteEventArgs(UploadedFile);
             if (FileUploadComplete != null)
-                FileUploadComplete(this, new FileUploadCompleteEventArgs(UploadedFile));
+                FileUploadComplete(this, args);
+            // The upload button's post (into a hidden frame) is answered with the outcome alone, for the client FileUploadComplete.
+            HttpContext context = HttpContext.Current;
+            if (context != null && context.Request.Form[UniqueID] == UploadMarker)
+            {
+                context.Response.Clear();
+                context.Response.Write(new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(new { isValid = args.IsValid, errorText = args.ErrorText, callbackData = args.CallbackData }));
+                context.Response.Flush();
+                context.Response.SuppressContent = true;
+                context.ApplicationInstance.CompleteRequest();
+            }
+        }
+
+        // Posted under the control's name beside the file, so the page hands the post to the control (a file is not a form field).
+        const string UploadMarker = "upload";
+
+        /// <summary>
+        /// With ShowUploadButton, an Upload button posts the form with the chosen file (multipart: a control that came with a
+        /// callback did not set the form's enctype) into a hidden frame; its answer goes to
+        /// the client FileUploadComplete handler as e (isValid, errorText, callbackData), after an invalid file's error text is shown.
+        /// </summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (!ShowUploadButton || Page == null)
+                return;
+            string handler = clientSideEvents.FileUploadComplete.Length > 0 ? clientSideEvents.FileUploadComplete : "function(s,e){}";
+            string script = "var f=document.forms[0],n='" + ClientID + "_F',i=document.createElement('iframe'),h=document.createElement('input'),t=f.target;"
+                + "i.name=n;i.style.display='none';document.body.appendChild(i);h.type='hidden';h.name='" + UniqueID + "';h.value='" + UploadMarker + "';f.appendChild(h);"
+                + "i.onload=function(){var e={};try{e=JSON.parse(i.contentDocument.body.textContent);}catch(x){}i.parentNode.removeChild(i);if(e.isValid===false&&e.errorText)alert(e.errorText);(" + handler + ")(window['"
+                + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],e);};var c=f.enctype;f.enctype='multipart/form-data';f.target=n;f.submit();f.target=t;f.enctype=c;f.removeChild(h);";
+            writer.Write("<input type=\"button\" value=\"Upload\" onclick=\"" + HttpUtility.HtmlAttributeEncode(script) + "\" />");
         }
     }
 }
