@@ -34,6 +34,9 @@
           <dxsp:SplitterPane Name="Pane1">
             <ContentCollection>
               <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
+                <dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback">
+                  <PanelCollection>
+                    <dxp:PanelContent runat="server">
                 <dxp:ASPxPanel ID="pnlFinder" runat="server">
                   <PanelCollection>
                     <dxp:PanelContent ID="PanelContent6" runat="server">
@@ -51,6 +54,9 @@
                                   <dxe:ASPxButton ID="btnNewRule" runat="server" Text="New Rule" AutoPostBack="False">
                                     <ClientSideEvents Click="function(s,e){popupNewRule.Show();}" />
                                   </dxe:ASPxButton>
+                                  <dxe:ASPxButton ID="btnDeleteRule" runat="server" Text="Delete Rule" AutoPostBack="False">
+                                    <ClientSideEvents Click="function(s,e){cbpMatching.PerformCallback('remove~1');}" />
+                                  </dxe:ASPxButton>
                                   <dxwgv:ASPxGridView ID="grdRuleList" runat="server" ClientInstanceName="grdRuleList" DataSourceID="dsGetRules" KeyFieldName="RuleId" AutoGenerateColumns="False" OnCustomCallback="grdRuleList_CustomCallback">
                                     <Columns>
                                       <dxwgv:GridViewCommandColumn ShowSelectCheckbox="True" />
@@ -58,7 +64,7 @@
                                       <dxwgv:GridViewDataTextColumn FieldName="RuleName" Caption="Match Rule" />
                                     </Columns>
                                     <SettingsBehavior AllowSelectSingleRowOnly="True" />
-                                    <ClientSideEvents SelectionChanged="function(s,e){cbpRuleDetail.PerformCallback('selectedRule~1');}" />
+                                    <ClientSideEvents SelectionChanged="function(s,e){if(s.GetSelectedKeysOnPage().length>0){cbpRuleDetail.PerformCallback('selectedRule~1');}else{cbpMatching.PerformCallback('unselect~1');}}" />
                                   </dxwgv:ASPxGridView>
                                 </dxp:PanelContent>
                               </PanelCollection>
@@ -69,6 +75,9 @@
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxp:ASPxPanel>
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxcp:ASPxCallbackPanel>
               </dxsp:SplitterContentControl>
             </ContentCollection>
           </dxsp:SplitterPane>
@@ -104,7 +113,8 @@
                                           <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText" Caption="Match Keys">
                                             <EditItemTemplate>
                                               <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" ClientInstanceName="btnDisplayAttributes">
-                                                <ClientSideEvents ButtonClick="function(s,e){popSelectAttributes.Show();}" />
+                                                <Buttons><dxe:EditButton /></Buttons>
+                                                <ClientSideEvents ButtonClick="function(s,e){popSelectAttributes.Show();cbkRefreshAttributes.PerformCallback('');}" />
                                               </dxe:ASPxButtonEdit>
                                             </EditItemTemplate>
                                           </dxwgv:GridViewDataTextColumn>
@@ -165,7 +175,13 @@
       <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributes" runat="server">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent1" runat="server">
+            <dxcp:ASPxCallbackPanel ID="cbkRefreshAttributes" runat="server" ClientInstanceName="cbkRefreshAttributes" OnCallback="cbkRefreshAttributes_CallBack">
+              <PanelCollection>
+                <dxp:PanelContent runat="server">
             <dxe:ASPxDropDownEdit ID="cboAttributes" runat="server" ClientInstanceName="cboAttributes" />
+                </dxp:PanelContent>
+              </PanelCollection>
+            </dxcp:ASPxCallbackPanel>
             <dxe:ASPxButton ID="btnUseAttributes" runat="server" Text="OK" AutoPostBack="False">
               <ClientSideEvents Click="function(s,e){popSelectAttributes.Hide();cbpRefreshAttributeText.PerformCallback(cboAttributes.GetText());}" />
             </dxe:ASPxButton>
@@ -176,5 +192,3 @@
   </ContentCollection>
 </dxpc:ASPxPopupControl>
 <dxm:ASPxMenu ID="mnuToolbar" runat="server" OnItemClick="mnuToolbar_ItemClick" />
-<dxcp:ASPxCallbackPanel ID="cbpFinder" runat="server" OnCallback="cbpFinder_Callback" />
-<dxcp:ASPxCallbackPanel ID="cbkRefreshAttributes" runat="server" OnCallback="cbkRefreshAttributes_CallBack" />

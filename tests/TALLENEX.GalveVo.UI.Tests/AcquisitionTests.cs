@@ -269,13 +269,19 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
                 finally
                 {
-                    const string Rules = "SELECT rule_id FROM adm.rules WHERE rule_name LIKE @name AND process = 'ImportMatching'";
-                    Execute(connection, "DELETE FROM adm.child_rules WHERE parent_rule_id IN (" + Rules + ")", name + "%");
-                    Execute(connection, "DELETE FROM adm.rule_keywords WHERE rule_id IN (" + Rules + ")", name + "%");
-                    Execute(connection, "DELETE FROM adm.master_rules WHERE master_rule_id IN (SELECT master_rule_id FROM adm.rules WHERE rule_name LIKE @name AND process = 'ImportMatching')", name + "%");
-                    Execute(connection, "DELETE FROM adm.rules WHERE rule_name LIKE @name AND process = 'ImportMatching'", name + "%");
+                    DeleteImportMatchRules(connection, name);
                 }
             }
+        }
+
+        /// <summary>Deletes the import match rules named name and their match keys.</summary>
+        internal static void DeleteImportMatchRules(SqlConnection connection, string name)
+        {
+            const string Rules = "SELECT rule_id FROM adm.rules WHERE rule_name LIKE @name AND process = 'ImportMatching'";
+            Execute(connection, "DELETE FROM adm.child_rules WHERE parent_rule_id IN (" + Rules + ")", name + "%");
+            Execute(connection, "DELETE FROM adm.rule_keywords WHERE rule_id IN (" + Rules + ")", name + "%");
+            Execute(connection, "DELETE FROM adm.master_rules WHERE master_rule_id IN (SELECT master_rule_id FROM adm.rules WHERE rule_name LIKE @name AND process = 'ImportMatching')", name + "%");
+            Execute(connection, "DELETE FROM adm.rules WHERE rule_name LIKE @name AND process = 'ImportMatching'", name + "%");
         }
 
         [Fact]

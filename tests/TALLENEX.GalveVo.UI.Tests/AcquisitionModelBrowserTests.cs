@@ -5,14 +5,14 @@ namespace TALLENEX.GalveVo.UI.Tests
 {
     /// <summary>The acquisition and model screens in headless Chromium: what their clicks send.</summary>
     [Collection("UI site")]
-    public class ModelBrowserTests
+    public class AcquisitionModelBrowserTests
     {
         private const string Choose = MappingAdminBrowserTests.Choose;
         private const string Row = MappingAdminBrowserTests.Row;
 
         private readonly UiSiteFixture _site;
 
-        public ModelBrowserTests(UiSiteFixture site)
+        public AcquisitionModelBrowserTests(UiSiteFixture site)
         {
             _site = site;
         }
@@ -69,6 +69,51 @@ namespace TALLENEX.GalveVo.UI.Tests
                 finally
                 {
                     ModelTests.DeleteLookup(connection, lookup);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The Match Keys tab of Acquisition (ctlImportMatchKeys): an edited key's box button opens the picker with the key's
+        /// attributes; unticking the rule in the list clears its details, and Delete Rule takes the ticked rule off the list.
+        /// </summary>
+        [Fact]
+        public void ImportMatchRuleKeyPickerUnselectAndDelete()
+        {
+            const string Box = "document.querySelector('input[id*=_btnDisplayAttributes][id$=_I]')";
+            const string Link = "var link=function(sel,t){return Array.prototype.filter.call(document.querySelectorAll(sel+' a'),function(a){return a.textContent.trim()==t;})[0];};";
+            const string Click = "var click=function(v){Array.prototype.filter.call(document.querySelectorAll('input'),function(b){return b.value==v&&b.offsetParent;})[0].click();};";
+            const string Tick = Row + "row('[id$=_grdRuleList]',arguments[0]).querySelector('input[type=checkbox]').click();";
+            var name = "uimk" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=800");
+                    chromium.Run(Link + Click + "link('[id$=_pgcMain]','Match Keys').click();click('New Rule');document.querySelector('input[id$=_txtRuleName_I]').value=arguments[0];click('OK');", name);
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('input[id$=_txtMatchingName_I]').value==arguments[0];", name));
+                    chromium.Run(Link + "link('[id$=_grdMatchRules]','New').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + ";"));
+                    chromium.Run(Link + Box + ".value='isin;currency';link('[id$=_grdMatchRules]','Update').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run(Link + "return !!link('[id$=_grdMatchRules]','Edit');"));
+                    chromium.Run(Link + "link('[id$=_grdMatchRules]','Edit').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + ";"));
+                    chromium.Run(Box + ".parentNode.querySelector('input[type=button]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('input[id$=_cboAttributes_I]').value=='isin;currency';"));
+
+                    chromium.Run(Tick, name);
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('input[id$=_txtMatchingName_I]').value=='';"));
+                    chromium.Run(Tick, name);
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('input[id$=_txtMatchingName_I]').value==arguments[0];", name));
+                    chromium.Run(Click + "click('Delete Rule');");
+                    chromium.WaitFor(() => (bool)chromium.Run(Row + "return !row('[id$=_grdRuleList]',arguments[0]);", name));
+                    Assert.Equal(0L, AcquisitionTests.Scalar(connection, "SELECT COUNT(*) FROM adm.rules WHERE rule_name = @name AND process = 'ImportMatching' AND enabled = 1", name));
+                }
+                finally
+                {
+                    AcquisitionTests.DeleteImportMatchRules(connection, name);
                 }
             }
         }
