@@ -101,10 +101,12 @@
                                       <dxe:ASPxLabel ID="ASPxLabel4" runat="server" Text="Name" />
                                       <dxe:ASPxTextBox ID="txtFIDName" runat="server">
                                         <ValidationSettings><RequiredField IsRequired="True" /></ValidationSettings>
+                                        <ClientSideEvents ValueChanged="function(s,e){cbpResetStagingAndSource.PerformCallback('changestagingandsource~name|hidescopeclause~'+cboFIDFileFormats.GetValue());}" />
                                       </dxe:ASPxTextBox>
                                       <dxe:ASPxLabel ID="ASPxLabel2" runat="server" Text="File Format" />
-                                      <dxe:ASPxComboBox ID="cboFIDFileFormats" runat="server" DataSourceID="dsFileFormats" TextField="Description" ValueField="FileFormaId" ValueType="System.Int64">
+                                      <dxe:ASPxComboBox ID="cboFIDFileFormats" runat="server" ClientInstanceName="cboFIDFileFormats" DataSourceID="dsFileFormats" TextField="Description" ValueField="FileFormaId" ValueType="System.Int64">
                                         <ValidationSettings><RequiredField IsRequired="True" /></ValidationSettings>
+                                        <ClientSideEvents SelectedIndexChanged="function(s,e){cbpResetStagingAndSource.PerformCallback('hidescopeclause~'+s.GetValue());}" />
                                       </dxe:ASPxComboBox>
                                       <dxe:ASPxButton ID="btnFIDCustom" runat="server" Text="Formats..." AutoPostBack="False">
                                         <ClientSideEvents Click="function(s,e){popFileFormats.Show();cbpFileFormat.PerformCallback('initialise~1');}" />
@@ -370,16 +372,22 @@
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
-<dxpc:ASPxPopupControl ID="popupNewRecordCode" runat="server" ClientInstanceName="popupNewRecordCode">
+<dxpc:ASPxPopupControl ID="popupNewRecordCode" runat="server" ClientInstanceName="popupNewRecordCode" HeaderText="New Record Type">
   <ContentCollection>
     <dxpc:PopupControlContentControl ID="PopupControlContentControl4" runat="server">
-      <dxe:ASPxLabel ID="ASPxLabel29" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel29" runat="server" Text="Code" />
       <dxe:ASPxTextBox ID="txtNewRecordCode" runat="server" />
-      <dxe:ASPxLabel ID="ASPxLabel31" runat="server" />
+      <dxe:ASPxLabel ID="ASPxLabel31" runat="server" Text="Length" />
       <dxe:ASPxTextBox ID="txtNewRecordCodeLength" runat="server" />
-      <dxe:ASPxButton ID="btnSaveRecordCode" runat="server" />
-      <dxe:ASPxButton ID="btnCancelRecordCode" runat="server" />
-      <dxcb:ASPxCallback ID="cbkCreateNewRecordCode" runat="server" OnCallback="cbkCreateNewRecordCode_Callback" />
+      <dxe:ASPxButton ID="btnSaveRecordCode" runat="server" Text="Save" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){cbkCreateNewRecordCode.PerformCallback('new');}" />
+      </dxe:ASPxButton>
+      <dxe:ASPxButton ID="btnCancelRecordCode" runat="server" Text="Cancel" AutoPostBack="False">
+        <ClientSideEvents Click="function(s,e){popupNewRecordCode.Hide();}" />
+      </dxe:ASPxButton>
+      <dxcb:ASPxCallback ID="cbkCreateNewRecordCode" runat="server" ClientInstanceName="cbkCreateNewRecordCode" OnCallback="cbkCreateNewRecordCode_Callback">
+        <ClientSideEvents CallbackComplete="function(s,e){if(e.result!='-1'){popupNewRecordCode.Hide();cbpRefreshFixedDetails.PerformCallback('refreshById~'+e.result);}else{alert('The code or its length is empty, or the length is not a number.');}}" />
+      </dxcb:ASPxCallback>
     </dxpc:PopupControlContentControl>
   </ContentCollection>
 </dxpc:ASPxPopupControl>
@@ -518,19 +526,6 @@
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxp:ASPxPanel>
-                <dxp:ASPxPanel ID="pnlFixedMultiFields" runat="server">
-                  <PanelCollection>
-                    <dxp:PanelContent ID="PanelContent9" runat="server">
-                      <dxcp:ASPxCallbackPanel ID="cbpRefreshFixedDetails" runat="server" OnCallback="cbpRefreshFixedDetails_CallBack" />
-                      <dxe:ASPxLabel ID="ASPxLabel27" runat="server" />
-                      <dxe:ASPxComboBox ID="cboRecordTypes" runat="server" />
-                      <dxe:ASPxHyperLink ID="hypAddNewRecType" runat="server" />
-                      <dxe:ASPxLabel ID="lblMultiFixedMessage" runat="server" />
-                      <dxrp:ASPxRoundPanel ID="fixedMultiGroupBox" runat="server" />
-                      <dxwgv:ASPxGridView ID="grdFixedMulti" runat="server" OnRowInserting="grdFixedMulti_RowInserting" OnRowDeleting="grdFixedMulti_RowDeleting" OnRowUpdating="grdFixedMulti_RowUpdating" OnPageIndexChanged="grdFixedMulti_PageIndexChanged" />
-                    </dxp:PanelContent>
-                  </PanelCollection>
-                </dxp:ASPxPanel>
               </dxw:ContentControl>
             </ContentCollection>
           </dxtc:TabPage>
@@ -546,6 +541,28 @@
                       <dxe:ASPxLabel ID="lblSingleFixedMessage" runat="server" />
                       <dxrp:ASPxRoundPanel ID="fixedSingleGroupBox" runat="server" />
                       <dxwgv:ASPxGridView ID="grdFixedSingle" runat="server" OnRowInserting="grdFixedSingle_RowInserting" OnRowDeleting="grdFixedSingle_RowDeleting" OnRowUpdating="grdFixedSingle_RowUpdating" OnPageIndexChanged="grdFixedSingle_PageIndexChanged" />
+                    </dxp:PanelContent>
+                  </PanelCollection>
+                </dxp:ASPxPanel>
+                <dxp:ASPxPanel ID="pnlFixedMultiFields" runat="server">
+                  <PanelCollection>
+                    <dxp:PanelContent ID="PanelContent9" runat="server">
+                      <dxcp:ASPxCallbackPanel ID="cbpRefreshFixedDetails" runat="server" ClientInstanceName="cbpRefreshFixedDetails" OnCallback="cbpRefreshFixedDetails_CallBack">
+                        <PanelCollection>
+                          <dxp:PanelContent runat="server">
+                      <dxe:ASPxLabel ID="ASPxLabel27" runat="server" Text="Record Type" />
+                      <dxe:ASPxComboBox ID="cboRecordTypes" runat="server">
+                        <ClientSideEvents SelectedIndexChanged="function(s,e){cbpRefreshFixedDetails.PerformCallback('refreshById~'+s.GetValue());}" />
+                      </dxe:ASPxComboBox>
+                      <dxe:ASPxHyperLink ID="hypAddNewRecType" runat="server" Text="Add record type">
+                        <ClientSideEvents Click="function(s,e){popupNewRecordCode.Show();}" />
+                      </dxe:ASPxHyperLink>
+                      <dxe:ASPxLabel ID="lblMultiFixedMessage" runat="server" />
+                      <dxrp:ASPxRoundPanel ID="fixedMultiGroupBox" runat="server" />
+                      <dxwgv:ASPxGridView ID="grdFixedMulti" runat="server" OnRowInserting="grdFixedMulti_RowInserting" OnRowDeleting="grdFixedMulti_RowDeleting" OnRowUpdating="grdFixedMulti_RowUpdating" OnPageIndexChanged="grdFixedMulti_PageIndexChanged" />
+                          </dxp:PanelContent>
+                        </PanelCollection>
+                      </dxcp:ASPxCallbackPanel>
                     </dxp:PanelContent>
                   </PanelCollection>
                 </dxp:ASPxPanel>

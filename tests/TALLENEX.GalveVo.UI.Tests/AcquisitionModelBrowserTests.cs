@@ -117,5 +117,39 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// Acquisition (tab 800): a new definition's name becomes its staging and source table names, and with a format of
+        /// type XML (0) the scope clause is hidden.
+        /// </summary>
+        [Fact]
+        public void DefinitionNameFillsStagingAndSourceTablesAndAnXmlFormatHidesTheScopeClause()
+        {
+            const string Field = "document.querySelector('input[id$=_{0}_I]')";
+            var name = "uistg" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var chromium = new Chromium(_site))
+            {
+                AcquisitionTests.Execute(connection, "INSERT INTO adm.File_format (description, file_type_Id, file_format_visibility) VALUES (@name, 0, 1)", name);
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=800");
+                    chromium.Run("document.querySelector('input[value=New]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('input[id$=_txtFIDFileFilter_I]').value=='*.*';"));
+                    // The format's callback answers first (the panel is drawn anew), then the name is typed.
+                    chromium.Run(Choose + "document.getElementById(cbpResetStagingAndSource.id).old=1;choose(document.querySelector('select[id$=_cboFIDFileFormats_I]'),arguments[0]);", name);
+                    chromium.WaitFor(() => (bool)chromium.Run("return !document.getElementById(cbpResetStagingAndSource.id).old;"));
+                    chromium.Run("var t=" + string.Format(Field, "txtFIDName") + ";t.value=arguments[0];t.dispatchEvent(new Event('change'));", name);
+
+                    chromium.WaitFor(() => (bool)chromium.Run("return " + string.Format(Field, "txtFIDStageTableName") + ".value==arguments[0]&&" + string.Format(Field, "txtFIDSourceTableName") + ".value==arguments[0];", name));
+                    Assert.False((bool)chromium.Run("return !!" + string.Format(Field, "txtScopeRule") + ";"));
+                }
+                finally
+                {
+                    AcquisitionTests.Execute(connection, "DELETE FROM adm.File_format WHERE description = @name", name);
+                }
+            }
+        }
     }
 }
