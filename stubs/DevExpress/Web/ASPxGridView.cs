@@ -1802,6 +1802,9 @@ namespace DevExpress.Web.ASPxGridView
             // The client RowClick handler runs on a click on the row, given the grid and {visibleIndex}.
             if (clientSideEvents.RowClick.Length > 0)
                 row.Attributes["onclick"] += "(" + clientSideEvents.RowClick + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{visibleIndex:" + visibleIndex.ToString(CultureInfo.InvariantCulture) + "});";
+            // The client RowDblClick handler is given the row's visible index.
+            if (clientSideEvents.RowDblClick.Length > 0)
+                row.Attributes["ondblclick"] = "(" + clientSideEvents.RowDblClick + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{visibleIndex:" + visibleIndex.ToString(CultureInfo.InvariantCulture) + "});";
             if (settingsDetail.ShowDetailRow)
             {
                 var toggle = new TableCell();
