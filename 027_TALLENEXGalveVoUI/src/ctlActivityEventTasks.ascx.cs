@@ -211,14 +211,8 @@ namespace TALLENEX.GalveVo.UI
                 }
                 else
                 {
-                    // Tasks are reloaded only when the event changes. Selecting the same event
-                    // again only rebinds the list's current data source.
-                    if (fieldId != Convert.ToInt32(Session[ACTIVE_ACTIVITY_EVENT_ID]))
-                    {
-                        lbTasks.DataSource = manager.GetAllActivityEventTasks(Convert.ToInt32(fieldId));
-                        Session[ACTIVE_ACTIVITY_EVENT_ID] = fieldId;
-                    }
-
+                    lbTasks.DataSource = manager.GetAllActivityEventTasks(Convert.ToInt32(fieldId));
+                    Session[ACTIVE_ACTIVITY_EVENT_ID] = fieldId;
                 }
 
                 lbTasks.DataBind();
@@ -476,7 +470,7 @@ namespace TALLENEX.GalveVo.UI
                         if (pos.Count > 0)
                         {
                             manager.ChangeTaskParameterOrder(taskId, Convert.ToInt32(pos[0]), false);
-                            
+                            Session[SEL_TASK] = null;
                         }
                         // The selected Orders are read before the grid is rebound, so they still
                         // hold the positions from before the move.
@@ -515,7 +509,7 @@ namespace TALLENEX.GalveVo.UI
                         if (pos.Count > 0)
                         {
                             manager.ChangeTaskParameterOrder(taskId, Convert.ToInt32(pos[0]), true);
-                            
+                            Session[SEL_TASK] = null;
                         }
 
                         selectedRows = grdParameters.GetSelectedFieldValues("Order");

@@ -1,0 +1,70 @@
+using System;
+using Xunit;
+
+namespace TALLENEX.GalveVo.UI.Tests
+{
+    /// <summary>The administration screens (activity event tasks, user and process administration, import schedule) in headless Chromium.</summary>
+    [Collection("UI site")]
+    public class AdminScreensBrowserTests
+    {
+        // Marks an element, so a wait can tell when a callback has drawn it again.
+        private const string Mark = "document.querySelector(arguments[0]).setAttribute('data-old','1');";
+        private const string Redrawn = "var e=document.querySelector(arguments[0]);return !!e&&!e.hasAttribute('data-old');";
+        private const string Choose = "var choose=function(f,t){for(var i=0;i<f.options.length;i++)if(f.options[i].text.trim()==t)f.selectedIndex=i;f.dispatchEvent(new Event('change'));};";
+
+        private readonly UiSiteFixture _site;
+
+        public AdminScreensBrowserTests(UiSiteFixture site)
+        {
+            _site = site;
+        }
+
+        /// <summary>
+        /// Activity event tasks: a click on the Matching activity's OnError event lists its tasks, the toolbar's New names a task
+        /// (its popup's OK) that the form then shows, and the parameter grid's New adds a parameter through its popup's OK.
+        /// </summary>
+        [Fact]
+        public void ActivityEventTaskAndParameterAddedFromTheScreen()
+        {
+            var name = "UI task " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=9000");
+                    chromium.Run(Mark + "var rows=document.querySelectorAll('[id$=_tlActivityEvents] tr'),m=false;for(var i=0;i<rows.length;i++){var t=rows[i].innerText.trim();"
+                                 + "if(/Matching$/.test(t))m=true;else if(m&&t=='OnError'){rows[i].click();break;}}", "[id$=_lbTasks]");
+                    chromium.WaitFor(() => (bool)chromium.Run(Redrawn, "[id$=_lbTasks]"));
+
+                    chromium.Run("Array.prototype.filter.call(document.querySelectorAll('[id$=_mnuToolbar] a'),function(a){return a.innerText.trim()=='New';})[0].click();"
+                                 + "document.querySelector('input[id$=_txtNewName_I]').value=arguments[0];document.querySelector('input[id$=_btnNewTaskOk]').click();", name);
+                    chromium.WaitFor(() => (string)chromium.Run("return document.querySelector('input[id$=_txtTaskName_I]').value;") == name);
+
+                    chromium.Run(Mark + "document.querySelector('input[id$=_btnAddRow]').click();", "input[id$=_txtTaskParamName_I]");
+                    chromium.WaitFor(() => (bool)chromium.Run(Redrawn, "input[id$=_txtTaskParamName_I]"));
+                    chromium.Run(Choose + "document.querySelector('input[id$=_txtTaskParamName_I]').value='rows';choose(document.querySelector('select[id$=_cboTaskParamType_I]'),'Literal');"
+                                 + "choose(document.querySelector('select[id$=_cboTaskParamDataType_I]'),'Number');document.querySelector('input[id$=_btnEditValue_I]').value='5';"
+                                 + "document.querySelector('input[id$=_btnTaskParamOk]').click();");
+                    chromium.WaitFor(() => ((string)chromium.Run("return document.querySelector('[id$=_grdParameters]').innerText;")).Contains("rows"));
+
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        const string parameter = "SELECT p.parameter_value FROM adm.task_parameter p JOIN adm.task t ON t.task_id = p.task_id JOIN adm.activity_event_task l ON l.task_id = t.task_id "
+                                               + "JOIN adm.activity_event e ON e.activity_event_id = l.activity_event_id JOIN adm.activities a ON a.activity_id = e.activity_id "
+                                               + "WHERE t.task_name = @name AND a.activity_name = 'Matching' AND p.task_parameter_name = 'rows' AND p.parameter_data_type_id = 3";
+                        Assert.Equal("5", UiSiteFixture.Scalar(connection, parameter, "@name", name));
+                    }
+                }
+                finally
+                {
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        UiSiteFixture.Execute(connection, "DELETE FROM adm.task_parameter WHERE task_id IN (SELECT task_id FROM adm.task WHERE task_name = @name); "
+                            + "DELETE FROM adm.activity_event_task WHERE task_id IN (SELECT task_id FROM adm.task WHERE task_name = @name); DELETE FROM adm.task WHERE task_name = @name", "@name", name);
+                    }
+                }
+            }
+        }
+    }
+}
