@@ -36,6 +36,8 @@
                                         <Columns>
                                           <dxwtl:TreeListDataColumn FieldName="UserName" Caption="User" />
                                         </Columns>
+                                        <SettingsBehavior AllowFocusedNode="True" />
+                                        <ClientSideEvents FocusedNodeChanged="function(s,e){var k=s.GetFocusedNodeKey();if(s.cpKeyData[k]==2)CbpUserMgmtContent.PerformCallback('loadUserDetails~'+k);}" />
                                       </dxwtl:ASPxTreeList>
                                     </dxp:PanelContent>
                                   </PanelCollection>
@@ -112,6 +114,8 @@
                                         <Columns>
                                           <dxwtl:TreeListDataColumn FieldName="UserName" Caption="User" />
                                         </Columns>
+                                        <SettingsBehavior AllowFocusedNode="True" />
+                                        <ClientSideEvents FocusedNodeChanged="function(s,e){CbpRoleMgmtContent.PerformCallback('loadRoleDetails~'+s.GetFocusedNodeKey());}" />
                                       </dxwtl:ASPxTreeList>
                                     </dxp:PanelContent>
                                   </PanelCollection>
@@ -181,6 +185,8 @@
                                         <Columns>
                                           <dxwtl:TreeListDataColumn FieldName="UserName" Caption="User" />
                                         </Columns>
+                                        <SettingsBehavior AllowFocusedNode="True" />
+                                        <ClientSideEvents FocusedNodeChanged="function(s,e){CbpLoginAuditContent.PerformCallback('loadLoginAuditDetails~'+s.GetFocusedNodeKey());}" />
                                       </dxwtl:ASPxTreeList>
                                     </dxp:PanelContent>
                                   </PanelCollection>
@@ -191,7 +197,7 @@
                           <dxsp:SplitterPane Name="Pane2">
                             <ContentCollection>
                               <dxsp:SplitterContentControl ID="splitterLoginAuditContent" runat="server">
-                                <dxcp:ASPxCallbackPanel ID="CbpLoginAuditContent" runat="server" OnCallback="CbpUserMgmtContentCallBack">
+                                <dxcp:ASPxCallbackPanel ID="CbpLoginAuditContent" runat="server" ClientInstanceName="CbpLoginAuditContent" OnCallback="CbpUserMgmtContentCallBack">
                                   <PanelCollection>
                                     <dxp:PanelContent ID="PanelContent12" runat="server">
                                       <dxrp:ASPxRoundPanel ID="rplLoginAudit" runat="server">

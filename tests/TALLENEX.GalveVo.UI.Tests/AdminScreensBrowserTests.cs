@@ -66,5 +66,44 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// User administration's login audit tab: a click on a user in its tree (after one on All Users, as the first user is
+        /// focused when the tab opens) lists that user's sign-ins alone.
+        /// </summary>
+        [Fact]
+        public void LoginAuditListsTheSignInsOfTheUserClicked()
+        {
+            var user = "uiaudit" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.LoginAudit (UserName, IpAddress, Url, LoginDate, Status, HostName) VALUES (@user, '10.1.2.3', '/Default.aspx', @date, 'Success', 'audithost')",
+                    "@user", user, "@date", DateTime.Now);
+            }
+            const string Row = "var row=function(t){return Array.prototype.filter.call(document.querySelectorAll('[id$=_treeLoginAuditMgmt] tr'),function(r){return !r.querySelector('tr')&&r.innerText.trim().endsWith(t);})[0];};";
+            const string Audit = "return document.querySelector('[id$=_CbpLoginAuditContent]').innerText;";
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=950");
+                    chromium.Run("Array.prototype.filter.call(document.querySelectorAll('[onclick]'),function(x){return x.innerText.trim()=='Tab3';})[0].click();");
+                    chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row(arguments[0]);", user));
+                    chromium.Run(Row + Mark + "row('All Users').click();", "[id$=_CbpLoginAuditContent]");
+                    chromium.WaitFor(() => (bool)chromium.Run(Redrawn, "[id$=_CbpLoginAuditContent]"));
+                    chromium.Run(Row + "row(arguments[0]).click();", user);
+                    chromium.WaitFor(() => ((string)chromium.Run(Audit)).Contains("audithost"));
+                    Assert.DoesNotContain(_site.UserName, (string)chromium.Run(Audit));
+                }
+                finally
+                {
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        UiSiteFixture.Execute(connection, "DELETE FROM adm.LoginAudit WHERE UserName = @user", "@user", user);
+                    }
+                }
+            }
+        }
     }
 }
