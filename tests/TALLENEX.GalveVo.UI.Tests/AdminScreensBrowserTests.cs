@@ -105,5 +105,35 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// Process permissions: a role added in the roles grid (New, its name and order, Update) gets its column in the process
+        /// tree, which the grid's answer has refresh.
+        /// </summary>
+        [Fact]
+        public void RoleAddedInTheGridGetsItsColumnInTheProcessTree()
+        {
+            var role = "UI role " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            const string Link = "var link=function(t){return Array.prototype.filter.call(document.querySelectorAll('[id$=_RoleGv] a'),function(a){return a.innerText.trim()==t;})[0];};";
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=953");
+                    chromium.Run(Link + "link('New').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('input[id$=_RoleGv_DXEditor1_I]');"));
+                    chromium.Run(Link + "document.querySelector('input[id$=_RoleGv_DXEditor1_I]').value=arguments[0];document.querySelector('input[id$=_RoleGv_DXEditor3_I]').value='98';link('Update').click();", role);
+                    chromium.WaitFor(() => ((string)chromium.Run("return document.querySelector('[id$=_Tl] tr').innerText;")).Contains(role));
+                }
+                finally
+                {
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        UiSiteFixture.Execute(connection, "DELETE FROM adm.ui_role WHERE rolesdesc = @role", "@role", role);
+                    }
+                }
+            }
+        }
     }
 }
