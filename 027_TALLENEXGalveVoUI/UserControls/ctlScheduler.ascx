@@ -77,10 +77,16 @@
                                         <dxrp:ASPxRoundPanel ID="GetFileGroupBox" runat="server">
                                           <PanelCollection>
                                             <dxp:PanelContent runat="server">
-                                              <dxe:ASPxTextBox ID="txtInterval" runat="server" Caption="Interval (minutes)" />
-                                              <dxe:ASPxTextBox ID="txtRetry" runat="server" Caption="Retries" />
-                                              <dxe:ASPxTimeEdit ID="timeEditStart" runat="server" Caption="Start" />
-                                              <dxcp:ASPxCallbackPanel ID="cbpRefreshEndTime" runat="server" OnCallback="cbpRefreshEndTime_CallBack">
+                                              <dxe:ASPxTextBox ID="txtInterval" runat="server" Caption="Interval (minutes)">
+                                                <ClientSideEvents ValueChanged="function(s,e){cbpRefreshEndTime.PerformCallback('refresh~1');}" />
+                                              </dxe:ASPxTextBox>
+                                              <dxe:ASPxTextBox ID="txtRetry" runat="server" Caption="Retries">
+                                                <ClientSideEvents ValueChanged="function(s,e){cbpRefreshEndTime.PerformCallback('refresh~1');}" />
+                                              </dxe:ASPxTextBox>
+                                              <dxe:ASPxTimeEdit ID="timeEditStart" runat="server" Caption="Start">
+                                                <ClientSideEvents ValueChanged="function(s,e){cbpRefreshEndTime.PerformCallback('refresh~1');}" />
+                                              </dxe:ASPxTimeEdit>
+                                              <dxcp:ASPxCallbackPanel ID="cbpRefreshEndTime" runat="server" ClientInstanceName="cbpRefreshEndTime" OnCallback="cbpRefreshEndTime_CallBack">
                                                 <PanelCollection>
                                                   <dxp:PanelContent runat="server">
                                                     <dxe:ASPxLabel ID="timeEditEnd" runat="server" />

@@ -395,7 +395,7 @@ namespace TALLENEX.GalveVo.UI
                     endTimeHolder.Text = startTime.Text;
 
                     ASPxComboBox tzCbs = (ASPxComboBox)ImportAcqSchedule.FindControl("GetFileGroupBox").FindControl("cboTimeZones");
-                    tzCbs.SelectedIndex = tzCbs.Items.FindByValue(TimeZone.CurrentTimeZone.StandardName).Index;
+                    tzCbs.SelectedIndex = tzCbs.Items.IndexOfValue(TimeZone.CurrentTimeZone.StandardName);
 
                     ASPxDropDownEdit ddeDaysofWeek = (ASPxDropDownEdit)ImportAcqSchedule.FindControl("ddeDaysofWeek");
                     ddeDaysofWeek.Text = string.Empty;

@@ -135,5 +135,53 @@ namespace TALLENEX.GalveVo.UI.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// Import schedule: a new task of a plan, given an absence file's import definition, shows its schedule; the start time,
+        /// interval and retries typed there give the end time (start + interval x retries).
+        /// </summary>
+        [Fact]
+        public void ImportScheduleTaskShowsTheEndTimeOfItsRetries()
+        {
+            var name = "UI absence " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.File_format (description, file_type_Id) VALUES (@name, 13) "
+                    + "INSERT INTO adm.File_Import_Definition (file_import_definition, file_name_filter, file_format_id) SELECT @name, '*.csv', MAX(file_format_id) FROM adm.File_format WHERE description = @name "
+                    + "INSERT INTO adm.Schedule_Plan (schedule_plan_desc, schedule_plan_type) VALUES (@name, 'import')", "@name", name);
+            }
+            const string Type = "var type=function(s,v){var i=document.querySelector(s);i.value=v;i.dispatchEvent(new Event('change'));};";
+            const string End = "return document.querySelector('[id$=_timeEditEnd]').innerText.trim();";
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=900");
+                    chromium.Run(Mark + "var n=arguments[1];Array.prototype.filter.call(document.querySelectorAll('[id$=_grdPlanList] tr'),function(r){return !r.querySelector('tr')&&r.innerText.indexOf(n)>=0;})[0]"
+                                 + ".querySelector('input[type=checkbox]').click();", "[id$=_grdTasks]", name);
+                    chromium.WaitFor(() => (bool)chromium.Run(Redrawn, "[id$=_grdTasks]"));
+                    chromium.Run("Array.prototype.filter.call(document.querySelectorAll('[id$=_grdTasks] a'),function(a){return a.innerText.trim()=='New';})[0].click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('select[id$=_cboImportFID_I]');"));
+                    chromium.Run(Choose + "choose(document.querySelector('select[id$=_cboImportFID_I]'),arguments[0]);", name);
+                    chromium.WaitFor(() => (string)chromium.Run("return document.querySelector('input[id$=_timeEditStart_I]').value;") != string.Empty);
+                    foreach (var box in new[] { "_txtInterval_I]','15", "_txtRetry_I]','4" })
+                    {
+                        chromium.Run(Mark + Type + "type('input[id$=" + box + "');", "[id$=_cbpRefreshEndTime]");
+                        chromium.WaitFor(() => (bool)chromium.Run(Redrawn, "[id$=_cbpRefreshEndTime]"));
+                    }
+                    chromium.Run(Type + "type('input[id$=_timeEditStart_I]','09:30');");
+                    chromium.WaitFor(() => (string)chromium.Run(End) == "10:30");
+                }
+                finally
+                {
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        UiSiteFixture.Execute(connection, "DELETE FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name DELETE FROM adm.File_Import_Definition WHERE file_import_definition = @name "
+                            + "DELETE FROM adm.File_format WHERE description = @name", "@name", name);
+                    }
+                }
+            }
+        }
     }
 }
