@@ -24,7 +24,7 @@
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent1" runat="server">
       <dxhf:ASPxHiddenField ID="hParams" runat="server" />
-      <dxcp:ASPxCallbackPanel ID="MainCbPnl" runat="server" OnCallback="MainCbPnl_CallBack" OnCustomJSProperties="Callback_CustomJSProperties">
+      <dxcp:ASPxCallbackPanel ID="MainCbPnl" runat="server" ClientInstanceName="MainCbPnl" OnCallback="MainCbPnl_CallBack" OnCustomJSProperties="Callback_CustomJSProperties">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent2" runat="server">
             <dxsp:ASPxSplitter ID="mappingSplitter" runat="server">
@@ -43,8 +43,18 @@
                                 <dxwtl:TreeListDataColumn FieldName="RuleSetName" Caption="Mapping sets" />
                               </Columns>
                               <SettingsBehavior AllowFocusedNode="True" />
-                              <ClientSideEvents FocusedNodeChanged="function(s,e){ContentCbp.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
+                              <SettingsEditing AllowNodeDragDrop="True" />
+                              <ClientSideEvents FocusedNodeChanged="function(s,e){ContentCbp.PerformCallback('load~'+s.GetFocusedNodeKey());}"
+                                ContextMenu="function(s,e){if(s.cpData[e.objectKey]!=2)return;e.htmlEvent.preventDefault();popMenuNavigationTree.cpKey=e.objectKey;popMenuNavigationTree.ShowAtPos(e.htmlEvent.pageX,e.htmlEvent.pageY);}"
+                                EndDragNode="function(s,e){var k=s.GetNodeKeyByRow(e.targetElement);if(k!=null&&k!=e.nodeKey)tree.PerformCallback('reorder:'+e.nodeKey+':'+k);}" />
                             </dxwtl:ASPxTreeList>
+                            <%-- A set's menu (a right click on it): Edit opens the set in the add-set popup. --%>
+                            <dxm:ASPxPopupMenu ID="popMenuNavigationTree" runat="server" ClientInstanceName="popMenuNavigationTree">
+                              <Items>
+                                <dxm:MenuItem Name="edit" Text="Edit" />
+                              </Items>
+                              <ClientSideEvents ItemClick="function(s,e){s.Hide();popAddMappingSet.Show();cbpNewMappingRuleSet.PerformCallback('edit~'+s.cpKey);}" />
+                            </dxm:ASPxPopupMenu>
                           </dxp:PanelContent>
                         </PanelCollection>
                       </dxcp:ASPxCallbackPanel>
@@ -59,7 +69,7 @@
                           <dxp:PanelContent ID="InnerContentCbp" runat="server">
                             <div id="dataContentDiv" runat="server">
                             </div>
-                            <dxcp:ASPxCallbackPanel ID="cbpRuleMapSetTopBar" runat="server" OnCallback="cbpRuleMapSetTopBar_Callback">
+                            <dxcp:ASPxCallbackPanel ID="cbpRuleMapSetTopBar" runat="server" ClientInstanceName="cbpRuleMapSetTopBar" OnCallback="cbpRuleMapSetTopBar_Callback">
                               <PanelCollection>
                                 <dxp:PanelContent ID="PanelContent8" runat="server">
                                   <dxe:ASPxLabel ID="lblMappingId" runat="server" />
@@ -73,6 +83,7 @@
                             <div id="headerBox" runat="server">
                             </div>
                             <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server" ClientInstanceName="MapDtlCbPnl" OnCallback="MapDtlCbPnl_Callback">
+                              <ClientSideEvents EndCallback="function(s,e){cbpRuleMapSetTopBar.PerformCallback('load~1');}" />
                               <PanelCollection>
                                 <dxp:PanelContent ID="PanelContent3" runat="server">
                                   <dxrp:ASPxRoundPanel ID="MappingRuleRpl" runat="server" />
@@ -95,13 +106,15 @@
                                       <dxm:MenuItem Name="btnClear">
                                         <Template>
                                           <dxe:ASPxButton ID="btnClear" runat="server" Text="Clear" AutoPostBack="False">
-                                            <ClientSideEvents Click="function(s,e){ContentCbp.PerformCallback('cancel~1');}" />
+                                            <ClientSideEvents Click="function(s,e){MainCbPnl.PerformCallback('Clear~1');}" />
                                           </dxe:ASPxButton>
                                         </Template>
                                       </dxm:MenuItem>
                                       <dxm:MenuItem Name="btnRemove">
                                         <Template>
-                                          <dxe:ASPxButton ID="btnRemove" runat="server" Text="Remove" AutoPostBack="False" />
+                                          <dxe:ASPxButton ID="btnRemove" runat="server" Text="Remove" AutoPostBack="False">
+                                            <ClientSideEvents Click="function(s,e){ContentCbp.PerformCallback('delete~'+tree.GetFocusedNodeKey());}" />
+                                          </dxe:ASPxButton>
                                         </Template>
                                       </dxm:MenuItem>
                                     </Items>
@@ -124,11 +137,15 @@
                                                 <Buttons><dxe:EditButton /></Buttons>
                                                 <ClientSideEvents ButtonClick="function(s,e){var r=document.getElementById(s.name).querySelector('input[type=button]').getBoundingClientRect();c_popActionMenu.ShowAtPos(r.left+window.pageXOffset,r.bottom+window.pageYOffset);}" />
                                               </dxe:ASPxButtonEdit>
-                                              <dxe:ASPxCheckBox ID="cbRuleGroup" runat="server" />
-                                              <dxcp:ASPxCallbackPanel ID="cpRuleGroups" runat="server" OnCallback="cpRuleGroups_CallBack">
+                                              <dxe:ASPxCheckBox ID="cbRuleGroup" runat="server">
+                                                <ClientSideEvents CheckedChanged="function(s,e){cpRuleGroups.PerformCallback(String(s.GetChecked()));}" />
+                                              </dxe:ASPxCheckBox>
+                                              <dxcp:ASPxCallbackPanel ID="cpRuleGroups" runat="server" ClientInstanceName="cpRuleGroups" OnCallback="cpRuleGroups_CallBack">
                                                 <PanelCollection>
                                                   <dxp:PanelContent ID="PanelContent5" runat="server">
-                                                    <dxe:ASPxComboBox ID="cboRuleGroups" runat="server" ValueField="RuleGroupId" TextField="RuleGroupName" />
+                                                    <dxe:ASPxComboBox ID="cboRuleGroups" runat="server" ValueField="Id" TextField="Name">
+                                                      <ClientSideEvents SelectedIndexChanged="function(s,e){cpRuleGroups.PerformCallback('select~1');}" />
+                                                    </dxe:ASPxComboBox>
                                                     <dxrp:ASPxRoundPanel ID="ASPxRoundPanel2" runat="server" />
                                                     <dxcp:ASPxCallbackPanel ID="cbpEntity" runat="server" ClientInstanceName="cbpEntity" OnCallback="cbpEntity_CallBack">
                                                       <PanelCollection>
@@ -217,18 +234,21 @@
             <dxe:ASPxComboBox ID="cbxPopSchema" runat="server" ClientInstanceName="cbxPopSchema" ValueField="Id" TextField="Name">
               <ClientSideEvents SelectedIndexChanged="function(s,e){lbPopEntity.PerformCallback(s.GetText());}" />
             </dxe:ASPxComboBox>
-            <dxe:ASPxListBox ID="lbPopEntity" runat="server" ClientInstanceName="lbPopEntity" ValueField="Id" TextField="Name" OnCallback="lbPopEntity_Callback" />
-            <dxe:ASPxComboBox ID="cboMSScope" runat="server" ValueField="TagId" TextField="Label" OnCallback="cboMSScope_Callback" />
+            <dxe:ASPxListBox ID="lbPopEntity" runat="server" ClientInstanceName="lbPopEntity" ValueField="Id" TextField="Name" OnCallback="lbPopEntity_Callback">
+              <ClientSideEvents SelectedIndexChanged="function(s,e){cboMSScope.PerformCallback(cbxPopSchema.GetText()+'.'+s.GetText());}" />
+            </dxe:ASPxListBox>
+            <dxe:ASPxComboBox ID="cboMSScope" runat="server" ClientInstanceName="cboMSScope" ValueField="TagId" TextField="Label" OnCallback="cboMSScope_Callback" />
             <dxe:ASPxCheckBox ID="chkActivePopupNewSet" runat="server" />
             <dxe:ASPxButton ID="btnAddNewSet" runat="server" Text="Add" AutoPostBack="False">
-              <ClientSideEvents Click="function(s,e){popAddMappingSet.Hide();cbpMappingSets.PerformCallback('add~1|name~'+txtMappingSetName.GetText()+'|entity~'+lbPopEntity.GetValue()+'|scope~-1|active~true');}" />
+              <ClientSideEvents Click="function(s,e){popAddMappingSet.Hide();cbpMappingSets.PerformCallback('add~1|name~'+txtMappingSetName.GetText()+'|entity~'+lbPopEntity.GetValue()+'|scope~'+(cboMSScope.GetValue()||-1)+'|active~true');}" />
             </dxe:ASPxButton>
-            <dxe:ASPxButton ID="btnEditSet" runat="server" />
+            <dxe:ASPxButton ID="btnEditSet" runat="server" Text="Save" AutoPostBack="False" Visible="False">
+              <ClientSideEvents Click="function(s,e){popAddMappingSet.Hide();cbpMappingSets.PerformCallback('edit~'+s.cpSetId);}" />
+            </dxe:ASPxButton>
           </dxp:PanelContent>
         </PanelCollection>
       </dxcp:ASPxCallbackPanel>
       <dxe:ASPxButton ID="ASPxButton4" runat="server" />
-      <dxm:ASPxPopupMenu ID="popMenuNavigationTree" runat="server" />
       <dxm:ASPxPopupMenu ID="popMenuMappingRules" runat="server" />
     </dxpc:PopupControlContentControl>
   </ContentCollection>

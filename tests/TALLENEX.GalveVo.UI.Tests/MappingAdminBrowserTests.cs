@@ -6,7 +6,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 {
     /// <summary>
     /// The mapping admin (tab 882) in headless Chromium: a mapping set of a source entity is added, opened, given its ldm
-    /// entity and a mapping of a source attribute to an ldm attribute, and the saved mapping opens again.
+    /// entity and a mapping of a source attribute to an ldm attribute, and the saved mapping opens again and is removed.
     /// </summary>
     [Collection("UI site")]
     public class MappingAdminBrowserTests
@@ -22,7 +22,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
-        public void SourceAttributeMappedToAnLdmAttributeIsSavedAndOpensAgain()
+        public void SourceAttributeMappedToAnLdmAttributeIsSavedOpensAgainAndIsRemoved()
         {
             TestModel.SourceEntity();
             TestModel.LdmEntity();
@@ -56,6 +56,11 @@ namespace TALLENEX.GalveVo.UI.Tests
                     chromium.Run(Row + "row('[id$=_MapDtlGv]','security_name').click();");
                     chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(ContentCbp.id).innerText.indexOf('Mapping Id: ')>=0&&document.querySelector('input[id$=_srcAttributePicker_attributeLookup_I]').value=='long_name'"
                         + "&&document.querySelector('input[id$=_ldmAttributePicker_attributeLookup_I]').value=='security_name';"));
+
+                    // Remove deletes the mapping selected in the grid.
+                    chromium.Run("document.querySelector('input[value=Remove]').click();");
+                    chromium.WaitFor(() => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rule_set_assigment a JOIN adm.rule_set s ON s.ruleset_id = a.ruleset_id WHERE s.ruleset_name = @name", name)) == 0);
+                    chromium.WaitFor(() => !(bool)chromium.Run(Row + "return !!row('[id$=_MapDtlGv]','security_name');"));
                 }
                 finally
                 {

@@ -582,6 +582,8 @@ namespace DevExpress.Web.ASPxClasses
         public string FocusedRowChanged { get { return Get("FocusedRowChanged"); } set { Set("FocusedRowChanged", value); } }
         public string CustomButtonClick { get { return Get("CustomButtonClick"); } set { Set("CustomButtonClick", value); } }
         public string NodeClick { get { return Get("NodeClick"); } set { Set("NodeClick", value); } }
+        public string ContextMenu { get { return Get("ContextMenu"); } set { Set("ContextMenu", value); } }
+        public string EndDragNode { get { return Get("EndDragNode"); } set { Set("EndDragNode", value); } }
         public string GotFocus { get { return Get("GotFocus"); } set { Set("GotFocus", value); } }
         public string LostFocus { get { return Get("LostFocus"); } set { Set("LostFocus", value); } }
         public string KeyDown { get { return Get("KeyDown"); } set { Set("KeyDown", value); } }

@@ -1349,6 +1349,20 @@ namespace DevExpress.Web.ASPxTreeList
                     + (focused.Length > 0 ? "if(c)(" + focused + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});" : string.Empty)
                     + (settingsBehavior.ProcessFocusedNodeChangedOnServer ? GetCommandScript("FOCUS|" + node.Key) + ";" : string.Empty);
             }
+            // A right click gives the client ContextMenu handler the node; a node dropped on another gives EndDragNode the
+            // dragged node's key and the row it was dropped on (GetNodeKeyByRow reads that row's key).
+            string nodeKey = HttpUtility.JavaScriptStringEncode(node.Key), client = "window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "']";
+            if (clientSideEvents.ContextMenu.Length > 0)
+                row.Attributes["oncontextmenu"] = "(" + clientSideEvents.ContextMenu + ")(" + client + ",{objectType:'Node',objectKey:'" + nodeKey + "',htmlEvent:event});";
+            if (settingsEditing.AllowNodeDragDrop)
+            {
+                row.Attributes["draggable"] = "true";
+                row.Attributes["data-key"] = node.Key;
+                row.Attributes["ondragstart"] = "event.dataTransfer.setData('text','" + nodeKey + "');";
+                row.Attributes["ondragover"] = "event.preventDefault();";
+                if (clientSideEvents.EndDragNode.Length > 0)
+                    row.Attributes["ondrop"] = "event.preventDefault();(" + clientSideEvents.EndDragNode + ")(" + client + ",{nodeKey:event.dataTransfer.getData('text'),targetElement:this,htmlEvent:event,cancel:false});";
+            }
             // As DevExpress lays a node out: one indent cell per level, the last holding the expand
             // button, so Cells[node.Level] is the first data cell; it spans the deeper levels' indents.
             for (int level = 1; level < node.Level; level++)
@@ -1502,6 +1516,7 @@ namespace DevExpress.Web.ASPxTreeList
                 + "t.UpdateEdit=function(){" + GetCallbackScript("'UPDATE'", ReplaceScript) + ";};"
                 + "t.CancelEdit=function(){" + GetCallbackScript("'CANCEL'", ReplaceScript) + ";};"
                 + "t.DeleteNode=function(k){" + GetCallbackScript("'DELETE|'+k", ReplaceScript) + ";};"
+                + "t.GetNodeKeyByRow=function(r){while(r&&!(r.getAttribute&&r.getAttribute('data-key')))r=r.parentNode;return r?r.getAttribute('data-key'):null;};"
                 + "t.GetFocusedNodeKey=function(){var f=JSON.parse(document.getElementById('" + ClientID + "_State').value).f;return f==null?'':f;};"
                 + "})(window[\"" + name + "\"]);</script>");
         }
