@@ -14,7 +14,7 @@
 <dxrp:ASPxRoundPanel ID="rplHeader" runat="server">
   <PanelCollection>
     <dxp:PanelContent ID="PanelContent1" runat="server">
-      <dxcp:ASPxCallbackPanel ID="MainCbPnl" runat="server" OnCallback="MainCbPnl_CallBack">
+      <dxcp:ASPxCallbackPanel ID="MainCbPnl" runat="server" ClientInstanceName="MainCbPnl" OnCallback="MainCbPnl_CallBack">
         <PanelCollection>
           <dxp:PanelContent ID="PanelContent2" runat="server">
             <dxsp:ASPxSplitter ID="mappingReviewSplitter" runat="server">
@@ -22,8 +22,12 @@
                 <dxsp:SplitterPane Name="Pane1">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl1" runat="server">
-                      <dxe:ASPxButton ID="cmdClear" runat="server" />
-                      <dxe:ASPxButton ID="cmdApply" runat="server" />
+                      <dxe:ASPxButton ID="cmdClear" runat="server" Text="Clear" AutoPostBack="False">
+                        <ClientSideEvents Click="function(s,e){MainCbPnl.PerformCallback('Clear~1');}" />
+                      </dxe:ASPxButton>
+                      <dxe:ASPxButton ID="cmdApply" runat="server" Text="Apply" AutoPostBack="False">
+                        <ClientSideEvents Click="function(s,e){MapDtlCbPnl.PerformCallback('Apply~1');}" />
+                      </dxe:ASPxButton>
                       <dxcp:ASPxCallbackPanel ID="cbpSource" runat="server" OnCallback="cbpSource_CallBack">
                         <PanelCollection>
                           <dxp:PanelContent ID="PanelContent4" runat="server">
@@ -60,7 +64,7 @@
                 <dxsp:SplitterPane Name="Pane2">
                   <ContentCollection>
                     <dxsp:SplitterContentControl ID="SplitterContentControl2" runat="server">
-                      <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server" OnCallback="MapDtlCbPnl_Callback">
+                      <dxcp:ASPxCallbackPanel ID="MapDtlCbPnl" runat="server" ClientInstanceName="MapDtlCbPnl" OnCallback="MapDtlCbPnl_Callback">
                         <PanelCollection>
                           <dxp:PanelContent ID="PanelContent3" runat="server">
                             <dxwgv:ASPxGridView ID="MapDtlGv" runat="server" KeyFieldName="VersionId" OnBeforePerformDataSelect="MapDtlGv_BeforePerformDataSelect" />

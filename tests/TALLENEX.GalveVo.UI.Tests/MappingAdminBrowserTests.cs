@@ -73,6 +73,32 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// The mapping review (tab 881): with a source entity ticked, Apply lists its mappings; Clear unticks it.
+        /// </summary>
+        [Fact]
+        public void MappingReviewAppliesTheTickedSourceEntityAndClearUnticksIt()
+        {
+            var mapping = MappingMatchingTests.CreateMapping(_site.SignIn());
+            const string Box = "return row('[id$=_SrcTl]','mm_feed').querySelector('input[type=checkbox]')";
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=881");
+                    chromium.Run(Row + "(function(){" + Box + ";})().click();document.querySelector('input[value=Apply]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_MapDtlGv]','" + mapping.Item3 + "');"));
+                    chromium.Run("document.querySelector('input[value=Clear]').click();");
+                    chromium.WaitFor(() => !(bool)chromium.Run(Row + Box + ".checked;"));
+                }
+                finally
+                {
+                    MappingMatchingTests.DeleteMapping(mapping.Item1);
+                }
+            }
+        }
+
         // A click on the set's entity and then on the set (a click on the focused node moves no focus and loads nothing).
         private static void OpenSet(Chromium chromium, string name)
         {

@@ -71,7 +71,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// attribute. Gives the set id, the mapping's master rule id, the set name, the last answer and the source
         /// entity id.
         /// </summary>
-        private static Tuple<long, long, string, Answer, long> CreateMapping(Browser browser)
+        internal static Tuple<long, long, string, Answer, long> CreateMapping(Browser browser)
         {
             var sourceEntity = TestModel.SourceEntity();
             var ldm = TestModel.LdmEntity();
@@ -105,7 +105,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         // The mapping set a test made goes again, with its mapping rules.
-        private static void DeleteMapping(long setId)
+        internal static void DeleteMapping(long setId)
         {
             Execute("DELETE FROM adm.child_rules WHERE parent_rule_id IN (SELECT r.rule_id FROM adm.rules r JOIN adm.rule_set_assigment a ON a.rule_id = r.master_rule_id WHERE a.ruleset_id = @set); "
                 + "DELETE FROM adm.rules WHERE master_rule_id IN (SELECT rule_id FROM adm.rule_set_assigment WHERE ruleset_id = @set); "
