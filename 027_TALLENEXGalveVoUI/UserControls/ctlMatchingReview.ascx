@@ -42,7 +42,9 @@
 <dxcb:ASPxCallback ID="cbkAddMatchingRule" runat="server" ClientInstanceName="cbkAddMatchingRule" OnCallback="cbkAddMatchingRule_Callback">
   <ClientSideEvents CallbackComplete="function(s,e){if(e.result.indexOf('New Rule Id:|')!=0){alert(e.result);return;}popAddSchemaEntity.Hide();lhsCBP.PerformCallback('refresh~1');contentCBP.PerformCallback('view~setup');}" />
 </dxcb:ASPxCallback>
-<dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" OnCallback="MatchingCallBack" />
+<dxcp:ASPxCallbackPanel ID="cbpMatching" runat="server" ClientInstanceName="cbpMatching" OnCallback="MatchingCallBack">
+  <PanelCollection>
+    <dxp:PanelContent ID="PanelContentMatching" runat="server">
 <dxsp:ASPxSplitter ID="matchingSplitter" runat="server">
   <Panes>
     <dxsp:SplitterPane Name="Pane1">
@@ -118,11 +120,21 @@
               <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server">
                 <PanelCollection>
                   <dxp:PanelContent runat="server">
-              <dxe:ASPxRadioButtonList ID="rblMatchingIssues" runat="server" />
+              <%-- The buckets shown: 0 only those with issues (as at first), 1 all. --%>
+              <dxe:ASPxRadioButtonList ID="rblMatchingIssues" runat="server" SelectedIndex="0" RepeatDirection="Horizontal">
+                <Items>
+                  <dxe:ListEditItem Text="Issues only" Value="0" />
+                  <dxe:ListEditItem Text="All" Value="1" />
+                </Items>
+                <ClientSideEvents SelectedIndexChanged="function(s,e){summaryGrid.PerformCallback('issues~'+s.GetValue());}" />
+              </dxe:ASPxRadioButtonList>
               <dxwgv:ASPxGridView ID="summaryGrid" runat="server" ClientInstanceName="summaryGrid" KeyFieldName="bucket_id" OnHtmlRowPrepared="GridHtmlRowPrepared" OnCustomCallback="SummaryGridCustomCallback" OnPageIndexChanged="SummaryGridPageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
+                <Settings ShowStatusBar="True" />
                 <Templates>
                   <StatusBar>
-                    <dxe:ASPxHyperLink ID="lnkViewQualityDetails" runat="server" />
+                    <dxe:ASPxHyperLink ID="lnkViewQualityDetails" runat="server" Text="View Quality Details" Cursor="pointer">
+                      <ClientSideEvents Click="function(s,e){summaryGrid.PerformCallback('quality~1');}" />
+                    </dxe:ASPxHyperLink>
                   </StatusBar>
                 </Templates>
               </dxwgv:ASPxGridView>
@@ -139,13 +151,23 @@
               <dxrp:ASPxRoundPanel ID="makeBreakViewRP" runat="server" />
               <dxcp:ASPxCallbackPanel ID="makeBreakViewCbp" runat="server" />
               <dxe:ASPxComboBox ID="cbxBucketRowEntities" runat="server" />
-              <dxwgv:ASPxGridView ID="makeBreakBucketRowGrid" runat="server" OnCustomCallback="MakeBreakGridCustomCallback">
+              <dxwgv:ASPxGridView ID="makeBreakBucketRowGrid" runat="server" ClientInstanceName="makeBreakBucketRowGrid" OnCustomCallback="MakeBreakGridCustomCallback">
+                <Settings ShowTitlePanel="True" />
                 <Templates>
+                  <%-- The row's columns after the fixed ones, four at a time (Next steps by the columns left, cpAvailableScrollableColumns). --%>
                   <TitlePanel>
-                    <dxe:ASPxButton ID="btnMoveFirst" runat="server" />
-                    <dxe:ASPxButton ID="btnMovePrevious" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveNext" runat="server" />
-                    <dxe:ASPxButton ID="btnMoveLast" runat="server" />
+                    <dxe:ASPxButton ID="btnMoveFirst" runat="server" Text="&lt;&lt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){makeBreakBucketRowGrid.PerformCallback('navigateColumn~first');}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnMovePrevious" runat="server" Text="&lt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){makeBreakBucketRowGrid.PerformCallback('navigateColumn~previous');}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnMoveNext" runat="server" Text="&gt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){makeBreakBucketRowGrid.PerformCallback('navigateColumn~next|available~'+s.cpAvailableScrollableColumns);}" />
+                    </dxe:ASPxButton>
+                    <dxe:ASPxButton ID="btnMoveLast" runat="server" Text="&gt;&gt;" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){makeBreakBucketRowGrid.PerformCallback('navigateColumn~last');}" />
+                    </dxe:ASPxButton>
                   </TitlePanel>
                 </Templates>
               </dxwgv:ASPxGridView>
@@ -155,12 +177,31 @@
               <dxe:ASPxTextBox ID="txtDescription" runat="server" />
               <dxe:ASPxLabel ID="lblMakeBreakAction" runat="server" />
               <dxe:ASPxComboBox ID="cbxMakeBreakAction" runat="server" />
+              <%-- The rows of a source entity (the list) that a Make can put the row with; the box widens them to every scope. --%>
+              <dxe:ASPxListBox ID="lbxEntitiesOfChoice" runat="server">
+                <ClientSideEvents SelectedIndexChanged="function(s,e){gvwSrcEntityOptionRows.PerformCallback('load~'+s.GetValue());}" />
+              </dxe:ASPxListBox>
+              <dxe:ASPxCheckBox ID="chkIgnoreMatchingScope" runat="server" Text="Ignore scope">
+                <ClientSideEvents CheckedChanged="function(s,e){gvwSrcEntityOptionRows.PerformCallback('filter~ignoreScope');}" />
+              </dxe:ASPxCheckBox>
+              <dxwgv:ASPxGridView ID="gvwSrcEntityOptionRows" runat="server" ClientInstanceName="gvwSrcEntityOptionRows" OnCustomCallback="MakeBreakGridCustomCallback" />
               <dxe:ASPxButton ID="btnApply" runat="server" Text="Apply" AutoPostBack="False">
             <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('makeBreakAction~1');}" />
           </dxe:ASPxButton>
               <dxe:ASPxLabel ID="lblExpiryDate" runat="server" />
               <dxe:ASPxDateEdit ID="dteExpiryDate" runat="server" />
               <dxe:ASPxCheckBox ID="chkApplyCondition" runat="server" />
+              <%-- The action's result; OK reloads the rule (its tree node and this view) from the buckets as they are now. --%>
+              <dxpc:ASPxPopupControl ID="popMakeAndBreakResult" runat="server" ClientInstanceName="popMakeAndBreakResult">
+                <ContentCollection>
+                  <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
+                    <dxe:ASPxLabel ID="lblMakeBreakResult" runat="server" />
+                    <dxe:ASPxButton ID="btnMakeAndBreakResult" runat="server" Text="OK" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){popMakeAndBreakResult.Hide();cbpMatching.PerformCallback('reloadActive~1');}" />
+                    </dxe:ASPxButton>
+                  </dxpc:PopupControlContentControl>
+                </ContentCollection>
+              </dxpc:ASPxPopupControl>
             </asp:View>
             <asp:View ID="setupView" runat="server">
               <dxcp:ASPxCallbackPanel ID="setupViewCbp" runat="server" />
@@ -175,14 +216,14 @@
                     <div id="liNotes" runat="server">
                     </div>
                     <dxe:ASPxTextBox ID="txtMatchNotes" runat="server" />
-                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" ClientInstanceName="grdMatchRules" KeyFieldName="Priority" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
+                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" ClientInstanceName="grdMatchRules" KeyFieldName="AlternateId" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
                       <Columns>
                         <dxwgv:GridViewCommandColumn NewButton-Visible="True" EditButton-Visible="True" DeleteButton-Visible="True" />
                         <dxwgv:GridViewDataTextColumn FieldName="Priority" ReadOnly="True" />
                         <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText" Caption="Attributes">
                           <EditItemTemplate>
-                            <%-- Its button opens popSelectAttributes with the key's attribute labels checked. --%>
-                            <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server">
+                            <%-- The key's attributes; its button opens popSelectAttributes with their labels checked. --%>
+                            <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" Text='<%# Container.Text %>'>
                               <Buttons><dxe:EditButton /></Buttons>
                               <ClientSideEvents ButtonClick="function(s,e){popSelectAttributes.Show();cbpAttributes.PerformCallback('loadSelections~'+s.GetText());}" />
                             </dxe:ASPxButtonEdit>
@@ -207,17 +248,9 @@
     </dxsp:SplitterPane>
   </Panes>
 </dxsp:ASPxSplitter>
-<dxpc:ASPxPopupControl ID="popMakeAndBreakResult" runat="server">
-  <ContentCollection>
-    <dxpc:PopupControlContentControl ID="PopupControlContentControl1" runat="server">
-      <dxe:ASPxLabel ID="lblMakeBreakResult" runat="server" />
-      <dxe:ASPxButton ID="btnMakeAndBreakResult" runat="server" />
-      <dxe:ASPxListBox ID="lbxEntitiesOfChoice" runat="server" />
-      <dxe:ASPxCheckBox ID="chkIgnoreMatchingScope" runat="server" />
-      <dxwgv:ASPxGridView ID="gvwSrcEntityOptionRows" runat="server" />
-    </dxpc:PopupControlContentControl>
-  </ContentCollection>
-</dxpc:ASPxPopupControl>
+    </dxp:PanelContent>
+  </PanelCollection>
+</dxcp:ASPxCallbackPanel>
 <%-- The attributes checked in the picker go back (cbkUseAttributes, labels with ';' after each) to the key's box. --%>
 <dxpc:ASPxPopupControl ID="popSelectAttributes" runat="server" ClientInstanceName="popSelectAttributes" HeaderText="Attributes">
   <ContentCollection>

@@ -151,7 +151,7 @@ namespace TALLENEX.GalveVo.UI
                     {
                         // When editing, leaves out the row being edited, matched by its priority,
                         // so a rule is not reported as a duplicate of itself.
-                        attributeList = _activeRule.MatchRules.Where(a => a.Priority != ((int)e.NewValues["Priority"])).Select(a => a.AttributesAsText).ToList(); 
+                        attributeList = _activeRule.MatchRules.Where(a => a.Priority != Convert.ToInt32(e.NewValues["Priority"])).Select(a => a.AttributesAsText).ToList(); 
                     }
                     for (int i = 0; i < attributeList.Count(); i++)
                     {

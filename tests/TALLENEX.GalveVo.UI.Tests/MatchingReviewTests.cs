@@ -86,7 +86,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                 var made = browser.Callback(Manager, page, "contentCBP", "makeBreakAction~1", makeBreak, new Dictionary<string, string>
                 {
                     { "cbxMakeBreakAction", Browser.Option(makeBreak, "cbxMakeBreakAction", "Make") },
-                    { Browser.FieldName(page, "gvwSrcEntityOptionRows"), "{\"s\":[\"" + feed.Match(2) + "\"],\"f\":-1}" }
+                    { Browser.FieldName(makeBreak, "gvwSrcEntityOptionRows"), "{\"s\":[\"" + feed.Match(2) + "\"],\"f\":-1}" }
                 });
                 Assert.Null(made.Failure);
                 Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM adm.match_no_hash WHERE ac_id = @row AND bucket_id = @bucket AND actioned = 1", "@row", feed.Rows[0], "@bucket", target)));

@@ -26,7 +26,8 @@ namespace TALLENEX.GalveVo.UI.Tests
         /// <summary>
         /// Add matching rule asks for the schema, the entity, its scope and a name, and the rule shows in the setup view and
         /// under its entity in the tree. On the tab opened again, a click on the entity's row (no rule active yet) loads
-        /// nothing and fails nothing; its rule opens, takes a match key on isin with a quality, and is saved with it.
+        /// nothing and fails nothing; its rule opens, takes a match key on isin with a quality, and is saved with it; opened
+        /// again, the key's Edit changes its quality.
         /// </summary>
         [Fact]
         public void FirstMatchingRuleOfAnEntityIsAddedOpenedAndTakesAMatchKey()
@@ -62,6 +63,19 @@ namespace TALLENEX.GalveVo.UI.Tests
                     chromium.Run("document.querySelector('input[value=Save]').click();");
                     chromium.WaitFor(() => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rules r JOIN adm.child_rules c ON c.parent_rule_id = r.rule_id WHERE r.master_rule_id = @id AND r.enabled = 1 AND c.child_rule = @name", "@id", rule, "@name", name + " MatchRuleChild 1")) == 1);
                     Assert.Empty((object[])chromium.Run("return alerts;"));
+
+                    // On the tab opened again, the saved key's Edit shows its attributes, and Update saves its new quality.
+                    chromium.Go("pagACInvest.aspx?tabid=782");
+                    chromium.Run(Tree + "row(arguments[0],false).querySelector('a').click();", label);
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],true);", name));
+                    chromium.Run(Tree + "row(arguments[0],true).click();", name);
+                    chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name));
+                    chromium.Run("document.querySelector('input[value=\"Matching rule\"]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run(Link + "return !!link('Edit');"));
+                    chromium.Run(Link + "link('Edit').click();");
+                    chromium.WaitFor(() => (string)chromium.Run("var b=document.querySelector('input[id*=_btnDisplayAttributes][id$=_I]');return b?b.value:'';") == "isin");
+                    chromium.Run(Choose + Link + "choose(document.querySelector('[id$=_DXEditFormTable] select'),'Fair Match');link('Update').click();");
+                    chromium.WaitFor(() => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rules r JOIN adm.child_rules c ON c.parent_rule_id = r.rule_id WHERE r.rule_name = @name AND r.enabled = 1 AND c.child_rule = '2'", "@name", name + " MatchRuleChild 1")) == 1);
                 }
                 finally
                 {

@@ -1040,8 +1040,11 @@ namespace DevExpress.Web.ASPxEditors
                     writer.AddAttribute(HtmlTextWriterAttribute.Checked, "checked");
                 if (!Enabled || ReadOnly)
                     writer.AddAttribute(HtmlTextWriterAttribute.Disabled, "disabled");
-                if (AutoPostBackScript != null)
-                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, AutoPostBackScript);
+                // The client SelectedIndexChanged handler runs on a click, given the client object whose GetValue is the item's value.
+                string changed = ClientSideEvents.SelectedIndexChanged.Length == 0 ? string.Empty
+                    : "var s=window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'];s.GetValue=function(){return '" + HttpUtility.JavaScriptStringEncode(Convert.ToString(Items[i].Value, CultureInfo.InvariantCulture)) + "';};(" + ClientSideEvents.SelectedIndexChanged + ")(s,{});";
+                if (AutoPostBackScript != null || changed.Length > 0)
+                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, changed + AutoPostBackScript);
                 writer.RenderBeginTag(HtmlTextWriterTag.Input);
                 writer.RenderEndTag();
                 writer.AddAttribute(HtmlTextWriterAttribute.For, ClientID + "_RB" + i);
