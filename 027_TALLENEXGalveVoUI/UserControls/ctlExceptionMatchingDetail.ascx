@@ -24,11 +24,12 @@
         <SelectParameters><asp:Parameter Name="matchRuleID" Type="Int32" /></SelectParameters>
       </asp:SqlDataSource>
       <dxcp:ASPxCallbackPanel ID="cbkApplyMatch" runat="server" ClientInstanceName="cbkApplyMatch" OnCallback="cbkApplyMatch_CallBack" />
-      <dxwgv:ASPxGridView ID="grdMatching" runat="server" DataSourceID="MatchingResultsDataSource" KeyFieldName="matchID" OnCustomCallback="grdMatching_Callback" OnCellEditorInitialize="grdMatching_CellEditorInitialize" OnHtmlRowCreated="grdMatching_HtmlRowCreated" OnHtmlDataCellPrepared="grdMatching_HtmlDataCellPrepared" OnDataBound="grdMatching_DataBound">
+      <dxwgv:ASPxGridView ID="grdMatching" runat="server" ClientInstanceName="grdMatching" DataSourceID="MatchingResultsDataSource" KeyFieldName="matchID" OnCustomCallback="grdMatching_Callback" OnCellEditorInitialize="grdMatching_CellEditorInitialize" OnHtmlRowCreated="grdMatching_HtmlRowCreated" OnHtmlDataCellPrepared="grdMatching_HtmlDataCellPrepared" OnDataBound="grdMatching_DataBound">
         <Columns>
           <dxwgv:GridViewDataTextColumn Name="tplcbSelected">
             <DataItemTemplate>
-              <dxe:ASPxCheckBox ID="cbSelected" runat="server" OnLoad="cbSelected_Load" />
+              <%-- Ticking a row's box makes it the one chosen match (grdMatching_Callback takes the row's index). --%>
+              <dxe:ASPxCheckBox ID="cbSelected" runat="server" OnLoad="cbSelected_Load" ClientSideEvents-CheckedChanged='<%# "function(s,e){grdMatching.PerformCallback(\"" + Container.VisibleIndex + "\");}" %>' />
             </DataItemTemplate>
           </dxwgv:GridViewDataTextColumn>
           <dxwgv:GridViewDataTextColumn FieldName="MatchResultID" Caption="Bucket" />

@@ -253,7 +253,8 @@ namespace TALLENEX.GalveVo.UI.Tests
 
         /// <summary>
         /// A bucket of a matching rule as a matching run leaves it: two rows of data sources 1 and 2. The popup lists
-        /// the source 1 row as the match to choose and the source 2 row among the others; applying marks it chosen.
+        /// the source 1 row as the match to choose and the source 2 row among the others; its box ticked and Apply match
+        /// mark it chosen.
         /// </summary>
         [Fact]
         public void ExceptionMatchingPopupListsTheRuleResultsOfASourceAndAppliesTheChosenMatch()
@@ -273,10 +274,16 @@ namespace TALLENEX.GalveVo.UI.Tests
                 Assert.Matches(">\\s*" + rows["@ac1"] + "\\s*<[\\s\\S]*>\\s*Good Match\\s*<[\\s\\S]*>\\s*" + rows["@ac2"] + "\\s*<", page.Body);
 
                 var matchId = Convert.ToInt64(Scalar("SELECT match_id FROM adm.match_no_hash WHERE ac_id = @id", rows["@ac1"]));
-                var applied = browser.Callback(path, page, "cbkApplyMatch", "1", new Dictionary<string, string> { { "grdMatching", "{\"s\":[\"" + matchId + "\"],\"f\":-1}" } });
-
-                Assert.Null(applied.Failure);
-                Assert.True((bool)Scalar("SELECT actioned FROM adm.match_no_hash WHERE match_id = @id", matchId));
+                // In headless Chromium: the row's box chooses it (the grid's callback), then Apply match saves it.
+                using (var chromium = new Chromium(_site))
+                {
+                    chromium.SignIn();
+                    chromium.Go(path);
+                    chromium.Run("var g=document.querySelector('[id$=_grdMatching]');g.setAttribute('data-old','1');g.querySelector('input[type=checkbox]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("var g=document.querySelector('[id$=_grdMatching]');return !g.hasAttribute('data-old')&&g.querySelector('input[type=checkbox]').checked;"));
+                    chromium.Run("document.querySelector('input[value=\"Apply match\"]').click();");
+                    chromium.WaitFor(() => (bool)Scalar("SELECT actioned FROM adm.match_no_hash WHERE match_id = @id", matchId));
+                }
             }
             finally
             {
