@@ -55,7 +55,9 @@
           <dxe:ASPxLabel ID="lblSelId" runat="server" />
           <dxe:ASPxLabel ID="lblSelName" runat="server" />
           <dxe:ASPxLabel ID="lblSelEntity" runat="server" />
-          <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server" />
+          <dxe:ASPxComboBox ID="ddeSwitchViews" runat="server">
+            <ClientSideEvents SelectedIndexChanged="function(s,e){contentCBP.PerformCallback('view~'+s.GetText());}" />
+          </dxe:ASPxComboBox>
           <dxe:ASPxButton ID="btnSave" runat="server" Text="Save" AutoPostBack="False">
             <ClientSideEvents Click="function(s,e){contentCBP.PerformCallback('save~1');}" />
           </dxe:ASPxButton>
@@ -71,15 +73,24 @@
               <dxe:ASPxLabel ID="ASPxLabel4" runat="server" />
               <dxe:ASPxTextBox ID="txtMatchingName" runat="server" />
               <dxe:ASPxLabel ID="ASPxLabel5" runat="server" />
-              <dxe:ASPxComboBox ID="cboEntity" runat="server" />
+              <%-- The focus entity: its scopes fill the scope list, and it is kept as the rule's focus entity for the review. --%>
+              <dxe:ASPxComboBox ID="cboEntity" runat="server">
+                <ClientSideEvents SelectedIndexChanged="function(s,e){cboScope.PerformCallback(s.GetValue());cbkAssignEntitySessionValue.PerformCallback('');}" />
+              </dxe:ASPxComboBox>
+              <dxcb:ASPxCallback ID="cbkAssignEntitySessionValue" runat="server" ClientInstanceName="cbkAssignEntitySessionValue" OnCallback="cbkAssignEntitySessionValue_Callback" />
               <dxe:ASPxLabel ID="ASPxLabel1" runat="server" />
-              <dxe:ASPxComboBox ID="cboScope" runat="server" OnCallback="cboScope_Callback" />
+              <%-- A scope chosen is checked against the entity's other rules (the answer is the rule that has it, or 0). --%>
+              <dxe:ASPxComboBox ID="cboScope" runat="server" ClientInstanceName="cboScope" OnCallback="cboScope_Callback">
+                <ClientSideEvents SelectedIndexChanged="function(s,e){cbkCheckEntityUsed.PerformCallback('scope~'+s.GetValue());}" />
+              </dxe:ASPxComboBox>
               <dxe:ASPxLabel ID="ASPxLabel10" runat="server" />
               <dxe:ASPxTextBox ID="txtkeywords" runat="server" />
               <dxe:ASPxCheckBox ID="chkCompleteKeySetRequired" runat="server" />
               <dxe:ASPxLabel ID="ASPxLabel12" runat="server" />
               <dxe:ASPxMemo ID="txtMatchNotes" runat="server" />
-              <dxcb:ASPxCallback ID="cbkCheckEntityUsed" runat="server" OnCallback="cbkCheckEntityUsed_Callback" />
+              <dxcb:ASPxCallback ID="cbkCheckEntityUsed" runat="server" ClientInstanceName="cbkCheckEntityUsed" OnCallback="cbkCheckEntityUsed_Callback">
+                <ClientSideEvents CallbackComplete="function(s,e){if(e.result!='0')alert('Matching rule '+e.result+' already matches this entity with this scope.');}" />
+              </dxcb:ASPxCallback>
               <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" OnCallback="cbpRefreshAttributeText_CallBack">
                 <PanelCollection>
                   <dxp:PanelContent ID="PanelContent11" runat="server">
@@ -103,7 +114,11 @@
               <dxrp:ASPxRoundPanel ID="SummaryViewRP" runat="server">
                 <PanelCollection>
                   <dxp:PanelContent runat="server">
-              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnCustomCallback="summaryGrid_CustomCallback" OnPageIndexChanged="summaryGrid_PageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" />
+              <%-- A bucket chosen (a click on its row) shows its rows in the detail below. --%>
+              <dxwgv:ASPxGridView ID="summaryGrid" runat="server" OnCustomCallback="summaryGrid_CustomCallback" OnPageIndexChanged="summaryGrid_PageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult">
+                <SettingsBehavior AllowSelectByRowClick="True" AllowSelectSingleRowOnly="True" />
+                <ClientSideEvents SelectionChanged="function(s,e){detailViewCBP.PerformCallback('displayDetail~1');}" />
+              </dxwgv:ASPxGridView>
               <dxe:ASPxButton ID="ASPxButton3" runat="server" />
               <dxe:ASPxButton ID="btnClear" runat="server" />
               <dxe:ASPxButton ID="ASPxButton1" runat="server" />
@@ -113,14 +128,13 @@
               <dxrp:ASPxRoundPanel ID="designViewRP" runat="server">
                 <PanelCollection>
                   <dxp:PanelContent runat="server">
-              <dxcp:ASPxCallbackPanel ID="detailViewCBP" runat="server" OnCallback="detailViewCBP_Callback">
+              <dxcp:ASPxCallbackPanel ID="detailViewCBP" runat="server" ClientInstanceName="detailViewCBP" OnCallback="detailViewCBP_Callback">
                 <PanelCollection>
                   <dxp:PanelContent runat="server">
               <dxwgv:ASPxGridView ID="detailsGrid" runat="server" OnPageIndexChanged="detailsGrid_PageIndexChanged" OnBeforeGetCallbackResult="grid_OnBeforeGetCallbackResult" OnCustomCallback="grid_CustomCallback" />
                   </dxp:PanelContent>
                 </PanelCollection>
               </dxcp:ASPxCallbackPanel>
-              <dxcb:ASPxCallback ID="cbkAssignEntitySessionValue" runat="server" OnCallback="cbkAssignEntitySessionValue_Callback" />
                   </dxp:PanelContent>
                 </PanelCollection>
               </dxrp:ASPxRoundPanel>

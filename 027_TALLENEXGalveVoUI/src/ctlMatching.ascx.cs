@@ -2647,9 +2647,8 @@ namespace TALLENEX.GalveVo.UI
 
 
 
-                            // The last selected bucket in the summary is used. The focus entity is
-                            // unboxed as int, so it must have been stored as an int.
-                            var dt = matchHelper.GetReportDetail(Convert.ToInt32(selectedFilingIdField[selectedFilingIdField.Count - 1]), (int)Session[FOCUS_ENTITY], MatchReportRuleId);
+                            // The last selected bucket in the summary is used.
+                            var dt = matchHelper.GetReportDetail(Convert.ToInt32(selectedFilingIdField[selectedFilingIdField.Count - 1]), Convert.ToInt32(Session[FOCUS_ENTITY]), MatchReportRuleId);
 
 
 

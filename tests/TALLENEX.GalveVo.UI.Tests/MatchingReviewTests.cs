@@ -100,6 +100,29 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// The Matching tab (780) in headless Chromium: the rule ticked in its list, Review chosen in the view list shows
+        /// its buckets, and a click on the XS1 bucket's row shows that bucket's two rows in the detail.
+        /// </summary>
+        [Fact]
+        public void MatchingTabReviewShowsTheRowsOfTheBucketClickedInItsSummary()
+        {
+            using (var feed = new Feed(_site.SignIn(), true))
+            using (var chromium = new Chromium(_site))
+            {
+                Assert.True(MatchingManager.GenerateMatches(feed.Name, _site.UserName));
+                const string Row = "var row=function(sel,t){return Array.prototype.filter.call(document.querySelectorAll(sel+' tr'),function(r){return !r.querySelector('tr')&&r.innerText.indexOf(t)>=0;})[0];};";
+                chromium.SignIn();
+                chromium.Go("pagACInvest.aspx?tabid=780");
+                chromium.Run(Row + "row('[id$=_grdRuleList]',arguments[0]).querySelector('input[type=checkbox]').click();", feed.Rule.Item2);
+                chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('[id$=_contentCBP]').innerText.indexOf('Name: '+arguments[0])>=0;", feed.Rule.Item2));
+                chromium.Run("var v=document.querySelector('select[id$=_ddeSwitchViews_I]');v.selectedIndex=1;v.dispatchEvent(new Event('change'));");
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_summaryGrid]','XS1');"));
+                chromium.Run(Row + "row('[id$=_summaryGrid]','XS1').click();");
+                chromium.WaitFor(() => (bool)chromium.Run("var t=document.querySelector('[id$=_detailViewCBP]').innerText;return t.indexOf(arguments[0])>=0&&t.indexOf(arguments[1])>=0;", feed.Rows[0].ToString(), feed.Rows[1].ToString()));
+            }
+        }
+
         private static object Scalar(string sql, params object[] parameters)
         {
             using (var connection = UiSiteFixture.OpenDatabase())
