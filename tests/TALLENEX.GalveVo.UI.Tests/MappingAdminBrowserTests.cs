@@ -6,7 +6,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 {
     /// <summary>
     /// The mapping admin (tab 882) in headless Chromium: a mapping set of a source entity is added, opened, given its ldm
-    /// entity and a mapping of a source attribute to an ldm attribute, and the saved mapping opens again.
+    /// entity and a mapping of a source attribute to an ldm attribute, and the saved mapping opens again and is removed.
     /// </summary>
     [Collection("UI site")]
     public class MappingAdminBrowserTests
@@ -22,7 +22,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
-        public void SourceAttributeMappedToAnLdmAttributeIsSavedAndOpensAgain()
+        public void SourceAttributeMappedToAnLdmAttributeIsSavedOpensAgainAndIsRemoved()
         {
             TestModel.SourceEntity();
             TestModel.LdmEntity();
@@ -56,6 +56,11 @@ namespace TALLENEX.GalveVo.UI.Tests
                     chromium.Run(Row + "row('[id$=_MapDtlGv]','security_name').click();");
                     chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(ContentCbp.id).innerText.indexOf('Mapping Id: ')>=0&&document.querySelector('input[id$=_srcAttributePicker_attributeLookup_I]').value=='long_name'"
                         + "&&document.querySelector('input[id$=_ldmAttributePicker_attributeLookup_I]').value=='security_name';"));
+
+                    // Remove deletes the mapping selected in the grid.
+                    chromium.Run("document.querySelector('input[value=Remove]').click();");
+                    chromium.WaitFor(() => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rule_set_assigment a JOIN adm.rule_set s ON s.ruleset_id = a.ruleset_id WHERE s.ruleset_name = @name", name)) == 0);
+                    chromium.WaitFor(() => !(bool)chromium.Run(Row + "return !!row('[id$=_MapDtlGv]','security_name');"));
                 }
                 finally
                 {
@@ -64,6 +69,32 @@ namespace TALLENEX.GalveVo.UI.Tests
                         UiSiteFixture.Execute(connection, "DELETE FROM adm.rules WHERE master_rule_id IN (SELECT a.rule_id FROM adm.rule_set_assigment a JOIN adm.rule_set s ON s.ruleset_id = a.ruleset_id WHERE s.ruleset_name = @name); "
                             + "DELETE FROM adm.rule_set_assigment WHERE ruleset_id IN (SELECT ruleset_id FROM adm.rule_set WHERE ruleset_name = @name); DELETE FROM adm.rule_set WHERE ruleset_name = @name", "@name", name);
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The mapping review (tab 881): with a source entity ticked, Apply lists its mappings; Clear unticks it.
+        /// </summary>
+        [Fact]
+        public void MappingReviewAppliesTheTickedSourceEntityAndClearUnticksIt()
+        {
+            var mapping = MappingMatchingTests.CreateMapping(_site.SignIn());
+            const string Box = "return row('[id$=_SrcTl]','mm_feed').querySelector('input[type=checkbox]')";
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=881");
+                    chromium.Run(Row + "(function(){" + Box + ";})().click();document.querySelector('input[value=Apply]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_MapDtlGv]','" + mapping.Item3 + "');"));
+                    chromium.Run("document.querySelector('input[value=Clear]').click();");
+                    chromium.WaitFor(() => !(bool)chromium.Run(Row + Box + ".checked;"));
+                }
+                finally
+                {
+                    MappingMatchingTests.DeleteMapping(mapping.Item1);
                 }
             }
         }
