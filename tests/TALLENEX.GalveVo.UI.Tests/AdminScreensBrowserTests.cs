@@ -10,7 +10,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         // Marks an element, so a wait can tell when a callback has drawn it again.
         private const string Mark = "document.querySelector(arguments[0]).setAttribute('data-old','1');";
         private const string Redrawn = "var e=document.querySelector(arguments[0]);return !!e&&!e.hasAttribute('data-old');";
-        private const string Choose = "var choose=function(f,t){for(var i=0;i<f.options.length;i++)if(f.options[i].text.trim()==t)f.selectedIndex=i;f.dispatchEvent(new Event('change'));};";
+        private const string Choose = MappingAdminBrowserTests.Choose;
 
         private readonly UiSiteFixture _site;
 

@@ -12,7 +12,7 @@ namespace TALLENEX.GalveVo.UI.Tests
     {
         private const string Tree = "var row=function(t,rule){return Array.prototype.filter.call(document.querySelectorAll('[id$=_ruleTree] tr'),function(r){"
                                     + "return r.innerText.trim().endsWith(t)&&!!r.querySelector('[vItem]')==rule;})[0];};";
-        internal const string Choose = "var choose=function(f,t){for(var i=0;i<f.options.length;i++)if(f.options[i].text.trim()==t)f.selectedIndex=i;f.dispatchEvent(new Event('change'));};";
+        internal const string Choose = MappingAdminBrowserTests.Choose;
         internal const string Link = "var link=function(t){return Array.prototype.filter.call(document.querySelectorAll('[id$=_grdMatchRules] a'),function(a){return a.textContent.trim()==t;})[0];};";
         private const string Content = "return document.querySelector('[id$=_contentCBP]').innerText;";
 
