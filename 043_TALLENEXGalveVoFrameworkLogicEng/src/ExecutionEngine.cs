@@ -212,6 +212,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                     return this.ExecuteRule(rule, parameters);
                 case ParameterType.Static:
                 case ParameterType.Literal:
+                case ParameterType.InputValue:
                     return ruleEntry.Text;
                 case ParameterType.Attribute:
                 case ParameterType.AttributeName:

@@ -43,6 +43,19 @@ namespace TALLENEX.GalveVo.Service.Composition.Tests
             Assert.Equal(expected, Convert.ToString(engine.Execute(stored.Columns.Single().ColumnRuleEntry)));
         }
 
+        // A column given a fixed value (the column rule menu's Fixed value, an InputValue entry) is stored and read back,
+        // and composes that value as RecordProcessor runs its column.
+        [Fact]
+        public void FixedValueColumnComposesItsValue()
+        {
+            var rule = new CompositionRule("Bonds");
+            rule.Columns.Add(new CompositionRuleColumn { Name = "Currency", CompositionAttributeName = "currency", ColumnOrder = 1, ColumnRuleEntry = new RuleEntry(ParameterType.InputValue, "EUR") });
+
+            var stored = new CompositionRule(rule.AsLogicRule());
+
+            Assert.Equal("EUR", Convert.ToString(new ExecutionEngine(new RulesCache()).Execute(stored.Columns.Single().ColumnRuleEntry)));
+        }
+
         // Entries are read by position; a rule stored before the focus attribute group and the matching qualities were
         // written ends after its entities, and reading it keeps the configured qualities (App.config: 2 and 1).
         [Fact]
