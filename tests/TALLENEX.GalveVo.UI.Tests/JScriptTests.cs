@@ -55,12 +55,51 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
-        // A function of the function list with its script and one Number parameter; its id.
-        internal static int AddFunction(string name, string script, string parameter)
+        /// <summary>In the browser: a click on a test row starts its edit, a value that is no number is refused, and Run passes the values entered.</summary>
+        [Fact]
+        public void FunctionBuilderTestRowsTakeTheValuesThatRunPasses()
+        {
+            var id = AddFunction("uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8), "%1 + %2", "a", "b");
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pop_function_builder.aspx?funcid=" + id);
+                chromium.Run("document.querySelector('[id$=_btnTest]').click();");
+                chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('[id$=_grdTest]').innerText.indexOf('click to enter value')>=0;"));
+                EnterTestValue(chromium, 0, "x");
+                chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('[id$=_grdTest]').innerText.indexOf('Value must be valid number or decimal')>=0;"));
+                EnterTestValue(chromium, -1, "2");
+                EnterTestValue(chromium, 1, "40");
+                chromium.WaitFor(() => (bool)chromium.Run("return !document.querySelector('[id$=_grdTest_DXEditFormTable]')&&document.querySelector('[id$=_grdTest_DXMainTable]').rows[2].cells[1].textContent=='40';"));
+                chromium.Run("Array.prototype.filter.call(document.getElementById('popupTestFunction').querySelectorAll('input,button'),function(b){return (b.value||b.textContent)=='Run';})[0].click();");
+                chromium.WaitFor(() => (string)chromium.Run("return document.querySelector('[id$=_txtTestResult_I]').value;") == "42");
+            }
+        }
+
+        // Clicks the test grid's row once no row is in edit (-1: the row in edit stays), types the value into its Value editor and clicks Update.
+        private static void EnterTestValue(Chromium chromium, int row, string value)
+        {
+            if (row >= 0)
+            {
+                chromium.WaitFor(() => (bool)chromium.Run("return !document.querySelector('[id$=_grdTest_DXEditFormTable]');"));
+                chromium.Run("document.querySelector('[id$=_grdTest_DXMainTable]').rows[1+arguments[0]].click();", row);
+            }
+            chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('[id$=_grdTest_DXEditor1_I]');"));
+            chromium.Run("document.querySelector('[id$=_grdTest_DXEditor1_I]').value=arguments[0];"
+                         + "Array.prototype.filter.call(document.querySelectorAll('[id$=_grdTest] a'),function(a){return a.textContent=='Update';})[0].click();", value);
+        }
+
+        // A function of the function list with its script and Number parameters; its id.
+        internal static int AddFunction(string name, string script, params string[] parameters)
         {
             var function = new ExpressionRule(name, ResultType.Number) { Script = script, Process = "Global", SubProcess = "Function" };
             function.BaseRule.Label = name;
-            function.SetExpectedParameters(new List<IExpectedParameter> { new ExpectedParameter(parameter, 1, ResultType.Number, false) });
+            var expected = new List<IExpectedParameter>();
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                expected.Add(new ExpectedParameter(parameters[i], i + 1, ResultType.Number, false));
+            }
+            function.SetExpectedParameters(expected);
             return new LogicEngineAdmin(DDLService.GetDefaultConnectionString()).AddRule(function.AsLogicRule(), "uitest");
         }
     }

@@ -66,6 +66,8 @@ namespace DevExpress.Web.ASPxGridView
 
         // data of this request
         List<object> dataRows;
+        /// <summary>The rows a grid bound to a DataSource object was bound to, posted with its state (the row cache).</summary>
+        List<object> cachedRows;
         List<GridRow> visibleRows;
         string parsedFilterText;
         CriteriaOperator parsedFilter;
@@ -337,7 +339,7 @@ namespace DevExpress.Web.ASPxGridView
                         GenerateColumns();
                     }
                     else
-                        return new List<object>();
+                        return cachedRows ?? new List<object>();
                 }
                 return dataRows;
             }
@@ -1320,6 +1322,17 @@ namespace DevExpress.Web.ASPxGridView
                 }
             }
             ApplyClientState(state, false);
+            if (state.TryGetValue("r", out value) && value != null && !HasDataSource)
+            {
+                // The rows cached when the grid was bound, for a request that does not bind it: their fields as a table's rows.
+                var table = new System.Data.DataTable();
+                foreach (var field in ((IEnumerable)value).Cast<IDictionary<string, object>>().SelectMany(r => r.Keys).Distinct())
+                    table.Columns.Add(field, typeof(object));
+                foreach (IDictionary<string, object> row in (IEnumerable)value)
+                    table.Rows.Add(table.Columns.Cast<System.Data.DataColumn>().Select(c => row.ContainsKey(c.ColumnName) ? row[c.ColumnName] : null).ToArray());
+                cachedRows = table.DefaultView.Cast<object>().ToList();
+                InvalidateRows();
+            }
             if (state.TryGetValue("f", out value))
             {
                 int focused = Convert.ToInt32(value, CultureInfo.InvariantCulture);
@@ -2048,6 +2061,7 @@ namespace DevExpress.Web.ASPxGridView
         TableRow CreateTextRow(GridViewRowType type, int span, string text, string cssClass)
         {
             var row = new GridViewTableRow(type, -1, null) { CssClass = cssClass };
+            table.Rows.Add(row);
             row.Cells.Add(new TableCell { ColumnSpan = span, Text = HttpUtility.HtmlEncode(text) });
             return row;
         }
@@ -2155,6 +2169,17 @@ namespace DevExpress.Web.ASPxGridView
             if (settings.ShowStatusBar && statusBarContainer != null)
                 statusBarContainer.RenderControl(writer);
             var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedRowIndex }, { "n", IsNewRowEditing }, { "e", EditingKey }, { "d", expandedDetailKeys.ToArray() }, { "p", DataHelper.SelectParametersState(this, DataSourceID) } };
+            // As the control keeps the rows it shows (its row cache): those of a DataSource object when they fit on one page, by
+            // the fields of its columns; a value of another type than a simple one as its text.
+            if (string.IsNullOrEmpty(DataSourceID) && (DataSource != null || cachedRows != null) && PageCount == 1)
+            {
+                var fields = DataColumns.Select(c => c.FieldName).Concat(new[] { KeyFieldName }).Where(f => !string.IsNullOrEmpty(f)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+                state["r"] = DataRows.Select(r => fields.ToDictionary(f => f, f =>
+                {
+                    object v = Normalize(DataHelper.GetValue(r, f));
+                    return v == null || v is string || v is DateTime || v is decimal || v is Enum || v.GetType().IsPrimitive ? v : Convert.ToString(v, CultureInfo.InvariantCulture);
+                })).ToArray();
+            }
             writer.AddAttribute(HtmlTextWriterAttribute.Type, "hidden");
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_State");
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
