@@ -1159,10 +1159,11 @@ namespace DevExpress.Web.ASPxEditors
         public override object Value
         {
             get { var item = SelectedItem; return item != null ? item.Value : postedValue != null ? data.ConvertValue(postedValue) : (DropDownStyle == DropDownStyle.DropDown && base.Text.Length > 0 ? base.Text : null); }
-            set { postedValue = null; SelectedIndex = Items.IndexOfValue(data.ConvertValue(value)); }
+            set { SelectedIndex = Items.IndexOfValue(data.ConvertValue(value)); postedValue = Items.Count == 0 && value != null ? Convert.ToString(value, CultureInfo.InvariantCulture) : null; }
         }
 
-        // The value posted with an item the view state does not hold (a callback listed the items): selected when they are bound.
+        // The value posted with an item the view state does not hold (a callback listed the items), or set before the items
+        // were bound: selected when they are bound.
         string postedValue;
 
         public override void DataBind()

@@ -79,6 +79,8 @@ namespace DevExpress.Web.ASPxGridView
         GridViewStatusBarTemplateContainer statusBarContainer;
         GridViewEditFormTemplateContainer editFormContainer;
         string editFormContainerKey;
+        // The row whose edit form the client posted (its editors' values are in the form).
+        string postedEditKey;
         Control editFormControl;
         readonly Dictionary<string, GridViewDataItemTemplateContainer> cellContainers = new Dictionary<string, GridViewDataItemTemplateContainer>();
         /// <summary>Keys of the data rows shown, by visible index, for the client's SelectRowOnPage.</summary>
@@ -279,17 +281,23 @@ namespace DevExpress.Web.ASPxGridView
         protected override void PerformDataBinding(IEnumerable data)
         {
             dataRows = data.Cast<object>().ToList();
-            GenerateColumns();
+            GenerateColumns(data as System.Data.DataView);
             InvalidateRows();
             ChildControlsCreated = false;
             EnsureChildControls();
         }
 
-        /// <summary>Adds a column per field of the rows when AutoGenerateColumns is on and no column is defined.</summary>
-        void GenerateColumns()
+        /// <summary>Adds a column per field of the rows (of a bound table's view, also without rows) when AutoGenerateColumns is on and no column is defined.</summary>
+        void GenerateColumns(System.Data.DataView view = null)
         {
             if (!AutoGenerateColumns || columns.Count > 0)
                 return;
+            if (view != null)
+            {
+                foreach (System.Data.DataColumn column in view.Table.Columns)
+                    columns.Add(new GridViewDataTextColumn { FieldName = column.ColumnName });
+                return;
+            }
             var first = dataRows.FirstOrDefault();
             if (first == null)
                 return;
@@ -1320,6 +1328,7 @@ namespace DevExpress.Web.ASPxGridView
                 }
             }
             ApplyClientState(state, false);
+            postedEditKey = CurrentEditKey;
             if (state.TryGetValue("f", out value))
             {
                 int focused = Convert.ToInt32(value, CultureInfo.InvariantCulture);
@@ -1928,6 +1937,10 @@ namespace DevExpress.Web.ASPxGridView
                     Controls.Remove(editFormContainer);
                     formCell.Controls.Add(editFormContainer);
                     editFormContainer.DataBind();
+                    // A grid in a control loaded late (in Page_Load) reads the posted row after the post data of its
+                    // form's editors was passed over: a form built for that row gets it, for a callback from inside it.
+                    if (editFormContainerKey == postedEditKey)
+                        LoadPostedValues(editFormContainer);
                     if (HtmlEditFormCreated != null)
                         HtmlEditFormCreated(this, new ASPxGridViewEditFormEventArgs(editFormContainer));
                 }
