@@ -9,12 +9,12 @@ using Xunit;
 namespace GalveVo.Services.Tests
 {
     /// <summary>
-    /// Serves the services/ site with serve.sh on 127.0.0.1:8090 (the port App.config's endpoints name) for the
+    /// Serves the services/ site with serve.sh on 127.0.0.1:8093 (the port App.config's endpoints name) for the
     /// tests of this class, and stops it afterwards.
     /// </summary>
     public class ServicesSiteFixture : IDisposable
     {
-        private const string Port = "8090";
+        private const string Port = "8093";
 
         private readonly string _root;
 
