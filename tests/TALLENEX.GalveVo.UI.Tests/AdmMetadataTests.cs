@@ -65,6 +65,48 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// A tag rule for distribution whose where clause is wrong is opened with Edit, corrected and verified in headless
+        /// Chromium: the preview (TaggerService on the services site) shows the columns of adm.override, not the syntax error.
+        /// </summary>
+        [Fact]
+        public void TagRuleVerifyPreviewsTheEntityForTheCorrectedWhereClause()
+        {
+            const string Panel = "return document.querySelector('[id*=_previewGridPanel]').innerText;";
+            var name = "tag" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                UiSiteFixture.Execute(connection, "INSERT INTO adm.tag_type (tag_type_name, locked) VALUES (@name, 0) "
+                                    + "INSERT INTO adm.tag (tag_type_id, tag_label, tag_data) SELECT tag_type_id, @name, 'x' FROM adm.tag_type WHERE tag_type_name = @name "
+                                    + "INSERT INTO adm.tag_rule (entity_name, where_clause, tag_id, active, rule_type_id, tag_rule_name) "
+                                    + "SELECT 'adm.override', '1 = = 1', tag_id, 1, 37, @name FROM adm.tag WHERE tag_label = @name", "@name", name);
+                try
+                {
+                    _site.Serve("start services 8090");
+                    using (var chromium = new Chromium(_site))
+                    {
+                        chromium.SignIn();
+                        chromium.Go("pagACInvest.aspx?tabid=1230");
+                        chromium.Run(MappingAdminBrowserTests.Row + "Array.prototype.filter.call(row('[id$=_ASPxGridView1]',arguments[0]).querySelectorAll('a'),function(a){return a.innerText.trim()=='Edit';})[0].click();", name);
+                        chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('textarea[name$=whereClause]');"));
+                        chromium.Run("document.querySelector('[id*=_previewGridPanel]').setAttribute('data-old','1');"
+                                     + "document.querySelector('textarea[name$=whereClause]').value='1 = 1';document.querySelector('input[name$=btnVerify]').click();");
+                        chromium.WaitFor(() => (bool)chromium.Run("var p=document.querySelector('[id*=_previewGridPanel]');return !!p&&!p.hasAttribute('data-old');"));
+
+                        var preview = (string)chromium.Run(Panel);
+                        Assert.Contains("override_id", preview);
+                        Assert.DoesNotContain("Incorrect syntax", preview);
+                    }
+                }
+                finally
+                {
+                    _site.Serve("stop 8090");
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.tag_rule WHERE tag_rule_name = @name DELETE FROM adm.tag WHERE tag_label = @name "
+                                        + "DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", name);
+                }
+            }
+        }
+
+        /// <summary>
         /// Loading a view of a composition offers the view's columns (read through adm.composition_view_description);
         /// choosing them all and showing the results stores the chosen columns for the user.
         /// </summary>

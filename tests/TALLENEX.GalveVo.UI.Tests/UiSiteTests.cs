@@ -152,7 +152,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             DeleteUser(UserName);
         }
 
-        private void Serve(string arguments)
+        /// <summary>Runs serve.sh with the arguments (e.g. the services site some screens call, on the port the site's Web.config names).</summary>
+        internal void Serve(string arguments)
         {
             var start = new ProcessStartInfo("bash", "serve.sh " + arguments) { WorkingDirectory = Root, UseShellExecute = false };
             using (var process = Process.Start(start))
