@@ -31,9 +31,15 @@
 </dxwgv:ASPxGridView>
 <asp:SqlDataSource ID="SqlDataSrcUsersGroups" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient"
     SelectCommand="SELECT UserGroupId, inGroup, [Group], Users.userId, fullName FROM UserGroup, Users, Groups WHERE Users.userId = UserGroup.userId AND UserGroup.GroupId = Groups.GroupId ORDER BY Users.userId" />
-<dxwtl:ASPxTreeList ID="treeGroups" runat="server" DataSourceID="SqlDataSourceGroup" KeyFieldName="GroupID" ParentFieldName="ParentGroupID" OnNodeInserting="treeGroups_NodeInserting">
+<%-- New adds a top-level group, a group's New one under it (numbered by treeGroups_NodeInserting). --%>
+<dxe:ASPxButton ID="btnNewGroup" runat="server" Text="New" AutoPostBack="False">
+  <ClientSideEvents Click="function(s,e){treeGroups.StartEditNewNode('');}" />
+</dxe:ASPxButton>
+<dxwtl:ASPxTreeList ID="treeGroups" runat="server" ClientInstanceName="treeGroups" DataSourceID="SqlDataSourceGroup" KeyFieldName="GroupID" ParentFieldName="ParentGroupID" OnNodeInserting="treeGroups_NodeInserting">
   <Columns>
-    <dxwtl:TreeListDataColumn FieldName="Group" Caption="Group" />
+    <dxwtl:TreeListDataColumn FieldName="Group" Caption="Group">
+      <DataCellTemplate><%# Server.HtmlEncode(Container.Text) %> <a href="javascript:void(0)" onclick="treeGroups.StartEditNewNode('<%# Container.NodeKey %>');">New</a></DataCellTemplate>
+    </dxwtl:TreeListDataColumn>
   </Columns>
 </dxwtl:ASPxTreeList>
 <asp:SqlDataSource ID="SqlDataSourceGroup" runat="server" ConnectionString="<%$ ConnectionStrings:DefaultConnectionString %>" ProviderName="System.Data.SqlClient"

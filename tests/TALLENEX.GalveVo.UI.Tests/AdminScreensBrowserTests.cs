@@ -107,6 +107,55 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// Users and groups: New adds a group (its name, Update), the group's New one under it, and the tab opened again lists
+        /// both, the second under the first.
+        /// </summary>
+        [Fact]
+        public void GroupAndOneUnderItAddedWithNewAreListedWhenTheTabOpensAgain()
+        {
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            string desk = "desk " + suffix, child = "fx desk " + suffix;
+            const string Tree = "[id$=_treeGroups]";
+            const string Name = "var t=document.querySelector(arguments[0]);t.querySelector('input[type=text]').value=arguments[1];"
+                              + "Array.prototype.filter.call(t.querySelectorAll('a'),function(a){return a.innerText.trim()=='Update';})[0].click();";
+            const string Listed = "return document.querySelector(arguments[0]).innerText;";
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=955");
+                    chromium.Run(Mark + "document.querySelector('input[id$=_btnNewGroup]').click();", Tree);
+                    chromium.WaitFor(() => (bool)chromium.Run(Redrawn, Tree));
+                    chromium.Run(Name, Tree, desk);
+                    chromium.WaitFor(() => ((string)chromium.Run(Listed, Tree)).Contains(desk));
+
+                    chromium.Run(MappingAdminBrowserTests.Row + Mark + "row(arguments[0],arguments[1]).querySelector('a[onclick*=StartEditNewNode]').click();", Tree, desk);
+                    chromium.WaitFor(() => (bool)chromium.Run(Redrawn, Tree));
+                    chromium.Run(Name, Tree, child);
+                    chromium.WaitFor(() => ((string)chromium.Run(Listed, Tree)).Contains(child));
+
+                    chromium.Go("pagACInvest.aspx?tabid=955");
+                    var listed = (string)chromium.Run(Listed, Tree);
+                    Assert.Contains(desk, listed);
+                    Assert.Contains(child, listed);
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        Assert.Equal(1L, Convert.ToInt64(UiSiteFixture.Scalar(connection, "SELECT COUNT(*) FROM Groups c JOIN Groups p ON p.GroupID = c.ParentGroupID WHERE c.[Group] = @child AND p.[Group] = @desk AND p.ParentGroupID IS NULL",
+                            "@child", child, "@desk", desk)));
+                    }
+                }
+                finally
+                {
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        UiSiteFixture.Execute(connection, "DELETE FROM Groups WHERE [Group] IN (@desk, @child)", "@desk", desk, "@child", child);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Process permissions: a role added in the roles grid (New, its name and order, Update) gets its column in the process
         /// tree, which the grid's answer has refresh.
         /// </summary>
