@@ -48,12 +48,13 @@
                                 ContextMenu="function(s,e){if(s.cpData[e.objectKey]!=2)return;e.htmlEvent.preventDefault();popMenuNavigationTree.cpKey=e.objectKey;popMenuNavigationTree.ShowAtPos(e.htmlEvent.pageX,e.htmlEvent.pageY);}"
                                 EndDragNode="function(s,e){var k=s.GetNodeKeyByRow(e.targetElement);if(k!=null&&k!=e.nodeKey)tree.PerformCallback('reorder:'+e.nodeKey+':'+k);}" />
                             </dxwtl:ASPxTreeList>
-                            <%-- A set's menu (a right click on it): Edit opens the set in the add-set popup. --%>
+                            <%-- A set's menu (a right click on it): Edit opens the set in the add-set popup, Delete deletes it (tree_NodeDeleting). --%>
                             <dxm:ASPxPopupMenu ID="popMenuNavigationTree" runat="server" ClientInstanceName="popMenuNavigationTree">
                               <Items>
                                 <dxm:MenuItem Name="edit" Text="Edit" />
+                                <dxm:MenuItem Name="delete" Text="Delete" />
                               </Items>
-                              <ClientSideEvents ItemClick="function(s,e){s.Hide();popAddMappingSet.Show();cbpNewMappingRuleSet.PerformCallback('edit~'+s.cpKey);}" />
+                              <ClientSideEvents ItemClick="function(s,e){s.Hide();if(e.item.name=='delete'){tree.DeleteNode(s.cpKey);return;}popAddMappingSet.Show();cbpNewMappingRuleSet.PerformCallback('edit~'+s.cpKey);}" />
                             </dxm:ASPxPopupMenu>
                           </dxp:PanelContent>
                         </PanelCollection>

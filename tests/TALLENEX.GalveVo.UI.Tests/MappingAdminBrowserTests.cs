@@ -31,15 +31,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 try
                 {
-                    chromium.SignIn();
-                    chromium.Go("pagACInvest.aspx?tabid=882");
-                    chromium.Run("document.querySelector('input[value=\"Add mapping set\"]').click();");
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(cbxPopSchema.id).innerText.indexOf('mm_src')>=0;"));
-                    chromium.Run(Choose + "if(cbxPopSchema.GetText()!='mm_src')choose(document.getElementById(cbxPopSchema.id+'_I'),'mm_src');");
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lbPopEntity.id).innerText.indexOf('mm_feed')>=0;"));
-                    chromium.Run(Choose + "choose(document.getElementById(lbPopEntity.id+'_I'),'mm_feed');document.getElementById(txtMappingSetName.id+'_I').value=arguments[0];"
-                                 + "document.querySelector('input[value=Add]').click();", name);
-                    chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_tree]',arguments[0]);", name));
+                    AddSet(chromium, name);
                     OpenSet(chromium, name);
 
                     chromium.Run(Choose + "choose(document.querySelector('select[id$=_cboDestinationEntity_I]'),'mm_security');");
@@ -97,6 +89,54 @@ namespace TALLENEX.GalveVo.UI.Tests
                     MappingMatchingTests.DeleteMapping(mapping.Item1);
                 }
             }
+        }
+
+        /// <summary>
+        /// A set's right-click menu: Delete deletes the set (tree_NodeDeleting), and the tab opened again lists it no more.
+        /// </summary>
+        [Fact]
+        public void MappingSetDeletedFromItsMenuIsGoneWhenTheTabOpensAgain()
+        {
+            TestModel.SourceEntity();
+            var name = "Set " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            const string Listed = Row + "return !!row('[id$=_tree]',arguments[0]);";
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    AddSet(chromium, name);
+                    chromium.Go("pagACInvest.aspx?tabid=882");
+                    chromium.WaitFor(() => (bool)chromium.Run(Listed, name));
+                    chromium.Run(Row + "row('[id$=_tree]',arguments[0]).dispatchEvent(new MouseEvent('contextmenu',{bubbles:true,cancelable:true}));"
+                                 + "Array.prototype.filter.call(document.getElementById(popMenuNavigationTree.id).querySelectorAll('a'),function(a){return a.textContent.trim()=='Delete';})[0].click();", name);
+                    chromium.WaitFor(() => !(bool)chromium.Run(Listed, name));
+                    Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rule_set WHERE ruleset_name = @name", name)));
+
+                    chromium.Go("pagACInvest.aspx?tabid=882");
+                    Assert.False((bool)chromium.Run(Listed, name));
+                }
+                finally
+                {
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        UiSiteFixture.Execute(connection, "DELETE FROM adm.rule_set WHERE ruleset_name = @name", "@name", name);
+                    }
+                }
+            }
+        }
+
+        // Signs in and adds a set of mm_src.mm_feed through Add mapping set's popup; the tree then lists it.
+        private static void AddSet(Chromium chromium, string name)
+        {
+            chromium.SignIn();
+            chromium.Go("pagACInvest.aspx?tabid=882");
+            chromium.Run("document.querySelector('input[value=\"Add mapping set\"]').click();");
+            chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(cbxPopSchema.id).innerText.indexOf('mm_src')>=0;"));
+            chromium.Run(Choose + "if(cbxPopSchema.GetText()!='mm_src')choose(document.getElementById(cbxPopSchema.id+'_I'),'mm_src');");
+            chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lbPopEntity.id).innerText.indexOf('mm_feed')>=0;"));
+            chromium.Run(Choose + "choose(document.getElementById(lbPopEntity.id+'_I'),'mm_feed');document.getElementById(txtMappingSetName.id+'_I').value=arguments[0];"
+                         + "document.querySelector('input[value=Add]').click();", name);
+            chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_tree]',arguments[0]);", name));
         }
 
         // A click on the set's entity and then on the set (a click on the focused node moves no focus and loads nothing).
