@@ -198,6 +198,29 @@
                                                   <ClientSideEvents Click="function(s,e){cbpFtpLocation.PerformCallback('ftplocclear~1');}" />
                                                 </dxe:ASPxButton>
                                                 <dxwgv:ASPxGridView ID="grdFtpLocs" runat="server" DataSourceID="dsFTPLocs" KeyFieldName="LocationId" OnHtmlEditFormCreated="GrdFtpLocsHtmlEditFormCreated" OnRowInserting="GrdFtpLocsRowInserting" OnRowUpdating="GrdFtpLocsRowUpdating">
+                                                  <Columns>
+                                                    <dxwgv:GridViewCommandColumn NewButton-Visible="True" EditButton-Visible="True" />
+                                                    <dxwgv:GridViewDataTextColumn FieldName="Name" PropertiesTextEdit-ConvertEmptyStringToNull="False" />
+                                                    <dxwgv:GridViewDataTextColumn FieldName="HostName" Caption="Host" PropertiesTextEdit-ConvertEmptyStringToNull="False" />
+                                                    <dxwgv:GridViewDataTextColumn FieldName="Port" PropertiesTextEdit-ConvertEmptyStringToNull="False" />
+                                                    <dxwgv:GridViewDataTextColumn FieldName="UserName" Caption="User" PropertiesTextEdit-ConvertEmptyStringToNull="False" />
+                                                    <dxwgv:GridViewDataTextColumn FieldName="Password" Visible="False" EditFormSettings-Visible="True" PropertiesTextEdit-ConvertEmptyStringToNull="False" />
+                                                    <dxwgv:GridViewDataTextColumn FieldName="FtpFolderName" Caption="Folder" PropertiesTextEdit-ConvertEmptyStringToNull="False" />
+                                                    <dxwgv:GridViewDataComboBoxColumn FieldName="Mode" Visible="False" EditFormSettings-Visible="True">
+                                                      <PropertiesComboBox>
+                                                        <Items>
+                                                          <dxe:ListEditItem Text="Passive" Value="Passive" />
+                                                          <dxe:ListEditItem Text="Active" Value="Active" />
+                                                        </Items>
+                                                      </PropertiesComboBox>
+                                                    </dxwgv:GridViewDataComboBoxColumn>
+                                                    <dxwgv:GridViewDataTextColumn FieldName="EncryptionType" Visible="False" EditFormSettings-Visible="True" PropertiesTextEdit-ConvertEmptyStringToNull="False" />
+                                                    <dxwgv:GridViewDataTextColumn FieldName="DecryptionKey" Visible="False" EditFormSettings-Visible="True" PropertiesTextEdit-ConvertEmptyStringToNull="False" />
+                                                    <dxwgv:GridViewDataCheckColumn FieldName="Uuencode" Visible="False" EditFormSettings-Visible="True" />
+                                                    <dxwgv:GridViewDataCheckColumn FieldName="ZipFlag" Visible="False" EditFormSettings-Visible="True" />
+                                                    <dxwgv:GridViewDataCheckColumn FieldName="UnzipFirstFlag" Visible="False" EditFormSettings-Visible="True" />
+                                                    <dxwgv:GridViewDataCheckColumn FieldName="Enabled" Visible="False" EditFormSettings-Visible="True" />
+                                                  </Columns>
                                                   <SettingsBehavior AllowSelectSingleRowOnly="true" AllowSelectByRowClick="true" />
                                                   <ClientSideEvents SelectionChanged="function(s,e){cbpFtpLocation.PerformCallback('ftplocselect~1');}" />
                                                 </dxwgv:ASPxGridView>

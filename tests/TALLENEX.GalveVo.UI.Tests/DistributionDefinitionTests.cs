@@ -232,6 +232,42 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// In the browser the FTP grid's New adds a location from its edit form (name, host, port, user, folder, mode, enabled),
+        /// which the grid then lists, and its Edit changes the location's folder.
+        /// </summary>
+        [Fact]
+        public void AnFtpLocationAddedInTheFtpGridIsListedAndItsEditChangesItsFolder()
+        {
+            var name = "uiftploc" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            const string Field = "var field=function(c){var r=Array.prototype.filter.call(document.querySelectorAll('[id$=_grdFtpLocs] tr'),function(r){return r.cells.length==2&&r.cells[0].innerText.trim()==c+':';})[0];return r&&r.querySelector('input,select');};";
+            const string Update = "Array.prototype.filter.call(document.querySelectorAll('[id$=_grdFtpLocs] a'),function(a){return a.textContent=='Update';})[0].click();";
+            using (var connection = UiSiteFixture.OpenDatabase())
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    Start(chromium, name, "FTP");
+                    chromium.Run("Array.prototype.filter.call(document.querySelectorAll('[id$=_grdFtpLocs] a'),function(a){return a.textContent=='New';})[0].click();");
+                    chromium.WaitFor(() => (bool)chromium.Run(Field + "return !!field('Folder');"));
+                    chromium.Run(Field + MappingAdminBrowserTests.Choose + "field('Name').value=arguments[0];field('Host').value='127.0.0.1';field('Port').value='21';field('User').value='feed';"
+                        + "field('Folder').value='/out';choose(field('Mode'),'Passive');field('Enabled').click();" + Update, name);
+                    chromium.WaitFor(() => (bool)chromium.Run(MappingAdminBrowserTests.Row + "var r=row('[id$=_grdFtpLocs]',arguments[0]);return !!r&&r.innerText.indexOf('/out')>=0;", name));
+                    Assert.NotNull(UiSiteFixture.Scalar(connection, "SELECT location_id FROM adm.Ftp_location WHERE name = @name AND host_name = '127.0.0.1' AND port = '21' AND user_name = 'feed' AND ftp_folder_name = '/out'", "@name", name));
+
+                    chromium.Run(MappingAdminBrowserTests.Row + "Array.prototype.filter.call(row('[id$=_grdFtpLocs]',arguments[0]).querySelectorAll('a'),function(a){return a.textContent=='Edit';})[0].click();", name);
+                    chromium.WaitFor(() => "/out".Equals(chromium.Run(Field + "var f=field('Folder');return f&&f.value;")));
+                    chromium.Run(Field + "field('Folder').value='/out2';" + Update);
+                    chromium.WaitFor(() => (bool)chromium.Run(MappingAdminBrowserTests.Row + "var r=row('[id$=_grdFtpLocs]',arguments[0]);return !!r&&r.innerText.indexOf('/out2')>=0;", name));
+                    Assert.Equal("/out2", UiSiteFixture.Scalar(connection, "SELECT ftp_folder_name FROM adm.Ftp_location WHERE name = @name", "@name", name));
+                }
+                finally
+                {
+                    UiSiteFixture.Scalar(connection, "DELETE FROM adm.Ftp_location WHERE name = @name", "@name", name);
+                }
+            }
+        }
+
+        /// <summary>
         /// In the browser the database storage's Integrated security box hides the login and password (StorageDetail's
         /// cbpDBview); the distribution is saved with the database's server type, server, database and table, which it
         /// shows when chosen again.

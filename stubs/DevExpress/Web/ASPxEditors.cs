@@ -1761,11 +1761,15 @@ namespace DevExpress.Web.ASPxEditors
         readonly ValidationSettings validationSettings = new ValidationSettings();
         readonly ClientSideEvents clientSideEvents = new ClientSideEvents();
 
+        public EditPropertiesBase() { ConvertEmptyStringToNull = true; }
+
         public ValidationSettings ValidationSettings { get { return validationSettings; } }
         public ClientSideEvents ClientSideEvents { get { return clientSideEvents; } }
         public string DisplayFormatString { get; set; }
         public string NullText { get; set; }
         public Unit Width { get; set; }
+        /// <summary>False: an empty text of the cell's editor is the value "" (not null) in the grid's NewValues.</summary>
+        public bool ConvertEmptyStringToNull { get; set; }
 
         /// <summary>Creates the editor that edits a cell of this kind.</summary>
         public virtual ASPxEdit CreateEditor()

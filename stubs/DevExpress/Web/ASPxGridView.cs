@@ -1001,6 +1001,8 @@ namespace DevExpress.Web.ASPxGridView
                 var editor = pair.Value;
                 LoadPostedValue(editor);
                 object value = editor.Value;
+                if (value == null && editor is ASPxTextEdit && !pair.Key.PropertiesEdit.ConvertEmptyStringToNull)
+                    value = string.Empty;
                 if (ParseValue != null)
                 {
                     var parse = new ASPxParseValueEventArgs(pair.Key.FieldName, value, oldRow == null ? null : KeyOf(oldRow));
