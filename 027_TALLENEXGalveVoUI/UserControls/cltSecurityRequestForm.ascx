@@ -86,9 +86,9 @@
                           <dxcp:ASPxCallbackPanel ID="cbpRequested" runat="server" ClientInstanceName="cbpRequested" OnCallback="cbpRequested_CallBack">
                             <PanelCollection>
                               <dxp:PanelContent ID="PanelContent7" runat="server">
-                                <dxwgv:ASPxGridView ID="grdRequestedItems" runat="server" OnInitNewRow="grdRequestedItems_InitNewRow" OnRowValidating="grdRequestedItems_RowValidating" OnProcessColumnAutoFilter="grdRequestedItems_ProcessColumnAutoFilter" OnCustomCallback="grdRequestedItems_CustomCallback" OnCancelRowEditing="grdRequestedItems_CancelRowEditing" OnCellEditorInitialize="grdRequestedItems_CellEditorInitialize" OnAutoFilterCellEditorInitialize="grdRequestedItems_AutoFilterCellEditorInitialize" OnHtmlRowCreated="grdRequestedItems_HtmlRowCreated" OnRowInserting="grdRequestedItems_RowInserting" OnRowUpdating="grdRequestedItems_RowUpdating" OnRowDeleting="grdRequestedItems_RowDeleting">
+                                <dxwgv:ASPxGridView ID="grdRequestedItems" runat="server" KeyFieldName="ac id" OnInitNewRow="grdRequestedItems_InitNewRow" OnRowValidating="grdRequestedItems_RowValidating" OnProcessColumnAutoFilter="grdRequestedItems_ProcessColumnAutoFilter" OnCustomCallback="grdRequestedItems_CustomCallback" OnCancelRowEditing="grdRequestedItems_CancelRowEditing" OnCellEditorInitialize="grdRequestedItems_CellEditorInitialize" OnAutoFilterCellEditorInitialize="grdRequestedItems_AutoFilterCellEditorInitialize" OnHtmlRowCreated="grdRequestedItems_HtmlRowCreated" OnRowInserting="grdRequestedItems_RowInserting" OnRowUpdating="grdRequestedItems_RowUpdating" OnRowDeleting="grdRequestedItems_RowDeleting">
                                   <Columns>
-                                    <dxwgv:GridViewCommandColumn NewButton-Visible="True" />
+                                    <dxwgv:GridViewCommandColumn NewButton-Visible="True" EditButton-Visible="True" DeleteButton-Visible="True" />
                                     <dxwgv:GridViewDataTextColumn FieldName="security_id" />
                                     <dxwgv:GridViewDataTextColumn FieldName="security" />
                                     <dxwgv:GridViewDataTextColumn FieldName="market_sector" />
@@ -309,7 +309,7 @@
     </dxp:PanelContent>
   </PanelCollection>
 </dxcp:ASPxCallbackPanel>
-<asp:ObjectDataSource ID="LupObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.GuiAttributeLookup" SelectMethod="SelectFromdreq" InsertMethod="Insert" OnInserting="LupObjDs_Inserting">
+<asp:ObjectDataSource ID="LupObjDs" runat="server" TypeName="TALLENEX.GalveVo.UI.GuiAttributeLookup" SelectMethod="SelectFromdreq" InsertMethod="Insert" UpdateMethod="Update" DeleteMethod="Delete" OnInserting="LupObjDs_Inserting">
   <UpdateParameters><asp:Parameter Name="id" /><asp:Parameter Name="name" /></UpdateParameters>
   <InsertParameters><asp:Parameter Name="schemaId" Type="Int64" /><asp:Parameter Name="name" /></InsertParameters>
 </asp:ObjectDataSource>
@@ -323,7 +323,7 @@
           <dxp:PanelContent ID="PanelContent16" runat="server">
             <dxwgv:ASPxGridView ID="Gv" runat="server" DataSourceID="LupObjDs" KeyFieldName="ID" OnPageIndexChanged="GV_PageIndexChanged" OnStartRowEditing="Gv_StartRowEditing" OnInitNewRow="Gv_InitNewRow" OnRowInserting="Gv_RowInserting" OnRowUpdating="Gv_RowUpdating" OnRowInserted="Gv_RowInserted" OnRowDeleted="Gv_RowDeleted" OnRowUpdated="Gv_RowUpdated">
               <Columns>
-                <dxwgv:GridViewCommandColumn NewButton-Visible="True" />
+                <dxwgv:GridViewCommandColumn NewButton-Visible="True" EditButton-Visible="True" DeleteButton-Visible="True" />
                 <dxwgv:GridViewDataTextColumn FieldName="Name" />
               </Columns>
               <SettingsBehavior AllowSelectByRowClick="True" AllowSelectSingleRowOnly="True" />

@@ -1819,8 +1819,9 @@ namespace DevExpress.Web.ASPxGridView
                 row.Attributes["onclick"] = StateScript("o.f=" + visibleIndex.ToString(CultureInfo.InvariantCulture) + ";")
                     + ClientEventScript(clientSideEvents.FocusedRowChanged)
                     + (settingsBehavior.ProcessFocusedRowChangedOnServer && Page != null ? Page.ClientScript.GetPostBackEventReference(this, "FOCUS|" + visibleIndex.ToString(CultureInfo.InvariantCulture)) + ";" : string.Empty);
+            // A click on a link of the row (its command buttons) does not select it.
             if (settingsBehavior.AllowSelectByRowClick && key != null)
-                row.Attributes["onclick"] += "window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'].SelectRowOnPage(" + visibleIndex.ToString(CultureInfo.InvariantCulture) + ",true);";
+                row.Attributes["onclick"] += "if(!event.target.closest('a'))window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'].SelectRowOnPage(" + visibleIndex.ToString(CultureInfo.InvariantCulture) + ",true);";
             // The client RowClick handler runs on a click on the row, given the grid and {visibleIndex}.
             if (clientSideEvents.RowClick.Length > 0)
                 row.Attributes["onclick"] += "(" + clientSideEvents.RowClick + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{visibleIndex:" + visibleIndex.ToString(CultureInfo.InvariantCulture) + "});";
