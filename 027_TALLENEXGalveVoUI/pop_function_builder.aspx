@@ -136,12 +136,26 @@
                         <dxrp:ASPxRoundPanel ID="parametersGroupBox" runat="server" />
                         <dxwgv:ASPxGridView ID="grdFunctionParameters" runat="server" ClientInstanceName="grdFunctionParameters" DataSourceID="dsFunctionParams" KeyFieldName="Order" OnCustomCallback="grdFunctionParameters_CustomCallback" OnRowValidating="grdFunctionParameters_RowValidating" OnInitNewRow="grdFunctionParameters_InitNewRow" OnRowInserting="grdFunctionParameters_RowInserting" OnRowUpdating="grdFunctionParameters_RowUpdating" OnRowDeleting="grdFunctionParameters_RowDeleting">
                           <Columns>
-                            <dxwgv:GridViewDataTextColumn FieldName="Order" />
+                            <dxwgv:GridViewCommandColumn NewButton-Visible="True" DeleteButton-Visible="True" />
+                            <dxwgv:GridViewDataTextColumn FieldName="Order" ReadOnly="True" />
                             <dxwgv:GridViewDataTextColumn FieldName="Description" />
-                            <dxwgv:GridViewDataTextColumn FieldName="Type" />
+                            <dxwgv:GridViewDataComboBoxColumn FieldName="Type">
+                              <PropertiesComboBox ValueType="System.Int32">
+                                <Items>
+                                  <dxe:ListEditItem Text="Text" Value="37" />
+                                  <dxe:ListEditItem Text="Number" Value="3" />
+                                  <dxe:ListEditItem Text="Date" Value="4" />
+                                  <dxe:ListEditItem Text="Logical" Value="0" />
+                                  <dxe:ListEditItem Text="Any" Value="10" />
+                                  <dxe:ListEditItem Text="ListOfText" Value="26" />
+                                  <dxe:ListEditItem Text="ListOfNumber" Value="25" />
+                                  <dxe:ListEditItem Text="ListOfAny" Value="24" />
+                                </Items>
+                              </PropertiesComboBox>
+                            </dxwgv:GridViewDataComboBoxColumn>
                           </Columns>
                           <SettingsBehavior AllowSelectByRowClick="True" />
-                          <ClientSideEvents EndCallback="function(s,e){cbpMenu.PerformCallback('refreshParameterMenu~1');}" />
+                          <ClientSideEvents RowDblClick="function(s,e){grdFunctionParameters.PerformCallback(e.visibleIndex);}" EndCallback="function(s,e){cbpMenu.PerformCallback('refreshParameterMenu~1');}" />
                         </dxwgv:ASPxGridView>
                         <dxe:ASPxButton ID="btnUp" runat="server" Text="Up" AutoPostBack="False">
                           <ClientSideEvents Click="function(s,e){grdFunctionParameters.PerformCallback('up');}" />

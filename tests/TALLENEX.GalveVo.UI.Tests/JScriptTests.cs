@@ -76,6 +76,43 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>In the browser: parameters added in the grid (a nameless one refused, one deleted) are saved with the function.</summary>
+        [Fact]
+        public void FunctionBuilderParametersAreAddedAndDeletedInTheGridAndSaved()
+        {
+            var id = AddFunction("uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8), "%1 + %2");
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pop_function_builder.aspx?funcid=" + id);
+                foreach (var name in new[] { "", "a", "x", "b" })
+                {
+                    if (name != "a")
+                    {
+                        chromium.WaitFor(() => (bool)chromium.Run("return !document.querySelector('[id$=_grdFunctionParameters_DXEditFormTable]');"));
+                        chromium.Run(ClickIn("grdFunctionParameters", "New"));
+                    }
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!document.querySelector('[id$=_grdFunctionParameters_DXEditor3_I]');"));
+                    chromium.Run("document.querySelector('[id$=_grdFunctionParameters_DXEditor2_I]').value=arguments[0];"
+                                 + "document.querySelector('[id$=_grdFunctionParameters_DXEditor3_I]').value='1';" + ClickIn("grdFunctionParameters", "Update"), name);
+                    if (name == "")
+                        chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('[id$=_grdFunctionParameters]').textContent.indexOf('Unable to commit changes - Name is  required')>=0;"));
+                }
+                chromium.WaitFor(() => (bool)chromium.Run("return !document.querySelector('[id$=_grdFunctionParameters_DXEditFormTable]')&&document.querySelector('[id$=_grdFunctionParameters_DXMainTable]').rows.length==4;"));
+                chromium.Run("document.querySelector('[id$=_grdFunctionParameters_DXMainTable]').rows[2].querySelectorAll('a')[1].click();");
+                chromium.WaitFor(() => Convert.ToInt32(chromium.Run("return document.querySelector('[id$=_grdFunctionParameters_DXMainTable]').rows.length;")) == 3);
+                chromium.Run(ClickIn("mnuToolbarMain", "Save"));
+                var engine = new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
+                chromium.WaitFor(() => string.Join(",", engine.GetRuleByAlternateId(id).GetExpectedParameters().ConvertAll(p => p.Description + ":" + p.Type)) == "a:Number,b:Number");
+            }
+        }
+
+        // Script that clicks the link of that text in the control.
+        private static string ClickIn(string control, string text)
+        {
+            return "Array.prototype.filter.call(document.querySelectorAll('[id$=_" + control + "] a'),function(a){return a.textContent=='" + text + "';})[0].click();";
+        }
+
         // Clicks the test grid's row once no row is in edit (-1: the row in edit stays), types the value into its Value editor and clicks Update.
         private static void EnterTestValue(Chromium chromium, int row, string value)
         {

@@ -1158,7 +1158,7 @@ namespace DevExpress.Web.ASPxEditors
 
         public override object Value
         {
-            get { var item = SelectedItem; return item != null ? item.Value : postedValue != null ? data.ConvertValue(postedValue) : (DropDownStyle == DropDownStyle.DropDown && base.Text.Length > 0 ? base.Text : null); }
+            get { var item = SelectedItem; return item != null ? data.ConvertValue(item.Value) : postedValue != null ? data.ConvertValue(postedValue) : (DropDownStyle == DropDownStyle.DropDown && base.Text.Length > 0 ? base.Text : null); }
             set { SelectedIndex = Items.IndexOfValue(data.ConvertValue(value)); postedValue = Items.Count == 0 && value != null ? Convert.ToString(value, CultureInfo.InvariantCulture) : null; }
         }
 
@@ -1837,6 +1837,7 @@ namespace DevExpress.Web.ASPxEditors
         public string TextField { get { return data.TextField; } set { data.TextField = value; } }
         public string ValueField { get { return data.ValueField; } set { data.ValueField = value; } }
         public string TextFormatString { get { return data.TextFormatString; } set { data.TextFormatString = value; } }
+        [System.ComponentModel.TypeConverter(typeof(ValueTypeConverter))]
         public Type ValueType { get { return data.ValueType; } set { data.ValueType = value; } }
         public IncrementalFilteringMode IncrementalFilteringMode { get; set; }
         public DropDownStyle DropDownStyle { get; set; }

@@ -947,7 +947,12 @@ namespace DevExpress.Web.ASPxGridView
             if (RowDeleting != null)
                 RowDeleting(this, args);
             if (args.Cancel)
+            {
+                // The handler may have deleted the row itself: the grid reads its data again.
+                dataRows = null;
+                InvalidateRows();
                 return;
+            }
             DataSourceView("delete").Delete(keys, values, (affected, exception) =>
             {
                 var done = new ASPxDataDeletedEventArgs(affected, exception, keys, values);
@@ -1007,9 +1012,44 @@ namespace DevExpress.Web.ASPxGridView
                     ParseValue(this, parse);
                     value = parse.Value;
                 }
-                values[pair.Key.FieldName] = value;
+                values[pair.Key.FieldName] = ToFieldType(value, pair.Key.FieldName, oldRow);
             }
             return values;
+        }
+
+        /// <summary>
+        /// As the control converts an edit cell's text to the type of its field: the field's type in the row edited (a new
+        /// row: in the grid's rows, or of the value InitNewRow gave it). Text that does not convert stays as it is.
+        /// </summary>
+        object ToFieldType(object value, string fieldName, object row)
+        {
+            var text = value as string;
+            if (text == null || string.IsNullOrEmpty(fieldName))
+                return value;
+            row = row ?? DataRows.FirstOrDefault();
+            Type type = null;
+            var record = row as System.Data.DataRowView;
+            var dataRow = record != null ? record.Row : row as System.Data.DataRow;
+            if (dataRow != null)
+                type = dataRow.Table.Columns.Contains(fieldName) ? dataRow.Table.Columns[fieldName].DataType : null;
+            else if (row != null && !(row is IDictionary))
+            {
+                var prop = TypeDescriptor.GetProperties(row).Find(fieldName, true);
+                type = prop == null ? null : prop.PropertyType;
+            }
+            if (type == null && newRowValues != null && newRowValues[fieldName] != null)
+                type = newRowValues[fieldName].GetType();
+            type = type == null ? null : Nullable.GetUnderlyingType(type) ?? type;
+            if (type == null || type == typeof(string) || type == typeof(object))
+                return value;
+            try
+            {
+                return type.IsEnum ? Enum.Parse(type, text, true) : Convert.ChangeType(text, type, CultureInfo.CurrentCulture);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException || ex is ArgumentException)
+            {
+                return value;
+            }
         }
 
         /// <summary>Gives the controls of a template the values posted for them (the template may have been built after post data was processed).</summary>
@@ -1210,6 +1250,13 @@ namespace DevExpress.Web.ASPxGridView
             {
                 IsNewRowEditing = !IsNewRowEditing;
                 ChildControlsCreated = false;
+            }
+            // The values InitNewRow gave the new row (simple ones), kept while it is edited.
+            if (!detailRowsOnly && IsNewRowEditing && state.TryGetValue("v", out value) && value is IDictionary<string, object>)
+            {
+                newRowValues = new OrderedDictionary();
+                foreach (var pair in (IDictionary<string, object>)value)
+                    newRowValues[pair.Key] = pair.Value;
             }
             if (!detailRowsOnly && state.TryGetValue("e", out value) && (string)value != EditingKey)
             {
@@ -2182,6 +2229,9 @@ namespace DevExpress.Web.ASPxGridView
             if (settings.ShowStatusBar && statusBarContainer != null)
                 statusBarContainer.RenderControl(writer);
             var state = new Dictionary<string, object> { { "s", selectedKeys.ToArray() }, { "f", FocusedRowIndex }, { "n", IsNewRowEditing }, { "e", EditingKey }, { "d", expandedDetailKeys.ToArray() }, { "p", DataHelper.SelectParametersState(this, DataSourceID) } };
+            if (IsNewRowEditing && newRowValues != null)
+                state["v"] = newRowValues.Cast<DictionaryEntry>().Where(v => v.Value == null || v.Value is string || v.Value.GetType().IsPrimitive)
+                    .ToDictionary(v => Convert.ToString(v.Key, CultureInfo.InvariantCulture), v => v.Value);
             // As the control keeps the rows it shows (its row cache): those of a DataSource object when they fit on one page, by
             // the fields of its columns; a value of another type than a simple one as its text.
             if (string.IsNullOrEmpty(DataSourceID) && (DataSource != null || cachedRows != null) && PageCount == 1)
