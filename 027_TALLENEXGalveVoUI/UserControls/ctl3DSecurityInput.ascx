@@ -21,8 +21,8 @@
     }
 </script>
 <script type="text/javascript">
-  // The name box of a tree's new entry (TreeListImageTextEditCellTemplate): Enter keeps the name where the tree's
-  // NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
+  // The name box of a tree's new or renamed entry (TreeListImageTextEditCellTemplate): Enter keeps the name where the
+  // tree's NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
   function editor_Init(s, e, tree) {
     var i = document.getElementById(s.id + '_I');
     if (i) { i.focus(); i.select(); }
@@ -72,13 +72,18 @@
                     <dxe:ASPxButton ID="btnAddEntity" runat="server" Text="Add data input form" AutoPostBack="False">
                       <ClientSideEvents Click="function(s,e){popAddSchemaEntity.Show();}" />
                     </dxe:ASPxButton>
+                    <%-- Rename: the focused form's row (level 2) becomes its name box; Enter there ends the edit (the tree's NodeUpdating). --%>
+                    <dxe:ASPxButton ID="btnRenameEntity" runat="server" Text="Rename" AutoPostBack="False">
+                      <ClientSideEvents Click="function(s,e){var k=ldmTree.GetFocusedNodeKey();if(ldmTree.cpData[k]==2)ldmTree.StartEdit(k);}" />
+                    </dxe:ASPxButton>
                     <dxwtl:ASPxTreeList ID="ldmTree" runat="server" ClientInstanceName="ldmTree" KeyFieldName="Id" ParentFieldName="ParentId" AutoGenerateColumns="False" EnableCallBacks="False" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" OnCustomDataCallback="tree_CustomDataCallback">
                       <Columns>
                         <dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Data Input Forms" />
                       </Columns>
                       <SettingsBehavior AllowFocusedNode="True" FocusNodeOnExpandButtonClick="False" />
-                      <%-- A form's row (level 2 in the tree's cpData) opens it; an entity's row has no form to open. --%>
-                      <ClientSideEvents FocusedNodeChanged="function(s,e){var k=s.GetFocusedNodeKey();if(s.cpData[k]==2)contentCBP.PerformCallback('load~'+k);}" />
+                      <%-- A form's row (level 2 in the tree's cpData) opens it; an entity's row has no form to open. A form renamed (the
+                           tree's cpUpdateMode 1, not a new one) opens again, so that Save stores its new name. --%>
+                      <ClientSideEvents FocusedNodeChanged="function(s,e){var k=s.GetFocusedNodeKey();if(s.cpData[k]==2)contentCBP.PerformCallback('load~'+k);}" EndCallback="function(s,e){if(s.cpUpdateMode==1&&!s.cpNewNode)contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
                     </dxwtl:ASPxTreeList>
                   </dxw:ContentControl>
                 </ContentCollection>

@@ -23,8 +23,8 @@
     }
 </script>
 <script type="text/javascript">
-  // The name box of a tree's new entry (TreeListImageTextEditCellTemplate): Enter keeps the name where the tree's
-  // NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
+  // The name box of a tree's new or renamed entry (TreeListImageTextEditCellTemplate): Enter keeps the name where the
+  // tree's NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
   function editor_Init(s, e, tree) {
     var i = document.getElementById(s.id + '_I');
     if (i) { i.focus(); i.select(); }
@@ -55,7 +55,9 @@
     <dxsp:SplitterPane Name="Pane1">
       <ContentCollection>
         <dxsp:SplitterContentControl ID="SplitterContentControl3" runat="server">
-          <%-- The visualisations per schema type (the trees); its callbacks add, remove and refresh them. --%>
+          <%-- The visualisations per schema type (the trees); its callbacks add, remove and refresh them. Rename makes the
+               focused visualisation's row (level 2) its name box; Enter there ends the edit (the tree's NodeUpdating), and the
+               renamed one (the tree's cpUpdateName) opens again, so that Save stores its new name. --%>
           <dxcp:ASPxCallbackPanel ID="lhsCBP" runat="server" ClientInstanceName="lhsCBP" OnCallback="lhsCBP_Callback">
             <PanelCollection>
               <dxp:PanelContent runat="server">
@@ -67,10 +69,13 @@
                           <dxe:ASPxButton ID="btnAddSrcEntity" runat="server" Text="Add visualisation" AutoPostBack="False">
                             <ClientSideEvents Click="function(s,e){popAddSchemaEntity.Show();}" />
                           </dxe:ASPxButton>
+                          <dxe:ASPxButton ID="btnRenameSrcEntity" runat="server" Text="Rename" AutoPostBack="False">
+                            <ClientSideEvents Click="function(s,e){var k=srcTree.GetFocusedNodeKey();if(srcTree.cpData[k]==2)srcTree.StartEdit(k);}" />
+                          </dxe:ASPxButton>
                           <dxwtl:ASPxTreeList ID="srcTree" runat="server" ClientInstanceName="srcTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
                             <SettingsBehavior AllowFocusedNode="True" FocusNodeOnExpandButtonClick="False" />
-                            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
+                            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" EndCallback="function(s,e){if(s.cpUpdateName==1)contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
                       </ContentCollection>
@@ -81,10 +86,13 @@
                           <dxe:ASPxButton ID="btnAddEntity" runat="server" Text="Add visualisation" AutoPostBack="False">
                             <ClientSideEvents Click="function(s,e){popAddSchemaEntity.Show();}" />
                           </dxe:ASPxButton>
+                          <dxe:ASPxButton ID="btnRenameEntity" runat="server" Text="Rename" AutoPostBack="False">
+                            <ClientSideEvents Click="function(s,e){var k=ldmTree.GetFocusedNodeKey();if(ldmTree.cpData[k]==2)ldmTree.StartEdit(k);}" />
+                          </dxe:ASPxButton>
                           <dxwtl:ASPxTreeList ID="ldmTree" runat="server" ClientInstanceName="ldmTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlDataCellPrepared="tree_HtmlDataCellPrepared" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnInitNewNode="tree_InitNewNode" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnNodeValidating="tree_NodeValidating" OnCustomNodeSort="tree_CustomNodeSort" OnCustomJSProperties="tree_CustomJSProperties" OnCustomCallback="tree_CustomCallback" >
                             <Columns><dxwtl:TreeListDataColumn FieldName="VisualizationName" Caption="Visualisation" /></Columns>
                             <SettingsBehavior AllowFocusedNode="True" FocusNodeOnExpandButtonClick="False" />
-                            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
+                            <ClientSideEvents FocusedNodeChanged="function(s,e){contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" EndCallback="function(s,e){if(s.cpUpdateName==1)contentCBP.PerformCallback('load~'+s.GetFocusedNodeKey());}" />
                           </dxwtl:ASPxTreeList>
                         </dxw:ContentControl>
                       </ContentCollection>

@@ -17,8 +17,8 @@
   function OpenMakeAndBreak(s, e) {
     contentCBP.PerformCallback('view~makebreak|arg01~' + s.cpmatch_id);
   }
-  // The name box of the rule tree's new entry (TreeListImageTextEditCellTemplate): Enter keeps the name where the
-  // tree's NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
+  // The name box of the rule tree's new or renamed entry (TreeListImageTextEditCellTemplate): Enter keeps the name where
+  // the tree's NodeInserting reads it (hParams txtNewVis) and ends the edit; leaving the box keeps the name.
   function editor_Init(s, e, tree) {
     var i = document.getElementById(s.id + '_I');
     if (i) { i.focus(); i.select(); }
@@ -55,6 +55,10 @@
               <dxp:PanelContent ID="PanelContentLhs" runat="server">
           <dxe:ASPxButton ID="btnAddEntity" runat="server" Text="Add matching rule" AutoPostBack="False">
             <ClientSideEvents Click="function(s,e){popAddSchemaEntity.Show();}" />
+          </dxe:ASPxButton>
+          <%-- Rename: the focused rule's row (level 2) becomes its name box; Enter there ends the edit (the tree's NodeUpdating). --%>
+          <dxe:ASPxButton ID="btnRenameRule" runat="server" Text="Rename" AutoPostBack="False">
+            <ClientSideEvents Click="function(s,e){var k=ruleTree.GetFocusedNodeKey();if(ruleTree.cpData[k]==2)ruleTree.StartEdit(k);}" />
           </dxe:ASPxButton>
           <dxwtl:ASPxTreeList ID="ruleTree" runat="server" ClientInstanceName="ruleTree" KeyFieldName="Id" ParentFieldName="ParentId" OnHtmlRowPrepared="tree_HtmlRowPrepared" OnNodeInserting="tree_NodeInserting" OnNodeInserted="tree_NodeInserted" OnNodeUpdating="tree_NodeUpdating" OnNodeUpdated="tree_NodeUpdated" OnNodeDeleting="tree_NodeDeleting" OnNodeDeleted="tree_NodeDeleted" OnCustomJSProperties="tree_CustomJSProperties">
             <Columns>

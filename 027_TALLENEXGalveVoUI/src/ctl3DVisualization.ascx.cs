@@ -1811,7 +1811,8 @@ namespace TALLENEX.GalveVo.UI
                     var schemaTabIndex = this.schemaTypeTabs.ActiveTabIndex;
                     var vs = GetVisualizationViewsbyType(isSource ? VisualizationEnum.Source : VisualizationEnum.Ldm);
                     // Saved entries are found by id. Unsaved ones are found by schema, entity and
-                    // old name. FindIndex returns -1 when nothing matches.
+                    // old name (an LDM one by entity and name, as the delete does: its node's
+                    // schema is LDM, the list's none). FindIndex returns -1 when nothing matches.
                     if (visId > 0)
                     {
                         var i = vs.FindIndex(f => f.VisualizationId == visId);
@@ -1819,7 +1820,7 @@ namespace TALLENEX.GalveVo.UI
                     }
                     else
                     {
-                        var i = vs.FindIndex(f => f.SchemaName == schemaName && f.EntityName == entityName && f.VisualizationName == visName);
+                        var i = vs.FindIndex(f => (f.SchemaName == schemaName || !isSource) && f.EntityName == entityName && f.VisualizationName == visName);
                         vs[i].VisualizationName = newVisName;
                     }
 

@@ -131,6 +131,56 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// A rule opened from the tree and renamed with Rename (its row becomes its name box, Enter ends the edit): an empty
+        /// name is refused, a new one is listed under the entity, also on the tab opened again from its menu item (the rename
+        /// is held in the session's rule list; the user has the administrators' role, whose menu has the item).
+        /// </summary>
+        [Fact]
+        public void RuleRenamedInTheTreesBoxIsListedOnTheTabOpenedAgain()
+        {
+            var label = "mr" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            TestModel.CreateLdmEntity(_site.SignIn(), label, "isin");
+            long rule = 0;
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    Scalar("INSERT INTO adm.ui_user_role (roleid, username) VALUES (1, @user)", "@user", _site.UserName);
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=782");
+                    rule = AddRule(chromium, label, label + " rule");
+                    chromium.Go("pagACInvest.aspx?tabid=782");
+                    chromium.Run(Tree + "row(arguments[0],false).querySelector('a').click();", label);
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],true);", label + " rule"));
+                    chromium.Run(Tree + "row(arguments[0],true).click();", label + " rule");
+                    chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + label + " rule"));
+
+                    chromium.Run("document.querySelector('input[value=Rename]').click();");
+                    const string Box = "document.querySelector('input[id*=txtVisName_EDT_][id$=_I]')";
+                    const string Enter = "var b=" + Box + ";b.value=arguments[0];b.dispatchEvent(new KeyboardEvent('keypress',{keyCode:13,bubbles:true,cancelable:true}));";
+                    chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + "&&document.activeElement==" + Box + ";"));
+                    chromium.Run(Enter, "");
+                    chromium.WaitFor(() => (bool)chromium.Run("var e=document.querySelector('[id$=_ruleTree] .dxtlError');return !!e&&e.textContent=='Matching rule name cannot be empty.';"));
+                    chromium.Run(Enter, label + " renamed");
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],true);", label + " renamed"));
+
+                    chromium.Run("window.old=1;Array.prototype.filter.call(document.querySelectorAll('a'),function(a){return (a.getAttribute('onclick')||'').indexOf(\"name:'782'\")>=0;})[0].click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !window.old&&document.readyState=='complete'&&!!document.querySelector('[id$=_ruleTree]');"));
+                    chromium.Run(Tree + "var a=row(arguments[0],false).querySelector('a');if(a.getAttribute('onclick').indexOf('EXPAND')>=0)a.click();", label);
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],true);", label + " renamed"));
+                }
+                finally
+                {
+                    Scalar("DELETE FROM adm.ui_user_role WHERE username = @user", "@user", _site.UserName);
+                    if (rule != 0)
+                    {
+                        MappingMatchingTests.DeleteRule(rule);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Adds a rule of no scope named <paramref name="name"/> to the entity <paramref name="label"/> through Add matching
         /// rule (schema LDM), with the page's alerts collected in window.alerts; its master rule id once the setup view shows it.
         /// </summary>

@@ -202,6 +202,61 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>
+        /// A visualisation added to the LDM tree and opened, renamed with Rename (its row becomes its name box, Enter ends the
+        /// edit), opens again under its new name; saved, it is listed under that name on the tab opened again.
+        /// </summary>
+        [Fact]
+        public void RenamedVisualisationIsSavedUnderItsNewName()
+        {
+            var entity = TestModel.LdmEntity().Item3;
+            var name = "Named " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                Open(chromium, entity, name, true);
+                Rename(chromium, name, name + " renamed", "The current visualization was saved successfully.");
+                Open(chromium, entity, name + " renamed", false);
+            }
+        }
+
+        /// <summary>
+        /// A data input form added (Add data input form's callback), renamed with Rename, opens again under its new name;
+        /// saved, it is listed under that name on the tab opened again.
+        /// </summary>
+        [Fact]
+        public void RenamedDataInputFormIsSavedUnderItsNewName()
+        {
+            var entity = TestModel.LdmEntity().Item3;
+            var name = "Form " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go("pagACInvest.aspx?tabid=8000");
+                chromium.Run("lhsCBP.PerformCallback('add~1|ent~' + arguments[0] + '|name~' + arguments[1]);", entity, name);
+                Rename(chromium, name, name + " renamed", "The current security input form was saved successfully.");
+                chromium.Go("pagACInvest.aspx?tabid=8000");
+                chromium.Run(Row + "row('[id$=_ldmTree]','LDM '+arguments[0]).querySelector('a[onclick*=EXPAND]').click();", entity);
+                chromium.WaitFor(() => (bool)chromium.Run(Row + "return !!row('[id$=_ldmTree]',arguments[0]);", name + " renamed"));
+            }
+        }
+
+        // Renames the LDM tree's opened (focused) entry with Rename, its name box and Enter; once it opens again under the
+        // new name, Save (which says so) stores it.
+        private static void Rename(Chromium chromium, string name, string renamed, string saved)
+        {
+            const string Content = "return document.querySelector('[id$=_contentCBP]').innerText;";
+            chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name));
+            chromium.Run("document.querySelector('[id$=_btnRenameEntity]').click();");
+            const string Box = "document.querySelector('[id$=_ldmTree] input[id*=txtVisName_EDT_][id$=_I]')";
+            chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + "&&document.activeElement==" + Box + ";"));
+            chromium.Run("var b=" + Box + ";b.value=arguments[0];b.dispatchEvent(new KeyboardEvent('keypress',{keyCode:13,bubbles:true,cancelable:true}));", renamed);
+            chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + renamed));
+            chromium.Run("window.alerts=[];window.alert=function(m){alerts.push(m);};document.querySelector('[id$=_contentCBP] input[value=Save]').click();");
+            chromium.WaitFor(() => ((object[])chromium.Run("return alerts;")).Length > 0);
+            Assert.Equal(saved, ((object[])chromium.Run("return alerts;"))[0]);
+        }
+
         // Opens the 3D visualisation tab and the entity's visualisation of that name from its tree (added first when add).
         private static void Open(Chromium chromium, string entity, string name, bool add)
         {

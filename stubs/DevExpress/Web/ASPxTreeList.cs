@@ -1191,9 +1191,15 @@ namespace DevExpress.Web.ASPxTreeList
             return GetCallbackScript("'" + HttpUtility.JavaScriptStringEncode(command) + "'", ReplaceScript);
         }
 
+        /// <summary>The tree's callback result replaces it; then the client EndCallback handler runs (given the new client object).</summary>
         string ReplaceScript
         {
-            get { return "function(r){" + ReplaceElementScript(ClientID) + "}"; }
+            get
+            {
+                string end = clientSideEvents.EndCallback;
+                return "function(r){" + ReplaceElementScript(ClientID)
+                    + (end.Length > 0 ? "(" + end + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});" : string.Empty) + "}";
+            }
         }
 
         /// <summary>Commands: CUSTOM|arg, DATA|arg, EXPAND|key, COLLAPSE|key, FOCUS|key, STARTEDIT|key, NEWNODE|parentKey, UPDATE, CANCEL, DELETE|key, DRAG|key|newParentKey, SORT|column.</summary>
@@ -1283,6 +1289,12 @@ namespace DevExpress.Web.ASPxTreeList
             editCells.Clear();
             table = new Table { ID = "DXMainTable", CellSpacing = 0 };
             Controls.Add(table);
+            // The node being edited shows, under its parents expanded (a callback's view state is the page's, without the
+            // nodes expanded by earlier callbacks).
+            var edited = IsNewNodeEditing ? null : FindNodeByKeyValue(EditingNodeKey);
+            for (var parent = edited == null ? null : edited.ParentNode; parent != null; parent = parent.ParentNode)
+                if (!parent.Expanded)
+                    parent.Expanded = true;
             var visibleColumns = VisibleColumns;
             var visibleNodes = GetVisibleNodes();
             MaxVisibleLevel = visibleNodes.Count == 0 ? 1 : visibleNodes.Max(n => n.Level);
