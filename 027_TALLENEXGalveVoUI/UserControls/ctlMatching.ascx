@@ -94,13 +94,19 @@
               <dxcp:ASPxCallbackPanel ID="cbpRefreshAttributeText" runat="server" OnCallback="cbpRefreshAttributeText_CallBack">
                 <PanelCollection>
                   <dxp:PanelContent ID="PanelContent11" runat="server">
-                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
+                    <dxwgv:ASPxGridView ID="grdMatchRules" runat="server" ClientInstanceName="grdMatchRules" KeyFieldName="AlternateId" OnCustomCallback="grdMatchRules_Callback" OnCellEditorInitialize="grdMatchRules_CellEditorInitialize" OnHtmlRowCreated="grdMatchRules_HtmlRowCreated" OnParseValue="grdMatchRules_ParseValue" OnRowUpdating="grdMatchRules_RowUpdating" OnRowInserting="grdMatchRules_RowInserting" OnRowDeleting="grdMatchRules_RowDeleting" OnInitNewRow="grdMatchRules_InitNewRow" OnRowValidating="grdMatchRules_RowValidating">
                       <Columns>
-                        <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText">
+                        <dxwgv:GridViewCommandColumn NewButton-Visible="True" EditButton-Visible="True" DeleteButton-Visible="True" />
+                        <dxwgv:GridViewDataTextColumn FieldName="Priority" ReadOnly="True" />
+                        <dxwgv:GridViewDataTextColumn FieldName="AttributesAsText" Caption="Attributes">
                           <EditItemTemplate>
-                            <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" />
+                            <dxe:ASPxButtonEdit ID="btnDisplayAttributes" runat="server" Text='<%# Container.Text %>' />
                           </EditItemTemplate>
                         </dxwgv:GridViewDataTextColumn>
+                        <dxwgv:GridViewDataComboBoxColumn FieldName="Action" Caption="Quality">
+                          <PropertiesComboBox DataSourceID="dsMatchStatuses" ValueField="Id" TextField="Name" />
+                        </dxwgv:GridViewDataComboBoxColumn>
+                        <dxwgv:GridViewDataComboBoxColumn FieldName="Scope" Name="Scope" />
                       </Columns>
                     </dxwgv:ASPxGridView>
                   </dxp:PanelContent>

@@ -5,7 +5,7 @@ namespace TALLENEX.GalveVo.UI.Tests
 {
     /// <summary>
     /// The matching manager's setup in headless Chromium: the first matching rule of an ldm entity, which its tree does
-    /// not list before it has one.
+    /// not list before it has one; and the match keys of a rule opened on the Matching tab (780).
     /// </summary>
     [Collection("UI site")]
     public class MatchingRuleSetupTests
@@ -119,6 +119,67 @@ namespace TALLENEX.GalveVo.UI.Tests
                     Assert.Equal("", chromium.Run("var e=" + Error + ";return e?e.textContent:'';"));
                     Assert.Empty((object[])chromium.Run("return alerts;"));
                     Assert.Matches(label + "\\s+" + label + " boxed", (string)chromium.Run("return document.querySelector('[id$=_ruleTree]').innerText;"));
+                }
+                finally
+                {
+                    if (rule != 0)
+                    {
+                        MappingMatchingTests.DeleteRule(rule);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// On the Matching tab (780) the rule ticked in its list takes the keys isin (Good Match) and sec_name (Poor Match)
+        /// with New; isin's Edit changes its quality to Fair Match, sec_name's Delete removes it, and Save saves the rule
+        /// with isin alone. Ticked again on the tab opened anew, the rule lists isin with Fair Match and no sec_name.
+        /// </summary>
+        [Fact]
+        public void MatchingTabAddsEditsAndDeletesTheMatchKeysOfTheTickedRule()
+        {
+            var label = "mt" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var name = label + " rule";
+            TestModel.CreateLdmEntity(_site.SignIn(), label, "isin", "sec_name");
+            const string Row = MappingAdminBrowserTests.Row;
+            const string Command = Row + "var command=function(key,t){return Array.prototype.filter.call(row('[id$=_grdMatchRules]',key).querySelectorAll('a'),function(a){return a.textContent.trim()==t;})[0];};";
+            const string Keys = "return document.querySelector('[id$=_grdMatchRules]').innerText;";
+            const string Box = "return !!document.querySelector('input[id*=_btnDisplayAttributes][id$=_I]');";
+            long rule = 0;
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    chromium.SignIn();
+                    chromium.Go("pagACInvest.aspx?tabid=782");
+                    rule = AddRule(chromium, label, name);
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],false);", label));
+                    Action open = () =>
+                    {
+                        chromium.Go("pagACInvest.aspx?tabid=780");
+                        chromium.Run(Row + "row('[id$=_grdRuleList]',arguments[0]).querySelector('input[type=checkbox]').click();", name);
+                        chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name));
+                    };
+                    open();
+                    foreach (var key in new[] { new[] { "isin", "Good Match" }, new[] { "sec_name", "Poor Match" }, new[] { "isin", "Fair Match" } })
+                    {
+                        chromium.Run(Command + Link + (key[1] == "Fair Match" ? "command('isin','Edit').click();" : "link('New').click();"));
+                        chromium.WaitFor(() => (bool)chromium.Run(Box));
+                        chromium.Run(Choose + Link + "document.querySelector('input[id*=_btnDisplayAttributes][id$=_I]').value=arguments[0];choose(document.querySelector('[id$=_DXEditFormTable] select'),arguments[1]);link('Update').click();", key[0], key[1]);
+                        chromium.WaitFor(() => !(bool)chromium.Run(Box));
+                    }
+                    chromium.Run(Command + "command('sec_name','Delete').click();");
+                    chromium.WaitFor(() => !((string)chromium.Run(Keys)).Contains("sec_name"));
+                    chromium.Run("document.querySelector('[id$=_contentCBP]').setAttribute('data-old','1');document.querySelector('input[value=Save]').click();");
+                    chromium.WaitFor(() => (bool)chromium.Run("return !document.querySelector('[id$=_contentCBP]').hasAttribute('data-old');"));
+                    Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rules r JOIN adm.child_rules c ON c.parent_rule_id = r.rule_id WHERE r.master_rule_id = @id AND r.enabled = 1 AND c.child_rule LIKE '% MatchRuleChild %'", "@id", rule)));
+
+                    // Another tab first, so that the Matching tab keeps nothing of the rule in the session.
+                    chromium.Go("pagACInvest.aspx?tabid=782");
+                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],false);", label));
+                    open();
+                    Assert.Matches("1\\s+isin\\s+Fair Match", (string)chromium.Run(Keys));
+                    Assert.DoesNotContain("sec_name", (string)chromium.Run(Keys));
                 }
                 finally
                 {
