@@ -2221,7 +2221,7 @@ namespace TALLENEX.GalveVo.UI
 
                     attributes = (from a in __activeMatchingRule.MatchRules
 
-                                  where a.Priority != Convert.ToInt32(e.NewValues["Priority"])
+                                  where a.Priority != (int)e.NewValues["Priority"]
 
                                   select a.AttributesAsText).ToList<string>();
 
