@@ -65,11 +65,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     Assert.Empty((object[])chromium.Run("return alerts;"));
 
                     // On the tab opened again, the saved key's Edit shows its attributes, and Update saves its new quality.
-                    chromium.Go("pagACInvest.aspx?tabid=782");
-                    chromium.Run(Tree + "row(arguments[0],false).querySelector('a').click();", label);
-                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],true);", name));
-                    chromium.Run(Tree + "row(arguments[0],true).click();", name);
-                    chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name));
+                    OpenRule(chromium, label, name);
                     chromium.Run("document.querySelector('input[value=\"Matching rule\"]').click();");
                     chromium.WaitFor(() => (bool)chromium.Run(Link + "return !!link('Edit');"));
                     chromium.Run(Link + "link('Edit').click();");
@@ -210,11 +206,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     chromium.SignIn();
                     chromium.Go("pagACInvest.aspx?tabid=782");
                     rule = AddRule(chromium, label, label + " rule");
-                    chromium.Go("pagACInvest.aspx?tabid=782");
-                    chromium.Run(Tree + "row(arguments[0],false).querySelector('a').click();", label);
-                    chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],true);", label + " rule"));
-                    chromium.Run(Tree + "row(arguments[0],true).click();", label + " rule");
-                    chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + label + " rule"));
+                    OpenRule(chromium, label, label + " rule");
 
                     chromium.Run("document.querySelector('input[value=Rename]').click();");
                     const string Box = "document.querySelector('input[id*=txtVisName_EDT_][id$=_I]')";
@@ -255,6 +247,16 @@ namespace TALLENEX.GalveVo.UI.Tests
                          + "document.getElementById(popAddSchemaEntity.id).querySelector('input[value=Add]').click();", name);
             chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name + " Scope: None"));
             return Convert.ToInt64(Scalar("SELECT master_rule_id FROM adm.rules WHERE rule_name = @name AND enabled = 1", "@name", name));
+        }
+
+        /// <summary>Opens the tab anew and the rule <paramref name="name"/> of the entity <paramref name="label"/> from its tree.</summary>
+        private static void OpenRule(Chromium chromium, string label, string name)
+        {
+            chromium.Go("pagACInvest.aspx?tabid=782");
+            chromium.Run(Tree + "row(arguments[0],false).querySelector('a').click();", label);
+            chromium.WaitFor(() => (bool)chromium.Run(Tree + "return !!row(arguments[0],true);", name));
+            chromium.Run(Tree + "row(arguments[0],true).click();", name);
+            chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name));
         }
 
         private static object Scalar(string sql, params object[] parameters)
