@@ -196,6 +196,13 @@ namespace DevExpress.Web.ASPxClasses
                 + "var c=t.content.querySelectorAll('script');for(var i=0;i<c.length;i++){try{(0,eval)(c[i].text);}catch(x){}}}";
         }
 
+        /// <summary>Script that runs the given client EndCallback handler (given the control's new client object) after a callback
+        /// result replaced the control; none when no handler is given.</summary>
+        internal string EndCallbackScript(string endCallback)
+        {
+            return endCallback.Length > 0 ? "(" + endCallback + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});" : string.Empty;
+        }
+
         protected string GetPostBackScript(string argument)
         {
             if (Page == null)

@@ -1447,12 +1447,7 @@ namespace DevExpress.Web.ASPxGridView
 
         string ReplaceScript
         {
-            get
-            {
-                string end = clientSideEvents.EndCallback;
-                return "function(r){" + ReplaceElementScript(ClientID)
-                    + (end.Length > 0 ? "(" + end + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});" : string.Empty) + "}";
-            }
+            get { return "function(r){" + ReplaceElementScript(ClientID) + EndCallbackScript(clientSideEvents.EndCallback) + "}"; }
         }
 
         /// <summary>Runs a command: CUSTOM|arg (client PerformCallback), CALLBACK|arg (client SendCallback), PAGE|n, SORT|column,

@@ -130,13 +130,12 @@ namespace DevExpress.Web.ASPxCallbackPanel
             if (Page == null)
                 return;
             string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
-            string endCallback = ClientSideEvents.EndCallback;
             // InCallback is true from PerformCallback until its result or error came back.
             string done = "window['" + name + "'].inCallback=false;";
             writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].InCallback=function(){return !!this.inCallback;};window[\"" + name + "\"].PerformCallback=function(arg){this.inCallback=true;"
                 + GetCallbackScript("arg",
                     "function(r){" + done + ReplaceElementScript(ClientID)
-                    + (endCallback.Length > 0 ? "(" + endCallback + ")(window['" + name + "'],{});" : string.Empty) + "}", done)
+                    + EndCallbackScript(ClientSideEvents.EndCallback) + "}", done)
                 + ";};</script>");
         }
     }

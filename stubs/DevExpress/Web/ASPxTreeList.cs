@@ -1194,12 +1194,7 @@ namespace DevExpress.Web.ASPxTreeList
         /// <summary>The tree's callback result replaces it; then the client EndCallback handler runs (given the new client object).</summary>
         string ReplaceScript
         {
-            get
-            {
-                string end = clientSideEvents.EndCallback;
-                return "function(r){" + ReplaceElementScript(ClientID)
-                    + (end.Length > 0 ? "(" + end + ")(window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'],{});" : string.Empty) + "}";
-            }
+            get { return "function(r){" + ReplaceElementScript(ClientID) + EndCallbackScript(clientSideEvents.EndCallback) + "}"; }
         }
 
         /// <summary>Commands: CUSTOM|arg, DATA|arg, EXPAND|key, COLLAPSE|key, FOCUS|key, STARTEDIT|key, NEWNODE|parentKey, UPDATE, CANCEL, DELETE|key, DRAG|key|newParentKey, SORT|column.</summary>
