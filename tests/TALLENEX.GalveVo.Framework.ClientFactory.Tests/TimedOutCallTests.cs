@@ -29,7 +29,9 @@ namespace TALLENEX.GalveVo.Framework.ClientFactory.Tests
                 {
                     using (var client = new ClientFactory<ITaggerService>().GetClient())
                     {
-                        Assert.Throws<TimeoutException>(() => client.ExecuteRulesByRuleType(new ExecuteRulesByRuleTypeRequest { RuleTypeId = 33 }));
+                        // Mono's WCF gives the call's timeout as a TimeoutException or, on a loaded machine, as its request's WebException.
+                        var timedOut = Record.Exception(() => client.ExecuteRulesByRuleType(new ExecuteRulesByRuleTypeRequest { RuleTypeId = 33 }));
+                        Assert.True(timedOut is TimeoutException || (timedOut as WebException)?.Status == WebExceptionStatus.Timeout, timedOut?.ToString());
                     }
                 }
             }

@@ -83,6 +83,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             const string Box = "document.querySelector('input[id*=_btnDisplayAttributes][id$=_I]')";
             const string Link = "var link=function(sel,t){return Array.prototype.filter.call(document.querySelectorAll(sel+' a'),function(a){return a.textContent.trim()==t;})[0];};";
             const string Click = "var click=function(v){Array.prototype.filter.call(document.querySelectorAll('input'),function(b){return b.value==v&&b.offsetParent;})[0].click();};";
+            // The key grid posts back: its page's controls work once the new page has loaded.
+            const string Loaded = "return document.readyState=='complete'&&";
             const string Tick = Row + "row('[id$=_grdRuleList]',arguments[0]).querySelector('input[type=checkbox]').click();";
             var name = "uimk" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (var connection = UiSiteFixture.OpenDatabase())
@@ -95,11 +97,11 @@ namespace TALLENEX.GalveVo.UI.Tests
                     chromium.Run(Link + Click + "link('[id$=_pgcMain]','Match Keys').click();click('New Rule');document.querySelector('input[id$=_txtRuleName_I]').value=arguments[0];click('OK');", name);
                     chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('input[id$=_txtMatchingName_I]').value==arguments[0];", name));
                     chromium.Run(Link + "link('[id$=_grdMatchRules]','New').click();");
-                    chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + ";"));
+                    chromium.WaitFor(() => (bool)chromium.Run(Loaded + "!!" + Box + ";"));
                     chromium.Run(Link + Box + ".value='isin;currency';link('[id$=_grdMatchRules]','Update').click();");
-                    chromium.WaitFor(() => (bool)chromium.Run(Link + "return !!link('[id$=_grdMatchRules]','Edit');"));
+                    chromium.WaitFor(() => (bool)chromium.Run(Link + Loaded + "!!link('[id$=_grdMatchRules]','Edit');"));
                     chromium.Run(Link + "link('[id$=_grdMatchRules]','Edit').click();");
-                    chromium.WaitFor(() => (bool)chromium.Run("return !!" + Box + ";"));
+                    chromium.WaitFor(() => (bool)chromium.Run(Loaded + "!!" + Box + ";"));
                     chromium.Run(Box + ".parentNode.querySelector('input[type=button]').click();");
                     chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('input[id$=_cboAttributes_I]').value=='isin;currency';"));
 
