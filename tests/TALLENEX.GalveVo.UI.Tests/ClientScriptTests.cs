@@ -336,13 +336,14 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send("POST", _session + "execute/sync", new Dictionary<string, object> { { "script", script }, { "args", args } });
         }
 
-        /// <summary>Waits up to 120 s for the condition (callbacks answer after a while under load).</summary>
+        /// <summary>Waits up to 180 s for the condition (callbacks answer after a while under load; late in a long run one was seen
+        /// answering only after about 120 s, as if it had waited out ASP.NET's 110 s execution timeout for its session).</summary>
         public void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(120), "The page did not come to the expected state.");
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(180), "The page did not come to the expected state.");
                 Thread.Sleep(250);
             }
         }
