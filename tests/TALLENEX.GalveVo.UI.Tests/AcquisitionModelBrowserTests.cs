@@ -95,7 +95,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                     chromium.SignIn();
                     chromium.Go("pagACInvest.aspx?tabid=800");
                     chromium.Run(Link + Click + "link('[id$=_pgcMain]','Match Keys').click();click('New Rule');document.querySelector('input[id$=_txtRuleName_I]').value=arguments[0];click('OK');", name);
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('input[id$=_txtMatchingName_I]').value==arguments[0];", name));
+                    // The new rule's OK sends the list's callback and the details' own: the key grid's postback waits for both.
+                    chromium.WaitFor(() => (bool)chromium.Run("return document.querySelector('input[id$=_txtMatchingName_I]').value==arguments[0]&&!cbpRuleDetail.InCallback()&&!grdRuleList.InCallback();", name));
                     chromium.Run(Link + "link('[id$=_grdMatchRules]','New').click();");
                     chromium.WaitFor(() => (bool)chromium.Run(Loaded + "!!" + Box + ";"));
                     chromium.Run(Link + Box + ".value='isin;currency';link('[id$=_grdMatchRules]','Update').click();");

@@ -336,14 +336,20 @@ namespace TALLENEX.GalveVo.UI.Tests
             return Send("POST", _session + "execute/sync", new Dictionary<string, object> { { "script", script }, { "args", args } });
         }
 
-        /// <summary>Waits up to 180 s for the condition (callbacks answer after a while under load; late in a long run one was seen
-        /// answering only after about 120 s, as if it had waited out ASP.NET's 110 s execution timeout for its session).</summary>
+        /// <summary>Clicks the first element that the selector finds, as a user does: at its centre, which it must have.</summary>
+        public void Click(string selector)
+        {
+            var element = (IDictionary)Send("POST", _session + "element", new Dictionary<string, object> { { "using", "css selector" }, { "value", selector } });
+            Send("POST", _session + "element/" + element["element-6066-11e4-a52e-4f735466cecf"] + "/click", new Dictionary<string, object>());
+        }
+
+        /// <summary>Waits up to 120 s for the condition (callbacks answer after a while under load).</summary>
         public void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(180), "The page did not come to the expected state.");
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(120), "The page did not come to the expected state.");
                 Thread.Sleep(250);
             }
         }

@@ -245,7 +245,8 @@ namespace TALLENEX.GalveVo.UI.Tests
             chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(cbxNewScope.id).innerText.indexOf('None')>=0;"));
             chromium.Run(Choose + "choose(document.getElementById(cbxNewScope.id+'_I'),'None');document.getElementById(txtPopMatchRuleName.id+'_I').value=arguments[0];"
                          + "document.getElementById(popAddSchemaEntity.id).querySelector('input[value=Add]').click();", name);
-            chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name + " Scope: None"));
+            // The new rule's Add refreshes the tree's panel beside the setup view: the caller goes on once both have answered.
+            chromium.WaitFor(() => ((string)chromium.Run(Content)).Contains("Name: " + name + " Scope: None") && !(bool)chromium.Run("return lhsCBP.InCallback();"));
             return Convert.ToInt64(Scalar("SELECT master_rule_id FROM adm.rules WHERE rule_name = @name AND enabled = 1", "@name", name));
         }
 

@@ -269,6 +269,36 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// In the browser: a new condition's Add after and Remove links show their images, so they have a size and a user's
+        /// click reaches them. Add after adds an If row, and Remove takes it away.
+        /// </summary>
+        [Fact]
+        public void NewConditionsAddAfterAndRemoveLinksAreImagesThatAClickReaches()
+        {
+            const string AddAfter = "a[title='Add If-Then-Return After Current Condition']";
+            const string Remove = "a[title='Remove If - Then Condition']";
+            const string Image = "var a=document.querySelector(arguments[0]),i=a&&a.querySelector('img');";
+            const string Rows = "return document.querySelectorAll(arguments[0]).length;";
+            using (var chromium = new Chromium(_site))
+            {
+                chromium.SignIn();
+                chromium.Go(RulePopup);
+                chromium.Run("Array.prototype.filter.call(document.querySelectorAll('a'),function(a){return a.textContent=='New';})[0].click();"
+                             + "document.querySelector('[id$=_txtNewName_I]').value=arguments[0];document.querySelector('input[value=Create]').click();",
+                             "uitest cond " + Guid.NewGuid().ToString("N").Substring(0, 8));
+                foreach (var link in new[] { AddAfter, Remove })
+                {
+                    chromium.WaitFor(() => (bool)chromium.Run(Image + "return !!i&&i.complete;", link));
+                    Assert.True((bool)chromium.Run(Image + "return i.naturalWidth>0&&a.offsetWidth>0;", link), link);
+                }
+                chromium.Click(AddAfter);
+                chromium.WaitFor(() => Convert.ToInt32(chromium.Run(Rows, Remove)) == 2);
+                chromium.Click(Remove);
+                chromium.WaitFor(() => Convert.ToInt32(chromium.Run(Rows, Remove)) == 1);
+            }
+        }
+
+        /// <summary>
         /// In the browser: a rule changed in the rule builder is saved (Save the changes: Yes) before a rule of the list opens.
         /// </summary>
         [Fact]

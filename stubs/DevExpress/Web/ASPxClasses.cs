@@ -175,15 +175,30 @@ namespace DevExpress.Web.ASPxClasses
         /// so the server sees what the user typed. onResult runs after Mono's webform.js has retired the
         /// callback: a callback started from within its handler would otherwise have the finished one handled
         /// again, over and over (its XMLHttpRequest's open runs the handler of every pending callback).
+        /// Each callback is counted in flight (see InCallbackScript) until its result has been handled or its error came back.
         /// </summary>
         protected internal string GetCallbackScript(string argExpression, string onResult, string onError = "")
         {
             if (Page == null)
                 return string.Empty;
-            return "__theFormPostData='';__theFormPostCollection=[];WebForm_InitCallback();"
+            string pending = PendingCallbacks;
+            return "window.dxPendingCallbacks=window.dxPendingCallbacks||{};" + pending + "=(" + pending + "||0)+1;"
+                + "__theFormPostData='';__theFormPostCollection=[];WebForm_InitCallback();"
                 + Page.ClientScript.GetCallbackEventReference(this, argExpression,
-                    "function(r){if(r.indexOf('" + CallbackRedirect + "')==0){window.location=r.substring(" + CallbackRedirect.Length + ");return;}setTimeout(function(){(" + onResult + ")(r);},0);}",
-                    "null", "function(m){" + onError + "alert(m);}", true);
+                    "function(r){if(r.indexOf('" + CallbackRedirect + "')==0){window.location=r.substring(" + CallbackRedirect.Length + ");return;}setTimeout(function(){try{(" + onResult + ")(r);}finally{" + pending + "--;}},0);}",
+                    "null", "function(m){" + pending + "--;" + onError + "alert(m);}", true);
+        }
+
+        string PendingCallbacks
+        {
+            get { return "window.dxPendingCallbacks['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "']"; }
+        }
+
+        /// <summary>Script of the client object's InCallback: true while a callback of the control is in flight (a new client object
+        /// comes with each callback's result, so the count is kept beside it).</summary>
+        internal string InCallbackScript()
+        {
+            return "window['" + HttpUtility.JavaScriptStringEncode(ClientObjectName) + "'].InCallback=function(){return !!window.dxPendingCallbacks&&" + PendingCallbacks + ">0;};";
         }
 
         /// <summary>

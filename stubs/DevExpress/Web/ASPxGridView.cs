@@ -2255,7 +2255,7 @@ namespace DevExpress.Web.ASPxGridView
             if (Page == null)
                 return;
             string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
-            writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].PerformCallback=function(arg){"
+            writer.Write("<script type=\"text/javascript\">" + InCallbackScript() + "window[\"" + name + "\"].PerformCallback=function(arg){"
                 + GetCallbackScript("'CUSTOM|'+arg", ReplaceScript) + ";};window[\"" + name + "\"].SendCallback=function(arg){"
                 + GetCallbackScript("'CALLBACK|'+arg", ReplaceScript) + ";};window[\"" + name + "\"].UpdateEdit=function(){"
                 + GetCommandScript("UPDATE") + ";};window[\"" + name + "\"].CancelEdit=function(){" + GetCommandScript("CANCEL") + ";};"

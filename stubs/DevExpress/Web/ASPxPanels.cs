@@ -130,12 +130,10 @@ namespace DevExpress.Web.ASPxCallbackPanel
             if (Page == null)
                 return;
             string name = HttpUtility.JavaScriptStringEncode(ClientObjectName);
-            // InCallback is true from PerformCallback until its result or error came back.
-            string done = "window['" + name + "'].inCallback=false;";
-            writer.Write("<script type=\"text/javascript\">window[\"" + name + "\"].InCallback=function(){return !!this.inCallback;};window[\"" + name + "\"].PerformCallback=function(arg){this.inCallback=true;"
+            writer.Write("<script type=\"text/javascript\">" + InCallbackScript() + "window[\"" + name + "\"].PerformCallback=function(arg){"
                 + GetCallbackScript("arg",
-                    "function(r){" + done + ReplaceElementScript(ClientID)
-                    + EndCallbackScript(ClientSideEvents.EndCallback) + "}", done)
+                    "function(r){" + ReplaceElementScript(ClientID)
+                    + EndCallbackScript(ClientSideEvents.EndCallback) + "}")
                 + ";};</script>");
         }
     }
