@@ -106,9 +106,12 @@ namespace TALLENEX.GalveVo.Distribution.Helpers
                {
                    // Adds or updates the exception distribution and stores the resulting id before
                    // the file row is saved, so a new one gets linked.
-                   distributionFileDefinition.ExceptionDistributionId = 
-                       UpdateExceptionDistributionDefinition(distributionFileDefinition.ExceptionDistribution, 
-                       exceptionDistributionDefinitionH);
+                   if (exceptionDistributionId != 0 || (distributionFileDefinition.ExceptionDistribution != null && distributionFileDefinition.ExceptionDistribution.ExceptionSeverities != null && distributionFileDefinition.ExceptionDistribution.ExceptionSeverities.Count > 0))
+                       distributionFileDefinition.ExceptionDistributionId = 
+                           UpdateExceptionDistributionDefinition(distributionFileDefinition.ExceptionDistribution, 
+                           exceptionDistributionDefinitionH);
+                   else
+                       distributionFileDefinition.ExceptionDistributionId = null;
                  DataAccessGenericHelper.GenericModify(distributionFileDefinition, 
                      typeof(DistributionFileDefinition), 
                      "adm.sp_helper_distribution_update_FileDistributionDefinition", 
