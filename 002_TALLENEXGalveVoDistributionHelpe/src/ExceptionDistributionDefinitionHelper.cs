@@ -120,12 +120,12 @@ namespace TALLENEX.GalveVo.Distribution.Helpers
                     }
                 }
 
-                if (originalValues.ExceptionSeverities != null)
+                if (originalValues.ExceptionSeverities != null && exceptionDistribution.ExceptionSeverities != null)
                 {
                     //Delete
                     foreach (ExceptionSeverityDefinition exSevDef in originalValues.ExceptionSeverities)
                     {
-                        // A null in-memory list fails inside severityExists, so a null list does
+                        // A null in-memory list skips this step, so a null list does
                         // not mean "delete all".
                         if (!severityExists(exceptionDistribution.ExceptionSeverities, exSevDef))
                         {
