@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.CompositionExtract.DataTypes;
 using Xunit;
@@ -45,6 +47,23 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Tests
             Assert.Same(request, response.Request);
             Assert.Same(view, Assert.Single(request.GetViews<CompositionView>()));
             Assert.Equal("GetDataRequest  view:Prices id:7 timestamp:20240304", request.ToString());
+        }
+
+        [Fact]
+        public void FindDataRequestKeepsItsViewsAndFilterOverTheDataContract()
+        {
+            var request = BaseMessage.CreateInstance<FindDataRequest>();
+            request.Views = new DataSource[] { new CompositionView { ID = 7, Name = "Prices" } };
+            request.WhereClause = new Where { Clause = "price > 10" };
+            var serializer = new DataContractSerializer(typeof(FindDataRequest));
+            var stream = new MemoryStream();
+
+            serializer.WriteObject(stream, request);
+            stream.Position = 0;
+            var back = (FindDataRequest)serializer.ReadObject(stream);
+
+            Assert.Equal("Prices", Assert.Single(back.GetViews<CompositionView>()).Name);
+            Assert.Equal("price > 10", back.WhereClause.Clause);
         }
     }
 }

@@ -28,10 +28,12 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.CompositionExtract.DataTypes
         /// Only CompositionView is mapped as an XML item, so other DataSource subtypes in this
         /// array cannot be written with XmlSerializer.
         /// </summary>
+        [ DataMember ]
         [ XmlArray (ElementName="views") ]
         [ XmlArrayItem (typeof (CompositionView), ElementName="composition-view") ]
         public DataSource[] Views { get; set; }
 
+        [ DataMember ]
         [ XmlElement (ElementName="where") ]
         public Where WhereClause { get; set; }
 
