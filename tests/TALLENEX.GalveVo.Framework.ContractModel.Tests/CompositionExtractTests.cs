@@ -1,8 +1,10 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Threading;
 using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.CompositionExtract.DataTypes;
 using Xunit;
@@ -47,6 +49,28 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Tests
             Assert.Same(request, response.Request);
             Assert.Same(view, Assert.Single(request.GetViews<CompositionView>()));
             Assert.Equal("GetDataRequest  view:Prices id:7 timestamp:20240304", request.ToString());
+        }
+
+        [Fact]
+        public void TableDataReadsDecimalCellsAlikeUnderACommaCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var wire = new TableData
+                {
+                    Columns = new[] { new TableColumn { Name = "price", Type = "decimal" } },
+                    Rows = new[] { new TableRow { Cell = new object[] { "12.5" } }, new TableRow { Cell = new object[] { 12.5m } } }
+                };
+                DataTable back = wire;
+
+                Assert.Equal(new object[] { 12.5m, 12.5m }, back.Rows.Cast<DataRow>().Select(r => r["price"]));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

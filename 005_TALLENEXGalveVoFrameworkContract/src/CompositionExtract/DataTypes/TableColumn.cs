@@ -2,6 +2,7 @@ using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
@@ -114,23 +115,23 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.CompositionExtract.DataTypes
                                       new TypeMapping<DateTime>
                                           {
                                               name = "datetime",
-                                              toWire = o => o.ToString("yyyy-MM-ddTHH:mm:ss"),
+                                              toWire = o => o.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture),
                                               fromWire
-                                                  = o => DateTime.Parse(o)
+                                                  = o => DateTime.Parse(o, CultureInfo.InvariantCulture)
                                           },
                                       new TypeMapping<decimal>
                                           {
                                               name = "decimal",
-                                              toWire = o => o.ToString(),
+                                              toWire = o => o.ToString(CultureInfo.InvariantCulture),
                                               fromWire
-                                                  = o => decimal.Parse(o)
+                                                  = o => decimal.Parse(o, CultureInfo.InvariantCulture)
                                           },
                                       new TypeMapping<float>
                                           {
                                               name = "float",
-                                              toWire = o => o.ToString(),
+                                              toWire = o => o.ToString(CultureInfo.InvariantCulture),
                                               fromWire
-                                                  = o => float.Parse(o)
+                                                  = o => float.Parse(o, CultureInfo.InvariantCulture)
                                           },
                                   }).ToDictionary<TypeMapping, Type>(o => o.type);
             // Keyed by wire name, ignoring case, so "Int" and "INT" both find the int entry. An

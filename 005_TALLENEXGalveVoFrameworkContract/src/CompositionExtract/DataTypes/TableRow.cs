@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
@@ -52,7 +53,7 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.CompositionExtract.DataTypes
             return (from i in columns.Indexer()
                     select row.Cell[i] == null
                                ? null
-                               : TableColumn.fromWireMappings[columns[i].Type].ConvertFromWire(row.Cell[i].ToString()))
+                               : TableColumn.fromWireMappings[columns[i].Type].ConvertFromWire(Convert.ToString(row.Cell[i], CultureInfo.InvariantCulture)))
                 .ToArray();
         }
     }
