@@ -8,7 +8,7 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Matching
     /// Response for data contract used to fetch all match details.
     /// </summary>
     [DataContract()]
-    public class GetMatchDelailsResponse : BaseRequest
+    public class GetMatchDelailsResponse : BaseResponse
     {
         /// <summary>
         /// DataTable containing all match details.
