@@ -47,9 +47,10 @@ namespace TALLENEX.GalveVo.Framework.ContractModel.Matching
     public class BreakMatchResponse : BaseResponse
     {
         /// <summary>
-        /// Has no DataMember attribute, so under DataContract serialization this value is never
+        /// Marked DataMember, so under DataContract serialization this value is
         /// sent to the caller.
         /// </summary>
+        [DataMember]
         public int NewMatchId { get; set; }
     }
 
