@@ -148,10 +148,9 @@ namespace TALLENEX.GalveVo.Framework.Metadata.Service
                         if (!excludeAttributes)
                         {
                             List<EntityTreeView> children;
-                            // The flag is applied inverted: excludePrimary false leads to the call
-                            // that drops primary-key attributes, and true leads to the call that
-                            // keeps them.
-                            if (!excludePrimary)
+                            // excludePrimary true leads to the call that drops primary-key
+                            // attributes, and false leads to the call that keeps them.
+                            if (excludePrimary)
                             {
                                 children = EntityTreeviewHelper.GetAttributesTreeviewWithoutPK(schema,
                                                                                                entity,
