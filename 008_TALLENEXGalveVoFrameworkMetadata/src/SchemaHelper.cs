@@ -168,7 +168,7 @@ namespace TALLENEX.GalveVo.Framework.Metadata.Service
             {
                 labelsFoundInSchema = entity.Attributes
                     .Where(attribute=>attribute.AttributeLabel.ContainsIgnoreCase(searchString, exactMatch) && 
-                        attribute.IsPrimary.Equals(includePrimaryKeys))
+                        (includePrimaryKeys || attribute.IsPrimary.Equals(false)))
                     .Select(
                         attribute => string.Format("{0}.{1}.{2}", schema.SchemaLabel, entity.EntityLabel, attribute.AttributeLabel)
                 ).ToList();
