@@ -247,7 +247,7 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
                 return GetEmptyTable(visualization, visualization.EntityName);
             }
             
-            var sql = GetFocusEntitySelectStatement(fes, GetFocusEntitySearchOrder(visualization));
+            var sql = GetFocusEntitySelectStatement(fes, GetFocusEntitySearchOrder(visualization, true));
 
             if (string.IsNullOrEmpty(sql))
             {
@@ -274,7 +274,7 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
                 return GetEmptyTable(visualization, visualization.EntityName);
             }
             
-            var sql = GetFocusEntitySelectStatement(fes, GetFocusEntitySearchOrder(visualization));
+            var sql = GetFocusEntitySelectStatement(fes, GetFocusEntitySearchOrder(visualization, true));
 
             if (string.IsNullOrEmpty(sql))
             {
@@ -834,7 +834,7 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
             }
 
             var t = s.Substring(order);
-            t = t.Replace(string.Format("[{0}].", entity.Name), "");
+            t = t.Replace(string.Format("[{0}].", entity.EntityLabel), "");
 
             return t;
         }
