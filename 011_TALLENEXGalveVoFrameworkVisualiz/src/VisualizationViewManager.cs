@@ -54,12 +54,12 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
             List<VisualizationView> visualizationViews = null;
             using (VisualizationModelDataContext dc = new VisualizationModelDataContext(_connectionString))
             {
-                // rowCount counts every row in the visualizations table, with no filter on
-                // is_data_input.
-                rowCount = dc.visualizations.Count();
+                // rowCount counts the rows in the visualizations table whose is_data_input
+                // matches dataInput.
+                rowCount = dc.visualizations.Count(v => v.is_data_input == dataInput);
                 var data = from v in dc.visualizations
-                         .Skip((pageNumber - 1) * itemsPerPage)
                          .Where(v => v.is_data_input == dataInput)
+                         .Skip((pageNumber - 1) * itemsPerPage)
                          .Take(itemsPerPage)
                            select new VisualizationView(
                                v.visualization_id,
