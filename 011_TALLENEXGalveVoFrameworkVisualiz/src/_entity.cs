@@ -70,9 +70,9 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
 			{
 				if ((this._entity_name != value))
 				{
-					// Once the visualization_column reference is loaded or assigned, the key can
-					// only change through that association.
-					if (this._visualization_column.HasLoadedOrAssignedValue)
+					// Once the visualization_column or visualization reference is loaded or assigned,
+					// the key can only change through that association.
+					if ((this._visualization_column.HasLoadedOrAssignedValue || this._visualization.HasLoadedOrAssignedValue))
 					{
 						throw new System.Data.Linq.ForeignKeyReferenceAlreadyHasValueException();
 					}
