@@ -14,7 +14,7 @@ namespace TALLENEX.GalveVo.Service.Common
                 str = string.Format("{0} '{1}',", str, id);
             }
 
-            return str.Substring(0, str.Length - 1);
+            return str.Length == 0 ? str : str.Substring(0, str.Length - 1);
         }
 
         public static string GetListOfIds(List<int> listOfIds)
@@ -25,7 +25,7 @@ namespace TALLENEX.GalveVo.Service.Common
                 str = string.Format("{0} '{1}',", str, id);
             }
 
-            return str.Substring(0, str.Length - 1);
+            return str.Length == 0 ? str : str.Substring(0, str.Length - 1);
         }
 
         public static string GetListOfIds(List<string> listOfStrings)
@@ -46,7 +46,7 @@ namespace TALLENEX.GalveVo.Service.Common
             {
                 idList = String.Format("{0} '{1}',", idList, id);
             }
-            return idList.Substring(0, idList.Length - 1);
+            return idList.Length == 0 ? idList : idList.Substring(0, idList.Length - 1);
         }
     }
 }

@@ -11,5 +11,11 @@ namespace TALLENEX.GalveVo.Service.Common.Tests
             Assert.Equal(" '1', '22'", CommonHelper.GetListOfIds(new List<long> { 1, 22 }));
             Assert.Equal("'a','O''Brien'", CommonHelper.GetListOfIds(new List<string> { "a", "O'Brien" }));
         }
+
+        [Fact]
+        public void AnEmptyListGivesAnEmptyText()
+        {
+            Assert.Equal("", CommonHelper.GetListOfIds(new List<long>()));
+        }
     }
 }
