@@ -467,7 +467,7 @@ namespace TALLENEX.GalveVo.Service.Common
                             }
                             if (pi.PropertyType.Name == "Char[]")
                             {
-                                value = Convert.ToString(value);
+                                value = Convert.ToString(value).ToCharArray();
                             }
                             pi.SetValue(obj, value, null);
                         }
