@@ -55,8 +55,7 @@ namespace TALLENEX.GalveVo.Service.Common
                     return periods;
             }
             
-            SqlDataReader dr = (SqlDataReader)ddl.ApplicationRepository.ExecuteReaderQuery(sql);
-
+            using (SqlDataReader dr = (SqlDataReader)ddl.ApplicationRepository.ExecuteReaderQuery(sql))
             while( dr.Read() )
             {
                 TimePeriod period = new TimePeriod(
