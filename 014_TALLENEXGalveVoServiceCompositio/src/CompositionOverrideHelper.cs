@@ -35,7 +35,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                 DISTINCT
 				o.override_id,
                 o.override_rule_id,
-				CASE WHEN o.expire_date > @today AND (o.source_data_change='1' AND o.original_value=@currentValue) OR o.source_data_change='0' THEN '1' ELSE '0' END shouldNotExpire
+				CASE WHEN o.expire_date > @today AND ((o.source_data_change='1' AND o.original_value=@currentValue) OR o.source_data_change='0') THEN '1' ELSE '0' END shouldNotExpire
                 FROM adm.override o 
                 INNER JOIN adm.override_row r ON o.override_id = r.override_id
                 LEFT OUTER JOIN adm.workitem w on o.override_id = w.object_id
