@@ -160,9 +160,9 @@ namespace TALLENEX.GalveVo.Service.Composition
             int columnCnt = 0;
             foreach (ComposedColumn col in _composedRecords[0])
             {
-                // The post-increment test allows noOfColumns plus one columns; for example, with a
-                // limit of 2, columns 0, 1 and 2 are added.
-                if (columnCnt++ > noOfColumns)
+                // The post-increment test allows noOfColumns columns; for example, with a
+                // limit of 2, columns 0 and 1 are added.
+                if (columnCnt++ >= noOfColumns)
                 {
                     break;
                 }

@@ -22,6 +22,18 @@ namespace TALLENEX.GalveVo.Service.Composition.Tests
             Assert.Equal(new[] { "XS0001", "AA", "XS0002", "BB" }, table.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray).Cast<string>());
         }
 
+        // A positive column count gives that many columns, the first ones of the record.
+        [Fact]
+        public void MemoryWriterGivesTheColumnsAsked()
+        {
+            var writer = new CompositionMemoryWriter();
+            writer.AddCompositionRow(Record("XS0001", "AA"), 7, null);
+
+            DataTable table = writer.GetComposedRecords(1);
+
+            Assert.Equal(new[] { "Isin" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        }
+
         private static ComposedRecord Record(string isin, string rating)
         {
             var record = new ComposedRecord();
