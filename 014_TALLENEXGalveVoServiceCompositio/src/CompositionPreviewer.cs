@@ -71,10 +71,9 @@ namespace TALLENEX.GalveVo.Service.Composition
 
         public DataTable CreatePreview(int numberOfRecords, int noOfColumns, bool smartSelectionOfDataSources)
         {
-            // Uses the rule id, not an assigned rule, so a previewer built from a CompositionRule
-            // object previews rule 0.
-            var compRule = new CompositionRule(new LogicEngineAdmin(DDLService.GetDefaultConnectionString()).GetRuleByAlternateId(_compositionRuleId));
-            CompositionProcess compProcess = new CompositionProcess(_compositionRuleId, false);
+            // Uses the assigned rule, or loads it by id when none was assigned.
+            var compRule = this.compostionRule;
+            CompositionProcess compProcess = new CompositionProcess(compRule, false);
             compProcess.SetCompositionDataProvider(new PreviewCompositionDataProvider(compRule.DataSources, numberOfRecords, smartSelectionOfDataSources));
             compProcess.SetCompositionWriter(new CompositionMemoryWriter());
             compProcess.ProcessComposition(string.Empty, "Preview");
