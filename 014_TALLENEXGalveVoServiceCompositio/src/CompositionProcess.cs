@@ -304,15 +304,16 @@ namespace TALLENEX.GalveVo.Service.Composition
                 }
                 catch (Exception ex)
                 {
-                    // A failed batch is logged and the loop continues; if the failure came before
-                    // rowId advanced, the same batch is retried.
+                    // A failed batch is logged and the run stops with a false result.
                     LoggingManager.LogGalveVoSystemError(ex);
+                    rc = -1;
+                    return false;
                 }
             }
 
             LoggingManager.LogGalveVoPerformance("Total Records Processed: " + totalRecordsProcessed);
 
-            // Final commit runs even if some batches failed.
+            // Final commit runs once every batch has been processed.
             _compositionWriter.CommitFinal();
 
             _relatedRecordsets = new SortedList<long, RelatedRecordSet>();
