@@ -495,7 +495,8 @@ namespace TALLENEX.GalveVo.Service.Composition
             if (deltaFilter != null)
             {
                 // A delta filter requires both workerId and distributionId to have values, and
-                // .Value throws if either is null.
+                // .Value throws if either is null. The filter given (041 CompositionDistributor's
+                // ApplyDeltaFilter) takes the worker id first.
                 sql = deltaFilter(sql, workerId.Value, distributionId.Value);
             }
 
@@ -1271,7 +1272,7 @@ namespace TALLENEX.GalveVo.Service.Composition
             List<long> finalStateIds = StateTransitionHelper.GetTerminalStateTransitions();
 
             // The view ids and terminal state ids are inlined lists, and an empty terminal list
-            // would make "not in ()" invalid SQL. The temporary tables live only on this
+            // would make "in ()" invalid SQL. The temporary tables live only on this
             // connection's session and are dropped at the end.
             string sql = string.Format(
                 @"
@@ -1305,7 +1306,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                                 context_id in (1,2) and 
                                 w.activity_id = 5 and 
                                 e.composition_view_id in ({1}) and 
-                                w.current_state_id not in ({2});
+                                w.current_state_id in ({2});
 
                     -- overrides that are expired
                     insert into #excepton_per_workitem 
