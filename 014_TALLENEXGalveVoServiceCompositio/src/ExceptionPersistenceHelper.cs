@@ -43,7 +43,7 @@ namespace TALLENEX.GalveVo.Service.Composition
             galveVoException.CompositionColumnName = lastColumn.Name;
             // A column whose attribute is not on the composition entity gets a TargetAttributeId
             // of zero instead of failing.
-            TALLENEX.TM.Framework.DDL.Attribute compositionAttribute = _compositionEntity.Attributes.FirstOrDefault(a => a.AttributeName == lastColumn.CompositionAttributeName);
+            TALLENEX.TM.Framework.DDL.Attribute compositionAttribute = _compositionEntity == null ? null : _compositionEntity.Attributes.FirstOrDefault(a => a.AttributeName == lastColumn.CompositionAttributeName);
             if (compositionAttribute != null)
             {
                 galveVoException.TargetAttributeId = compositionAttribute.ID;
