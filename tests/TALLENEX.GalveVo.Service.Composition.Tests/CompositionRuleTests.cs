@@ -75,6 +75,18 @@ namespace TALLENEX.GalveVo.Service.Composition.Tests
             Assert.Equal(1, readBack.OtherSourcesMatchingQuality);
         }
 
+        // A scope id beyond the int range is stored and read back with the settings after it.
+        [Fact]
+        public void RuleWithALongScopeIsReadBack()
+        {
+            var rule = new CompositionRule("Bonds") { Scope = 3000000000L, Focus = 12 };
+
+            var readBack = new CompositionRule(rule.AsLogicRule());
+
+            Assert.Equal(3000000000L, readBack.Scope);
+            Assert.Equal(12, readBack.Focus);
+        }
+
         // New attribute names count up past the composition table's system fields and the rule's other columns.
         [Fact]
         public void UniqueAttributeNameSkipsSystemFieldsAndTakenNames()

@@ -204,7 +204,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
         private void DeserializeCore()
 		{
 			CompositionName = GetNextChildString();
-			Scope = GetNextChildInt();
+			Scope = GetNextChildLong();
 			Focus = GetNextChildInt();
 			Export = GetNextChildString();
 			Store = GetNextChildString();
