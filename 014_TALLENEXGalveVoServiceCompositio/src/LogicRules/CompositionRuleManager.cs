@@ -225,13 +225,13 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
                                                   column.CompositionAttributeName,
                                                   attr.Precision.Value,
                                                   attr.Scale != null ? attr.Scale.Value : 10,
-                                                  column.Name
+                                                  column.Name.Replace("]", "]]")
                                             ));
 
                 }
                 else
                 {
-                    content.Add(string.Format("[{0}] [{1}]", column.CompositionAttributeName, column.Name));
+                    content.Add(string.Format("[{0}] [{1}]", column.CompositionAttributeName, column.Name.Replace("]", "]]")));
                 }
             }
 
@@ -315,7 +315,8 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
         {
             var returnDataType = new MetadataDataType();
 
-            if (compositionRuleColumn.ColumnRuleEntry.Type == DataTypes.ParameterType.SqlExpression &&
+            if (compositionRuleColumn.ColumnRuleEntry != null &&
+                compositionRuleColumn.ColumnRuleEntry.Type == DataTypes.ParameterType.SqlExpression &&
                 IsLdmAttributeBasedColumn(compositionRuleColumn))
             {
                 returnDataType = GetDataType(compositionRuleColumn.ColumnRuleEntry.Text, ddlObjectManager);
