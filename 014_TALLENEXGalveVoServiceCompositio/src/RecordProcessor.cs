@@ -305,9 +305,13 @@ namespace TALLENEX.GalveVo.Service.Composition
 
             if (columnMetadataType.DataType == TALLENEX.GalveVo.Framework.ContractModel.Metadata.DataTypeEnum.Decimal)
             {
-                // The dot index stands for the integer-digit count; a value without a dot gives -1
-                // and is always kept.
+                // The dot index stands for the integer-digit count; a value without a dot counts
+                // its whole length.
                 long dotPosition = columnValue.IndexOf(".");
+                if (dotPosition < 0)
+                {
+                    dotPosition = columnValue.Length;
+                }
                 if (dotPosition > columnMetadataType.Precission && columnMetadataType.Precission != null)
                 {
                     columnValue = string.Empty;
@@ -315,7 +319,8 @@ namespace TALLENEX.GalveVo.Service.Composition
                 else
                 {
                     string roundStr = "{0:F" + columnMetadataType.Scale + "}";
-                    columnValue = string.Format(roundStr, Convert.ToDouble(columnValue));
+                    double numericValue;
+                    columnValue = double.TryParse(columnValue, out numericValue) ? string.Format(roundStr, numericValue) : string.Empty;
                 }
             }
 
