@@ -48,7 +48,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         {
             // A missing program or reply file, or one with Id 0, is stored as NULL. Firm name and
             // file type are always sent as empty strings. An empty DefaultYellowKeys becomes NULL,
-            // while DefaultSecIds is passed as it stands.
+            // while a null DefaultSecIds becomes NULL and any other value is passed as it stands.
             this.ExecuteScalarQuery(CMD_3, CommandType.Text,
                     new SqlParameter("@security_request_form_template_id", template.Id),
                     new SqlParameter("@security_request_form_program_id", template.Program == null || template.Program.Id == 0 ? (object)DBNull.Value : template.Program.Id),
@@ -57,7 +57,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                     new SqlParameter("@file_type", String.Empty),
                     new SqlParameter("@secid_attributeLookupId", template.SecIdPath == null ? (object)DBNull.Value : (object)template.SecIdPath),
                     new SqlParameter("@yellowkey_attributeLookupId", template.YellowKeyPath == null ? (object)DBNull.Value : (object)template.YellowKeyPath),
-                    new SqlParameter("@default_secid", template.DefaultSecIds),
+                    new SqlParameter("@default_secid", (object)template.DefaultSecIds ?? DBNull.Value),
                     new SqlParameter("@default_yellowkey", (String.IsNullOrEmpty(template.DefaultYellowKeys) ? (object)DBNull.Value : template.DefaultYellowKeys)));
         }
 
@@ -76,7 +76,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                     new SqlParameter("@file_type", String.Empty),
                     new SqlParameter("@secid_attributeLookupId", template.SecIdPath == null ? (object)DBNull.Value : (object)template.SecIdPath),
                     new SqlParameter("@yellowkey_attributeLookupId", template.YellowKeyPath == null ? (object)DBNull.Value : (object)template.YellowKeyPath),
-                    new SqlParameter("@default_secid", template.DefaultSecIds),
+                    new SqlParameter("@default_secid", (object)template.DefaultSecIds ?? DBNull.Value),
                     new SqlParameter("@default_yellowkey", (String.IsNullOrEmpty(template.DefaultYellowKeys) ? (object)DBNull.Value : template.DefaultYellowKeys)));
         }
 
