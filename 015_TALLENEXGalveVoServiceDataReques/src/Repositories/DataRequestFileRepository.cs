@@ -33,8 +33,11 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         public int GetLastId()
         {
-            DataRequestFileData file = UniqueResult<DataRequestFileData>(ExecuteReader(CMD_1, System.Data.CommandType.Text));
-            return file.Id;
+            using (var reader = ExecuteReader(CMD_1, System.Data.CommandType.Text))
+            {
+                DataRequestFileData file = UniqueResult<DataRequestFileData>(reader);
+                return file.Id;
+            }
         }
         
         #endregion
