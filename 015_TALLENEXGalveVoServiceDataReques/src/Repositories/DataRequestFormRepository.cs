@@ -106,13 +106,14 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
             //update request item data with ids
             foreach (DataRow row in form.FormData.RequestItems.Rows)
             {
-                // Only sector, security and security id are read here, so Description and
-                // UserDefId stay null and always go in as DBNull on save.
+                // Empty Description and UserDefId values go in as DBNull on save.
                 var ui = new DataRequestFormRequestItemData
                 {
                     MarketSector = row["market_sector"].ToString(),
                     Security = row["security"].ToString(),
-                    SecurityId = row["security_id"].ToString()
+                    SecurityId = row["security_id"].ToString(),
+                    Description = row["description"].ToString(),
+                    UserDefId = row["user_def_id"].ToString()
                 };
 
                 // The new id is written back into the row's "ac id" column so the caller's table
