@@ -38,7 +38,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                 , new SqlParameter("@security_request_reuters_schedule_id", (template.Schedule != null) && template.Schedule.Id != 0 ? template.Schedule.Id : (object) DBNull.Value)    
                 , new SqlParameter("@security_request_reuters_report_template_id", (template.ReportTemplate != null) && template.ReportTemplate.Id != 0 ? template.ReportTemplate.Id : (object) DBNull.Value)
                 , new SqlParameter("@identifier_type_attributeLookupId", template.IdentifierTypeId != null && template.IdentifierTypeId != 0 ? template.IdentifierTypeId : (object) DBNull.Value)
-                , new SqlParameter("@default_identifier_type", template.DefaultIdentifierTypes)
+                , new SqlParameter("@default_identifier_type", (object) template.DefaultIdentifierTypes ?? DBNull.Value)
                 );
         }
 
@@ -53,7 +53,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                 , new SqlParameter("@security_request_reuters_schedule_id", (template.Schedule != null) && template.Schedule.Id != 0 ? template.Schedule.Id : (object)DBNull.Value)    
                 , new SqlParameter("@security_request_reuters_report_template_id", (template.ReportTemplate != null) && template.ReportTemplate.Id != 0 ? template.ReportTemplate.Id : (object)DBNull.Value)
                 , new SqlParameter("@identifier_type_attributeLookupId", template.IdentifierTypeId != null && template.IdentifierTypeId != 0 ? template.IdentifierTypeId : (object)DBNull.Value)
-                , new SqlParameter("@default_identifier_type", template.DefaultIdentifierTypes)
+                , new SqlParameter("@default_identifier_type", (object)template.DefaultIdentifierTypes ?? DBNull.Value)
                 );
         }
 
