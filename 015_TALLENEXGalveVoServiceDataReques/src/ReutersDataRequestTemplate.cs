@@ -16,14 +16,14 @@ namespace TALLENEX.GalveVo.Service.DataRequest
     {
         /// <summary>
         /// File name is prefix + "RRRF" + input list description + timestamp, e.g. prefix "X", list
-        /// "EQ", time 2024-03-05 14:07 gives "XRRRFEQ202403050207.xml".
+        /// "EQ", time 2024-03-05 14:07 gives "XRRRFEQ202403051407.xml".
         /// </summary>
         private const string FILE_NAME_PATTERN = "{0}RRRF{1}{2}.xml";
         /// <summary>
-        /// "hh" is the 12-hour clock with no AM/PM marker, so requests at 02:07 and 14:07 on the
-        /// same day produce the same name and the later file overwrites the earlier one.
+        /// "HH" is the 24-hour clock, so requests at 02:07 and 14:07 on the
+        /// same day produce different names.
         /// </summary>
-        private const string FILE_NAME_DATETIME_FORMAT = "yyyyMMddhhmm";
+        private const string FILE_NAME_DATETIME_FORMAT = "yyyyMMddHHmm";
 
         private ReutersDataRequestTemplateRepository _reutersDataRequestTemplateRepository;
         private DataRequestInputListItmeRepository _dataRequestInputListItmeRepository;
