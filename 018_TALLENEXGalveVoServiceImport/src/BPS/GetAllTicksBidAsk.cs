@@ -34,7 +34,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
             LoggingManager.Debug("Starting to split file.");
 
             var sourcefile = new FileInfo(VendorFileName);
-            if (sourcefile != null)
+            if (sourcefile.Exists)
             {
                 string inputLine = null;
                 int sectionStatus = 0;
@@ -65,6 +65,8 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                 StreamWriter bufferMETA = new StreamWriter(outputFileName.MetaFileName, false);
                 StreamWriter bufferNDAT = new StreamWriter(outputFileName.NDatFileName, false);
                 StreamWriter bufferEXEP = new StreamWriter(outputFileName.ExepFileName, false);
+                try
+                {
 
                 //write column headers/field names of the metadata into the meta file
                 bufferMETA.WriteLine("IDENTIFIER");
@@ -235,12 +237,16 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                 }
 
 
-                // The writers are closed only on this path. Output is flushed when they close, so
+                }
+                finally
+                {
+                // The writers are closed on every path. Output is flushed when they close, so
                 // the files are complete only after this point.
                 bufferDATA.Close();
                 bufferMETA.Close();
                 bufferNDAT.Close();
                 bufferEXEP.Close();
+                }
 
                 LoggingManager.Debug("Finished splitting file.");
             }
