@@ -53,7 +53,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
 
             FileInfo file = new FileInfo(this.VendorFileName);
 
-            if (file != null)
+            if (file.Exists)
             {
                 //local vars
                 string line = null;

@@ -52,7 +52,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
 
             LoggingManager.Debug("Starting to split file.");
 
-            if (file != null)
+            if (file.Exists)
             {
                 //local vars
                 string line = string.Empty;

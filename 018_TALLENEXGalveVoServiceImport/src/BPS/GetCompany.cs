@@ -34,7 +34,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
             LoggingManager.Debug("Starting to split file.");
 
             var sourcefile = new FileInfo(VendorFileName);
-            if (sourcefile != null)
+            if (sourcefile.Exists)
             {
                 string inputLine = null;
                 int sectionStatus = 0;

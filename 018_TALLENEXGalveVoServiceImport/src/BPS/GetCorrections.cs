@@ -35,7 +35,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
             var sourcefile = new FileInfo(VendorFileName);
             LoggingManager.Debug("Starting to split file.");
 
-            if (sourcefile != null)
+            if (sourcefile.Exists)
             {
                 string inputLine = string.Empty;
                 int sectionStatus = 0;

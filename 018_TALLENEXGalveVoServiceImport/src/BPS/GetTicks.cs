@@ -31,7 +31,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
             LoggingManager.Debug(string.Format("Starting to split file."));
             FileInfo VendorFile = new FileInfo(VendorFileName);
 
-                if (VendorFile != null)
+                if (VendorFile.Exists)
                 {
                     String workLine = null;
                     int rowStatus = 0;
