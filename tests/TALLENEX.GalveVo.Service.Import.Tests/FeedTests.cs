@@ -36,6 +36,18 @@ namespace TALLENEX.GalveVo.Service.Import.Tests
             Assert.Equal(new[] { "IBM US Equity|0|2|101.5|IBM|20070115" }, File.ReadAllLines(Path.Combine(work, "reply.out.Data.txt")));
         }
 
+        // A data row whose last field is empty keeps it, so TIMESTARTED still lands in its own column.
+        [Fact]
+        public void BloombergGetDataRowEndingInAnEmptyFieldKeepsIt()
+        {
+            string bps = Write("empty.out", GetDataFile.Replace("101.5|IBM|", "101.5||"));
+
+            new BPSTools(Definition(new FileFormat())).ImportFile(null, bps, "prices");
+
+            string work = Path.Combine(Folder, BBSplitFileNames.OutputFolderName);
+            Assert.Equal(new[] { "IBM US Equity|0|2|101.5||20070115" }, File.ReadAllLines(Path.Combine(work, "empty.out.Data.txt")));
+        }
+
         // The header block (FIELDSEPARATOR= to FIELDS=) names the columns; other lines are data. Only the first
         // file of the list is split.
         [Fact]

@@ -30,13 +30,13 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
             bool sectionStartRow = false;
             bool sectionEndRow = false;
             FileInfo VendorFile = new FileInfo(VendorFileName);
-            // This sets the read-only attribute on the source file itself, so it stays read-only
-            // on disk after the split.
-            VendorFile.IsReadOnly = true;
             LoggingManager.Debug(string.Format("Starting to split file."));
 
-                if (VendorFile != null)
+                if (VendorFile.Exists)
                 {
+                    // This sets the read-only attribute on the source file itself, so it stays
+                    // read-only on disk after the split.
+                    VendorFile.IsReadOnly = true;
 
                     String workLine = String.Empty;
                     int rowStatus = 0;
@@ -139,10 +139,12 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                                         case 24:
                                             metaFile.WriteLine(workLine);
                                             break;
-                                        // 20 (16+4) is a data row. Trailing delimiters are
+                                        // 20 (16+4) is a data row. One trailing delimiter is
                                         // stripped, so "ID|0|2|a|b|" becomes "ID|0|2|a|b".
                                         case 20:
-                                            workLine = workLine.Trim().TrimEnd(new char[] { dataDelimiter });
+                                            workLine = workLine.Trim();
+                                            if (workLine.EndsWith(dataDelimiter.ToString()))
+                                                workLine = workLine.Substring(0, workLine.Length - 1);
                                             dateFile.WriteLine(workLine);
                                             break;
                                         // These are the marker rows themselves, for example 25 =
