@@ -32,7 +32,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
 
             FileInfo VendorFile = new FileInfo(VendorFileName);
 
-                if (VendorFile != null)
+                if (VendorFile.Exists)
                 {
                     String workLine = null;
                     int rowStatus = 0;
@@ -51,10 +51,16 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                     BBSplitFileNames workingFiles = CreateFileNames();
                     splitFiles.Add(workingFiles);
 
-                    StreamWriter dateFile = new StreamWriter(workingFiles.DataFileName, false);
-                    StreamWriter metaFile = new StreamWriter(workingFiles.MetaFileName, false);
-                    StreamWriter ndatFile = new StreamWriter(workingFiles.NDatFileName, false);
-                    StreamWriter exepFile = new StreamWriter(workingFiles.ExepFileName, false);
+                    StreamWriter dateFile = null;
+                    StreamWriter metaFile = null;
+                    StreamWriter ndatFile = null;
+                    StreamWriter exepFile = null;
+                    try
+                    {
+                    dateFile = new StreamWriter(workingFiles.DataFileName, false);
+                    metaFile = new StreamWriter(workingFiles.MetaFileName, false);
+                    ndatFile = new StreamWriter(workingFiles.NDatFileName, false);
+                    exepFile = new StreamWriter(workingFiles.ExepFileName, false);
 
 
                     metaFile.WriteLine("IDENTIFIER");
@@ -131,10 +137,11 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                                     case 24:
                                         metaFile.WriteLine(workLine);
                                         break;
-                                    // Only trailing delimiters are removed here; the row was
-                                    // already trimmed above. For example, "a,b,," becomes "a,b".
+                                    // Only one trailing delimiter is removed here; the row was
+                                    // already trimmed above. For example, "a,b,," becomes "a,b,".
                                     case 20:
-                                        workLine = workLine.TrimEnd(new char[] { dataDelimiter });
+                                        if (workLine.EndsWith(dataDelimiter.ToString()))
+                                            workLine = workLine.Substring(0, workLine.Length - 1);
                                         dateFile.WriteLine(workLine);
                                         break;
                                     // These are marker rows (start +2 or end +1 on top of a
@@ -172,10 +179,14 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                             }
                          }
                     }
-                    dateFile.Close();
-                    metaFile.Close();
-                    ndatFile.Close();
-                    exepFile.Close();
+                    }
+                    finally
+                    {
+                        if (dateFile != null) dateFile.Close();
+                        if (metaFile != null) metaFile.Close();
+                        if (ndatFile != null) ndatFile.Close();
+                        if (exepFile != null) exepFile.Close();
+                    }
 
                     LoggingManager.Debug(string.Format("Finished splitting file."));
                 }
