@@ -69,7 +69,6 @@ namespace TALLENEX.GalveVo.Service.Import
 
             } while (watch.ElapsedMilliseconds <= maxWait);
 
-            status = true;
             return status;
         }
         
