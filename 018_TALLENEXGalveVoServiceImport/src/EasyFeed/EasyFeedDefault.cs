@@ -27,7 +27,7 @@ namespace TALLENEX.GalveVo.Service.Import.EasyFeed
 
             FileInfo VendorFile = new FileInfo(VendorFileName);
 
-            if (VendorFile != null)
+            if (VendorFile.Exists)
             {
                 foreach (var KeyValuePair in FileHeaderOptions)
                 {
