@@ -38,6 +38,23 @@ namespace TALLENEX.GalveVo.Service.Import.Tests
             Assert.Equal(new[] { "B2", "Gadget", "20" }, Row(table, 1));
         }
 
+        // Start/end markers without row markers: the lines after the end marker (here a trailer) are not loaded.
+        [Fact]
+        public void FramedFileWithoutRowMarkersLoadsOnlyTheLinesBetweenTheMarkers()
+        {
+            string file = Write("framed.csv", "junk\n<<START>>Code,Name\nA1,Widget\nB2,Gadget<<END>>\nTRAILER,2\n");
+            var reader = new ImportDelimitedFlatFileWithHeaderRow(null, file, "stg", 2, 2, ',', ',', 1, "<<START>>", "<<END>>", null, null, "",
+                                                                  Definition(new FileFormat()));
+
+            Assert.True(reader.AcquireMetadata(file));
+            Assert.True(reader.LoadData());
+
+            DataTable table = Loaded(reader);
+            Assert.Equal(2, table.Rows.Count);
+            Assert.Equal(new[] { "A1", "Widget" }, Row(table, 0));
+            Assert.Equal(new[] { "B2", "Gadget" }, Row(table, 1));
+        }
+
         // Column names from a separate metadata file; its ENCODING= line sets how the data file is read.
         [Fact]
         public void DelimitedFileWithHorizontalMetadataFileReadsDataInTheNamedEncoding()

@@ -275,6 +275,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
                 bool fileStartIdidentifierExists = false;
                 bool fileEndIdentifierExists = false;
                 bool replaceMasking = false;
+                bool lastLineLoaded = false;
                 // The column count is fixed by AcquireMetadata, so that method must run before
                 // this one.
                 int numOfColumns = DataTable.Columns.Count;
@@ -285,18 +286,23 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
                     string[] dataColumn = null;
                     while ((line = reader.ReadLine()) != null)
                     {
+                        bool fileEndBeforeLine = fileEndIdentifierExists;
                         line = inputLineContainsFileStartIdentifier(line, _fileStartIdentifier, _fileEndIdentifier, _rowStartIdentifier, _rowEndIdentifier,
                                                                ref fileStartIdidentifierExists, ref fileEndIdentifierExists);
 
                         // The skip uses this class's _headerRowsToIgnore, but maxLines adds the
                         // definition's HeaderRowsToIgnore. The two values come from different
                         // sources.
-                        if (dataPosition <= _headerRowsToIgnore || dataPosition > maxLines)
+                        if (dataPosition <= _headerRowsToIgnore || dataPosition > maxLines
+                            || (!string.IsNullOrEmpty(_fileStartIdentifier) && !fileStartIdidentifierExists)
+                            || fileEndBeforeLine || (fileEndIdentifierExists && line.Trim().Length == 0))
                         {
                             // to ignore comments and others
+                            lastLineLoaded = false;
                         }
                         else
                         {
+                            lastLineLoaded = true;
                             // The split limit of numOfColumns + 1 keeps any surplus in the last
                             // element. A length that differs from numOfColumns therefore signals
                             // too many or too few fields.
@@ -344,9 +350,10 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
                 }
 
                 // Trailer rows are removed from the loaded rows, not from the file. If
-                // IgnoreAfterRow has already cut the file short, this removes real data rows
-                // instead.
-                DiscardTrailerLines();
+                // IgnoreAfterRow or the file end marker has already cut the file short, the
+                // trailer rows were not loaded and nothing is removed.
+                if (lastLineLoaded)
+                    DiscardTrailerLines();
 
                 return true;
             }
@@ -406,16 +413,15 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
                 int rowStartPos;
                 int rowEndPos;
 
-                // Row markers are only stripped between the file start and file end. With a null
-                // row marker, Contains throws, so row markers must be set whenever a file start
-                // marker has been seen.
-                if (input.Contains(rowStartIdentifier))
+                // Row markers are only stripped between the file start and file end. An unset
+                // row marker is skipped.
+                if (!string.IsNullOrEmpty(rowStartIdentifier) && input.Contains(rowStartIdentifier))
                 {
                     rowStartPos = input.IndexOf(rowStartIdentifier);
                     input = input.Substring(rowStartPos + rowStartIdentifier.Length, input.Length - (rowStartPos + rowStartIdentifier.Length));
                 }
 
-                if (input.Contains(rowEndIdentifier))
+                if (!string.IsNullOrEmpty(rowEndIdentifier) && input.Contains(rowEndIdentifier))
                 {
                     rowEndPos = input.IndexOf(rowEndIdentifier);
                     input = input.Substring(0, rowEndPos);
