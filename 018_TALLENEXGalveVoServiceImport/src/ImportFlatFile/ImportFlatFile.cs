@@ -67,8 +67,12 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
 
         public ImportFlatFile(Schema DDLSchema, ImportDataDefinition.ImportDataDefinition fileImportDefinition)
         {
-            // Sets the field from its own property, so this constructor leaves every field unset.
+            // Sets the file name field from its own property, so the file name stays unset here.
             _importFileName = ImportFileName;
+            _ddlSchema = DDLSchema;
+            _fileImportDefinition = fileImportDefinition;
+            _metaColumns = new List<MetaColumn>();
+            _dataTable = new DataTable();
         }
 
         #endregion
@@ -140,7 +144,11 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
 
                             entityIds.Add(stgEntity.ID);
 
-                            LoadData();
+                            if (!LoadData())
+                            {
+                                string errorString = string.Format("Error: LoadData failed. File: {0}", ImportFileName);
+                                ThrowErrors(errorString);
+                            }
 
                             // The layout is cloned before matching replaces DataTable, so
                             // TransformData gets the loaded structure.
