@@ -52,7 +52,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
             _connection = connection;
 
             string strSql = string.Format("SELECT file_record_type_id , record_type_code, total_length FROM adm.File_Record_Types WHERE file_record_type_id = {0} ", fileRecordTypeId);
-            DataAccessGenericHelper.GenericRetrieve(this, typeof(FixedLengthLayoutItem), strSql, _connection);
+            DataAccessGenericHelper.GenericRetrieve(this, typeof(FileRecordType), strSql, _connection);
 
             List<FixedLengthLayoutItem> fixedLengthLayoutItems = new List<FixedLengthLayoutItem>();
             strSql = @" SELECT     
@@ -131,9 +131,9 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
 
                     strSql = "UPDATE adm.File_Record_Types SET record_type_code = @record_type_code, total_length = @total_length WHERE file_record_type_id = @file_record_type_id";
                     var updateNames = new[] { "@record_type_code", "@total_length", "@file_record_type_id" };
-                    // A null code is stored as an empty string here, but as null by the insert
-                    // path, so an update moves a Single layout into Multi.
-                    var updateValues = new object[] { _record_type_code ?? string.Empty, _total_length, recordTypeId };
+                    // A null code is stored as null here, as on the insert path, so an update keeps
+                    // a Single layout in Single.
+                    var updateValues = new object[] { _record_type_code, _total_length, recordTypeId };
                     DataAccessGenericHelper.GenericModify(strSql, updateNames, updateValues, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, conn);
 
                     /// reinsert
@@ -290,7 +290,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
 
             FileRecordType fileRecordType = new FileRecordType(connection);
             string strSql = string.Format("SELECT file_record_type_id , record_type_code, total_length FROM adm.File_Record_Types WHERE file_record_type_id = {0} ", fileRecordTypeId);
-            DataAccessGenericHelper.GenericRetrieve(fileRecordType, typeof(FixedLengthLayoutItem), strSql, connection);
+            DataAccessGenericHelper.GenericRetrieve(fileRecordType, typeof(FileRecordType), strSql, connection);
 
             List<FixedLengthLayoutItem> fixedLengthLayoutItems = new List<FixedLengthLayoutItem>();
             strSql = @" SELECT     
