@@ -79,7 +79,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
              bool isInUse = false;
              try
              {
-                 string strSql = "SELECT COALESCE((select 1 from adm.Plan_Tasks where file_definition_id = " + id.ToString() + " AND deleted = 0), (select 1 from dbo.Definition_Tag where definition_tag_id = " + id.ToString() + "), 0)";
+                 string strSql = "SELECT COALESCE((select top 1 1 from adm.Plan_Tasks where file_definition_id = " + id.ToString() + " AND deleted = 0), (select top 1 1 from dbo.Definition_Tag where definition_tag_id = " + id.ToString() + "), 0)";
                  long count = DataAccessGenericHelper.GenericModify(strSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, (SqlConnection)_ddlService.DataContext.Connection);
                  isInUse = Convert.ToBoolean(count);
              }
