@@ -27,8 +27,8 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
         /// </summary>
         public const string PairSeparator = "|";
         /// <summary>
-        /// Separates a key from its value. A value containing this character splits into more than
-        /// two parts, and that pair is then skipped by the parser.
+        /// Separates a key from its value. Only the first occurrence is used, so a value may
+        /// itself contain this character.
         /// </summary>
         public const string ValueSeparator = "=";
         #endregion
@@ -172,9 +172,9 @@ namespace TALLENEX.GalveVo.Service.Import.ImportHelpers
             // is processed and the result is discarded.
             items.All(a =>
             {
-                string[] kvp = a.Split(new string[] { ValueSeparator }, StringSplitOptions.RemoveEmptyEntries);
-                // A pair with an empty value (e.g. "password=") gives one part, and one with extra
-                // "=" gives three. Both are skipped and the field keeps its previous value.
+                string[] kvp = a.Split(new string[] { ValueSeparator }, 2, StringSplitOptions.RemoveEmptyEntries);
+                // A pair with an empty value (e.g. "password=") gives one part and is skipped, so
+                // the field keeps its previous value. Any further "=" stays inside the value.
                 if (kvp.Length == 2)
                 {
                     // Keys match exactly and are case sensitive, and unknown keys are ignored. A
