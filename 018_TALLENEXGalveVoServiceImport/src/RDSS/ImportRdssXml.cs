@@ -18,7 +18,7 @@ namespace TALLENEX.GalveVo.Service.Import.RDSS
         /// </summary>
         private ImportDataDefinition.ImportDataDefinition _fileImportDefinition;
         /// <summary>
-        /// Hasheader indicates header records have been previously processed during a previously import data batch for this file definition.
+        /// Hasheader indicates header records have been processed earlier in the current import for this file definition.
         /// </summary>
         private bool _hasHeaderTagsInData;
         private bool _hasHeader;
@@ -30,6 +30,8 @@ namespace TALLENEX.GalveVo.Service.Import.RDSS
         public List<Int64> ImportXmlFile(string xmlFile)
         {
             string baseTableName = string.Empty;
+            _hasHeader = false;
+            _hasHeaderTagsInData = false;
             // With no configured staging name, the XML file name without its extension becomes the
             // base table name, e.g. "rdss_2.xml" gives a name built from "rdss_2".
             if (string.IsNullOrEmpty(_fileImportDefinition.StagingTableName))
@@ -131,8 +133,8 @@ namespace TALLENEX.GalveVo.Service.Import.RDSS
                                     // than data. With no data columns, dt.Columns[0] throws.
                                     if (dt.Columns[0].ColumnName.Replace(" ", "_") == dt.Rows[0][0].ToString().Replace(" ", "_"))
                                     {
-                                        // The flag is never reset, so once set it stays set for
-                                        // later Data tables handled by this instance.
+                                        // The flag is reset at the start of each import, so it
+                                        // applies only to the file being imported.
                                         _hasHeaderTagsInData = true;
                                     }
 
