@@ -396,6 +396,11 @@ namespace TALLENEX.GalveVo.Service.Mapping
                             // The rule id recorded for an attribute is the source attribute id for
                             // direct maps and -1 for complex maps. A later rule for the same
                             // attribute replaces the earlier entry.
+                            if (ruleValue.Key == null)
+                            {
+                                continue;
+                            }
+
                             Dictionary<int, long> aux2 = new Dictionary<int, long> { { mappingRule.VersionId, ruleId } };
                             
                             if (attributeToRuleId.ContainsKey(ruleValue.Key))
