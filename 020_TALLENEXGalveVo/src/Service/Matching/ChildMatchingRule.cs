@@ -901,6 +901,7 @@ join #unique_buckets ub on
 	{8} -- joint match clause
 join adm.bucket_no_hash bnh on
 	ub.new_bucket_id = bnh.bucket_id
+where not e.[{7}] in (select ac_id from adm.match_no_hash where parent_rule_id={3})
 
 -- Finally kill the temporary table
 drop table #unique_buckets;
@@ -981,6 +982,7 @@ join adm.bucket_no_hash bnh on
 inner join [adm].[tag_data] t  on t.AC_ID = e.[{7}] -- entity primary key -- scope
 inner join adm.tag_rule r on t.tag_rule_id = r.tag_rule_id
 where r.tag_id = {9} -- parent rule scope id
+    and not e.[{7}] in (select ac_id from adm.match_no_hash where parent_rule_id={3})
 
 -- Finally kill the temporary table
 drop table #unique_buckets;
@@ -1168,7 +1170,25 @@ from [ldm].[{6}] e -- entity name
 join #unique_buckets ub on 
     ub.[EntityPK] = e.[{7}] -- entity id column name
 join adm.bucket_no_hash bnh on
-	ub.new_bucket_id = bnh.bucket_id
+	bnh.bucket_id = coalesce(
+        (select b.bucket_id from adm.bucket_no_hash b where b.bucket_id = ub.new_bucket_id),
+        (select min(g.bucket_id)
+        from adm.bucket_no_hash g
+        where g.entity_id = {2}
+        and g.matching_rule_id = {10}
+        and g.garbage_bucket = 1
+        and
+        (select attribute_id, attribute_value
+        from adm.bucket_attribute_value bav
+        where bav.bucket_id = g.bucket_id
+        order by attribute_id
+        for xml raw)
+        = 
+        (select attribute_id, attribute_value
+        from @unique_bucket_attribute_values bav
+        where bav.bucket_id = ub.new_bucket_id
+        order by attribute_id
+        for xml raw)))
 
 -- Finally kill the temporary table
 drop table #unique_buckets
@@ -1268,7 +1288,25 @@ from [ldm].[{6}] e -- entity name
 join #unique_buckets ub on 
     ub.[EntityPK] = e.[{7}] -- entity id column name
 join adm.bucket_no_hash bnh on
-	ub.new_bucket_id = bnh.bucket_id
+	bnh.bucket_id = coalesce(
+        (select b.bucket_id from adm.bucket_no_hash b where b.bucket_id = ub.new_bucket_id),
+        (select min(g.bucket_id)
+        from adm.bucket_no_hash g
+        where g.entity_id = {2}
+        and g.matching_rule_id = {11}
+        and g.garbage_bucket = 1
+        and
+        (select attribute_id, attribute_value
+        from adm.bucket_attribute_value bav
+        where bav.bucket_id = g.bucket_id
+        order by attribute_id
+        for xml raw)
+        = 
+        (select attribute_id, attribute_value
+        from @unique_bucket_attribute_values bav
+        where bav.bucket_id = ub.new_bucket_id
+        order by attribute_id
+        for xml raw)))
 
 -- Finally kill the temporary table
 drop table #unique_buckets
