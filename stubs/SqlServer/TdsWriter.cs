@@ -180,7 +180,9 @@ namespace SqlServerStandIn
         public void Send(Stream stream, int packetSize, int spid, ushort extraStatus)
         {
             this.w.Flush();
-            if (this.lastDoneStatus < 0)
+            // A response ends with a DONE token; one is added when none was written, or when tokens (a COMMIT's
+            // ENVCHANGE) follow the last one.
+            if (this.lastDoneStatus < 0 || this.buffer.Position > this.lastDoneStatus + 12)
                 this.Done(TokenDone, 0, 0, 0);
             this.w.Flush();
             byte[] data = this.buffer.ToArray();

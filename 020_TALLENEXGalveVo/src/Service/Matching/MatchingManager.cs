@@ -108,8 +108,14 @@ namespace TALLENEX.GalveVo.Service.Matching
                             List<ActionRow> rows = GetActiveOverrides(dal);
                             ApplyActionToRows(rows);
                               
-                            process.ProcessSucceeded(0, matchesStats.InsertCount, matchesStats.UpdateCount);
-                            isSucceeded = true;
+                            if (isSucceeded)
+                            {
+                                process.ProcessSucceeded(0, matchesStats.InsertCount, matchesStats.UpdateCount);
+                            }
+                            else
+                            {
+                                process.ProcessFailed(0, matchesStats.InsertCount, matchesStats.UpdateCount);
+                            }
                         }
                     }
                     catch (Exception ex)
@@ -492,12 +498,11 @@ group by
 				{
 					string sql = null;
 
-					// rows_per_rule is a local view of unpivot of rows based on rules
+					// #rows_per_rule is a temporary table of unpivot of rows based on rules
 					sql = string.Format(@"
-if exists (select * from sys.views where object_id = OBJECT_ID(N'rows_per_rule'))
-drop view rows_per_rule
+if OBJECT_ID('tempdb..#rows_per_rule') is not null
+	drop table #rows_per_rule
 go
-create view rows_per_rule as 
 select 
 	mnh.bucket_id
 	, mnh.parent_rule_id
@@ -506,6 +511,7 @@ select
 	, count (mnh.bucket_id) as row_count_per_rule
 	, mnh.status_id as quality --, (select top(1) child_rule from adm.child_rules crs where mnh.rule_id = crs.parent_rule_id) as quality
 	, bnh.[entity_id]
+into #rows_per_rule
 from adm.match_no_hash mnh
 join adm.bucket_no_hash bnh
 	on bnh.bucket_id = mnh.bucket_id
@@ -562,7 +568,7 @@ select
 	{2} -- key columns
 	--,e.*
 	,mnh.[actioned] -- if row is a result of Make & Break
-from rows_per_rule rpr
+from #rows_per_rule rpr
 join adm.match_no_hash mnh
 	on rpr.bucket_id = mnh.bucket_id
 		--and rpr.parent_rule_id = mnh.parent_rule_id
@@ -585,9 +591,9 @@ order by
 
 					table = dal.ExecuteQuery(sql);
 
-					// The view is dropped only when the query succeeds; the exists check at the
+					// The temporary table belongs to this connection; the exists check at the
 					// top clears one left behind by a failed call.
-					dal.ExecuteNonQuery(@"drop view rows_per_rule");
+					dal.ExecuteNonQuery(@"drop table #rows_per_rule");
 				}
 			}
 			catch (Exception ex)
@@ -609,12 +615,11 @@ order by
 				{
 					string sql = null;
 
-					// rows_per_rule is a local view of unpivot of rows based on rules
+					// #rows_per_rule is a temporary table of unpivot of rows based on rules
 					sql = string.Format(@"
-if exists (select * from sys.views where object_id = OBJECT_ID(N'rows_per_rule'))
-drop view rows_per_rule
+if OBJECT_ID('tempdb..#rows_per_rule') is not null
+	drop table #rows_per_rule
 go
-create view rows_per_rule as 
 select 
 	mnh.bucket_id
 	, mnh.parent_rule_id
@@ -622,6 +627,7 @@ select
 	, r.[master_rule_id]
 	, count (mnh.bucket_id) as row_count_per_rule
 	, mnh.status_id as quality --, (select top(1) child_rule from adm.child_rules crs where mnh.rule_id = crs.parent_rule_id) as quality
+into #rows_per_rule
 from adm.match_no_hash mnh
 join adm.bucket_no_hash bnh
 	on bnh.bucket_id = mnh.bucket_id
@@ -667,7 +673,7 @@ select
 	{2} -- key columns
 	--,e.*
 	,s.*
-from rows_per_rule rpr
+from #rows_per_rule rpr
 join adm.match_no_hash mnh
 	on rpr.bucket_id = mnh.bucket_id
 		and rpr.parent_rule_id = mnh.parent_rule_id
@@ -710,7 +716,7 @@ order by
 						sourceRowValues = GetSourceRowValues(6, freezedColumnsCount, table.Rows[0]);
 					}
 
-					dal.ExecuteNonQuery(@"drop view rows_per_rule");
+					dal.ExecuteNonQuery(@"drop table #rows_per_rule");
 				}
 			}
 			catch (Exception ex)
@@ -790,18 +796,18 @@ order by
 						}
 					}
 
-					// rows_per_rule is a local view of unpivot of rows based on rules
+					// #rows_per_rule is a temporary table of unpivot of rows based on rules
 					string sql1 = string.Format(@"
-if exists (select * from sys.views where object_id = OBJECT_ID(N'rows_per_rule'))
-drop view rows_per_rule
+if OBJECT_ID('tempdb..#rows_per_rule') is not null
+	drop table #rows_per_rule
 go
-create view rows_per_rule as 
 select 
 	mnh.bucket_id
 	, mnh.parent_rule_id
 	, mnh.rule_id
 	, count (mnh.bucket_id) as row_count_per_rule
 	, mnh.status_id as quality --, (select top(1) child_rule from adm.child_rules crs where mnh.rule_id = crs.parent_rule_id) as quality
+into #rows_per_rule
 from adm.match_no_hash mnh
 join adm.bucket_no_hash bnh
 	on bnh.bucket_id = mnh.bucket_id
@@ -852,7 +858,7 @@ select
 	{2} -- key columns
 	--,e.*
 	,s.*
-from rows_per_rule rpr
+from #rows_per_rule rpr
 join adm.match_no_hash mnh
 	on rpr.bucket_id = mnh.bucket_id
 		and rpr.parent_rule_id = mnh.parent_rule_id
@@ -884,7 +890,7 @@ order by
 
 					table = dal.ExecuteQuery(sql);
 
-					dal.ExecuteNonQuery(@"drop view rows_per_rule");
+					dal.ExecuteNonQuery(@"drop table #rows_per_rule");
 				}
 			}
 			catch (Exception ex)
@@ -1096,12 +1102,11 @@ join mdm.[_schema] s
 						currentMatchingRuleFilter = string.Format("bnh.[matching_rule_id] = {0}", matchingRuleId);
 					}
 
-					// rows_per_rule is a local view of unpivot of rows based on rules
+					// #rows_per_rule is a temporary table of unpivot of rows based on rules
 					string sql = string.Format(@"
-if exists (select * from sys.views where object_id = OBJECT_ID(N'rows_per_rule'))
-drop view rows_per_rule
+if OBJECT_ID('tempdb..#rows_per_rule') is not null
+	drop table #rows_per_rule
 go
-create view rows_per_rule as 
 select 
 	mnh.bucket_id
 	, mnh.parent_rule_id
@@ -1111,6 +1116,7 @@ select
 	, mnh.status_id as quality --, (select top(1) child_rule from adm.child_rules crs where mnh.rule_id = crs.parent_rule_id) as quality
 	, bnh.[entity_id]
 	, bnh.[matching_rule_id]
+into #rows_per_rule
 from adm.match_no_hash mnh
 join adm.bucket_no_hash bnh
 	on mnh.bucket_id = bnh.bucket_id
@@ -1164,7 +1170,7 @@ select
 	,ms.status as [Label]
 	{2} -- key columns
 	,s.*
-from rows_per_rule rpr
+from #rows_per_rule rpr
 join adm.match_no_hash mnh
 	on rpr.bucket_id = mnh.bucket_id
 		and rpr.parent_rule_id = mnh.parent_rule_id
@@ -1194,7 +1200,7 @@ order by
 
 					table = dal.ExecuteQuery(sql);
 
-					dal.ExecuteNonQuery(@"drop view rows_per_rule");
+					dal.ExecuteNonQuery(@"drop table #rows_per_rule");
 				}
 			}
 			catch (Exception ex)
@@ -1359,14 +1365,14 @@ order by
 				using (SimpleDataAccess dal = new SimpleDataAccess(DDLService.GetDefaultConnectionString()))
 				{
 					// The row is removed from every bucket for this rule, then added with status 1
-					// to each bucket where the destination row sits under an enabled parent rule.
+					// to each bucket where the destination row sits for this rule under an enabled parent rule.
 					string sql = string.Format(@"
 						DELETE FROM adm.match_no_hash WHERE ac_id = {0} AND rule_id = {1};
 
 						INSERT INTO adm.[match_no_hash](bucket_id, ac_id, parent_rule_id, rule_id, status_id, actioned)
 						SELECT bucket_id, {0}, parent_rule_id, mnh.rule_id, 1, 1 FROM adm.[match_no_hash] mnh
 						JOIN adm.rules r ON mnh.parent_rule_id = r.[rule_id]
-						WHERE [ac_id] = {2} AND r.[enabled] = 1", sourceRowId, matchRuleId, destinationRowId);
+						WHERE [ac_id] = {2} AND mnh.rule_id = {1} AND r.[enabled] = 1", sourceRowId, matchRuleId, destinationRowId);
 
 					dal.ExecuteNonQuery(sql);
 				}
@@ -1408,7 +1414,9 @@ order by
 						sql = @"
 						DECLARE @id BIGINT
 
-						SET @id = (SELECT max(bucket_id) FROM adm.bucket_no_hash) + 1
+						BEGIN TRANSACTION
+
+						SET @id = (SELECT max(bucket_id) FROM adm.bucket_no_hash WITH (UPDLOCK, HOLDLOCK)) + 1
 
 						INSERT INTO adm.bucket_no_hash(bucket_id, entity_id, matching_rule_id, garbage_bucket) 
 							SELECT top 1 @id, entity_id, matching_rule_id, 0 FROM adm.bucket_no_hash bnh join adm.match_no_hash mnh on bnh.bucket_id = mnh.bucket_id where mnh.ac_id = {0}
@@ -1435,7 +1443,9 @@ order by
 
 						DELETE FROM adm.match_no_hash WHERE ac_id = {0} AND rule_id = {1} AND bucket_id <> @id;
 
-						{2}";
+						{2}
+
+						COMMIT TRANSACTION";
 
 						if (overrideId != null)
 						{
@@ -1608,7 +1618,9 @@ order by
 						sql = @"
 						DECLARE @id BIGINT
 
-						SET @id = (SELECT max(bucket_id) FROM adm.bucket_no_hash) + 1
+						BEGIN TRANSACTION
+
+						SET @id = (SELECT max(bucket_id) FROM adm.bucket_no_hash WITH (UPDLOCK, HOLDLOCK)) + 1
 
 						INSERT INTO adm.bucket_no_hash(bucket_id, entity_id, matching_rule_id, garbage_bucket) 
 							SELECT top 1 @id, entity_id, matching_rule_id, 1 FROM adm.bucket_no_hash bnh JOIN adm.match_no_hash mnh ON bnh.bucket_id = mnh.bucket_id WHERE mnh.ac_id = {0} AND bnh.bucket_id = {3}
@@ -1621,7 +1633,9 @@ order by
 
 						DELETE FROM adm.match_no_hash WHERE ac_id = {0} AND rule_id = {1} AND bucket_id <> @id AND bucket_id = {3};
 
-						{2}";
+						{2}
+
+						COMMIT TRANSACTION";
 
 						if (overrideId != null)
 						{
