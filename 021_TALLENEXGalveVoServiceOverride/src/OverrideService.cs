@@ -453,7 +453,7 @@ namespace TALLENEX.GalveVo.Service.Override
                 }
             
                 // Save the record
-                command.ExecuteReader();
+                command.ExecuteNonQuery();
             }
 
             return overrideId;
@@ -1420,6 +1420,11 @@ namespace TALLENEX.GalveVo.Service.Override
                                 (byte)ActivityType.Explorer,
                                 ContextType.States,
                                 "overriden_exception_review");
+                            if (stateTransition == null)
+                            {
+                                break;
+                            }
+
                             // Reject clears the overwrite value and keeps the exception's current
                             // assignee and comment.
                             var exceptionUpdate = GetGalveVoExceptionUpdate(exceptionIdForOverrideReject, request.UserId);
