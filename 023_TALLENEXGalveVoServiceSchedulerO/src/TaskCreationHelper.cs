@@ -67,7 +67,7 @@ namespace TALLENEX.GalveVo.Service.SchedulerOnDemand
 
             if (_dataDefinition.FileFormatInfo.FileTypeId != 13L)
             {
-                resp = AddDatasourceWorker(fileName, fileDefinitionId, workerName, fileLocation, ftpId);
+                resp = AddDatasourceWorker(fileName, lngFIDUsed, workerName, fileLocation, ftpId);
             }
             else
             {
