@@ -469,6 +469,14 @@ namespace TALLENEX.GalveVo.Service.StateMachine
             };
 
             int? currentStateId = null;
+            if (request.WorkItemIds != null)
+            {
+                foreach (var workId in request.WorkItemIds)
+                {
+                    currentStateId = WorkItemHelper.GetWorkItem(workId).CurrentStateId;
+                    if (currentStateId != stateTransition.FromStateId) break;
+                }
+            }
             if (currentStateId != stateTransition.FromStateId)
             {
                 throw new Exception(string.Format("State transition is not applicable for given a workitem. Transition From State Id = {0} and Workitem Current State Id = {1}", stateTransition.FromStateId, currentStateId));
