@@ -371,7 +371,7 @@ namespace TALLENEX.GalveVo.Service.StateMachine
                     _cmd.Parameters.Add("@workItemId", System.Data.SqlDbType.BigInt).Value = workItemId;
                     // When the nullable flag has no value the parameter goes as NULL, and an
                     // equality with NULL selects no rows, giving an empty list.
-                    _cmd.Parameters.Add("@uiHidden", System.Data.SqlDbType.Bit).Value = includeUIHidden;
+                    _cmd.Parameters.Add("@uiHidden", System.Data.SqlDbType.Bit).Value = (object)includeUIHidden ?? System.DBNull.Value;
                     // The bulk operation parameter is added only when the matching clause was
                     // appended to the SQL text.
                     if(bulkOperation.HasValue)
