@@ -96,7 +96,7 @@ namespace TALLENEX.GalveVo.Service.Tagging
 
         /// <summary>
         /// Renames an unlocked tag type and, if lookup values are supplied, replaces all of them.
-        /// The statements run on the caller's open connection without a transaction.
+        /// The statements run on the caller's open connection; the lookup replacement runs in a transaction.
         /// </summary>
         private long UpdateTagType(TagType tagType, SqlConnection connection)
         {
@@ -132,8 +132,18 @@ namespace TALLENEX.GalveVo.Service.Tagging
             // in the UPDATE.
             if (tagType.LookUpItems != null && tagType.LookUpItems.Count > 0)
             {
-                DeleteAllLookupItems(tagType.TagTypeId, connection);
-                InsertLookUpValues(tagType.LookUpItems, tagType.TagTypeId, connection);
+                ExecuteStatement("BEGIN TRANSACTION;", connection);
+                try
+                {
+                    DeleteAllLookupItems(tagType.TagTypeId, connection);
+                    InsertLookUpValues(tagType.LookUpItems, tagType.TagTypeId, connection);
+                    ExecuteStatement("COMMIT TRANSACTION;", connection);
+                }
+                catch
+                {
+                    ExecuteStatement("IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION;", connection);
+                    throw;
+                }
             }
             return id;
         }
@@ -148,6 +158,14 @@ namespace TALLENEX.GalveVo.Service.Tagging
             {
                 commandDelete.Parameters.Add("@tagTypeId", SqlDbType.BigInt).Value = tagTypeId;
                 commandDelete.ExecuteNonQuery();
+            }
+        }
+
+        private void ExecuteStatement(string statement, SqlConnection connection)
+        {
+            using (SqlCommand command = new SqlCommand(statement, connection))
+            {
+                command.ExecuteNonQuery();
             }
         }
 
