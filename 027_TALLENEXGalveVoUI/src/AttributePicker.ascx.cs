@@ -234,7 +234,7 @@ namespace TALLENEX.GalveVo.UI
                 _schemaName = "ldm";
             }
             //load attribute list by schema.entity
-            else if (!string.IsNullOrEmpty(_entityName) && !string.IsNullOrEmpty(_schemaName))
+            if (!_entityId.HasValue && !string.IsNullOrEmpty(_entityName) && !string.IsNullOrEmpty(_schemaName))
             {
 
                 // Set again inside GetAttributesByEntityName; both use the same schema and name
@@ -390,10 +390,10 @@ namespace TALLENEX.GalveVo.UI
                     throw new ArgumentException("Entity is null.");
                 }
 
-                // Cache keys are "EntityAttributesKey.<schema>.<entity>", shared with
-                // GetAttributesByEntityName and GetAttributeById, so whichever runs first fills
-                // the list the others read.
-                List<LightAttribute> lightAttribs = Common.GetItem(EntityAttributesKey + entity.Schema.Name + "." + entity.Name) as List<LightAttribute>;
+                // Cache keys are "EntityAttributesKey.<schema>.<entity>.<ExcludePrimaryKeys>",
+                // shared with GetAttributesByEntityName, so whichever runs first fills the list
+                // the other reads.
+                List<LightAttribute> lightAttribs = Common.GetItem(EntityAttributesKey + entity.Schema.Name + "." + entity.Name + "." + ExcludePrimaryKeys) as List<LightAttribute>;
 
                 if (lightAttribs != null)
                 {
@@ -419,7 +419,7 @@ namespace TALLENEX.GalveVo.UI
                                                  EntityObject = entity
                                              }).ToList();
 
-                Common.AddItemToCache(EntityAttributesKey + entity.Schema.Name + "." + entity.Name, lightAttribs, AttributesDependencyCacheKey);
+                Common.AddItemToCache(EntityAttributesKey + entity.Schema.Name + "." + entity.Name + "." + ExcludePrimaryKeys, lightAttribs, AttributesDependencyCacheKey);
 
                 return lightAttribs;
             }
@@ -450,9 +450,8 @@ namespace TALLENEX.GalveVo.UI
 
                 var lightAttribs = Common.GetItem(EntityAttributesKey + entity.Schema.Name + "." + entity.Name) as List<LightAttribute>;
 
-                // This path caches every attribute with no primary key or group filter, while the
-                // control paths filter, so the list under one key depends on which method filled
-                // it first.
+                // This path caches every attribute with no primary key or group filter, under a
+                // key that the filtered control paths do not use.
                 if (lightAttribs == null)
                 {
                     lightAttribs = dataService.Get<Entity>(entity.Id).Attributes.Select(s => new LightAttribute
@@ -495,7 +494,7 @@ namespace TALLENEX.GalveVo.UI
                 _currentEntity = entity;
 
                 List<LightAttribute> lightAttribs = 
-                    Common.GetItem(EntityAttributesKey + schemaName + "." + entityName) as List<LightAttribute>;
+                    Common.GetItem(EntityAttributesKey + schemaName + "." + entityName + "." + ExcludePrimaryKeys) as List<LightAttribute>;
 
                 if (lightAttribs != null)
                 {
@@ -521,7 +520,7 @@ namespace TALLENEX.GalveVo.UI
                                            }
                                       ).ToList();
 
-                Common.AddItemToCache(EntityAttributesKey + schemaName + "." + entityName, lightAttribs, AttributesDependencyCacheKey);
+                Common.AddItemToCache(EntityAttributesKey + schemaName + "." + entityName + "." + ExcludePrimaryKeys, lightAttribs, AttributesDependencyCacheKey);
 
                 return lightAttribs;
             }
