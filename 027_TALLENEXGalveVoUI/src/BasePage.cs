@@ -115,7 +115,7 @@ namespace TALLENEX.GalveVo.UI
             Page.ClientScript.RegisterClientScriptInclude("jquery-layout", ResolveClientUrl(string.Format("~/Scripts/jquery.layout.min.js?v={0}", SystemConfiguration.JQueryLayout)));
             Page.ClientScript.RegisterClientScriptInclude("jquery-cluetip", ResolveClientUrl(string.Format("~/Scripts/jquery.cluetip.js?v={0}", SystemConfiguration.JQueryClueTip)));
             Page.ClientScript.RegisterClientScriptInclude("jquery-hoverIntent", ResolveClientUrl(string.Format("~/Scripts/jquery.hoverIntent.min.js?v={0}", SystemConfiguration.JQueryHoverIntent)));
-            Page.ClientScript.RegisterClientScriptInclude("jquery-plugins", ResolveClientUrl(string.Format("~/Scripts/jquery.plugins?v={0}", SystemConfiguration.JQueryPlugins)));
+            Page.ClientScript.RegisterClientScriptInclude("jquery-plugins", ResolveClientUrl(string.Format("~/Scripts/jquery.plugins.js?v={0}", SystemConfiguration.JQueryPlugins)));
             Page.ClientScript.RegisterClientScriptInclude("Utilities", ResolveClientUrl(string.Format("~/Scripts/ThemeUtilities.js?v={0}", SystemConfiguration.ThemeUtilities)));
             Page.ClientScript.RegisterClientScriptInclude("common", ResolveClientUrl(string.Format("~/Scripts/common.js?v={0}", SystemConfiguration.CommonJs)));
 

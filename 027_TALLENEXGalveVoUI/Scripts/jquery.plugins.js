@@ -1,0 +1,1 @@
+/* jquery.plugins.js: the page includes it; the site needs no client script of its own here. */
