@@ -30,13 +30,14 @@ namespace TALLENEX.GalveVo.UI
 
         public static IList<DataRequestTemplateData> GetTemplateList(string schemaName, DDLService ddlService, SimpleDataAccess dal)
         {
-            // The cache key does not include schemaName, so after the first call every schema gets
-            // the list cached for the first one until the cache is cleared.
-            IList<DataRequestTemplateData> formTemplate = Common.GetItem(FormTemplateListKey) as IList<DataRequestTemplateData>;
+            // The cache key includes schemaName, so each schema gets its own cached list; the
+            // entry also depends on FormTemplateListKey, which the form invalidates after a save.
+            string cacheKey = FormTemplateListKey + "_" + schemaName;
+            IList<DataRequestTemplateData> formTemplate = Common.GetItem(cacheKey) as IList<DataRequestTemplateData>;
             if (formTemplate == null)
             {
                 formTemplate = (List<DataRequestTemplateData>)DataRequestTemplate.GetBySchemaName(schemaName, false, ddlService, dal);
-                Common.AddItemToCache(FormTemplateListKey, formTemplate, DataRequestDependencyCacheKey);
+                Common.AddItemToCache(cacheKey, formTemplate, new[] { DataRequestDependencyCacheKey, FormTemplateListKey });
             }
             return formTemplate;
         }
@@ -124,34 +125,36 @@ namespace TALLENEX.GalveVo.UI
         }
 
         /// <summary>
-        /// The cache key ignores attrLUVId, so the first id's values are returned for every id
-        /// until the cache is cleared.
+        /// The cache key includes attrLUVId, so each id gets its own cached values; the entry
+        /// also depends on TemplateSecLUVItemsListKey, which the form invalidates.
         /// </summary>
         public static List<GuiLookupValue> GetTemplateSecLUVItemsList(long attrLUVId)
         {
+            string cacheKey = TemplateSecLUVItemsListKey + "_" + attrLUVId;
             List<GuiLookupValue> templateSecLUVItemsList =
-                Common.GetItem(TemplateSecLUVItemsListKey) as List<GuiLookupValue>;
+                Common.GetItem(cacheKey) as List<GuiLookupValue>;
             if (templateSecLUVItemsList == null)
             {
                 templateSecLUVItemsList = GuiLookupValue.Select(attrLUVId);
                 // A blank entry with id -1 is put first so a drop-down can show no selection.
                 var newItem = new GuiLookupValue(-1, "", "");
                 templateSecLUVItemsList.Insert(0, newItem);
-                Common.AddItemToCache(TemplateSecLUVItemsListKey, templateSecLUVItemsList, DataRequestDependencyCacheKey);
+                Common.AddItemToCache(cacheKey, templateSecLUVItemsList, new[] { DataRequestDependencyCacheKey, TemplateSecLUVItemsListKey });
             }
             return templateSecLUVItemsList;
         }
 
         public static List<GuiLookupValue> GetTemplateYKeyLUVItemsList(long attrLUVId)
         {
+            string cacheKey = TemplateYKeyLUVItemsListKey + "_" + attrLUVId;
             List<GuiLookupValue> templateYKeyLUVItemsList =
-                Common.GetItem(TemplateYKeyLUVItemsListKey) as List<GuiLookupValue>;
+                Common.GetItem(cacheKey) as List<GuiLookupValue>;
             if (templateYKeyLUVItemsList == null)
             {
                 templateYKeyLUVItemsList = GuiLookupValue.Select(attrLUVId);
                 var newItem = new GuiLookupValue(-1, "", "");
                 templateYKeyLUVItemsList.Insert(0, newItem);
-                Common.AddItemToCache(TemplateYKeyLUVItemsListKey, templateYKeyLUVItemsList, DataRequestDependencyCacheKey);
+                Common.AddItemToCache(cacheKey, templateYKeyLUVItemsList, new[] { DataRequestDependencyCacheKey, TemplateYKeyLUVItemsListKey });
             }
             return templateYKeyLUVItemsList;
         }
