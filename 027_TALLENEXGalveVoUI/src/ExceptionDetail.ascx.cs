@@ -1216,8 +1216,10 @@ namespace TALLENEX.GalveVo.UI
                               true);
                             break;
                         case "USE_VALUE":
-                            // Unlike the other cases, this one passes excData without loading it
-                            // first.
+                            // The record is loaded and saved back as it stands.
+                            excData =
+                              excHelper.GetExceptionById(
+                              ExceptionId.Value, ActivityId.Value);
                             excHelper.Update(
                               excData, ActivityId.Value,
                               (SessionCommon.UserName ?? String.Empty).ToString(),
@@ -1428,6 +1430,7 @@ namespace TALLENEX.GalveVo.UI
             catch (Exception e)
             {
               LoggingManager.LogGalveVoSystemError(e);
+              throw;
             }
 
         }
