@@ -187,7 +187,7 @@ namespace TALLENEX.GalveVo.UI
                 // The hidden link stays in the cell; the text is added as a literal next to it so
                 // no click handler is attached.
                 hl.Visible = false;
-                container.Controls.Add(new LiteralControl(text));
+                container.Controls.Add(new LiteralControl(System.Web.HttpUtility.HtmlEncode(text)));
                 return;
             }
 
@@ -202,7 +202,7 @@ namespace TALLENEX.GalveVo.UI
             }
             else if (!string.IsNullOrEmpty(_fieldNameAsTooltip))
             {
-                var value = container.Grid.GetRowValues(container.ItemIndex, _fieldNameAsTooltip).ToString();
+                var value = System.Convert.ToString(container.Grid.GetRowValues(container.ItemIndex, _fieldNameAsTooltip));
                 hl.ToolTip = !string.IsNullOrEmpty(value) ? value : text;
             }
 
@@ -231,7 +231,8 @@ namespace TALLENEX.GalveVo.UI
             {
                 // Asking for several field names returns one array with values in the same order
                 // as the list, so index matches field.
-                var jsPropertiesObject = (object[])container.Grid.GetRowValues(container.ItemIndex, _jsPropertiesFields.ToArray());
+                var rowValues = container.Grid.GetRowValues(container.ItemIndex, _jsPropertiesFields.ToArray());
+                var jsPropertiesObject = _jsPropertiesFields.Count == 1 ? new[] { rowValues } : (object[])rowValues;
                 if (jsPropertiesObject != null)
                 {
                     // All is used only to walk the list; the lambda always returns true so every
