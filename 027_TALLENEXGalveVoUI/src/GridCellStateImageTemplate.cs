@@ -103,21 +103,23 @@ namespace TALLENEX.GalveVo.UI
             HtmlImage img = (HtmlImage)sender;
             GridViewDataItemTemplateContainer container = (GridViewDataItemTemplateContainer)img.NamingContainer;
             // GetRowValues with a single field name returns that field's value itself, not an
-            // array. A null cell value throws on the next line.
+            // array. A null cell value gives an empty key.
             object value = container.Grid.GetRowValues(container.ItemIndex, new string[] { container.Column.FieldName });
-            string keyValue = value.ToString();
+            string keyValue = Convert.ToString(value);
 
             bool hasImageValue = false;
             int intImage = -1;
             CellImage _cImage = new CellImage();
-            // Any integer parses here, but only 1 counts as true. 0 or 5 fall through to the
-            // boolean parse below.
+            // Any integer parses here, but only 1 counts as true and 0 as false. Other integers
+            // such as 5 fall through to the boolean parse below.
+            bool isZero = false;
             if (!string.IsNullOrEmpty(keyValue) && int.TryParse(keyValue, out intImage))
             {
                 hasImageValue = intImage == 1;
+                isZero = intImage == 0;
             }
-            //unless the value is the integer 1, it must be a boolean value
-            if (!hasImageValue && !bool.TryParse(keyValue, out hasImageValue))
+            //unless the value is the integer 0 or 1, it must be a boolean value
+            if (!hasImageValue && !isZero && !bool.TryParse(keyValue, out hasImageValue))
             {
                 return;
             }
@@ -145,9 +147,8 @@ namespace TALLENEX.GalveVo.UI
                 // A zero or negative size falls back to 15px, for example Width 0 gives "15px".
                 img.Style.Add("width", (_cImage.Width > 0 ? _cImage.Width : 15).ToString() + "px");
                 img.Style.Add("height", (_cImage.Height > 0 ? _cImage.Height : 15).ToString() + "px");
-                // The offsets carry no unit, so only 0 is a valid CSS length. For example, -15
-                // gives "-15 0", which browsers ignore.
-                img.Style.Add("background-position", _cImage.HorizontalPosition.ToString() + " " + _cImage.VerticalPosition.ToString());
+                // The offsets are given in pixels. For example, -15 gives "-15px 0px".
+                img.Style.Add("background-position", _cImage.HorizontalPosition.ToString() + "px " + _cImage.VerticalPosition.ToString() + "px");
             }
         }
     }
