@@ -101,7 +101,8 @@ namespace TALLENEX.GalveVo.UI
         /// </summary>
         private static void ThrowIfDuplicateLabel(long id, string label) 
         {
-            if (GuiAttributes.Exists(a => a.Label == label && a.Id != id) || RestOfEntityLabels.Contains(label))
+            string plainLabel = label.Replace("  (hidden)", "");
+            if (GuiAttributes.Exists(a => a.Label.Replace("  (hidden)", "") == plainLabel && a.Id != id) || RestOfEntityLabels.Contains(plainLabel))
             {
                 throw new ApplicationException("The field name specified already exists.");
             }
@@ -214,6 +215,7 @@ namespace TALLENEX.GalveVo.UI
 
 			GuiAttribute attribute = guiAttributes.Find(a => a.Id == id);
 			attribute.AttributeGroupId = attributeGroupId;
+			attribute.GroupOrdinal = SessionCommon.DdlManagerInstance.Get<AttributeGroup>(attributeGroupId).Ordinal;
             // Uses the row's current Enabled flag, since Update has no way to change it;
             // SetEntityState handles that.
             attribute.Label = !attribute.Enabled && !label.Contains("  (hidden)") ? label + "  (hidden)" : label;
@@ -283,9 +285,10 @@ namespace TALLENEX.GalveVo.UI
             // Load the attributes from the dictionary and return it
 			if (dicAttributes.ContainsKey(node.Id))
 			{
-				// A cached node leaves RestOfEntityLabels as last set, which may belong to another
-				// node.
+				// A cached node restores the RestOfEntityLabels stored for it.
 				GuiAttribute.GuiAttributes = dicAttributes[node.Id];
+				Dictionary<long, List<string>> dicCachedLabels = System.Web.HttpContext.Current.Session["dicRestOfEntityLabels"] as Dictionary<long, List<string>>;
+				GuiAttribute.RestOfEntityLabels = (dicCachedLabels != null && dicCachedLabels.ContainsKey(node.Id)) ? dicCachedLabels[node.Id] : new List<string>();
 				return;
 			}
 
@@ -327,6 +330,9 @@ namespace TALLENEX.GalveVo.UI
 
 			// Store the rest of entity attributes
 			GuiAttribute.RestOfEntityLabels = listRestOfEntityAttributeLabels;
+			Dictionary<long, List<string>> dicRestOfEntityLabels = (System.Web.HttpContext.Current.Session["dicRestOfEntityLabels"] as Dictionary<long, List<string>>) ?? new Dictionary<long, List<string>>();
+			dicRestOfEntityLabels[node.Id] = listRestOfEntityAttributeLabels;
+			System.Web.HttpContext.Current.Session["dicRestOfEntityLabels"] = dicRestOfEntityLabels;
 		}
 
 		public static void SaveIntoSessionState(TALLENEX.GalveVo.Framework.ContractModel.Metadata.Node node)
@@ -377,11 +383,12 @@ namespace TALLENEX.GalveVo.UI
 				// Get the target attribute group
 				AttributeGroup targetAttributeGroup = dataModelManager.DDLObjectManager.Get<AttributeGroup>(guiAttribute.AttributeGroupId);
 				TALLENEX.TM.Framework.DDL.Attribute historicAttribute = null;
-				// The history group is matched by label; FirstOrDefault then .ID throws if the
-				// history entity has no group with the same label.
-				long targetHistoricAttributeGroupId = targetAttributeGroup.Entity.HistoryEntity.AttributeGroups
-					.Where(a => a.AttributeGroupLabel == targetAttributeGroup.AttributeGroupLabel).FirstOrDefault().ID;
-				AttributeGroup historicAttributeGroup = historyDataModelManager.DDLObjectManager.Get<AttributeGroup>(targetHistoricAttributeGroupId);
+				// The history group is matched by label; it stays null if there is no history
+				// entity or no group with the same label.
+				var targetHistoryEntity = targetAttributeGroup.Entity.HistoryEntity;
+				var targetHistoricGroupMatch = targetHistoryEntity == null ? null : targetHistoryEntity.AttributeGroups
+					.Where(a => a.AttributeGroupLabel == targetAttributeGroup.AttributeGroupLabel).FirstOrDefault();
+				AttributeGroup historicAttributeGroup = targetHistoricGroupMatch == null ? null : historyDataModelManager.DDLObjectManager.Get<AttributeGroup>(targetHistoricGroupMatch.ID);
 
 				// Edit the attribute
 				if (guiAttribute.IsExisting)
@@ -390,8 +397,11 @@ namespace TALLENEX.GalveVo.UI
 					// Get the corrsponding historic attribute
 					if (attribute.AttributeGroup != null && attribute.AttributeGroup.Entity != null && attribute.AttributeGroup.Entity.HistoryEntity != null)
 					{
-						historicAttribute = historyDataModelManager.DDLObjectManager.Get<TALLENEX.TM.Framework.DDL.Attribute>(
-							attribute.AttributeGroup.Entity.HistoryEntity.Attributes.Where(a => a.AttributeName == attribute.AttributeName).FirstOrDefault().ID);
+						var historicMatch = attribute.AttributeGroup.Entity.HistoryEntity.Attributes.Where(a => a.AttributeName == attribute.AttributeName).FirstOrDefault();
+						if (historicMatch != null)
+						{
+							historicAttribute = historyDataModelManager.DDLObjectManager.Get<TALLENEX.TM.Framework.DDL.Attribute>(historicMatch.ID);
+						}
 					}
 					// Moving?
 					if (attribute.AttributeGroup.ID != guiAttribute.AttributeGroupId)
@@ -432,7 +442,8 @@ namespace TALLENEX.GalveVo.UI
 				{
 					attribute = dataModelManager.AddAttribute(targetAttributeGroup, guiAttribute.Name, false, false, (DataTypeEnum)guiAttribute.DataTypeId,
 						guiAttribute.Length, guiAttribute.Precision, guiAttribute.Scale);
-					attribute.AttributeLabel = guiAttribute.Label;
+					attribute.AttributeLabel = guiAttribute.Label.Replace("  (hidden)", "").TrimEnd();
+					attribute.Enabled = guiAttribute.Enabled;
 					dataModelManager.CreateAttribute(attribute);
 					if (historicAttributeGroup != null)
 					{
@@ -444,7 +455,8 @@ namespace TALLENEX.GalveVo.UI
 						historicAttribute.Length = guiAttribute.Length;
 						historicAttribute.Precision = guiAttribute.Precision;
 						historicAttribute.Scale = guiAttribute.Scale;
-						historicAttribute.AttributeLabel = guiAttribute.Label;
+						historicAttribute.AttributeLabel = attribute.AttributeLabel;
+						historicAttribute.Enabled = guiAttribute.Enabled;
 						historyDataModelManager.CreateAttribute(historicAttribute);
 					}
 					// Writing back the real Id makes the row count as existing if committed again.
