@@ -34,9 +34,9 @@ namespace TALLENEX.GalveVo.UI
 
             if (attgrp.Entity.HistoryEntity != null)
             {
-                // The history group is matched by the same group ID as the logical one; if none
+                // The history group is matched by the same label as the logical one; if none
                 // matches, only the logical side changes.
-                AttributeGroup hattgrp = attgrp.Entity.HistoryEntity.AttributeGroups.Where(g => g.AttributeGroupID == attgrpId).FirstOrDefault();
+                AttributeGroup hattgrp = attgrp.Entity.HistoryEntity.AttributeGroups.Where(g => g.AttributeGroupLabel == attgrp.AttributeGroupLabel).FirstOrDefault();
                 if (hattgrp != null)
                     hattgrp.Enabled = state;
             }
