@@ -108,7 +108,7 @@ namespace TALLENEX.GalveVo.UI
             string[] expectedColumns = new string[] { "Code", "Text" };
             Dictionary<string, int> columns = new Dictionary<string, int>();
 
-            using (StringReader reader = new StringReader(new UTF8Encoding().GetString(bytes)))
+            using (StringReader reader = new StringReader(new UTF8Encoding().GetString(bytes).TrimStart('\uFEFF')))
             {
                 // An empty file gives a null first line, and Split then throws a
                 // NullReferenceException, not an ApplicationException.
@@ -122,7 +122,7 @@ namespace TALLENEX.GalveVo.UI
 
                 foreach (string expectedColumn in expectedColumns)
                 {
-                    // Header names must match exactly: case, spaces and a byte-order mark all
+                    // Header names must match exactly: case and spaces both
                     // count.
                     int column = Array.FindIndex(headers, delegate(string c) { return c == expectedColumn; });
                     if (column < 0)
