@@ -146,9 +146,9 @@ namespace TALLENEX.GalveVo.UI
 
         public static List<EntityTreeView> GetLdmEntityOnlyTreeview(bool excludePrimary)
         {
-            // The cached list does not depend on excludePrimary: whichever value fills the cache
-            // first is what every later caller gets, whatever they pass.
-            List<EntityTreeView> entityTreeview = Common.GetItem(LdmEntityOnlyTreeviewKey) as List<EntityTreeView>;
+            // The cached list is kept per excludePrimary value, so each setting has its own entry.
+            string cacheKey = LdmEntityOnlyTreeviewKey + "_" + excludePrimary;
+            List<EntityTreeView> entityTreeview = Common.GetItem(cacheKey) as List<EntityTreeView>;
             if (entityTreeview == null)
             {
                 GetLDMEntityTreeviewRequest request = new GetLDMEntityTreeviewRequest()
@@ -162,7 +162,7 @@ namespace TALLENEX.GalveVo.UI
 
                 entityTreeview = service.GetLDMEntityTreeview(request).TreeView;
 
-                Common.AddItemToCache(LdmEntityOnlyTreeviewKey, entityTreeview, MetaDataDependencyCacheKey);
+                Common.AddItemToCache(cacheKey, entityTreeview, MetaDataDependencyCacheKey);
             }
 
             return entityTreeview;
@@ -170,9 +170,10 @@ namespace TALLENEX.GalveVo.UI
 
         public static List<EntityTreeView> GetSourceEntityOnlyTreeview(bool excludePrimary)
         {
-            // As with the LDM variant, excludePrimary is not part of the cache key, so the first
-            // caller's choice is shared by all later callers until the dependency is cleared.
-            List<EntityTreeView> entityTreeview = Common.GetItem(SourceEntityOnlyTreeviewKey) as List<EntityTreeView>;
+            // As with the LDM variant, excludePrimary is part of the cache key, so each setting
+            // has its own entry until the dependency is cleared.
+            string cacheKey = SourceEntityOnlyTreeviewKey + "_" + excludePrimary;
+            List<EntityTreeView> entityTreeview = Common.GetItem(cacheKey) as List<EntityTreeView>;
             if (entityTreeview == null)
             {
                 GetSourceEntityTreeviewRequest request = new GetSourceEntityTreeviewRequest()
@@ -186,7 +187,7 @@ namespace TALLENEX.GalveVo.UI
 
                 entityTreeview = service.GetSourceEntityTreeview(request).TreeView;
 
-                Common.AddItemToCache(SourceEntityOnlyTreeviewKey, entityTreeview, MetaDataDependencyCacheKey);
+                Common.AddItemToCache(cacheKey, entityTreeview, MetaDataDependencyCacheKey);
             }
 
             return entityTreeview;
@@ -194,10 +195,10 @@ namespace TALLENEX.GalveVo.UI
 
         public static List<string> GetListAttributesRequest(long entityId, string searchText)
         {
-            // The cache key ignores entityId and searchText, so the first call's result is
-            // returned for every later entity or search until the metadata dependency entry is
-            // invalidated.
-            List<string> attributesList = Common.GetItem(AttributesListKey) as List<string>;
+            // The cache key includes entityId and searchText, so each entity and search has its
+            // own entry until the metadata dependency entry is invalidated.
+            string cacheKey = AttributesListKey + "_" + entityId + "_" + searchText;
+            List<string> attributesList = Common.GetItem(cacheKey) as List<string>;
             if (attributesList == null)
             {
                 attributesList = new List<string>();
@@ -216,7 +217,7 @@ namespace TALLENEX.GalveVo.UI
                     attributesList.Add(item.ObjectLabel);
                 }
 
-                Common.AddItemToCache(AttributesListKey, attributesList, MetaDataDependencyCacheKey);
+                Common.AddItemToCache(cacheKey, attributesList, MetaDataDependencyCacheKey);
             }
 
             return attributesList;
