@@ -309,7 +309,7 @@ namespace TALLENEX.GalveVo.UI
                 if (_scrollableColumnPosition == int.MaxValue)
                 {
                     _scrollableColumnPosition = allColumnCount - scrollableVisibleCount - _fixedColumnCount;
-                    Session[VariableColumnPositionKey + grid.ID] = _scrollableColumnPosition;
+                    Session[VariableColumnPositionKey + this.ID] = _scrollableColumnPosition;
                 }
 
                 var scrollableColumns = allColumns.Skip(_fixedColumnCount + _scrollableColumnPosition).Take(scrollableVisibleCount).ToList();
