@@ -624,7 +624,7 @@ namespace TALLENEX.GalveVo.UI
         {
             // Only Environment.NewLine, which is CRLF on Windows, is turned into a line break. A
             // bare LF is left as it is.
-            return container.ToString().Replace(Environment.NewLine, "<br />");
+            return HttpUtility.HtmlEncode(container.ToString()).Replace(Environment.NewLine, "<br />");
         }
         protected void cbpOverrides_Callback(object source, DevExpress.Web.ASPxClasses.CallbackEventArgsBase e)
         {
@@ -640,7 +640,7 @@ namespace TALLENEX.GalveVo.UI
             {
 
 #pragma warning disable 612,618
-                e.Result = ((ASPxGridView)gvwCompositionOverrides).GetRowValues(index, "Comment").ToString();
+                e.Result = Convert.ToString(((ASPxGridView)gvwCompositionOverrides).GetRowValues(index, "Comment"));
 #pragma warning restore 612,618
             }
             else
