@@ -391,7 +391,7 @@ namespace TALLENEX.GalveVo.UI
                 // plain-text branch below.
                 if (strLkpvalue[0] != Entry.Text)
                 {
-                    if (Entry.Type == ParameterType.Attribute || Entry.Type == ParameterType.LookupValue)
+                    if ((Entry.Type == ParameterType.Attribute || Entry.Type == ParameterType.LookupValue) && strLkpvalue.Length > 3)
                     {
                         // Dotted attribute and lookup paths are shortened to two segments for
                         // display. When the first segment is "ldm", segments 1 and 3 are shown;
@@ -501,7 +501,7 @@ namespace TALLENEX.GalveVo.UI
                 {
                     if (parameter.Type == ParameterType.Attribute || parameter.Type == ParameterType.LookupValue)
                     {
-                        if (strAttdtd[0] != parameter.Text)
+                        if (strAttdtd[0] != parameter.Text && strAttdtd.Length > 3)
                         {
                             if (strAttdtd[0] == "ldm")
                             {
