@@ -54,8 +54,8 @@ namespace TALLENEX.GalveVo.UI
 
 			//Customize the CheckBox instance
 			cb.ClientInstanceName = string.Format("cbCheck{0}", container.VisibleIndex);
-			// Every row starts ticked on each load.
-			cb.Checked = true;
+			// Each row's tick follows the grid's selection on each load.
+			cb.Checked = container.Grid.Selection.IsRowSelected(container.VisibleIndex);
 			// The client handler embeds the grid's client instance name and this row's visible
 			// index, so ticking selects and unticking deselects that row on the current page
 			// without a postback.
