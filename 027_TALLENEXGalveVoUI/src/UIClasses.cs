@@ -566,10 +566,10 @@ namespace TALLENEX.GalveVo.UI
         {
             get
             {
-                // Convert.ToInt64 turns a missing entry (null) into 0, so the getter never yields
-                // null even though the type is long?; callers cannot tell "no active id" from an
-                // id of 0 by checking HasValue.
-                return Convert.ToInt64(HttpContext.Current.Session[ActivecvIdKey]);
+                // A missing entry (null) yields null; any stored value is converted with
+                // Convert.ToInt64.
+                var cvId = HttpContext.Current.Session[ActivecvIdKey];
+                return cvId == null ? (long?)null : Convert.ToInt64(cvId);
             }
             set
             {
