@@ -2204,10 +2204,12 @@ namespace TALLENEX.GalveVo.UI
 
                 Common.InvalidateCache("ConnectionListKey");
                 LoadReutersConnections();
-                int val = Convert.ToInt32(param["refresh"]);
-                // Unlike the Bloomberg handler, an empty "refresh" value is not guarded here;
-                // Convert.ToInt32 turns it into an exception.
-                cboReutersConnection.SelectedIndex = cboReutersConnection.Items.FindByValue(val).Index;
+                // An empty "refresh" value only reloads the list and keeps no selection.
+                if (param["refresh"] != "")
+                {
+                    int val = Convert.ToInt32(param["refresh"]);
+                    cboReutersConnection.SelectedIndex = cboReutersConnection.Items.FindByValue(val).Index;
+                }
                 cboReutersConnection.IsValid = true;
         }
 
