@@ -475,9 +475,8 @@ namespace TALLENEX.GalveVo.UI
                         break;
                     case (int) StorageDetail.StorageLocationTypeEnum.Ftp:
                         LoadImportFTPFileLocations();
-                        // This value is replaced below at the guarded assignment. This line throws
-                        // if no FTP file location is selected.
-                        fileImportDefinition.FileLocationId = Convert.ToInt64(cboImportFTPFileLocation.SelectedItem.Value);
+                        // This value is replaced below at the guarded assignment.
+                        fileImportDefinition.FileLocationId = cboImportFTPFileLocation.SelectedItem != null ? (Int64?) Convert.ToInt64(cboImportFTPFileLocation.SelectedItem.Value) : null;
 
                         List<Object> selectedFtpLocs = grdFtpLocs.GetSelectedFieldValues("LocationId");
                         fileImportDefinition.FtpLocationId = selectedFtpLocs.Count > 0 ? fileImportDefinition.FtpLocationId = Convert.ToInt64(selectedFtpLocs[0]) : null;
@@ -815,9 +814,9 @@ namespace TALLENEX.GalveVo.UI
                 this.txtFIDStageTableName.Text = fid.StagingTableName;
                 this.txtFIDSourceTableName.Text = fid.SourceTableName;
                 this.txtPostProcessingSP.Text = fid.PostProcessingRule;
-                // This reads format after the null check, so a definition whose format is missing
-                // throws here. A type id of 0 hides the scope clause.
-                if (format.FileTypeId == 0 )
+                // A definition whose format is missing shows the scope clause. A type id of 0
+                // hides the scope clause.
+                if (format != null && format.FileTypeId == 0 )
                 {
                     this.txtScopeRule.Text = fid.ScopeRule;
                     this.lblScopeClause.Visible = false;
@@ -1827,8 +1826,9 @@ namespace TALLENEX.GalveVo.UI
                     Session["FixedLengthItems"] = null;
                     // Always reloads the layout for the last selected file format and clears the
                     // session list first, so switching to fixed width discards unsaved layout
-                    // rows. This throws if no format row is selected.
-                    this.LoadFixedDetails(Convert.ToInt64(ffIDs[ffIDs.Count - 1]));
+                    // rows. No layout is loaded if no format row is selected.
+                    if ( ffIDs.Count > 0 )
+                        this.LoadFixedDetails(Convert.ToInt64(ffIDs[ffIDs.Count - 1]));
 
                     switch (this.cboDataSubType.Text)
                     {
