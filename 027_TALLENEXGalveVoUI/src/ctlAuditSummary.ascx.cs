@@ -23,8 +23,8 @@ namespace TALLENEX.GalveVo.UI
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            // Filtering and binding happen only on the first request; postbacks keep the grid's
-            // existing binding.
+            // Filtering and binding happen on the first request; postbacks reapply the stored
+            // filter to the grid's existing binding.
             if (!Page.IsPostBack)
             {
                 if (Request.QueryString["cvdetailID"] != null)
@@ -49,6 +49,11 @@ namespace TALLENEX.GalveVo.UI
                     gvwAuditItemGridView.DataSourceID = "AuditInterfaceDataSource";
                     gvwAuditItemGridView.DataBind();
                 }
+                ViewState["AuditFilter"] = AuditInterfaceDataSource.FilterExpression;
+            }
+            else if (ViewState["AuditFilter"] != null)
+            {
+                AuditInterfaceDataSource.FilterExpression = (string)ViewState["AuditFilter"];
             }
         }
         protected void gvwAuditItemGridView_HtmlRowPrepared(object sender, ASPxGridViewTableRowEventArgs e)
