@@ -265,10 +265,7 @@ namespace TALLENEX.GalveVo.UI
             // Loop REsultset - Get Columns
             foreach (DataColumn item in myTableMan.Columns)
             {
-                // Substring(0, 3) throws for any column name shorter than three characters, and
-                // the "[X1]" test throws below four, so every column in the result needs a long
-                // enough name.
-                if (item.ColumnName.Substring(0, 3) == "[X]")
+                if (item.ColumnName.StartsWith("[X]", StringComparison.Ordinal))
                 {
                     XColumnName = item.ColumnName.ToString();
                     this.RecordDesc = item.ColumnName.Substring(3, item.ColumnName.Length - 3);
@@ -276,12 +273,12 @@ namespace TALLENEX.GalveVo.UI
 
                 // If no "[L]" column exists, LColumnName stays empty and reading the row by it
                 // throws.
-                if (item.ColumnName.Substring(0, 3) == "[L]")
+                if (item.ColumnName.StartsWith("[L]", StringComparison.Ordinal))
                 {
                     LColumnName = item.ColumnName.ToString();
                 }
 
-                if (item.ColumnName.Substring(0, 4) == "[X1]")
+                if (item.ColumnName.StartsWith("[X1]", StringComparison.Ordinal))
                 {
                     X1ColumnName = item.ColumnName.ToString();
                     yearLabel = item.ColumnName.Substring(4, item.ColumnName.Length - 4);
@@ -295,8 +292,7 @@ namespace TALLENEX.GalveVo.UI
 
 
             {
-                // Pie types never build a second series, so with an "[X1]" column the second
-                // series stays unnamed and empty and is still added to the chart.
+                // Pie types never build a second series, so an "[X1]" column is ignored for them.
                 switch (ChartType)
                 {
                     case ("Line"): series = new Series(RecordDesc, ViewType.Line);
@@ -318,6 +314,7 @@ namespace TALLENEX.GalveVo.UI
                         break;
 
                     case "Pie": series = new Series(RecordDesc, ViewType.Pie);
+                        DoublePlotDataType = false;
                         break;
 
                     case "StackedArea": series = new Series(RecordDesc, ViewType.StackedArea);
@@ -331,6 +328,7 @@ namespace TALLENEX.GalveVo.UI
                         break;
 
                     case "Pie3D": series = new Series(RecordDesc, ViewType.Pie3D);
+                        DoublePlotDataType = false;
                         break;
 
                     case "Line3D": series = new Series(RecordDesc, ViewType.Line3D);
