@@ -833,7 +833,15 @@ namespace TALLENEX.GalveVo.UI
                 }
 
                 CompositionRuleColumn newRuleColumn = new CompositionRuleColumn();
-                newRuleColumn = ruleColumn;
+                newRuleColumn.ColumnRuleEntry = new RuleEntry();
+                newRuleColumn.ColumnRuleEntry.RuleId = ruleColumn.ColumnRuleEntry.RuleId;
+                newRuleColumn.ColumnRuleEntry.Text = ruleColumn.ColumnRuleEntry.Text;
+                newRuleColumn.ColumnRuleEntry.Type = ruleColumn.ColumnRuleEntry.Type;
+                newRuleColumn.ColumnRuleEntry.ExecuteByRuleName = ruleColumn.ColumnRuleEntry.ExecuteByRuleName;
+                newRuleColumn.ColumnRuleEntry.Parameters = ruleColumn.ColumnRuleEntry.Parameters.CloneParameters();
+                newRuleColumn.DataSource = ruleColumn.DataSource;
+                newRuleColumn.DataStore = ruleColumn.DataStore;
+                newRuleColumn.AttributeLabel = ruleColumn.AttributeLabel;
                 newRuleColumn.Name = ruleColumn.Name + "Col:" + colNo;
                 newRuleColumn.CompositionAttributeName = compositionRuleManager.GetUniqueAttributeName(newRuleColumn.Name, 0, compRule);
                 newRuleColumn.ColumnOrder = colNo;
@@ -1323,9 +1331,9 @@ namespace TALLENEX.GalveVo.UI
 
             var comRule = SessionCommon.CompositionRule;
             // A primary column is required only once the rule has columns. An empty rule passes.
-            if (comRule.Columns.Count > 0)
+            if (comRule != null)
             {
-                if (comRule != null)
+                if (comRule.Columns.Count > 0)
                 {
                     if (!comRule.Columns.Any(a => a.IsPartOfRecordName))
                     {
