@@ -572,13 +572,13 @@ namespace TALLENEX.GalveVo.UI
                         lstExSeverity.Items.FindByValue(item.ExceptionSeverityId.ToString()).Selected = true;
                     }
                     chkHold.Checked = fdd.ExceptionDistribution.HoldAllRecords;
-                    if (fdd.ExceptionDistribution.ExceptionActionedStatusId != null)
+                    if (fdd.ExceptionDistribution.ExceptionActionedStatusId != null && cboStatus.Items.FindByValue(fdd.ExceptionDistribution.ExceptionActionedStatusId.ToString()) != null)
                     {
                         cboStatus.Items.FindByValue(fdd.ExceptionDistribution.ExceptionActionedStatusId.ToString()).Selected = true;
                     }
                     chkRelease.Checked = fdd.ExceptionDistribution.ReleaseAllValidRecords;
                     spnIntervalValue.Value = fdd.ExceptionDistribution.ReleaseInterval;
-                    if (fdd.ExceptionDistribution.ReleaseIntervalPeriod != null)
+                    if (fdd.ExceptionDistribution.ReleaseIntervalPeriod != null && cboIntervalUnit.Items.FindByValue(fdd.ExceptionDistribution.ReleaseIntervalPeriod.ToString()) != null)
                     {
                         cboIntervalUnit.Items.FindByValue(fdd.ExceptionDistribution.ReleaseIntervalPeriod.ToString()).Selected = true;
                     }
@@ -828,8 +828,8 @@ namespace TALLENEX.GalveVo.UI
                 }
                 else
                 {
-                    // A format added here is saved with file type 0, whatever type was picked.
-                    formatObject.FileTypeId = 0;
+                    // A format added here is saved with the file type that was picked.
+                    formatObject.FileTypeId = Convert.ToInt32(cboFileType.Value ?? 0);
                     var fid = helper.Add(formatObject);
                     grdFileFormats.Selection.SelectRowByKey(fid);
                     grdFileFormats.DataBind();
