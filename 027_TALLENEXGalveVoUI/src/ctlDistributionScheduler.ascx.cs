@@ -449,7 +449,7 @@ namespace TALLENEX.GalveVo.UI
             // fill in first array with selected starting at the offset
             for (int i = 0; i < taskCount; i++)
             {
-                if (this.grdTasks.Selection.IsRowSelected(i + 1))
+                if (this.grdTasks.Selection.IsRowSelected(i))
                 {
                     first[i + offset] = tasks[i];
                 }
@@ -461,7 +461,7 @@ namespace TALLENEX.GalveVo.UI
             // fill in leftover spots in first array with non selected
             for (int i = 0; i < taskCount; i++)
             {
-                if (this.grdTasks.Selection.IsRowSelected(i + 1))
+                if (this.grdTasks.Selection.IsRowSelected(i))
                 {
                     continue;
                 }
@@ -506,7 +506,7 @@ namespace TALLENEX.GalveVo.UI
 
             for (int i = 0; i < this.grdTasks.VisibleRowCount; i++)
             {
-                if (this.grdTasks.Selection.IsRowSelected(i + 1))
+                if (this.grdTasks.Selection.IsRowSelected(i))
                 {
                     if (i < minSel)
                     {
@@ -520,7 +520,7 @@ namespace TALLENEX.GalveVo.UI
                 }
             }
 
-            return (minSel + offset > -1 && maxSel + offset < this.grdTasks.VisibleRowCount - 1);
+            return (minSel + offset > -1 && maxSel + offset < this.grdTasks.VisibleRowCount);
         }
 
         /// <summary>
@@ -890,7 +890,7 @@ namespace TALLENEX.GalveVo.UI
                     // new composition time
                     var tempScheduleItem = new ScheduleTaskSchedule();
                     var timeEditGMT = (ASPxTimeEdit)pnlTaskSchedule.FindControl("cbpToggleTaskSchedule").FindControl("cbpGMTStart").FindControl("timeEditGMT");
-                    tempScheduleItem.GMTStartTime = timeEditGMT.Text;
+                    tempScheduleItem.GMTStartTime = this.GetCompositionGMTStartTime(pnlTaskSchedule, timeEditGMT.Text);
                     tempScheduleItem.PlanTaskId = listItem;
                     var timeEditStartComp = (ASPxTimeEdit)pnlTaskSchedule.FindControl("cbpToggleTaskSchedule").FindControl("timeEditStartComp");
                     tempScheduleItem.StartTime = timeEditStartComp.Text;
@@ -1014,7 +1014,7 @@ namespace TALLENEX.GalveVo.UI
                         // if they don't exist, insert them
                         // new composition time
                         var tempScheduleItem = new ScheduleTaskSchedule();
-                        tempScheduleItem.GMTStartTime = timeEditGMT.Text;
+                        tempScheduleItem.GMTStartTime = this.GetCompositionGMTStartTime(pnlTaskSchedule, timeEditGMT.Text);
                         tempScheduleItem.PlanTaskId = task.PlanTaskId;
                         tempScheduleItem.StartTime = timeEditStartComp.Text;
                         tempScheduleItem.TaskScheduleId = 0;
@@ -1040,7 +1040,9 @@ namespace TALLENEX.GalveVo.UI
                         // cannot ID them by type, so have to parse all until 2 found
                         foreach (ScheduleTaskSchedule schedule in schedules)
                         {
-                            schedule.GMTStartTime = timeEditGMT.Text;
+                            schedule.GMTStartTime = schedule.TaskScheduleType == (int)ScheduleTaskType.Composition
+                                                     ? this.GetCompositionGMTStartTime(pnlTaskSchedule, timeEditGMT.Text)
+                                                     : timeEditGMT.Text;
                             schedule.PlanTaskId = task.PlanTaskId;
                             schedule.StartTime = schedule.TaskScheduleType == (int)ScheduleTaskType.Composition
                                                      ? timeEditStartComp.Text
@@ -1114,14 +1116,15 @@ namespace TALLENEX.GalveVo.UI
 
             var pnlTaskSchedule = (ASPxPanel)((ASPxGridView)sender).FindEditFormTemplateControl("pnlTaskSchedule");
             var timeEditStartComp = (ASPxTimeEdit)pnlTaskSchedule.FindControl("cbpToggleTaskSchedule").FindControl("timeEditStartComp");
-            if (timeEditStartComp.Text == "")
+            var chkImmediate = (ASPxCheckBox)((ASPxGridView)sender).FindEditFormTemplateControl("chkImmediate");
+            if (!chkImmediate.Checked && timeEditStartComp.Text == "")
             {
                 e.Errors.Add(columns["Composition Start Time"], "");
                 errorText += "- Composition Start Time missing";
             }
 
             var timeEditStartDist = (ASPxTimeEdit)pnlTaskSchedule.FindControl("cbpToggleTaskSchedule").FindControl("timeEditStartDist");
-            if (timeEditStartDist.Text == "")
+            if (!chkImmediate.Checked && timeEditStartDist.Text == "")
             {
                 e.Errors.Add(columns["Distribution Start Time"], "");
                 errorText += "- Distribution Start Time missing";
@@ -1131,7 +1134,7 @@ namespace TALLENEX.GalveVo.UI
             DateTime distTime = timeEditStartDist.DateTime;
 
             // raise an error on the client for illogical times
-            if ((compTime.TimeOfDay).Ticks >= distTime.TimeOfDay.Ticks)
+            if (!chkImmediate.Checked && (compTime.TimeOfDay).Ticks >= distTime.TimeOfDay.Ticks)
             {
                 e.Errors.Add(columns["Composition Start Time"], "");
                 errorText += "- Composition and Distribution Start Times invalid";
@@ -1142,7 +1145,7 @@ namespace TALLENEX.GalveVo.UI
             }
 
             var ddeDaysOfWeek = (ASPxDropDownEdit)pnlTaskSchedule.FindControl("cbpToggleTaskSchedule").FindControl("ddeDaysofWeek");
-            if (ddeDaysOfWeek.Text == "")
+            if (!chkImmediate.Checked && ddeDaysOfWeek.Text == "")
             {
                 e.Errors.Add(columns["Days of Week"], "");
                 errorText += "- Days of Week missing";
@@ -1168,6 +1171,23 @@ namespace TALLENEX.GalveVo.UI
             var schedapp = new SchedulePlanAdmin(this._ddlService);
             e.IsValid = schedapp.GetSchedulePlansByPlanType("distribution").FirstOrDefault(s => s.SchedulePlanDesc == txtNewPlanName.Text) == null;
             e.ErrorText = string.Format("Schedule Plan named {0} allready exist.", txtNewPlanName.Text);
+        }
+
+        /// <summary>
+        /// Converts the composition start time to GMT using the selected time zone.
+        /// </summary>
+        private string GetCompositionGMTStartTime(ASPxPanel pnlTaskSchedule, string gmtStartTime)
+        {
+            var timeEditStartComp = (ASPxTimeEdit)pnlTaskSchedule.FindControl("cbpToggleTaskSchedule").FindControl("timeEditStartComp");
+            var dropTimeZones = (ASPxComboBox)pnlTaskSchedule.FindControl("cbpToggleTaskSchedule").FindControl("cboTimeZones");
+            if (timeEditStartComp == null || dropTimeZones == null || dropTimeZones.SelectedItem == null || timeEditStartComp.Text.Trim().Length == 0)
+            {
+                return gmtStartTime;
+            }
+
+            DateTime compTime = DateTime.Parse(DateTime.Now.ToShortDateString() + " " + timeEditStartComp.Text.Trim());
+            var sourceZone = TimeZoneInfo.FindSystemTimeZoneById(dropTimeZones.SelectedItem.Value.ToString());
+            return TimeZoneInfo.ConvertTimeToUtc(compTime, sourceZone).ToShortTimeString();
         }
 
         #endregion

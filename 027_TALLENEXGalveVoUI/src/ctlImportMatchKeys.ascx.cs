@@ -356,9 +356,9 @@ namespace TALLENEX.GalveVo.UI
             ImportMatchRule[] newOrder = new ImportMatchRule[count];
             for (int i = 0; i < count; i++)
             {
-                // Selection is checked at i + 1, while the target slot is i + offset. This mapping
-                // is shared with CanMoveSelection.
-                if (grdMatchRules.Selection.IsRowSelected(i + 1))
+                // Selection is checked at i, and the target slot is i + offset. This mapping is
+                // shared with CanMoveSelection.
+                if (grdMatchRules.Selection.IsRowSelected(i))
                 {
                     newOrder[i + offset] = newVals[i];
                 }
@@ -366,7 +366,7 @@ namespace TALLENEX.GalveVo.UI
             int j = 0;
             for (int i = 0; i < count; i++)
             {
-                if (grdMatchRules.Selection.IsRowSelected(i + 1))
+                if (grdMatchRules.Selection.IsRowSelected(i))
                 {
                     continue;
                 }
@@ -403,7 +403,7 @@ namespace TALLENEX.GalveVo.UI
             int maxValue = Int32.MinValue;
             for (int i = 0; i < grdMatchRules.VisibleRowCount; i++)
             {
-                if (grdMatchRules.Selection.IsRowSelected(i + 1))
+                if (grdMatchRules.Selection.IsRowSelected(i))
                 {
                     if (i < minValue) minValue = i;
                     if (i > maxValue) maxValue = i;
@@ -411,8 +411,7 @@ namespace TALLENEX.GalveVo.UI
 
             }
 
-            // The upper bound is VisibleRowCount - 1, not VisibleRowCount.
-            return (((minValue + offset) > -1) && ((maxValue + offset) < (grdMatchRules.VisibleRowCount - 1)));
+            return (((minValue + offset) > -1) && ((maxValue + offset) < grdMatchRules.VisibleRowCount));
         }
 
         protected void cbpRefreshAttributeText_CallBack(object source, CallbackEventArgsBase e)

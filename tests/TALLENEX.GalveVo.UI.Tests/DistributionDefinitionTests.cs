@@ -101,6 +101,46 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// A user adds an immediate task (Immediate ticked, so no times and no days) to a new distribution schedule plan:
+        /// the task is stored as immediate, with no start times.
+        /// </summary>
+        [Fact]
+        public void AnImmediateDistributionScheduleTaskIsStoredWithoutTimesOrDays()
+        {
+            var name = "uidplan" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var file = name + " file";
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                UiSiteFixture.Scalar(connection, "INSERT INTO adm.File_distribution_definition (file_distribution_name, composition_id, file_format_id, subscription_id, post_processing_rule_id, scope_rule_id) "
+                    + "VALUES (@name, 0, 0, 0, 0, 0)", "@name", file);
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(Schedule);
+                    browser.Callback(Schedule, page, "cbkNewSchedulePlan", "new~1", new Dictionary<string, string> { { "txtNewPlanName", name } });
+                    var plan = UiSiteFixture.Scalar(connection, "SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", name).ToString();
+
+                    page = browser.Get(Schedule);
+                    var chosen = new Dictionary<string, string> { { "grdPlanList", "{\"s\":[\"" + plan + "\"],\"f\":-1}" } };
+                    var editing = browser.PostBack(Schedule, page, "grdTasks", "ADDNEW", chosen);
+                    chosen["cboDistFID"] = AcquisitionTests.OptionIndex(editing, "cboDistFID", file);
+                    chosen["chkImmediate"] = "on";
+                    var added = browser.PostBack(Schedule, editing, "grdTasks", "UPDATE", chosen);
+                    Assert.Null(added.Failure);
+
+                    var task = UiSiteFixture.Scalar(connection, "SELECT t.plan_task_id FROM adm.Plan_Tasks t INNER JOIN adm.File_distribution_definition d ON d.file_distribution_id = t.file_distribution_id "
+                        + "WHERE t.schedule_plan_id = @plan AND d.file_distribution_name = @name AND t.immediate = 1", "@plan", plan, "@name", file);
+                    Assert.NotNull(task);
+                    Assert.Equal(0, Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT COUNT(*) FROM adm.task_schedule WHERE plan_task_id = @task", "@task", task)));
+                }
+                finally
+                {
+                    DeletePlan(connection, name, file);
+                }
+            }
+        }
+
+        /// <summary>
         /// A user adds a task to a new distribution schedule plan (its distribution, composition and distribution times and
         /// days): the task, its two start times and its days are stored, and choosing the plan lists the task.
         /// </summary>
