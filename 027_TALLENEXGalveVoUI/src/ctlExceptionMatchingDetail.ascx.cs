@@ -142,8 +142,8 @@ namespace TALLENEX.GalveVo.UI
             cb.Checked = grdOtherMatching2.Selection.IsRowSelected(container.VisibleIndex);
         }
         /// <summary>
-        /// Makes the selection single-choice: only the row whose index equals the first character
-        /// of the callback parameter stays selected.
+        /// Makes the selection single-choice: only the row whose index equals the callback
+        /// parameter stays selected.
         /// </summary>
         protected void grdMatching_Callback(object sender, ASPxGridViewCustomCallbackEventArgs e)
         {
@@ -151,8 +151,8 @@ namespace TALLENEX.GalveVo.UI
 
             for (int i = 0; i < grdMatching.VisibleRowCount; i++)
             {
-                // Compares just one character, so only rows 0 to 9 can be chosen this way.
-                if (i.ToString() != e.Parameters[0].ToString())
+                // Compares the whole parameter, so any visible row can be chosen this way.
+                if (i.ToString() != e.Parameters)
                 {
                     grdMatching.Selection.SetSelection(i, false);
                 }
@@ -163,14 +163,16 @@ namespace TALLENEX.GalveVo.UI
             }
         }
         /// <summary>
-        /// Saves the first selected row of grdMatching. With no row selected, indexing [0] throws.
+        /// Saves the first selected row of grdMatching. With no row selected, nothing is saved.
         /// </summary>
         protected void cbkApplyMatch_CallBack(object source, DevExpress.Web.ASPxClasses.CallbackEventArgsBase e)
         {
             // Read but never used in the update.
             string userFileId = e.Parameter[0].ToString();
 
-            MatchSelectedDataSource.UpdateParameters["MatchResultID"].DefaultValue = grdMatching.GetSelectedFieldValues("MatchResultID")[0].ToString();
+            var selectedResultIds = grdMatching.GetSelectedFieldValues("MatchResultID");
+            if (selectedResultIds.Count == 0) return;
+            MatchSelectedDataSource.UpdateParameters["MatchResultID"].DefaultValue = selectedResultIds[0].ToString();
             MatchSelectedDataSource.UpdateParameters["MatchId"].DefaultValue = grdMatching.GetSelectedFieldValues("matchID")[0].ToString();
 
 
