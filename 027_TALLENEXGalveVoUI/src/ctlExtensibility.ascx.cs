@@ -443,7 +443,7 @@ namespace TALLENEX.GalveVo.UI
 
             // A new field is tied to the focused group. Under an entity, AttributeGroupId stays
             // unset.
-            if (node.ContentType == Node.NodeType.AttributeGroup)
+            if (node != null && node.ContentType == Node.NodeType.AttributeGroup)
             {
                 e.NewValues["AttributeGroupId"] = node.Id;
             }
