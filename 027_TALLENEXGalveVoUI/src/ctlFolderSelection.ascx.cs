@@ -233,15 +233,21 @@ namespace TALLENEX.GalveVo.UI
                 string path = e.NodeObject.ToString();
                 if (System.IO.Directory.Exists(path))
                 {
-                    string[] subDirs = System.IO.Directory.GetDirectories(path);
-                    foreach (string subDir in subDirs)
-                        paths.Add(subDir);
-                    if(DisplayFiles)
+                    try
                     {
-                        string[] subFiles = System.IO.Directory.GetFiles(path);
-                        foreach(string subFile in subFiles)
-                            if(IsSystemName(subFile))
-                                paths.Add(subFile);
+                        string[] subDirs = System.IO.Directory.GetDirectories(path);
+                        foreach (string subDir in subDirs)
+                            paths.Add(subDir);
+                        if(DisplayFiles)
+                        {
+                            string[] subFiles = System.IO.Directory.GetFiles(path);
+                            foreach(string subFile in subFiles)
+                                if(IsSystemName(subFile))
+                                    paths.Add(subFile);
+                        }
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
                     }
 
                 }
