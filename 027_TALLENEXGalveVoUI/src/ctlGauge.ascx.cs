@@ -259,9 +259,9 @@ namespace TALLENEX.GalveVo.UI
 
             foreach (DataColumn col in myTable.Columns)
             {
-                // Column names shorter than three characters throw here; only the first row of the
+                // Only the first row of the
                 // result is read.
-                if (col.ColumnName.Substring(0, 3) == "[X]")
+                if (col.ColumnName.StartsWith("[X]", StringComparison.Ordinal))
                 {
                     String ColumnName = col.ColumnName.ToString();
                     RecordDesc = col.ColumnName.Substring(3, col.ColumnName.Length - 3);
@@ -279,7 +279,7 @@ namespace TALLENEX.GalveVo.UI
 
                }
 
-               if (col.ColumnName.Substring(0, 3) == "[Y]")
+               if (col.ColumnName.StartsWith("[Y]", StringComparison.Ordinal))
                {
                    String ColumnName = col.ColumnName.ToString();
                    
