@@ -34,6 +34,15 @@ namespace TALLENEX.GalveVo.UI
 
         protected void Page_Init(object sender, EventArgs e)
         {
+            LupObjDs.Deleted += LupObjDs_Changed;
+            LupObjDs.Updated += LupObjDs_Changed;
+            LupObjDs.Inserted += LupObjDs_Changed;
+        }
+
+        private void LupObjDs_Changed(object sender, ObjectDataSourceStatusEventArgs e)
+        {
+            //refresh the cached lookup collection once the change is written
+            SessionCommon.DdlManagerInstance.Refresh();
         }
 
         protected void ValGv_RowValidating(object sender, ASPxDataValidationEventArgs e)
@@ -117,8 +126,7 @@ namespace TALLENEX.GalveVo.UI
 
         protected void LupObjDs_Deleting(object sender, ObjectDataSourceMethodEventArgs e)
         {
-            // Refreshes the shared lookup cache so a deleted lookup drops out of other screens.
-            SessionCommon.DdlManagerInstance.Refresh();
+            // The shared lookup cache is refreshed after the delete, in LupObjDs_Changed.
         }
 
         protected void CustomErrorText(object sender, ASPxGridViewCustomErrorTextEventArgs e)
@@ -143,17 +151,11 @@ namespace TALLENEX.GalveVo.UI
         protected void Gv_RowUpdating(object sender, ASPxDataUpdatingEventArgs e)
         {
             LupObjDs.UpdateParameters["name"].DefaultValue = e.NewValues["Name"] as string ?? String.Empty;
-
-            //refresh the cached lookup collection
-            SessionCommon.DdlManagerInstance.Refresh();
         }
 
         protected void Gv_RowInserting(object sender, ASPxDataInsertingEventArgs e)
         {
             LupObjDs.InsertParameters["name"].DefaultValue = e.NewValues["Name"] as string ?? String.Empty;
-
-            //refresh the cached lookup collection
-            SessionCommon.DdlManagerInstance.Refresh();
         }
 
         protected void ValGv_RowUpdating(object sender, ASPxDataUpdatingEventArgs e)
@@ -179,7 +181,7 @@ namespace TALLENEX.GalveVo.UI
                 // Rebinds the value list to the master row before selecting, which reloads the
                 // values after a CSV import.
                 LupValObjDs.SelectParameters["attributeLookupId"].DefaultValue = valGrid.GetMasterRowKeyValue().ToString();
-                LupValObjDs.Select();
+                valGrid.DataBind();
             }
         }
 
