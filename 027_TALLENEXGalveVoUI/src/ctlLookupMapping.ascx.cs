@@ -112,9 +112,9 @@ namespace TALLENEX.GalveVo.UI
             ASPxComboBox valSysCbo = valCallbackPanel.FindControl("SysLupCbo") as ASPxComboBox;
             ASPxGridView detailGrid = null;
 
-            // PrepareDetailGrid stores the detail grid in the request items; when it did not run
-            // for this panel, the grid is found by its ID inside the panel.
-            if (HttpContext.Current.Items.Contains("detailGrid"))
+            // The detail grid is found by its ID inside this panel; the grid PrepareDetailGrid
+            // stored in the request items is used only when the panel holds none.
+            if (HttpContext.Current.Items.Contains("detailGrid") && valCallbackPanel.FindControl("ValGv") == null)
             {
                 detailGrid = HttpContext.Current.Items["detailGrid"] as ASPxGridView;
             }
@@ -145,7 +145,8 @@ namespace TALLENEX.GalveVo.UI
 
                         long vendorId;
 
-                        bool vendTryParseResult = long.TryParse(detailGrid.GetMasterRowKeyValue().ToString(), out vendorId);
+                        object masterKey = detailGrid.GetMasterRowKeyValue() ?? (detailGrid.JSProperties.ContainsKey("cpMasterRowKey") ? detailGrid.JSProperties["cpMasterRowKey"] : null);
+                        bool vendTryParseResult = long.TryParse(Convert.ToString(masterKey), out vendorId);
 
                         if (vendTryParseResult)
                         {
@@ -217,9 +218,8 @@ namespace TALLENEX.GalveVo.UI
                 if (masterCbPnl != null)
                 {
                     ASPxGridView detailRowGrid = masterCbPnl != null ? masterCbPnl.FindControl("ValGv") as ASPxGridView : null;
-                    // Items.Add throws if the key already exists, so this must run no more than
-                    // once per request.
-                    HttpContext.Current.Items.Add("detailGrid", detailRowGrid);
+                    // The stored grid is replaced when this runs more than once per request.
+                    HttpContext.Current.Items["detailGrid"] = detailRowGrid;
 
                     if (detailRowGrid != null)
                     {
