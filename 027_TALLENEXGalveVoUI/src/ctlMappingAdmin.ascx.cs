@@ -53,10 +53,36 @@ namespace TALLENEX.GalveVo.UI
 
         private MappingRuleSet _currentMappingRuleSet;
 	    private static DDLService _metaDataSvc;
+        private const string MetaDataSvcItemKey = "ctlMappingAdmin.MetaDataSvc";
         public static DDLService MetaDataSvc
         {
-            get{ return _metaDataSvc ?? (_metaDataSvc = new DDLService());}
-	        set { _metaDataSvc = value; }
+            get
+            {
+                var context = System.Web.HttpContext.Current;
+                if (context == null)
+                {
+                    return _metaDataSvc ?? (_metaDataSvc = new DDLService());
+                }
+                var svc = context.Items[MetaDataSvcItemKey] as DDLService;
+                if (svc == null)
+                {
+                    svc = new DDLService();
+                    context.Items[MetaDataSvcItemKey] = svc;
+                }
+                return svc;
+            }
+	        set
+            {
+                var context = System.Web.HttpContext.Current;
+                if (context == null)
+                {
+                    _metaDataSvc = value;
+                }
+                else
+                {
+                    context.Items[MetaDataSvcItemKey] = value;
+                }
+            }
         }
 
         private bool _isRuleGroup;
@@ -210,7 +236,7 @@ namespace TALLENEX.GalveVo.UI
             Session[RuleSetCollectionKey] = null;
             Session[IsRulePanelActiveKey] = null;
 
-            // MetaDataSvc is static and shared by every instance of the control in the process.
+            // MetaDataSvc is held per request, so other requests keep their own instance.
             // Nulling it makes the next access create a new DDLService.
             MetaDataSvc = null;
             Common.InvalidateCache("MetaDataDependencyCacheKey");
@@ -417,8 +443,8 @@ namespace TALLENEX.GalveVo.UI
                 myStringBuilder.Append(@"                                break;        ").Append(Environment.NewLine);                
                 myStringBuilder.Append(@"                            case 'function': { ").Append(Environment.NewLine);
                 myStringBuilder.Append(@"                                    c_popActionMenu.Hide();").Append(Environment.NewLine);
-                // The function branch reads ruleId through Set, while the rule branch uses Get.
-                myStringBuilder.Append(@"                                    var ruleid = typeof hbteRuleTaskData.Set('ruleId')!='undefined'?hbteRuleTaskData.Set('ruleId'):0;").Append(Environment.NewLine);
+                // The function branch reads ruleId through Get, as the rule branch does.
+                myStringBuilder.Append(@"                                    var ruleid = typeof hbteRuleTaskData.Get('ruleId')!='undefined'?hbteRuleTaskData.Get('ruleId'):0;").Append(Environment.NewLine);
                 myStringBuilder.AppendFormat(@"                              var str='cvID={0}&colID=&ruleid='+ruleid+'&rulescope=simple&proc=MAP&coltype=function&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP';", 0, bteRuleTask.ClientInstanceName).Append(Environment.NewLine);
                 myStringBuilder.Append(@"                                    popupRuleWindow.SetContentUrl('popSimpleRuleSelector.aspx?' + str);").Append(Environment.NewLine);
                 myStringBuilder.Append(@"                                    popupRuleWindow.SetSize(1350,750); ").Append(Environment.NewLine);
