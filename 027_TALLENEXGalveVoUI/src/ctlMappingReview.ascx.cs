@@ -136,13 +136,13 @@ namespace TALLENEX.GalveVo.UI
         }
 
         /// <summary>
-        /// Returns an empty list unless the root node itself is selected; only then are the
-        /// selected nodes below it collected.
+        /// Returns an empty list when the tree is missing; otherwise the selected nodes below
+        /// the root are collected.
         /// </summary>
         private List<string> GetDestinationList(ASPxTreeList destinationTree)
         {
             var ret = new List<string>();
-            if (!destinationTree.RootNode.Selected)
+            if (destinationTree == null)
             {
                 return ret;
             }
