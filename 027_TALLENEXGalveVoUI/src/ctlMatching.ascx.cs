@@ -1251,6 +1251,8 @@ namespace TALLENEX.GalveVo.UI
 
                             __activeMatchingRule = ruleHelper.GetMatchingRuleByMasterRuleId(Convert.ToInt32(dct["newruleid"]));
 
+                            MatchReportRuleId = Convert.ToInt64(dct["newruleid"]);
+
 
 
                             Session[MATCHING_RULE] = __activeMatchingRule;
@@ -2231,10 +2233,10 @@ namespace TALLENEX.GalveVo.UI
 
                 {
 
-                    // Stored attribute lists are sorted before being compared, so order doesn't
-                    // matter on that side. The entered text is only lower-cased and stripped of
-                    // trailing semicolons; it is not sorted.
-                    var valueArray = attributes[i].Split(';');
+                    // Stored attribute lists and the entered text are both lower-cased and sorted
+                    // before being compared, so order doesn't matter. The entered text is also
+                    // stripped of trailing semicolons.
+                    var valueArray = attributes[i].ToLower().Split(';');
 
                     var sortedSequence = valueArray.OrderBy(att => att).ToList();
 
@@ -2244,7 +2246,7 @@ namespace TALLENEX.GalveVo.UI
 
 
 
-                    if (concatValue.ToLower() == txt.Text.ToLower().TrimEnd(';'))
+                    if (concatValue.ToLower() == string.Join(";", txt.Text.ToLower().TrimEnd(';').Split(';').OrderBy(att => att).ToArray()))
 
                     {
 
@@ -2323,13 +2325,13 @@ namespace TALLENEX.GalveVo.UI
 
 
 
-            // The scope match uses Contains on the text form of the first scope id. For example, a
-            // scope parameter of "2" would also match the id 12.
+            // The scope match compares the text form of the first scope id with the scope
+            // parameter exactly.
             if (dct["scope"].ToString() != "" && dct["scope"].ToString() != "-1" && mrList != null)
 
             {
 
-                mr = mrList.Where(w => w.BaseRule.Scopes.Count > 0 && w.BaseRule.Scopes[0].ToString().Contains(dct["scope"].ToString())).FirstOrDefault<TALLENEX.GalveVo.Service.Matching.MatchingRule>();
+                mr = mrList.Where(w => w.BaseRule.Scopes.Count > 0 && w.BaseRule.Scopes[0].ToString() == dct["scope"].ToString()).FirstOrDefault<TALLENEX.GalveVo.Service.Matching.MatchingRule>();
 
             }
 
@@ -2816,10 +2818,9 @@ namespace TALLENEX.GalveVo.UI
 
                                 {
 
-                                    // The Id cell is unboxed as long here;
-                                    // grdAttributesPicker_Load unboxes it as int, and only one of
-                                    // these can match the real boxed type.
-                                    if (selectedAttributes.Any(a => a.Id == (long)this.grdAttributesPicker.GetRowValues(i, "Id")))
+                                    // The Id cell is converted to long here, as in
+                                    // grdAttributesPicker_Load.
+                                    if (selectedAttributes.Any(a => a.Id == Convert.ToInt64(this.grdAttributesPicker.GetRowValues(i, "Id"))))
 
                                     {
 
@@ -2913,7 +2914,7 @@ namespace TALLENEX.GalveVo.UI
 
                 {
 
-                    if (selectedAttributes.Any(a => a.Id == (int)grid.GetRowValues(i, "Id")))
+                    if (selectedAttributes.Any(a => a.Id == Convert.ToInt64(grid.GetRowValues(i, "Id"))))
 
                     {
 
