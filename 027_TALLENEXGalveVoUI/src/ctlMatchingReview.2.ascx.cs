@@ -103,8 +103,14 @@ namespace TALLENEX.GalveVo.UI
                                 _activeRule.BaseRule.Scopes.Add(scopeId);
 
                                 // AddRule returns -1 on failure. The placeholder above is then
-                                // kept in session and added to the rule list as it is.
+                                // not stored, and an error message is returned.
                                 _activeMatchingRule.RuleId = _ruleHelper.AddRule(_activeRule, SessionCommon.UserName);
+
+                                if (_activeMatchingRule.RuleId == -1)
+                                {
+                                    e.Result = "Add new matching rule failed";
+                                    return;
+                                }
 
                                 if (_activeMatchingRule.RuleId != -1)
                                 {
