@@ -373,7 +373,7 @@ namespace TALLENEX.GalveVo.UI
                     {
                         long scopeId = Convert.ToInt64(cbxScope.SelectedItem.Value);
                         var scopesResult = MatchHelper.GetScopes(_activeMatchingRule.SchemaName + "." + _activeMatchingRule.EntityName);
-                        if (!CanSetScope(_activeMatchingRule.EntityId, scopesResult.FirstOrDefault(f => f.TagId == scopeId), null, _activeMatchingRule, out resultMessage))
+                        if (scopesResult != null && !CanSetScope(_activeMatchingRule.EntityId, scopesResult.FirstOrDefault(f => f.TagId == scopeId), null, _activeMatchingRule, out resultMessage))
                         {
                             result = false;
                         }
