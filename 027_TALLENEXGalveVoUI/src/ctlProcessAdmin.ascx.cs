@@ -99,7 +99,7 @@ namespace TALLENEX.GalveVo.UI
                         {
                             CheckedChanged =
                                 string.Format(
-                                    @"function(s,e) {{while (CbPnl.InCallback()) {{ }}; CbPnl.PerformCallback('ChkChg|{0}|{1}|' + s.GetChecked());}}",
+                                    @"function(s,e) {{var v = s.GetChecked(); var f = function() {{ if (CbPnl.InCallback()) setTimeout(f, 50); else CbPnl.PerformCallback('ChkChg|{0}|{1}|' + v); }}; f();}}",
                                     processID, roleID)
                         },
                     Checked = IsRoleGranted(e.GetValue("GrantedRoles"), roleID)
