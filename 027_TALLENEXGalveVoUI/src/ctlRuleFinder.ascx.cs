@@ -34,8 +34,10 @@ namespace TALLENEX.GalveVo.UI
             {
                 {
                     List<object> values = this.grdRuleList.GetSelectedFieldValues("RuleId");
-                    // Throws when no row is selected, because values is then empty; with several
+                    // Returns 0 when no row is selected, because values is then empty; with several
                     // rows selected only the first id is returned.
+                    if (values == null || values.Count == 0)
+                        return 0;
                     return Convert.ToInt64(values[0]);
                 }
             }
