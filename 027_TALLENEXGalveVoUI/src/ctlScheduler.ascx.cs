@@ -562,7 +562,7 @@ namespace TALLENEX.GalveVo.UI
                             {
                                 importGroup.Visible = false;
                             }
-                            if (t.StartTime != null)
+                            if (t.StartTime != null && t.StartTime.Trim().Length > 0)
                             {
                                 ASPxLabel endTimeHolder = (ASPxLabel)ImportAcqSchedule.FindControl("GetFileGroupBox").FindControl("cbpRefreshEndTime").FindControl("timeEditEnd");
                                 string endTime = "";
@@ -703,7 +703,7 @@ namespace TALLENEX.GalveVo.UI
 
                     schedule.TaskScheduleId = 0;
                     ASPxComboBox cboTz = (ASPxComboBox)ImportAcqSchedule.FindControl("GetFileGroupBox").FindControl("cboTimeZones");
-                    schedule.Timezone = cboTz.SelectedItem.Value.ToString();
+                    schedule.Timezone = cboTz.SelectedItem != null ? cboTz.SelectedItem.Value.ToString() : "";
                     scheduleService.Add(schedule);
                     #endregion
                 }
