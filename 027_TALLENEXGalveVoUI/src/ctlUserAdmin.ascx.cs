@@ -202,9 +202,13 @@ namespace TALLENEX.GalveVo.UI
                     LoadUsers(treeUserRolesMgmt2, UserViewEnum.RoleManagemt, _currentRoleMgtmUserNode);
 
                     
+                    // Role assignments are loaded only when a role node has been restored or
+                    // auto-selected before this branch runs.
+                    if (_currentRoleMgtmUserNode == null)
+                    {
+                        break;
+                    }
                     SecurityHelper.UserTypeEnum userType;
-                    // This dereferences _currentRoleMgtmUserNode without a null check, so a role
-                    // node must have been restored or auto-selected before this branch runs.
                     var user = SecurityHelper.GetMembershipUser(_currentRoleMgtmUserNode.UserName, out userType);
                     if (user != null)
                     {
