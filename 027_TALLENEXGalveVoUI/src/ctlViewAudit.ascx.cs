@@ -125,13 +125,13 @@ namespace TALLENEX.GalveVo.UI
                                 // The date and time texts are joined and parsed with the current
                                 // culture; text that cannot be parsed throws.
                                 DateTime fromDateTime = Convert.ToDateTime(this.cboFromDate.Text + " " + this.cboFromTime.Text);
-                                filter += string.Format(" AND ([start_time] > #{0}# )", fromDateTime);
+                                filter += string.Format(" AND ([start_time] > #{0}# )", fromDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                             }
 
                             if (this.cboToDate.Text + "" != "")
                             {
                                 DateTime toDateTime = Convert.ToDateTime(this.cboToDate.Text + " " + this.cboToTime.Text);
-                                filter += string.Format(" AND ([end_time] < #{0}# )", toDateTime);
+                                filter += string.Format(" AND ([end_time] < #{0}# )", toDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                             }
 
                             if (this.cboSeverity.Text + "" != "")
