@@ -152,8 +152,8 @@ namespace TALLENEX.GalveVo.UI
                             // an unparsable combination throws here.
                             DateTime fromValueDT = Convert.ToDateTime(cboFromDate.Text + ' ' + cboFromTime.Text);
                             // The '#' delimiters mark a date literal in the grid's filter
-                            // expression; the value is formatted with the server culture.
-                            SQL += string.Format(" AND ([start_time] > #{0}# )", fromValueDT);
+                            // expression; the value is formatted in invariant ISO form.
+                            SQL += string.Format(" AND ([start_time] > #{0}# )", fromValueDT.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
 
 
                         }
@@ -162,7 +162,7 @@ namespace TALLENEX.GalveVo.UI
                         if ((cboToDate.Text??"")!="")
                         {
                             DateTime toValueDT = Convert.ToDateTime(cboToDate.Text + ' ' + cboToTime.Text);
-                            SQL += string.Format(" AND ([end_time] < #{0}# )", toValueDT);
+                            SQL += string.Format(" AND ([end_time] < #{0}# )", toValueDT.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                         }
                         
                         // Severity
