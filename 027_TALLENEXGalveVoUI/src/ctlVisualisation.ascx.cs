@@ -692,11 +692,12 @@ namespace TALLENEX.GalveVo.UI
                 }
                 else if (!this.CanMoveSelection(offset)) { return; }
 
-                for (int i = 0; i < this.lbChosen.Items.Count; i++)
+                for (int n = 0; n < this.lbChosen.Items.Count; n++)
                 {
+                    int i = offset > 0 ? this.lbChosen.Items.Count - 1 - n : n;
                     if (this.lbChosen.Items[i].Selected)
                     {
-                        this.lbChosen.Items.Move(this.lbChosen.SelectedItem.Index, this.lbChosen.SelectedItem.Index + offset);
+                        this.lbChosen.Items.Move(i, i + offset);
                     }
                 }
             }
