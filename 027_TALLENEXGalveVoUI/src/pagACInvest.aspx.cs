@@ -219,26 +219,27 @@ namespace TALLENEX.GalveVo.UI
         {
             DataTable dt = GetTabControls(intTabId);
             UserControl ctl = null;
+            // empty all panels
+            Panel panel = (Panel)cbkMain.FindControl("pnlTop");
+            panel.Controls.Clear();
+
+            panel = (Panel)cbkMain.FindControl("pnlLeft");
+            panel.Controls.Clear();
+
+
+            panel = (Panel)cbkMain.FindControl("pnlMain");
+            panel.Controls.Clear();
+
+            panel = (Panel)cbkMain.FindControl("pnlRight");
+            panel.Controls.Clear();
+
+            panel = (Panel)cbkMain.FindControl("pnlBottom");
+            panel.Controls.Clear();
+
             foreach (DataRow dataRow in dt.Rows)
             {
                 string panelId = "pnl" + dataRow["tab_pos"];
                 string controlPath = dataRow["control"].ToString();
-                // empty all panels
-                Panel panel = (Panel)cbkMain.FindControl("pnlTop");
-                panel.Controls.Clear();
-
-                panel = (Panel)cbkMain.FindControl("pnlLeft");
-                panel.Controls.Clear();
-
-
-                panel = (Panel)cbkMain.FindControl("pnlMain");
-                panel.Controls.Clear();
-
-                panel = (Panel)cbkMain.FindControl("pnlRight");
-                panel.Controls.Clear();
-
-                panel = (Panel)cbkMain.FindControl("pnlBottom");
-                panel.Controls.Clear();
 
                 panel = (Panel)cbkMain.FindControl(panelId);
 
@@ -274,7 +275,6 @@ namespace TALLENEX.GalveVo.UI
             string panelId = "pnl" + dt.Rows[0]["tab_pos"];
             Panel panel = (Panel)cbkMain.FindControl(panelId);
             panel.Controls.Clear();
-            ctl = (UserControl)LoadControl(controlPath);
             ctl.ID = intTabID.ToString();
             panel.Controls.Add(ctl);
 
