@@ -145,12 +145,19 @@ namespace TALLENEX.GalveVo.UI
                                                         }).ToList();
 
 
+            List<CompositionRuleColumn> previousColumns = cr.Columns.ToList();
+
             CompositionHelper.GetRuleEntry(cr, selectedObjects, hdnControl.Get("defaultdatasource").ToString(), CompRuleManager);
 
             var grouplist = cr.Columns.GroupBy(col => col.ColumnRuleEntry).Select(g => new { Key = g.Key, Count = g.Count() }).OrderByDescending(x => x.Count);
 
             if (grouplist.Any(c => c.Count > 1))
             {
+                cr.Columns.Clear();
+                foreach (CompositionRuleColumn previousColumn in previousColumns)
+                {
+                    cr.Columns.Add(previousColumn);
+                }
                 e.Result = "-1";
                 return;
             }
@@ -179,7 +186,10 @@ namespace TALLENEX.GalveVo.UI
                 CompositionRule compositionRule = null;
 
                 compositionRule = SessionCommon.CompositionRule;
-                compositionRule.Columns.Clear();
+                if (compositionRule != null)
+                {
+                    compositionRule.Columns.Clear();
+                }
 
                 grdColumnPicker.Selection.UnselectAll();
             }
