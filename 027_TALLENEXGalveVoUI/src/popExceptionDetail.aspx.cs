@@ -24,9 +24,9 @@ namespace TALLENEX.GalveVo.UI
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            // This is true unless the request is a postback and a callback at once, so ordinary
-            // postbacks also reread the query string.
-            if (!this.Page.IsPostBack || !this.Page.IsCallback)
+            // This is true only on the first request, so postbacks and callbacks keep the state
+            // restored from view state.
+            if (!this.Page.IsPostBack && !this.Page.IsCallback)
             {
                 #region Setup Parameters
 

@@ -154,6 +154,19 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
+        public void ExceptionDetailKeepsOneSeverityListOnAPostBack()
+        {
+            const string popup = "popExceptionDetail.aspx?par=0&rule=0&rt=E&exist=1&existval=Price%20missing;5;;ldm.security.isin&else=False&proc=TRUEACTION";
+            var browser = new Browser(_site);
+            var page = browser.Get(popup);
+            Assert.Null(page.Failure);
+
+            var posted = browser.PostBack(popup, page, "cboSeverity", "", new Dictionary<string, string>());
+            Assert.Null(posted.Failure);
+            Assert.Equal(1, System.Text.RegularExpressions.Regex.Matches(posted.Body, ">\\s*Error\\s*</option>").Count);
+        }
+
+        [Fact]
         public void FixedValueEntryOffersTheValueBoxAndNamesTheOpenersReturnMethod()
         {
             var page = new Browser(_site).Get("popRuleFixedValueEntry.aspx?colID=1&CVID=0&rulescope=simple&proc=MAP&coltype=fixedvalue&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP");
