@@ -487,8 +487,8 @@ namespace TALLENEX.GalveVo.UI
                                 bldr.Append("                                break;        ").Append(Environment.NewLine);
                                 bldr.Append("                            case 'function': { ").Append(Environment.NewLine);
                                 bldr.Append("                                    c_popActionMenu.Hide();").Append(Environment.NewLine);
-                                bldr.Append("                                    var ruleid = typeof hBteOvdData.Set('ruleId')!='undefined'?hBteOvdData.Set('ruleId'):0;").Append(Environment.NewLine);
-                                bldr.Append("                                    var rulename = typeof hBteOvdData.Set('ruleName')!='undefined'?hBteOvdData.Set('ruleName'):'';").Append(Environment.NewLine);
+                                bldr.Append("                                    var ruleid = typeof hBteOvdData.Get('ruleId')!='undefined'?hBteOvdData.Get('ruleId'):0;").Append(Environment.NewLine);
+                                bldr.Append("                                    var rulename = typeof hBteOvdData.Get('ruleName')!='undefined'?hBteOvdData.Get('ruleName'):'';").Append(Environment.NewLine);
                                 bldr.AppendFormat("                              var str='cvID={0}&colID=&ruleid='+ruleid+'&colText=' + {1}.GetText() + '&rulescope=simple&proc=COMP&coltype=function&parentPopup=c_popRuleSelection&returnJSMethod=CloseDataSelection_OVD';", _excData.CompositionViewId, bteOvdInfoData.ClientInstanceName).Append(Environment.NewLine);
                                 bldr.Append("                                    popupRuleWindow.SetContentUrl('popSimpleRuleSelector.aspx?' + str);").Append(Environment.NewLine);
                                 bldr.Append("                                    popupRuleWindow.SetSize(1200,660); ").Append(Environment.NewLine);

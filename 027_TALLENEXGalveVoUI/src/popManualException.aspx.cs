@@ -445,8 +445,8 @@ namespace TALLENEX.GalveVo.UI
                     bteClientClick.Append(@"                                break;        ").Append(Environment.NewLine);
                     bteClientClick.Append(@"                            case 'function': { ").Append(Environment.NewLine);
                     bteClientClick.Append(@"                                    c_popActionMenu.Hide();").Append(Environment.NewLine);
-                    bteClientClick.Append(@"                                    var ruleid = typeof hBteOvdData.Set('ruleId')!='undefined'?hBteOvdData.Set('ruleId'):0;").Append(Environment.NewLine);
-                    bteClientClick.Append(@"                                    var rulename = typeof hBteOvdData.Set('ruleName')!='undefined'?hBteOvdData.Set('ruleName'):'';").Append(Environment.NewLine);
+                    bteClientClick.Append(@"                                    var ruleid = typeof hBteOvdData.Get('ruleId')!='undefined'?hBteOvdData.Get('ruleId'):0;").Append(Environment.NewLine);
+                    bteClientClick.Append(@"                                    var rulename = typeof hBteOvdData.Get('ruleName')!='undefined'?hBteOvdData.Get('ruleName'):'';").Append(Environment.NewLine);
                     bteClientClick.AppendFormat(@"                              var str='cvID={0}&colID=&ruleid='+ruleid+'&colText=' + {1}.GetText() + '&rulescope=simple&proc=COMP&coltype=function&parentPopup=c_popRuleSelection&returnJSMethod=CloseDataSelection_OVD';", data.CompositionViewId , this.bteOvdInfoData.ClientInstanceName).Append(Environment.NewLine);
                     bteClientClick.Append(@"                                    popupRuleWindow.SetContentUrl('popSimpleRuleSelector.aspx?' + str);").Append(Environment.NewLine);
                     bteClientClick.Append(@"                                    popupRuleWindow.SetSize(1350,750); ").Append(Environment.NewLine);
@@ -580,7 +580,7 @@ namespace TALLENEX.GalveVo.UI
                                     }
                                     else
                                     {
-                                        e.Result = "Override created successfully.";
+                                        e.Result = "Save operation failed. The selected rule could not be read. Try to refresh the page and try again.";
                                         LoggingManager.Debug("Save Override:Cannot parse ruleid" + (hBteOvdData.Get("ruleId") as string == null ? "" : hBteOvdData.Get("ruleId") as string));
                                     }
                                 }
