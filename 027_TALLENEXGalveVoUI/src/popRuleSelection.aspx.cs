@@ -122,7 +122,7 @@ namespace TALLENEX.GalveVo.UI
                     Session["SelConditionRuleLabel"] = null;
 
                     if (Request.QueryString["colID"] != null) hdnControl.Set("colID", Request.QueryString["colID"]);
-                    if (Request.QueryString["rulescope"] != null) hdnControl.Set("rulescope", Request.QueryString["scope"]);
+                    if (Request.QueryString["rulescope"] != null) hdnControl.Set("rulescope", Request.QueryString["rulescope"]);
                     if (Request.QueryString["CVID"] != null) hdnControl.Set("CVID", Request.QueryString["CVID"]);
                     if (Request.QueryString["proc"] != null) hdnControl.Set("proc", Request.QueryString["proc"]);
                     if (Request.QueryString["process"] != null) hdnControl.Set("process", Request.QueryString["process"]);
@@ -1086,13 +1086,13 @@ namespace TALLENEX.GalveVo.UI
                                 {
                                     newRuleEntry1.Text = subrulevalue;
                                     newRuleEntry1.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.RuleName;
-                                    newRuleEntry1.RuleId = newRule.RuleId;
+                                    newRuleEntry1.RuleId = newRule != null ? newRule.RuleId : 0;
                                 }
                                 else
                                 {
-                                    newRuleEntry1.Text = newRule.Name;
+                                    newRuleEntry1.Text = newRule != null ? newRule.Name : subrulevalue;
                                     newRuleEntry1.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.RuleName;
-                                    newRuleEntry1.RuleId = newRule.RuleId;
+                                    newRuleEntry1.RuleId = newRule != null ? newRule.RuleId : 0;
 
                                     if (newRule != null)
                                     {
@@ -1288,13 +1288,13 @@ namespace TALLENEX.GalveVo.UI
                                     {
                                         newRuleEntry1.Text = subrulevalue;
                                         newRuleEntry1.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.RuleName;
-                                        newRuleEntry1.RuleId = newRule.RuleId;
+                                        newRuleEntry1.RuleId = newRule != null ? newRule.RuleId : 0;
                                     }
                                     else
                                     {
-                                        newRuleEntry1.Text = newRule.Name;
+                                        newRuleEntry1.Text = newRule != null ? newRule.Name : subrulevalue;
                                         newRuleEntry1.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.RuleName;
-                                        newRuleEntry1.RuleId = newRule.RuleId;
+                                        newRuleEntry1.RuleId = newRule != null ? newRule.RuleId : 0;
 
                                         if (newRule != null)
                                         {
@@ -1508,13 +1508,13 @@ namespace TALLENEX.GalveVo.UI
                                 {
                                     newRuleEntry2.Text = subrulevalue;
                                     newRuleEntry2.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.RuleName;
-                                    newRuleEntry2.RuleId = newRule1.RuleId;
+                                    newRuleEntry2.RuleId = newRule1 != null ? newRule1.RuleId : 0;
                                 }
                                 else
                                 {
-                                    newRuleEntry2.Text = newRule1.Name;
+                                    newRuleEntry2.Text = newRule1 != null ? newRule1.Name : subrulevalue;
                                     newRuleEntry2.Type = TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.RuleName;
-                                    newRuleEntry2.RuleId = newRule1.RuleId;
+                                    newRuleEntry2.RuleId = newRule1 != null ? newRule1.RuleId : 0;
 
                                     if (newRule1 != null)
                                     {
