@@ -888,7 +888,7 @@ namespace TALLENEX.GalveVo.UI
                         // repeating x with paramCount 3 gives "x, x, x".
                         for (int j = 0; j < Convert.ToInt32(pars["paramCount"]); j++)
                         {
-                            if (j > 0) strInvoke += ", ";
+                            if (i > 0 || j > 0) strInvoke += ", ";
                             strInvoke += reqParams[i].Description;
                         }
                     }

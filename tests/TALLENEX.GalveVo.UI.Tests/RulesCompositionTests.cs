@@ -167,6 +167,21 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
+        public void FunctionBuilderPutsACommaBeforeARepeatedArgument()
+        {
+            var browser = _site.SignIn();
+            const string popup = "pop_function_builder.aspx?funcid=ALL";
+            var page = browser.Get(popup);
+            var id = CreateFunction(browser, "uitest_fn_" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                UiSiteFixture.Execute(connection, "UPDATE adm.rules SET expected_parameter_string = @p WHERE master_rule_id = @id", "@p", "a|1|1|0\r\nb|2|1|1", "@id", id);
+            }
+
+            Assert.EndsWith("(a, b, b)", Result(browser.Callback(popup, page, "cbkGetRuleFullText", "ruleid~" + id + "|paramCount~2")));
+        }
+
+        [Fact]
         public void FixedValueEntryOffersTheValueBoxAndNamesTheOpenersReturnMethod()
         {
             var page = new Browser(_site).Get("popRuleFixedValueEntry.aspx?colID=1&CVID=0&rulescope=simple&proc=MAP&coltype=fixedvalue&parentPopup=c_popRuleSelection&returnJSMethod=CloseRuleSelection_MAP");
