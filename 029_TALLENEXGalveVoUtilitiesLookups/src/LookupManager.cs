@@ -190,7 +190,8 @@ namespace TALLENEX.GalveVo.Utilities.Lookups
                 throw new ArgumentNullException("attributeLookupId", "The requested AttributeLookup does not contain any codes.");
             }
 
-            attributeLookup.LookupValues.All(v => v.AttributeLookup.LookupValues.Remove(v));
+            attributeLookup.LookupValues.ToList().ForEach(v => attributeLookup.LookupValues.Remove(v));
+            _ddlService.Objects.Commit();
         }
 
         public void DeleteLookupValues(AttributeLookup attributeLookup)
@@ -204,7 +205,8 @@ namespace TALLENEX.GalveVo.Utilities.Lookups
                 throw new ArgumentNullException("attributeLookupId", "The requested AttributeLookup does not contain any codes.");
             }
 
-            attributeLookup.LookupValues.All(v => v.AttributeLookup.LookupValues.Remove(v));
+            attributeLookup.LookupValues.ToList().ForEach(v => attributeLookup.LookupValues.Remove(v));
+            _ddlService.Objects.Commit();
         }
 
         /// <summary>
@@ -220,7 +222,7 @@ namespace TALLENEX.GalveVo.Utilities.Lookups
             {
                 throw new ArgumentNullException("lookupValueName");
             }
-            if (string.IsNullOrEmpty("lookupValueCode"))
+            if (string.IsNullOrEmpty(lookupValueCode))
             {
                 throw new ArgumentNullException("lookupValueCode");
             }
@@ -263,7 +265,7 @@ namespace TALLENEX.GalveVo.Utilities.Lookups
             {
                 throw new ArgumentNullException("lookupValueName");
             }
-            if (string.IsNullOrEmpty("lookupValueCode"))
+            if (string.IsNullOrEmpty(lookupValueCode))
             {
                 throw new ArgumentNullException("lookupValueCode");
             }
@@ -319,7 +321,7 @@ namespace TALLENEX.GalveVo.Utilities.Lookups
             {
                 throw new ArgumentNullException("lookupValueText");
             }
-            if (string.IsNullOrEmpty("lookupValueCode"))
+            if (string.IsNullOrEmpty(lookupValueCode))
             {
                 throw new ArgumentNullException("lookupValueCode");
             }
