@@ -23,8 +23,8 @@ namespace TALLENEX.GalveVo.Web.Core.Controls.Extensions
         }
 
         /// <summary>
-        /// No identifier here, unlike SaveSettings; both forms still end in "/lastFilter" only when
-        /// identifier is absent, so only this one is found by LoadLastFilter.
+        /// No identifier here, unlike SaveSettings; the Load methods find either form, "/lastFilter"
+        /// or "/lastFilter|identifier".
         /// </summary>
         public static void SaveLastFilter(this ASPxGridView gridView, string pageName, string userName)
         {
@@ -62,7 +62,7 @@ namespace TALLENEX.GalveVo.Web.Core.Controls.Extensions
             {
                 gridView.LoadClientLayout(layout.StringValue);
             }
-            var lastFilter = settings.FirstOrDefault(a => a.Name.EndsWith("/lastFilter"));
+            var lastFilter = settings.FirstOrDefault(a => a.Name.EndsWith("/lastFilter") || a.Name.Contains("/lastFilter" + "|"));
             if (lastFilter != null)
             {
                 gridView.FilterExpression = lastFilter.StringValue;
@@ -100,7 +100,7 @@ namespace TALLENEX.GalveVo.Web.Core.Controls.Extensions
             var settings = Profile.GetAllSettingsByControl(pageName, gridView.ID, userName);
             if (settings == null)
                 return;
-            var lastFilter = settings.FirstOrDefault(a => a.Name.EndsWith("/lastFilter"));
+            var lastFilter = settings.FirstOrDefault(a => a.Name.EndsWith("/lastFilter") || a.Name.Contains("/lastFilter" + "|"));
             if (lastFilter != null)
             {
                 gridView.FilterExpression = lastFilter.StringValue;
