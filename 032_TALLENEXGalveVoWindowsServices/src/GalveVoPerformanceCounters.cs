@@ -1,14 +1,14 @@
 using TALLENEX.GalveVo.Utilities.WindowsServices;
 using System;
 using System.Diagnostics;
+using System.Linq;
 
 namespace TALLENEX.GalveVo.WindowsServices
 {
     public class GalveVoPerformanceCounters
     {
         /// <summary>
-        /// Uninstall deletes this whole category, so any other counters registered under the same
-        /// name go with it.
+        /// Shared by the services; Uninstall removes only this service's counters from it.
         /// </summary>
         private const String PERFORMANCE_COUNTERS_CATEGORY = "GalveVo";
 
@@ -29,10 +29,17 @@ namespace TALLENEX.GalveVo.WindowsServices
         public static void Uninstall()
         {
             // Delete throws when the category does not exist, so this check lets uninstall run
-            // after a failed or repeated install.
+            // after a failed or repeated install. Counters of the other services are created again.
             if (PerformanceCounterCategory.Exists(PERFORMANCE_COUNTERS_CATEGORY))
             {
+                var remaining = new PerformanceCounterCategory(PERFORMANCE_COUNTERS_CATEGORY).GetCounters()
+                    .Where(c => !c.CounterName.StartsWith("GalveVo.LDMTagging - "))
+                    .Select(c => new CounterCreationData(c.CounterName, c.CounterHelp, c.CounterType)).ToArray();
                 PerformanceCounterCategory.Delete(PERFORMANCE_COUNTERS_CATEGORY);
+                if (remaining.Length > 0)
+                {
+                    PerformanceCounterCategory.Create(PERFORMANCE_COUNTERS_CATEGORY, PERFORMANCE_COUNTERS_CATEGORY, PerformanceCounterCategoryType.Unknown, new CounterCreationDataCollection(remaining));
+                }
             }
         }
     }

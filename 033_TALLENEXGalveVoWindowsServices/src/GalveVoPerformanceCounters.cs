@@ -27,11 +27,29 @@ namespace TALLENEX.GalveVo.WindowsServices
         public static void Uninstall()
         {
             // Delete throws if the category does not exist, so the check lets uninstall run after
-            // counters were never created. It removes the whole GalveVo category and every counter
-            // in it.
+            // counters were never created. It removes the Matching counters and keeps any other
+            // counters in the GalveVo category.
             if (PerformanceCounterCategory.Exists(PERFORMANCE_COUNTERS_CATEGORY))
             {
+                var category = new PerformanceCounterCategory(PERFORMANCE_COUNTERS_CATEGORY);
+                var categoryHelp = category.CategoryHelp;
+                var categoryType = category.CategoryType;
+                var instances = categoryType == PerformanceCounterCategoryType.MultiInstance ? category.GetInstanceNames() : null;
+                var counters = instances == null ? category.GetCounters() : instances.Length > 0 ? category.GetCounters(instances[0]) : new PerformanceCounter[0];
+                var remaining = new CounterCreationDataCollection();
+                foreach (var counter in counters)
+                {
+                    if (!counter.CounterName.StartsWith("GalveVo.Matching - "))
+                    {
+                        remaining.Add(new CounterCreationData(counter.CounterName, counter.CounterHelp, counter.CounterType));
+                    }
+                    counter.Dispose();
+                }
                 PerformanceCounterCategory.Delete(PERFORMANCE_COUNTERS_CATEGORY);
+                if (remaining.Count > 0)
+                {
+                    PerformanceCounterCategory.Create(PERFORMANCE_COUNTERS_CATEGORY, categoryHelp, categoryType, remaining);
+                }
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using TALLENEX.GalveVo.Utilities.WindowsServices;
 
 namespace TALLENEX.GalveVo.WindowsServices
@@ -22,10 +23,18 @@ namespace TALLENEX.GalveVo.WindowsServices
         public static void Uninstall()
         {
             // Checking first lets uninstall finish when the counters were never created, instead
-            // of failing on Delete.
+            // of failing on Delete. Only the Tagging counters go; the category is created again
+            // with any other service's counters.
             if (System.Diagnostics.PerformanceCounterCategory.Exists(PERFORMANCE_COUNTERS_CATEGORY))
             {
+                var remaining = new System.Diagnostics.PerformanceCounterCategory(PERFORMANCE_COUNTERS_CATEGORY).GetCounters()
+                    .Where(c => !c.CounterName.StartsWith("GalveVo.Tagging - "))
+                    .Select(c => new System.Diagnostics.CounterCreationData(c.CounterName, c.CounterHelp, c.CounterType)).ToArray();
                 System.Diagnostics.PerformanceCounterCategory.Delete(PERFORMANCE_COUNTERS_CATEGORY);
+                if (remaining.Length > 0)
+                {
+                    System.Diagnostics.PerformanceCounterCategory.Create(PERFORMANCE_COUNTERS_CATEGORY, PERFORMANCE_COUNTERS_CATEGORY, System.Diagnostics.PerformanceCounterCategoryType.Unknown, new System.Diagnostics.CounterCreationDataCollection(remaining));
+                }
             }
         }
     }
