@@ -73,7 +73,13 @@ namespace TALLENEX.GalveVo.WindowsServices
                         SmtpClient smtpClient = new System.Net.Mail.SmtpClient("127.0.0.1", 25);
                         smtpClient.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
                         MailMessage message = new System.Net.Mail.MailMessage("build@vendor.example", "rnd@vendor.example", emailBody, emailBody);
-                        smtpClient.Send(message);
+                        try
+                        {
+                            smtpClient.Send(message);
+                        }
+                        catch (SmtpException)
+                        {
+                        }
                     }
                 }
             });
@@ -100,12 +106,29 @@ namespace TALLENEX.GalveVo.WindowsServices
                 // writer, which raises an IOException.
                 try
                 {
-                    fs1 = new FileStream(file1, FileMode.Open);
-                    fs2 = new FileStream(file2, FileMode.Open);
+                    fs1 = new FileStream(file1, FileMode.Open, FileAccess.Read);
+                    fs2 = new FileStream(file2, FileMode.Open, FileAccess.Read);
                 }
-                catch (IOException)
+                catch (IOException ex)
                 {
+                    if (fs1 != null)
+                    {
+                        fs1.Close();
+                        fs1 = null;
+                    }
+                    if (ex is FileNotFoundException || ex is DirectoryNotFoundException)
+                    {
+                        return false;
+                    }
                     continue;
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    if (fs1 != null)
+                    {
+                        fs1.Close();
+                    }
+                    return false;
                 }
             } while (fs1 == null || fs2 == null);
 
