@@ -18,31 +18,31 @@ namespace TALLENEX.TM.Framework.DDL
     {
         public static string ATTRIBUTE_EXTENDED_PROPERTY_KEY = "DDLAttribute";
         /// <summary>
-        /// Compares by the id as held in the private field, which is only filled by
-        /// LoadDisconnected, so for bound attributes the compared value may not match AttributeID.
+        /// Compares by AttributeID, which reads the private field when detached and the row when
+        /// bound.
         /// </summary>
         public static readonly IEqualityComparer<Attribute> CompareByAttributeId = new GenericEqualityComparer<Attribute>()
         {
-            ComparisonStrategy = (a, b) => a._attributeID == b._attributeID,
-            HashStrategy = (a) => a._attributeID.GetHashCode()
+            ComparisonStrategy = (a, b) => a.AttributeID == b.AttributeID,
+            HashStrategy = (a) => a.AttributeID.GetHashCode()
         };
         /// <summary>
-        /// Equality ignores case but the hash uses the case-sensitive string hash, so names
-        /// differing only in case compare equal yet can hash apart in sets and dictionaries.
+        /// Equality and hash both ignore case, so names differing only in case compare equal and
+        /// hash alike in sets and dictionaries.
         /// </summary>
         public static readonly IEqualityComparer<Attribute> CompareByAttributeName = new GenericEqualityComparer<Attribute>()
         {
             ComparisonStrategy = (a, b) => StringComparer.InvariantCultureIgnoreCase.Compare(a.AttributeName, b.AttributeName) == 0,
-            HashStrategy = (a) => a.AttributeName.GetHashCode()
+            HashStrategy = (a) => StringComparer.InvariantCultureIgnoreCase.GetHashCode(a.AttributeName)
         };
         /// <summary>
         /// Reading the name walks AttributeGroup.Entity, so an attribute with no group throws here;
-        /// the hash has the same case mismatch as the name comparer.
+        /// the hash ignores case like the name comparer.
         /// </summary>
         public static readonly IEqualityComparer<Attribute> CompareByFullyQualifiedDatabaseObjectName = new GenericEqualityComparer<Attribute>()
         {
             ComparisonStrategy = (a, b) => StringComparer.InvariantCultureIgnoreCase.Compare(a.FullyQualifiedDatabaseObjectName, b.FullyQualifiedDatabaseObjectName) == 0,
-            HashStrategy = (a) => a.FullyQualifiedDatabaseObjectName.GetHashCode()
+            HashStrategy = (a) => StringComparer.InvariantCultureIgnoreCase.GetHashCode(a.FullyQualifiedDatabaseObjectName)
         };
 
         #region Attribute Interface
@@ -398,6 +398,7 @@ namespace TALLENEX.TM.Framework.DDL
             newAttribute.AttributeLabel = this.AttributeLabel;
             newAttribute.Mandatory = this.Mandatory;
             newAttribute.Ordinal = this.Ordinal;
+            newAttribute.Enabled = this.Enabled;
             
             if (isDisconnected && this.AttributeGroup != null)
             {
@@ -452,6 +453,7 @@ namespace TALLENEX.TM.Framework.DDL
             this._attributeLabel = data.attribute_label;
             this._mandatory = data.mandatory;
             this._ordinal = data.ordinal;
+            this._enabled = data.enabled;
 
             if (data._data_type != null)
             {
