@@ -270,6 +270,7 @@ namespace TALLENEX.TM.Framework.DDL
             this._attributeGroups = null;
             this._attributes = null;
             this._attributeLookups = null;
+            this._relationships = null;
         }
 
         /// <summary>
