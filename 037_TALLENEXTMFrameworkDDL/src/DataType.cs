@@ -247,8 +247,9 @@ namespace TALLENEX.TM.Framework.DDL
 
         public override DDLObject<_data_type> Clone(bool isDisconnected)
         {
-            // Only the name is copied; the data type ID keeps the new object's default.
+            // The data type ID and the name are copied.
             DataType dt = _ddl.Create<DataType>(isDisconnected);
+            dt.DataTypeID = DataTypeID;
             dt.DataTypeName = DataTypeName;
 
             return dt;
