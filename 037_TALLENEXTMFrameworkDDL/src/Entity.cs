@@ -859,15 +859,21 @@ namespace TALLENEX.TM.Framework.DDL
         }
 
         /// <summary>
-        /// Name and label are copied before the schema is assigned. The EntityLabel setter checks
-        /// for duplicates against Schema, so this order relies on the new entity already having a
-        /// schema it can check against.
+        /// Name and label are copied before the schema is assigned. The label is copied straight
+        /// into the clone's storage, so no duplicate check against Schema is made here.
         /// </summary>
         public override DDLExtendedObject<_entity> Clone(SchemaTypeCollection schemaTypes, bool isDisconnected)
         {
             Entity entity = _ddl.Create<Entity>(schemaTypes, isDisconnected);
             entity.EntityName = EntityName;
-            entity.EntityLabel = EntityLabel;
+            if (entity._isDisconnected)
+            {
+                entity._entityLabel = EntityLabel;
+            }
+            else
+            {
+                entity._data.entity_label = EntityLabel;
+            }
 
             // Disconnected clones get their own copy of the schema; connected clones share the
             // same Schema object.
@@ -902,6 +908,7 @@ namespace TALLENEX.TM.Framework.DDL
             _entityID = data.entity_id;
             _entityName = data.entity_name;
             _entityLabel = data.entity_label;
+            _enabled = data.enabled;
 
             // The schema is only created or reloaded when the data carries one; otherwise any
             // schema already set is kept.
