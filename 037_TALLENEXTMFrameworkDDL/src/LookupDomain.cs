@@ -189,8 +189,12 @@ namespace TALLENEX.TM.Framework.DDL
 
         public override void Delete()
         {
-            // This queues the row for deletion without checking the mode and without calling the
-            // base delete.
+            // This queues the row for deletion without calling the base delete; in disconnected
+            // mode there is no attached row, so nothing is queued.
+            if (_isDisconnected || _data == null)
+            {
+                return;
+            }
             DDLObjectManager.DataContext._lookup_domains.DeleteOnSubmit(_data);
         }
 
