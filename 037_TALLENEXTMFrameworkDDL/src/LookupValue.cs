@@ -235,8 +235,8 @@ namespace TALLENEX.TM.Framework.DDL
         }
 
         /// <summary>
-        /// When both vendor and system domain collections are present, the same LookupDomain
-        /// instance is loaded twice and the system one overwrites the vendor one.
+        /// When both vendor and system domain collections are present, only the vendor one is
+        /// loaded, as in the LookupDomain getter.
         /// </summary>
         public void LoadDisconnected(_lookup_value data)
         {
@@ -265,7 +265,7 @@ namespace TALLENEX.TM.Framework.DDL
                 // An empty vendor collection passes null to LoadDisconnected.
                 this._lookupDomain.LoadDisconnected(data._lookup_domain_vendor.FirstOrDefault());
             }
-            if (data._lookup_domain_system != null)
+            else if (data._lookup_domain_system != null)
             {
                 if (this._lookupDomain == null)
                 {
