@@ -38,7 +38,7 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
                         decimal outDec;
                         if (Decimal.TryParse(value, out outDec))
                         {
-                            param += string.Format("={0}", outDec);
+                            param += string.Format("={0}", outDec.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         }
                         else
                         {
@@ -130,7 +130,7 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
                             decimal outDec;
                             if (Decimal.TryParse(value, out outDec))
                             {
-                                param += string.Format("={0}", outDec);
+                                param += string.Format("={0}", outDec.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             }
                             else
                             {
