@@ -55,6 +55,20 @@ namespace TALLENEX.TM.Framework.DDL.Tests
         }
 
         [Fact]
+        public void RelatedEntityIsJoinedUnderItsOwnAlias()
+        {
+            var query = new SelectQueryExpression(_model.Order);
+            query.AddEntity(_model.Customer, "cu");
+
+            Assert.EndsWith(
+                "    [cu].[name] [name]\r\n" +
+                "FROM\r\n" +
+                "    [ldm].[Order] [Order]\r\n" +
+                "    INNER JOIN [ldm].[Customer] [cu] ON [Order].[customer_id] = [cu].[ac_id]\r\n",
+                query.ToString());
+        }
+
+        [Fact]
         public void TaggingFilterJoinsTheTagDataTable()
         {
             var query = new SelectQueryExpression(_model.Customer, "c");

@@ -279,6 +279,8 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
 
             }
 
+            _queryEntities.Add(alias, newQueryEntity);
+
             AddEntityRelationship(newQueryEntity);
 
             AddAttributes(newQueryEntity.Entity.Attributes.ToQueryAttributeList(newQueryEntity, _fullyQualifyColumnNames));
@@ -327,6 +329,8 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
                     newQueryEntity = new QueryEntity(queryEntity, entityAlias, FocusEntity);
 
                 }
+
+                _queryEntities.Add(entityAlias, newQueryEntity);
 
                 AddEntityRelationship(newQueryEntity);
 
@@ -385,6 +389,8 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
                     newQueryEntity = new QueryEntity(queryEntity, entityAlias, FocusEntity);
 
                 }
+
+                _queryEntities.Add(entityAlias, newQueryEntity);
 
                 AddEntityRelationship(newQueryEntity);
 
