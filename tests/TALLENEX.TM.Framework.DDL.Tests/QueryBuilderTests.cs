@@ -102,6 +102,23 @@ namespace TALLENEX.TM.Framework.DDL.Tests
         }
 
         [Fact]
+        public void NumbersAreWrittenWithAPointInAnyCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var row = new Dictionary<string, string> { { "order_id", "7" }, { "customer_id", 2.5m.ToString() } };
+                Assert.Contains("@customer_id=2.5", new InsertStatementExpression(_model.Order, row).Statement);
+                Assert.Contains("@customer_id=2.5", new UpdateStatementExpression(_model.Order, row).Statement);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void MalformedRequestsAreRejected()
         {
             var query = new SelectQueryExpression(_model.Customer, "c");

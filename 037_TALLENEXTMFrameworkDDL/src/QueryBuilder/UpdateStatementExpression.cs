@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
+using System.Globalization;
 using TALLENEX.TM.Utilities;
 
 namespace TALLENEX.TM.Framework.DDL.QueryBuilder
@@ -37,7 +38,7 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
                         decimal outDec;
                         if (Decimal.TryParse(value, out outDec))
                         {
-                            param += string.Format("={0}", outDec);
+                            param += string.Format(CultureInfo.InvariantCulture, "={0}", outDec);
                         }
                         else
                         {
@@ -113,7 +114,7 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
                             decimal outDec;
                             if (Decimal.TryParse(value, out outDec))
                             {
-                                param += string.Format("{0}", outDec);
+                                param += string.Format(CultureInfo.InvariantCulture, "{0}", outDec);
                             }
                             else
                             {
