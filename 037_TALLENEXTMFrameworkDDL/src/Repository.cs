@@ -41,6 +41,7 @@ namespace TALLENEX.TM.Framework.DDL
         {
             var repo = this._ddl.Create<Repository>(isDisconnected);
             repo.RepositoryName = this.RepositoryName;
+            repo.ConnectionString = _isDisconnected ? _connectionString : _data.connection_string;
             repo.Schemas = (SchemaCollection)this.Schemas.Clone(isDisconnected);
             return repo;
         }
