@@ -106,8 +106,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
             foreach (System.Data.DataRow dr in dt.Rows)
             {
                 // Rows are matched back to their relationship by ID, so the Relationship table
-                // keeps the ID column from columnsToConvert. The second pass in ImportSchema reads
-                // this ID.
+                // keeps the ID column from columnsToConvert.
                 Relationship relationship = s.Relationships.GetByID((long)dr["ID"]);
                 dr["ChildAttribute"] = relationship.ChildAttribute.FullName;
                 dr["ParentEntity"] = relationship.ParentEntity.FullName;
@@ -135,8 +134,12 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
             // and the tables still exist even when the schema has no entities.
             dt = filesDS.Tables.Add();
             dt.TableName = "AttributeGroup";
+            dt.Columns.Add("FullName");
+            dt.Columns.Add("Entity");
             dt = filesDS.Tables.Add();
             dt.TableName = "Attribute";
+            dt.Columns.Add("FullName");
+            dt.Columns.Add("AttributeGroup");
 
             string[] attributeColumnsToConvert = new string[] { "Ordinal" };
             // Attribute groups and attributes also carry Ordinal. Import reads it for new groups
@@ -305,7 +308,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
             // Select filters rows with a quoted literal, so a schema name that contains a single
             // quote breaks the filter expression. The same holds for the entity and group filters
             // below.
-            foreach (DataRow entityRow in entityTable.Select(string.Format("Schema = '{0}'", schemaName)))
+            foreach (DataRow entityRow in entityTable.Select(string.Format("Schema = '{0}'", (string)schemaRow["FullName"])))
             {
                 Entity e;
                 string entityName = (string)entityRow["Name"];
@@ -405,18 +408,20 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                             if (histAttG != null)
                             {
                                 // The history attribute is looked up by name, and FirstOrDefault
-                                // gives null when it is absent. The next line assumes the history
-                                // group has an attribute of the same name.
+                                // gives null when it is absent; it is then left as it is.
                                 histA = histAttG.Attributes.FirstOrDefault(ha => ha.Name == attributeKey);
-                                histA.Mandatory = (bool)attRow["Mandatory"];
-                                histA.IsUnique = (bool)attRow["IsUnique"];
-                                histA.Length = (long?)Utilities.DBUtils.GetDBNullableValue(attRow["Length"]);
-                                histA.Precision = (long?)Utilities.DBUtils.GetDBNullableValue(attRow["Precision"]);
-                                histA.Scale = (long?)Utilities.DBUtils.GetDBNullableValue(attRow["Scale"]);
-                                histA.IsPrimary = (bool)attRow["IsPrimary"];
-                                histA.IsIdentity = (bool)attRow["IsIdentity"];
-                                histA.IsExternalReference = (bool)attRow["IsExternalReference"];
-                                histA.Ordinal = (int)attRow["Ordinal"];
+                                if (histA != null)
+                                {
+                                    histA.Mandatory = (bool)attRow["Mandatory"];
+                                    histA.IsUnique = (bool)attRow["IsUnique"];
+                                    histA.Length = (long?)Utilities.DBUtils.GetDBNullableValue(attRow["Length"]);
+                                    histA.Precision = (long?)Utilities.DBUtils.GetDBNullableValue(attRow["Precision"]);
+                                    histA.Scale = (long?)Utilities.DBUtils.GetDBNullableValue(attRow["Scale"]);
+                                    histA.IsPrimary = (bool)attRow["IsPrimary"];
+                                    histA.IsIdentity = (bool)attRow["IsIdentity"];
+                                    histA.IsExternalReference = (bool)attRow["IsExternalReference"];
+                                    histA.Ordinal = (int)attRow["Ordinal"];
+                                }
                             }
                         }
                         else
@@ -509,6 +514,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
             // Relationships are merged after all entities and attributes exist, because a new
             // relationship resolves its parent and child by FullName. Only the label of an
             // existing relationship is updated. Changes of parent or child are logged and ignored.
+            Dictionary<DataRow, Relationship> importedRelationships = new Dictionary<DataRow, Relationship>();
             foreach (DataRow relRow in relationshipTable.Rows)
             {
                 string relationshipKey = (string)relRow["Name"];
@@ -528,21 +534,22 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
                     }
                     rel.RelationshipLabel = (string)relRow["Label"];
+                    importedRelationships[relRow] = rel;
                 }
                 else
                 {
                     Entity parentEntity = (Entity)_ddlObjectManager.Get((string)relRow["ParentEntity"]);
                     Attribute childAttribute = (Attribute)_ddlObjectManager.Get((string)relRow["ChildAttribute"]);
                     Relationship rel = this.AddRelationship(parentEntity, childAttribute);
+                    importedRelationships[relRow] = rel;
                 }
             }
 
             // This is a second pass, because an associate relationship may be defined later in the
-            // table. The lookup uses the ID from the file, which matches only when that ID exists
-            // in this repository.
+            // table. Each row uses the relationship found or added for it in the first pass.
             foreach (DataRow relRow in relationshipTable.Rows)
             {
-                Relationship rel = _ddlObjectManager.Get<Relationship>((long)relRow["ID"]);
+                Relationship rel = importedRelationships[relRow];
                 if (relRow["AssociateRelationship"] != DBNull.Value)
                 {
                     rel.AssociateRelationship = (Relationship)_ddlObjectManager.Get((string)relRow["AssociateRelationship"]);
