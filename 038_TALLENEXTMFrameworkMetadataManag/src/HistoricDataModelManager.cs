@@ -982,9 +982,9 @@ FROM         {3} e INNER JOIN
         }
         public Boolean DropSchema(Schema schema)
         {
-            foreach (Relationship r in _mdmManager.Schema.Relationships)
+            foreach (Relationship r in schema.Relationships)
                 DropRelationship(r);
-            foreach (Entity e in _mdmManager.Schema.Entities)
+            foreach (Entity e in schema.Entities)
                 DropEntity(e);
                 // The history log is dropped after every entity, because the history tables hold
                 // foreign keys to it.
