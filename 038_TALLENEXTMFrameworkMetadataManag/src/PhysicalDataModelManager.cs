@@ -445,10 +445,11 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
             Entity newChildEntity = toSchema.Entities[oldChildEntity.Name];
             Attribute newPK = newChildEntity.Attributes[relationship.ChildAttribute.Name];
 
-            Relationship newRelationship = AddRelationship(newParentEntity,
-                                            newChildEntity);
+            Relationship newRelationship = newPK != null
+                                            ? AddRelationship(newParentEntity, newPK)
+                                            : AddRelationship(newParentEntity, newChildEntity);
 
-            if (toSchema.Relationships.Contains(relationship.AssociateRelationship.Name)) {
+            if (relationship.AssociateRelationship != null && toSchema.Relationships.Contains(relationship.AssociateRelationship.Name)) {
                 newRelationship.AssociateRelationship =
                     toSchema.Relationships[relationship.AssociateRelationship.Name];
             }
