@@ -25,7 +25,7 @@ namespace TALLENEX.TM.Framework.Metadata.Repository
         {
             get
             {
-                _object_property object_property = _obj._object_properties.Single(op => op._property.property_name == name);
+                _object_property object_property = _obj._object_properties.SingleOrDefault(op => op._property.property_name == name);
                 if (object_property != null)
                 {
                     return object_property.property_value;
