@@ -221,24 +221,48 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
 
 
         /// <summary>
-        /// True when every source_row_id in the source table is recorded for this distribution. The
-        /// count is 0 for an empty table, so an empty table counts as complete.
+        /// Removes the rows recorded for this distribution and worker under the given output file name.
+        /// </summary>
+        private void RemoveDistributedRows(long distributionId, long workerId, string outputFileName)
+        {
+            using (SqlConnection connection = new SqlConnection(ddl.ApplicationRepository.ConnectionString))
+            {
+                connection.Open();
+                string sql = string.Format("delete from {0} where distribution_id = @distributionId and worker_id = @workerId and output_file_name = @outputFileName", DISTRIBUTED_ROW_TABLE);
+                using (SqlCommand comm = new SqlCommand(sql, connection))
+                {
+                    comm.Parameters.AddWithValue("@distributionId", distributionId);
+                    comm.Parameters.AddWithValue("@workerId", workerId);
+                    comm.Parameters.AddWithValue("@outputFileName", outputFileName);
+                    comm.CommandTimeout = 0;
+                    comm.ExecuteNonQuery();
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// True when every source_row_id of the view in the source table is recorded for this
+        /// distribution. The count is 0 for an empty view, so an empty view counts as complete.
         /// </summary>
         private bool IsDistributionComplete(
             long distributionId,
             string sourceTableName,
+            long compositionViewId,
             long worker_id)
         {
             string isDistComplete = string.Format(
                 @"select count(*)
                                 from {0} s
-                                where not exists (select null 
+                                where s.composition_view_id = @compositionViewId
+                                and not exists (select null 
                                 from {1} dr
                                 where s.source_row_id = dr.row_id
                                 and dr.distribution_id = {2} and worker_id = {3} )",
                 sourceTableName, DISTRIBUTED_ROW_TABLE, distributionId, worker_id);
 
             SqlCommand command = new SqlCommand(isDistComplete);
+            command.Parameters.AddWithValue("@compositionViewId", compositionViewId);
 
             using (command)
             {   object result = ddl.ApplicationRepository.ExecuteScalarQuery(command);
@@ -355,7 +379,7 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
                     //     AND c.distribution_id = 1 AND worker_id = 1)
                     //     has effect then a second round is necessary at some point
                     rescheduleDistribution = !IsDistributionComplete(distributionId, compositionTable.FullyQualifiedDatabaseObjectName,
-                        workerId);
+                        compositionViewId, workerId);
                 }
                 else
                 {
@@ -367,6 +391,8 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
 
                 if (data != null && rows > 0)
                 {
+                  try
+                  {
                     if (distributeToTable)
                     {
                         // The remote table name combines the composition name with the timestamped
@@ -400,6 +426,12 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
                             d.WriteToOutput(writer);
                         }
                     }
+                  }
+                  catch
+                  {
+                      RemoveDistributedRows(distributionId, workerId, outputFileName);
+                      throw;
+                  }
                 }
 
 
