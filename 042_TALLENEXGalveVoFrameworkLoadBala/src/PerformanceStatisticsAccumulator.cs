@@ -96,9 +96,9 @@ namespace TALLENEX.GalveVo.Framework.LoadBalancing
                 this.MemoryHigh = perfStats.Memory > this.MemoryHigh ? perfStats.Memory : this.MemoryHigh;
                 // Same rule as the CPU low: zero memory readings never set the low value.
                 this.MemoryLow = ((perfStats.Memory < this.MemoryLow) && (perfStats.Memory > 0)) || this.MemoryLow == 0 ? perfStats.Memory : this.MemoryLow;
-                // Integer division truncates each term, so the average can drift below the true
-                // mean. Average 3 after 1 sample plus 4 gives 3*1/2 + 4/2 = 1 + 2 = 3, not 3.5.
-                this.MemoryAverage = (this.MemoryAverage * (this.DataPointCount - 1) / this.DataPointCount) + (perfStats.Memory / this.DataPointCount);
+                // Integer division truncates once, so the average can sit below the true mean by
+                // less than 1. Average 3 after 1 sample plus 4 gives (3*1 + 4)/2 = 3, not 3.5.
+                this.MemoryAverage = (this.MemoryAverage * (this.DataPointCount - 1) + perfStats.Memory) / this.DataPointCount;
             }
         }
 

@@ -25,5 +25,15 @@ namespace TALLENEX.GalveVo.Framework.LoadBalancing.Tests
             Assert.Equal(4, accumulator.MemoryHigh);
             Assert.Equal(3, accumulator.MemoryLow);
         }
+
+        [Fact]
+        public void MemoryAverageOfEqualSamplesIsThatSample()
+        {
+            var accumulator = new PerformanceStatisticsAccumulator("host", "proc", PerformanceStatisticsAccumulator.StatType.Process);
+            accumulator.AddDataPoint(Sample(10m, 1));
+            accumulator.AddDataPoint(Sample(10m, 1));
+
+            Assert.Equal(1, accumulator.MemoryAverage);
+        }
     }
 }
