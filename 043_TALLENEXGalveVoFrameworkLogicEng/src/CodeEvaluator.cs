@@ -87,8 +87,8 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 case ResultType.Number:
                     number = -1;
                     
-                    if (!Decimal.TryParse(retItem.ToString(), out number) &&
-                        !Decimal.TryParse(retItem.ToString(), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out number))
+                    if (!Decimal.TryParse(retItem.ToString(), NumberStyles.Float, NumberFormatInfo.InvariantInfo, out number) &&
+                        !Decimal.TryParse(retItem.ToString(), out number))
                     {
                         throw new InvalidCastException(string.Format("{0} is not valid number.", retItem));
                     }
