@@ -164,8 +164,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
         /// <summary>
         /// Builds a copy from another condition. The rule entries and actions are new objects with
-        /// cloned parameters, but Scopes is the same list instance, so changing scopes on either
-        /// object changes both.
+        /// cloned parameters, and Scopes is a new list holding the same scope ids.
         /// </summary>
         public ConditionRuleCondition(ConditionRuleCondition condRuleCondCopyFrom)
         {
@@ -176,7 +175,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             FalseReturnRule = new RuleEntry();
             ConditionOperator = ConditionOperator.IsTrue;
 
-            Scopes = condRuleCondCopyFrom.Scopes;
+            Scopes = new List<long>(condRuleCondCopyFrom.Scopes);
 
             {
                 // Parameters are deep-copied so editing the copy's parameters does not alter the
@@ -210,8 +209,8 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
         }
 
         /// <summary>
-        /// Action copies keep only RuleId and cloned Parameters from the source; ExecuteByRuleName,
-        /// Type and Text are always set to true, Rule and "Exception", whatever the source held.
+        /// Action copies keep RuleId, ExecuteByRuleName, Type and Text from the source, with
+        /// cloned Parameters.
         /// The condition argument is not read.
         /// </summary>
         private List<ConditionRuleAction> CreateConditionActions(ConditionRuleCondition condition, List<ConditionRuleAction> condRuleCondCopyFromAction)
@@ -222,9 +221,9 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             {
                 ConditionRuleAction conRuAction = new ConditionRuleAction();
                 conRuAction.RuleId = item.RuleId;
-                conRuAction.ExecuteByRuleName = true;
-                conRuAction.Type = ParameterType.Rule;
-                conRuAction.Text = "Exception";
+                conRuAction.ExecuteByRuleName = item.ExecuteByRuleName;
+                conRuAction.Type = item.Type;
+                conRuAction.Text = item.Text;
 
                 conRuAction.Parameters = item.Parameters.CloneParameters();
                 returnValValue.Add(conRuAction);
