@@ -355,7 +355,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
         {
             if (string.IsNullOrEmpty(parameter))
             {
-                return null;
+                return new List<Condition>();
             }
 
             var splitedValues = parameter.Split(',');
@@ -446,7 +446,14 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                     {
                         if (!reader.IsDBNull(0))
                         {
-                            list.Add((T)reader.GetValue(0));
+                            if (typeof(T) == typeof(string))
+                            {
+                                list.Add((T)(object)Convert.ToString(reader.GetValue(0)));
+                            }
+                            else
+                            {
+                                list.Add((T)reader.GetValue(0));
+                            }
                         }
                         else if (typeof(T) == typeof(string))
                         {
