@@ -220,7 +220,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                     return this.GetEmptyWhenNullDataForAttribute(ruleEntry.Text);
 
                 case ParameterType.Variable:
-                    return this.GetParameterValue(ruleEntry.Text);
+                    return this.GetParameterValue(ruleEntry.Text).Value;
                 default:
                     throw new NotSupportedException("Child rules can only be of type rule, attribute or static");
             }
@@ -252,7 +252,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                         parameters.Add(entry.Text);
                         break;
                     case ParameterType.Variable:
-                        parameters.Add(this.GetEmptyWhenNullDataForAttribute(entry.Text));
+                        parameters.Add(this.GetParameterValue(entry.Text).Value);
                         break;
                     case ParameterType.Rule:
                     case ParameterType.Logic:
@@ -712,9 +712,13 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             {
                 return 38;
             }
-            else
+            else if (char.ToLower(c) >= 'a' && char.ToLower(c) <= 'z')
             {
                 return char.ToLower(c) - 'a' + 10;
+            }
+            else
+            {
+                return -1;
             }
         }
 
@@ -1848,15 +1852,15 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 {
                     return null;
                 }
+
+                var dividend = Convert.ToDecimal(parameters[0]);
+                var divisor = Convert.ToDecimal(parameters[1]);
+                return dividend / divisor;
             }
             catch
             {
                 return null;
             }
-
-            var dividend = Convert.ToDecimal(parameters[0]);
-            var divisor = Convert.ToDecimal(parameters[1]);
-            return dividend / divisor;
         }
 
         private object ExecuteAverage(IList<object> parameters)
@@ -1873,6 +1877,11 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
                 total += Convert.ToDecimal(parameter);
                 count++;
+            }
+
+            if (count == 0)
+            {
+                return null;
             }
 
             return total / count;

@@ -113,6 +113,23 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => engine.Execute("NoSuchRule"));
         }
 
+        [Fact]
+        public void VariableParameterPassesTheVariablesValue()
+        {
+            var engine = EngineFactory.Create(EngineFactory.BuiltIn("Uppercase", ResultType.String));
+            engine.LocalMemory.SetElement("code", ResultType.String, "abc");
+
+            Assert.Equal("ABC", engine.Execute(Call("Uppercase", new RuleEntry(ParameterType.Variable, "code"))));
+        }
+
+        [Fact]
+        public void DivideByZeroGivesNull()
+        {
+            var engine = EngineFactory.Create(new LogicRule("Ratio", ResultType.Number, RuleType.Divide, "Test"));
+
+            Assert.Null(engine.Execute("Ratio", new List<object> { "1", "0" }));
+        }
+
         private static RuleEntry Call(string ruleName, params RuleEntry[] parameters)
         {
             var entry = new RuleEntry(ParameterType.Rule, ruleName, true);
