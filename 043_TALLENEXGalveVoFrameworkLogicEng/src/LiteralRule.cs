@@ -23,7 +23,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 				case ResultType.String:
 					return this.Data.ToString();
 				case ResultType.Number:
-					return Decimal.Parse(this.Data);
+					return Decimal.Parse(this.Data, System.Globalization.CultureInfo.InvariantCulture);
 				case ResultType.Date:
 					return DateTime.Parse(this.Data);
 				default:
