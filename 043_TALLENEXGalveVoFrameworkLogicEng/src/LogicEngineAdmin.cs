@@ -176,7 +176,7 @@ select parent_rule_id, child_rule, parameter_type_id from adm.child_rules c
             string sql = @"
                 select r.rule_id, r.master_rule_id, r.rule_name, r.rule_type, r.result_type, 
                     r.not_result, r.data, r.[enabled], r.priority, r.sources,
-                    r.process, r.sub_process, n.note, r.expected_parameter_string 
+                    r.process, r.sub_process, n.note, r.expected_parameter_string, r.label
                 from
                 (select parent_rule_id, min(child_rule_id) first_child_rule_id
                 from adm.child_rules
