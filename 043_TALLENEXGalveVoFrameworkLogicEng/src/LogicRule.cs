@@ -92,6 +92,9 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             {
                 Keywords.Add(keyword);
             }
+            InternalKeywords = new List<string>(other.InternalKeywords);
+            Sources = new List<string>(other.Sources);
+            ExpectedParameterString = other.ExpectedParameterString;
             Scopes = new List<long>();
             foreach (var scope in other.Scopes)
             {
