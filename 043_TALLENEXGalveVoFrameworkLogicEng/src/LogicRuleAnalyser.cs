@@ -44,10 +44,12 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                     // analysed in full as well as analysing the entry itself.
                     if (condition.ConditionRule.RuleId > 0)
                     {
-                        // The looked-up rule is passed on without a null check, so a missing
-                        // master id fails inside the recursive call.
+                        // A missing master id adds nothing from the stored rule; the entry itself
+                        // is still analysed.
                         var rule = logicEngineAdmin.GetRuleByMasterId(condition.ConditionRule.RuleId);
-                        subRuleContents = Analyse(logicEngineAdmin, rule, ddlService);
+                        subRuleContents = rule != null
+                            ? Analyse(logicEngineAdmin, rule, ddlService)
+                            : new RuleContents { AttributeNames = new List<string>(), FunctionNames = new List<string>() };
                         var directRuleContents = condition.ConditionRule.Analyse(logicEngineAdmin, ddlService);
                         ruleContents.FunctionNames.AddRange(directRuleContents.FunctionNames);
                         ruleContents.AttributeNames.AddRange(directRuleContents.AttributeNames);
