@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace TALLENEX.GalveVo.Framework.LogicEngine
 {
     /// <summary>
-    /// Holiday calendar matched by day of year in the calendar's time zone.
+    /// Holiday calendar matched by month and day, every year, in the calendar's time zone.
     /// </summary>
     public class SchedulingCalendar : ISchedulingCalendar
     {
@@ -40,14 +40,14 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             DateTime localtime = TimeZoneInfo.ConvertTimeFromUtc(day, timeZone);
             foreach (DateTime holiday in Days)
             {
-                // Compare year days to see if they match.
-                if (holiday.DayOfYear == localtime.DayOfYear)
+                // Compare month and day, so a holiday recurs every year, leap years included.
+                if (holiday.Month == localtime.Month && holiday.Day == localtime.Day)
                 {
                     return true;
                 }
             }
 
-            // We didn't match a day of the year, so it's not on the calendar.
+            // We didn't match a month and day, so it's not on the calendar.
             return false;
         }
 

@@ -27,6 +27,15 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Scheduling.Tests
         }
 
         [Fact]
+        public void HolidayMatchesTheSameDateInALeapYear()
+        {
+            var calendar = new SchedulingCalendar(1, "US", new List<DateTime> { new DateTime(2023, 7, 4) }, NewYork);
+
+            Assert.True(calendar.DayIsOnCalendar(Utc(2024, 7, 4, 15)));
+            Assert.False(calendar.DayIsOnCalendar(Utc(2024, 7, 3, 15)));
+        }
+
+        [Fact]
         public void WeekdayIsTakenInTheCalendarsTimeZone()
         {
             var calendar = new SchedulingByDayCalendar(2, "Mondays", new List<DayOfWeek> { DayOfWeek.Monday }, NewYork);
