@@ -24,7 +24,14 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
         /// <param name="dependencyCacheKey">The key that references an item in the cache that will act the item's dependency.</param>
         public static void AddUserItemToCache(string itemCacheKey, object item, string dependencyCacheKey, string userName)
         {
-            HttpContext.Current.Cache[userName + Separator + itemCacheKey] = item;
+            // A dependency key missing from the cache would evict the item at once, so it is added
+            // first, as ExceptionHelper.StoreInCache does; without a key the item has no dependency.
+            if (!string.IsNullOrEmpty(dependencyCacheKey) && HttpContext.Current.Cache[dependencyCacheKey] == null)
+            {
+                HttpContext.Current.Cache[dependencyCacheKey] = new Object();
+            }
+            HttpContext.Current.Cache.Insert(userName + Separator + itemCacheKey, item,
+                string.IsNullOrEmpty(dependencyCacheKey) ? null : new CacheDependency(null, new string[] { dependencyCacheKey }));
         }
 
         /// <summary>
