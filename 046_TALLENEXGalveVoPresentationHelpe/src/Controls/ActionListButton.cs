@@ -96,9 +96,8 @@ namespace TALLENEX.GalveVo.Presentation.Helpers.Controls
                     // For a pixel width of 120 each item gets 113px; for any other unit type the
                     // item keeps its current width.
                     item.ItemStyle.Width = __btn.Width.Type == UnitType.Pixel ? Unit.Pixel((int)__btn.Width.Value - 7) : item.ItemStyle.Width;
-                    // The key is meant to equal the browser's escape() of the text; "&" is turned
-                    // into "%26" by hand because EscapeUriString leaves it as is.
-                    menuScript.Append("case '").Append(Uri.EscapeUriString(a.Attributes["Text"]).Replace("&", "%26")).Append("': {");
+                    // The key is built to equal the browser's escape() of the text.
+                    menuScript.Append("case '").Append(EscapeLikeBrowser(a.Attributes["Text"])).Append("': {");
                     if( !string.IsNullOrEmpty(a.Attributes["Validate"]) )
                     {
                         // Validate is pasted in as a JavaScript expression that must evaluate to a
@@ -117,6 +116,21 @@ namespace TALLENEX.GalveVo.Presentation.Helpers.Controls
             // The two closing braces end the switch and the handler function begun in the opening
             // string.
             __actionList.ClientSideEvents.ItemClick = string.Format("{0} }}}}", menuScript);
+        }
+
+        private static string EscapeLikeBrowser(string s)
+        {
+            var sb = new StringBuilder();
+            foreach (char c in s)
+            {
+                if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || "@*_+-./".IndexOf(c) >= 0)
+                    sb.Append(c);
+                else if (c < 256)
+                    sb.Append('%').Append(((int)c).ToString("X2"));
+                else
+                    sb.Append("%u").Append(((int)c).ToString("X4"));
+            }
+            return sb.ToString();
         }
 
         /// <summary>
