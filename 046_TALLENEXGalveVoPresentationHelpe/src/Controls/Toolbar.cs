@@ -107,6 +107,11 @@ namespace TALLENEX.GalveVo.Presentation.Helpers.Controls
                     // Without a ClientInstanceName the item ID becomes the client name, so two
                     // items with neither get clashing names.
                     ASPxButton btn = new ASPxButton { ID = item.ID, Text = item.Text, EnableViewState = false, AutoPostBack = false, Height = Unit.Pixel(20), ClientInstanceName = !string.IsNullOrEmpty(item.ClientInstanceName) ? item.ClientInstanceName : item.ID};
+                    if (!string.IsNullOrEmpty(item.ImageUrl))
+                    {
+                        btn.Image.Url = item.ImageUrl;
+                        btn.ImagePosition = (ImagePosition)Enum.Parse(typeof(ImagePosition), _imagePosition.ToString());
+                    }
                     // A null CausesValidation leaves the button default as it is and sends no
                     // cpCausesValidation.
                     if (item.CausesValidation != null && item.CausesValidation.HasValue)
@@ -241,7 +246,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers.Controls
             {
                 EnsureChildControls();
                 // The resolved client URL is stored as the raw value of the background-image
-                // style.
+                // style; the style writer renders it as url(...).
                 _toolbarDiv.Style[HtmlTextWriterStyle.BackgroundImage] = ResolveClientUrl(value);
             }
         }
