@@ -16,7 +16,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
 
 	    public static IEnumerable<T> GetNames<T>()
 	    {
-		    return Enum.GetNames(typeof (T)).Cast<T>();
+		    return Enum.GetNames(typeof (T)).Select(n => (T) Enum.Parse(typeof (T), n));
 	    }
     }
 }
