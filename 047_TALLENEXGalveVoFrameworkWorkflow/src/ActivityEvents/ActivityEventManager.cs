@@ -438,7 +438,7 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
                     curTask.repository_id = task.RepositoryId;
 
                     //save params-replace
-                    foreach (TaskParameter item in task.Parameters)
+                    foreach (TaskParameter item in task.Parameters ?? new List<TaskParameter>())
                     {
                         //check if exists
                         var curParm = (from t in dc.m_task_parameters
