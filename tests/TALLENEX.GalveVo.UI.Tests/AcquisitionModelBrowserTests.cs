@@ -45,9 +45,14 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
-        /// <summary>Lookups (tab 1100): a CSV file uploaded in a lookup's detail row replaces its values, which the value grid then lists.</summary>
-        [Fact]
-        public void LookupValuesUploadedFromACsvFileAreListed()
+        /// <summary>
+        /// Lookups (tab 1100): a CSV file uploaded in a lookup's detail row replaces its values, which the value grid then lists;
+        /// a file saved with a UTF-8 byte-order mark is taken like one without.
+        /// </summary>
+        [Theory]
+        [InlineData("")]
+        [InlineData("\\uFEFF")]
+        public void LookupValuesUploadedFromACsvFileAreListed(string byteOrderMark)
         {
             var name = "Lookup " + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (var connection = UiSiteFixture.OpenDatabase())
@@ -60,35 +65,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     chromium.Go("pagACInvest.aspx?tabid=1100");
                     chromium.Run(Row + "row('[id$=_Gv]',arguments[0]).querySelector('a').click();", name);
                     chromium.WaitFor(() => (bool)chromium.Run("return !!window.lkpValGv&&document.getElementById(lkpValGv.id).innerText.indexOf('Euro')>=0;"));
-                    chromium.Run(Row + "row('[id$=_Gv]',arguments[0]).click();var t=new DataTransfer();t.items.add(new File(['Code,Text\\nEUR,Euro\\nCHF,Swiss franc\\n'],'values.csv'));"
-                                 + "document.querySelector('input[type=file]').files=t.files;document.querySelector('input[value=Upload]').click();", name);
-
-                    chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lkpValGv.id).innerText.indexOf('Swiss franc')>=0;"));
-                    Assert.Equal(2, Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT COUNT(*) FROM mdm.[_lookup_value] WHERE attributeLookupId = @lookup", "@lookup", lookup)));
-                }
-                finally
-                {
-                    ModelTests.DeleteLookup(connection, lookup);
-                }
-            }
-        }
-
-        /// <summary>Lookups (tab 1100): a CSV file saved with a UTF-8 byte-order mark is taken like one without.</summary>
-        [Fact]
-        public void LookupValuesUploadedFromACsvFileWithAByteOrderMarkAreListed()
-        {
-            var name = "Lookup " + Guid.NewGuid().ToString("N").Substring(0, 8);
-            using (var connection = UiSiteFixture.OpenDatabase())
-            using (var chromium = new Chromium(_site))
-            {
-                var lookup = ModelTests.AddLdmLookup(connection, name, "EUR", "Euro");
-                try
-                {
-                    chromium.SignIn();
-                    chromium.Go("pagACInvest.aspx?tabid=1100");
-                    chromium.Run(Row + "row('[id$=_Gv]',arguments[0]).querySelector('a').click();", name);
-                    chromium.WaitFor(() => (bool)chromium.Run("return !!window.lkpValGv&&document.getElementById(lkpValGv.id).innerText.indexOf('Euro')>=0;"));
-                    chromium.Run(Row + "row('[id$=_Gv]',arguments[0]).click();var t=new DataTransfer();t.items.add(new File(['\\uFEFFCode,Text\\nEUR,Euro\\nCHF,Swiss franc\\n'],'values.csv'));"
+                    chromium.Run(Row + "row('[id$=_Gv]',arguments[0]).click();var t=new DataTransfer();t.items.add(new File(['" + byteOrderMark + "Code,Text\\nEUR,Euro\\nCHF,Swiss franc\\n'],'values.csv'));"
                                  + "document.querySelector('input[type=file]').files=t.files;document.querySelector('input[value=Upload]').click();", name);
 
                     chromium.WaitFor(() => (bool)chromium.Run("return document.getElementById(lkpValGv.id).innerText.indexOf('Swiss franc')>=0;"));

@@ -115,18 +115,7 @@ namespace TALLENEX.GalveVo.UI.Tests
                     + "VALUES (@name, 0, 0, 0, 0, 0)", "@name", file);
                 try
                 {
-                    var browser = _site.SignIn();
-                    var page = browser.Get(Schedule);
-                    browser.Callback(Schedule, page, "cbkNewSchedulePlan", "new~1", new Dictionary<string, string> { { "txtNewPlanName", name } });
-                    var plan = UiSiteFixture.Scalar(connection, "SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", name).ToString();
-
-                    page = browser.Get(Schedule);
-                    var chosen = new Dictionary<string, string> { { "grdPlanList", "{\"s\":[\"" + plan + "\"],\"f\":-1}" } };
-                    var editing = browser.PostBack(Schedule, page, "grdTasks", "ADDNEW", chosen);
-                    chosen["cboDistFID"] = AcquisitionTests.OptionIndex(editing, "cboDistFID", file);
-                    chosen["chkImmediate"] = "on";
-                    var added = browser.PostBack(Schedule, editing, "grdTasks", "UPDATE", chosen);
-                    Assert.Null(added.Failure);
+                    var plan = AddTaskToNewPlan(_site.SignIn(), connection, name, file, new Dictionary<string, string> { { "chkImmediate", "on" } });
 
                     var task = UiSiteFixture.Scalar(connection, "SELECT t.plan_task_id FROM adm.Plan_Tasks t INNER JOIN adm.File_distribution_definition d ON d.file_distribution_id = t.file_distribution_id "
                         + "WHERE t.schedule_plan_id = @plan AND d.file_distribution_name = @name AND t.immediate = 1", "@plan", plan, "@name", file);
@@ -156,20 +145,10 @@ namespace TALLENEX.GalveVo.UI.Tests
                 try
                 {
                     var browser = _site.SignIn();
-                    var page = browser.Get(Schedule);
-                    browser.Callback(Schedule, page, "cbkNewSchedulePlan", "new~1", new Dictionary<string, string> { { "txtNewPlanName", name } });
-                    var plan = UiSiteFixture.Scalar(connection, "SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", name).ToString();
-
-                    page = browser.Get(Schedule);
-                    var chosen = new Dictionary<string, string> { { "grdPlanList", "{\"s\":[\"" + plan + "\"],\"f\":-1}" } };
-                    var editing = browser.PostBack(Schedule, page, "grdTasks", "ADDNEW", chosen);
-                    chosen["cboDistFID"] = AcquisitionTests.OptionIndex(editing, "cboDistFID", file);
-                    chosen["timeEditStartComp"] = "10:00";
-                    chosen["timeEditStartDist"] = "11:30";
-                    chosen["lstDaysofWeek"] = "4";
-                    chosen["ddeDaysofWeek"] = "Friday";
-                    var added = browser.PostBack(Schedule, editing, "grdTasks", "UPDATE", chosen);
-                    Assert.Null(added.Failure);
+                    var plan = AddTaskToNewPlan(browser, connection, name, file, new Dictionary<string, string>
+                    {
+                        { "timeEditStartComp", "10:00" }, { "timeEditStartDist", "11:30" }, { "lstDaysofWeek", "4" }, { "ddeDaysofWeek", "Friday" }
+                    });
 
                     var task = UiSiteFixture.Scalar(connection, "SELECT t.plan_task_id FROM adm.Plan_Tasks t INNER JOIN adm.File_distribution_definition d ON d.file_distribution_id = t.file_distribution_id "
                         + "WHERE t.schedule_plan_id = @plan AND d.file_distribution_name = @name", "@plan", plan, "@name", file);
@@ -376,6 +355,27 @@ namespace TALLENEX.GalveVo.UI.Tests
         {
             UiSiteFixture.Scalar(connection, "DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name DELETE FROM adm.File_format WHERE description = @name "
                 + "DELETE FROM adm.tag_lookup WHERE tag_type_id = @type DELETE FROM adm.tag_type WHERE tag_type_id = @type", "@name", name, "@type", tagType);
+        }
+
+        // The user makes a plan named name and adds to it, with the task grid's New and Update, a task of the distribution
+        // file with the given fields: the plan's id.
+        private static string AddTaskToNewPlan(Browser browser, SqlConnection connection, string name, string file, Dictionary<string, string> fields)
+        {
+            var page = browser.Get(Schedule);
+            browser.Callback(Schedule, page, "cbkNewSchedulePlan", "new~1", new Dictionary<string, string> { { "txtNewPlanName", name } });
+            var plan = UiSiteFixture.Scalar(connection, "SELECT schedule_plan_id FROM adm.Schedule_Plan WHERE schedule_plan_desc = @name", "@name", name).ToString();
+
+            page = browser.Get(Schedule);
+            var chosen = new Dictionary<string, string> { { "grdPlanList", "{\"s\":[\"" + plan + "\"],\"f\":-1}" } };
+            var editing = browser.PostBack(Schedule, page, "grdTasks", "ADDNEW", chosen);
+            chosen["cboDistFID"] = AcquisitionTests.OptionIndex(editing, "cboDistFID", file);
+            foreach (var field in fields)
+            {
+                chosen[field.Key] = field.Value;
+            }
+            var added = browser.PostBack(Schedule, editing, "grdTasks", "UPDATE", chosen);
+            Assert.Null(added.Failure);
+            return plan;
         }
 
         private static void DeletePlan(SqlConnection connection, string name, string file)
