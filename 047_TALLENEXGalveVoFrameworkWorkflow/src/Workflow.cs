@@ -13,11 +13,12 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine
     {
         private IWorkflowQueue queue;
         private ExecutionEngine logicEngine;
+        private string workflowConnectionString;
         /// <summary>
-        /// This connection comes from DDLService each time it is read, not from the queue's
-        /// connection string, so AddNewWorker may use a different database than the reads.
+        /// This connection is the one given to CreateWorkflow; when none was given it comes from
+        /// DDLService each time it is read.
         /// </summary>
-        private string connectionString { get { return DDLService.GetDefaultConnectionString(); } }
+        private string connectionString { get { return workflowConnectionString ?? DDLService.GetDefaultConnectionString(); } }
 
         public Workflow(IWorkflowQueue workerQueue, ActivityMap map, ExecutionEngine engine, WorkerMetadataAdmin workerAdmin)
         {
@@ -36,7 +37,8 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine
         public static IWorkflow CreateWorkflow(string connectionString, ExecutionEngine logicEngine)
         {
             ActivityMap activityMap = ActivityMap.CreateActivityMap(connectionString);
-            IWorkflow workflow = new Workflow(new DBWorkflowQueue(connectionString), activityMap, logicEngine, new WorkerMetadataAdmin(connectionString));
+            Workflow workflow = new Workflow(new DBWorkflowQueue(connectionString), activityMap, logicEngine, new WorkerMetadataAdmin(connectionString));
+            workflow.workflowConnectionString = connectionString;
             return workflow;
         }
 
