@@ -28,7 +28,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             {
                 Root = Path.GetDirectoryName(Root);
             }
-            Site = Path.Combine(Root, "027_TALLENEXGalveVoUI");
+            Site = Path.Combine(Root, "TALLENEX.GalveVo.UI");
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -40,7 +40,7 @@ namespace TALLENEX.GalveVo.UI.Tests
             // The data model the tests work on is in the database before the site reads (and caches) the metadata.
             TestModel.LdmEntity();
             TestModel.SourceEntity();
-            Serve("start 027_TALLENEXGalveVoUI " + Port);
+            Serve("start TALLENEX.GalveVo.UI " + Port);
 
             // nginx listens before the Mono FastCGI server answers, and the first request compiles the site.
             for (var attempt = 1; ; attempt++)
