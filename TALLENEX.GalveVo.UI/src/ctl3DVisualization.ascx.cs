@@ -236,12 +236,12 @@ namespace TALLENEX.GalveVo.UI
         /// </summary>
         private void LoadLastView(MultiView mv)
         {
-            var foo = Session[ActiveViewIndex];
+            var storedViewIndex = Session[ActiveViewIndex];
             // The session value is stored as a boxed int, so the cast here requires that type.
-            var fi = (foo != null) ? (int)foo : -1;
-            if (fi > -1 && fi < Enum.GetNames(typeof(ViewsEnum)).Length)
+            var viewIndex = (storedViewIndex != null) ? (int)storedViewIndex : -1;
+            if (viewIndex > -1 && viewIndex < Enum.GetNames(typeof(ViewsEnum)).Length)
             {
-                mv.ActiveViewIndex = fi;
+                mv.ActiveViewIndex = viewIndex;
             }
             ddeSwitchViews.SelectedItem = ddeSwitchViews.Items.FindByValue(mv.ActiveViewIndex);
         }

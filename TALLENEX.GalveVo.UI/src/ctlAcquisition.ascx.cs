@@ -1968,8 +1968,8 @@ namespace TALLENEX.GalveVo.UI
             // open edit is committed.
             if ( e.Parameters != "" )
             {
-                Int32 aResult = Convert.ToInt32(e.Parameters);
-                (sender as ASPxGridView).StartEdit(aResult);
+                Int32 editRowIndex = Convert.ToInt32(e.Parameters);
+                (sender as ASPxGridView).StartEdit(editRowIndex);
             }
         }
 
@@ -2002,9 +2002,9 @@ namespace TALLENEX.GalveVo.UI
                 // A new row starts immediately after the last visible row. For example, if the
                 // last row starts at 11 with length 4, the new FieldStart is 15. This uses visible
                 // rows only, so the result depends on the grid's current page and sort order.
-                int aResult = (int)((sender as ASPxGridView).GetRowValues(myCount-1, "FieldStart"));
-                int aResult2 = (int)((sender as ASPxGridView).GetRowValues(myCount-1, "FieldLength"));
-                e.NewValues["FieldStart"] = aResult + aResult2;
+                int lastFieldStart = (int)((sender as ASPxGridView).GetRowValues(myCount-1, "FieldStart"));
+                int lastFieldLength = (int)((sender as ASPxGridView).GetRowValues(myCount-1, "FieldLength"));
+                e.NewValues["FieldStart"] = lastFieldStart + lastFieldLength;
             }
 
             // FieldNumber is one more than the visible row count, which matches

@@ -1688,9 +1688,9 @@ namespace TALLENEX.GalveVo.UI
 
                                 if (hasChangee)
                                 {
-                                    using (var dan = new TALLENEX.TM.Framework.DDL.SimpleDataAccess((System.Data.SqlClient.SqlConnection)MetaDataSvc.DataContext.Connection))
+                                    using (var sda = new TALLENEX.TM.Framework.DDL.SimpleDataAccess((System.Data.SqlClient.SqlConnection)MetaDataSvc.DataContext.Connection))
                                     {
-                                        if (Helper.SaveRuleSet(ruleSet, dan.Connection))
+                                        if (Helper.SaveRuleSet(ruleSet, sda.Connection))
                                         {
                                             Session[ActiveMappingRuleKey] = null;
                                             Session[RuleSetCollectionKey] = null;
