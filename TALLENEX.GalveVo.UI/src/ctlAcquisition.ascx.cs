@@ -2389,11 +2389,11 @@ namespace TALLENEX.GalveVo.UI
                 {
                     Int32 visibleIndex = grdFileLocs.FindVisibleIndexByKeyValue(fileLocationId);
                     this.grdFileLocs.FocusedRowIndex = visibleIndex;
-                    Object reslt = grdFileLocs.GetRowValues(this.grdFileLocs.FocusedRowIndex, "LocationName");
+                    Object locationName = grdFileLocs.GetRowValues(this.grdFileLocs.FocusedRowIndex, "LocationName");
                     if ( grid.JSProperties.ContainsKey("cptxtCurrentFileLocation") )
-                        grid.JSProperties["cptxtCurrentFileLocation"] = reslt;
+                        grid.JSProperties["cptxtCurrentFileLocation"] = locationName;
                     else
-                        grid.JSProperties.Add("cptxtCurrentFileLocation", reslt);
+                        grid.JSProperties.Add("cptxtCurrentFileLocation", locationName);
                 }
             }
 

@@ -322,7 +322,7 @@ namespace TALLENEX.GalveVo.UI
         }
         #endregion
 
-        private void LoadQualtities(CompositionRule compRule)
+        private void LoadQualities(CompositionRule compRule)
         {
             // A quality of 0 means unset, and the default comes from appSettings. The value must
             // exist in the combo items, or the Index read throws.
@@ -1240,7 +1240,7 @@ namespace TALLENEX.GalveVo.UI
             }
             cboRefDataSource.Text = string.Join(";", selected.ToArray());
 
-            LoadQualtities(compRule);
+            LoadQualities(compRule);
         }
 
         private void SetupCompositionGridView()

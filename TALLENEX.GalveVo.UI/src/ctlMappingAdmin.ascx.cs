@@ -1662,13 +1662,13 @@ namespace TALLENEX.GalveVo.UI
 
                                 // Only fields that actually changed mark the set dirty. A blank
                                 // name is never written.
-                                var hasChangee = false;
+                                var hasChange = false;
                                 if (
                                     !string.IsNullOrEmpty(txtMappingSetName.Text.Trim()) &&
                                     txtMappingSetName.Text.Trim() != ruleSet.RuleSetName)
                                 {
                                     ruleSet.RuleSetName = txtMappingSetName.Text.Trim();
-                                    hasChangee = true;
+                                    hasChange = true;
                                 }
 
                                 long scope = -1;
@@ -1677,16 +1677,16 @@ namespace TALLENEX.GalveVo.UI
                                     scope != ruleSet.ScopeId)
                                 {
                                     ruleSet.ScopeId = scope;
-                                    hasChangee = true;
+                                    hasChange = true;
                                 }
 
                                 if (ruleSet.Enabled != chkActivePopupNewSet.Checked)
                                 {
                                     ruleSet.Enabled = chkActivePopupNewSet.Checked;
-                                    hasChangee = true;
+                                    hasChange = true;
                                 }
 
-                                if (hasChangee)
+                                if (hasChange)
                                 {
                                     using (var sda = new TALLENEX.TM.Framework.DDL.SimpleDataAccess((System.Data.SqlClient.SqlConnection)MetaDataSvc.DataContext.Connection))
                                     {

@@ -89,9 +89,9 @@ namespace TALLENEX.GalveVo.UI
             var ldmTree = GetDestinationTree();
             SetNodeSelectionSettings(srcTree);
             SetNodeSelectionSettings(ldmTree);
-            var sourcList = GetSourceList(srcTree);
+            var sourceList = GetSourceList(srcTree);
             var destList = GetDestinationList(ldmTree);
-            UpdateGridData(sourcList, destList);
+            UpdateGridData(sourceList, destList);
         }
 
         private void UpdateGridData(List<string> srcList, List<string> destList)
@@ -120,7 +120,7 @@ namespace TALLENEX.GalveVo.UI
             {
                 return null;
             }
-            var sourcList = new List<string>();
+            var sourceList = new List<string>();
             nodes.ForEach(n =>
             {
                 // A node whose FullFieldName is an empty string is skipped, but a null value
@@ -128,11 +128,11 @@ namespace TALLENEX.GalveVo.UI
                 var fullFieldName = n.GetValue("FullFieldName").ToString();
                 if (!string.IsNullOrEmpty(fullFieldName))
                 {
-                    sourcList.Add(fullFieldName);
+                    sourceList.Add(fullFieldName);
                 }
             });
 
-            return sourcList;
+            return sourceList;
         }
 
         /// <summary>
