@@ -323,7 +323,7 @@ namespace TALLENEX.GalveVo.UI
                     case "save":
                         // Saves using the set and rule restored from session in Page_Load, not
                         // values sent with the callback.
-                        Save2(_currentMappingRuleSet, _activeMappingRule);
+                        SaveFormToRuleSet(_currentMappingRuleSet, _activeMappingRule);
                         break;
                     case "cancel":
                         MapDtlGv.Selection.UnselectAll();
@@ -1086,7 +1086,7 @@ namespace TALLENEX.GalveVo.UI
         /// attribute-to-attribute map. Otherwise it is a complex map using the rule's ComplexRule.
         /// Validation failures set lblValidation and return without saving.
         /// </summary>
-        private void Save2(MappingRuleSet ruleSet, MappingRule mappingRule)
+        private void SaveFormToRuleSet(MappingRuleSet ruleSet, MappingRule mappingRule)
         {
             try
             {
