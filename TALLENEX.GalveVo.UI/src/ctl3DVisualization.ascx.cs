@@ -617,7 +617,7 @@ namespace TALLENEX.GalveVo.UI
                     FieldName = "Search",
                     Caption = "Search",
                     VisibleIndex = 2,
-                    Width = (Unit)Unit.Pixel(10),
+                    Width = Unit.Pixel(10),
                 };
 
                 var colFormat = new GridViewDataTextColumn

@@ -380,7 +380,7 @@ namespace TALLENEX.GalveVo.UI
             // then rejects the save.
             if (cboConnection.Items.FindByValue(selectedTask.RepositoryId) != null)
             {
-                cboConnection.SelectedIndex = (int)cboConnection.Items.FindByValue(selectedTask.RepositoryId).Index;
+                cboConnection.SelectedIndex = cboConnection.Items.FindByValue(selectedTask.RepositoryId).Index;
             }
             else
             {
@@ -391,7 +391,7 @@ namespace TALLENEX.GalveVo.UI
             LoadTaskTypes(cboType);
             if (cboType.Items.FindByValue(selectedTask.Type.TaskTypeId) != null)
             {
-                cboType.SelectedIndex = (int)cboType.Items.FindByValue(selectedTask.Type.TaskTypeId).Index;
+                cboType.SelectedIndex = cboType.Items.FindByValue(selectedTask.Type.TaskTypeId).Index;
             }
             else
             {
@@ -728,7 +728,7 @@ namespace TALLENEX.GalveVo.UI
                         // nothing selected.
                         if (cboTaskParamType.Items.FindByText(param.Type.ParameterTypeName) != null)
                         {
-                            cboTaskParamType.SelectedIndex = (int)cboTaskParamType.Items.FindByText(param.Type.ParameterTypeName).Index;
+                            cboTaskParamType.SelectedIndex = cboTaskParamType.Items.FindByText(param.Type.ParameterTypeName).Index;
                         }
                         else
                         {
@@ -737,7 +737,7 @@ namespace TALLENEX.GalveVo.UI
 
                         if (cboTaskParamDataType.Items.FindByText(param.DataType.DataTypeName) != null)
                         {
-                            cboTaskParamDataType.SelectedIndex = (int)cboTaskParamDataType.Items.FindByText(param.DataType.DataTypeName).Index;
+                            cboTaskParamDataType.SelectedIndex = cboTaskParamDataType.Items.FindByText(param.DataType.DataTypeName).Index;
                         }
                         else
                         {

@@ -248,7 +248,7 @@ namespace TALLENEX.GalveVo.UI
                     // currently holds. The comparison is exact and case-sensitive.
                     for (int i = 0; i < grdRuleList.VisibleRowCount; i++)
                     {
-                        if (((ASPxGridView)grdRuleList).GetRowValues(i, "RuleName").ToString() == ruleName)
+                        if (grdRuleList.GetRowValues(i, "RuleName").ToString() == ruleName)
                         {
                             e.Result = "-1";
                             return;
@@ -1269,7 +1269,7 @@ namespace TALLENEX.GalveVo.UI
 
         protected void cbpScopeRefresh_CallBack(object source, CallbackEventArgsBase e)
         {
-            ASPxComboBox scope = (ASPxComboBox)cboScope;
+            ASPxComboBox scope = cboScope;
             dsScope.SelectParameters["entityname"].DefaultValue = GetFocusEntityFullName();
             scope.DataBind();
         }

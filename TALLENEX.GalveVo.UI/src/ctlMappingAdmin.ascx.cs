@@ -1209,7 +1209,7 @@ namespace TALLENEX.GalveVo.UI
 
                 if (!string.IsNullOrEmpty(srcAttributePicker.GridLookup.Text))
                 {
-                    sourceAttributeName = MetadataHelper.GetFullAttributeName(sourceEntityId, (string)srcAttributePicker.GridLookup.Text);
+                    sourceAttributeName = MetadataHelper.GetFullAttributeName(sourceEntityId, srcAttributePicker.GridLookup.Text);
                 }
                 else if (string.IsNullOrEmpty(bteRuleTask.Text))
                 {
@@ -1222,7 +1222,7 @@ namespace TALLENEX.GalveVo.UI
                     lblValidation.Text = "Please select a destination attribute.";
                     return false;
                 }
-                var destinationAttributeName = MetadataHelper.GetFullAttributeName(destinationEntityId, (string)ldmAttributePicker.GridLookup.Text);
+                var destinationAttributeName = MetadataHelper.GetFullAttributeName(destinationEntityId, ldmAttributePicker.GridLookup.Text);
 
                 var targetAttributes = sourceAttributeName.Split('.');
                 if (destinationAttributeName == null)
