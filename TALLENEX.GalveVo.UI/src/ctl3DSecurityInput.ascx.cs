@@ -510,7 +510,7 @@ namespace TALLENEX.GalveVo.UI
                         {
                             // Data entry without columns switches to Design and renders again.
                             // Index 0 never recurses, so this runs at most once.
-                            mv.ActiveViewIndex = 0;
+                            mv.ActiveViewIndex = (int)ViewsEnum.Design;
                             LoadViewContent(mv, v);
                         }
                     }
@@ -572,23 +572,23 @@ namespace TALLENEX.GalveVo.UI
                             switch (passedValDict["view"])
                             {
                                 case "Design":
-                                    Session[ActiveViewIndexKey] = 0;
-                                    mView.ActiveViewIndex = 0;
+                                    Session[ActiveViewIndexKey] = (int)ViewsEnum.Design;
+                                    mView.ActiveViewIndex = (int)ViewsEnum.Design;
                                     break;
                                 case "DataEntry":
                                     // Data entry needs at least one designed column. Without one,
                                     // the view falls back to Design.
                                     if (vis == null || vis.VisualizationColumns == null ||
                                         vis.VisualizationColumns.Count == 0)
-                                        mView.ActiveViewIndex = 0;
+                                        mView.ActiveViewIndex = (int)ViewsEnum.Design;
                                     else
                                     {
                                         // The selected related entity is reset only when entering
                                         // data entry from another view, so staying in data entry
                                         // keeps it.
-                                        if (mView.ActiveViewIndex != 1)
+                                        if (mView.ActiveViewIndex != (int)ViewsEnum.DataEntry)
                                             Session[SelectedRelatedEntityKey] = null;
-                                        mView.ActiveViewIndex = 1;
+                                        mView.ActiveViewIndex = (int)ViewsEnum.DataEntry;
                                     }
 
                                     Session[ActiveViewIndexKey] = mView.ActiveViewIndex;
@@ -647,13 +647,13 @@ namespace TALLENEX.GalveVo.UI
                                 if (_activeDataInput.VisualizationColumns == null ||
                                     _activeDataInput.VisualizationColumns.Count == 0)
                                 {
-                                    Session[ActiveViewIndexKey] = 0;
-                                    mView.ActiveViewIndex = 0;
+                                    Session[ActiveViewIndexKey] = (int)ViewsEnum.Design;
+                                    mView.ActiveViewIndex = (int)ViewsEnum.Design;
                                 }
                                 else
                                 {
-                                    Session[ActiveViewIndexKey] = 1; // DataEntry
-                                    mView.ActiveViewIndex = 1;
+                                    Session[ActiveViewIndexKey] = (int)ViewsEnum.DataEntry;
+                                    mView.ActiveViewIndex = (int)ViewsEnum.DataEntry;
                                 }
 
                                 LoadViewContent(mView, _activeDataInput);

@@ -1100,7 +1100,7 @@ namespace TALLENEX.GalveVo.UI
                                 break;
                             }
                             // A loaded visualization opens in Search by default.
-                            mView.ActiveViewIndex = 2;
+                            mView.ActiveViewIndex = (int)ViewsEnum.Search;
                             //call every tim because if we do not have any source visualizations, we always have an active ldm node. but maybe we want to peek the other tab and load a current ldm visualization(search case for e.g.)
                             var schemaTabIndex = this.schemaTypeTabs.ActiveTabIndex;
 

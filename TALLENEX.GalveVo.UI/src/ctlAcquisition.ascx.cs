@@ -1179,24 +1179,24 @@ namespace TALLENEX.GalveVo.UI
                     // With the Database location, the definition must point at a database-type
                     // format. The chosen format is used if it is one. Otherwise the first existing
                     // database format is used, and one is created only when none exists.
-                    if ( formats.Any(f => f.FileFormaId == fileFormatId && fileFormatId != null && f.FileTypeId == 13) )
+                    if ( formats.Any(f => f.FileFormaId == fileFormatId && fileFormatId != null && f.FileTypeId == (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable) )
                     {
-                        database = formats.FirstOrDefault(f => f.FileFormaId == fileFormatId && fileFormatId != null && f.FileTypeId == 13);
+                        database = formats.FirstOrDefault(f => f.FileFormaId == fileFormatId && fileFormatId != null && f.FileTypeId == (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable);
                     }
                     else
                     {
-                        database = formats.FirstOrDefault(f => f.FileTypeId == 13);
+                        database = formats.FirstOrDefault(f => f.FileTypeId == (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable);
                     }
                 }
                 else
                 {
-                    database = formats.FirstOrDefault(f => f.FileTypeId == 13);
+                    database = formats.FirstOrDefault(f => f.FileTypeId == (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable);
                 }
                 if ( database == null )
                 {
                     // The created format gets Visibility 3, apart from the 1 given to formats made
                     // by users, and takes the id Add returns.
-                    database = new ImportDataFileFormat() { Description = "Remote Database Format", FileTypeId = 13, Visibility = 3 };
+                    database = new ImportDataFileFormat() { Description = "Remote Database Format", FileTypeId = (int)ImportDataFileFormatTypeAdmin.FileFormatType.DatabaseTable, Visibility = (int)ImportDataFileFormatTypeAdmin.FileFormatVisibility.Both };
                     database.FileFormaId = admin.Add(database);
                 }
                 return database;
