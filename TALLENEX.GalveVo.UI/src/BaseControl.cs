@@ -36,8 +36,7 @@ namespace TALLENEX.GalveVo.UI
 
         protected string GetThemeCookieName()
         {
-            var themeName = DefaultThemeName;
-            return themeName;
+            return DefaultThemeName;
         }
 
         public virtual void InitControl()

@@ -605,8 +605,7 @@ namespace TALLENEX.GalveVo.UI
                                 LoadLastView(mView);
 
                                 var currentIndex = schemaTypeTabs.ActiveTabIndex;
-                                var tr = ldmTree;
-                                var node = tr.FindNodeByKeyValue(passedValDict["load"]);
+                                var node = ldmTree.FindNodeByKeyValue(passedValDict["load"]);
                                 EnsureNode(node);
                                 var visId = (int)node.GetValue("VisualizationId");
                                 var entityName = node.GetValue("EntityName") as string;

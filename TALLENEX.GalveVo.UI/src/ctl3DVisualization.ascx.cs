@@ -1175,8 +1175,7 @@ namespace TALLENEX.GalveVo.UI
                             }
                             Helper.GetSearchTable(_activeVisualization);
                             // Only filled, valid criteria are kept for the search.
-                            var input = GetSearchInput(_activeVisualization, false);
-                            _activeVisualization.VisualizationValues = input;
+                            _activeVisualization.VisualizationValues = GetSearchInput(_activeVisualization, false);
                             Session[ActiveVis] = _activeVisualization;
                             // The view moves to Browse only when there is at least one criterion.
                             // The old browse selection is cleared, since the results changed.

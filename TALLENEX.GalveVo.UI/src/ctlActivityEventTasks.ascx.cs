@@ -442,8 +442,7 @@ namespace TALLENEX.GalveVo.UI
             ASPxButton newOrder = (ASPxButton)grdParameters.FindTitleTemplateControl("btnAddRow");			
 			newOrder.Enabled = true;
 
-            var data = manager.GetTaskParameters(taskId);
-            grd.DataSource = data;
+            grd.DataSource = manager.GetTaskParameters(taskId);
             grd.DataBind();
 
         }
@@ -676,8 +675,7 @@ namespace TALLENEX.GalveVo.UI
 
                      param.Name = txtTaskParamName.Text.Trim();
                      param.Order = param.Order;
-                     var type = new DataType(dataType, dataTypeValue);
-                     param.DataType = type;
+                     param.DataType = new DataType(dataType, dataTypeValue);
                      if (Convert.ToInt32(cboTaskParamType.SelectedItem.Value) == 1)
                      {
                          param.Type = ParameterType.Literal;
