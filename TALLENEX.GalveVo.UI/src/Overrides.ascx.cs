@@ -640,13 +640,13 @@ namespace TALLENEX.GalveVo.UI
             {
 
 #pragma warning disable 612,618
-                e.Result = Convert.ToString(((ASPxGridView)gvwCompositionOverrides).GetRowValues(index, "Comment"));
+                e.Result = Convert.ToString(gvwCompositionOverrides.GetRowValues(index, "Comment"));
 #pragma warning restore 612,618
             }
             else
             {
 #pragma warning disable 612,618
-                List<object> values = ((ASPxGridView)gvwCompositionOverrides).GetSelectedFieldValues("Comment");
+                List<object> values = gvwCompositionOverrides.GetSelectedFieldValues("Comment");
 #pragma warning restore 612,618
                 // Only the first selected row's comment is returned. If nothing is selected,
                 // values[0] throws.
@@ -660,13 +660,13 @@ namespace TALLENEX.GalveVo.UI
             if (index != -1)
             {
 #pragma warning disable 612,618
-                e.Result = ((ASPxGridView)gvwCompositionOverrides).GetRowValues(index, "ExceptionMessage").ToString();
+                e.Result = gvwCompositionOverrides.GetRowValues(index, "ExceptionMessage").ToString();
 #pragma warning restore 612,618
             }
             else
             {
 #pragma warning disable 612,618
-                List<object> values = ((ASPxGridView)gvwCompositionOverrides).GetSelectedFieldValues("ExceptionMessage");
+                List<object> values = gvwCompositionOverrides.GetSelectedFieldValues("ExceptionMessage");
 #pragma warning restore 612,618
                 // Only the first selected row's value is returned. If nothing is selected,
                 // values[0] throws.

@@ -38,7 +38,7 @@ namespace TALLENEX.GalveVo.UI
 
 			// The Load handler reads NamingContainer, so the check box must be added to the grid's
 			// item template container.
-			container.Controls.Add((Control)check);
+			container.Controls.Add(check);
 
 			//Subscribe to the CheckBox control's Load event
 			check.Load += new EventHandler(cb_Load);

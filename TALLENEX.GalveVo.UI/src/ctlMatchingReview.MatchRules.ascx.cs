@@ -581,7 +581,7 @@ namespace TALLENEX.GalveVo.UI
                     _matchRule.Attributes.Clear();
                     // Splitting without removing empties keeps blank tokens from a trailing ';'.
                     // What happens to them depends on GetAttributeNames.
-                    tokens = ((ASPxTextEdit)buttonEdit).Text.Split(new char[] { ';' });
+                    tokens = buttonEdit.Text.Split(new char[] { ';' });
                     attributes = GetAttributeNames(tokens);
                     // The resolved attributes are kept in Session for later use of the key being
                     // edited.
@@ -642,7 +642,7 @@ namespace TALLENEX.GalveVo.UI
                 if (buttonEdit != null)
                 {
                     _matchRule.Attributes.Clear();
-                    string[] tokens = ((ASPxTextEdit)buttonEdit).Text.Split(new char[] { ';' });
+                    string[] tokens = buttonEdit.Text.Split(new char[] { ';' });
                     List<LightAttribute> attributes = GetAttributeNames(tokens.AsEnumerable());
                     _matchRule.Attributes.AddRange(attributes.Select(s => s.Name).ToList());
                 }

@@ -496,7 +496,7 @@ namespace TALLENEX.GalveVo.UI
 
                 GridViewDataColumn gvd = new GridViewDataColumn();
                 RuleBuilderTemplateReadOnly template = new RuleBuilderTemplateReadOnly(grdRule);
-                gvd.DataItemTemplate = template as System.Web.UI.ITemplate;
+                gvd.DataItemTemplate = template;
                 grdRule.Columns.Add(gvd);
                 grdRule.Visible = true;
                 grdRuleEmpty.Visible = false;
@@ -537,7 +537,7 @@ namespace TALLENEX.GalveVo.UI
 
             RuleEntryTemplate template = new RuleEntryTemplate(grdRule);
             GridViewDataColumn gvd = new GridViewDataColumn();
-            gvd.DataItemTemplate = template as System.Web.UI.ITemplate;
+            gvd.DataItemTemplate = template;
             grdRule.Columns.Add(gvd);
 
             grdRule.DataBind();

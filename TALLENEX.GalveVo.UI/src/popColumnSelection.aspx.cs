@@ -302,7 +302,7 @@ namespace TALLENEX.GalveVo.UI
         protected void dsColumns_Updating(Object sender, ObjectDataSourceMethodEventArgs e)
         {
 
-            IDictionary input = (IDictionary)e.InputParameters;
+            IDictionary input = e.InputParameters;
             // compRuleID comes from the hidden field and overrides any value sent with the row.
             input["compRuleID"] = Convert.ToInt32(hdnControl.Get("CompViewId"));
 

@@ -90,7 +90,7 @@ namespace TALLENEX.GalveVo.UI
 
 
 
-                            TM.Framework.DDL.Entity compViewDescriptionEntity = (TM.Framework.DDL.Entity)ddlService.Schemas["adm"].Entities["composition_view_description"];
+                            TM.Framework.DDL.Entity compViewDescriptionEntity = ddlService.Schemas["adm"].Entities["composition_view_description"];
 
 
                             int? overwriteRuleVersionId;

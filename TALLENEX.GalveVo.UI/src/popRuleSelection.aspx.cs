@@ -2130,7 +2130,7 @@ namespace TALLENEX.GalveVo.UI
                 // the expected parameters. Name "Calc-1" with parameters a and b gives "Calc(a,
                 // b)". With no parameters only the short name is used.
                 var isplittedname = ((rlist.Name).ToString()).Split(new char[] { '-' });
-                ruleObj.RuleCleanName = isplittedname[0] as string;
+                ruleObj.RuleCleanName = isplittedname[0];
 
                 ruleObj.ruleParams = rlist.GetExpectedParameters();
 

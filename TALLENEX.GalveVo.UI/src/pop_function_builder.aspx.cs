@@ -347,7 +347,7 @@ namespace TALLENEX.GalveVo.UI
                 cboResultType.IsValid = (cboResultType.SelectedIndex != -1);
                 if (!cboResultType.IsValid)
                 {
-                    ((WebControl)cboResultType).Focus();
+                    cboResultType.Focus();
                     lblFuncMessage.Text = "Mandatory fields need completing";
                     return;
                 }
@@ -393,7 +393,7 @@ namespace TALLENEX.GalveVo.UI
 
                 if (!cboResultType.IsValid)
                 {
-                    ((WebControl)cboResultType).Focus();
+                    cboResultType.Focus();
                     return;
                 }
                 var engine = new LogicEngineAdmin(ConnectionString);
