@@ -63,16 +63,14 @@ namespace TALLENEX.GalveVo.UI
         {
             var entity = SessionCommon.DdlManagerInstance.Get<Entity>(entityId);
             if (entity == null) return null;
-            var treeView = EntityTreeviewHelper.GetAttributesTreeview(entity.Schema, entity, ".");
-            return treeView;
+            return EntityTreeviewHelper.GetAttributesTreeview(entity.Schema, entity, ".");
         }
 
         public static List<EntityTreeView> GetAttributesTreeViewWithoutPK(long entityId)
         {
             var entity = SessionCommon.DdlManagerInstance.Get<Entity>(entityId);
             if (entity == null) return null;
-            var treeView = EntityTreeviewHelper.GetAttributesTreeviewWithoutPK(entity.Schema, entity, ".", true);
-            return treeView;
+            return EntityTreeviewHelper.GetAttributesTreeviewWithoutPK(entity.Schema, entity, ".", true);
         }
 
         public static List<EntityTreeView> GetAttributesTreeViewTEST()
@@ -80,8 +78,7 @@ namespace TALLENEX.GalveVo.UI
             long entityId = 1054143;
             var entity = SessionCommon.DdlManagerInstance.Get<Entity>(entityId);
             if (entity == null) return null;
-            var treeView = EntityTreeviewHelper.GetAttributesTreeview(entity.Schema, entity, ".");
-            return treeView;
+            return EntityTreeviewHelper.GetAttributesTreeview(entity.Schema, entity, ".");
         }
 
 

@@ -16,8 +16,7 @@ namespace TALLENEX.GalveVo.UI
     {
         public static List<Node> SelectLdmBranch(string schema, bool includeSchemaLevel, bool includeEntityLevel, bool includeAttributeGroupLevel, bool includeAttributeLevel)
         {
-            List<Node> sources = LDM.GetBranch(schema, includeSchemaLevel, includeEntityLevel, includeAttributeGroupLevel, includeAttributeLevel);
-            return sources;
+            return LDM.GetBranch(schema, includeSchemaLevel, includeEntityLevel, includeAttributeGroupLevel, includeAttributeLevel);
         }
 
         #region Metadata Tree

@@ -79,9 +79,7 @@ namespace TALLENEX.GalveVo.UI
 
             MetadataService service = new MetadataService();
 
-            List<MetadataObjectView> retorno = service.GetListAttributesById(request).Attributes;
-
-            return retorno;
+            return service.GetListAttributesById(request).Attributes;
         }
 
         public static List<string> GetSourceAttributeList(string searchString, List<string> list)

@@ -631,8 +631,7 @@ namespace TALLENEX.GalveVo.UI
             {
                 // Returns null, not an empty list, when nothing is stored or the stored value is
                 // another type.
-                var quali = HttpContext.Current.Session[QualitiesKey] as List<MatchingStatus>;
-                return quali;
+                return HttpContext.Current.Session[QualitiesKey] as List<MatchingStatus>;
             }
             set
             {

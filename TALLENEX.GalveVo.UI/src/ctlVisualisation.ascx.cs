@@ -135,8 +135,7 @@ namespace TALLENEX.GalveVo.UI
             ASPxGridLookup glComposition = (ASPxGridLookup)rplMain.FindControl("compviewSplitter").FindControl("lhsCBP").FindControl("glComposition");
             // This is an unboxing cast, so it only succeeds when the lookup holds a boxed long.
             // Any other numeric type throws.
-            long masterruleId = (long)glComposition.Value;
-            return masterruleId;
+            return (long)glComposition.Value;
         }
 
         private StringBuilder __gridScripts;

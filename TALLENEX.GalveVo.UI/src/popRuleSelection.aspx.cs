@@ -58,16 +58,14 @@ namespace TALLENEX.GalveVo.UI
 			//top panel finder grid
 			var pnlFinder = (ASPxPanel)cbpFinder.FindControl("pnlFinder");
 			var pnlResults = (ASPxPanel)pnlFinder.FindControl("pnlResults");
-			var grdAllRules = (ASPxGridView)pnlResults.FindControl("grdAllRules");
-			return grdAllRules;
+			return (ASPxGridView)pnlResults.FindControl("grdAllRules");
 		}//eof method
 
 		private ASPxPanel FindSearchPanel()
 		{
 			//row container for our search fields, client callback context and keyword list boxes
 			var pnlFinder = (ASPxPanel)cbpFinder.FindControl("pnlFinder");
-			var pnlSearchFields = (ASPxPanel)pnlFinder.FindControl("pnlSearchFields");
-			return pnlSearchFields;
+			return (ASPxPanel)pnlFinder.FindControl("pnlSearchFields");
 		}//eof method
 
         //only plain (dotted) script identifiers may be written into client script
