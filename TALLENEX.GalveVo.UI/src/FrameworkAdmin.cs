@@ -73,7 +73,7 @@ namespace TALLENEX.GalveVo.UI
         /// </summary>
         public List<test> GetTest1(string ShipCountry)
         {
-            List<test> ax = new List<test>();
+            List<test> orders = new List<test>();
 
             if (ShipCountry != null)
             {
@@ -90,17 +90,17 @@ namespace TALLENEX.GalveVo.UI
 
                 foreach (DataRow dr in Ds.Tables[0].Rows)
                 {
-                    test axy = new test();
-                    axy.ShipCountry = dr["ShipCountry"].ToString();
+                    test order = new test();
+                    order.ShipCountry = dr["ShipCountry"].ToString();
                     // Convert.ToInt32 throws on DBNull, so an order with a missing orderID,
                     // EmployeeID or ShipVia stops the whole read.
-                    axy.orderID = Convert.ToInt32(dr["orderID"]);
-                    axy.EmployeeID = Convert.ToInt32(dr["EmployeeID"]);
-                    axy.ShipAddress = dr["ShipAddress"].ToString();
-                    axy.ShipName = dr["ShipName"].ToString();
-                    axy.ShipCity = dr["ShipCity"].ToString();
-                    axy.ShipVia = Convert.ToInt32(dr["ShipVia"]);
-                    ax.Add(axy);
+                    order.orderID = Convert.ToInt32(dr["orderID"]);
+                    order.EmployeeID = Convert.ToInt32(dr["EmployeeID"]);
+                    order.ShipAddress = dr["ShipAddress"].ToString();
+                    order.ShipName = dr["ShipName"].ToString();
+                    order.ShipCity = dr["ShipCity"].ToString();
+                    order.ShipVia = Convert.ToInt32(dr["ShipVia"]);
+                    orders.Add(order);
 
                 }
 
@@ -108,7 +108,7 @@ namespace TALLENEX.GalveVo.UI
                 Conn.Close();
 
             }
-            return ax;
+            return orders;
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace TALLENEX.GalveVo.UI
         /// </summary>
         public List<test1> GetTest3(int compViewid)
         {
-            List<test1> ax = new List<test1>();
+            List<test1> viewValues = new List<test1>();
 
             if (compViewid != 0)
             {
@@ -161,22 +161,22 @@ namespace TALLENEX.GalveVo.UI
 
                 foreach (DataRow dr in sqlData.Tables[0].Rows)
                 {
-                    test1 axy = new test1();
-                    axy.composition_view_value_id = Convert.ToInt32(dr["composition_view_value_id"]);
-                    axy.composition_view_id = Convert.ToInt32(dr["composition_view_id"]);
-                    axy.column_value = dr["column_value"].ToString();
-                    axy.column_order = Convert.ToInt32(dr["column_order"]);
-                    axy.column_name = dr["column_name"].ToString();
+                    test1 viewValue = new test1();
+                    viewValue.composition_view_value_id = Convert.ToInt32(dr["composition_view_value_id"]);
+                    viewValue.composition_view_id = Convert.ToInt32(dr["composition_view_id"]);
+                    viewValue.column_value = dr["column_value"].ToString();
+                    viewValue.column_order = Convert.ToInt32(dr["column_order"]);
+                    viewValue.column_name = dr["column_name"].ToString();
                     // A NULL bucket_id or column_order throws in Convert.ToInt32, so those columns
                     // must be populated for every row of the view.
-                    axy.bucket_id = Convert.ToInt32(dr["bucket_id"]);
-                    ax.Add(axy);
+                    viewValue.bucket_id = Convert.ToInt32(dr["bucket_id"]);
+                    viewValues.Add(viewValue);
 
                 }
 
 
             }
-            return ax;
+            return viewValues;
         }
 
         #endregion

@@ -11,9 +11,9 @@ namespace TALLENEX.GalveVo.UI
         public Menu() { }
 
         /// <summary>
-        /// The LastNood argument sets LastNode; TabName is not set here.
+        /// The LastNode argument sets LastNode; TabName is not set here.
         /// </summary>
-        public Menu(int MenuId, int ParentId, int MenuOrder, string MenuName, string MenuIcon, int TabId, bool FirstNode, bool LastNood)
+        public Menu(int MenuId, int ParentId, int MenuOrder, string MenuName, string MenuIcon, int TabId, bool FirstNode, bool LastNode)
         {
           this.ParentId = ParentId;
           this.MenuOrder = MenuOrder;
@@ -22,7 +22,7 @@ namespace TALLENEX.GalveVo.UI
           this.MenuIcon = MenuIcon;
           this.TabId = TabId;
           this.FirstNode = FirstNode;
-          this.LastNode = LastNood;
+          this.LastNode = LastNode;
         }
 
         public int MenuId { get; set; }

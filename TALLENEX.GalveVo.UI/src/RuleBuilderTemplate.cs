@@ -824,16 +824,16 @@ namespace TALLENEX.GalveVo.UI
                         // and newlines with spaces before encoding, so the list fits on one line
                         // inside the ruleclick string argument.
                         actionParamText = actionParamText.Replace("'", "%27");
-                        string xlevale = string.Empty;
+                        string severityName = string.Empty;
                         // The action parameters are read by position: index 0 is shown as written
                         // and index 1 is parsed as an int and shown as its ExceptionSeverity name.
                         // Any action that has parameters must have at least two, or the indexer
                         // throws. Index 1 must also be numeric text, or Convert.ToInt32 throws.
                         if ((condRuleCond.FirstTrueAction.Parameters[1].Text ?? "") != "")
                         {
-                            xlevale = Enum.GetName(typeof(ExceptionSeverity), Convert.ToInt32(condRuleCond.FirstTrueAction.Parameters[1].Text));
+                            severityName = Enum.GetName(typeof(ExceptionSeverity), Convert.ToInt32(condRuleCond.FirstTrueAction.Parameters[1].Text));
                         }
-                        actionParmList = "(" + condRuleCond.FirstTrueAction.Parameters[0].Text + "," + xlevale + ")";
+                        actionParmList = "(" + condRuleCond.FirstTrueAction.Parameters[0].Text + "," + severityName + ")";
                         if (entryElement == "TRUEACTION")
                         {
                             actionParamText = actionParamText.Replace("\n", " ");
@@ -950,15 +950,15 @@ namespace TALLENEX.GalveVo.UI
                         }
 
                         actionParamText = actionParamText.Replace("'", "%27");
-                        string xlevale = string.Empty;
+                        string severityName = string.Empty;
                         // Same positional rule as the true action: index 0 is shown as text and
                         // index 1 becomes an ExceptionSeverity name, so at least two parameters
                         // are required once any are present.
                         if ((condRuleCond.FirstFalseAction.Parameters[1].Text ?? "") != "")
                         {
-                            xlevale = Enum.GetName(typeof(ExceptionSeverity), Convert.ToInt32(condRuleCond.FirstFalseAction.Parameters[1].Text));
+                            severityName = Enum.GetName(typeof(ExceptionSeverity), Convert.ToInt32(condRuleCond.FirstFalseAction.Parameters[1].Text));
                         }
-                        actionParmList = "(" + condRuleCond.FirstFalseAction.Parameters[0].Text + "," + xlevale + ")";
+                        actionParmList = "(" + condRuleCond.FirstFalseAction.Parameters[0].Text + "," + severityName + ")";
 
                         if (entryElement == "FALSEACTION")
                         {

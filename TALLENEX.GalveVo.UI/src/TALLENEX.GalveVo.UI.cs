@@ -111,8 +111,8 @@ namespace TALLENEX.GalveVo.UI {
 								cVInstance = SessionCommon.CompositionRule;
 							}
 							else {
-								TALLENEX.GalveVo.Framework.LogicEngine.LogicEngineAdmin aegine = new TALLENEX.GalveVo.Framework.LogicEngine.LogicEngineAdmin(this.ConnectionString);
-								cVInstance = new TALLENEX.GalveVo.Service.Composition.LogicRules.CompositionRule(aegine.GetRuleByAlternateId(Convert.ToInt32(this.hdnControl.Get("CVID"))));
+								TALLENEX.GalveVo.Framework.LogicEngine.LogicEngineAdmin engineAdmin = new TALLENEX.GalveVo.Framework.LogicEngine.LogicEngineAdmin(this.ConnectionString);
+								cVInstance = new TALLENEX.GalveVo.Service.Composition.LogicRules.CompositionRule(engineAdmin.GetRuleByAlternateId(Convert.ToInt32(this.hdnControl.Get("CVID"))));
 							}
 							int colIndex = (Convert.ToInt32(this.hdnControl.Get("colID")) - 1);
 							int ruleID = cVInstance.Columns[colIndex].ColumnRuleEntry.RuleId;
@@ -217,15 +217,15 @@ namespace TALLENEX.GalveVo.UI {
 			if (cbParams.ContainsKey("type")) {
 				DevExpress.Web.ASPxMenu.ASPxMenu menu = ((DevExpress.Web.ASPxMenu.ASPxMenu)(this.cbpMenu.FindControl("mnuToolbar")));
 				if ((menu != null)) {
-					DevExpress.Web.ASPxEditors.ASPxButton mta = ((DevExpress.Web.ASPxEditors.ASPxButton)(menu.Items[2].FindControl("btnEdit")));
+					DevExpress.Web.ASPxEditors.ASPxButton editButton = ((DevExpress.Web.ASPxEditors.ASPxButton)(menu.Items[2].FindControl("btnEdit")));
 					if ((TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.RuleType.Reference 
 								== ((TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.RuleType)(System.Enum.Parse(typeof(TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.RuleType), 
 										System.Enum.GetName(typeof(TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.RuleType), 
 											Convert.ToInt32(cbParams["type"]))))))) {
-						mta.Enabled = false;
+						editButton.Enabled = false;
 					}
 					else {
-						mta.Enabled = true;
+						editButton.Enabled = true;
 					}
 				}
 			}

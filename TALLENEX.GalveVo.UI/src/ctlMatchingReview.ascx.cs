@@ -397,9 +397,9 @@ namespace TALLENEX.GalveVo.UI
                     var nodes = ruleTree.GetVisibleNodes();
                     // Level 1 nodes are entities, matched by EntityId. Only visible nodes are
                     // searched.
-                    var matchingured = nodes.Where(w => w.Level == 1 && (long)w.GetValue("EntityId") == _activeMatchingRule.EntityId);
-                    matchingured.FirstOrDefault().Expanded = true;
-                    var children = matchingured.FirstOrDefault().ChildNodes.Cast<TreeListNode>();
+                    var entityNodes = nodes.Where(w => w.Level == 1 && (long)w.GetValue("EntityId") == _activeMatchingRule.EntityId);
+                    entityNodes.FirstOrDefault().Expanded = true;
+                    var children = entityNodes.FirstOrDefault().ChildNodes.Cast<TreeListNode>();
                     // All is used for its side effects: the lambda returns true, so every
                     // same-named child under the entity is selected and focused.
                     children.Where(w => w.Level == 2 && w.GetValue("RuleName").ToString() == _activeMatchingRule.RuleName)
@@ -490,9 +490,9 @@ namespace TALLENEX.GalveVo.UI
                             // Tree reselection only; unlike MatchingCallBack, this does not touch
                             // session or reload view content.
                             var nodes = ruleTree.GetVisibleNodes();
-                            var matchingured = nodes.Where(w => w.Level == 1 && (long)w.GetValue("EntityId") == _activeMatchingRule.EntityId);
-                            matchingured.FirstOrDefault().Expanded = true;
-                            var children = matchingured.FirstOrDefault().ChildNodes.Cast<TreeListNode>();
+                            var entityNodes = nodes.Where(w => w.Level == 1 && (long)w.GetValue("EntityId") == _activeMatchingRule.EntityId);
+                            entityNodes.FirstOrDefault().Expanded = true;
+                            var children = entityNodes.FirstOrDefault().ChildNodes.Cast<TreeListNode>();
                             children.Where(w => w.Level == 2 && w.GetValue("RuleName").ToString() == _activeMatchingRule.RuleName)
                                     .All(a => { a.Selected = true; a.Focus(); return true; }
                                     );

@@ -358,8 +358,8 @@ namespace TALLENEX.GalveVo.UI
 
             ASPxTimeEdit startTime = (ASPxTimeEdit)ImportAcqSchedule.FindControl("GetFileGroupBox").FindControl("timeEditStart");
             DateTime endTime = DateTime.Parse(startTime.Text);
-            int sintertotal = Convert.ToInt32(txtInterval.Text) * Convert.ToInt32(txtRetry.Text);
-            endTime = endTime.AddMinutes(sintertotal);
+            int totalMinutes = Convert.ToInt32(txtInterval.Text) * Convert.ToInt32(txtRetry.Text);
+            endTime = endTime.AddMinutes(totalMinutes);
             ASPxLabel endTimeHolder = (ASPxLabel)ImportAcqSchedule.FindControl("GetFileGroupBox").FindControl("cbpRefreshEndTime").FindControl("timeEditEnd");
             endTimeHolder.Text = endTime.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
         }
@@ -567,8 +567,8 @@ namespace TALLENEX.GalveVo.UI
                                 ASPxLabel endTimeHolder = (ASPxLabel)ImportAcqSchedule.FindControl("GetFileGroupBox").FindControl("cbpRefreshEndTime").FindControl("timeEditEnd");
                                 string endTime = "";
                                 DateTime start = DateTime.Parse(t.StartTime.TrimEnd(new char[] { }));
-                                int sintertotal = t.Interval * t.Retries;
-                                endTime = start.AddMinutes(sintertotal).ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+                                int totalMinutes = t.Interval * t.Retries;
+                                endTime = start.AddMinutes(totalMinutes).ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                                 endTimeHolder.Text = endTime;
                             }
                             ASPxCheckBox chkDaylight = (ASPxCheckBox)ImportAcqSchedule.FindControl("chkDaylightSave");
@@ -958,8 +958,8 @@ namespace TALLENEX.GalveVo.UI
                                     {
                                         txtRetry.Text = "0";
                                     }
-                                    int sintertotal = Convert.ToInt32(txtInterval.Text) * Convert.ToInt32(txtRetry.Text);
-                                    endtime = endtime.AddMinutes(sintertotal);
+                                    int totalMinutes = Convert.ToInt32(txtInterval.Text) * Convert.ToInt32(txtRetry.Text);
+                                    endtime = endtime.AddMinutes(totalMinutes);
 
                                     if (endtime > loadBeforeT)
                                     {

@@ -398,8 +398,8 @@ namespace TALLENEX.GalveVo.UI
                     if (currselected.Count > 0)
 					{
 						int currentruleid = (Convert.ToInt32(currselected[currselected.Count - 1]));
-						var COndrule = new ConditionalRule(logicEngineAdmin.GetRuleByAlternateId(currentruleid));
-						logicEngineAdmin.DeleteRule(COndrule.MasterRuleId);
+						var conditionalRule = new ConditionalRule(logicEngineAdmin.GetRuleByAlternateId(currentruleid));
+						logicEngineAdmin.DeleteRule(conditionalRule.MasterRuleId);
 						Session["condRule"] = null;
 						Session["condRuleOtherInfo"] = null;
 						//refresh the rules grid
