@@ -37,8 +37,7 @@ namespace TALLENEX.GalveVo.UI
                 IncludeAttributeLevel = includeAttributeLevel
             };
 
-            Framework.Metadata.Service.MetadataService sc = new Framework.Metadata.Service.MetadataService();
-            return sc.GetBranch(request).Nodes;
+            return new Framework.Metadata.Service.MetadataService().GetBranch(request).Nodes;
         }
 
         /// <summary>

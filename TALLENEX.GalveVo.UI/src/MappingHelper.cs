@@ -296,8 +296,7 @@ namespace TALLENEX.GalveVo.UI
         public List<MappingRuleSet> GetAllRuleSets()
         {
             var request = new GetAllRuleSetsRequest();
-            var output = new MappingService().GetAllRuleSets(request);
-            return output.MappingRuleSets;
+            return new MappingService().GetAllRuleSets(request).MappingRuleSets;
         }
 
         public MappingRuleSet GetRuleSetById(long ruleSetId)

@@ -372,8 +372,7 @@ namespace TALLENEX.GalveVo.UI {
 					SessionCommon.SimpleRuleEntry = newEntry;
 					break;
 				case "ENTRYLEVEL":
-					TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType entryType = ruleType;
-					switch (entryType) {
+					switch (ruleType) {
 						case TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.ParameterType.RuleReference:
 							if ((cbParams["subrulevalue"].ToString() == "reset")) {
 								newEntry = new TALLENEX.GalveVo.Framework.LogicEngine.RuleEntry();

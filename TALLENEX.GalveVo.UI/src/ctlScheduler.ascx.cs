@@ -526,8 +526,7 @@ namespace TALLENEX.GalveVo.UI
                                 if (t.StartTime.Length > 0)
                                 {
                                     DateTime storedstart = DateTime.Parse(_starttime);
-                                    string formatstart = "HH:mm";
-                                    _starttime = storedstart.ToString(formatstart, System.Globalization.CultureInfo.InvariantCulture);
+                                    _starttime = storedstart.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                                     startTime.Text = _starttime;
                                 }
                             }
@@ -552,8 +551,7 @@ namespace TALLENEX.GalveVo.UI
                                     if (t.LoadTime.Length > 0)
                                     {
                                         DateTime storedLoadTime = DateTime.Parse(_loadTime);
-                                        string formatLoadTime = "HH:mm";
-                                        _loadTime = storedLoadTime.ToString(formatLoadTime, System.Globalization.CultureInfo.InvariantCulture);
+                                        _loadTime = storedLoadTime.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                                         loadTimeBox.Text = _loadTime;
                                     }
                                 }

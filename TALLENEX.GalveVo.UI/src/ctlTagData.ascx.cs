@@ -70,8 +70,7 @@ namespace TALLENEX.GalveVo.UI
             // Locked tag types are included so that an existing tag whose type is locked still
             // shows its type.
             request.IncludeLocked = true;
-            var allTagTypesResponse = tagTypesManager.GetAllTagTypes(request);
-            return allTagTypesResponse.TagTypes;
+            return tagTypesManager.GetAllTagTypes(request).TagTypes;
         }
         protected void tagtypeAndDataPanel_Callback(object sender, CallbackEventArgsBase e)
         {

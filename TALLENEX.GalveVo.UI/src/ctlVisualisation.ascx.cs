@@ -829,8 +829,7 @@ namespace TALLENEX.GalveVo.UI
                 return false;
             }
             var selectedColumns = lbChosen.Items.Cast<ListEditItem>().Select(s => s.Value.ToString()).ToList();
-            int c = selectedColumns.Count;
-            return c > 0;
+            return selectedColumns.Count > 0;
         }
 
         protected void BindGridView()

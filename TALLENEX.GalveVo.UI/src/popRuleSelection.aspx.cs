@@ -313,13 +313,11 @@ namespace TALLENEX.GalveVo.UI
             cboContext.DataBind();
             if (Request.QueryString["subprocess"] == "Composition")
             {
-                string cbotext = "Composition";
-                (cboContext).SelectedIndex = (cboContext.Items.FindByText(cbotext)).Index;
+                (cboContext).SelectedIndex = (cboContext.Items.FindByText("Composition")).Index;
             }
             else if (Request.QueryString["subprocess"] == "FeedMapping")
             {
-                string cbotext1 = "Mapping";
-                (cboContext).SelectedIndex = (cboContext.Items.FindByText(cbotext1)).Index;
+                (cboContext).SelectedIndex = (cboContext.Items.FindByText("Mapping")).Index;
             }
             else
             {
@@ -479,8 +477,7 @@ namespace TALLENEX.GalveVo.UI
                 
                 BuildRuleCondLogic(parentid, proc, ruleid, ruletype, subruleid, subrulevalue, subruletype, paramCount, paramno, elseDefault, ruleentryposition, originalprocess);
 
-                int ruleid1 = Convert.ToInt32(Session["SelConditionRuleId"]);
-                LoadComplexRuleDetails(ruleid1);
+                LoadComplexRuleDetails(Convert.ToInt32(Session["SelConditionRuleId"]));
 			}
             else if (Parms.ContainsKey("addbefore"))
             {
