@@ -175,7 +175,7 @@ namespace TALLENEX.GalveVo.UI
                                             // Grid selections are captured only when leaving the
                                             // summary view. Coming from another view keeps the
                                             // bucket ids already in session.
-                                            if (mView.ActiveViewIndex == 0)
+                                            if (mView.ActiveViewIndex == (int)Views.Summary)
                                             {
                                                 var selectedBuckets = summaryGrid.GetSelectedFieldValues("bucket_id");
                                                 if (selectedBuckets != null)
@@ -186,25 +186,25 @@ namespace TALLENEX.GalveVo.UI
                                                 }
                                             }
 
-                                            Session[ActiveViewIndexKey] = 1;
-                                            mView.ActiveViewIndex = 1;
+                                            Session[ActiveViewIndexKey] = (int)Views.Detail;
+                                            mView.ActiveViewIndex = (int)Views.Detail;
                                         }
                                         else
                                         {
-                                            mView.ActiveViewIndex = 3;
-                                            Session[ActiveViewIndexKey] = 3;
+                                            mView.ActiveViewIndex = (int)Views.MatchingSetup;
+                                            Session[ActiveViewIndexKey] = (int)Views.MatchingSetup;
                                         }
                                         break;
                                     case "summary":
                                         if (_activeRule.MatchRules != null && _activeRule.MatchRules.Count > 0)
                                         {
-                                            mView.ActiveViewIndex = 0;
-                                            Session[ActiveViewIndexKey] = 0;
+                                            mView.ActiveViewIndex = (int)Views.Summary;
+                                            Session[ActiveViewIndexKey] = (int)Views.Summary;
                                         }
                                         else
                                         {
-                                            mView.ActiveViewIndex = 3;
-                                            Session[ActiveViewIndexKey] = 3;
+                                            mView.ActiveViewIndex = (int)Views.MatchingSetup;
+                                            Session[ActiveViewIndexKey] = (int)Views.MatchingSetup;
                                         }
                                         break;
                                     case "makebreak":
@@ -254,12 +254,12 @@ namespace TALLENEX.GalveVo.UI
                                             _bucketRowEntity = Session[MakeAndBreakBucketEntityOfInterestKey] as LightEntity;
                                             _detailBucketRow = Session[DetailBucketRowKey] as LightBucketRow;
                                         }
-                                        Session[ActiveViewIndexKey] = 2;
-                                        mView.ActiveViewIndex = 2;
+                                        Session[ActiveViewIndexKey] = (int)Views.MakeAndBreak;
+                                        mView.ActiveViewIndex = (int)Views.MakeAndBreak;
                                         break;
                                     case "setup":
-                                        Session[ActiveViewIndexKey] = 3;
-                                        mView.ActiveViewIndex = 3;
+                                        Session[ActiveViewIndexKey] = (int)Views.MatchingSetup;
+                                        mView.ActiveViewIndex = (int)Views.MatchingSetup;
                                         break;
                                 }
 
@@ -283,7 +283,7 @@ namespace TALLENEX.GalveVo.UI
 
                                 // Loading always starts in the summary view unless it is sent to
                                 // setup below.
-                                mView.ActiveViewIndex = (mView.ActiveViewIndex == 0) ? mView.ActiveViewIndex : 0;
+                                mView.ActiveViewIndex = (mView.ActiveViewIndex == (int)Views.Summary) ? mView.ActiveViewIndex : (int)Views.Summary;
 
                                 var treeNode = ruleTree.FindNodeByKeyValue(arguments["load"]);
                                 EnsureNode(treeNode);
@@ -332,7 +332,7 @@ namespace TALLENEX.GalveVo.UI
                                 // shown.
                                 if (_activeRule.MatchRules == null || _activeRule.MatchRules.Count == 0)
                                 {
-                                    mView.ActiveViewIndex = 3;
+                                    mView.ActiveViewIndex = (int)Views.MatchingSetup;
                                 }
 
                                 // Loading a rule drops summary data, selected buckets and match
@@ -416,7 +416,7 @@ namespace TALLENEX.GalveVo.UI
                     // Same setup fallback as on load, for a rule without match rules.
                     if (_activeRule.MatchRules == null || _activeRule.MatchRules.Count == 0)
                     {
-                        mView.ActiveViewIndex = 3;
+                        mView.ActiveViewIndex = (int)Views.MatchingSetup;
                     }
 
                     // Same session reset as on load, so a reload starts from a clean summary.
