@@ -530,11 +530,11 @@ namespace TALLENEX.GalveVo.UI
                             {
                                 // 0 turns the issues-only filter on and 1 turns it off. Any other
                                 // number keeps the current filter but still reloads the grid.
-                                case 0: //show only
+                                case (int)IssuesFilter.OnlyMatchingIssues: //show only
                                     this.Session[IsOnlyIssuesKey] = true;
                                     _showIssuesOnly = true;
                                     break;
-                                case 1:
+                                case (int)IssuesFilter.AllIssues:
                                     this.Session[IsOnlyIssuesKey] = false;
                                     _showIssuesOnly = false;
                                     break;
