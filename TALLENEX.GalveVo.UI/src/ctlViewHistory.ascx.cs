@@ -378,7 +378,7 @@ namespace TALLENEX.GalveVo.UI
                     else
                     {
                         int condId = Int32.Parse(dt.Rows[0]["conditional_rule_version_id"].ToString());
-                        ShowRuleDetails2(ruleId, condId);
+                        ShowRuleDetails(ruleId, condId);
                     }
                 }
             }
@@ -430,7 +430,7 @@ namespace TALLENEX.GalveVo.UI
                     else
                     {
                         int condId = Convert.ToInt32(rule["conditional_rule_version_id"]);
-                        ShowRuleDetails2(ruleId, condId);
+                        ShowRuleDetails(ruleId, condId);
                     }
                 }
             }
@@ -509,7 +509,7 @@ namespace TALLENEX.GalveVo.UI
             }
         }
 
-        private void ShowRuleDetails2(int ruleId, int condId)
+        private void ShowRuleDetails(int ruleId, int condId)
         {
             LogicEngineAdmin a = new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
             // try if this was a conditional rule
