@@ -569,21 +569,21 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
 
         public void AddFilteringByTaggingInformation(long tagRuleId)
         {
-            TagDataTable staggingTable = new TagDataTable("tag_data");
-            _selectQuery.AddJoin(FocusEntity.Entity.PrimaryKeyAttributes[0].ToQueryAttribute(FocusEntity), staggingTable.RowIDColumn);
-            Criteria taggingCriteria = new MatchCriteria(staggingTable, "tag_rule_id", ComparisonOperatorType.Equals, tagRuleId);
+            TagDataTable tagDataTable = new TagDataTable("tag_data");
+            _selectQuery.AddJoin(FocusEntity.Entity.PrimaryKeyAttributes[0].ToQueryAttribute(FocusEntity), tagDataTable.RowIDColumn);
+            Criteria taggingCriteria = new MatchCriteria(tagDataTable, "tag_rule_id", ComparisonOperatorType.Equals, tagRuleId);
             _selectQuery.AddCriteria(taggingCriteria);
         }
 
         public void AddFilteringByTaggingData(string tagData)
         {
 
-            TagDataTable staggingTable = new TagDataTable("tag_data");
+            TagDataTable tagDataTable = new TagDataTable("tag_data");
             Table taggingRuleTable = new Table("tag_rule", "tag_rule", "adm");
             Table taggingTable = new Table("tag", "tag", "adm");
 
-            _selectQuery.AddJoin(FocusEntity.Entity.PrimaryKeyAttributes[0].ToQueryAttribute(FocusEntity), staggingTable.RowIDColumn);
-            _selectQuery.AddJoin(JoinType.Join, staggingTable, "tag_rule_id", ComparisonOperatorType.Equals, taggingRuleTable, "tag_rule_id");
+            _selectQuery.AddJoin(FocusEntity.Entity.PrimaryKeyAttributes[0].ToQueryAttribute(FocusEntity), tagDataTable.RowIDColumn);
+            _selectQuery.AddJoin(JoinType.Join, tagDataTable, "tag_rule_id", ComparisonOperatorType.Equals, taggingRuleTable, "tag_rule_id");
             _selectQuery.AddJoin(JoinType.Join, taggingRuleTable, "tag_id", ComparisonOperatorType.Equals, taggingTable, "tag_id");
 
             Criteria taggingCriteria = new MatchCriteria(taggingTable, "tag_data", ComparisonOperatorType.Equals, tagData);
