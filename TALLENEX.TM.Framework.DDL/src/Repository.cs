@@ -166,7 +166,7 @@ namespace TALLENEX.TM.Framework.DDL
                     {
                         // With no connection string, this reuses the metadata data context's own
                         // connection, so queries run against the metadata store.
-                        _connection = (System.Data.SqlClient.SqlConnection)((System.Data.Linq.DataContext)_ddl.DataContext).Connection;
+                        _connection = (System.Data.SqlClient.SqlConnection)_ddl.DataContext.Connection;
                     }
                     else
                     {

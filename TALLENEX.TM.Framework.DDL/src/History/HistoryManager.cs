@@ -74,7 +74,7 @@ namespace TALLENEX.TM.Framework.DDL.History
 
 			// The versioning procedure is used only when the caller allows it and the master (or
 			// its fact entity) supports row versioning; otherwise the plain save procedure runs.
-			if (BulkUpdateManager.ShouldUseRowVersioning((_historyEntity.MasterEntity.FactEntity ?? (_historyEntity.MasterEntity as Entity)).FullyQualifiedDatabaseObjectName, new SqlConnection(DDLService.GetDefaultConnectionString()), null) && useRowVersioning != false)
+			if (BulkUpdateManager.ShouldUseRowVersioning((_historyEntity.MasterEntity.FactEntity ?? _historyEntity.MasterEntity).FullyQualifiedDatabaseObjectName, new SqlConnection(DDLService.GetDefaultConnectionString()), null) && useRowVersioning != false)
 			{
 				commandName = string.Format("[{0}].[{1}]",
 				_historyEntity.Schema.FullyQualifiedDatabaseObjectName,
