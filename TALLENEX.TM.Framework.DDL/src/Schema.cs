@@ -617,9 +617,8 @@ namespace TALLENEX.TM.Framework.DDL
         public void ThrowIfDuplicateEntityLabel(long entityId, string newLabel)
         {
             // Do not allow entity names to overlap within the same schema
-            var entity = new List<Entity>(Entities).Exists
-                (a => a.ID != entityId && a.EntityLabel == newLabel);
-            if (entity)
+            if (new List<Entity>(Entities).Exists
+                (a => a.ID != entityId && a.EntityLabel == newLabel))
             {
                 throw new ApplicationException("The entity name specified already exists.");
             }

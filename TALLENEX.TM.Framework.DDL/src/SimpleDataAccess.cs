@@ -467,9 +467,7 @@ namespace TALLENEX.TM.Framework.DDL
         {
             string connString = System.Configuration.ConfigurationManager.ConnectionStrings[connectionName].ConnectionString;
 
-            SqlConnection test = new SqlConnection(connString);
-
-            return new _Connection() { dbConnection = test };
+            return new _Connection() { dbConnection = new SqlConnection(connString) };
 
         }
 
