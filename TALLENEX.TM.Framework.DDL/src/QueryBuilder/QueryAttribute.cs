@@ -143,8 +143,8 @@ namespace TALLENEX.TM.Framework.DDL.QueryBuilder
                     outputParameters[2] = attributeAlias;
                     // With precision 18 and scale 4 this yields CAST([e].[Price] as DECIMAL(18,4))
                     // [Price].
-                    outputParameters[3] = Attribute.Precision ?? 38;
-                    outputParameters[4] = Attribute.Scale ?? 10;
+                    outputParameters[3] = Attribute.Precision ?? TALLENEX.TM.Framework.Metadata.Repository._attribute.DEFAULT_NUMERIC_PRECISION;
+                    outputParameters[4] = Attribute.Scale ?? TALLENEX.TM.Framework.Metadata.Repository._attribute.DEFAULT_NUMERIC_SCALE;
                     sql = string.Format(outputFormat, outputParameters);
                     break;
 
