@@ -208,12 +208,12 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                         _mdmManager.DDLObjectManager,
                         false);
 
-            Schema dLLSchema = _mdmManager.AddSchema(schemaName, historyScemaTypes);
+            Schema ddlSchema = _mdmManager.AddSchema(schemaName, historyScemaTypes);
 
             _mdmManager.OpenSchema(schemaName);
 
-            this.AddHistoryLogEntity(dLLSchema);
-            return dLLSchema;
+            this.AddHistoryLogEntity(ddlSchema);
+            return ddlSchema;
         }
 
         public Microsoft.SqlServer.Management.Smo.Schema CreateSchema(Schema schema, String owner)

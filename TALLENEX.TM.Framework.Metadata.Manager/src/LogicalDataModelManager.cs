@@ -339,11 +339,11 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
         public override Relationship CopyRelationship(Relationship relationship, Schema toSchema)
         {
-            // Despite its name, this local holds the child entity; the copy is matched by entity
-            // and attribute names in the target schema, which must already contain them.
-            Entity parent = relationship.ChildEntity;
+            // The copy is matched by entity and attribute names in the target schema, which must
+            // already contain them.
+            Entity child = relationship.ChildEntity;
             Entity parentNew = toSchema.Entities[relationship.ParentEntity.Name];
-            Entity childNew = toSchema.Entities[parent.Name];
+            Entity childNew = toSchema.Entities[child.Name];
             Attribute childAttNew = childNew.Attributes[relationship.ChildAttribute.Name];
             Relationship returnValue = AddRelationship(parentNew, childAttNew);
             if (relationship.AssociateRelationship != null)
@@ -1106,7 +1106,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
             // Default row id and external reference columns are added only when the table has no
             // primary key of its own.
-            var liquidPDS = AddEntity(table.Name.ToDatabaseObjectName(), primaryKeyColumn == null, false, primaryKeyColumn == null);
+            var entity = AddEntity(table.Name.ToDatabaseObjectName(), primaryKeyColumn == null, false, primaryKeyColumn == null);
 
 			// These are reused across columns and passed by ref, so a value left by one column can
 			// carry over to the next if not reset.
@@ -1122,7 +1122,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 					var name = c.Name;
 					if (c.InPrimaryKey)
 					{
-						Attribute rowIdAttribute = AddAttribute(liquidPDS, c.Name, false, false, DataTypeEnum.Number, null, null, null);
+						Attribute rowIdAttribute = AddAttribute(entity, c.Name, false, false, DataTypeEnum.Number, null, null, null);
 						rowIdAttribute.IsIdentity = c.Identity;
 						rowIdAttribute.IsPrimary = true;
 
@@ -1131,14 +1131,14 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 						name = "source_" + name;
 					}
 					mr._attribute.GetDataTypeProperties(c.DataType, ref precision, ref columnLength, ref scale);
-                    var attribute = AddAttribute(liquidPDS, name, !c.Nullable, IsColumnInUniqueKey(c), (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), precision, columnLength, scale);
+                    var attribute = AddAttribute(entity, name, !c.Nullable, IsColumnInUniqueKey(c), (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), precision, columnLength, scale);
 					attribute.IsExternalReference = c.InPrimaryKey;
 				}
 			}
 
 			if (withRelationships)
 			{
-				CreateRelationshipMetaData(table, liquidPDS);
+				CreateRelationshipMetaData(table, entity);
 			}
 
 			int? childPrecision = null;
@@ -1146,7 +1146,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 			int? childScale = null;
 			foreach (Table childAttributeGroupTable in GetChildAttributeGroupTables(table))
 			{
-                var attributeGroupLiquidSys = AddAttributeGroup(liquidPDS, childAttributeGroupTable.Name.ToDatabaseObjectName());
+                var attributeGroup = AddAttributeGroup(entity, childAttributeGroupTable.Name.ToDatabaseObjectName());
 				Column fk = GetPrimaryForeignKey(childAttributeGroupTable);
 				foreach (Column c in childAttributeGroupTable.Columns)
 				{
@@ -1155,12 +1155,12 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 					if (fk != c)
 					{
 						mr._attribute.GetDataTypeProperties(c.DataType, ref childPrecision, ref childColumnLength, ref childScale);
-						AddAttribute(attributeGroupLiquidSys, c.Name, !c.Nullable, false, (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), childPrecision, childColumnLength, childScale);
+						AddAttribute(attributeGroup, c.Name, !c.Nullable, false, (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), childPrecision, childColumnLength, childScale);
 					}
 				}
 			}
 
-			return liquidPDS;
+			return entity;
 		}
 
 		public Relationship CreateRelationshipMetaData(Table table, Entity entity)

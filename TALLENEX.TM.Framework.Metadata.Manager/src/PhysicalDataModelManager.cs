@@ -1432,11 +1432,11 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
                 foreach (Microsoft.SqlServer.Management.Smo.Column c in primaryKeyColumns) {
                     // Zero from SMO means the property does not apply, and it is stored as null.
                     long? maxLength = c.DataType.MaximumLength != 0 ? (long?)c.DataType.MaximumLength : null;
-                    long? precision = c.DataType.NumericScale != 0 ? (long?)c.DataType.NumericScale : null;
-                    long? scale = c.DataType.NumericPrecision != 0 ? (long?)c.DataType.NumericPrecision : null;
+                    long? scale = c.DataType.NumericScale != 0 ? (long?)c.DataType.NumericScale : null;
+                    long? precision = c.DataType.NumericPrecision != 0 ? (long?)c.DataType.NumericPrecision : null;
                     var attribute = AddAttribute(primaryKey, c.Name, !c.Nullable, false,
                                                  (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), _data_type.GetDataTypeName(c.DataType.SqlDataType), true),
-                                                 maxLength, scale, precision);
+                                                 maxLength, precision, scale);
                     attribute.IsPrimary = true;
                     attribute.IsIdentity = c.Identity;
                 }
@@ -1459,14 +1459,14 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
                             this._repository.Schemas[this._schema.SchemaName].Entities.SingleOrDefault(e => e.DatabaseObjectName == parentTableName);
                         if (parentEntity != null) {
                             int? maxLength = column.DataType.MaximumLength != 0 ? (int?)column.DataType.MaximumLength : null;
-                            int? precision = column.DataType.NumericScale != 0 ? (int?)column.DataType.NumericScale : null;
-                            int? scale = column.DataType.NumericPrecision != 0 ? (int?)column.DataType.NumericPrecision : null;
+                            int? scale = column.DataType.NumericScale != 0 ? (int?)column.DataType.NumericScale : null;
+                            int? precision = column.DataType.NumericPrecision != 0 ? (int?)column.DataType.NumericPrecision : null;
 
                             this.AddRelationship(parentEntity, entity, fc.Name, column.Name,
                                             !column.Nullable, (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), _data_type.GetDataTypeName(column.DataType.SqlDataType), true),
                                             (maxLength == null ? (long?)null : (long)maxLength),
-                                            (scale == null ? (long?)null : (long)scale),
-                                            (precision == null ? (long?)null : (long)precision));
+                                            (precision == null ? (long?)null : (long)precision),
+                                            (scale == null ? (long?)null : (long)scale));
                         }
                     }
                 }
@@ -1479,8 +1479,8 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
                 AttributeGroup fact = AddAttributeGroup(entity, string.Format("{0}_fact", entity.EntityName), true, false, false);
                 foreach (Microsoft.SqlServer.Management.Smo.Column c in otherColumns) {
                     long? maxLength = c.DataType.MaximumLength != 0 ? (long?)c.DataType.MaximumLength : null;
-                    long? precision = c.DataType.NumericScale != 0 ? (long?)c.DataType.NumericScale : null;
-                    long? scale = c.DataType.NumericPrecision != 0 ? (long?)c.DataType.NumericPrecision : null;
+                    long? scale = c.DataType.NumericScale != 0 ? (long?)c.DataType.NumericScale : null;
+                    long? precision = c.DataType.NumericPrecision != 0 ? (long?)c.DataType.NumericPrecision : null;
 
                     AddAttribute(
                         fact,
@@ -1488,7 +1488,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
                         !c.Nullable,
                         false,
                         (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), _data_type.GetDataTypeName(c.DataType.SqlDataType), true),
-                        maxLength, scale, precision);
+                        maxLength, precision, scale);
 
                 }
             }
