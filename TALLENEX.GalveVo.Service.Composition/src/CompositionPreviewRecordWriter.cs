@@ -120,9 +120,9 @@ namespace TALLENEX.GalveVo.Service.Composition
 
                 // Zero means take the column count from the first record; otherwise the given
                 // count is used.
-                int primaryKeyIndex = noOfColumns == 0 ? _composedRecords[0].Count : noOfColumns;
+                int columnCount = noOfColumns == 0 ? _composedRecords[0].Count : noOfColumns;
 
-                DataTable dataTable = GetDataTableStructure(primaryKeyIndex);
+                DataTable dataTable = GetDataTableStructure(columnCount);
 
                 for (int rowIndex = 0; rowIndex < _composedRecords.Count; rowIndex++)
                 {

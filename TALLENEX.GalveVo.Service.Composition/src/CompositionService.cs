@@ -701,14 +701,14 @@ namespace TALLENEX.GalveVo.Service.Composition
                 SortOrderType.Ascending);
 
             using (var command = new SqlCommand(query.ToString(), dal.Connection) { CommandTimeout = 0 })
-            using (var readerRuleVersion = command.ExecuteReader())
+            using (var reader = command.ExecuteReader())
             {
-                while (readerRuleVersion.Read())
+                while (reader.Read())
                 {
                     attributeNames.Add(new CompositionAttribute
                     {
-                        AttributeName = readerRuleVersion.GetString(readerRuleVersion.GetOrdinal(CompositionAttributeFieldName)),
-                        ColumnName = readerRuleVersion.GetString(readerRuleVersion.GetOrdinal(CompositionColumnNameField))
+                        AttributeName = reader.GetString(reader.GetOrdinal(CompositionAttributeFieldName)),
+                        ColumnName = reader.GetString(reader.GetOrdinal(CompositionColumnNameField))
                     });
                 }
             }
@@ -954,7 +954,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                         "AND v2.composition_view_id=@compositionViewId " +
                         "AND v1.create_date<v2.create_date";
 
-            var compositionVersionIds = new List<long>();
+            var compositionViewIds = new List<long>();
 
             using (var command = new SqlCommand(sql, connection) { CommandTimeout = 0 })
             {
@@ -965,12 +965,12 @@ namespace TALLENEX.GalveVo.Service.Composition
                 {
                     while (reader.Read())
                     {
-                        compositionVersionIds.Add(reader.GetInt64(reader.GetOrdinal("composition_view_id")));			
+                        compositionViewIds.Add(reader.GetInt64(reader.GetOrdinal("composition_view_id")));			
                     }
                 }
             }
 
-            return compositionVersionIds;
+            return compositionViewIds;
         }
 
         /// <summary>
@@ -1004,9 +1004,9 @@ namespace TALLENEX.GalveVo.Service.Composition
             {
                 // The composition id found for the view is what GetCompositionRule receives, and
                 // it is 0 when the view is unknown.
-                var selectedCompositionViewId = this.GetCompositionId(compositionViewId, dal.Connection);
-                var customerRuleManager = new CompositionRuleManager();
-                var compositionRule = customerRuleManager.GetCompositionRule((int)selectedCompositionViewId);
+                var compositionId = this.GetCompositionId(compositionViewId, dal.Connection);
+                var compositionRuleManager = new CompositionRuleManager();
+                var compositionRule = compositionRuleManager.GetCompositionRule((int)compositionId);
                 var sheetColumnName = compositionRule.Columns.Where(c => c.Name == columnName).First().CompositionAttributeName;
 
                 var compositionEntity = ddlService.Schemas[CompositionSchemaName].Entities.Where(e => e.EntityLabel == compositionRule.CompositionName).FirstOrDefault();
@@ -1083,8 +1083,8 @@ namespace TALLENEX.GalveVo.Service.Composition
         /// </returns>
         public CompositionRuleColumn GetCompositionDefaultColumn(long compositionViewId, SqlConnection connection)
         {
-            var customerRuleManager = new CompositionRuleManager();
-            var compositionRule = customerRuleManager.GetCompositionRule((int)this.GetCompositionId(compositionViewId, connection));
+            var compositionRuleManager = new CompositionRuleManager();
+            var compositionRule = compositionRuleManager.GetCompositionRule((int)this.GetCompositionId(compositionViewId, connection));
 
             return compositionRule.Columns.Where(c => c.IsPartOfRecordName == true).FirstOrDefault();
         }      
@@ -1120,8 +1120,8 @@ namespace TALLENEX.GalveVo.Service.Composition
             using (var dal = new SimpleDataAccess((SqlConnection)ddlService.DataContext.Connection))
             {
                 var compositionInfo = new CompositionInfoForManualException();
-                var customerRuleManager = new CompositionRuleManager();
-                var compositionRule = customerRuleManager.GetCompositionRule((int)this.GetCompositionId(compositionViewId, dal.Connection));
+                var compositionRuleManager = new CompositionRuleManager();
+                var compositionRule = compositionRuleManager.GetCompositionRule((int)this.GetCompositionId(compositionViewId, dal.Connection));
                 var compositionService = new CompositionCore();
 
                 compositionInfo.SourceRowId = sourceRowId;
@@ -1255,8 +1255,8 @@ namespace TALLENEX.GalveVo.Service.Composition
                     
             if (compositionViewIdAttribute != null)
             {
-                var bulkInsert = new SimpleBulkDelete();
-                bulkInsert.SqlBulkDelete(compositionEntity, compositionViewIdAttribute, compositionViewIdToDelete);
+                var bulkDelete = new SimpleBulkDelete();
+                bulkDelete.SqlBulkDelete(compositionEntity, compositionViewIdAttribute, compositionViewIdToDelete);
             }
         }
 

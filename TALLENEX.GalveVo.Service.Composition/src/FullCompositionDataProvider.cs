@@ -27,13 +27,13 @@ namespace TALLENEX.GalveVo.Service.Composition {
             CompositionRuleManager ruleManager = new CompositionRuleManager();
             // The required attribute sets decide which source attributes are fetched for each
             // bucket.
-            RequiredAttributesSets channeledRequiredAttributes = ruleManager.DetermineRequiredAttributes(compositionRule, _ddlInterface.DDLService);
+            RequiredAttributesSets requiredAttributes = ruleManager.DetermineRequiredAttributes(compositionRule, _ddlInterface.DDLService);
 
             // The full run passes the rule's own data sources and the caller's bucket limit and
             // paging arguments, with both preview flags set to false.
             return _ddlInterface.GetRelatedRecordsets(
                 focusEntityId,
-                channeledRequiredAttributes,
+                requiredAttributes,
                 compositionRule.Scopes,
                 maxBucketsToProcess,
                 compositionRule.DataSources,

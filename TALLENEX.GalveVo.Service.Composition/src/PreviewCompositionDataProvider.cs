@@ -38,13 +38,13 @@ namespace TALLENEX.GalveVo.Service.Composition {
             string[] otherSourcesMatchingQuality = _ddlInterface.ExpandQualities(compositionRule.OtherSourcesMatchingQuality);
 
             CompositionRuleManager ruleManager = new CompositionRuleManager();
-            RequiredAttributesSets channeledRequiredAttributes = ruleManager.DetermineRequiredAttributes(compositionRule, _ddlInterface.DDLService);
+            RequiredAttributesSets requiredAttributes = ruleManager.DetermineRequiredAttributes(compositionRule, _ddlInterface.DDLService);
 
             // The preview row count takes the place of maxBucketsToProcess, so the caller's bucket
             // limit is ignored.
             return _ddlInterface.GetRelatedRecordsets(
                 focusEntityId,
-                channeledRequiredAttributes,
+                requiredAttributes,
                 compositionRule.Scopes,
                 _numberOfPreviewRows,
                 _datasources,
