@@ -276,9 +276,9 @@ namespace TALLENEX.GalveVo.Service.Composition
                 #region set onward states to generate maps
 
                 StateMachineManagerService stateMachineService = new StateMachineManagerService();
-                // The default transition for 1 is the one this workflow step starts from, and it
-                // advances the queued exceptions.
-                StateTransition generateMapsTransition = StateTransitionHelper.GetDefaultStateTransition(1);
+                // The default transition of the composition exception context is the one this
+                // workflow step starts from, and it advances the queued exceptions.
+                StateTransition generateMapsTransition = StateTransitionHelper.GetDefaultStateTransition((long)ContextType.CompositionExceptionRaised);
 
                 #endregion
 

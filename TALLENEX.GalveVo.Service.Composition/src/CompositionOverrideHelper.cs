@@ -9,6 +9,7 @@ using TALLENEX.GalveVo.Framework.ContractModel.RulesExtension;
 using System.Data;
 using TALLENEX.GalveVo.Framework.LogicEngine;
 using TALLENEX.GalveVo.Framework.ContractModel.Override.DataTypes;
+using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
 using TALLENEX.GalveVo.Service.Override;
 
 namespace TALLENEX.GalveVo.Service.Composition
@@ -55,7 +56,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                 command.Parameters.Add("@active", SqlDbType.Bit).Value = true;
                 command.Parameters.Add("@today", SqlDbType.DateTime).Value = DateTime.Today;
                 command.Parameters.Add("@currentValue", SqlDbType.NVarChar).Value = currentValue;
-                command.Parameters.Add("@contextId", SqlDbType.BigInt).Value = 2L;
+                command.Parameters.Add("@contextId", SqlDbType.BigInt).Value = (long)ContextType.CompositionOverrideCreated;
 
                 using (SqlDataReader reader = command.ExecuteReader())
                 {
