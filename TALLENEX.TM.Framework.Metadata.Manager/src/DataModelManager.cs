@@ -91,7 +91,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
             {
                 // Only the history schema's Name is stored. On import it is looked up by that
                 // name, and a new history schema is created when none exists.
-                dt.Rows[0]["HistorySchema"] = (string)s.HistorySchema.Name;
+                dt.Rows[0]["HistorySchema"] = s.HistorySchema.Name;
             }
            
             filesDS.Tables.Add(dt);
@@ -951,7 +951,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
         public static void RebuildEntityIndexes(Entity e)
         {
             DDL.Repository r = e.Schema.Repository;
-            smoc.ServerConnection sc = new smoc.ServerConnection((SqlConnection)r.Connection);
+            smoc.ServerConnection sc = new smoc.ServerConnection(r.Connection);
             smo.Server s = new smo.Server(sc);
             smo.Database db = s.Databases[r.RepositoryName];
             smo.Table t = db.Tables[e.DatabaseObjectName, e.Schema.DatabaseObjectName];

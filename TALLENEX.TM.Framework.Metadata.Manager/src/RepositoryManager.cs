@@ -81,8 +81,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
         /// Repository :: Connect
         protected void Connect() {
 
-            // The repository's connection must be a SqlConnection, or this cast throws.
-            ServerConnection serverconnection = new ServerConnection((SqlConnection)_repository.Connection);
+            ServerConnection serverconnection = new ServerConnection(_repository.Connection);
             _server = new Server(serverconnection);
 
         }
