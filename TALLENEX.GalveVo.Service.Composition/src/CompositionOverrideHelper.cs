@@ -92,8 +92,7 @@ namespace TALLENEX.GalveVo.Service.Composition
             var calculateOverrideValueRequest = new CalculateOverrideValueRequest();
             calculateOverrideValueRequest.ExecutionEngine = executionEngine;
             calculateOverrideValueRequest.LogicRule = logicEngineAdmin.GetRuleByAlternateId(overrideRuleId);
-            var response = overrideService.CalculateOverrideValue(calculateOverrideValueRequest);
-            return response.Value;
+            return overrideService.CalculateOverrideValue(calculateOverrideValueRequest).Value;
         }
 
         /// <summary>

@@ -473,8 +473,7 @@ namespace TALLENEX.GalveVo.Service.Composition
 
         private void SetCompositionRule()
         {
-            var compRuleRule = _logicEngineAdmin.GetRuleByAlternateId(CompositionRuleId);
-            CompositionRule = new CompositionRule(compRuleRule);
+            CompositionRule = new CompositionRule(_logicEngineAdmin.GetRuleByAlternateId(CompositionRuleId));
         }
 
         private void SetCompositionRule(CompositionRule compRule)

@@ -1102,8 +1102,7 @@ namespace TALLENEX.GalveVo.Service.Composition
         /// </returns>
         public string GetValueByRowId(Entity compositionEntity, long compositionViewId, long sourceRowId, string attributeName, SimpleDataAccess dal)
         {
-            var compositionService = new CompositionCore();
-            return compositionService.GetValueByRowId(compositionEntity, compositionViewId, sourceRowId, attributeName, dal);
+            return new CompositionCore().GetValueByRowId(compositionEntity, compositionViewId, sourceRowId, attributeName, dal);
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace TALLENEX.GalveVo.Service.Composition
             {
                 _compositionEntity = ddlService.Schemas[CompositionSchemaName].Entities.Where(e => e.EntityLabel == compositionRule.CompositionName).FirstOrDefault();
             }
-            ExceptionBag bag = new ExceptionBag
+            return new ExceptionBag
             {
                 RuleId = 0,
                 CompositionId = compositionRule.RuleVersionId,
@@ -77,7 +77,6 @@ namespace TALLENEX.GalveVo.Service.Composition
                 CompositionViewId = compositionViewId,
                 User = userName
             };
-            return bag;
         }
 
         /// <summary>

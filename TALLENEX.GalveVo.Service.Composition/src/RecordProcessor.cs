@@ -99,8 +99,7 @@ namespace TALLENEX.GalveVo.Service.Composition
         {
             try
             {
-                var result = executionEngine.Execute(ruleEntry);
-                return Convert.ToString(result); 
+                return Convert.ToString(executionEngine.Execute(ruleEntry)); 
             }
  	        catch
             {
@@ -272,8 +271,7 @@ namespace TALLENEX.GalveVo.Service.Composition
                         appliedColumnValueRuleVersionId = _rulesCache.Get(column.ColumnRuleEntry.RuleId).RuleVersionId;
                     }
                     catch {
-                        var rule = GetLogicEngine().GetRuleByAlternateId(column.ColumnRuleEntry.RuleId);
-                        appliedColumnValueRuleVersionId = rule.RuleVersionId;
+                        appliedColumnValueRuleVersionId = GetLogicEngine().GetRuleByAlternateId(column.ColumnRuleEntry.RuleId).RuleVersionId;
                     }
                 }
                 // Runs after override resolution, so overridden values are formatted too.

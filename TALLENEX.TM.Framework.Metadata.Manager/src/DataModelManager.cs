@@ -60,8 +60,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
         public virtual bool ExportSchemaAsXML(string path)
         {
-            bool results = ExportSchemaAsXML(_schema, path);
-            return results;
+            return ExportSchemaAsXML(_schema, path);
         }
 
         public virtual DataSet GetSchemaAsDataSet(Schema s)
@@ -222,8 +221,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
         public virtual Schema ImportSchema(string path)
         {
             DataSet ds = LoadSchemaAsDataSet(path);
-            Schema s = ImportSchema(ds);
-            return s;
+            return ImportSchema(ds);
         }
         /// <summary>
         /// Merges a model from the DataSet into the schema of the same name. Existing objects keep

@@ -105,8 +105,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
         /// <returns></returns>
         public Relationship AddMasterRelationship(Relationship masterRelationship)
         {
-            Relationship historyRelationship = CopyRelationship(masterRelationship, _mdmManager.Schema);
-            return historyRelationship;
+            return CopyRelationship(masterRelationship, _mdmManager.Schema);
         }
 
         public Boolean RemoveEntity(Entity entity)
@@ -588,9 +587,8 @@ FROM         {3} e INNER JOIN
                 }
             }
 
-            string sql = String.Format(sqlTemplate, idAttribute, String.Join(", ", uaList.ToArray()),
+            return String.Format(sqlTemplate, idAttribute, String.Join(", ", uaList.ToArray()),
                 pEntity.FullyQualifiedDatabaseObjectName, entity.FullyQualifiedDatabaseObjectName, historyLatestViewName);
-            return sql;
         }
 
         protected View CreateHistoryLatestView(Entity entity, String historyLogLatestViewName)
@@ -944,26 +942,22 @@ FROM         {3} e INNER JOIN
 
         public Boolean DropRelationship(Relationship relationship)
         {
-            Boolean dRes = _mdmManager.DropRelationship(relationship);
-            return dRes;
+            return _mdmManager.DropRelationship(relationship);
         }
 
         public Boolean RemoveRelationship(Relationship relationship)
         {
-            Boolean dRes = _mdmManager.RemoveRelationship(relationship);
-            return dRes;
+            return _mdmManager.RemoveRelationship(relationship);
         }
 
         public Relationship CreateRelationship(Relationship relationship)
         {
-            Relationship cRes = _mdmManager.CreateRelationship(relationship);
-            return cRes;
+            return _mdmManager.CreateRelationship(relationship);
         }
 
         public Relationship AddRelationship(Entity parent, Attribute child)
         {
-            Relationship cRes = _mdmManager.AddRelationship(parent, child);
-            return cRes;
+            return _mdmManager.AddRelationship(parent, child);
         }
 
         public Schema OpenSchema(String schemaName)
@@ -1003,8 +997,7 @@ FROM         {3} e INNER JOIN
         
         public Boolean RemoveAttributeGroup(AttributeGroup attributeGroup)
         {
-            Boolean dropRes = _mdmManager.RemoveAttributeGroup(attributeGroup);
-            return dropRes;
+            return _mdmManager.RemoveAttributeGroup(attributeGroup);
         }
 
         public AttributeGroup AddAttributeGroup(Entity entity, String attributeGroupName)
@@ -1037,8 +1030,7 @@ FROM         {3} e INNER JOIN
 
         public Boolean RemoveAttribute(Attribute attribute)
         {
-            Boolean dRes = _mdmManager.RemoveAttribute(attribute);
-            return dRes;
+            return _mdmManager.RemoveAttribute(attribute);
         }
 
         public Attribute AddAttribute(AttributeGroup attributeGroup, String attributeName)

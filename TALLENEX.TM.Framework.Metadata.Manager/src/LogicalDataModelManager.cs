@@ -922,8 +922,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
         public override bool DropSchema(string schemaName)
         {
-            Schema schema = _repository.Schemas[schemaName];
-			return DropSchema(schema);
+			return DropSchema(_repository.Schemas[schemaName]);
         }
 
         /// <summary>

@@ -1346,8 +1346,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
                 var primaryKeyAttributes = new List<Attribute>();
                 foreach (var ag in entity.AttributeGroups) {
                     foreach (Attribute attribute in ag.Attributes) {
-                        Attribute a = attribute;
-                        if (a.IsPrimary) {
+                        if (attribute.IsPrimary) {
                             primaryKeyAttributes.Add(attribute);
                         }
                     }

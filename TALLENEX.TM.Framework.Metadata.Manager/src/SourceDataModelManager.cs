@@ -74,9 +74,7 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
                  false
             );
 
-            var schema = base.AddSchema(schemaName, schemaTypes);
-
-            return schema;
+            return base.AddSchema(schemaName, schemaTypes);
         }
 
         #endregion Methods

@@ -345,8 +345,7 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
 			
 			// These children are written with no count in front of them, so the reader must know
 			// where the entry ends.
-			var rule = column.ColumnRuleEntry.GetRulesInSet();
-			foreach (RuleChild child in rule)
+			foreach (RuleChild child in column.ColumnRuleEntry.GetRulesInSet())
 			{
 				AddSerialEntry(child);
 			}

@@ -557,14 +557,12 @@ namespace TALLENEX.GalveVo.Service.Composition.LogicRules
         public Entity GetCompositionEntity(int compositionRuleId)
         {
             CompositionRule compositionRule = GetCompositionRule(compositionRuleId);
-            var compositionService = new CompositionService();
-            return compositionService.GetCompositionEntity(compositionRule.CompositionName, new DDLService());
+            return new CompositionService().GetCompositionEntity(compositionRule.CompositionName, new DDLService());
         }
 
         public Entity GetCompositionEntity(CompositionRule compositionRule)
         {
-            var compositionService = new CompositionService();
-            return compositionService.GetCompositionEntity(compositionRule.CompositionName, new DDLService());
+            return new CompositionService().GetCompositionEntity(compositionRule.CompositionName, new DDLService());
         }
 
         public void DeleteComposition(int ruleId)
