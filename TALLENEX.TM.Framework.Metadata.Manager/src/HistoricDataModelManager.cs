@@ -91,11 +91,11 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
         public static void CreateHistoryEntity(Entity entity, Schema historySchema)
         {
-            HistoricDataModelManager mdmManager = new HistoricDataModelManager(historySchema);
-            Entity historicEntity = mdmManager.AddMasterEntity(entity);
+            HistoricDataModelManager historicManager = new HistoricDataModelManager(historySchema);
+            Entity historicEntity = historicManager.AddMasterEntity(entity);
             entity.HistoryEntity = historicEntity;
-            mdmManager.CreateEntity(historicEntity);
-            mdmManager.Commit();
+            historicManager.CreateEntity(historicEntity);
+            historicManager.Commit();
         }
 
         /// <summary>

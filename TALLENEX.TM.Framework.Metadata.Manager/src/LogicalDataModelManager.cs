@@ -1109,8 +1109,8 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
 			// These are reused across columns and passed by ref, so a value left by one column can
 			// carry over to the next if not reset.
-			int? precision = null;
 			int? columnLength = null;
+			int? precision = null;
 			int? scale = null;
             foreach (Column c in table.Columns)
 			{
@@ -1129,8 +1129,8 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 						// its own name and as an external reference attribute prefixed "source_".
 						name = "source_" + name;
 					}
-					mr._attribute.GetDataTypeProperties(c.DataType, ref precision, ref columnLength, ref scale);
-                    var attribute = AddAttribute(entity, name, !c.Nullable, IsColumnInUniqueKey(c), (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), precision, columnLength, scale);
+					mr._attribute.GetDataTypeProperties(c.DataType, ref columnLength, ref precision, ref scale);
+                    var attribute = AddAttribute(entity, name, !c.Nullable, IsColumnInUniqueKey(c), (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), columnLength, precision, scale);
 					attribute.IsExternalReference = c.InPrimaryKey;
 				}
 			}
@@ -1140,8 +1140,8 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 				CreateRelationshipMetaData(table, entity);
 			}
 
-			int? childPrecision = null;
 			int? childColumnLength = null;
+			int? childPrecision = null;
 			int? childScale = null;
 			foreach (Table childAttributeGroupTable in GetChildAttributeGroupTables(table))
 			{
@@ -1153,8 +1153,8 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 					// the entity through it.
 					if (fk != c)
 					{
-						mr._attribute.GetDataTypeProperties(c.DataType, ref childPrecision, ref childColumnLength, ref childScale);
-						AddAttribute(attributeGroup, c.Name, !c.Nullable, false, (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), childPrecision, childColumnLength, childScale);
+						mr._attribute.GetDataTypeProperties(c.DataType, ref childColumnLength, ref childPrecision, ref childScale);
+						AddAttribute(attributeGroup, c.Name, !c.Nullable, false, (DataTypeEnum)Enum.Parse(typeof(DataTypeEnum), mr._data_type.GetDataTypeName(c.DataType.SqlDataType), true), childColumnLength, childPrecision, childScale);
 					}
 				}
 			}

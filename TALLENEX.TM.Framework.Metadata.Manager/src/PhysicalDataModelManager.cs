@@ -443,10 +443,10 @@ namespace TALLENEX.TM.Framework.Metadata.Manager {
             Entity oldChildEntity = relationship.ChildEntity;
             Entity newParentEntity = toSchema.Entities[relationship.ParentEntity.Name];
             Entity newChildEntity = toSchema.Entities[oldChildEntity.Name];
-            Attribute newPK = newChildEntity.Attributes[relationship.ChildAttribute.Name];
+            Attribute newChildAttribute = newChildEntity.Attributes[relationship.ChildAttribute.Name];
 
-            Relationship newRelationship = newPK != null
-                                            ? AddRelationship(newParentEntity, newPK)
+            Relationship newRelationship = newChildAttribute != null
+                                            ? AddRelationship(newParentEntity, newChildAttribute)
                                             : AddRelationship(newParentEntity, newChildEntity);
 
             if (relationship.AssociateRelationship != null && toSchema.Relationships.Contains(relationship.AssociateRelationship.Name)) {
