@@ -21,15 +21,15 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
         {
             switch (Id)
             {
-                case 1:
+                case (int)DataTypeFixedId.Date:
                     return SqlDbType.DateTime;
-                case 2:
+                case (int)DataTypeFixedId.Text:
                     return SqlDbType.NVarChar;
-                case 3:
+                case (int)DataTypeFixedId.Number:
                     return SqlDbType.BigInt;
-                case 4:
+                case (int)DataTypeFixedId.Decimal:
                     return SqlDbType.Decimal;
-                case 5:
+                case (int)DataTypeFixedId.Boolean:
                     return SqlDbType.Bit;
                 default:
                     // An id added to the lookup table without a case here fails at this point
@@ -40,27 +40,27 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
 
         public bool IsDate()
         {
-            return Id == 1;
+            return Id == (int)DataTypeFixedId.Date;
         }
 
         public bool IsText()
         {
-            return Id == 2;
+            return Id == (int)DataTypeFixedId.Text;
         }
 
         public bool IsNumber()
         {
-            return Id == 3;
+            return Id == (int)DataTypeFixedId.Number;
         }
 
         public bool IsDecimal()
         {
-            return Id == 4;
+            return Id == (int)DataTypeFixedId.Decimal;
         }
 
         public bool IsBoolean()
         {
-            return Id == 5;
+            return Id == (int)DataTypeFixedId.Boolean;
         }
 
         /// <summary>
@@ -69,23 +69,23 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
         /// </summary>
         public static DataType Date
         {
-            get { return LookupHelper.Instance.GetDataType(1); }
+            get { return LookupHelper.Instance.GetDataType((int)DataTypeFixedId.Date); }
         }
         public static DataType Text
         {
-            get { return LookupHelper.Instance.GetDataType(2); }
+            get { return LookupHelper.Instance.GetDataType((int)DataTypeFixedId.Text); }
         }
         public static DataType Number
         {
-            get { return LookupHelper.Instance.GetDataType(3); }
+            get { return LookupHelper.Instance.GetDataType((int)DataTypeFixedId.Number); }
         }
         public static DataType Decimal
         {
-            get { return LookupHelper.Instance.GetDataType(4); }
+            get { return LookupHelper.Instance.GetDataType((int)DataTypeFixedId.Decimal); }
         }
         public static DataType Boolean
         {
-            get { return LookupHelper.Instance.GetDataType(5); }
+            get { return LookupHelper.Instance.GetDataType((int)DataTypeFixedId.Boolean); }
         }
     }
 }

@@ -17,15 +17,15 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
         /// </summary>
         public static EventType OnBegin
         {
-            get { return LookupHelper.Instance.GetEventType(1); }
+            get { return LookupHelper.Instance.GetEventType((int)EventTypeFixedId.OnBegin); }
         }
         public static EventType OnComplete
         {
-            get { return LookupHelper.Instance.GetEventType(2); }
+            get { return LookupHelper.Instance.GetEventType((int)EventTypeFixedId.OnComplete); }
         }
         public static EventType OnError
         {
-            get { return LookupHelper.Instance.GetEventType(3); }
+            get { return LookupHelper.Instance.GetEventType((int)EventTypeFixedId.OnError); }
         }
     }
 }

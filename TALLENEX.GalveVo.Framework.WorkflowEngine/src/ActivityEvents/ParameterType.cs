@@ -17,12 +17,12 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
         /// </summary>
         public bool IsLiteral()
         {
-            return Id == 1;
+            return Id == (int)ParameterTypeFixedId.Literal;
         }
 
         public bool IsVariable()
         {
-            return Id == 2;
+            return Id == (int)ParameterTypeFixedId.Variable;
         }
 
         /// <summary>
@@ -30,11 +30,11 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
         /// </summary>
         public static ParameterType Literal
         {
-            get { return LookupHelper.Instance.GetParameterType(1); }
+            get { return LookupHelper.Instance.GetParameterType((int)ParameterTypeFixedId.Literal); }
         }
         public static ParameterType Variable
         {
-            get { return LookupHelper.Instance.GetParameterType(2); }
+            get { return LookupHelper.Instance.GetParameterType((int)ParameterTypeFixedId.Variable); }
         }
     }
 }

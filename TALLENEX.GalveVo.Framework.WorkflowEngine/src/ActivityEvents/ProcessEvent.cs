@@ -51,7 +51,7 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
                 {
                     // Throwing here stops the loop, so tasks after the cancelling one never run.
                     // Earlier tasks have already executed.
-                    if( returnValue == -1 )
+                    if( returnValue == ActivityEventTaskException.CANCEL_ACTIVITY_CODE )
                         throw new ActivityEventCancelledException(activityEvent, task);
                 }
             }

@@ -16,12 +16,12 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
         /// </summary>
         public bool IsSqlScript()
         {
-            return Id == 1;
+            return Id == (int)TaskTypeFixedId.SqlScript;
         }
 
         public bool IsSqlStoredProcedure()
         {
-            return Id == 2;
+            return Id == (int)TaskTypeFixedId.SqlStoredProcedure;
         }
 
         /// <summary>
@@ -29,12 +29,12 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
         /// </summary>
         public static TaskType SqlScript
         {
-            get { return LookupHelper.Instance.GetTaskType(1); }
+            get { return LookupHelper.Instance.GetTaskType((int)TaskTypeFixedId.SqlScript); }
         }
 
         public static TaskType SqlStoredProcedure
         {
-            get { return LookupHelper.Instance.GetTaskType(2); }
+            get { return LookupHelper.Instance.GetTaskType((int)TaskTypeFixedId.SqlStoredProcedure); }
         }
     }
 }
