@@ -130,7 +130,7 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
 
         public bool CheckIfVisualizationNameExist(Visualization visualization)
         {
-            var valid = false;
+            var exists = false;
             
             using (var dc = new VisualizationModelDataContext(_connectionString))
             {
@@ -138,10 +138,10 @@ namespace TALLENEX.GalveVo.Framework.Visualization3D
                              where v.visualization_name == visualization.VisualizationName && v.is_data_input == visualization.IsDataInput
                              select v).Count();
 
-                valid = (count > 0) ? true : false;
+                exists = (count > 0) ? true : false;
             }
 
-            return valid;
+            return exists;
         }
 
         private static void UpdateVisualizationColumnsIds(VisualizationModelDataContext dc, Visualization visualization)

@@ -490,14 +490,14 @@ namespace TALLENEX.GalveVo.Service.Mapping
                 foreach (var kvp in row)
                 {
                     isHandled = false;
-                    string temp1 = row[kvp.Key];
+                    string inputText = row[kvp.Key];
 
                     AttributeMetadata attr = DestinationEntity.Attributes[kvp.Key];
 
                     // A null result or an empty input both become DBNull. An empty input is still
                     // checked below and can raise an exception.
-                    val = attr.DataType.ConvertToDataType(temp1);
-                    if (val == null || string.IsNullOrEmpty(temp1))
+                    val = attr.DataType.ConvertToDataType(inputText);
+                    if (val == null || string.IsNullOrEmpty(inputText))
                         val = DBNull.Value;
 
                     currentDataRow[kvp.Key] = val;
@@ -513,29 +513,29 @@ namespace TALLENEX.GalveVo.Service.Mapping
                     {
                         case "System.Decimal":
                             //Prefix a leading decimal point with zero
-                            if (temp1.Substring(0, 1) == ".")
+                            if (inputText.Substring(0, 1) == ".")
                             {
-                                temp1 = string.Format("0{0}", temp1);
+                                inputText = string.Format("0{0}", inputText);
                             }
-                            temp1 = temp1.Replace("-.", "-0.");
-                            if ((decimal.TryParse(temp1, out preValue) == true || decimal.TryParse(temp1, System.Globalization.NumberStyles.Float, System.Globalization.NumberFormatInfo.InvariantInfo, out preValue) == true)
+                            inputText = inputText.Replace("-.", "-0.");
+                            if ((decimal.TryParse(inputText, out preValue) == true || decimal.TryParse(inputText, System.Globalization.NumberStyles.Float, System.Globalization.NumberFormatInfo.InvariantInfo, out preValue) == true)
                                 && preValue == Convert.ToDecimal(val))
                             {
                                 isHandled = true;
-                                temp1 = preValue.ToString();
+                                inputText = preValue.ToString();
                             }
                             break;
                         case "System.Int16":
                         case "System.Int32":
                         case "System.Int64":
                         case "System.Numeric":                           
-                            temp1 = temp1.Replace("+", "");
+                            inputText = inputText.Replace("+", "");
                             //Prefix a leading decimal point with zero
-                            if (temp1.Substring(0, 1) == ".")
+                            if (inputText.Substring(0, 1) == ".")
                             {
-                                temp1 = string.Format("0{0}", temp1);
+                                inputText = string.Format("0{0}", inputText);
                             }
-                            temp1 = temp1.Replace("-.", "-0.");
+                            inputText = inputText.Replace("-.", "-0.");
                             break;
                         default:
                             break;
@@ -546,16 +546,16 @@ namespace TALLENEX.GalveVo.Service.Mapping
                         // Any value whose text differs from its converted form is nulled and
                         // reported, for example "+5" gives "5" for an integer but stays unchanged
                         // for other types.
-                        if (!isHandled && temp1.ToString() != val.ToString())
+                        if (!isHandled && inputText.ToString() != val.ToString())
                         {
                             currentDataRow[kvp.Key] = DBNull.Value;
-                            AddValidationException(kvp, attr, temp1);
+                            AddValidationException(kvp, attr, inputText);
                         }
                     }
                     catch (Exception ex)
                     {
                         currentDataRow[kvp.Key] = DBNull.Value;
-                        AddValidationException(kvp, attr, temp1, ex.Message);
+                        AddValidationException(kvp, attr, inputText, ex.Message);
                     }
                 }
             }

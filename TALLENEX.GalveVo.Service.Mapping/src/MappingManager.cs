@@ -412,14 +412,14 @@ namespace TALLENEX.GalveVo.Service.Mapping
             // evaluation.
             selectQuery.AddTaggingInformation();
 
-            var sqlYo = selectQuery.ToString();
+            var selectSql = selectQuery.ToString();
 
             using (var readerFetch = LoggingManager.LogGalveVoPerformance("Read tagged data for mapping"))
             {
                 using (var connection = new SqlConnection(DDLService.GetDefaultConnectionString()))
                 {
                     connection.Open();
-                    using (var command = new SqlCommand(sqlYo, connection))
+                    using (var command = new SqlCommand(selectSql, connection))
                     {
                         // A timeout of 0 means the command never times out, because large tagged
                         // sources can take long to read.

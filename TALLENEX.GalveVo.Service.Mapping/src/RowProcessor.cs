@@ -84,9 +84,9 @@ namespace TALLENEX.GalveVo.Service.Mapping
                         // the whitespace is stripped. Otherwise each whitespace character becomes
                         // an underscore. The quote doubling only builds the lookup string; the
                         // stored text keeps single quotes.
-                        string ruleNameWithOutSpaces = String.Format("SELECT count(*) FROM adm.rules WHERE rule_name = '{0}' ",Regex.Replace(rule.ComplexRule.Text,@"\s","").Replace("'", "''"));
-                        long numruleWS = DataAccessGenericHelper.GenericModify(ruleNameWithOutSpaces, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, (System.Data.SqlClient.SqlConnection)_ddl.DataContext.Connection);
-                        if (numruleWS == 0)
+                        string rulesWithoutSpacesSql = String.Format("SELECT count(*) FROM adm.rules WHERE rule_name = '{0}' ",Regex.Replace(rule.ComplexRule.Text,@"\s","").Replace("'", "''"));
+                        long rulesWithoutSpacesCount = DataAccessGenericHelper.GenericModify(rulesWithoutSpacesSql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, (System.Data.SqlClient.SqlConnection)_ddl.DataContext.Connection);
+                        if (rulesWithoutSpacesCount == 0)
                         {
                             rule.ComplexRule.Text = Regex.Replace(rule.ComplexRule.Text, @"\s", "_");
                         }

@@ -159,8 +159,8 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
         public static bool DeleteMappingRuleSet(int ruleSetId) {
             try
             {
-                LogicEngineAdmin theLeWrapper = new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
-                theLeWrapper.DeleteRuleSet(ruleSetId);
+                LogicEngineAdmin logicEngineAdmin = new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
+                logicEngineAdmin.DeleteRuleSet(ruleSetId);
                 return true;
             }
             catch (Exception ex)

@@ -298,14 +298,14 @@ namespace TALLENEX.GalveVo.Service.Matching
 
                         // Each attribute must be non-null and not the empty string. A record
                         // missing any one of this rule's attributes is never matched by this rule.
-                        String whereClause2 = String.Format("and not e.[{0}] is null and not cast(e.[{0}] as nvarchar(MAX)) = ''", attributeName);
+                        String notEmptyCondition = String.Format("and not e.[{0}] is null and not cast(e.[{0}] as nvarchar(MAX)) = ''", attributeName);
                         if (0 == whereClause.Length)
                         {
-                            whereClause = whereClause2;
+                            whereClause = notEmptyCondition;
                         }
                         else
                         {
-                            whereClause += Environment.NewLine + "\t" + whereClause2;
+                            whereClause += Environment.NewLine + "\t" + notEmptyCondition;
                         }
                     }
 
@@ -492,14 +492,14 @@ namespace TALLENEX.GalveVo.Service.Matching
                             }
                         }
 
-                        String whereClause2 = String.Format("and not e.[{0}] is null and not cast(e.[{0}] as nvarchar(MAX)) = ''", attributeName);
+                        String notEmptyCondition = String.Format("and not e.[{0}] is null and not cast(e.[{0}] as nvarchar(MAX)) = ''", attributeName);
                         if (0 == whereClause.Length)
                         {
-                            whereClause = whereClause2;
+                            whereClause = notEmptyCondition;
                         }
                         else
                         {
-                            whereClause += String.Format("{0}\t{1}", Environment.NewLine, whereClause2);
+                            whereClause += String.Format("{0}\t{1}", Environment.NewLine, notEmptyCondition);
                         }
                     }
                     String qualityCheck = "not exists (select null\r\n" +

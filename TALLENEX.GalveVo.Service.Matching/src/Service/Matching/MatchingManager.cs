@@ -797,7 +797,7 @@ order by
 					}
 
 					// #rows_per_rule is a temporary table of unpivot of rows based on rules
-					string sql1 = string.Format(@"
+					string rowsPerRuleSql = string.Format(@"
 if OBJECT_ID('tempdb..#rows_per_rule') is not null
 	drop table #rows_per_rule
 go
@@ -823,7 +823,7 @@ go", matchingRuleId);
 
 					DDLService ddlService = new DDLService();
 
-					dal.ExecuteNonQueryBatches(SimpleDataAccess.SqlScriptSplitRegEx.Split(sql1).ToList());
+					dal.ExecuteNonQueryBatches(SimpleDataAccess.SqlScriptSplitRegEx.Split(rowsPerRuleSql).ToList());
 
 					sql = string.Format(@"SELECT source_entity_id FROM adm.[mapping_link] where destination_entity_id = {0} and [destination_row_id] = {1}", rootEntityId, rootRowId);
 					object scalar = dal.ExecuteScalarQuery(sql);
@@ -1391,7 +1391,7 @@ order by
 				using (SimpleDataAccess dal = new SimpleDataAccess(DDLService.GetDefaultConnectionString()))
 				{
 					string sql = string.Empty;
-					string pl1 = string.Empty;
+					string matchActionUpdateSql = string.Empty;
 					bool destinationBucketRuleIsEnabled = false;
 					if (destinationBucketId != null)
 					{
@@ -1449,17 +1449,17 @@ order by
 
 						if (overrideId != null)
 						{
-							pl1 = string.Format(@"update adm.match_action 
+							matchActionUpdateSql = string.Format(@"update adm.match_action 
 								set destination_bucket_id = @id
 							  where
 								match_action_id = (select match_action_id from adm.override where override_id = {0})", overrideId);
 						}
 
 						string keyColumns = ListUtils.ToSqlStringList(matchKey.Attributes.Cast<object>().ToList());
-						// Placeholders are filled only after pl1 is built: {2} becomes the
+						// Placeholders are filled only after matchActionUpdateSql is built: {2} becomes the
 						// match_action update, which uses @id and so must share the batch that
 						// declares it.
-						sql = string.Format(sql, acId, matchRuleId, pl1, keyColumns);
+						sql = string.Format(sql, acId, matchRuleId, matchActionUpdateSql, keyColumns);
 					}
 					else
 					{
@@ -1601,7 +1601,7 @@ order by
 				using (SimpleDataAccess dal = new SimpleDataAccess(DDLService.GetDefaultConnectionString()))
 				{
 					string sql = string.Empty;
-					string pl1 = string.Empty;
+					string matchActionUpdateSql = string.Empty;
 
 					bool destinationBucketRuleIsEnabled = false;
 					if (destinationBucketId != null)
@@ -1639,13 +1639,13 @@ order by
 
 						if (overrideId != null)
 						{
-							pl1 = string.Format(@"UPDATE adm.match_action 
+							matchActionUpdateSql = string.Format(@"UPDATE adm.match_action 
 									SET destination_bucket_id = @id, source_bucket_id = {1}
 								  WHERE
 									match_action_id = (SELECT match_action_id FROM adm.override WHERE override_id = {0})", overrideId, sourceBucketId);
 						}
 
-						sql = string.Format(sql, acId, matchRuleId, pl1, sourceBucketId);
+						sql = string.Format(sql, acId, matchRuleId, matchActionUpdateSql, sourceBucketId);
 					}
 					else
 					{
