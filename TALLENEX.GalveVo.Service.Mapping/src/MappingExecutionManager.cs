@@ -15,6 +15,7 @@ using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
 using System.Data.SqlClient;
 using TALLENEX.GalveVo.Service.StateMachine;
 using TALLENEX.GalveVo.Framework.ContractModel.StateMachine;
+using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Service.Mapping.LogicRules;
 using TALLENEX.GalveVo.Service.Common;
 using System.Globalization;
@@ -347,10 +348,10 @@ namespace TALLENEX.GalveVo.Service.Mapping
                 //Create new exceptions in the database
                 if (exceptions.Count > 0)
                 {
-                    StateTransition stInitial = StateTransitionHelper.GetDefaultStateTransition(4L);
+                    StateTransition stInitial = StateTransitionHelper.GetDefaultStateTransition((long)ContextType.MappingExceptionRaised);
                     ApplyTransitionsRequest request = new ApplyTransitionsRequest();
-                    request.ActivityId = 2;
-                    request.ContextId = 4L;
+                    request.ActivityId = (int)ActivityType.Mapping;
+                    request.ContextId = (long)ContextType.MappingExceptionRaised;
                     request.Message = "Creation Mapping Exception";
                     request.Note = string.Empty;
                     request.StateTransitionId = stInitial.StateTransitionId;
@@ -579,7 +580,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
                 request.GalveVoException.SourceEntityId = AddExceptionRqst.GalveVoException.SourceEntityId;
                 request.GalveVoException.User = AddExceptionRqst.GalveVoException.User;
                 request.GalveVoException.SourceRowId = AddExceptionRqst.GalveVoException.SourceRowId;
-                request.GalveVoException.ActivityId = 2;
+                request.GalveVoException.ActivityId = (int)ActivityType.Mapping;
                 request.GalveVoException.ExceptionTypeId = 2L;
 
                 request.GalveVoException.TargetEntityId = DestinationEntity.ID;

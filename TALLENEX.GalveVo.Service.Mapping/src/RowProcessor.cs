@@ -6,6 +6,7 @@ using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
 using TALLENEX.GalveVo.Framework.ContractModel.ExceptionManager;
+using TALLENEX.GalveVo.Framework.ContractModel.Common;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
 using TALLENEX.GalveVo.Framework.ContractModel.RulesExtension.DataTypes;
 using TALLENEX.GalveVo.Framework.LogicEngine;
@@ -547,7 +548,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
             {
                 ExceptionBag exceptionBag = new ExceptionBag
                 {
-                    ActivityId = 2,
+                    ActivityId = (int)ActivityType.Mapping,
                     RuleId = ruleId,
                     SourceEntityId = sourceEntity.ID,
                     SourceRowId = Convert.ToInt64(sourceValues[_sourcePrimaryKeyName.ToUpper()]),
