@@ -513,18 +513,18 @@ namespace TALLENEX.GalveVo.Service.Mapping
                         }
                         else
                         {
-                            conditionalRule = rulesCache.Get((int) rule.ComplexRule.RuleId);
+                            conditionalRule = rulesCache.Get(rule.ComplexRule.RuleId);
                         }
 
                         // Complex rules record the version of the conditional rule used, so a
                         // later run can be traced to the exact logic applied.
-                        SaveRule(processId, (int)rule.VersionId, conditionalRule.RuleVersionId, connection);
+                        SaveRule(processId, rule.VersionId, conditionalRule.RuleVersionId, connection);
                     }
                     else
                     {
                         // Direct mappings have no conditional rule, so the link row omits that
                         // column.
-                        SaveRule(processId, (int)rule.VersionId, null, connection);
+                        SaveRule(processId, rule.VersionId, null, connection);
                     }
                 }
             }

@@ -132,7 +132,7 @@ namespace TALLENEX.GalveVo.Service.Matching
         {
             // A bucket id of zero is rejected in the same way as a null request, with
             // ArgumentNullException.
-            if (request == null || (long)request.BucketId == 0)
+            if (request == null || request.BucketId == 0)
             {
                 throw new ArgumentNullException("request");
             }
@@ -176,7 +176,7 @@ namespace TALLENEX.GalveVo.Service.Matching
         public GetBucketIdsForMatchResponse GetBucketIdsForMatch(GetBucketIdsForMatchRequest request)
         {
             // A source row id of zero is rejected in the same way as a null request.
-            if (request == null || (long)request.SourceRowId == 0)
+            if (request == null || request.SourceRowId == 0)
             {
                 throw new ArgumentNullException("request");
             }
