@@ -88,8 +88,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
 
         public static List<LogicRules.MappingRule> GetRulesByRuleSetId(long ruleSetId)
         {
-            List<LogicRules.MappingRule> mappingRules = LogicRules.MappingRule.GetRulesByRuleSetId(ruleSetId);
-            return mappingRules;
+            return LogicRules.MappingRule.GetRulesByRuleSetId(ruleSetId);
         }
 
         /// <summary>
@@ -129,8 +128,7 @@ namespace TALLENEX.GalveVo.Service.Mapping
             using (var connection = new SqlConnection(DDLService.GetDefaultConnectionString()))
             {
                 var ruleGroup = new LogicRules.MappingRuleGroup(connection);
-                long ruleGroupId = ruleGroup.AddMappingRuleGroup(groupName);
-                return ruleGroupId;
+                return ruleGroup.AddMappingRuleGroup(groupName);
             }
         }
         #endregion

@@ -115,15 +115,13 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
                 return null;
             }
 
-            ActivityEventDto rt = new ActivityEventDto()
+            return new ActivityEventDto()
                                       {
                                           Id = item.activity_event_id,
                                           Activity = LookupHelper.Instance.GetActivity(item.m_activity.activity_name),
                                           Type = LookupHelper.Instance.GetEventType(item.m_event_type.event_type_name),
                                           ActivityId = item.m_activity.activity_id
                                       };
-
-            return rt;
         }
 
         /// <summary>
@@ -164,7 +162,7 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
                 return null;
             }
 
-            TaskDto task = new TaskDto()
+            return new TaskDto()
                                {
                                    Id = item.task_id,
                                    Name = item.task_name,
@@ -173,8 +171,6 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
                                    Command = item.command,
                                    RepositoryId = item.repository_id
                                };
-
-            return task;
         }
 
         /// <summary>
@@ -211,7 +207,7 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
                 return null;
             }
 
-            TaskParameter parameter = new TaskParameter()
+            return new TaskParameter()
                                           {
                                               Id = item.task_parameter_id,
                                               DataType = LookupHelper.Instance.GetDataType(item.m_data_type.data_type_name),
@@ -221,8 +217,6 @@ namespace TALLENEX.GalveVo.Framework.WorkflowEngine.ActivityEvents
                                               Type = LookupHelper.Instance.GetParameterType(item.m_parameter_type.parameter_type_name),
                                               Value = item.parameter_value
                                           };
-
-            return parameter;
         }
 
         /// <summary>

@@ -420,8 +420,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
                 {
                     value = Convert.ToString(logicEngine.Execute(ComplexRule));
                 }
-                var pair = new KeyValuePair<string, string>(attributeName, value);
-                return pair;
+                return new KeyValuePair<string, string>(attributeName, value);
             }
             catch (Exception e)
             {

@@ -105,9 +105,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
         {            
             //Save new group
             string insertGroupStatement = string.Format(@"INSERT INTO adm.rule_group (rule_group_name) VALUES ('{0}'); SELECT SCOPE_IDENTITY();", EscapeSqlLiteral(ruleGroupName));
-            long insertedGroupId = DataAccessGenericHelper.GenericModify(insertGroupStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, _connection);
-
-            return insertedGroupId;
+            return DataAccessGenericHelper.GenericModify(insertGroupStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, _connection);
         }
 
         private static string EscapeSqlLiteral(string value)

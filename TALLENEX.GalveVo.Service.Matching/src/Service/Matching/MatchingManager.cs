@@ -750,8 +750,7 @@ order by
 			{
 				rowValueList.Add(row[column].ToString());
 			}
-			string rowValues = string.Join(",", rowValueList.ToArray());
-			return rowValues;
+			return string.Join(",", rowValueList.ToArray());
 		}
 
 		public static DataTable GetMatchDelailsForOverride(long overrideId, bool target, out int freezedColumnsCount)

@@ -58,14 +58,12 @@ namespace TALLENEX.GalveVo.Service.Matching
 
         public MatchingRule GetMatchingRuleByMasterRuleId(int masterRuleId)
         {
-            MatchingRule rule = new MatchingRule(LogicEngineAdmin.GetRuleByAlternateId(masterRuleId));
-            return rule;
+            return new MatchingRule(LogicEngineAdmin.GetRuleByAlternateId(masterRuleId));
         }
 
         public MatchingRule GetMatchingRuleByVersionedRuleId(int versionedRuleId)
         {
-            MatchingRule rule = new MatchingRule(LogicEngineAdmin.GetRuleByVersionId(versionedRuleId));
-            return rule;
+            return new MatchingRule(LogicEngineAdmin.GetRuleByVersionId(versionedRuleId));
         }
 
 
@@ -89,8 +87,7 @@ namespace TALLENEX.GalveVo.Service.Matching
             // MatchRule, before the entity filter is applied.
             List<MatchingRule> rulesAsMatching =
                 abstractMatches.Where(r => r.RuleType == RuleType.MatchingRule).Select(r => new MatchingRule(r)).ToList();
-            List<MatchingRule> matchingRules = rulesAsMatching.Where(m => m.Entity == entityName).ToList();
-            return matchingRules;
+            return rulesAsMatching.Where(m => m.Entity == entityName).ToList();
         }
 
         /// <summary>
@@ -106,14 +103,12 @@ namespace TALLENEX.GalveVo.Service.Matching
 
         public MatchRule GetMatchRuleByMasterRuleId(int masterRuleId)
         {
-            MatchRule rule = new MatchRule(LogicEngineAdmin.GetRuleByAlternateId(masterRuleId));
-            return rule;
+            return new MatchRule(LogicEngineAdmin.GetRuleByAlternateId(masterRuleId));
         }
 
         public MatchRule GetMatchRuleByVersionedRuleId(int versionedRuleId)
         {
-            MatchRule rule = new MatchRule(LogicEngineAdmin.GetRuleByVersionId(versionedRuleId));
-            return rule;
+            return new MatchRule(LogicEngineAdmin.GetRuleByVersionId(versionedRuleId));
         }
 
         /// <summary>
