@@ -149,13 +149,11 @@ namespace TALLENEX.GalveVo.Distribution.Helpers
                     distributionFileDefinition.ExceptionDistributionId = null;
                 }
                 //save Definition
-                long returnVal = DataAccessGenericHelper.GenericModify(distributionFileDefinition, 
+                return DataAccessGenericHelper.GenericModify(distributionFileDefinition, 
                     typeof(DistributionFileDefinition), 
                     "adm.sp_helper_distribution_insert_FileDistributionDefinition",
                     DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar,
                     da.Connection);
-
-                return returnVal;
             }
 
             

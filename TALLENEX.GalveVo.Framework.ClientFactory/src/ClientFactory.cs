@@ -70,9 +70,7 @@ namespace TALLENEX.GalveVo.Framework.ClientFactory
                 // class type parameter T.
                 var allClients = this._container.ResolveAll<T0>();
 
-                var returnClients = new List<T0>(allClients);
-
-                return returnClients;
+                return new List<T0>(allClients);
             }
             catch
             {

@@ -37,7 +37,7 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
             // The third format argument is always "AND", because the literal being tested itself
             // contains "WHERE"; the filter is therefore appended to a select that already has a
             // WHERE clause. Argument {1} (the new line) is passed but not used by the format.
-            string filterStatement = string.Format(
+            return string.Format(
                 @"{0}
                     {2} NOT EXISTS
                     (SELECT NULL
@@ -62,8 +62,6 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
                 DISTRIBUTED_ROW_TABLE,
                 distributionId,
                 workerId);
-
-            return filterStatement;
         }
 
 

@@ -92,8 +92,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                long result = DataAccessGenericHelper.GenericModify(schedulePlan, typeof(SchedulePlan), "adm.sp_helper_schedule_insert_SchedulePlan", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
-                return result;
+                return DataAccessGenericHelper.GenericModify(schedulePlan, typeof(SchedulePlan), "adm.sp_helper_schedule_insert_SchedulePlan", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
             }
         }
 

@@ -40,8 +40,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
 
                 foreach (SchedulePlanTask task in schedulePlanTasks)
                 {
-                    List<ScheduleTaskDay> days = scheduleDayAdmin.GetScheduleTaskDays(task.PlanTaskId);
-                    task.Days = days;
+                    task.Days = scheduleDayAdmin.GetScheduleTaskDays(task.PlanTaskId);
 
                     task.TaskSchedules = scheduleAdimin.TaskSchedulesByPlanTaskId(task.PlanTaskId);
                 }
@@ -71,8 +70,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
                 DataAccessGenericHelper.GenericRetrieve(schedulePlanTask, typeof(SchedulePlanTask), "adm.sp_helper_schedule_get_PlanTask", paramPropertyNames, paramValues, sda.Connection);
 
                 ScheduleTaskDayAdmin scheduleAdmin = new ScheduleTaskDayAdmin(_ddlService);
-                List<ScheduleTaskDay> days = scheduleAdmin.GetScheduleTaskDays(schedulePlanTask.PlanTaskId);
-                schedulePlanTask.Days = days;
+                schedulePlanTask.Days = scheduleAdmin.GetScheduleTaskDays(schedulePlanTask.PlanTaskId);
 
                 ScheduleTaskScheduleAdmin scheduleAdimin = new ScheduleTaskScheduleAdmin(_ddlService);
                 schedulePlanTask.TaskSchedules = scheduleAdimin.TaskSchedulesByPlanTaskId(schedulePlanTask.PlanTaskId);

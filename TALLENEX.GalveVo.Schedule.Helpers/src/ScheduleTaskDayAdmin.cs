@@ -108,8 +108,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                long result = DataAccessGenericHelper.GenericModify(scheduleTaskDays, typeof(ScheduleTaskDay), "adm.sp_helper_schedule_insert_TaskDay", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
-                return result;
+                return DataAccessGenericHelper.GenericModify(scheduleTaskDays, typeof(ScheduleTaskDay), "adm.sp_helper_schedule_insert_TaskDay", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
             }
         }
 

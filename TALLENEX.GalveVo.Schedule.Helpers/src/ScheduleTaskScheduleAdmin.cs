@@ -94,8 +94,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
-                long result = DataAccessGenericHelper.GenericModify(scheduleTaskSchedule, typeof(ScheduleTaskSchedule), "adm.sp_helper_schedule_insert_TaskSchedule", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
-                return result;
+                return DataAccessGenericHelper.GenericModify(scheduleTaskSchedule, typeof(ScheduleTaskSchedule), "adm.sp_helper_schedule_insert_TaskSchedule", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, sda.Connection);
             }
         }
 

@@ -70,12 +70,10 @@ namespace TALLENEX.GalveVo.Service.SchedulerOnDemand
                 throw new ArgumentNullException("request");
             }
 
-            CheckWorkerStatusResponse resp = new CheckWorkerStatusResponse 
+            return new CheckWorkerStatusResponse 
             { 
                 WorkerStatus = GetWorkerStatus(request.WorkerId)
             };
-
-            return resp;
         }
 
         /// <summary>

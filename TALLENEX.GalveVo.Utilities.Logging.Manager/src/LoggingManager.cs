@@ -252,8 +252,7 @@ namespace TALLENEX.GalveVo.Utilities.Logging.Manager
             // scope_identity() returns the new log_id as a decimal, which ExecuteSqlCommand casts
             // to int.
             const string insertStatement = @"insert into adm.process_log (process_name, data_source_name, status, exception_count, start_time, end_time, alert_severity, alert_desc, time_logged, duration, insert_count, update_count) values (@ProcessName, @DataSourceName, @Status, @ExceptionCount, @StartTime, @EndTime, @AlertSeverity, @AlertDescription, @TimeLogged, @Duration, @InsertCount, @UpdateCount); select scope_identity() ";
-            var identity = ExecuteSqlCommand(insertStatement);
-            return identity;
+            return ExecuteSqlCommand(insertStatement);
         }
 
         private int UpdateLogProcessToSql()
@@ -261,8 +260,7 @@ namespace TALLENEX.GalveVo.Utilities.Logging.Manager
             // The trailing select 0.0 gives ExecuteScalar a decimal to return, so the shared
             // decimal cast succeeds and the result is 0.
             const string updateSatement = @"update adm.process_log set process_name = @ProcessName, data_source_name = @DataSourceName, status = @Status, exception_count = @ExceptionCount, insert_count = @InsertCount,update_count = @UpdateCount,start_time = @StartTime, end_time = @EndTime, alert_severity = @AlertSeverity, alert_desc = @AlertDescription, time_logged = @TimeLogged, duration = @Duration where log_id = @LogId; select 0.0 ";
-            var retVal = ExecuteSqlCommand(updateSatement);
-            return retVal;
+            return ExecuteSqlCommand(updateSatement);
         }
 
         private int ExecuteSqlCommand(string commandString)

@@ -427,8 +427,7 @@ namespace TALLENEX.GalveVo.Utilities.Lookups
                     // below so the caller gets a tracked LookupDomain.
                     cmd.ExecuteScalar();
                 }
-                var lkDomain = _ddlService.Get<LookupDomain>(lookupDomainId);
-                return lkDomain;
+                return _ddlService.Get<LookupDomain>(lookupDomainId);
             }
         }
 
@@ -496,8 +495,7 @@ namespace TALLENEX.GalveVo.Utilities.Lookups
                     cmd.Parameters.Add("@systemValueId", System.Data.SqlDbType.BigInt).Value = toSystemValueId;
                     cmd.ExecuteScalar();
                 }
-                var lkDomain=  _ddlService.Get<LookupDomain>(lookupDomainId);
-                return lkDomain;
+                return _ddlService.Get<LookupDomain>(lookupDomainId);
             }
         }
 
