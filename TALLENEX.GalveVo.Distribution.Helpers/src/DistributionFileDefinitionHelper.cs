@@ -72,7 +72,7 @@ namespace TALLENEX.GalveVo.Distribution.Helpers
             
            using (SimpleDataAccess da = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
            {
-               bool isExceptionDistributionDefinitionNullable = false;
+               bool removeExceptionDistribution = false;
                // A null id formats to an empty string and Int64.Parse throws, so callers must set
                // the id, 0 at least, before Update.
                long exceptionDistributionId = Int64.Parse(distributionFileDefinition.ExceptionDistributionId.ToString());
@@ -84,13 +84,13 @@ namespace TALLENEX.GalveVo.Distribution.Helpers
                    // Setting the object to null also sets the id to null, so the file row is saved
                    // without the link.
                    distributionFileDefinition.ExceptionDistribution = null;
-                   isExceptionDistributionDefinitionNullable = true;
+                   removeExceptionDistribution = true;
 
                }
                ExceptionDistributionDefinitionHelper exceptionDistributionDefinitionH = 
                    new ExceptionDistributionDefinitionHelper(_ddlService);
 
-               if(isExceptionDistributionDefinitionNullable)
+               if(removeExceptionDistribution)
                {
                  // The file row is updated first so it no longer refers to the exception
                  // distribution before that row and its severity rows are deleted.

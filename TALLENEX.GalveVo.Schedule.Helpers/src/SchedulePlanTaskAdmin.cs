@@ -69,8 +69,8 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
 
                 DataAccessGenericHelper.GenericRetrieve(schedulePlanTask, typeof(SchedulePlanTask), "adm.sp_helper_schedule_get_PlanTask", paramPropertyNames, paramValues, sda.Connection);
 
-                ScheduleTaskDayAdmin scheduleAdmin = new ScheduleTaskDayAdmin(_ddlService);
-                schedulePlanTask.Days = scheduleAdmin.GetScheduleTaskDays(schedulePlanTask.PlanTaskId);
+                ScheduleTaskDayAdmin dayAdmin = new ScheduleTaskDayAdmin(_ddlService);
+                schedulePlanTask.Days = dayAdmin.GetScheduleTaskDays(schedulePlanTask.PlanTaskId);
 
                 ScheduleTaskScheduleAdmin scheduleAdimin = new ScheduleTaskScheduleAdmin(_ddlService);
                 schedulePlanTask.TaskSchedules = scheduleAdimin.TaskSchedulesByPlanTaskId(schedulePlanTask.PlanTaskId);
@@ -144,11 +144,11 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
                     // so formatting it into the SQL text yields only digits.
                     string q = string.Format("DELETE FROM adm.Task_Schedule WHERE plan_task_id = {0}", schedulePlanTask.PlanTaskId);
                     DataAccessGenericHelper.GenericModify(q, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, sda.Connection);
-                    ScheduleTaskScheduleAdmin dayAdmin2 = new ScheduleTaskScheduleAdmin(_ddlService);
-                    foreach (ScheduleTaskSchedule day in schedulePlanTask.TaskSchedules)
+                    ScheduleTaskScheduleAdmin schedulesAdmin = new ScheduleTaskScheduleAdmin(_ddlService);
+                    foreach (ScheduleTaskSchedule schedule in schedulePlanTask.TaskSchedules)
                     {
-                        day.PlanTaskId = schedulePlanTask.PlanTaskId;
-                        dayAdmin2.Add(day);
+                        schedule.PlanTaskId = schedulePlanTask.PlanTaskId;
+                        schedulesAdmin.Add(schedule);
                     }
                 }
 

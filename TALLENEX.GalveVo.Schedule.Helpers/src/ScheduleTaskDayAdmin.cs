@@ -70,7 +70,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
             }
         }
 
-        public List<ScheduleTaskDay> GetScheduleDaysByPlanTaskId(long scheduleTaskDaysId)
+        public List<ScheduleTaskDay> GetScheduleDaysByPlanTaskId(long planTaskId)
         {
             using (SimpleDataAccess sda = new SimpleDataAccess((SqlConnection)_ddlService.DataContext.Connection))
             {
@@ -82,7 +82,7 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
 
                 object[] paramValues = new object[] 
                 {
-                    scheduleTaskDaysId
+                    planTaskId
                 };
 
                 DataAccessGenericHelper.GenericRetrieve(scheduleTaskDayss, typeof(ScheduleTaskDay), "adm.sp_helper_schedule_get_DaysByPlan", paramPropertyNames, paramValues, sda.Connection);

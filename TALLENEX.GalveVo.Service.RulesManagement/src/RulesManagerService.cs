@@ -344,12 +344,12 @@ namespace TALLENEX.GalveVo.Service.RulesManagement
         {
             LogicEngineAdmin logicEngine = new LogicEngineAdmin(DDLService.GetDefaultConnectionString());
             // The match below is on the rule's Label, not its Name, in addition to the id.
-            string masterRuleName = logicEngine.GetRuleByAlternateId(masterRuleId).Label;
+            string masterRuleLabel = logicEngine.GetRuleByAlternateId(masterRuleId).Label;
             MappingService mapping = new MappingService();
             var result = mapping.GetRulesList(new GetRulesRequest { ExcludeAttributes = true });
             // A mapping row counts as a match if either its complex-rule id equals the master id
             // or its complex-rule name equals the label.
-            IEnumerable<MappingRuleUI> mappingRuleUIs = result.Rules.Where(r => r.ComplexRuleEntryId == masterRuleId || r.ComplexRuleEntryName == masterRuleName).Select(r => r);
+            IEnumerable<MappingRuleUI> mappingRuleUIs = result.Rules.Where(r => r.ComplexRuleEntryId == masterRuleId || r.ComplexRuleEntryName == masterRuleLabel).Select(r => r);
             if (mappingRuleUIs == null || mappingRuleUIs.Count() == 0) return new List<UsedByRuleSummaryInfo>();
             List<UsedByRuleSummaryInfo> ruleSummaryInfos = new List<UsedByRuleSummaryInfo>();
             foreach (var mappingRuleUI in mappingRuleUIs.ToList())
@@ -454,21 +454,21 @@ namespace TALLENEX.GalveVo.Service.RulesManagement
                     // by the ORDER BY, is reported as "Create". Every later row is reported as
                     // "Update", so reordering the query changes which version counts as the
                     // creation.
-                    bool firstIteration = false;
+                    bool pastFirstRow = false;
                     using (SqlDataReader reader = command.ExecuteReader())
                     {
                         while (reader.Read())
                         {
                             ruleVersionIdSet.Add(new RuleAuditSummaryInfo
                                                      {
-                                                         Event = firstIteration ? "Update" : "Create",
+                                                         Event = pastFirstRow ? "Update" : "Create",
                                                          EventDateTime = reader.GetDateTime(1),
                                                          RuleVersionId = reader.GetInt32(0),
                                                          UserName = reader.GetString(2)
                                                      });
                             // This is set after the Add, so it only affects rows after the first
                             // one.
-                            firstIteration = true;
+                            pastFirstRow = true;
                         }
                     }
                 }
