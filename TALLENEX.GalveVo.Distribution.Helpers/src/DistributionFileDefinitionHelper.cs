@@ -98,7 +98,7 @@ namespace TALLENEX.GalveVo.Distribution.Helpers
                      typeof(DistributionFileDefinition), 
                      "adm.sp_helper_distribution_update_FileDistributionDefinition", 
                      DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, da.Connection);
-                 exceptionDistributionDefinitionH.DistributionSeverityClear(Int64.Parse(exceptionDistributionId.ToString()));
+                 exceptionDistributionDefinitionH.DistributionSeverityClear(exceptionDistributionId);
                  DataAccessGenericHelper.GenericDelete("DELETE FROM adm.exception_distribution WHERE exception_distribution_id = " + exceptionDistributionId.ToString(), false, da.Connection);
 
                }

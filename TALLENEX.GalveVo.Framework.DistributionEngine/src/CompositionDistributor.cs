@@ -463,7 +463,7 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
             using (SimpleDataAccess da = new SimpleDataAccess((SqlConnection)ddl.DataContext.Connection))
             {
                 string sql = "SELECT active FROM adm.composition_view WHERE composition_view_id = " + compositionViewId;
-                long active = (long)DataAccessGenericHelper.GenericModify(sql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, da.Connection);
+                long active = DataAccessGenericHelper.GenericModify(sql, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, da.Connection);
 
                 if (active == 1)
                 {   return false;   }
