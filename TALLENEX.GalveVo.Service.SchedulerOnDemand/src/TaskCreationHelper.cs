@@ -339,12 +339,12 @@ namespace TALLENEX.GalveVo.Service.SchedulerOnDemand
                 }
 
                 //determine the distribution database source if the parameter was empty
-                string strDatabaseName = string.Empty;
+                string strFileName = string.Empty;
                 if (string.IsNullOrEmpty(distributionName))
                 {
                     if (dataDef.FileFormatInfo.FileTypeId != 13L)
                     {
-                        strDatabaseName = string.Format(@"{0}{1}", dataDef.Location, dataDef.FileDistributionName);
+                        strFileName = string.Format(@"{0}{1}", dataDef.Location, dataDef.FileDistributionName);
                         if (!Directory.Exists(dataDef.Location))
                         {
                             return new SchedulerOnDemandResponseBase
@@ -359,7 +359,7 @@ namespace TALLENEX.GalveVo.Service.SchedulerOnDemand
                 }
                 else
                 {
-                    strDatabaseName = distributionName;
+                    strFileName = distributionName;
                     string[] directorySplit = distributionName.Split('\\');
                     string strLocation = string.Empty;
 
@@ -385,7 +385,7 @@ namespace TALLENEX.GalveVo.Service.SchedulerOnDemand
                 {
                     List<WorkerAttribute> attribs = new List<WorkerAttribute>
                     {
-                        new WorkerAttribute("file_name",strDatabaseName),
+                        new WorkerAttribute("file_name",strFileName),
                         new WorkerAttribute("composition_view_id",compositionViewId),
                         new WorkerAttribute("separator",dataDef.FileFormatInfo.BodyDelimiter),
                         new WorkerAttribute("distribution_id",distributionDefId),

@@ -74,10 +74,10 @@ namespace TALLENEX.GalveVo.Web.Core.Controls.Extensions
             var settings = Profile.GetAllSettingsByControl(pageName, gridView.ID, userName);
             if (settings == null)
                 return;
-            var layout = settings.FirstOrDefault(a => a.Name.EndsWith("/filter" + "/" + filterName));
-            if (layout != null)
+            var filter = settings.FirstOrDefault(a => a.Name.EndsWith("/filter" + "/" + filterName));
+            if (filter != null)
             {
-                gridView.FilterExpression = layout.StringValue;
+                gridView.FilterExpression = filter.StringValue;
             }
         }
 
