@@ -2902,7 +2902,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
             if (compositionFromCache != null)
             {
-                var valueFromCache = compositionCore.GetPreviousCompositionValueFromCache((SortedList<long, Dictionary<string, object>>)compositionFromCache.PreloadedData, attributeDottedName, sourceRowId);
+                var valueFromCache = compositionCore.GetPreviousCompositionValueFromCache(compositionFromCache.PreloadedData, attributeDottedName, sourceRowId);
                 if (valueFromCache != null)
                 {
                     return valueFromCache.ToString();
@@ -2966,7 +2966,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
                 if (compositionFromCache != null)
                 {
-                    var valueFromCache = compositionCore.GetPreviousCompositionValueFromCache((SortedList<long, Dictionary<string, object>>)compositionFromCache.PreloadedData, attributeDottedName, sourceRowId);
+                    var valueFromCache = compositionCore.GetPreviousCompositionValueFromCache(compositionFromCache.PreloadedData, attributeDottedName, sourceRowId);
                     if (valueFromCache != null)
                     {
                         return valueFromCache.ToString();

@@ -10,7 +10,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 		public LiteralRule(string literalValue, ResultType resultType, List<string> keywords, bool enabled, int priority)
 			: this(0, 0, literalValue, literalValue, resultType, "Internal", string.Empty, literalValue, keywords, enabled, priority) { }
 		public LiteralRule(int ruleVersionId, int ruleId, string name, string literalValue, ResultType resultType, string process, string subProcess, string note, List<string> keywords, bool enabled, int priority)
-			: base(ruleVersionId, ruleId, name, resultType, RuleType.Literal, new List<TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.IRuleChild>(), (List<ContractModel.LogicEngine.DataTypes.ILogicParameter>)null, process, subProcess, false, literalValue, note, keywords, enabled, priority)
+			: base(ruleVersionId, ruleId, name, resultType, RuleType.Literal, new List<TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes.IRuleChild>(), null, process, subProcess, false, literalValue, note, keywords, enabled, priority)
 		{
 		}
 

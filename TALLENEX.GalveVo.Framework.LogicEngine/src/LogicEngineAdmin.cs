@@ -1587,7 +1587,7 @@ select parent_rule_id, child_rule, parameter_type_id from adm.child_rules c
             {
                 SqlParameter[] addParameters = new SqlParameter[] { 
                                                         new SqlParameter("@rule_id", rule.RuleVersionId), 
-                                                        new SqlParameter("@data", parameter.Data != null ? (object)parameter.Data : DBNull.Value),
+                                                        new SqlParameter("@data", parameter.Data != null ? parameter.Data : DBNull.Value),
                                                         new SqlParameter("@result_type_id", parameter.DataType), 
                                                         new SqlParameter("@parameter_type_id", parameter.ParameterType)};
                 command.Parameters.Clear();

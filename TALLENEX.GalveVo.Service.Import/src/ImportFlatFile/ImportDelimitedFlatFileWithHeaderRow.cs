@@ -336,7 +336,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
                                 // If the field count still differs from the column count, Rows.Add
                                 // throws. Too many values is an error; too few leaves the
                                 // remaining columns at their default.
-                                DataTable.Rows.Add((object[])dataColumn);
+                                DataTable.Rows.Add(dataColumn);
 
                             }
                             catch (Exception ex)

@@ -261,7 +261,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
                                 
                                 replaceMasking = false;
 
-                                DataTable.Rows.Add((object[])dataColumn);
+                                DataTable.Rows.Add(dataColumn);
                             }
                             catch (Exception ex)
                             {
