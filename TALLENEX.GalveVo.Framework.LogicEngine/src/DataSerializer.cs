@@ -35,8 +35,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 				DataContractSerializer ser = new DataContractSerializer(type);
 				// The second argument makes the reader check that the root element matches the
 				// contract of the requested type.
-				object readerObject = ser.ReadObject(reader, true);
-				return readerObject;
+				return ser.ReadObject(reader, true);
 			}
 		}
 
@@ -66,8 +65,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 		private static string ByteArrayToString(byte[] characters)
 		{
 			UTF8Encoding encoding = new UTF8Encoding();
-			string constructedString = encoding.GetString(characters);
-			return constructedString;
+			return encoding.GetString(characters);
 		}
 
 		/// <summary>

@@ -569,8 +569,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             }
 
             var sql = query.ToString();
-            var ids = GetListValues<long>(connection, sql);
-            return ids;
+            return GetListValues<long>(connection, sql);
         }
 
         private static List<ACIdHelper> GetRecordsIdsForCurrentBucketAndSourceAndConditionForValue(SqlConnection connection, Entity entity, List<ACIdHelper> acIds, Condition condition)
@@ -666,8 +665,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             }
 
 
-            var list = GetListValues<string>((SqlConnection)ddlService.DataContext.Connection, sql);
-            return list;
+            return GetListValues<string>((SqlConnection)ddlService.DataContext.Connection, sql);
         }
         #endregion
     }

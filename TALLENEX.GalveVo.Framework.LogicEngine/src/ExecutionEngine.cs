@@ -800,8 +800,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 return string.Empty;
             }
 
-            var nullString = string.Empty;
-            return nullString.PadLeft(numberOfChars);
+            return string.Empty.PadLeft(numberOfChars);
         }
 
         private bool ExecuteIsNumber(IList<object> parameters)
@@ -2635,8 +2634,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             MethodInfo method = type.GetMethod((string)parameters[3]);
             var args = new object[1];
             args[0] = parameters[4];
-            object result = method.Invoke(instance, args);
-            return result;
+            return method.Invoke(instance, args);
         }
 
         private object ExecuteGetPreviousRunCompositionViewId(IList<object> parameters)
