@@ -10,7 +10,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 		{
 			// A single double-quote character. While a quoted literal is being built, no space is
 			// added next to it.
-			object forswear = @"""";
+			object doubleQuote = @"""";
 			if (expr is bool)
 			{
 				// Produces "true"/"false" in lower case instead of .NET's "True"/"False".
@@ -20,11 +20,11 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 			{
 				this.text += expr;
 			}
-			else if (this.text.Substring(this.text.Length-1,1) == (string)forswear)
+			else if (this.text.Substring(this.text.Length-1,1) == (string)doubleQuote)
 			{
 				this.text += expr;
 			}
-			else if (expr == forswear)
+			else if (expr == doubleQuote)
 			{
 				this.text += expr;
 			}
@@ -36,7 +36,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
 		public void AddToExpression(object expr, ContractModel.LogicEngine.DataTypes.ResultType resultType) 
 		{
-			object forswear = @"""";
+			object doubleQuote = @"""";
 			if (expr is bool)
 			{
 				expr = expr.ToString().ToLower();
@@ -51,11 +51,11 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 			{
 				this.text += expr;
 			}
-			else if (this.text.Substring(this.text.Length-1,1) == (string)forswear)
+			else if (this.text.Substring(this.text.Length-1,1) == (string)doubleQuote)
 			{
 				this.text += expr;
 			}
-			else if (expr == forswear)
+			else if (expr == doubleQuote)
 			{
 				this.text += expr;
 			}
