@@ -1434,7 +1434,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
         private object ExecuteSourceMajorityNumber(IList<object> parameters)
         {
-            var requiredPercent = Convert.ToInt32(parameters[0]);
+            var requiredCount = Convert.ToInt32(parameters[0]);
             var numberValues = new List<decimal>();
             var nullCount = 0;
             for (var n = 1; n < parameters.Count; n++)
@@ -1480,7 +1480,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             // The first parameter is compared with the raw occurrence count of the most frequent
             // value, not with a share of the sources. For example, threshold 2 over 5, 5, 7 and a
             // blank returns 5, while threshold 3 returns an empty string. All blanks return null.
-            if (requiredPercent <= hotCount)
+            if (requiredCount <= hotCount)
             {
                 return hotNumber;
             }
@@ -1490,7 +1490,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
         private object ExecuteSourceMajorityText(IList<object> parameters)
         {
-            var requiredPercent = Convert.ToInt32(parameters[0]);
+            var requiredCount = Convert.ToInt32(parameters[0]);
             var textValues = new List<string>();
             var nullCount = 0;
             for (var n = 1; n < parameters.Count; n++)
@@ -1533,7 +1533,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 }
             }
 
-            if (requiredPercent <= hotCount)
+            if (requiredCount <= hotCount)
             {
                 return hotText;
             }
@@ -1543,7 +1543,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
         private object ExecuteSourceMajorityDate(IList<object> parameters)
         {
-            var requiredPercent = Convert.ToInt32(parameters[0]);
+            var requiredCount = Convert.ToInt32(parameters[0]);
             var dateValues = new List<DateTime>();
             var nullCount = 0;
             for (var n = 1; n < parameters.Count; n++)
@@ -1586,7 +1586,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 }
             }
 
-            if (requiredPercent <= hotCount)
+            if (requiredCount <= hotCount)
             {
                 return hotDate;
             }
