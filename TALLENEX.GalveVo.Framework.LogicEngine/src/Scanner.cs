@@ -253,7 +253,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             string ret = remainingSource.Substring(0, lastpos + 1);
             if (remainingSource.Length > (lastpos + 1))
             {
-                if (remainingSource.Substring(lastpos + 1, 1) == ".")
+                if (remainingSource.Substring(lastpos + 1, 1) == DOT)
                 {
                     // The dot is included here, but lastpos is left unchanged until a fractional
                     // digit is found.
