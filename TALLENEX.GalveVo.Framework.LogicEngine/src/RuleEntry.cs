@@ -156,9 +156,9 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
                         if (rule != null)
                         {
-                            var fLoadedRule = LogicRuleAnalyser.Analyse(logicEngineAdmin, rule, ddlService);
-                            theseRuleContents.AttributeNames.AddRange(fLoadedRule.AttributeNames);
-                            theseRuleContents.FunctionNames.AddRange(fLoadedRule.FunctionNames);
+                            var parameterRuleContents = LogicRuleAnalyser.Analyse(logicEngineAdmin, rule, ddlService);
+                            theseRuleContents.AttributeNames.AddRange(parameterRuleContents.AttributeNames);
+                            theseRuleContents.FunctionNames.AddRange(parameterRuleContents.FunctionNames);
                         }
                     }
                     else
