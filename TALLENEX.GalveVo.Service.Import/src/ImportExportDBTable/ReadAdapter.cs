@@ -45,7 +45,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportExportDBTable
             _typeMethodMap = typeMethodMap.ToDictionary(o => o.Type, o => o.Method);
         }
 
-        public static DataTable BuildRow(IDataReader reader)
+        public static DataTable BuildTable(IDataReader reader)
         {
             var dataTable = new DataTable();
             foreach (var column in reader.OleDbColumns())
@@ -86,7 +86,7 @@ namespace TALLENEX.GalveVo.Service.Import.ImportExportDBTable
 
             do
             {
-                var dataTable = BuildRow(reader);
+                var dataTable = BuildTable(reader);
                 currentChunkSize = 0;
                 // The size test comes first so that no row is read and lost once the chunk is
                 // full.
