@@ -57,7 +57,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                     BBSplitFileNames workingFiles = CreateFileNames();
                     splitFiles.Add(workingFiles);
 
-                    StreamWriter dateFile = new StreamWriter(workingFiles.DataFileName, false);
+                    StreamWriter dataFile = new StreamWriter(workingFiles.DataFileName, false);
                     StreamWriter metaFile = new StreamWriter(workingFiles.MetaFileName, false);
                     StreamWriter ndatFile = new StreamWriter(workingFiles.NDatFileName, false);
                     StreamWriter exepFile = new StreamWriter(workingFiles.ExepFileName, false);
@@ -145,7 +145,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                                             workLine = workLine.Trim();
                                             if (workLine.EndsWith(dataDelimiter.ToString()))
                                                 workLine = workLine.Substring(0, workLine.Length - 1);
-                                            dateFile.WriteLine(workLine);
+                                            dataFile.WriteLine(workLine);
                                             break;
                                         // These are the marker rows themselves, for example 25 =
                                         // END-OF-FIELDS (16+8+1) and 22 = START-OF-DATA (16+4+2).
@@ -185,7 +185,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                                 }
                         }
 
-                        dateFile.Close();
+                        dataFile.Close();
                         metaFile.Close();
                         ndatFile.Close();
                         exepFile.Close();

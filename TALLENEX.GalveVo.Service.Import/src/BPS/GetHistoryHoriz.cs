@@ -51,13 +51,13 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                     BBSplitFileNames workingFiles = CreateFileNames();
                     splitFiles.Add(workingFiles);
 
-                    StreamWriter dateFile = null;
+                    StreamWriter dataFile = null;
                     StreamWriter metaFile = null;
                     StreamWriter ndatFile = null;
                     StreamWriter exepFile = null;
                     try
                     {
-                    dateFile = new StreamWriter(workingFiles.DataFileName, false);
+                    dataFile = new StreamWriter(workingFiles.DataFileName, false);
                     metaFile = new StreamWriter(workingFiles.MetaFileName, false);
                     ndatFile = new StreamWriter(workingFiles.NDatFileName, false);
                     exepFile = new StreamWriter(workingFiles.ExepFileName, false);
@@ -142,7 +142,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                                     case 20:
                                         if (workLine.EndsWith(dataDelimiter.ToString()))
                                             workLine = workLine.Substring(0, workLine.Length - 1);
-                                        dateFile.WriteLine(workLine);
+                                        dataFile.WriteLine(workLine);
                                         break;
                                     // These are marker rows (start +2 or end +1 on top of a
                                     // section), so they are written nowhere.
@@ -182,7 +182,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                     }
                     finally
                     {
-                        if (dateFile != null) dateFile.Close();
+                        if (dataFile != null) dataFile.Close();
                         if (metaFile != null) metaFile.Close();
                         if (ndatFile != null) ndatFile.Close();
                         if (exepFile != null) exepFile.Close();

@@ -53,7 +53,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                     BBSplitFileNames workingFiles = CreateFileNames();
                     splitFiles.Add(workingFiles);
 
-                    StreamWriter dateFile = new StreamWriter(workingFiles.DataFileName, false);
+                    StreamWriter dataFile = new StreamWriter(workingFiles.DataFileName, false);
                     StreamWriter metaFile = new StreamWriter(workingFiles.MetaFileName, false);
                     StreamWriter ndatFile = new StreamWriter(workingFiles.NDatFileName, false);
                     StreamWriter exepFile = new StreamWriter(workingFiles.ExepFileName, false);
@@ -143,11 +143,11 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                                     // trailing delimiters removed.
                                     case 40:
                                         workLine = workLine.TrimEnd(new char[] { dataDelimiter });
-                                        dateFile.WriteLine(workLine);
+                                        dataFile.WriteLine(workLine);
                                         break;
                                     case 44:
                                         workLine = workLine.TrimEnd(new char[] { dataDelimiter });
-                                        dateFile.WriteLine(workLine);
+                                        dataFile.WriteLine(workLine);
                                         break;
                                     // These are skipped without output. 0 is a row before
                                     // START-OF-FILE, 48 is a field name, and the rest are marker
@@ -198,7 +198,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                            
                         }
                     }
-                    dateFile.Close();
+                    dataFile.Close();
                     metaFile.Close();
                     ndatFile.Close();
                     exepFile.Close();

@@ -49,7 +49,7 @@ namespace TALLENEX.GalveVo.Service.Import.EasyFeed
 
                 Directory.CreateDirectory(workingTempDirectory);
 
-                StreamWriter dateFile = new StreamWriter(workingTempDirectory + vendorFileName + ".Data.txt", false);
+                StreamWriter dataFile = new StreamWriter(workingTempDirectory + vendorFileName + ".Data.txt", false);
                 StreamWriter metaFile = new StreamWriter(workingTempDirectory + vendorFileName + ".Meta.txt", false);
                 StreamWriter ndatFile = new StreamWriter(workingTempDirectory + vendorFileName + ".NDat.txt", false);
                 StreamWriter exepFile = new StreamWriter(workingTempDirectory + vendorFileName + ".Exep.txt", false);
@@ -112,7 +112,7 @@ namespace TALLENEX.GalveVo.Service.Import.EasyFeed
                                 // 0 is any row outside the header block, before or after it, and
                                 // is written as data.
                                 case 0:
-                                    dateFile.WriteLine(workLine);
+                                    dataFile.WriteLine(workLine);
                                     break;
                                 // For example, a FIELDS= row seen before any FIELDSEPARATOR=
                                 // scores 1 and goes to the exception file.
@@ -130,7 +130,7 @@ namespace TALLENEX.GalveVo.Service.Import.EasyFeed
                         }
                     }
 
-                    dateFile.Close();
+                    dataFile.Close();
                     metaFile.Close();
                     ndatFile.Close();
                     exepFile.Close();
