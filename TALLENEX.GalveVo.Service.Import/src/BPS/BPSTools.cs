@@ -203,9 +203,9 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
             // written by the parser.
             foreach (BBSplitFileNames name in outputFileNames)
             {
-                using (StreamWriter dataLine = new StreamWriter(name.MetaFileName, true))
+                using (StreamWriter metaWriter = new StreamWriter(name.MetaFileName, true))
                 {
-                    dataLine.WriteLine("TIMESTARTED");                  
+                    metaWriter.WriteLine("TIMESTARTED");                  
                 }
 
                 FileInfo file = new FileInfo(name.DataFileName);
