@@ -46,7 +46,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
         {
             //construct varaibles
             List<BBSplitFileNames> splitFileNames = new List<BBSplitFileNames>();
-            bool splitLine = false;
+            bool sectionStartRow = false;
             bool sectionEnd = false;
 
             LoggingManager.Debug("Starting to split file.");
@@ -93,7 +93,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                             // only after the switch. That lets start and end marker lines be
                             // matched to their own ignored cases.
                             sectionFlags = 0;
-                            splitLine = false;
+                            sectionStartRow = false;
                             sectionEnd = false;
 
                             if (!string.IsNullOrEmpty(line) && !sCommentSection.IsMatch(line))
@@ -101,19 +101,19 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                                 if (sStartFileSection.IsMatch(line))
                                 {
                                     bStartFileSection = true;
-                                    splitLine = true;
+                                    sectionStartRow = true;
                                 }
 
                                 if (sStartFieldsSection.IsMatch(line))
                                 {
                                     bStartFieldsSection = true;
-                                    splitLine = true;
+                                    sectionStartRow = true;
                                 }
 
                                 if (sStartDataSection.IsMatch(line))
                                 {
                                     bStartDataSection = true;
-                                    splitLine = true;
+                                    sectionStartRow = true;
                                 }
 
                                 if (eFileSection.IsMatch(line))
@@ -134,7 +134,7 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                                 // Flags are packed as bits in the order file, fields, data, start
                                 // row, end row. For example, 16 means file only, 20 means file and
                                 // data, and 17, 18, 21 and 22 are marker rows.
-                                sectionFlags = GetSectionStatus(bStartFileSection, bStartFieldsSection, bStartDataSection, splitLine, sectionEnd);
+                                sectionFlags = GetSectionStatus(bStartFileSection, bStartFieldsSection, bStartDataSection, sectionStartRow, sectionEnd);
 
                                 switch (sectionFlags)
                                 {

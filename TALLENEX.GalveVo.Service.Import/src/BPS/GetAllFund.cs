@@ -45,8 +45,8 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
         {
             //construct varaibles
             List<BBSplitFileNames> splitFileNames = new List<BBSplitFileNames>();
-            bool lineFlag = false;
-            bool exldataSection = false;
+            bool sectionStartRow = false;
+            bool sectionEndRow = false;
 
             FileInfo file = new FileInfo(this.VendorFileName);
 
@@ -96,47 +96,47 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                         //anti_trim data
                         line = line.Trim();
                         SectionFlags = 0;
-                        lineFlag = false;
-                        exldataSection = false;
+                        sectionStartRow = false;
+                        sectionEndRow = false;
 
                         if (!string.IsNullOrEmpty(line) && !sCommentSection.IsMatch(line))
                         {
                             if (sStartFileSection.IsMatch(line))
                             {
                                 bStartFileSection = true;
-                                lineFlag = true;
+                                sectionStartRow = true;
                             }
 
                             if (sStartFieldsSection.IsMatch(line))
                             {
                                 bStartFieldsSection = true;
-                                lineFlag = true;
+                                sectionStartRow = true;
                             }
 
                             if (sStartDataSection.IsMatch(line))
                             {
                                 bStartDataSection = true;
-                                lineFlag = true;
+                                sectionStartRow = true;
                             }
 
                             if (eFileSection.IsMatch(line))
                             {
-                                exldataSection = true;
+                                sectionEndRow = true;
                             }
 
                             if (eFieldsSection.IsMatch(line))
                             {
-                                exldataSection = true;
+                                sectionEndRow = true;
                             }
 
                             if (eDataSection.IsMatch(line))
                             {
-                                exldataSection = true;
+                                sectionEndRow = true;
                             }
 
                             // The flag bits use the same layout as in GetActions. 24 is file plus
                             // fields, and 20 is file plus data.
-                            SectionFlags = getSectionStatus(bStartFileSection, bStartFieldsSection, bStartDataSection, lineFlag, exldataSection);
+                            SectionFlags = getSectionStatus(bStartFileSection, bStartFieldsSection, bStartDataSection, sectionStartRow, sectionEndRow);
 
                             switch (SectionFlags)
                             {
