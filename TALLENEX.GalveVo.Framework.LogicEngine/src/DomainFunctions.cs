@@ -57,11 +57,11 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 // The same sources, criteria and bucket give the same key, so repeated rule
                 // evaluations reuse the cached result. GetUniqueAttributeValue reads the AC_ID
                 // stored under this key.
-                var repeatableKey1 = GetRepeatableKey((string)parameters[0], (string)parameters[1], currentBucketId);
+                var repeatableKey = GetRepeatableKey((string)parameters[0], (string)parameters[1], currentBucketId);
                 
-                if (CheckParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey1))
+                if (CheckParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey))
                 {
-                    var param = GetParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey1);
+                    var param = GetParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey);
                     // A stored count of -1 is treated as "not cached", and the lookup runs again.
                     if (param != -1)
                     {
@@ -79,7 +79,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
                 var count = 0;
                 List<long> recordsIds = null;
-                List<long> recordsIds2 = null;
+                List<long> conditionRecordsIds = null;
 
                 foreach (var source in sources)
                 {
@@ -90,8 +90,8 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                     
                     if (count == 1)
                     {
-                        SetParameter(engine, LogicEngineVariables.AC_ID + repeatableKey1, recordsIds[0]);
-                        SetParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey1, 1);
+                        SetParameter(engine, LogicEngineVariables.AC_ID + repeatableKey, recordsIds[0]);
+                        SetParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey, 1);
                         return 1;
                     }
 
@@ -103,16 +103,16 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                         foreach (var condition in criteria.OrderBy(c => c.Importance))
                         {
                             var localEntity = ddlService.Get<Entity>(currentEntityId);
-                            recordsIds2 = GetRecordsIdsForCurrentBucketAndSourceAndConditionForValue(connection.Connection,
+                            conditionRecordsIds = GetRecordsIdsForCurrentBucketAndSourceAndConditionForValue(connection.Connection,
                                                                                                      localEntity,
                                                                                                      currentBucketId,
                                                                                                      recordsIds, condition);
-                            count = recordsIds2.Count;
+                            count = conditionRecordsIds.Count;
 
                             if (count == 1)
                             {
-                                SetParameter(engine, LogicEngineVariables.AC_ID + repeatableKey1, recordsIds2[0]);
-                                SetParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey1, 1);
+                                SetParameter(engine, LogicEngineVariables.AC_ID + repeatableKey, conditionRecordsIds[0]);
+                                SetParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey, 1);
                                 return 1;
                             }
                         }
@@ -121,8 +121,8 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
                 // AC_ID -1 marks "no single record". GetUniqueAttributeValue then returns null
                 // from the cache without querying.
-                SetParameter(engine, LogicEngineVariables.AC_ID + repeatableKey1, -1);
-                SetParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey1, count);
+                SetParameter(engine, LogicEngineVariables.AC_ID + repeatableKey, -1);
+                SetParameter(engine, LogicEngineVariables.REC_COUNT + repeatableKey, count);
                 return count;
             }
         }
@@ -183,7 +183,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                 }
 
                 var recordsIds = new List<ACIdHelper>();
-                List<ACIdHelper> recordsIds2 = null;
+                List<ACIdHelper> conditionRecordsIds = null;
 
                 foreach (var source in sources)
                 {
@@ -208,16 +208,16 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
                     foreach (var condition in criteria.OrderBy(c => c.Importance))
                     {
                         var localEntity = ddlService.Get<Entity>(currentEntityId);
-                        recordsIds2 = GetRecordsIdsForCurrentBucketAndSourceAndConditionForValue(connection.Connection,
+                        conditionRecordsIds = GetRecordsIdsForCurrentBucketAndSourceAndConditionForValue(connection.Connection,
                                                                                                  localEntity,
                                                                                                  recordsIds,
                                                                                                  condition);
 
-                        if (recordsIds2.Count == 1)
+                        if (conditionRecordsIds.Count == 1)
                         {
                             var result = GetRecordAttributeValueForCurrentBucketAndSource(ddlService,
                                                                                           currentEntityId,
-                                                                                          recordsIds2[0],
+                                                                                          conditionRecordsIds[0],
                                                                                           attributeName);
                             return result[0];
                         }
@@ -556,16 +556,16 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             query.AddCriteria(c);
 
             var conditionAttributeName = GetAttributeNameFromNPartName(condition.AttributeName);
-            var at1 = entity.Attributes.Where(a => a.AttributeName.ToLower() == conditionAttributeName.ToLower()).FirstOrDefault();
+            var conditionAttribute = entity.Attributes.Where(a => a.AttributeName.ToLower() == conditionAttributeName.ToLower()).FirstOrDefault();
             if (condition.IsLiteralValue)
             {
-                query.AddCriteria(new MatchCriteria(at1.ToQueryAttribute(query.FocusEntity), condition.ComparisonType, condition.ComparisonValue));
+                query.AddCriteria(new MatchCriteria(conditionAttribute.ToQueryAttribute(query.FocusEntity), condition.ComparisonType, condition.ComparisonValue));
             }
             else
             {
                 var comparisonAttributeName = GetAttributeNameFromNPartName(condition.ComparisonValue);
-                var at2 = entity.Attributes.Where(a => a.AttributeName.ToLower() == comparisonAttributeName.ToLower()).FirstOrDefault();
-                query.AddCriteria(new MatchCriteria(at1.ToQueryAttribute(query.FocusEntity), condition.ComparisonType, at2.ToQueryAttribute(query.FocusEntity)));
+                var comparisonAttribute = entity.Attributes.Where(a => a.AttributeName.ToLower() == comparisonAttributeName.ToLower()).FirstOrDefault();
+                query.AddCriteria(new MatchCriteria(conditionAttribute.ToQueryAttribute(query.FocusEntity), condition.ComparisonType, comparisonAttribute.ToQueryAttribute(query.FocusEntity)));
             }
 
             var sql = query.ToString();
@@ -596,16 +596,16 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             query.AddCriteria(c);
 
             var conditionAttributeName = GetAttributeNameFromNPartName(condition.AttributeName);
-            var at1 = entity.Attributes.Where(a => a.AttributeName.ToLower() == conditionAttributeName.ToLower()).FirstOrDefault();
+            var conditionAttribute = entity.Attributes.Where(a => a.AttributeName.ToLower() == conditionAttributeName.ToLower()).FirstOrDefault();
             if (condition.IsLiteralValue)
             {
-                query.AddCriteria(new MatchCriteria(at1.ToQueryAttribute(query.FocusEntity), condition.ComparisonType, condition.ComparisonValue));
+                query.AddCriteria(new MatchCriteria(conditionAttribute.ToQueryAttribute(query.FocusEntity), condition.ComparisonType, condition.ComparisonValue));
             }
             else
             {
                 var comparisonAttributeName = GetAttributeNameFromNPartName(condition.ComparisonValue);
-                var at2 = entity.Attributes.Where(a => a.AttributeName.ToLower() == comparisonAttributeName.ToLower()).FirstOrDefault();
-                query.AddCriteria(new MatchCriteria(at1.ToQueryAttribute(query.FocusEntity), condition.ComparisonType, at2.ToQueryAttribute(query.FocusEntity)));
+                var comparisonAttribute = entity.Attributes.Where(a => a.AttributeName.ToLower() == comparisonAttributeName.ToLower()).FirstOrDefault();
+                query.AddCriteria(new MatchCriteria(conditionAttribute.ToQueryAttribute(query.FocusEntity), condition.ComparisonType, comparisonAttribute.ToQueryAttribute(query.FocusEntity)));
             }
 
             var sql = query.ToString();

@@ -34,8 +34,8 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine {
                     {
                         if (r.Read())
                         {
-                            object[] ret2 = new object[r.FieldCount]; r.GetValues(ret2);
-                            ret = ret2;
+                            object[] rowValues = new object[r.FieldCount]; r.GetValues(rowValues);
+                            ret = rowValues;
                         }
                     }
                 }
