@@ -197,9 +197,9 @@ namespace TALLENEX.GalveVo.Service.Import
                     // otherwise they keep their defaults.
                     if (_ftp_location_id != null && _ftp_location_id > 0)
                     {
-                        string fsql2 = string.Format("SELECT * FROM adm.Ftp_location WHERE location_id = {0}", _ftp_location_id);
+                        string ftpLocationSql = string.Format("SELECT * FROM adm.Ftp_location WHERE location_id = {0}", _ftp_location_id);
                         _ftp_location = new FtpLocation();
-                        DataAccessGenericHelper.GenericRetrieve(_ftp_location, typeof(FtpLocation), fsql2, conn);
+                        DataAccessGenericHelper.GenericRetrieve(_ftp_location, typeof(FtpLocation), ftpLocationSql, conn);
                         _is_ftp = true;
                     }
                     }

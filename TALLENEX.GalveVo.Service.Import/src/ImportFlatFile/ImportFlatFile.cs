@@ -185,44 +185,44 @@ namespace TALLENEX.GalveVo.Service.Import.ImportFlatFile
         /// </summary>
         private void SplitLoad(DataTable updateMetadataColumnsFromFile, Entity stgEntity, Entity srcEntity)
         {
-            var dt1 = DataTable.Clone();
+            var batch = DataTable.Clone();
 
             var counter = 1;
             foreach (DataRow dr in _dataTable.Rows)
             {
                 if (counter <= _importSplitRowsCount)
                 {
-                    dt1.ImportRow(dr);
+                    batch.ImportRow(dr);
                     counter++;
                 }
                 else
                 {
-                    // Disposing dt1 here does not stop the same table being filled and used again
+                    // Disposing batch here does not stop the same table being filled and used again
                     // in the next rounds.
-                    using (dt1)
+                    using (batch)
                     {
-                        if (dt1.Rows.Count > 0)
+                        if (batch.Rows.Count > 0)
                         {
                             _importService = new ImportService.ImportService(_fileImportDefinition,
                                                                              stgEntity,
-                                                                             srcEntity, dt1,
+                                                                             srcEntity, batch,
                                                                              false);
                             _importService.TransformData(ImportFileName, updateMetadataColumnsFromFile);
                         }
                         counter = 0;
-                        dt1.Clear();
-                        dt1.ImportRow(dr);
+                        batch.Clear();
+                        batch.ImportRow(dr);
                     }
                 }
             }
 
             //Final records
-            if (dt1.Rows.Count > 0)
+            if (batch.Rows.Count > 0)
             {
-                using (dt1)
+                using (batch)
                 {
                     _importService = new ImportService.ImportService(_fileImportDefinition, stgEntity,
-                                                                     srcEntity, dt1,
+                                                                     srcEntity, batch,
                                                                      false);
                     _importService.TransformData(ImportFileName, updateMetadataColumnsFromFile);
                 }
