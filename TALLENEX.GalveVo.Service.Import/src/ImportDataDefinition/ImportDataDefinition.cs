@@ -374,16 +374,16 @@ namespace TALLENEX.GalveVo.Service.Import.ImportDataDefinition
 
                         if (_import_match_rule.ImportMatchRules.Count > 0)
                         {
-                            foreach (ImportMatchRule _attributes in _import_match_rule.ImportMatchRules)
+                            foreach (ImportMatchRule matchRule in _import_match_rule.ImportMatchRules)
                             {
                                 attributesList.Clear();
                                 // Attributes are semicolon-separated. For "A;B" it builds "st.[A]
                                 // <collation>= sr.[B]"-style clauses joined by " and ".
-                                if (_attributes.AttributesAsText.Contains(";"))
-                                    attributesList = new ArrayList(_attributes.AttributesAsText.Split(';'));
+                                if (matchRule.AttributesAsText.Contains(";"))
+                                    attributesList = new ArrayList(matchRule.AttributesAsText.Split(';'));
                                 else
                                 {
-                                    string[] temp = { _attributes.AttributesAsText };
+                                    string[] temp = { matchRule.AttributesAsText };
                                     attributesList = new ArrayList(temp);
                                 }
 
