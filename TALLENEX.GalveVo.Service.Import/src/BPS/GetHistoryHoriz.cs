@@ -208,56 +208,56 @@ namespace TALLENEX.GalveVo.Service.Import.BPS
                                      bool sectionStartRow,
                                      bool sectionEndRow)
         {
-            string returnVal = string.Empty;
+            string binary = string.Empty;
             int rowStatus = 0;
 
             if (fileSectionActive)
             {
-                returnVal = returnVal + '1';
+                binary = binary + '1';
             }
             else
             {
-                returnVal = returnVal + '0';
+                binary = binary + '0';
             }
 
             if (FieldsSectionActive)
             {
-                returnVal = returnVal + '1';
+                binary = binary + '1';
             }
             else
             {
-                returnVal = returnVal + '0';
+                binary = binary + '0';
             }
 
             if (dataSectionActive)
             {
-                returnVal = returnVal + '1';
+                binary = binary + '1';
             }
             else
             {
-                returnVal = returnVal + '0';
+                binary = binary + '0';
             }
 
             if (sectionStartRow)
             {
-                returnVal = returnVal + '1';
+                binary = binary + '1';
             }
             else
             {
-                returnVal = returnVal + '0';
+                binary = binary + '0';
             }
 
 
             if (sectionEndRow)
             {
-                returnVal = returnVal + '1';
+                binary = binary + '1';
             }
             else
             {
-                returnVal = returnVal + '0';
+                binary = binary + '0';
             }
 
-            rowStatus = Convert.ToInt32(returnVal, 2);
+            rowStatus = Convert.ToInt32(binary, 2);
 
             return rowStatus;
         }   
