@@ -65,9 +65,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
 			if (resultType == ResultType.Date)
 			{
-				DateTime return_date = new DateTime();
-				return_date = Convert.ToDateTime(expression);
-				return return_date;
+				return Convert.ToDateTime(expression);
 			}
 
 			string newExpr;
