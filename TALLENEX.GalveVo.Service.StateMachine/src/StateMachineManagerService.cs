@@ -819,7 +819,7 @@ namespace TALLENEX.GalveVo.Service.StateMachine
                                 workitemBulkOpeationLinks.Add(new WorkitemBulkOpeationLink
                                 {
                                     WorkitemId = workitemId,
-                                    BulkOperationType = (int)transition.BulkOperationId.Value
+                                    BulkOperationType = transition.BulkOperationId.Value
                                 });
                             }
                         }
