@@ -57,7 +57,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             // Index 7 is ImportFixedLengthFlatFileSingleRecordType, so "FixedLength" yields only
             // the last two members; any other string, including null, yields all nine. Inserting
             // or reordering enum members shifts this index.
-            var iStart = FileFormatType == "FixedLength" ? 7 : 0;
+            var iStart = FileFormatType == "FixedLength" ? (int)ImportFileTypes.ImportFixedLengthFlatFileSingleRecordType : 0;
 
             for (int i = iStart; i < myArray.Length; i++)
             {

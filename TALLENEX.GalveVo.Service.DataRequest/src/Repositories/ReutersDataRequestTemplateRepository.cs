@@ -90,10 +90,10 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                         // unchanged.
                         switch (Convert.ToInt32(value))
                         {
-                            case 1:
+                            case (int)InputListActions.Append:
                                 data.InputListAction = InputListActions.Append;
                                 break;
-                            case 2:
+                            case (int)InputListActions.Replace:
                                 data.InputListAction = InputListActions.Replace;
                                 break;
                         }
