@@ -16,8 +16,7 @@ namespace TALLENEX.GalveVo.Framework.Metadata.Service
         {
             get
             {
-                DDLObjectManager ddlObjectManager = new DDLObjectManager();
-                return ddlObjectManager;
+                return new DDLObjectManager();
             }
         }
 

@@ -100,14 +100,12 @@ namespace TALLENEX.GalveVo.Framework.Metadata.Service
         /// </summary>
         public static Entity GetEntityByFullName(string entityFullName, DDLService ddl)
         {
-            Entity ret;
             string[] parts = entityFullName.Split('.');
             string s = parts[0];
             string e = parts[1];
             // Looks up by schema name then entity name; an unknown name fails in whatever way
             // those indexers do for a missing key.
-            ret = ddl.Schemas[s].Entities[e];
-            return ret;
+            return ddl.Schemas[s].Entities[e];
         }
 
         /// <summary>
@@ -116,12 +114,10 @@ namespace TALLENEX.GalveVo.Framework.Metadata.Service
         /// </summary>
         public static Entity GetEntityByThreePartsName(string entityThreePartsName, DDLService ddl)
         {
-            Entity ret;
             string[] parts = entityThreePartsName.Split('.');
             string s = parts[0];
             string e = parts[2];
-            ret = ddl.Schemas[s].Entities[e];
-            return ret;
+            return ddl.Schemas[s].Entities[e];
         }
 
         #endregion

@@ -224,22 +224,18 @@ namespace TALLENEX.GalveVo.Framework.Metadata.Service
         }
         internal static bool IsValidLDMAttributeThreePartsLabel(string threePartsLabel)
         {
-            bool output;
             var entityAndAttribute = SplitEntityAndAttributeLabel(threePartsLabel);
             // The label counts as valid only when exactly one non-key LDM attribute matches it
             // exactly. A null or empty entity list widens the search to all entities.
-            output = SearchLabelsInLDM(entityAndAttribute.EntityLabels, entityAndAttribute.AttributeLabel, true, false).Count == 1;
-            return output;
+            return SearchLabelsInLDM(entityAndAttribute.EntityLabels, entityAndAttribute.AttributeLabel, true, false).Count == 1;
         }
 
         internal static bool IsValidSourceAttributeThreePartsLabel(string threePartsLabel)
         {
-            bool output;
             var entityAndAttribute = SplitEntityAndAttributeLabel(threePartsLabel);
             // This is the same rule applied to the source schemas. Here the schema part also picks
             // which sources are scanned.
-            output = SearchLabelsInSources(entityAndAttribute.EntityLabels, entityAndAttribute.AttributeLabel, true).Count == 1;
-            return output;
+            return SearchLabelsInSources(entityAndAttribute.EntityLabels, entityAndAttribute.AttributeLabel, true).Count == 1;
         }
         public static Schema GetSchemaFromLabel(string schemaLabel)
         {

@@ -38,8 +38,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             var exceptionManager = new ExceptionManagerService();
             var response = exceptionManager.GetExceptionById(request);
 
-            ExceptionData result = CreateExceptionDataWithExtras(response.GalveVoException);
-            return result;
+            return CreateExceptionDataWithExtras(response.GalveVoException);
         }
 
         public List<ExceptionData> GetExceptionsForProcess(string processName, bool includeClosed)
@@ -53,9 +52,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
 
             var response = exceptionManager.ListExceptionsByProcess(request);
 
-            List<ExceptionData> result = CreateListOfExceptionDataWithExtras(response.GalveVoExceptions);
-
-            return result;
+            return CreateListOfExceptionDataWithExtras(response.GalveVoExceptions);
         }
 
         /// <summary>
@@ -95,9 +92,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
 
         private ExceptionData CreateExceptionDataWithExtras(GalveVoException exception)
         {
-            var parsed = new ExceptionData(exception);
-
-            return parsed;
+            return new ExceptionData(exception);
         }
 
         public void Update(ExceptionData exception, int activityId, string userId, bool UpdateValue)

@@ -126,8 +126,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
         public static Visualization GetVisualization(int visualizationId)
         {
             VisualizationManager vm = new VisualizationManager(DDLService.GetDefaultConnectionString());
-            Visualization v = vm.GetVisualization( visualizationId);
-            return v;
+            return vm.GetVisualization( visualizationId);
         }
 
         public List<MetadataObjectView> GetNotSelectedEntityAttributes(Visualization visualization, string entityName)
@@ -142,8 +141,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
             // The match uses ObjectName against the column's AttributeName. An attribute already
             // chosen for this entity is left out, and if none are chosen every attribute is
             // returned.
-            List<MetadataObjectView> allAttrs = allEntityAttributes.Where(a => !selectedAttr.Contains(a.ObjectName)).ToList();
-            return allAttrs;
+            return allEntityAttributes.Where(a => !selectedAttr.Contains(a.ObjectName)).ToList();
         }
 
         public List<MetadataObjectView> GetAvailableAttributes(Visualization visualization, string entityName)
@@ -154,8 +152,7 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
                 return null;
             List<string> selectedAttr = (visualization.VisualizationColumns.Any(a => a.EntityName == entityName)) ?
                 visualization.VisualizationColumns.Where(w => w.EntityName == entityName).Select(vc => vc.AttributeName).ToList() : new List<string>();
-            List<MetadataObjectView> allAttrs = allEntityAttributes.Where(a => !selectedAttr.Contains(a.ObjectName)).ToList();
-            return allAttrs;
+            return allEntityAttributes.Where(a => !selectedAttr.Contains(a.ObjectName)).ToList();
         }
 
 

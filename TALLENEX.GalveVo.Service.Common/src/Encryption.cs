@@ -36,8 +36,7 @@ namespace TALLENEX.GalveVo.Service.Common
                         var cipherBytes = memoryStream.ToArray();
                         memoryStream.Close();
                         cryptoStream.Close();
-                        var str = Convert.ToBase64String(cipherBytes);
-                        return str;
+                        return Convert.ToBase64String(cipherBytes);
                     }
                 }
             }

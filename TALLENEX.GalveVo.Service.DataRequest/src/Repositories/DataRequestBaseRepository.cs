@@ -105,8 +105,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
             cmd.Parameters.AddRange(queryParams);
             // Only one reader can be open on a connection unless multiple active result sets are
             // enabled, so callers must dispose this reader before the next query.
-            var dr = cmd.ExecuteReader();
-            return dr;
+            return cmd.ExecuteReader();
         }
         
         /// <summary>

@@ -92,9 +92,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         internal IList<DataRequestFormRequestItemData> GetRequestItemData(long acId)
         {
-            var data = ToList<DataRequestFormRequestItemData>(ExecuteReader(CMD_5, CommandType.Text, new SqlParameter("@acId", acId)));
-
-            return data;
+            return ToList<DataRequestFormRequestItemData>(ExecuteReader(CMD_5, CommandType.Text, new SqlParameter("@acId", acId)));
         }
 
         #endregion Internal Methods

@@ -54,8 +54,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         public object Update(DataRequestProgramData program)
         {
             // A plain update returns no result set, so this scalar is null.
-            object result = ExecuteScalarQuery(CMD_4, CommandType.Text, new[] { new SqlParameter("@name", program.Name), new SqlParameter("@id", program.Id) });
-            return result;
+            return ExecuteScalarQuery(CMD_4, CommandType.Text, new[] { new SqlParameter("@name", program.Name), new SqlParameter("@id", program.Id) });
         }
     #endregion
         #region Protected Methods
