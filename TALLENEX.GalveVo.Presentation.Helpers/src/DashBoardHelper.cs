@@ -55,8 +55,8 @@ namespace TALLENEX.GalveVo.Presentation.Helpers
         public static IQueryable GetExceptionPivotGridDataSource()
         {
             ExceptionManagerService exceptionService = new ExceptionManagerService();
-            var exceptionServiceCounst = exceptionService.ListExceptionsCountByProcess().ExceptionsCountBySeverity;
-            var exceptionCountsBySeverity = exceptionServiceCounst.AsEnumerable()
+            var exceptionServiceCounts = exceptionService.ListExceptionsCountByProcess().ExceptionsCountBySeverity;
+            var exceptionCountsBySeverity = exceptionServiceCounts.AsEnumerable()
                 .Select(r => new
                                  {
                                      ProcessName = r.ProcessName,

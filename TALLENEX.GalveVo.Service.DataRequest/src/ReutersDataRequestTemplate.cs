@@ -229,11 +229,11 @@ namespace TALLENEX.GalveVo.Service.DataRequest
                         writer.WriteEndElement();
                     }
 
-                    var sns = row["user_def_id"].ToString();
-                    if (!String.IsNullOrEmpty(sns))
+                    var userDefId = row["user_def_id"].ToString();
+                    if (!String.IsNullOrEmpty(userDefId))
                     {
                         writer.WriteStartElement("UserDefinedIdentifier");
-                        writer.WriteString(sns);
+                        writer.WriteString(userDefId);
                         writer.WriteEndElement();
                     }
 

@@ -57,11 +57,11 @@ namespace TALLENEX.GalveVo.Presentation.Helpers.Controls
             // created.
             _toolbarDiv.Style[HtmlTextWriterStyle.BackgroundImage] = HeaderBackgroundImage;
 
-            var divTool2 = new Panel { ID = "toolbarContentDiv", EnableViewState = false, CssClass = ItemlistContainerCssclass };
-            _toolbarDiv.Controls.Add(divTool2);
+            var toolbarContentDiv = new Panel { ID = "toolbarContentDiv", EnableViewState = false, CssClass = ItemlistContainerCssclass };
+            _toolbarDiv.Controls.Add(toolbarContentDiv);
 
             _toolbarListDiv = new Panel { ID = "toolbarListDiv", EnableViewState = false, CssClass = ItemlistCssclass };
-            divTool2.Controls.Add(_toolbarListDiv);
+            toolbarContentDiv.Controls.Add(_toolbarListDiv);
 
             _btnBox = new HtmlGenericControl("ul") { ID = "__btnBox", EnableViewState = false };
             _btnBox.Style.Add(HtmlTextWriterStyle.ListStyleType, "none");
