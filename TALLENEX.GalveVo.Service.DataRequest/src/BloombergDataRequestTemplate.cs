@@ -295,7 +295,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest
         /// Returns underlying schema id to create ACI columns.
         /// </summary>
         /// <returns></returns>
-        public override long GetUnderlineSchma()
+        public override long GetUnderlyingSchemaId()
         {
                 // The repository value is converted to long; a null would give zero.
                 return System.Convert.ToInt64(DataRequestTemplateRepository.GetDataRequestSchemaId());

@@ -37,7 +37,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest
         /// Returns underlying schema id to create ACI columns.
         /// </summary>
         /// <returns></returns>
-        public abstract long GetUnderlineSchma();
+        public abstract long GetUnderlyingSchemaId();
 
         /// <summary>
         /// Constructor

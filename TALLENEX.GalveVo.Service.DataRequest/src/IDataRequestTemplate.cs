@@ -20,6 +20,6 @@ namespace TALLENEX.GalveVo.Service.DataRequest
         /// Returns the full path of the file that was written.
         /// </summary>
         string Prepare(DataRequestForm form, string filePath, string fileNamePrefix);
-        long GetUnderlineSchma();
+        long GetUnderlyingSchemaId();
     }
 }

@@ -271,7 +271,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest
 
         }
 
-        public override long GetUnderlineSchma()
+        public override long GetUnderlyingSchemaId()
         {
             return Convert.ToInt64(DataRequestTemplateRepository.GetDataRequestSchemaId());
         }

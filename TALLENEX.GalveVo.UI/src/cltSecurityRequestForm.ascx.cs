@@ -68,7 +68,7 @@ namespace TALLENEX.GalveVo.UI
         private long GetSchemaId_dreq()
         {
             cltSecurityRequestForm control = this;
-            return new BloombergDataRequestTemplate(control._ddlService, new TALLENEX.TM.Framework.DDL.SimpleDataAccess(TALLENEX.TM.Framework.DDL.DDLService.GetDefaultConnectionString())).GetUnderlineSchma();
+            return new BloombergDataRequestTemplate(control._ddlService, new TALLENEX.TM.Framework.DDL.SimpleDataAccess(TALLENEX.TM.Framework.DDL.DDLService.GetDefaultConnectionString())).GetUnderlyingSchemaId();
         }
         private string GetSchemaName()
         {
