@@ -16,23 +16,23 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// inactive flag counts as active. The id is formatted into the text because GetById passes
         /// no parameters.
         /// </summary>
-        private const string CMD_555 = @"SELECT security_request_form_template_id, schema_name, connection, form_name, security_request_form_program_id, reply_file, secid_attributeLookupId, yellowkey_attributeLookupId, default_secid, default_yellowkey FROM adm.security_request_form_template t JOIN [adm].[security_request_form_template_bloomberg] b ON t.id = b.security_request_form_template_id WHERE COALESCE(t.inactive,0) = 0 AND t.id = {0}";
+        private const string CMD_SELECT_BLOOMBERG_TEMPLATE_BY_ID = @"SELECT security_request_form_template_id, schema_name, connection, form_name, security_request_form_program_id, reply_file, secid_attributeLookupId, yellowkey_attributeLookupId, default_secid, default_yellowkey FROM adm.security_request_form_template t JOIN [adm].[security_request_form_template_bloomberg] b ON t.id = b.security_request_form_template_id WHERE COALESCE(t.inactive,0) = 0 AND t.id = {0}";
 
-        private const string CMD_3 = "exec [adm].[sp_InsertDataRequestTemplate_Bloomberg] @security_request_form_template_id , @security_request_form_program_id , @reply_file , @firm_name , @file_type , @secid_attributeLookupId , @yellowkey_attributeLookupId , @default_secid , @default_yellowkey ";
+        private const string CMD_INSERT_BLOOMBERG_TEMPLATE = "exec [adm].[sp_InsertDataRequestTemplate_Bloomberg] @security_request_form_template_id , @security_request_form_program_id , @reply_file , @firm_name , @file_type , @secid_attributeLookupId , @yellowkey_attributeLookupId , @default_secid , @default_yellowkey ";
 
-        private const string CMD_4 = "exec [adm].[sp_UpdateDataRequestTemplate_Bloomberg] @security_request_form_template_id , @security_request_form_program_id , @reply_file , @firm_name , @file_type , @secid_attributeLookupId , @yellowkey_attributeLookupId , @default_secid , @default_yellowkey ";
+        private const string CMD_UPDATE_BLOOMBERG_TEMPLATE = "exec [adm].[sp_UpdateDataRequestTemplate_Bloomberg] @security_request_form_template_id , @security_request_form_program_id , @reply_file , @firm_name , @file_type , @secid_attributeLookupId , @yellowkey_attributeLookupId , @default_secid , @default_yellowkey ";
 
-        private const string CMD_7 = "delete from [adm].[security_request_form_template_attributes] where security_request_form_template_id=@id";
+        private const string CMD_DELETE_TEMPLATE_ATTRIBUTES = "delete from [adm].[security_request_form_template_attributes] where security_request_form_template_id=@id";
 
-        private const string CMD_8 = "delete from [adm].[security_request_form_template_header_options] where security_request_form_template_id=@id";
+        private const string CMD_DELETE_TEMPLATE_HEADER_OPTIONS = "delete from [adm].[security_request_form_template_header_options] where security_request_form_template_id=@id";
 
-        private const string CMD_9 = "delete from [adm].[security_request_form_template_fields] where security_request_form_template_id=@id";
+        private const string CMD_DELETE_TEMPLATE_FIELDS = "delete from [adm].[security_request_form_template_fields] where security_request_form_template_id=@id";
 
-        private const string CMD_10 = "insert into [adm].[security_request_form_template_fields] (security_request_form_template_id, [reply_field]) values (@id, @replyField)";
+        private const string CMD_INSERT_TEMPLATE_FIELD = "insert into [adm].[security_request_form_template_fields] (security_request_form_template_id, [reply_field]) values (@id, @replyField)";
 
-        private const string CMD_11 = "insert into [adm].[security_request_form_template_header_options] (security_request_form_template_id, [option], [value]) values (@id, @option, @value)";
+        private const string CMD_INSERT_TEMPLATE_HEADER_OPTION = "insert into [adm].[security_request_form_template_header_options] (security_request_form_template_id, [option], [value]) values (@id, @option, @value)";
 
-        private const string CMD_12 = "insert into [adm].[security_request_form_template_attributes] (security_request_form_template_id, field_name, field_label) values (@id, @name, @label)";
+        private const string CMD_INSERT_TEMPLATE_ATTRIBUTE = "insert into [adm].[security_request_form_template_attributes] (security_request_form_template_id, field_name, field_label) values (@id, @name, @label)";
 
         /// <summary>
         /// ctr
@@ -41,7 +41,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         public BloombergDataRequestTemplateData GetById(long id)
         {
-            return UniqueResult<BloombergDataRequestTemplateData>(this.ExecuteReader(String.Format(CMD_555, id), CommandType.Text, new SqlParameter[0]));
+            return UniqueResult<BloombergDataRequestTemplateData>(this.ExecuteReader(String.Format(CMD_SELECT_BLOOMBERG_TEMPLATE_BY_ID, id), CommandType.Text, new SqlParameter[0]));
         }
 
         public void Save(BloombergDataRequestTemplateData template)
@@ -49,7 +49,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
             // A missing program or reply file, or one with Id 0, is stored as NULL. Firm name and
             // file type are always sent as empty strings. An empty DefaultYellowKeys becomes NULL,
             // while a null DefaultSecIds becomes NULL and any other value is passed as it stands.
-            this.ExecuteScalarQuery(CMD_3, CommandType.Text,
+            this.ExecuteScalarQuery(CMD_INSERT_BLOOMBERG_TEMPLATE, CommandType.Text,
                     new SqlParameter("@security_request_form_template_id", template.Id),
                     new SqlParameter("@security_request_form_program_id", template.Program == null || template.Program.Id == 0 ? (object)DBNull.Value : template.Program.Id),
                     new SqlParameter("@reply_file", template.ReplyFile == null || template.ReplyFile.Id == 0 ? (object)DBNull.Value : template.ReplyFile.Id),
@@ -67,7 +67,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         public void Update(BloombergDataRequestTemplateData template)
         {
-            this.ExecuteScalarQuery(CMD_4, CommandType.Text,
+            this.ExecuteScalarQuery(CMD_UPDATE_BLOOMBERG_TEMPLATE, CommandType.Text,
                     new SqlParameter("@security_request_form_template_id", template.Id),                    
                     new SqlParameter("@schema_name", template.SchemaName),
                     new SqlParameter("@security_request_form_program_id", template.Program == null || template.Program.Id == 0 ? (object)DBNull.Value : template.Program.Id),
@@ -149,17 +149,17 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         internal void DeleteAttributesByTemplateId(int p)
         {
-            ExecuteScalarQuery(CMD_7, CommandType.Text, new SqlParameter("@id", p));
+            ExecuteScalarQuery(CMD_DELETE_TEMPLATE_ATTRIBUTES, CommandType.Text, new SqlParameter("@id", p));
         }
 
         internal void DeleteHeaderOptionsByTemplateId(int p)
         {
-            ExecuteScalarQuery(CMD_8, CommandType.Text, new SqlParameter("@id", p));
+            ExecuteScalarQuery(CMD_DELETE_TEMPLATE_HEADER_OPTIONS, CommandType.Text, new SqlParameter("@id", p));
         }
 
         internal void DeleteFieldsByTemplateId(int p)
         {
-            ExecuteScalarQuery(CMD_9, CommandType.Text, new SqlParameter("@id", p));
+            ExecuteScalarQuery(CMD_DELETE_TEMPLATE_FIELDS, CommandType.Text, new SqlParameter("@id", p));
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         internal void AddField(int templateId, string item)
         {
-            ExecuteScalarQuery(CMD_10, CommandType.Text, new SqlParameter("@id", templateId), new SqlParameter("@replyField", item));
+            ExecuteScalarQuery(CMD_INSERT_TEMPLATE_FIELD, CommandType.Text, new SqlParameter("@id", templateId), new SqlParameter("@replyField", item));
         }
 
         internal void AddHeaderOption(int templateId, string item)
@@ -176,12 +176,12 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
             // IndexOutOfRangeException. Text after a second comma is dropped, so "A,B,C" stores
             // option "A" and value "B".
             var values = item.Split(',');
-            ExecuteScalarQuery(CMD_11, CommandType.Text, new SqlParameter("@id", templateId), new SqlParameter("@option", values[0]), new SqlParameter("@value", values[1]));
+            ExecuteScalarQuery(CMD_INSERT_TEMPLATE_HEADER_OPTION, CommandType.Text, new SqlParameter("@id", templateId), new SqlParameter("@option", values[0]), new SqlParameter("@value", values[1]));
         }
 
         internal void AddAttribute(int templateId, DataRequestTemplateAttributeData item)
         {
-            ExecuteScalarQuery(CMD_12, CommandType.Text, new SqlParameter("@id", templateId), new SqlParameter("@name", item.FieldName), new SqlParameter("@label", item.FieldLabel));
+            ExecuteScalarQuery(CMD_INSERT_TEMPLATE_ATTRIBUTE, CommandType.Text, new SqlParameter("@id", templateId), new SqlParameter("@name", item.FieldName), new SqlParameter("@label", item.FieldLabel));
         }        
     }
 }

@@ -14,8 +14,8 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// isnull turns an empty log into id 0, so the first call on an empty table returns 0
         /// rather than failing.
         /// </summary>
-        private const string CMD_1 = "select isnull(max(id),0) id from [adm].[security_request_log]";
-        private const string CMD_2 = "insert into [adm].[security_request_log] (file_name, timestamp) values (@file_name, @timestamp)";
+        private const string CMD_SELECT_MAX_REQUEST_LOG_ID = "select isnull(max(id),0) id from [adm].[security_request_log]";
+        private const string CMD_INSERT_REQUEST_LOG = "insert into [adm].[security_request_log] (file_name, timestamp) values (@file_name, @timestamp)";
 
         #endregion
         
@@ -33,7 +33,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         public int GetLastId()
         {
-            using (var reader = ExecuteReader(CMD_1, System.Data.CommandType.Text))
+            using (var reader = ExecuteReader(CMD_SELECT_MAX_REQUEST_LOG_ID, System.Data.CommandType.Text))
             {
                 DataRequestFileData file = UniqueResult<DataRequestFileData>(reader);
                 return file.Id;
@@ -72,7 +72,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         {
             // Logs with the server's local time from DateTime.Now, not UTC; an INSERT returns no
             // result set, so the scalar result is dropped.
-            ExecuteScalarQuery(CMD_2, System.Data.CommandType.Text,
+            ExecuteScalarQuery(CMD_INSERT_REQUEST_LOG, System.Data.CommandType.Text,
                                         new SqlParameter("@file_name", fileName),
                                             new SqlParameter("@timestamp", DateTime.Now));
         

@@ -29,15 +29,15 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// All inserts and updates go through the dreq_pdm procedures with ac_id supplied by the
         /// caller, so ids come from the DDL service rather than the table.
         /// </summary>
-        private const string CMD_1 = "exec [dreq_pdm].[security_data_request_form_security_data_request_form_insert] @ac_id, @external_reference_id, @security_request_form_template_id, @run_datetime";
-        private const string CMD_2 = "exec [dreq_pdm].[security_data_request_form_request_items_security_data_request_form_request_items_insert] @ac_id, @external_reference_id, @security_data_request_form_ac_id, @security_id, @security, @market_sector, @description, @user_def_id, @request_id";
-        private const string CMD_3 = "select * from [dreq].[security_data_request_form] where [security_request_form_template_id] = @templateId";
-        private const string CMD_4 = "select * from [dreq].[security_data_request_form] f inner join [dreq].[security_data_request_form_request_items] a on a.security_data_request_form_ac_id = f.ac_id where security_request_form_template_id = @templateId";
-        private const string CMD_5 = "update [dreq].[security_data_request_form_request_items] set request_id= @request_id where security_data_request_form_ac_id= @security_data_request_form_ac_id";
-        private const string CMD_6 = "select * from [dreq].[security_data_request_form_request_items] where ";
-        private const string CMD_7 = "exec [dreq_pdm].[security_data_request_form_security_data_request_form_update] @ac_id, @external_reference_id, @security_request_form_template_id, @run_datetime";
-        private const string CMD_8 = "exec [dreq_pdm].[security_data_request_form_request_items_security_data_request_form_request_items_update] @ac_id, @external_reference_id, @security_data_request_form_ac_id, @security_id, @security, @market_sector, @description, @user_def_id, @request_id";
-        private const string CMD_9 = "exec [dreq_pdm].[security_data_request_form_request_items_security_data_request_form_request_items_delete] @ac_id";
+        private const string CMD_INSERT_FORM = "exec [dreq_pdm].[security_data_request_form_security_data_request_form_insert] @ac_id, @external_reference_id, @security_request_form_template_id, @run_datetime";
+        private const string CMD_INSERT_FORM_REQUEST_ITEM = "exec [dreq_pdm].[security_data_request_form_request_items_security_data_request_form_request_items_insert] @ac_id, @external_reference_id, @security_data_request_form_ac_id, @security_id, @security, @market_sector, @description, @user_def_id, @request_id";
+        private const string CMD_SELECT_FORM_BY_TEMPLATE = "select * from [dreq].[security_data_request_form] where [security_request_form_template_id] = @templateId";
+        private const string CMD_SELECT_FORM_REQUEST_ITEMS_BY_TEMPLATE = "select * from [dreq].[security_data_request_form] f inner join [dreq].[security_data_request_form_request_items] a on a.security_data_request_form_ac_id = f.ac_id where security_request_form_template_id = @templateId";
+        private const string CMD_UPDATE_FORM_REQUEST_ITEMS_REQUEST_ID = "update [dreq].[security_data_request_form_request_items] set request_id= @request_id where security_data_request_form_ac_id= @security_data_request_form_ac_id";
+        private const string CMD_SELECT_FORM_REQUEST_ITEMS_WHERE = "select * from [dreq].[security_data_request_form_request_items] where ";
+        private const string CMD_UPDATE_FORM = "exec [dreq_pdm].[security_data_request_form_security_data_request_form_update] @ac_id, @external_reference_id, @security_request_form_template_id, @run_datetime";
+        private const string CMD_UPDATE_FORM_REQUEST_ITEM = "exec [dreq_pdm].[security_data_request_form_request_items_security_data_request_form_request_items_update] @ac_id, @external_reference_id, @security_data_request_form_ac_id, @security_id, @security, @market_sector, @description, @user_def_id, @request_id";
+        private const string CMD_DELETE_FORM_REQUEST_ITEM = "exec [dreq_pdm].[security_data_request_form_request_items_security_data_request_form_request_items_delete] @ac_id";
 
         private DDLService _ddlService;
         private DataRequestFormRequestItemRepository _dataRequestFormRequestItemRepository;
@@ -83,7 +83,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         {
             // The id is matched against the template id column, not the form's own ac_id, so this
             // loads the form belonging to a template.
-            return UniqueResult<DataRequestForm>(ExecuteReader(CMD_3, CommandType.Text, new[] { new SqlParameter("@templateId", id) }));
+            return UniqueResult<DataRequestForm>(ExecuteReader(CMD_SELECT_FORM_BY_TEMPLATE, CommandType.Text, new[] { new SqlParameter("@templateId", id) }));
         }
 
         #endregion
@@ -96,7 +96,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
             // The form id is drawn before the insert because the procedure takes the key as a
             // parameter and each item row needs it as its parent.
             long id = _ddlService.GetNextIdentifier();
-            ExecuteScalarQuery(CMD_1, CommandType.Text, new[] {new SqlParameter("@ac_id", id), 
+            ExecuteScalarQuery(CMD_INSERT_FORM, CommandType.Text, new[] {new SqlParameter("@ac_id", id), 
                                                              new SqlParameter("@external_reference_id", string.Empty),
                                                              new SqlParameter("@security_request_form_template_id",form.Template.TemplateData.Id), 
                                                              new SqlParameter("@run_datetime", form.FormData.RunDateTime ?? (object)DBNull.Value) });
@@ -120,7 +120,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                 // holds the stored key and a later Update can match it.
                 row.SetField<long>("ac id", _ddlService.GetNextIdentifier());
 
-                ExecuteScalarQuery(CMD_2, CommandType.Text, new[] {new SqlParameter("@ac_id", Convert.ToInt64(row["ac id"])), 
+                ExecuteScalarQuery(CMD_INSERT_FORM_REQUEST_ITEM, CommandType.Text, new[] {new SqlParameter("@ac_id", Convert.ToInt64(row["ac id"])), 
                                                                  new SqlParameter("@external_reference_id", string.Empty),
                                                                  new SqlParameter("@security_data_request_form_ac_id",id), 
                                                                  new SqlParameter("@security_id", ui.SecurityId),
@@ -146,7 +146,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         public void Update(DataRequestForm form, string userId)
         {
             #region Update Request Form 
-            ExecuteScalarQuery(CMD_7, CommandType.Text, new[] { new SqlParameter("@ac_id", form.FormData.Id),
+            ExecuteScalarQuery(CMD_UPDATE_FORM, CommandType.Text, new[] { new SqlParameter("@ac_id", form.FormData.Id),
                                                              new SqlParameter("@external_reference_id", string.Empty),
                                                              new SqlParameter("@security_request_form_template_id",form.Template.TemplateData.Id), 
                                                              new SqlParameter("@run_datetime", form.FormData.RunDateTime ?? (object)DBNull.Value)});
@@ -179,7 +179,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                 // new id is not written back to the row.
                 if (acid < 1)
                 {
-                    ExecuteScalarQuery(CMD_2, CommandType.Text, new[] {new SqlParameter("@ac_id", _ddlService.GetNextIdentifier()), 
+                    ExecuteScalarQuery(CMD_INSERT_FORM_REQUEST_ITEM, CommandType.Text, new[] {new SqlParameter("@ac_id", _ddlService.GetNextIdentifier()), 
                                                                  new SqlParameter("@external_reference_id", string.Empty),
                                                                  new SqlParameter("@security_data_request_form_ac_id",form.FormData.Id), 
                                                                  new SqlParameter("@security_id", ui.SecurityId),
@@ -195,7 +195,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                 {
                     // Updating resets request_id to null, so an edited item loses its requested
                     // mark.
-                    ExecuteScalarQuery(CMD_8, CommandType.Text, new[] {new SqlParameter("@ac_id", acid), 
+                    ExecuteScalarQuery(CMD_UPDATE_FORM_REQUEST_ITEM, CommandType.Text, new[] {new SqlParameter("@ac_id", acid), 
                                                                  new SqlParameter("@external_reference_id", string.Empty),
                                                                  new SqlParameter("@security_data_request_form_ac_id",form.FormData.Id), 
                                                                  new SqlParameter("@security_id", ui.SecurityId),
@@ -208,7 +208,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
             }
             foreach (var item in removed)
             {
-                ExecuteScalarQuery(CMD_9, CommandType.Text, new[] {new SqlParameter("@ac_id", item)});
+                ExecuteScalarQuery(CMD_DELETE_FORM_REQUEST_ITEM, CommandType.Text, new[] {new SqlParameter("@ac_id", item)});
             }
             #endregion
 
@@ -238,7 +238,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
                     userDefId = !string.IsNullOrEmpty(row["user_def_id"].ToString()) ? row["user_def_id"].ToString() : (object)DBNull.Value;
                 }
 
-                ExecuteScalarQuery(CMD_8, CommandType.Text, new[] {new SqlParameter("@ac_id", Convert.ToInt64(row["ac id"])), 
+                ExecuteScalarQuery(CMD_UPDATE_FORM_REQUEST_ITEM, CommandType.Text, new[] {new SqlParameter("@ac_id", Convert.ToInt64(row["ac id"])), 
                                                                  new SqlParameter("@external_reference_id", string.Empty),
                                                                  new SqlParameter("@security_data_request_form_ac_id",form.FormData.Id), 
                                                                  new SqlParameter("@security_id", row["security_id"].ToString()),

@@ -20,7 +20,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// Pending means request_id is NULL or 0; IsNull folds both into 0, so callers never see a
         /// NULL request_id from this query.
         /// </summary>
-        private const string CMD_1 = "select fi.[ac id], market_sector, security, security_id, [description], user_def_id, IsNull(request_id, 0) as request_id from [dreq].[security_data_request_form_request_items] fi " +
+        private const string CMD_SELECT_PENDING_REQUEST_ITEMS_BY_TEMPLATE = "select fi.[ac id], market_sector, security, security_id, [description], user_def_id, IsNull(request_id, 0) as request_id from [dreq].[security_data_request_form_request_items] fi " +
                                      "inner join [dreq].security_data_request_form f on f.[ac id] = fi.security_data_request_form_ac_id " +
                                      "where f.security_request_form_template_id = @templateId and IsNull(request_id, 0) = 0";
         private const string DATA_REQUEST_FORM_ENTITY_FORM_TABLE = "security_data_request_form";
@@ -28,9 +28,9 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// Returns every column of both the form and the item, so the mapper sees the form's
         /// columns too; unrecognised names fall through the switch and are ignored.
         /// </summary>
-        private const string CMD_4 = "select * from [dreq].[security_data_request_form] f inner join [dreq].[security_data_request_form_request_items] a on a.security_data_request_form_ac_id = f.[ac id] " +
+        private const string CMD_SELECT_PENDING_FORM_REQUEST_ITEMS_BY_TEMPLATE = "select * from [dreq].[security_data_request_form] f inner join [dreq].[security_data_request_form_request_items] a on a.security_data_request_form_ac_id = f.[ac id] " +
                                             "where security_request_form_template_id = @templateId and IsNull(request_id, 0) = 0";
-        private const string CMD_5 = "SELECT * FROM [dreq].[security_data_request_form_request_items] WHERE security_data_request_form_ac_id = @acId";
+        private const string CMD_SELECT_REQUEST_ITEMS_BY_FORM = "SELECT * FROM [dreq].[security_data_request_form_request_items] WHERE security_data_request_form_ac_id = @acId";
 
         #endregion
 
@@ -87,12 +87,12 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         internal IList<DataRequestFormRequestItemData> GetRequestItemData(int templateId)
         {
-            return ToList<DataRequestFormRequestItemData>(ExecuteReader(CMD_4, CommandType.Text, new SqlParameter("@templateId", templateId)));
+            return ToList<DataRequestFormRequestItemData>(ExecuteReader(CMD_SELECT_PENDING_FORM_REQUEST_ITEMS_BY_TEMPLATE, CommandType.Text, new SqlParameter("@templateId", templateId)));
         }
 
         internal IList<DataRequestFormRequestItemData> GetRequestItemData(long acId)
         {
-            return ToList<DataRequestFormRequestItemData>(ExecuteReader(CMD_5, CommandType.Text, new SqlParameter("@acId", acId)));
+            return ToList<DataRequestFormRequestItemData>(ExecuteReader(CMD_SELECT_REQUEST_ITEMS_BY_FORM, CommandType.Text, new SqlParameter("@acId", acId)));
         }
 
         #endregion Internal Methods
@@ -101,7 +101,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         public IDataReader GetRequestItems(long formId)
         {
-            return ExecuteReader(CMD_1, CommandType.Text, new SqlParameter("@templateId", formId));
+            return ExecuteReader(CMD_SELECT_PENDING_REQUEST_ITEMS_BY_TEMPLATE, CommandType.Text, new SqlParameter("@templateId", formId));
         }
 
         #endregion

@@ -11,9 +11,9 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
     internal class DataRequestInputListItmeRepository : DataRequestBaseRepository
     {
         //input
-        private const string CMD_5 = @"insert into [adm].[security_request_reuters_input_list] ([description]) values (@description); SELECT scope_identity();";
-        private const string CMD_10 = @"select * from [adm].[security_request_reuters_input_list] where id= @id";
-        private const string CMD_111 = @"select * from [adm].[security_request_reuters_input_list]";
+        private const string CMD_INSERT_INPUT_LIST_ITEM = @"insert into [adm].[security_request_reuters_input_list] ([description]) values (@description); SELECT scope_identity();";
+        private const string CMD_SELECT_INPUT_LIST_ITEM_BY_ID = @"select * from [adm].[security_request_reuters_input_list] where id= @id";
+        private const string CMD_SELECT_INPUT_LIST_ITEMS = @"select * from [adm].[security_request_reuters_input_list]";
 
         public DataRequestInputListItmeRepository(SqlConnection connection) : base(connection)
         {
@@ -45,7 +45,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         public DataRequestInputListItemData GetInputListItem(object value)
         {
             // UniqueResult decides what happens when no row or more than one row matches the id.
-            return UniqueResult<DataRequestInputListItemData>(ExecuteReader(CMD_10, CommandType.Text, new SqlParameter("@id", value)));
+            return UniqueResult<DataRequestInputListItemData>(ExecuteReader(CMD_SELECT_INPUT_LIST_ITEM_BY_ID, CommandType.Text, new SqlParameter("@id", value)));
         }
 
         /// <summary>
@@ -54,11 +54,11 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         internal object AddInputList(string item)
         {
-            return ExecuteScalarQuery(CMD_5, CommandType.Text, new SqlParameter("@description", item));
+            return ExecuteScalarQuery(CMD_INSERT_INPUT_LIST_ITEM, CommandType.Text, new SqlParameter("@description", item));
         }
         public System.Collections.Generic.IList<DataRequestInputListItemData> GetAllInputLists()
         {
-            return ToList<DataRequestInputListItemData>(ExecuteReader(CMD_111, CommandType.Text));
+            return ToList<DataRequestInputListItemData>(ExecuteReader(CMD_SELECT_INPUT_LIST_ITEMS, CommandType.Text));
         }
     }
 }

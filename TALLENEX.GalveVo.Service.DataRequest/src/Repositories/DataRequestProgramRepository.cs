@@ -15,14 +15,14 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         private const string SCHEMA = "[adm]";
         private const string TABLE = "[security_request_form_program]";
-        private const string CMD_1 = "select * from [adm].[security_request_form_program]";
+        private const string CMD_SELECT_PROGRAMS = "select * from [adm].[security_request_form_program]";
         /// <summary>
         /// The id is formatted into the SQL text; it is an int, so only digits and a sign can
         /// appear.
         /// </summary>
-        private const string CMD_2 = "select * from [adm].[security_request_form_program] where id = {0}";
-        private const string CMD_3 = "exec [adm].sp_InsertSecurityRequestProgram @name";
-        private const string CMD_4 = "update [adm].[security_request_form_program] set [name] = @name where id = @id";
+        private const string CMD_SELECT_PROGRAM_BY_ID = "select * from [adm].[security_request_form_program] where id = {0}";
+        private const string CMD_INSERT_PROGRAM = "exec [adm].sp_InsertSecurityRequestProgram @name";
+        private const string CMD_UPDATE_PROGRAM_NAME = "update [adm].[security_request_form_program] set [name] = @name where id = @id";
        
 
         #endregion
@@ -36,25 +36,25 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         #region Public Methods
         public IList<DataRequestProgramData> GetAll()
         {
-            return ToList<DataRequestProgramData>(ExecuteReader(CMD_1, CommandType.Text, new SqlParameter[] { }));
+            return ToList<DataRequestProgramData>(ExecuteReader(CMD_SELECT_PROGRAMS, CommandType.Text, new SqlParameter[] { }));
         }
 
         public DataRequestProgramData GetById(int id)
         {
-            return UniqueResult<DataRequestProgramData>(ExecuteReader(string.Format(CMD_2, id), CommandType.Text, new SqlParameter[] { }));
+            return UniqueResult<DataRequestProgramData>(ExecuteReader(string.Format(CMD_SELECT_PROGRAM_BY_ID, id), CommandType.Text, new SqlParameter[] { }));
         }
 
         public object Save(DataRequestProgramData program)
         {
             // Returns whatever scalar the insert procedure yields, and the caller decides what it
             // means.
-            return ExecuteScalarQuery(CMD_3, CommandType.Text, new[] { new SqlParameter("@name", program.Name) });
+            return ExecuteScalarQuery(CMD_INSERT_PROGRAM, CommandType.Text, new[] { new SqlParameter("@name", program.Name) });
         }
 
         public object Update(DataRequestProgramData program)
         {
             // A plain update returns no result set, so this scalar is null.
-            return ExecuteScalarQuery(CMD_4, CommandType.Text, new[] { new SqlParameter("@name", program.Name), new SqlParameter("@id", program.Id) });
+            return ExecuteScalarQuery(CMD_UPDATE_PROGRAM_NAME, CommandType.Text, new[] { new SqlParameter("@name", program.Name), new SqlParameter("@id", program.Id) });
         }
     #endregion
         #region Protected Methods

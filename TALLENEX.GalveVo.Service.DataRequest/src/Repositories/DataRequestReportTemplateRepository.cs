@@ -10,9 +10,9 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
     /// </summary>
     internal class DataRequestReportTemplateRepository : DataRequestBaseRepository
     {
-        private const string CMD_122 = @"select * from [adm].[security_request_reuters_report_template]";
-        private const string CMD_9 = @"select * from [adm].[security_request_reuters_report_template] where id= @id";
-        private const string CMD_6 = @"insert into [adm].[security_request_reuters_report_template] ([description]) values (@description); SELECT scope_identity();";
+        private const string CMD_SELECT_REPORT_TEMPLATES = @"select * from [adm].[security_request_reuters_report_template]";
+        private const string CMD_SELECT_REPORT_TEMPLATE_BY_ID = @"select * from [adm].[security_request_reuters_report_template] where id= @id";
+        private const string CMD_INSERT_REPORT_TEMPLATE = @"insert into [adm].[security_request_reuters_report_template] ([description]) values (@description); SELECT scope_identity();";
                 
         public DataRequestReportTemplateRepository(SqlConnection connection) : base(connection)
         {
@@ -44,7 +44,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         public DataRequestReportTemplateItemData GetReportTemplate(object value)
         {
-            return UniqueResult<DataRequestReportTemplateItemData>(ExecuteReader(CMD_9, CommandType.Text, new SqlParameter("@id", value)));
+            return UniqueResult<DataRequestReportTemplateItemData>(ExecuteReader(CMD_SELECT_REPORT_TEMPLATE_BY_ID, CommandType.Text, new SqlParameter("@id", value)));
         }
 
         /// <summary>
@@ -53,11 +53,11 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         internal object AddReportTemplate(string item)
         {
-            return ExecuteScalarQuery(CMD_6, CommandType.Text, new SqlParameter("@description", item));
+            return ExecuteScalarQuery(CMD_INSERT_REPORT_TEMPLATE, CommandType.Text, new SqlParameter("@description", item));
         }
         public System.Collections.Generic.IList<DataRequestReportTemplateItemData> GetAllReportTemplates()
         {
-            return ToList<DataRequestReportTemplateItemData>(ExecuteReader(CMD_122, CommandType.Text));
+            return ToList<DataRequestReportTemplateItemData>(ExecuteReader(CMD_SELECT_REPORT_TEMPLATES, CommandType.Text));
         }
     }
 }

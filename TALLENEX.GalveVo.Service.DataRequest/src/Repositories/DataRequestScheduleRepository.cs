@@ -10,9 +10,9 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
     /// </summary>
     internal class DataRequestScheduleRepository : DataRequestBaseRepository
     {
-        private const string CMD_133 = @"select * from [adm].[security_request_reuters_schedule]";
-        private const string CMD_7 = @"insert into [adm].[security_request_reuters_schedule] ([description]) values (@description); SELECT scope_identity();";
-        private const string CMD_8 = @"select * from [adm].[security_request_reuters_schedule] where id= @id";
+        private const string CMD_SELECT_SCHEDULES = @"select * from [adm].[security_request_reuters_schedule]";
+        private const string CMD_INSERT_SCHEDULE = @"insert into [adm].[security_request_reuters_schedule] ([description]) values (@description); SELECT scope_identity();";
+        private const string CMD_SELECT_SCHEDULE_BY_ID = @"select * from [adm].[security_request_reuters_schedule] where id= @id";
 
         public DataRequestScheduleRepository(SqlConnection connection) : base(connection)
         {
@@ -44,7 +44,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         public DataRequestScheduleItemData GetSchedule(object value)
         {
-            return UniqueResult<DataRequestScheduleItemData>(ExecuteReader(CMD_8, CommandType.Text, new SqlParameter("@id", value)));
+            return UniqueResult<DataRequestScheduleItemData>(ExecuteReader(CMD_SELECT_SCHEDULE_BY_ID, CommandType.Text, new SqlParameter("@id", value)));
         }
 
         /// <summary>
@@ -53,11 +53,11 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         internal object AddSchedule(string item)
         {
-            return ExecuteScalarQuery(CMD_7, CommandType.Text, new SqlParameter("@description", item));
+            return ExecuteScalarQuery(CMD_INSERT_SCHEDULE, CommandType.Text, new SqlParameter("@description", item));
         }
         public System.Collections.Generic.IList<DataRequestScheduleItemData> GetAllSchedules()
         {
-            return ToList<DataRequestScheduleItemData>(ExecuteReader(CMD_133, CommandType.Text));
+            return ToList<DataRequestScheduleItemData>(ExecuteReader(CMD_SELECT_SCHEDULES, CommandType.Text));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         #region Variables
 
         private const string SCHEMA_NAME = "adm";
-        private const string CMD_1 = "select * from [adm].[security_request_form_template_attributes] where security_request_form_template_id = @id";
+        private const string CMD_SELECT_TEMPLATE_ATTRIBUTES = "select * from [adm].[security_request_form_template_attributes] where security_request_form_template_id = @id";
 
         #endregion
 
@@ -57,7 +57,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         internal IList<DataRequestTemplateAttributeData> GetItems(DataRequestTemplateData template)
         {
-            return ToList<DataRequestTemplateAttributeData>(ExecuteReader(CMD_1, System.Data.CommandType.Text,
+            return ToList<DataRequestTemplateAttributeData>(ExecuteReader(CMD_SELECT_TEMPLATE_ATTRIBUTES, System.Data.CommandType.Text,
                                                               new SqlParameter("@id", template.Id)));
         }
         #endregion
@@ -71,7 +71,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         #region Variables
 
         private const string SCHEMA_NAME = "adm";
-        private const string CMD_1 = "select [option], [value] from [adm].[security_request_form_template_header_options] where security_request_form_template_id = @id";
+        private const string CMD_SELECT_TEMPLATE_HEADER_OPTIONS = "select [option], [value] from [adm].[security_request_form_template_header_options] where security_request_form_template_id = @id";
 
         #endregion
 
@@ -108,7 +108,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         internal string GetItems(DataRequestTemplateData template)
         {
-            return ToCSV(ExecuteReader(CMD_1, System.Data.CommandType.Text,
+            return ToCSV(ExecuteReader(CMD_SELECT_TEMPLATE_HEADER_OPTIONS, System.Data.CommandType.Text,
                                                               new SqlParameter("@id", template.Id)));
         }
         #endregion
@@ -122,7 +122,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         #region Variables
 
         private const string SCHEMA_NAME = "adm";
-        private const string CMD_1 = "select reply_field from [adm].[security_request_form_template_fields] where security_request_form_template_id = @id";
+        private const string CMD_SELECT_TEMPLATE_FIELDS = "select reply_field from [adm].[security_request_form_template_fields] where security_request_form_template_id = @id";
 
         #endregion
 
@@ -158,7 +158,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         internal string GetItems(DataRequestTemplateData template)
         {
-            return ToCSV(ExecuteReader(CMD_1, System.Data.CommandType.Text,
+            return ToCSV(ExecuteReader(CMD_SELECT_TEMPLATE_FIELDS, System.Data.CommandType.Text,
                                                               new SqlParameter("@id", template.Id)));
         }
         #endregion

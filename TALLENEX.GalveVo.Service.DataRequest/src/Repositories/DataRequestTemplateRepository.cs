@@ -16,22 +16,22 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
     {
         protected const string SCHEMA_NAME = "adm";
 
-        protected const string CMD_1 = @"select * from [" + SCHEMA_NAME + "].[security_request_form_template]";
-        protected const string CMD_2 = @"select * from [" + SCHEMA_NAME + "].[security_request_form_template] where id = {0}";
-        private const string CMD_3 = "exec [" + SCHEMA_NAME + "].[sp_InsertDataRequestTemplate] @schema_name, @connection,@form_name";
-        private const string CMD_4 = "exec [" + SCHEMA_NAME + "].[sp_UpdateDataRequestTemplate] @schema_name, @connection,@form_name,@id";
-        private const string CMD_5 = @"select * from [" + SCHEMA_NAME + "].[security_request_form_template_attributes] where security_request_form_template_id = @id";
-        private const string CMD_7 = @"delete from [" + SCHEMA_NAME + "].[security_request_form_template_attributes] where security_request_form_template_id=@id";
-        private const string CMD_12 = @"insert into [" + SCHEMA_NAME + "].[security_request_form_template_attributes] (security_request_form_template_id, field_name, field_label, show) values (@id, @name, @label, @show)";
+        protected const string CMD_SELECT_TEMPLATES = @"select * from [" + SCHEMA_NAME + "].[security_request_form_template]";
+        protected const string CMD_SELECT_TEMPLATE_BY_ID = @"select * from [" + SCHEMA_NAME + "].[security_request_form_template] where id = {0}";
+        private const string CMD_INSERT_TEMPLATE = "exec [" + SCHEMA_NAME + "].[sp_InsertDataRequestTemplate] @schema_name, @connection,@form_name";
+        private const string CMD_UPDATE_TEMPLATE = "exec [" + SCHEMA_NAME + "].[sp_UpdateDataRequestTemplate] @schema_name, @connection,@form_name,@id";
+        private const string CMD_SELECT_TEMPLATE_ATTRIBUTES = @"select * from [" + SCHEMA_NAME + "].[security_request_form_template_attributes] where security_request_form_template_id = @id";
+        private const string CMD_DELETE_TEMPLATE_ATTRIBUTES = @"delete from [" + SCHEMA_NAME + "].[security_request_form_template_attributes] where security_request_form_template_id=@id";
+        private const string CMD_INSERT_TEMPLATE_ATTRIBUTE = @"insert into [" + SCHEMA_NAME + "].[security_request_form_template_attributes] (security_request_form_template_id, field_name, field_label, show) values (@id, @name, @label, @show)";
         /// <summary>
         /// Rows with a null inactive flag are returned whether returnInactive is true or false, so
         /// they always count as active and inactive at once.
         /// </summary>
-        private const string CMD_15 = @"SELECT id, schema_name, connection, inactive, form_name FROM [" + SCHEMA_NAME + @"].[security_request_form_template] WHERE schema_name = @schema_name AND ((isnull(inactive,0) = @returnInactive) OR (inactive IS NULL))";
+        private const string CMD_SELECT_TEMPLATES_BY_SCHEMA_NAME = @"SELECT id, schema_name, connection, inactive, form_name FROM [" + SCHEMA_NAME + @"].[security_request_form_template] WHERE schema_name = @schema_name AND ((isnull(inactive,0) = @returnInactive) OR (inactive IS NULL))";
 
-        private const string CMD_14 = @"update [" + SCHEMA_NAME + "].[security_request_form_template] set inactive= @inactive where id = @id";
+        private const string CMD_UPDATE_TEMPLATE_INACTIVE = @"update [" + SCHEMA_NAME + "].[security_request_form_template] set inactive= @inactive where id = @id";
 
-        private const string CMD20 = @"SELECT TOP 1 schema_id FROM mdm._schema WHERE schema_name = @schemaName";
+        private const string CMD_SELECT_SCHEMA_ID_BY_NAME = @"SELECT TOP 1 schema_id FROM mdm._schema WHERE schema_name = @schemaName";
 
         protected DDLService DdlService;
         protected TALLENEX.TM.Framework.DDL.SimpleDataAccess Dal;
@@ -44,30 +44,30 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         public IList<DataRequestTemplateData> GetAll()
         {
-            return ToList<DataRequestTemplateData>(ExecuteReader(CMD_1, CommandType.Text));
+            return ToList<DataRequestTemplateData>(ExecuteReader(CMD_SELECT_TEMPLATES, CommandType.Text));
         }
 
         public DataRequestTemplateData GetById(long id)
         {
             // The id is formatted straight into the SQL text rather than passed as a parameter;
             // being a long, it can only render as digits.
-            return UniqueResult<DataRequestTemplateData>(ExecuteReader(string.Format(CMD_2, id), CommandType.Text));
+            return UniqueResult<DataRequestTemplateData>(ExecuteReader(string.Format(CMD_SELECT_TEMPLATE_BY_ID, id), CommandType.Text));
         }
 
         internal IList<DataRequestTemplateAttributeData> GetDataRequestAttributes(DataRequestTemplateData template)
         {
             // Only the template's Id is read, so template must be non-null.
-            return ToList<DataRequestTemplateAttributeData>(ExecuteReader(CMD_5, CommandType.Text, new SqlParameter("@id", template.Id)));
+            return ToList<DataRequestTemplateAttributeData>(ExecuteReader(CMD_SELECT_TEMPLATE_ATTRIBUTES, CommandType.Text, new SqlParameter("@id", template.Id)));
         }
 
         internal void DeleteAttributesByTemplateId(int p)
         {
-            ExecuteScalarQuery(CMD_7, CommandType.Text, new SqlParameter("@id", p));
+            ExecuteScalarQuery(CMD_DELETE_TEMPLATE_ATTRIBUTES, CommandType.Text, new SqlParameter("@id", p));
         }
 
         internal void AddAttribute(int templateId, DataRequestTemplateAttributeData item)
         {
-            ExecuteScalarQuery(CMD_12, CommandType.Text,
+            ExecuteScalarQuery(CMD_INSERT_TEMPLATE_ATTRIBUTE, CommandType.Text,
                 new SqlParameter("@id", templateId),
                 new SqlParameter("@name", item.FieldName),
                 new SqlParameter("@label", item.FieldLabel),
@@ -79,7 +79,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         {
             // Passing false returns active and null-flag templates; passing true returns inactive
             // and null-flag ones, never both sets apart from the nulls.
-            return ToList<DataRequestTemplateData>(ExecuteReader(CMD_15, CommandType.Text, new SqlParameter("@schema_name", schemaName),
+            return ToList<DataRequestTemplateData>(ExecuteReader(CMD_SELECT_TEMPLATES_BY_SCHEMA_NAME, CommandType.Text, new SqlParameter("@schema_name", schemaName),
                                                                                              new SqlParameter("@returnInactive", returnInactive)));
         }
 
@@ -145,7 +145,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         {
             // The insert procedure's first result value is taken as the new id; a null result
             // makes Convert.ToInt32 return 0.
-            var id = Convert.ToInt32(ExecuteScalarQuery(CMD_3, CommandType.Text,
+            var id = Convert.ToInt32(ExecuteScalarQuery(CMD_INSERT_TEMPLATE, CommandType.Text,
                 new SqlParameter("@schema_name", template.SchemaName), 
                 new SqlParameter("@connection", template.Connection == null ? (object)DBNull.Value : (object)template.Connection.LocationId),
                 new SqlParameter("@form_name", template.FormName)
@@ -157,7 +157,7 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         public void Update(DataRequestTemplateData template)
         {
-            ExecuteScalarQuery(CMD_4, CommandType.Text,
+            ExecuteScalarQuery(CMD_UPDATE_TEMPLATE, CommandType.Text,
                 new SqlParameter("@schema_name", template.SchemaName),  
                 new SqlParameter("@connection", template.Connection == null ? (object) DBNull.Value : (object) template.Connection.LocationId),
                 new SqlParameter("@form_name", template.FormName),
@@ -171,13 +171,13 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
         /// </summary>
         public void Deactivate(int template_id)
         {
-            ExecuteScalarQuery(CMD_14, CommandType.Text, new SqlParameter("@inactive", true), new SqlParameter("@id", template_id));
+            ExecuteScalarQuery(CMD_UPDATE_TEMPLATE_INACTIVE, CommandType.Text, new SqlParameter("@inactive", true), new SqlParameter("@id", template_id));
         }
 
         public object GetDataRequestSchemaId()
         {
             // Returns null when no schema is named "dreq", since TOP 1 then yields no row.
-            return ExecuteScalarQuery(CMD20, CommandType.Text, new SqlParameter("@schemaName", "dreq"));
+            return ExecuteScalarQuery(CMD_SELECT_SCHEMA_ID_BY_NAME, CommandType.Text, new SqlParameter("@schemaName", "dreq"));
         }
     }
 }

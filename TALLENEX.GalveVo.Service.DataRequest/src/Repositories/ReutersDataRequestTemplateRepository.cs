@@ -10,28 +10,28 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
     class ReutersDataRequestTemplateRepository : DataRequestTemplateRepository
     {
         //Procedures
-        private const string CMD_1 = "exec [adm].[sp_InsertDataRequestTemplate_Reuters] @security_request_form_template_id, @security_request_reuters_input_list_id, @input_list_action , @security_request_reuters_schedule_id , @security_request_reuters_report_template_id , @identifier_type_attributeLookupId , @default_identifier_type ";
-        private const string CMD_2 = "exec [adm].[sp_UpdateDataRequestTemplate_Reuters] @security_request_form_template_id , @security_request_reuters_input_list_id , @input_list_action , @security_request_reuters_schedule_id , @security_request_reuters_report_template_id , @identifier_type_attributeLookupId , @default_identifier_type ";
+        private const string CMD_INSERT_REUTERS_TEMPLATE = "exec [adm].[sp_InsertDataRequestTemplate_Reuters] @security_request_form_template_id, @security_request_reuters_input_list_id, @input_list_action , @security_request_reuters_schedule_id , @security_request_reuters_report_template_id , @identifier_type_attributeLookupId , @default_identifier_type ";
+        private const string CMD_UPDATE_REUTERS_TEMPLATE = "exec [adm].[sp_UpdateDataRequestTemplate_Reuters] @security_request_form_template_id , @security_request_reuters_input_list_id , @input_list_action , @security_request_reuters_schedule_id , @security_request_reuters_report_template_id , @identifier_type_attributeLookupId , @default_identifier_type ";
         /// <summary>
         /// Inactive templates are excluded, and a NULL inactive flag counts as active. The join
         /// means a template with no vendor-specific row is not returned either.
         /// </summary>
-        private const string CMD_555 = "SELECT security_request_form_template_id, schema_name, connection, form_name, security_request_reuters_input_list_id, input_list_action, security_request_reuters_schedule_id, security_request_reuters_report_template_id, identifier_type_attributeLookupId, default_identifier_type FROM adm.security_request_form_template t JOIN [adm].[security_request_form_template_reuters] r ON t.id = r.security_request_form_template_id WHERE COALESCE(t.inactive,0) = 0 AND t.id = {0}";
+        private const string CMD_SELECT_REUTERS_TEMPLATE_BY_ID = "SELECT security_request_form_template_id, schema_name, connection, form_name, security_request_reuters_input_list_id, input_list_action, security_request_reuters_schedule_id, security_request_reuters_report_template_id, identifier_type_attributeLookupId, default_identifier_type FROM adm.security_request_form_template t JOIN [adm].[security_request_form_template_reuters] r ON t.id = r.security_request_form_template_id WHERE COALESCE(t.inactive,0) = 0 AND t.id = {0}";
         
         public ReutersDataRequestTemplateRepository(DDLService ddlService, SimpleDataAccess dal) : base(ddlService, dal) { }
 
         public ReutersDataRequestTemplateData GetById(long id)
         {
             return UniqueResult<ReutersDataRequestTemplateData>(
-                ExecuteReader(string.Format(CMD_555, id), System.Data.CommandType.Text));                    
+                ExecuteReader(string.Format(CMD_SELECT_REUTERS_TEMPLATE_BY_ID, id), System.Data.CommandType.Text));                    
         }
 
         public void Save(ReutersDataRequestTemplateData template)
         {
-            // The exec text passes arguments by position, so each @name in CMD_1 must stay in the
+            // The exec text passes arguments by position, so each @name in CMD_INSERT_REUTERS_TEMPLATE must stay in the
             // stored procedure's parameter order. The SqlParameter objects bind by name and may
             // appear in any order.
-            ExecuteScalarQuery(CMD_1, System.Data.CommandType.Text,
+            ExecuteScalarQuery(CMD_INSERT_REUTERS_TEMPLATE, System.Data.CommandType.Text,
                 new SqlParameter("@security_request_form_template_id", template.Id)
                 , new SqlParameter("@security_request_reuters_input_list_id", (template.InputListItem != null) && template.InputListItem.Id != 0 ? template.InputListItem.Id : (object) DBNull.Value)
                 , new SqlParameter("@input_list_action", template.InputListAction)
@@ -44,9 +44,9 @@ namespace TALLENEX.GalveVo.Service.DataRequest.Repositories
 
         public void Update(ReutersDataRequestTemplateData template)
         {
-            // This mirrors Save but with CMD_2, so a parameter change must be made in both
+            // This mirrors Save but with CMD_UPDATE_REUTERS_TEMPLATE, so a parameter change must be made in both
             // methods.
-            ExecuteScalarQuery(CMD_2, System.Data.CommandType.Text,
+            ExecuteScalarQuery(CMD_UPDATE_REUTERS_TEMPLATE, System.Data.CommandType.Text,
                 new SqlParameter("@security_request_form_template_id", template.Id)
                 , new SqlParameter("@security_request_reuters_input_list_id", (template.InputListItem != null) && template.InputListItem.Id != 0 ? template.InputListItem.Id : (object)DBNull.Value)
                 , new SqlParameter("@input_list_action", template.InputListAction)
