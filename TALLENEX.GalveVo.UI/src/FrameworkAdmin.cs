@@ -40,7 +40,7 @@ namespace TALLENEX.GalveVo.UI
         /// A null country gives an empty table with no columns. An empty string still runs the
         /// query.
         /// </summary>
-        public DataTable GetTest(string ShipCountry)
+        public DataTable GetOrdersTable(string ShipCountry)
         {
             DataTable dt = new DataTable();
 
@@ -69,11 +69,11 @@ namespace TALLENEX.GalveVo.UI
         }
 
         /// <summary>
-        /// Same query as GetTest, mapped into typed rows. A null country gives an empty list.
+        /// Same query as GetOrdersTable, mapped into typed rows. A null country gives an empty list.
         /// </summary>
-        public List<test> GetTest1(string ShipCountry)
+        public List<OrderRow> GetOrderRows(string ShipCountry)
         {
-            List<test> orders = new List<test>();
+            List<OrderRow> orders = new List<OrderRow>();
 
             if (ShipCountry != null)
             {
@@ -90,7 +90,7 @@ namespace TALLENEX.GalveVo.UI
 
                 foreach (DataRow dr in Ds.Tables[0].Rows)
                 {
-                    test order = new test();
+                    OrderRow order = new OrderRow();
                     order.ShipCountry = dr["ShipCountry"].ToString();
                     // Convert.ToInt32 throws on DBNull, so an order with a missing orderID,
                     // EmployeeID or ShipVia stops the whole read.
@@ -114,7 +114,7 @@ namespace TALLENEX.GalveVo.UI
         /// <summary>
         /// A compViewid of 0 gives an empty, column-less table. Negative ids still run the query.
         /// </summary>
-        public DataTable GetTest2(int compViewid)
+        public DataTable GetCompositionViewValuesTable(int compViewid)
         {  
             DataTable dt = new DataTable();
 
@@ -140,12 +140,12 @@ namespace TALLENEX.GalveVo.UI
         }
 
         /// <summary>
-        /// Typed form of GetTest2. The filled table is read by index 0, which is the same table,
+        /// Typed form of GetCompositionViewValuesTable. The filled table is read by index 0, which is the same table,
         /// because Fill creates only one table here.
         /// </summary>
-        public List<test1> GetTest3(int compViewid)
+        public List<CompositionViewValueRow> GetCompositionViewValueRows(int compViewid)
         {
-            List<test1> viewValues = new List<test1>();
+            List<CompositionViewValueRow> viewValues = new List<CompositionViewValueRow>();
 
             if (compViewid != 0)
             {
@@ -161,7 +161,7 @@ namespace TALLENEX.GalveVo.UI
 
                 foreach (DataRow dr in sqlData.Tables[0].Rows)
                 {
-                    test1 viewValue = new test1();
+                    CompositionViewValueRow viewValue = new CompositionViewValueRow();
                     viewValue.composition_view_value_id = Convert.ToInt32(dr["composition_view_value_id"]);
                     viewValue.composition_view_id = Convert.ToInt32(dr["composition_view_id"]);
                     viewValue.column_value = dr["column_value"].ToString();
@@ -183,7 +183,7 @@ namespace TALLENEX.GalveVo.UI
 
     }
 
-    public class test
+    public class OrderRow
     {
         public int orderID { get; set; }
         public string ShipCountry { get; set; }
@@ -194,7 +194,7 @@ namespace TALLENEX.GalveVo.UI
         public string ShipAddress { get; set; }
     }
 
-    public class test1
+    public class CompositionViewValueRow
     {
         public int composition_view_value_id { get; set; }
         public string column_name { get; set; }
