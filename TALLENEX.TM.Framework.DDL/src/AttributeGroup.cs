@@ -157,7 +157,16 @@ namespace TALLENEX.TM.Framework.DDL
             AttributeGroup newAttributeGroup = _ddl.Create<AttributeGroup>(schemaTypes, isDisconnected);
             
             newAttributeGroup.AttributeGroupName = this.AttributeGroupName;
-            newAttributeGroup.AttributeGroupLabel = this.AttributeGroupLabel;
+            // The label is copied straight into the clone's storage, as Entity.Clone does: the
+            // setter's duplicate check needs an Entity, which the clone has not got yet.
+            if (newAttributeGroup._isDisconnected)
+            {
+                newAttributeGroup._attributeGroupLabel = this.AttributeGroupLabel;
+            }
+            else
+            {
+                newAttributeGroup._data.attribute_group_label = this.AttributeGroupLabel;
+            }
             newAttributeGroup.Ordinal = this.Ordinal;
             
             // Non-short-circuit & evaluates Entity either way; both sides are plain booleans so

@@ -61,6 +61,24 @@ namespace TALLENEX.TM.Framework.DDL.Database.Tests
             Assert.Equal(SchemaTypeEnum.Logical, service.Schemas[name].SchemaTypes[0].SchemaTypeID);
         }
 
+        // A connected clone of a group keeps its name and label and belongs to the same entity.
+        [Fact]
+        public void ClonedAttributeGroupKeepsItsLabelAndEntity()
+        {
+            DDLObjectManager ddl = new DDLObjectManager();
+            SchemaTypeCollection types = new SchemaTypeCollection(ddl.SchemaTypes.Where(st => st.SchemaTypeID == SchemaTypeEnum.Logical), ddl, false);
+            Entity entity = ddl.Create<Entity>(types);
+            entity.EntityName = "Customer";
+            AttributeGroup group = ddl.Create<AttributeGroup>(types);
+            group.AttributeGroupName = "Address";
+            entity.AttributeGroups.Add(group);
+
+            AttributeGroup copy = (AttributeGroup)group.Clone(false);
+
+            Assert.Equal("Address", copy.AttributeGroupLabel);
+            Assert.Same(entity, copy.Entity);
+        }
+
         // mdm.get_next_identifier hands its id back in an output parameter; increment reserves a block, so the next id
         // lies past it (other callers of the shared counter may take ids in between).
         [Fact]
