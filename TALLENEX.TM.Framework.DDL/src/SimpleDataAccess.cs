@@ -186,9 +186,10 @@ namespace TALLENEX.TM.Framework.DDL
         /// <summary>
         /// Fluent builder contracts: a connection yields a command, parameters are added in a
         /// chain, and execution runs either as a non-query or through a strategy delegate that
-        /// turns the IDbCommand into a result.
+        /// turns the IDbCommand into a result. Disposing a connection closes its database
+        /// connection.
         /// </summary>
-        public interface IConnection
+        public interface IConnection : IDisposable
         {
             ICommand StoredProcedure(string commandText);
             ICommand StoredProcedure(string commandText, IDbTransaction txn);
@@ -240,6 +241,10 @@ namespace TALLENEX.TM.Framework.DDL
             ICommand IConnection.Statement(string commandText, IDbTransaction txn)
             {
                 return Command.Create(dbConnection, txn, CommandType.Text, commandText);
+            }
+            void IDisposable.Dispose()
+            {
+                dbConnection.Dispose();
             }
         }
         private class Command : ICommand
@@ -461,7 +466,7 @@ namespace TALLENEX.TM.Framework.DDL
         /// <summary>
         /// Reads the named connection string from the application config; an unknown name gives a
         /// null entry and throws. The connection is not opened here; CreateCommand opens it on
-        /// first use.
+        /// first use, and disposing the returned connection closes it.
         /// </summary>
         public static IConnection ConnectWith(string connectionName)
         {

@@ -92,6 +92,20 @@ namespace TALLENEX.TM.Framework.DDL.Database.Tests
             Assert.InRange(next, first + 5, long.MaxValue);
         }
 
+        // SingleConnectionPool (App.config) pools one connection: a second named connection gets it only once the
+        // first has given it back.
+        [Fact]
+        public void NamedConnectionGoesBackToThePoolWhenDisposed()
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                using (SimpleDataAccess.IConnection connection = SimpleDataAccess.ConnectWith("SingleConnectionPool"))
+                {
+                    Assert.Equal(1, connection.Statement("SELECT 1").UsingStrategy(SimpleDataAccess.ReturnScalarValue<int>).Execute());
+                }
+            }
+        }
+
         [Fact]
         public void UnknownTableGivesSqlServerError208()
         {
