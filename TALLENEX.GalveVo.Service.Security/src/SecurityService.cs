@@ -15,7 +15,7 @@ namespace TALLENEX.GalveVo.Service.Security
         {
             IsAllowedSecurityResponse response = new IsAllowedSecurityResponse();
 
-            response.Allowed=true;
+            response.Allowed=RolesHelper.HasIntersection(GetAllUserRoles(new GetAllUserRolesRequest { UserId = request.UserId }).Roles, ProcessHelper.GetProcessRoles(request.ProcessId));
 
             return response;
         }
