@@ -23,7 +23,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
         /// Constructor for RegexRule.
         /// </summary>
         public RegexRule()
-            : base("Regex", ResultType.Logical, RuleType.Internal, "Internal")
+            : base("Regex", ResultType.String, RuleType.Internal, "Internal")
         {
         }
 

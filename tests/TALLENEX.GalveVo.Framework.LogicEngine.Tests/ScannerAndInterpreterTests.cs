@@ -72,5 +72,13 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
             Assert.Equal(new[] { "Lowercase", "Concat" }, contents.FunctionNames);
             Assert.Equal(new[] { "ldm.src.sec.name", "ldm.src.sec.px" }, contents.AttributeNames);
         }
+
+        [Fact]
+        public void RegexRuleInAScriptGivesTheReplacedText()
+        {
+            var engine = EngineFactory.Create();
+
+            Assert.Equal("axc", engine.Interpreter.Execute("RULE.Regex(\"b\", \"abc\", \"x\")", ResultType.String));
+        }
     }
 }
