@@ -123,11 +123,11 @@ namespace TALLENEX.GalveVo.Schedule.Helpers
             {
                 DataAccessGenericHelper.GenericModify(schedulePlanTask, typeof(SchedulePlanTask), "adm.sp_helper_schedule_update_PlanTask", DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, sda.Connection);
                 ScheduleTaskDayAdmin dayAdmin = new ScheduleTaskDayAdmin(_ddlService);
-                // Stored days are deleted whatever Days holds, so a task saved with Days null ends
-                // up with no days.
-                dayAdmin.DeletePlanDaysByPlanId(schedulePlanTask.PlanTaskId);
                 if (schedulePlanTask.Days != null)
                 {
+                    // Stored days are deleted only when a list is supplied; a task saved with
+                    // Days null keeps its days.
+                    dayAdmin.DeletePlanDaysByPlanId(schedulePlanTask.PlanTaskId);
                     foreach (ScheduleTaskDay day in schedulePlanTask.Days)
                     {
                         // Each child is stamped with the parent id so it cannot be filed under
