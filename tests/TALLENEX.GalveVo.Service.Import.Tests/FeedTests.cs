@@ -48,8 +48,8 @@ namespace TALLENEX.GalveVo.Service.Import.Tests
             Assert.Equal(new[] { "IBM US Equity|0|2|101.5||20070115" }, File.ReadAllLines(Path.Combine(work, "empty.out.Data.txt")));
         }
 
-        // The header block (FIELDSEPARATOR= to FIELDS=) names the columns; other lines are data. Only the first
-        // file of the list is split.
+        // The header block (FIELDSEPARATOR= to FIELDS=) names the columns; other lines are data. Each file of
+        // the list is split.
         [Fact]
         public void EasyFeedFileSplitsHeaderFieldsFromData()
         {
@@ -69,13 +69,14 @@ namespace TALLENEX.GalveVo.Service.Import.Tests
 
                 Assert.Equal(new[] { "code", "price" }, File.ReadAllLines(output + "a.txt.Meta.txt"));
                 Assert.Equal(new[] { "A|1", "B|2" }, File.ReadAllLines(output + "a.txt.Data.txt"));
-                Assert.False(File.Exists(output + "b.txt.Data.txt"));
+                Assert.Equal(new[] { "1" }, File.ReadAllLines(output + "b.txt.Data.txt"));
             }
             finally
             {
                 foreach (string suffix in new[] { ".Data.txt", ".Meta.txt", ".NDat.txt", ".Exep.txt" })
                 {
                     File.Delete(output + "a.txt" + suffix);
+                    File.Delete(output + "b.txt" + suffix);
                 }
             }
         }

@@ -8,8 +8,7 @@ namespace TALLENEX.GalveVo.Service.Import.EasyFeed
     public class EasyFeedTools
     {
         /// <summary>
-        /// Only the first file in the list is processed, because the loop breaks after one pass;
-        /// the rest are ignored.
+        /// Each file in the list is scanned for its settings and split in turn.
         /// </summary>
         public void ImportEasyFeedFiles(List<string> easyFeedFiles)
         {
@@ -23,7 +22,6 @@ namespace TALLENEX.GalveVo.Service.Import.EasyFeed
 
                 easyFeedHandler = new EasyFeedDefault(filePath, settings);
                 easyFeedHandler.SplitTo2D();
-                break;
             }
         }
 
