@@ -77,7 +77,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
         }
         /// <summary>
         /// Saving deletes the old group row and inserts a new one, so the group gets a new
-        /// identity. _ruleGroupId is not updated to that new value.
+        /// identity, which _ruleGroupId then holds.
         /// </summary>
         public void SaveMappingRuleGroup()
         {
@@ -89,6 +89,7 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
             //Save new group
             string insertGroupStatement = string.Format(@"INSERT INTO adm.rule_group (rule_group_name) VALUES ('{0}'); SELECT SCOPE_IDENTITY();", EscapeSqlLiteral(_ruleGroupName));
             long insertedGroupId = DataAccessGenericHelper.GenericModify(insertGroupStatement, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteScalar, _connection);
+            _ruleGroupId = insertedGroupId;
             
             string insertRuleIdsAssigmentStatement;
             // Assignments are inserted under the new group id, one statement per rule, with no
