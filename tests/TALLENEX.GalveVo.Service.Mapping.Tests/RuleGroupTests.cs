@@ -40,6 +40,36 @@ namespace TALLENEX.GalveVo.Service.Mapping.Tests
             }
         }
 
+        // A saved group's rules are found under it alone, not also under the group row the save replaced.
+        [Fact]
+        public void RuleOfAGroupSavedTwiceIsFoundInThatGroup()
+        {
+            string name = "g" + Guid.NewGuid().ToString("N");
+            long ruleId = new Random().Next(1000000, int.MaxValue);
+            using (var connection = new SqlConnection(DDLService.GetDefaultConnectionString()))
+            {
+                connection.Open();
+                try
+                {
+                    var group = new MappingRuleGroup(connection) { RuleGroupName = name };
+                    group.AddRuleId(ruleId);
+                    group.SaveMappingRuleGroup();
+                    group.SaveMappingRuleGroup();
+
+                    Assert.Equal(group.RuleGroupId, MappingRuleGroup.FindRuleGroupByRuleId(ruleId, connection).RuleGroupId);
+                }
+                finally
+                {
+                    using (var command = new SqlCommand("delete from adm.rule_group_assigment where rule_id = @rule delete from adm.rule_group where rule_group_name = @name", connection))
+                    {
+                        command.Parameters.AddWithValue("@rule", ruleId);
+                        command.Parameters.AddWithValue("@name", name);
+                        command.ExecuteNonQuery();
+                    }
+                }
+            }
+        }
+
         private static List<long> GroupIds(SqlConnection connection, string name)
         {
             var ids = new List<long>();

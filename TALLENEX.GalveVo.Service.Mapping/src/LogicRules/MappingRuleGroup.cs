@@ -76,14 +76,14 @@ namespace TALLENEX.GalveVo.Service.Mapping.LogicRules
             }
         }
         /// <summary>
-        /// Saving deletes the old group row and inserts a new one, so the group gets a new
-        /// identity, which _ruleGroupId then holds.
+        /// Saving deletes the old group row and its assignments and inserts a new one, so the
+        /// group gets a new identity, which _ruleGroupId then holds.
         /// </summary>
         public void SaveMappingRuleGroup()
         {
             
-            //Delete group
-            string deleteGroupStatement = string.Format(@"DELETE FROM adm.rule_group WHERE rule_group_id = '{0}';", _ruleGroupId);
+            //Delete group and its assignments
+            string deleteGroupStatement = string.Format(@"DELETE FROM adm.rule_group_assigment WHERE rule_group_id = '{0}'; DELETE FROM adm.rule_group WHERE rule_group_id = '{0}';", _ruleGroupId);
             DataAccessGenericHelper.GenericDelete(deleteGroupStatement, true, _connection);  
 
             //Save new group
