@@ -74,8 +74,8 @@ namespace TALLENEX.GalveVo.UI
 
             List<EntityTreeView> children = new List<EntityTreeView>();
 
-            // Only the root level returns a node. Expanding that node asks for children and gets
-            // an empty list.
+            // The root level returns the ldm node. Expanding it lists the schema's entities, and
+            // expanding an entity lists its attributes.
             if (eid == "Schema")
             {
                 EntityTreeView vRoot = new EntityTreeView();
@@ -97,6 +97,26 @@ namespace TALLENEX.GalveVo.UI
                     });
                 }
                 children = lst;
+            }
+            else if (((EntityTreeView)e.NodeObject).ParentID == 0)
+            {
+                Schema ldm = SessionCommon.DdlManagerInstance.Schemas["ldm"];
+                foreach (Entity entity in ldm.Entities)
+                {
+                    EntityTreeView vEntity = new EntityTreeView();
+                    vEntity.ParentID = ldm.SchemaID;
+                    vEntity.Field = entity.EntityID;
+                    vEntity.FieldName = entity.EntityName;
+                    vEntity.FieldLabel = entity.EntityLabel;
+                    vEntity.FullFieldID = ldm.SchemaID + "." + entity.EntityID;
+                    vEntity.FullFieldName = entity.FullName;
+                    vEntity.NoofChildren = entity.Attributes.Count;
+                    children.Add(vEntity);
+                }
+            }
+            else
+            {
+                children = HistoryHelper.GetAttributesTreeView(((EntityTreeView)e.NodeObject).Field);
             }
 
             e.Children = children;

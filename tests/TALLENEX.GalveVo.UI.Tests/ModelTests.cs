@@ -38,6 +38,37 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>The attribute finder's ldm root opens to the ldm entities, and an entity to its attributes.</summary>
+        [Fact]
+        public void AttributeFinderOpensTheLdmRootToItsEntitiesAndAnEntityToItsAttributes()
+        {
+            const int tab = 99141;
+            var entity = TestModel.LdmEntity();
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                try
+                {
+                    UiSiteFixture.Execute(connection, "INSERT INTO adm.ui_tab_control (tabid, control, tab_pos, control_order) VALUES (@tab, '~/UserControls/ctlAttributeFinder.ascx', 'Main', 0)", "@tab", tab);
+                    var path = "pagACInvest.aspx?tabid=" + tab;
+                    var browser = _site.SignIn();
+                    var page = browser.Get(path);
+                    var root = Regex.Match(page.Body, "EXPAND\\|(\\d+)").Groups[1].Value;
+
+                    var entities = browser.PostBack(path, page, "treLDM", "EXPAND|" + root, new Dictionary<string, string>());
+                    Assert.Null(entities.Failure);
+                    Assert.Matches(">" + entity.Item3 + "</td>", entities.Body);
+
+                    var attributes = browser.PostBack(path, entities, "treLDM", "EXPAND|" + entity.Item1, new Dictionary<string, string>());
+                    Assert.Null(attributes.Failure);
+                    Assert.Matches(">security_name</td>", attributes.Body);
+                }
+                finally
+                {
+                    UiSiteFixture.Execute(connection, "DELETE FROM adm.ui_tab_control WHERE tabid = @tab", "@tab", tab);
+                }
+            }
+        }
+
         /// <summary>
         /// The data model tree lists the ldm entities and field groups; focusing an entity loads its fields into the
         /// grid. The entity is written to the metadata repository as the DDL objects store one.
