@@ -365,6 +365,11 @@ namespace TALLENEX.GalveVo.UI
 
             foreach (LogicRule rule in Lrules)
             {
+                // Only the rule of the given name and id is listed.
+                if (rule.Name != name || rule.RuleId != id)
+                {
+                    continue;
+                }
                 RuleList rl = new RuleList();
                 rl.RuleId = rule.RuleId;
                 rl.strRuleId = rule.RuleId.ToString();
