@@ -250,7 +250,7 @@ namespace TALLENEX.GalveVo.UI
             txtDatabaseName.Text = databaseConn.DatabaseName;
             txtTableName.Text = databaseConn.TableName;
             txtDatabaseUserName.Text = databaseConn.UserName;
-            txtPassword.Text = databaseConn.Password;
+            txtDatabasePassword.Text = databaseConn.Password;
             chkUseIntegrated.Checked = databaseConn.IntegratedSecurity;
 
             if (showReplaceAppendList)
@@ -285,12 +285,12 @@ namespace TALLENEX.GalveVo.UI
 
             txtDatabaseUserName.Visible = true;
 
-            txtPassword.Visible = true;
+            txtDatabasePassword.Visible = true;
             
             txtDatabaseName.Text = "";
             txtTableName.Text = "";
             txtDatabaseUserName.Text = "";
-            txtPassword.Text = "";
+            txtDatabasePassword.Text = "";
 
             if (showReplaceAppendList)
             {

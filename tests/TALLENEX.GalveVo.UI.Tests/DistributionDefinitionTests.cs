@@ -319,6 +319,33 @@ namespace TALLENEX.GalveVo.UI.Tests
             }
         }
 
+        /// <summary>A database storage saved with a login and its password shows that password again when the distribution is chosen again.</summary>
+        [Fact]
+        public void ADatabaseStoragesPasswordComesBack()
+        {
+            var name = "uidbpw" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var chromium = new Chromium(_site))
+            {
+                try
+                {
+                    Start(chromium, name, "Database");
+                    chromium.Run(MappingAdminBrowserTests.Choose + "choose(document.querySelector('select[id$=_cbxDatabaseServerType_I]'),'Sql Server 2008');"
+                        + "document.querySelector('input[id$=_txtDatabaseServer_I]').value='dbhost';document.querySelector('input[id$=_txtDatabaseName_I]').value='warehouse';"
+                        + "document.querySelector('input[id$=_txtTableName_I]').value=arguments[0];document.querySelector('input[id$=_txtDatabaseUserName_I]').value='loader';"
+                        + "document.querySelector('input[id$=_txtDatabasePassword_I]').value='secret';", name);
+                    SaveAndOpenAgain(chromium, name);
+                    Assert.Equal("secret", chromium.Run("return document.querySelector('input[id$=_txtDatabasePassword_I]').value;"));
+                }
+                finally
+                {
+                    using (var connection = UiSiteFixture.OpenDatabase())
+                    {
+                        UiSiteFixture.Scalar(connection, "DELETE FROM adm.File_distribution_definition WHERE file_distribution_name = @name", "@name", name);
+                    }
+                }
+            }
+        }
+
         /// <summary>Signs in, starts a distribution named name on the distribution tab and chooses its storage.</summary>
         private static void Start(Chromium chromium, string name, string storage)
         {
