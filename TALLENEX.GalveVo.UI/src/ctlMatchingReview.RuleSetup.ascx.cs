@@ -375,7 +375,7 @@ namespace TALLENEX.GalveVo.UI
                         var scopesResult = MatchHelper.GetScopes(_activeMatchingRule.SchemaName + "." + _activeMatchingRule.EntityName);
                         if (scopesResult != null && !CanSetScope(_activeMatchingRule.EntityId, scopesResult.FirstOrDefault(f => f.TagId == scopeId), null, _activeMatchingRule, out resultMessage))
                         {
-                            result = false;
+                            return false;
                         }
                         else if (scopesResult != null)
                         {
@@ -449,8 +449,7 @@ namespace TALLENEX.GalveVo.UI
                     
                     //update both match and base rule
                     RuleHelper.UpdateRule(_activeRule, SessionCommon.UserName);
-                    // Reports success even when CanSetScope has refused the scope. The message it
-                    // set is still returned.
+                    // A scope refused by CanSetScope has returned false above, with its message and nothing saved.
                     result = true;
                 }
             }

@@ -234,6 +234,53 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// Of an entity's two rules, each of another scope tag (its tag rules give two), the second saved with the first's
+        /// scope and a note is refused with the scope check's message, and its note is not saved.
+        /// </summary>
+        [Fact]
+        public void RuleSavedWithTheScopeOfAnotherRuleOfItsEntityIsRefused()
+        {
+            var label = "ms" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var browser = _site.SignIn();
+            var entity = TestModel.CreateLdmEntity(browser, label, "isin");
+            const string Tags = "INSERT INTO adm.tag_type (tag_type_name, locked) VALUES (@name, 0) "
+                                + "INSERT INTO adm.tag (tag_type_id, tag_label, tag_data) SELECT tag_type_id, @name + ' one', 'x' FROM adm.tag_type WHERE tag_type_name = @name "
+                                + "INSERT INTO adm.tag (tag_type_id, tag_label, tag_data) SELECT tag_type_id, @name + ' two', 'x' FROM adm.tag_type WHERE tag_type_name = @name "
+                                + "INSERT INTO adm.tag_rule (entity_name, where_clause, tag_id, active, rule_type_id, tag_rule_name) "
+                                + "SELECT 'ldm.' + @name, '1 = 1', tag_id, 1, 33, tag_label FROM adm.tag WHERE tag_label LIKE @name + ' %'";
+            Scalar(Tags, "@name", label);
+            var one = Scalar("SELECT tag_id FROM adm.tag WHERE tag_label = @name", "@name", label + " one");
+            var two = Scalar("SELECT tag_id FROM adm.tag WHERE tag_label = @name", "@name", label + " two");
+            var rules = new System.Collections.Generic.List<long>();
+            try
+            {
+                var schema = Scalar("SELECT schema_id FROM mdm.[_entity] WHERE entity_id = @id", "@id", entity);
+                var page = browser.Get("pagACInvest.aspx?tabid=782");
+                foreach (var rule in new[] { Tuple.Create(one, " one rule"), Tuple.Create(two, " two rule") })
+                {
+                    var added = browser.Callback("pagACInvest.aspx?tabid=782", page, "cbkAddMatchingRule", "sch~" + schema + "|ent~" + entity + "|scope~" + rule.Item1 + "|name~" + label + rule.Item2);
+                    Assert.Contains("New Rule Id:|", added.Body);
+                    rules.Add(Convert.ToInt64(Scalar("SELECT master_rule_id FROM adm.rules WHERE rule_name = @name AND enabled = 1", "@name", label + rule.Item2)));
+                }
+
+                using (var chromium = new Chromium(_site))
+                {
+                    chromium.SignIn();
+                    OpenRule(chromium, label, label + " two rule");
+                    chromium.Run(Choose + "choose(document.querySelector('select[id$=_cbxScope_I]'),arguments[0]);document.querySelector('input[id$=_txtMatchNotes_I]').value='refused';"
+                                 + "document.querySelector('input[value=Save]').click();", label + " one");
+                    chromium.WaitFor(() => ((string)chromium.Run("var m=document.querySelector('[id$=_treeMessage]');return m?m.innerText:'';")).Contains("is already set on Rule: " + label + " one rule"));
+                }
+                Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM adm.rule_notes n JOIN adm.rules r ON r.rule_id = n.rule_id WHERE r.rule_name = @name AND n.note = 'refused'", "@name", label + " two rule")));
+            }
+            finally
+            {
+                rules.ForEach(MappingMatchingTests.DeleteRule);
+                Scalar("DELETE FROM adm.tag_rule WHERE tag_rule_name LIKE @name + ' %' DELETE FROM adm.tag WHERE tag_label LIKE @name + ' %' DELETE FROM adm.tag_type WHERE tag_type_name = @name", "@name", label);
+            }
+        }
+
+        /// <summary>
         /// Adds a rule of no scope named <paramref name="name"/> to the entity <paramref name="label"/> through Add matching
         /// rule (schema LDM), with the page's alerts collected in window.alerts; its master rule id once the setup view shows it.
         /// </summary>
