@@ -203,7 +203,7 @@ namespace TALLENEX.GalveVo.UI
                             // An unsaved entry has no id, so it is matched by schema, entity and
                             // name instead.
                             var vis = GetVisualizationViewsbyType(schemaTypeTabIndex == 0 ? VisualizationEnum.Source : VisualizationEnum.Ldm);
-                            vis = vis.Where(a => a.SchemaName != _activeVisualization.SchemaName && a.EntityName != _activeVisualization.EntityName || (a.SchemaName == _activeVisualization.SchemaName && a.EntityName == _activeVisualization.EntityName && a.VisualizationName != _activeVisualization.VisualizationName)).ToList();
+                            vis = vis.Where(a => a.SchemaName != _activeVisualization.SchemaName || a.EntityName != _activeVisualization.EntityName || (a.SchemaName == _activeVisualization.SchemaName && a.EntityName == _activeVisualization.EntityName && a.VisualizationName != _activeVisualization.VisualizationName)).ToList();
                             Session[schemaTypeTabIndex == 0 ? SrcVisViews : LdmVisViews] = vis;
                         }
                         break;

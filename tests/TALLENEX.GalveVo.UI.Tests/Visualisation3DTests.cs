@@ -61,5 +61,25 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Null(browsed.Failure);
             Assert.Matches(">\\s*" + isin + "\\s*<", browsed.Body);
         }
+
+        /// <summary>
+        /// Of two unsaved LDM visualisations of different entities, the one added last (the active one) removed with the
+        /// tree's remove leaves the other listed in the tree.
+        /// </summary>
+        [Fact]
+        public void RemovingAnUnsavedLdmVisualisationKeepsThatOfAnotherEntity()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get(Tab);
+            Assert.Null(browser.Callback(Tab, page, "lhsCBP", "add~1|sch~LDM|ent~kept_" + suffix + "|name~Kept " + suffix).Failure);
+            Assert.Null(browser.Callback(Tab, page, "lhsCBP", "add~1|sch~LDM|ent~removed_" + suffix + "|name~Removed " + suffix).Failure);
+            Assert.Null(browser.Callback(Tab, page, "lhsCBP", "rem~1").Failure);
+
+            var tree = browser.Callback(Tab, page, "lhsCBP", "add~1|sch~LDM|ent~other_" + suffix + "|name~Other " + suffix);
+            Assert.Contains(">LDM other_" + suffix + "<", tree.Body);
+            Assert.DoesNotContain(">LDM removed_" + suffix + "<", tree.Body);
+            Assert.Contains(">LDM kept_" + suffix + "<", tree.Body);
+        }
     }
 }
