@@ -432,7 +432,7 @@ namespace TALLENEX.GalveVo.UI
                     if (ddeSwitchSrc.SelectedItem == null || !int.TryParse(ddeSwitchSrc.SelectedItem.Value as string, out src))
                     {
                         object sessionSrc = Session[ActiveVisSourceId];
-                        int.TryParse(sessionSrc as string, out src);
+                        int.TryParse(Convert.ToString(sessionSrc), out src);
                     }
                 }
                 dt = VisualizationHelper.Search(vis, src);
