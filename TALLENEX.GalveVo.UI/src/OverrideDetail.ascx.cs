@@ -1158,6 +1158,7 @@ namespace TALLENEX.GalveVo.UI
             catch (Exception ex)
             {
                 LoggingManager.LogGalveVoSystemError(ex);
+                throw;
             }
         }
 

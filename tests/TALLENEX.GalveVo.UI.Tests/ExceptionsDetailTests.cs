@@ -77,6 +77,9 @@ namespace TALLENEX.GalveVo.UI.Tests
                     Assert.Contains("Operation succeeded.", answer.Body);
 
                     Assert.Equal(3, Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT current_state_id FROM adm.workitem WHERE workitem_id = @id", "@id", workItemId)));
+                    // Reject from a page left open while the work item moved on (Submitted) fails, and says so.
+                    UiSiteFixture.Execute(connection, "UPDATE adm.workitem SET current_state_id = 2 WHERE workitem_id = @id", "@id", workItemId);
+                    Assert.Contains("Submit operation failed.", browser.Callback(popup, page, "cbHelper", "Action|cmd~202|").Body);
                 }
                 finally
                 {
