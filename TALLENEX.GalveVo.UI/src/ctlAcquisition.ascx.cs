@@ -1356,10 +1356,6 @@ namespace TALLENEX.GalveVo.UI
                 }
                 else
                 {
-                    // A format created from this panel is always added with FileTypeId 0, whatever
-                    // type was picked, and the picked type is applied only to the control state
-                    // below.
-                    fileFormat.FileTypeId = 0;
                     Int64 formatId = admin.Add(fileFormat);
                     // set selected Fid to the new Id
                     this.grdFileImportDefs.DataBind();

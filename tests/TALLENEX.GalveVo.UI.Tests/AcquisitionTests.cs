@@ -113,6 +113,32 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         [Fact]
+        public void SaveOfTheFormatPanelWithNoFormatSelectedStoresTheChosenType()
+        {
+            var name = "uifmt" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                try
+                {
+                    var browser = _site.SignIn();
+                    var page = browser.Get(Acquisition);
+                    var saved = browser.Callback(Acquisition, page, "cbpFileFormat", "update~1", new Dictionary<string, string>
+                    {
+                        { "txtFileFormatName", name },
+                        { "cboFileType", OptionIndex(page, "cboFileType", "CSV") },
+                    });
+
+                    Assert.Null(saved.Failure);
+                    Assert.Equal(5L, Scalar(connection, "SELECT file_type_Id FROM adm.File_format WHERE description = @name", name));
+                }
+                finally
+                {
+                    Execute(connection, "DELETE FROM adm.File_format WHERE description = @name", name);
+                }
+            }
+        }
+
+        [Fact]
         public void ADefinitionReadFromADatabaseTableKeepsItsConnectionAndTheDatabaseFormat()
         {
             var name = "uidb" + Guid.NewGuid().ToString("N").Substring(0, 8);
