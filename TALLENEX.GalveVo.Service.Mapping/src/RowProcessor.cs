@@ -176,9 +176,12 @@ namespace TALLENEX.GalveVo.Service.Mapping
 
         public DataCounts Start()
         {
-            // The identifier block is read once. Every staged destination row takes the current
-            // value as its primary key and destination_row_id.
-            long nextRowId = _ddl.GetNextIdentifier(1);
+            // The identifier block is reserved once, large enough for every id the rows can use:
+            // per source row, each destination entity takes one id per group of its rule sets plus
+            // the one consumed after it. Every staged destination row takes the current value as
+            // its primary key and destination_row_id.
+            long idsPerRow = _destinationEntities.Sum(entity => _rulesBySetEntity[entity.ID].RulesSets.SelectMany(set => set.Groups.Keys).Distinct().LongCount() + 1);
+            long nextRowId = _ddl.GetNextIdentifier(_mappingManager.SourceTable.Rows.Count * idsPerRow);
             long exceptionsCount = 0;
 
             LoggingManager.Debug("Rows table - Start");
@@ -235,9 +238,10 @@ namespace TALLENEX.GalveVo.Service.Mapping
                 {
                     LoggingManager.Debug("Commit final - Start");
 
-                    // Update the next row id number
+                    // Update the next row id number of the shared counter, never moving it back over
+                    // ids that another run reserved meanwhile
                     DataAccessGenericHelper.GenericModify(
-                            string.Format("UPDATE mdm._identifier SET last_identifier = {0}", nextRowId), DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, (System.Data.SqlClient.SqlConnection)_ddl.DataContext.Connection);
+                            "UPDATE mdm._identifier SET last_identifier = @next WHERE object_type_id IS NULL AND last_identifier < @next", new[] { "@next" }, new object[] { nextRowId }, DataAccessGenericHelper.ProcedureExecutionTypeEnum.ExecuteNonQuery, (System.Data.SqlClient.SqlConnection)_ddl.DataContext.Connection);
 
                     // The staging tables must exist and be filled before the commit steps run,
                     // because those steps read from them. They are dropped afterwards, and also on

@@ -52,6 +52,8 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
         public void MappingWorkerMapsTheStagedRowsToTheLdmAndMovesOn()
         {
             long[] rows = CreateModel(-1, "7");
+            // Another counter of mdm._identifier (the entities', set well ahead here) is not moved back by the run.
+            long entityId = Scalar("declare @id bigint exec mdm.get_next_identifier 'Entity', @id output, 1000000 select @id + 999999");
             Workflow flow = new Workflow(new DBWorkflowQueue(connectionString), ActivityMap.CreateActivityMap(connectionString), null, new WorkerMetadataAdmin(connectionString));
             Worker worker = new Worker(feed.FullName, "Acquisition.Mapping");
             flow.AddNewWorker(worker, new WorkerMetadata("2D table", "", new List<WorkerAttribute> { new WorkerAttribute("entity", feed.ID) }));
@@ -73,6 +75,7 @@ namespace TALLENEX.GalveVo.WorkflowActivities.Tests
             Assert.Equal(new[] { "US0378331005|Apple Inc|12", "US5949181045|Microsoft Corp|7" }, LdmRows());
             Assert.Equal(2L, Scalar("select count(*) from adm.mapping_link where source_entity_id = @id and source_row_id in (@row1, @row2) and destination_entity_id = @ldm",
                 new SqlParameter("@id", feed.ID), new SqlParameter("@row1", rows[0]), new SqlParameter("@row2", rows[1]), new SqlParameter("@ldm", security.ID)));
+            Assert.True(Scalar("declare @id bigint exec mdm.get_next_identifier 'Entity', @id output select @id") > entityId);
         }
 
         // A mapping set scoped to a tag maps only the rows a tag rule of that tag has tagged (adm.FlattenTagData).
