@@ -448,10 +448,10 @@ namespace TALLENEX.GalveVo.Service.Mapping
                     DataRow destinationRow = _collectingTablesByEntity[destinationEntity.ID].NewRow();
 
                     
-                    // The link key is plain string concatenation with no separator. For example,
-                    // unique id "A7", entity 12 and group 3 give "A7123". Different triples can
-                    // therefore produce the same key.
-                    var destinationRowId = sourceUniqueId + destinationEntity.ID + parent;
+                    // The link key joins unique id, entity and group with a separator. For example,
+                    // unique id "A7", entity 12 and group 3 give "A7|12|3". The entity and group are
+                    // numbers, so different triples cannot produce the same key.
+                    var destinationRowId = sourceUniqueId + "|" + destinationEntity.ID + "|" + parent;
 
                     long existingDestinationRowId = executionManager.GetDestinationRowIdFromLink(destinationRowId, _ddl);
                     
