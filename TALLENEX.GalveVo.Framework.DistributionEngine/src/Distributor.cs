@@ -56,9 +56,13 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
                 {
                     for (int i = 0; i < row.ItemArray.Length; i++)
                     {
-                        // Values are written as they are, with no quoting or escaping. A value
-                        // that contains the separator or a newline will shift the columns.
-                        writer.Append(row.ItemArray[i]);
+                        // Values are written as they are, except a text value that holds the
+                        // separator, a quote or a line break: it is quoted, its quotes doubled, so
+                        // the columns do not shift.
+                        string text = row.ItemArray[i] as string;
+                        if (text != null && text.IndexOfAny(new[] { separator, '"', '\r', '\n' }) >= 0)
+                            text = "\"" + text.Replace("\"", "\"\"") + "\"";
+                        writer.Append(text ?? row.ItemArray[i]);
 
                         // Only add the separator between the columns - don't at the end
                         if (i < row.ItemArray.Length - 1)

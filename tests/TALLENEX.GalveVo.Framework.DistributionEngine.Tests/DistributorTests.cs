@@ -41,6 +41,25 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine.Tests
             Assert.Equal(new[] { "Isin|Price|Rating", "XS0001|101.5|AA", "XS0002|99|" }, File.ReadAllLines(path));
         }
 
+        // A value holding the separator or a line break is quoted, so the row keeps its columns.
+        [Fact]
+        public void AValueHoldingTheSeparatorOrALineBreakKeepsItsRowAndColumns()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Name");
+            table.Columns.Add("Rating");
+            table.Rows.Add("Acme|Co", "A\nA");
+            string path = Path.Combine(folder, "Names.txt");
+
+            using (var writer = new FlatFileWriter(path))
+            {
+                new Distributor(table, '|').WriteToOutput(writer);
+            }
+
+            string nl = Environment.NewLine;
+            Assert.Equal("Name|Rating" + nl + "\"Acme|Co\"|\"A\nA\"" + nl, File.ReadAllText(path));
+        }
+
         // A run whose distribution definition cannot be read reports failure, asks for no further run and
         // writes no "<name>_yyyyMMddTHHmmss.txt" file.
         [Fact]
