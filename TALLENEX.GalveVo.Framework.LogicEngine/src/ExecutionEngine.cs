@@ -1311,7 +1311,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             return min;
         }
 
-        private decimal ExecuteMedian(IList<object> parameters)
+        private decimal? ExecuteMedian(IList<object> parameters)
         {
             var numbers = new List<decimal>();
 
@@ -1326,7 +1326,12 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             }
 
             // Blanks are skipped before sorting. For example, 3, 1, 2 sorts to 1, 2, 3 and gives
-            // 2, while 1, 2, 3, 4 gives (2 + 3) / 2 = 2.5.
+            // 2, while 1, 2, 3, 4 gives (2 + 3) / 2 = 2.5; only blanks give null, as in Average.
+            if (numbers.Count == 0)
+            {
+                return null;
+            }
+
             numbers.Sort();
 
             if (numbers.Count % 2 > 0)

@@ -130,6 +130,14 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
             Assert.Null(engine.Execute("Ratio", new List<object> { "1", "0" }));
         }
 
+        [Fact]
+        public void MedianOfOnlyBlanksGivesNull()
+        {
+            var engine = EngineFactory.Create(EngineFactory.BuiltIn("Median", ResultType.Number));
+
+            Assert.Null(engine.Execute("Median", new List<object> { "", null }));
+        }
+
         private static RuleEntry Call(string ruleName, params RuleEntry[] parameters)
         {
             var entry = new RuleEntry(ParameterType.Rule, ruleName, true);
