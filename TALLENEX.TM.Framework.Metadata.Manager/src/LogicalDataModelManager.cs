@@ -737,10 +737,10 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
             // Takes the callee's nonzero return value if there is one, otherwise @@error, so a
             // failure reported either way stops the sequence.
             execs += string.Format("select @err = coalesce(nullif(@err, 0), @@error){0}", Environment.NewLine);
-            // The generated procedure rolls back and returns only when it opened the outermost
-            // transaction (@tran_count was 0); when called inside an outer transaction it leaves
-            // the rollback decision to the caller.
-            execs += string.Format("if @err <> 0 if @tran_count = 0 begin rollback transaction return @err end{0}", Environment.NewLine);
+            // The generated procedure returns the error either way, rolling back only when it
+            // opened the outermost transaction (@tran_count was 0); when called inside an outer
+            // transaction it leaves the rollback decision to the caller.
+            execs += string.Format("if @err <> 0 begin if @tran_count = 0 rollback transaction return @err end{0}", Environment.NewLine);
             return execs;
         }
 
