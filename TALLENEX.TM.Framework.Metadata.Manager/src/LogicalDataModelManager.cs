@@ -903,9 +903,11 @@ namespace TALLENEX.TM.Framework.Metadata.Manager
 
 		public override bool DropSchema(Schema s)
 		{
-			if (_pdmManager == null)
+			// Another schema than the manager's is opened first, so its physical schema, views and
+			// procedures are the ones dropped.
+			if (_pdmManager == null || _schema != s)
 			{
-				_pdmManager = new PhysicalDataModelManager(s.PhysicalSchema);
+				OpenSchema(s.SchemaName);
 			}
 
 			// The physical schema is dropped before the entities so their views and procedures go
