@@ -170,7 +170,7 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
 
                     if (acId != -1)
                     {
-                        var acIdHelper = GetAcIdHelper(connection.Connection, acId);
+                        var acIdHelper = GetAcIdHelper(connection.Connection, acId, sources);
                         
                         var result = GetRecordAttributeValueForCurrentBucketAndSource(ddlService,
                                                                                       currentEntityId,
@@ -519,15 +519,24 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine
             return GetListValues(connection, query, new SqlParameter("@sourceName", (object)sourceName ?? DBNull.Value));
         }
 
-        private static ACIdHelper GetAcIdHelper(SqlConnection connection, long acId)
+        private static ACIdHelper GetAcIdHelper(SqlConnection connection, long acId, List<string> sources)
         {
             string query;
             query = string.Format("select m.destination_row_id,m.source_row_id,m.source_entity_id" +
                                   " from adm.mapping_link m" +
-                                 " where destination_row_id = {0}", acId);
+                                    " inner join mdm._entity e on m.source_entity_id = e.entity_id" +
+                                    " inner join mdm._schema s on e.schema_id = s.schema_id" +
+                                 " where destination_row_id = {0}" +
+                                    " and s.schema_name = @sourceName", acId);
 
-            // Takes the first mapping link for the match id when several sources map to it.
-            return GetListValues(connection, query)[0];
+            // Takes the match id's mapping link from the first listed source that maps to it, as
+            // the uncached search tries the sources in order.
+            var links = new List<ACIdHelper>();
+            for (var i = 0; links.Count == 0 && i < sources.Count; i++)
+            {
+                links = GetListValues(connection, query, new SqlParameter("@sourceName", sources[i]));
+            }
+            return links[0];
         }
 
         private static List<long> GetRecordsIdsForCurrentBucketAndSourceAndConditionForValue(SqlConnection connection, Entity entity, long bucketId, List<long> acIds, Condition condition)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using TALLENEX.GalveVo.Framework.ContractModel.LogicEngine.DataTypes;
 using Xunit;
 
@@ -136,6 +137,45 @@ namespace TALLENEX.GalveVo.Framework.LogicEngine.Tests
             var engine = EngineFactory.Create(EngineFactory.BuiltIn("Median", ResultType.Number));
 
             Assert.Null(engine.Execute("Median", new List<object> { "", null }));
+        }
+
+        // The match of a bucket linked to a row of dfa and one of dfb: after the count over dfb cached it, the value is
+        // read from dfb's row, as without the count.
+        [Fact]
+        public void UniqueValueAfterACountReadsTheListedSourcesRow()
+        {
+            using (var connection = new SqlConnection(TALLENEX.TM.Framework.DDL.DDLService.GetDefaultConnectionString()))
+            {
+                connection.Open();
+                var id = (long)new SqlCommand(@"EXEC mdm.add_schema N'dfa', 1 EXEC mdm.add_schema N'dfb', 1
+                    CREATE TABLE #attributes (n int NOT NULL, attribute_name nvarchar(256) NOT NULL, data_type_id bigint NOT NULL, mandatory bit NOT NULL)
+                    INSERT INTO #attributes (n, attribute_name, data_type_id, mandatory) VALUES (0, N'name', 1, 0)
+                    EXEC mdm.add_physical_entity N'dfa', N'row', N'row_id' EXEC mdm.add_physical_entity N'dfb', N'row', N'row_id'
+                    IF OBJECT_ID(N'dfa.row') IS NULL CREATE TABLE dfa.row (row_id bigint NOT NULL, name nvarchar(20) NULL)
+                    IF OBJECT_ID(N'dfb.row') IS NULL CREATE TABLE dfb.row (row_id bigint NOT NULL, name nvarchar(20) NULL)
+                    DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT
+                    INSERT INTO dfa.row (row_id, name) VALUES (@id, 'a') INSERT INTO dfb.row (row_id, name) VALUES (@id, 'b')
+                    INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id)
+                        SELECT e.entity_id, @id, 0, @id FROM mdm.[_entity] e JOIN mdm.[_schema] s ON s.schema_id = e.schema_id
+                        WHERE e.entity_name = N'row' AND s.schema_name IN (N'dfa', N'dfb') ORDER BY s.schema_name
+                    INSERT INTO adm.match_no_hash (bucket_id, ac_id, parent_rule_id, rule_id, status_id) VALUES (@id, @id, 0, 0, 0)
+                    SELECT @id", connection).ExecuteScalar();
+                try
+                {
+                    var engine = EngineFactory.Create(EngineFactory.BuiltIn("CountRecordsInBucket", ResultType.Number), EngineFactory.BuiltIn("GetUniqueAttributeValue", ResultType.String));
+                    engine.LocalMemory.SetElement("CurrentRule", ResultType.ExceptionData, new ExceptionBag { SourceRowId = id, SourceEntityId = 1 });
+
+                    Assert.Equal(1, engine.Execute("CountRecordsInBucket", new List<object> { "dfb", "" }));
+                    Assert.Equal("b", engine.Execute("GetUniqueAttributeValue", new List<object> { "dfb", "", "dfb.row.name" }));
+                }
+                finally
+                {
+                    var delete = new SqlCommand(@"DELETE FROM adm.match_no_hash WHERE bucket_id = @id DELETE FROM adm.mapping_link WHERE destination_row_id = @id
+                        DELETE FROM dfa.row WHERE row_id = @id DELETE FROM dfb.row WHERE row_id = @id", connection);
+                    delete.Parameters.AddWithValue("@id", id);
+                    delete.ExecuteNonQuery();
+                }
+            }
         }
 
         private static RuleEntry Call(string ruleName, params RuleEntry[] parameters)
