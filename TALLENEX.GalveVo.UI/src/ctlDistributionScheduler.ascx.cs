@@ -436,15 +436,15 @@ namespace TALLENEX.GalveVo.UI
                 return;
             }
 
-            // get session tasks and sort
-            var tasks = (List<MatchRule>)this.Session["Tasks"];
-            tasks.Sort((x, y) => x.Priority.CompareTo(y.Priority));
+            // get the grid's plan tasks and sort
+            var tasks = Enumerable.Range(0, this.grdTasks.VisibleRowCount).Select(i => (SchedulePlanTask)this.grdTasks.GetRow(i)).ToList();
+            tasks.Sort((x, y) => x.Sequence.CompareTo(y.Sequence));
 
             // count tasks
             int taskCount = tasks.Count;
 
             // initialize the first array
-            var first = new MatchRule[taskCount];
+            var first = new SchedulePlanTask[taskCount];
 
             // fill in first array with selected starting at the offset
             for (int i = 0; i < taskCount; i++)
@@ -476,12 +476,12 @@ namespace TALLENEX.GalveVo.UI
                 j++;
             }
 
-            // update the priority field in each of the tasks
-            var app = new MatchingRuleHelper();
+            // update the sequence field in each of the tasks
+            var app = new SchedulePlanTaskAdmin(this._ddlService);
             for (int i = 0; i < taskCount; i++)
             {
-                first[i].Priority = i + 1;
-                app.UpdateRule(first[i], SessionCommon.UserName);
+                first[i].Sequence = i + 1;
+                app.Update(first[i]);
             }
 
             tasks.Clear();

@@ -210,6 +210,42 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
+        /// A plan's second task, selected in the task grid and moved up (its custom callback), takes sequence 1 and the first 2.
+        /// </summary>
+        [Fact]
+        public void AScheduleTaskMovedUpTakesTheSequenceAboveIt()
+        {
+            var name = "uimplan" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var file = name + " file";
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                const string Task = "INSERT INTO adm.Plan_Tasks (schedule_plan_id, sequence, file_distribution_id) SELECT @plan, {0}, file_distribution_id FROM adm.File_distribution_definition WHERE file_distribution_name = @file ";
+                var plan = UiSiteFixture.Scalar(connection, "DECLARE @plan bigint "
+                    + "INSERT INTO adm.File_distribution_definition (file_distribution_name, composition_id, file_format_id, subscription_id, post_processing_rule_id, scope_rule_id) VALUES (@file, 0, 0, 0, 0, 0) "
+                    + "INSERT INTO adm.Schedule_Plan (schedule_plan_desc, schedule_plan_type) VALUES (@name, 'distribution') SET @plan = SCOPE_IDENTITY() "
+                    + string.Format(Task, 1) + string.Format(Task, 2) + "SELECT @plan", "@name", name, "@file", file);
+                try
+                {
+                    var second = UiSiteFixture.Scalar(connection, "SELECT plan_task_id FROM adm.Plan_Tasks WHERE schedule_plan_id = @plan AND sequence = 2", "@plan", plan);
+                    var browser = _site.SignIn();
+                    var moved = browser.Callback(Schedule, browser.Get(Schedule), "grdTasks", "CUSTOM|up~1", new Dictionary<string, string>
+                    {
+                        { "grdPlanList", "{\"s\":[\"" + plan + "\"],\"f\":-1}" },
+                        { "grdTasks", "{\"s\":[\"" + second + "\"],\"f\":-1,\"p\":\"{\\\"SchedulePlanId\\\":\\\"" + plan + "\\\"}\"}" }
+                    });
+
+                    Assert.Null(moved.Failure);
+                    Assert.Equal(1, Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT sequence FROM adm.Plan_Tasks WHERE plan_task_id = @task", "@task", second)));
+                    Assert.Equal(2, Convert.ToInt32(UiSiteFixture.Scalar(connection, "SELECT sequence FROM adm.Plan_Tasks WHERE schedule_plan_id = @plan AND plan_task_id <> @task", "@plan", plan, "@task", second)));
+                }
+                finally
+                {
+                    DeletePlan(connection, name, file);
+                }
+            }
+        }
+
+        /// <summary>
         /// In the browser a tag chosen before the folder grid's New (a postback) is still chosen after it; an FTP location
         /// chosen by a click on its row is saved with the distribution, which shows it, with the tag, when chosen again.
         /// </summary>
