@@ -640,10 +640,10 @@ namespace TALLENEX.GalveVo.UI
                                 }
 
                                 Session[ActiveDataInputKey] = _activeDataInput;
-                                // A form with no columns opens in Design and any other form opens
-                                // in data entry. Session keeps the index so that Page_Load
-                                // restores the same view.
-                                if (_activeDataInput.VisualizationColumns == null ||
+                                // No form (a header chosen before any form) or a form with no
+                                // columns opens in Design and any other form opens in data entry.
+                                // Session keeps the index so that Page_Load restores the same view.
+                                if (_activeDataInput == null || _activeDataInput.VisualizationColumns == null ||
                                     _activeDataInput.VisualizationColumns.Count == 0)
                                 {
                                     Session[ActiveViewIndexKey] = (int)ViewsEnum.Design;

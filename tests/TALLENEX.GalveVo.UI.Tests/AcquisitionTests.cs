@@ -330,6 +330,8 @@ namespace TALLENEX.GalveVo.UI.Tests
                     var reloaded = browser.Get("pagACInvest.aspx?tabid=8000");
                     Assert.Null(reloaded.Failure);
                     Assert.Contains("LDM " + name + "_entity", reloaded.Body);
+                    // An entity's header chosen with no form open yet leaves no form open.
+                    Assert.Matches("^\\d+\\|", browser.Callback("pagACInvest.aspx?tabid=8000", reloaded, "contentCBP", "load~1").Body);
                 }
                 finally
                 {
