@@ -1413,8 +1413,9 @@ namespace TALLENEX.GalveVo.UI
                                     List<object> selValues = gridInUse2.GetSelectedFieldValues(new string[] { "AttributeName" });
                                     foreach (string attrname in selValues)
                                     {
-                                        // Removal is by AttributeName alone, across all entities.
-                                        _activeVisualization.VisualizationColumns = _activeVisualization.VisualizationColumns.Where(v => v.AttributeName != attrname).ToList();
+                                        // Removal is by AttributeName within the given entity, so
+                                        // other entities' columns of that name stay.
+                                        _activeVisualization.VisualizationColumns = _activeVisualization.VisualizationColumns.Where(v => v.AttributeName != attrname || v.EntityName != passedValDict["ent"]).ToList();
                                     }
                                 }
                                 Session[ActiveVis] = _activeVisualization;

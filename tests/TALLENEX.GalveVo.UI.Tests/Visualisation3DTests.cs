@@ -81,5 +81,25 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.DoesNotContain(">LDM removed_" + suffix + "<", tree.Body);
             Assert.Contains(">LDM kept_" + suffix + "<", tree.Body);
         }
+
+        /// <summary>A related entity's column removed leaves the focus entity's column of the same attribute name.</summary>
+        [Fact]
+        public void RemovingARelatedColumnKeepsTheFocusColumnOfItsName()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var focus = TestModel.LdmEntity().Item2;
+            TestModel.CreateLdmEntity(browser, "rel entity " + suffix, "isin");
+            var related = "rel_entity_" + suffix;
+            var page = browser.Get(Tab);
+            Assert.Null(browser.Callback(Tab, page, "lhsCBP", "add~1|sch~LDM|ent~" + focus + "|name~Rel " + suffix).Failure);
+            var design = browser.Callback(Tab, page, "contentCBP", "view~Design");
+            Assert.Null(browser.Callback(Tab, page, Browser.FieldName(design, "designTransferCBP"), "addAll~1|ent~" + focus).Failure);
+            var transfer = Browser.FieldName(design, "relatedDesignTransferCBP");
+            var added = browser.Callback(Tab, page, transfer, "addAll~1|ent~" + related);
+            Assert.Null(browser.Callback(Tab, page, transfer, "rem~1|ent~" + related, added, new Dictionary<string, string> { { "relatedDesignGrid", "{\"s\":[\"isin\"]}" } }).Failure);
+            var shown = browser.Callback(Tab, page, Browser.FieldName(design, "designTransferCBP"), "rem~|ent~" + focus);
+            Assert.DoesNotContain("ldm." + focus + ".isin", shown.Body);
+        }
     }
 }
