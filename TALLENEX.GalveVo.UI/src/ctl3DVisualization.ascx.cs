@@ -1144,7 +1144,7 @@ namespace TALLENEX.GalveVo.UI
                             Session[ActiveVis] = _activeVisualization;
                             
                             //desing view here is mandatory so we can add input sources and target entity
-                            if (_activeVisualization.VisualizationColumns == null || _activeVisualization.VisualizationColumns.Count == 0)
+                            if (_activeVisualization != null && (_activeVisualization.VisualizationColumns == null || _activeVisualization.VisualizationColumns.Count == 0))
                             {
                                 mView.ActiveViewIndex = Convert.ToInt32(ViewsEnum.Design);
                             }

@@ -82,6 +82,20 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Contains(">LDM kept_" + suffix + "<", tree.Body);
         }
 
+        /// <summary>An entity's root chosen in the tree while no visualisation is active answers without an error.</summary>
+        [Fact]
+        public void EntityRootChosenWithNoActiveVisualisationLoads()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get(Tab);
+            var added = browser.Callback(Tab, page, "lhsCBP", "add~1|sch~LDM|ent~kept_" + suffix + "|name~Kept " + suffix);
+            var root = Regex.Match(added.Body, "_TC_(\\d+)_0\" style=\"cursor:pointer;\">LDM kept_" + suffix + "<");
+            Assert.Null(browser.Callback(Tab, page, "lhsCBP", "add~1|sch~LDM|ent~removed_" + suffix + "|name~Removed " + suffix).Failure);
+            Assert.Null(browser.Callback(Tab, page, "lhsCBP", "rem~1").Failure);
+            Assert.StartsWith("0|", browser.Callback(Tab, page, "contentCBP", "load~" + root.Groups[1].Value).Body);
+        }
+
         /// <summary>A related entity's column removed leaves the focus entity's column of the same attribute name.</summary>
         [Fact]
         public void RemovingARelatedColumnKeepsTheFocusColumnOfItsName()
