@@ -977,7 +977,7 @@ namespace TALLENEX.GalveVo.UI
                         case "addNew":
                             var dcol = Helper.GetSearchTable(_activeVisualization);
                             var input = GetSearchInput(_activeVisualization, true);
-                            if (dcol != null && dcol.Columns.Count > 0)
+                            if (dcol != null && dcol.Columns.Count > 1)
                             {
                                 // New rows take the next RowId after the highest present. For
                                 // example, rows 1, 2 and 5 give 6, and no rows gives 1.

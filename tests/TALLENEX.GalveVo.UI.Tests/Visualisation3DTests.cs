@@ -96,6 +96,22 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.StartsWith("0|", browser.Callback(Tab, page, "contentCBP", "load~" + root.Groups[1].Value).Body);
         }
 
+        /// <summary>A search row added to a visualisation whose columns are all of a related entity answers without an error.</summary>
+        [Fact]
+        public void SearchRowAddedWithOnlyRelatedColumns()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var related = TestModel.LdmEntity().Item2;
+            TestModel.SourceEntity();
+            var page = browser.Get(Tab);
+            Assert.Null(browser.Callback(Tab, page, "lhsCBP", "add~1|sch~LDM|ent~focus_" + suffix + "|name~Focus " + suffix).Failure);
+            var design = browser.Callback(Tab, page, "contentCBP", "view~Design");
+            Assert.Null(browser.Callback(Tab, page, Browser.FieldName(design, "relatedDesignTransferCBP"), "addAll~1|ent~" + related).Failure);
+            var search = browser.Callback(Tab, page, "contentCBP", "view~Search");
+            Assert.DoesNotContain("dxgvEditingErrorRow", browser.Callback(Tab, page, Browser.FieldName(search, "searchGrid"), "CUSTOM|addNew~1").Body);
+        }
+
         /// <summary>A related entity's column removed leaves the focus entity's column of the same attribute name.</summary>
         [Fact]
         public void RemovingARelatedColumnKeepsTheFocusColumnOfItsName()
