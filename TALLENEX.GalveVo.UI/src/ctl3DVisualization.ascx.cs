@@ -852,7 +852,7 @@ namespace TALLENEX.GalveVo.UI
                         {
                             break;
                         }
-                        result.Add(new VisualizationValue(rowIdVal4, _activeVisualization.EntityName, colName, fld4.Value as string));
+                        result.Add(new VisualizationValue(rowIdVal4, _activeVisualization.EntityName, colName, Convert.ToString(fld4.Value)));
                         break;
                 }
             }
@@ -942,7 +942,7 @@ namespace TALLENEX.GalveVo.UI
                             bool val4 = false;
                             if ((fld4.Value != null && bool.TryParse(fld4.Value.ToString(), out val4)) || ignoreEmptyOrInvalid)
                             {
-                                result.Add(new VisualizationValue(rowIdVal4, vis.EntityName, vCol.AttributeName, fld4.Value as string));
+                                result.Add(new VisualizationValue(rowIdVal4, vis.EntityName, vCol.AttributeName, Convert.ToString(fld4.Value)));
                             }
                             break;
                     }

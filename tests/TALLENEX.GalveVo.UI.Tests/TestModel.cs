@@ -84,8 +84,9 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
-        /// Enters a new ldm entity with the given text fields on the Extensibility tab as a user does, so the metadata
-        /// managers make its tables, views and history model; its id. The label's blanks become underscores in its name.
+        /// Enters a new ldm entity with the given fields (text, or "name:i" of the i-th data type offered, 3 Boolean) on the
+        /// Extensibility tab as a user does, so the metadata managers make its tables, views and history model; its id. The
+        /// label's blanks become underscores in its name.
         /// </summary>
         public static long CreateLdmEntity(Browser browser, string label, params string[] fields)
         {
@@ -93,7 +94,7 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
-        /// Enters a new entity with the given text fields in the schema chosen on the Extensibility tab (the tab keeps the
+        /// Enters a new entity with the given fields in the schema chosen on the Extensibility tab (the tab keeps the
         /// schema chosen last, so the list is reloaded for it), as CreateLdmEntity does in ldm; its id.
         /// </summary>
         public static long CreateEntity(Browser browser, string schemaName, string label, params string[] fields)
@@ -122,13 +123,14 @@ namespace TALLENEX.GalveVo.UI.Tests
             foreach (var field in fields)
             {
                 // Gv's editors are its columns after the command column; a list posts the index of its item: the entity's
-                // only field group, the first data type (Text).
+                // only field group, the first data type (Text) unless the field names another.
+                var parts = field.Split(':');
                 var form = browser.Callback(path, page, gv, "ADDNEW", grid, focused);
                 grid = browser.Callback(path, page, gv, "UPDATE", form, new Dictionary<string, string>(focused)
                 {
-                    { "DXEditor1", field }, { "DXEditor2", "0" }, { "DXEditor3", "0" }, { "DXEditor4", "100" }, { "DXEditor9", "on" }
+                    { "DXEditor1", parts[0] }, { "DXEditor2", "0" }, { "DXEditor3", parts.Length > 1 ? parts[1] : "0" }, { "DXEditor4", "100" }, { "DXEditor9", "on" }
                 });
-                Assert.Contains(field, grid.Body);
+                Assert.Contains(parts[0], grid.Body);
             }
             Assert.Equal("0|0", browser.Callback(path, page, "Cb", "Save", grid, focused).Body);
             return entity;

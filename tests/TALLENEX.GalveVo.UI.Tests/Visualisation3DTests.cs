@@ -131,5 +131,41 @@ namespace TALLENEX.GalveVo.UI.Tests
             var shown = browser.Callback(Tab, page, Browser.FieldName(design, "designTransferCBP"), "rem~|ent~" + focus);
             Assert.DoesNotContain("ldm." + focus + ".isin", shown.Body);
         }
+
+        /// <summary>
+        /// Of two rows of an ldm entity with a yes/no field, mapped from mm_src, a search for Yes in that field browses the
+        /// row flagged yes and not the other.
+        /// </summary>
+        [Fact]
+        public void BooleanSearchCriterionBrowsesOnlyTheRowsItChooses()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var entity = TestModel.CreateLdmEntity(browser, "flag entity " + suffix, "isin", "flag:3");
+            var name = "flag_entity_" + suffix;
+            object source;
+            using (var connection = UiSiteFixture.OpenDatabase())
+            {
+                foreach (var flag in new[] { true, false })
+                {
+                    var row = Convert.ToInt64(UiSiteFixture.Scalar(connection, "DECLARE @id bigint EXEC mdm.get_next_identifier NULL, @id OUTPUT SELECT @id"));
+                    UiSiteFixture.Execute(connection, "EXEC ldm." + name + "_insert @row, NULL, @isin, @flag", "@row", row, "@isin", "XS" + suffix + flag, "@flag", flag);
+                    UiSiteFixture.Execute(connection, "INSERT INTO adm.mapping_link (source_entity_id, source_row_id, destination_entity_id, destination_row_id) VALUES (@source, @row, @entity, @row)",
+                        "@source", TestModel.SourceEntity(), "@entity", entity, "@row", row);
+                }
+                source = UiSiteFixture.Scalar(connection, "SELECT schema_id FROM mdm.[_schema] WHERE schema_name = 'mm_src'");
+            }
+
+            var page = browser.Get(Tab);
+            Assert.Null(browser.Callback(Tab, page, "lhsCBP", "add~1|sch~LDM|ent~" + name + "|name~Flag " + suffix).Failure);
+            var design = browser.Callback(Tab, page, "contentCBP", "view~Design");
+            Assert.Null(browser.Callback(Tab, page, Browser.FieldName(design, "designTransferCBP"), "addAll~1|ent~" + name).Failure);
+            var search = browser.Callback(Tab, page, "contentCBP", "view~Search");
+            var field = Regex.Match(search.Body, "name=\"([^\"]*searchGrid\\$cell0_\\d+\\$flag)\"").Groups[1].Value;
+            var browsed = browser.Callback(Tab, page, "contentCBP", "search~1|ds~" + source, search, new Dictionary<string, string> { { field, "0" } });
+
+            Assert.Matches(">\\s*XS" + suffix + "True\\s*<", browsed.Body);
+            Assert.DoesNotMatch(">\\s*XS" + suffix + "False\\s*<", browsed.Body);
+        }
     }
 }
