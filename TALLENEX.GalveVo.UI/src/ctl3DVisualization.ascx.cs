@@ -1328,7 +1328,7 @@ namespace TALLENEX.GalveVo.UI
                 {
                     result.Add(new VisualizationView { SchemaName = v.SchemaName, EntityName = v.EntityName, IsSource = true, VisualizationId = -2, VisualizationName = string.Format("{0} {1}", v.SchemaName, v.EntityName), Id = v.Id, ParentId = v.ParentId, IsDataInput = false });
                     //Create the items - allow multiple items for the same set of key
-                    _allVis.Where(x => x.IsSource && x.EntityName == v.EntityName)
+                    _allVis.Where(x => x.IsSource && x.SchemaName == v.SchemaName && x.EntityName == v.EntityName)
                     .All(y =>
                     {
                         result.Add(new VisualizationView { SchemaName = v.SchemaName, EntityName = v.EntityName, IsSource = true, VisualizationId = y.VisualizationId, VisualizationName = y.VisualizationName, Id = ++i, ParentId = v.ParentId, IsDataInput = false });

@@ -82,6 +82,21 @@ namespace TALLENEX.GalveVo.UI.Tests
             Assert.Contains(">LDM kept_" + suffix + "<", tree.Body);
         }
 
+        /// <summary>Of two source schemas' entities of one name, each schema's group lists only its own visualisations.</summary>
+        [Fact]
+        public void SourceGroupListsOnlyItsSchemasVisualisations()
+        {
+            var browser = _site.SignIn();
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = browser.Get(Tab);
+            Assert.Null(browser.Callback(Tab, page, "lhsCBP", "add~1|sch~a_" + suffix + "|ent~same|name~A " + suffix).Failure);
+            var added = browser.Callback(Tab, page, "lhsCBP", "add~1|sch~b_" + suffix + "|ent~same|name~B " + suffix);
+            var root = Regex.Match(added.Body, "_TC_(\\d+)_0\" style=\"cursor:pointer;\">b_" + suffix + " same<");
+            var expanded = browser.Callback(Tab, page, Browser.FieldName(added, "srcTree"), "EXPAND|" + root.Groups[1].Value);
+            Assert.Contains(">B " + suffix + "<", expanded.Body);
+            Assert.DoesNotContain(">A " + suffix + "<", expanded.Body);
+        }
+
         /// <summary>An entity's root chosen in the tree while no visualisation is active answers without an error.</summary>
         [Fact]
         public void EntityRootChosenWithNoActiveVisualisationLoads()
