@@ -1008,7 +1008,7 @@ namespace TALLENEX.GalveVo.UI
                                     if ((cbx.Value != null && Boolean.TryParse(cbx.Value.ToString(), out valueBool)) ||
                                         ignoreEmptyOrInvalid)
                                         returnVal.Add(new VisualizationValue(rowId, entityName1, v.AttributeName,
-                                                                             cbx.Value as string));
+                                                                             Convert.ToString(cbx.Value)));
                                 }
                                 break;
                         }

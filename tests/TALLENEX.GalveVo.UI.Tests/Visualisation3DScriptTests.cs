@@ -153,15 +153,16 @@ namespace TALLENEX.GalveVo.UI.Tests
         }
 
         /// <summary>
-        /// A data input form (ctl3DSecurityInput) added for mm_security with Add data input form, given the entity's
-        /// attributes (&gt;&gt;) and an import definition of a folder: in its data entry a row typed and kept by Add row and a
-        /// second row are written by Output to a file of that folder.
+        /// A data input form (ctl3DSecurityInput) added for an entity with a yes/no field with Add data input form, given the
+        /// entity's attributes (&gt;&gt;) and an import definition of a folder: in its data entry a row typed and kept by Add
+        /// row and a second row with Yes chosen are written by Output to a file of that folder.
         /// </summary>
         [Fact]
         public void DataInputFormsRowsAreWrittenToItsImportDefinitionsFolder()
         {
-            var entity = TestModel.LdmEntity().Item3;
             var name = "input_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var entity = name + "_flags";
+            TestModel.CreateLdmEntity(_site.SignIn(), entity, "isin", "flag:3");
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name)).FullName;
             using (var connection = UiSiteFixture.OpenDatabase())
             {
@@ -188,9 +189,10 @@ namespace TALLENEX.GalveVo.UI.Tests
                         chromium.WaitFor(() => (bool)chromium.Run("return " + Boxes + ".length==1;"));
                         chromium.Run(Boxes + "[0].value='XS0001';document.querySelector('[id$=_dataEntryViewRP] input[value=\"Add row\"]').click();");
                         chromium.WaitFor(() => (bool)chromium.Run("return " + Boxes + ".length==2;"));
-                        chromium.Run(Boxes + "[1].value='XS0002';document.querySelector('input[value=Output]').click();");
+                        chromium.Run(MatchingRuleSetupTests.Choose + Boxes + "[1].value='XS0002';choose(document.querySelectorAll('[id$=_focusInputGrid] select[name$=flag]')[1],'Yes');"
+                                     + "document.querySelector('input[value=Output]').click();");
                         chromium.WaitFor(() => Directory.GetFiles(folder, "rows_*.txt").Any(f => File.ReadAllText(f).Contains("XS0002")));
-                        Assert.Matches("isin.*\\n.*XS0001.*\\n.*XS0002", File.ReadAllText(Directory.GetFiles(folder)[0]));
+                        Assert.Matches("isin.*\\n.*XS0001.*\\n.*True\\tXS0002", File.ReadAllText(Directory.GetFiles(folder)[0]));
                     }
                 }
                 finally
