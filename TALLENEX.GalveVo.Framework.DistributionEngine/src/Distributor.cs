@@ -52,6 +52,7 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
             // written.
             using (LoggingManager log = LoggingManager.LogGalveVoProcess(ProcessName, ProcessId))
             {
+                char[] quoted = { separator, '"', '\r', '\n' };
                 foreach (DataRow row in sourceTable.Rows)
                 {
                     for (int i = 0; i < row.ItemArray.Length; i++)
@@ -59,10 +60,11 @@ namespace TALLENEX.GalveVo.Framework.DistributionEngine
                         // Values are written as they are, except a text value that holds the
                         // separator, a quote or a line break: it is quoted, its quotes doubled, so
                         // the columns do not shift.
-                        string text = row.ItemArray[i] as string;
-                        if (text != null && text.IndexOfAny(new[] { separator, '"', '\r', '\n' }) >= 0)
+                        object value = row.ItemArray[i];
+                        string text = value as string;
+                        if (text != null && text.IndexOfAny(quoted) >= 0)
                             text = "\"" + text.Replace("\"", "\"\"") + "\"";
-                        writer.Append(text ?? row.ItemArray[i]);
+                        writer.Append(text ?? value);
 
                         // Only add the separator between the columns - don't at the end
                         if (i < row.ItemArray.Length - 1)
